@@ -1,0 +1,9 @@
+namespace Brareza.NS.ItemManagement
+{
+	/// <exclude />
+	public interface IItemDeleteCustomAction
+	{
+		/// <exclude />
+		bool CanDeleteItem(IItem item);
+	}
+}

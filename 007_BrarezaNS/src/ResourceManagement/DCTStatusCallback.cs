@@ -1,0 +1,7 @@
+namespace Brareza.NS.ResourceManagement
+{
+	/// <summary>
+	/// Reports progress as a whole-number percentage.
+	/// </summary>
+	public delegate void DCTStatusCallback( int nPercentage );
+}

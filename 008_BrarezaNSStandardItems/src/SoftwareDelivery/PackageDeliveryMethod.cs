@@ -1,0 +1,3 @@
+namespace Brareza.NS.StandardItems.SoftwareDelivery
+{
+}

@@ -1,0 +1,86 @@
+using System;
+using System.ServiceModel;
+using System.Web;
+using Brareza.DotNetLib;
+using Brareza.NS;
+using Brareza.NS.AgentManagement;
+using Brareza.NS.ContextManagement;
+using Brareza.NS.Logging.Support;
+using Brareza.NS.Querying;
+using Brareza.NS.StandardItems;
+using Brareza.NS.UI.ClientReplication.ManageHierarchyMembers;
+using Brareza.NS.UI.ClientReplication.ManageHierarchyMembersResources;
+using Brareza.NS.UI.WebControls.Verification;
+using Brareza.Resource.StandardResources;
+using Brareza.TaskManagement.Data;
+using Brareza.TaskManagement.UI.ClientTask;
+
+namespace Brareza.TaskManagement.ClientTask.BaseWeb
+{
+    public abstract class BaseRemoteTsXmlHttpHandler : BaseNsXmlHttpHandler
+    {
+        protected internal static readonly NotificationServerLocalConnection NsConnection
+            = new NotificationServerLocalConnection();
+
+        internal Guid ClientTaskServerGuid
+        {
+            get { 
+                // An empty Guid here means the parameter was missing or would not parse.
+                return ParseGuid(Request.Params["clientTaskServerGuid"]); 
+            }
+        }
+                
+        /// <summary>
+        /// Rejects remote task server calls unless the server guid is present, non-empty and its
+        /// trust state falls to the default case.
+        /// </summary>
+        internal override void HandleRequestParams()
+        {
+            base.HandleRequestParams();
+
+            Guid clientTaskServerGuid = ClientTaskServerGuid;
+            // A missing parameter is checked before the empty-guid test, so it gets its own fault
+            // message.
+            if(Request.Params["clientTaskServerGuid"] == null)
+            {
+                throw new FaultException<OperationFaultDetails>(
+                    new OperationFaultDetails { Code = OperationFaultCode.Authorization },
+                    "Called without server guid. Please upgrade legacy Task Server.");
+            }
+            if(clientTaskServerGuid == Guid.Empty)
+            {
+                throw new FaultException<OperationFaultDetails>(
+                    new OperationFaultDetails { Code = OperationFaultCode.IncorrectClientGuidFormat, LogLevel = OperationFaultLogLevel.Warning },
+                    "Called without server guid or with invalid.");
+            }
+
+            using(AdminDatabaseContext.GetTopContext())
+            {
+                switch(AgentDataProtection.GetAgentTrustState(clientTaskServerGuid))
+                {
+                // Iffy servers are refused outright.
+                case AgentDataProtection.AgentTrustState.Iffy:
+                    throw new FaultException<OperationFaultDetails>(
+                        new OperationFaultDetails { Code = OperationFaultCode.Authorization, LogLevel = OperationFaultLogLevel.Warning },
+                        "Called by not allowed Task Server '" + clientTaskServerGuid + "'.");
+                // Trusted servers are also refused: unknown endpoints get one fault, managed
+                // computers get the legacy-server fault.
+                case AgentDataProtection.AgentTrustState.Trusted:
+                    if(!ComputerResource.IsManagedComputerResource(clientTaskServerGuid))
+                    {
+                        throw new FaultException<OperationFaultDetails>(
+                            new OperationFaultDetails { Code = OperationFaultCode.Authorization, LogLevel = OperationFaultLogLevel.Warning },
+                            "Called by unknown endpoint '" + clientTaskServerGuid + "'.");
+                    }
+                    throw new FaultException<OperationFaultDetails>(
+                        new OperationFaultDetails { Code = OperationFaultCode.Authorization },
+                        "Called by legacy Task Server '" + clientTaskServerGuid + "'. Please upgrage Task Server.");
+                // Only trust states other than Iffy and Trusted reach this point and are accepted.
+                default:
+                    break;
+                }
+            }
+            return;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Brareza.TaskManagement.ClientTask.TaskAttributes
+{
+    [Serializable] 
+    public class ClientTaskInternalAttribute : Attribute
+    {
+        public ClientTaskInternalAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Text;
+
+namespace Brareza.TaskManagement.Jobs.Conditions
+{
+	public class ServerPreviousReturnValueTaskInstance : Brareza.TaskManagement.ServerTasks.ServerTaskExecutionInstance
+	{
+		/// <summary>
+		/// For condition instances, Failed shows as "condition false" and Succeeded as "condition
+		/// true". All other states keep the base progress text.
+		/// </summary>
+		public override string Progress
+		{
+			get
+			{
+				switch (this.InstanceStatus)
+				{
+					case Common.TaskInstanceStatus.Failed:
+						return Resources.GetString("conditionFalse");
+					case Common.TaskInstanceStatus.Succeeded:
+						return Resources.GetString("conditionTrue");
+					default:
+						return base.Progress;
+				}
+			}
+		}
+	}
+}

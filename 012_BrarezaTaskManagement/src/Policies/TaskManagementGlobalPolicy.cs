@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Xml;
+using Brareza.DotNetLib.Runtime.Serialization;
+using Brareza.NS.ItemManagement;
+
+namespace Brareza.TaskManagement.Policies
+{
+    [Guid("8545ba1f-fd74-4b3c-8872-1f2c9d68941a")]
+    public class TaskManagementGlobalPolicy : Item
+    {
+        protected Dictionary<string, object> m_policyValues = new Dictionary<string, object>();
+
+        protected Dictionary<string, object> PolicyValues
+        {
+            get { return m_policyValues; }
+        }
+
+        public TaskManagementGlobalPolicy()
+            : base()
+        {
+        }
+
+        protected override void OnToXml(XmlTextWriter wr)
+        {
+            base.OnToXml(wr);
+            wr.WriteElementString("policyValues", BinaryFormatterHelper.SerializeBase64(m_policyValues));
+        }
+
+        protected override void OnFromXml(XmlNode itemNode)
+        {
+            base.OnFromXml(itemNode);
+            XmlNode policyValuesNode = itemNode.SelectSingleNode("policyValues");
+            if (policyValuesNode != null)
+                m_policyValues =
+                    (Dictionary<string, object>) BinaryFormatterHelper.Deserialize(policyValuesNode.InnerText);
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using Brareza.Reporting.DataSource;
+using System.Data.SqlClient;
+using Brareza.NS;
+using Brareza.NS.ItemManagement;
+using Brareza.NS.ContextManagement;
+using Brareza.NS.StandardItems.UI.Data;
+using Brareza.NS.ResourceManagement;
+using Brareza.WebControls;
+using Brareza.NS.StandardItems.UI.Controls;
+using Brareza.TaskManagement.UI.ComplianceDisplay.DataProviders;
+using Brareza.Diagnostics;
+using System.Data.Common;
+using Brareza.DotNetLib;
+using Brareza.NS.StandardItems.UI.Web.AssetManagement;
+using Brareza.DotNetLib.Collections;
+using Brareza.DotNetLib.Xml;
+using Brareza.NS.StandardItems.UI.Inventory.DataProviders;
+using Brareza.DotNetLib.Expressions;
+using Brareza.NS.Expressions;
+using Brareza.NS.Security;
+using Brareza.NS.Expressions.Compiler;
+using Brareza.NS.StandardItems.UI.Web;
+using Brareza.NS.ComputerGroups;
+using Brareza.NS.StandardItems;
+using Brareza.TaskManagement.Common;
+using Brareza.TaskManagement.Data.Intrinsics;
+using Brareza.TaskManagement.UI.Controls;
+using Brareza.TaskManagement.UI.Tasks.DataProviders;
+
+namespace Brareza.TaskManagement.UI.DataProviders
+{
+    #region BaseGridMenuProvider
+    public class BaseGridMenuProvider : IMenuProvider
+    {
+        MenuItemControlCollection items;
+
+        public MenuItemControlCollection MenuItems
+        {
+            get { return items; }
+        }
+
+        public BaseGridMenuProvider()
+        {
+            items = new MenuItemControlCollection();
+        }
+
+        public void AddMenuItem( string iD, string text, string leftIconUrl, string hoverLeftIconUrl, string clientSideCommand )
+        {
+            MenuItemControl menu = new MenuItemControl();
+            menu.LookID = "DefaultItemLook";
+            menu.Value = iD;
+            menu.Text = text;
+            menu.LeftIconUrl = leftIconUrl;
+            menu.LeftIconHoverUrl = hoverLeftIconUrl;
+            menu.ClientSideOnClick = clientSideCommand;
+
+            items.Add( menu );
+        }
+
+        #region IMenuProvider Members
+
+        /// <summary>
+        /// The id is ignored, so every request gets the full menu list.
+        /// </summary>
+        MenuItemControlCollection IMenuProvider.GetMenu( string id )
+        {
+            return items;
+        }
+
+        MenuItemControlCollection IMenuProvider.GetMenu()
+        {
+            //Sends back all items in the collection
+            return items;
+        }
+
+        MenuItemControlCollection IMenuProvider.GetMenu( List<string> ids )
+        {
+            //Sends back all items in the collection
+            return items;
+        }
+        #endregion
+    }
+    #endregion
+}

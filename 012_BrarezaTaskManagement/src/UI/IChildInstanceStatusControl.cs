@@ -1,0 +1,11 @@
+namespace Brareza.TaskManagement.UI
+{
+    /// <summary>
+    /// Status control for the children of one task instance.
+    /// </summary>
+    public interface IChildInstanceStatusControl
+    {
+        void Initialize(Common.TaskInstanceGuid taskInstanceGuid);
+        string ClientSideRefresh { get; }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Brareza.TaskManagement.Common.ClientTask.Platforms
+{
+}

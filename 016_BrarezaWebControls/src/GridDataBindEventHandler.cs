@@ -1,0 +1,9 @@
+namespace Brareza.WebControls
+{
+    /// <summary>
+    /// Raised for grid data binding, with no arguments.
+    /// </summary>
+    public delegate void GridDataBindEventHandler();
+
+
+}

@@ -1,0 +1,12 @@
+namespace Brareza.WebControls
+{
+    /// <summary>
+    /// Supplies a script string.
+    /// </summary>
+    public interface IScriptProvider
+    {
+        string Script { get; }
+    }
+
+
+}

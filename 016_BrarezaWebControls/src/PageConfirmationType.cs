@@ -1,0 +1,14 @@
+namespace Brareza.WebControls
+{
+    public enum PageConfirmationType
+    {
+        /// <summary>
+        /// Which confirmation buttons a page shows.
+        /// </summary>
+        ApplyCancel,
+        OkCancel,
+        Close
+    }
+
+
+}

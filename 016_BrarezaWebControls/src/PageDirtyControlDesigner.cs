@@ -1,0 +1,74 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.Design;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Brareza.Common;
+
+namespace Brareza.WebControls
+{
+	/// <summary>
+	/// Class to design PageDirtyControl in the Visual Studio Designer
+	/// </summary>
+	class PageDirtyControlDesigner : System.Web.UI.Design.ControlDesigner
+	{
+		/// <summary>
+		///  Returns HTML representation of self.
+		/// </summary>
+		/// <returns>A string of HTML.</returns>
+		public override string GetDesignTimeHtml()
+		{
+			string strGetDesignTimeHtml = "";
+			try
+			{
+				strGetDesignTimeHtml = GenerateControlDesignHTML();
+				// The preview image is copied to a temporary file, and its resource link in the
+				// HTML is swapped for that file's name.
+				TempFile file = new TempFile( this.ViewControl, "PageDirtyControlDesign.jpg" );
+				strGetDesignTimeHtml = strGetDesignTimeHtml.Replace(ResourceDealer.GetResourceLink("PageDirtyControlDesign.jpg", "PageDirtyControl"),  file.FileName);
+			}
+			catch (Exception e)
+			{
+				// Any failure shows the designer's error view instead of breaking the design
+				// surface.
+				strGetDesignTimeHtml = GetErrorDesignTimeHtml(e);
+			}
+
+			if(strGetDesignTimeHtml.Length == 0)
+				strGetDesignTimeHtml = GetEmptyDesignTimeHtml();
+
+			return strGetDesignTimeHtml;
+		}
+
+
+		/// <summary>
+		/// Pieces together the design time HTML.
+		/// </summary>
+		/// <returns>A string of HTML.</returns>
+		private string GenerateControlDesignHTML()
+		{
+			string strReturn = "";
+			PageDirtyControl root = (PageDirtyControl)Component;
+
+
+			strReturn += "<span style=\"display:inline-block;\">\r\n";
+			strReturn += "<div class=\"PageDirtyControlWithBorder\" style=\"height:";
+			// The box uses the control's Height and Width as they are, and overflow is hidden, so
+			// the fixed 150x50 image is clipped to that size.
+			strReturn += root.Height.ToString();
+			strReturn += ";width:";
+			strReturn += root.Width.ToString();
+			strReturn += ";overflow:hidden;\">\r\n";
+
+			strReturn += "<img src=\""+ResourceDealer.GetResourceLink("PageDirtyControlDesign.jpg", "PageDirtyControl")+"\" width=\"150\" height=\"50\" />\r\n";
+			
+			strReturn += "</div>\r\n</span>\r\n";
+
+
+			return strReturn;
+		}
+
+	}
+}

@@ -1,0 +1,14 @@
+namespace Brareza.WebControls
+{
+    public enum ScrollbarModes
+    {
+        /// <summary>
+        /// Scrollbar display: automatic, always on, or off.
+        /// </summary>
+        Auto,
+        On,
+        Off
+    }
+
+
+}

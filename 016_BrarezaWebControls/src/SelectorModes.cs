@@ -1,0 +1,14 @@
+namespace Brareza.WebControls
+{
+    public enum SelectorModes
+    {
+        /// <summary>
+        /// Where the selector is hosted.
+        /// </summary>
+        Nested,
+        Dialog,
+        StandAlone
+    }
+
+
+}

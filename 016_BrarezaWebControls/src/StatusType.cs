@@ -1,0 +1,14 @@
+namespace Brareza.WebControls
+{
+    public enum StatusType
+    {
+        /// <summary>
+        /// Status message severity.
+        /// </summary>
+        Info,
+        Warning,
+        Error
+    }
+
+
+}

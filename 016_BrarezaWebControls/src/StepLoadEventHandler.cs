@@ -1,0 +1,9 @@
+namespace Brareza.WebControls
+{
+    /// <summary>
+    /// Raised when a wizard step loads.
+    /// </summary>
+    public delegate void StepLoadEventHandler(WizardControl sender, WizardEventArgs e);
+
+
+}

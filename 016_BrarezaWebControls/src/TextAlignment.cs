@@ -1,0 +1,12 @@
+namespace Brareza.WebControls
+{
+	/// <summary>
+	/// Horizontal alignment of a control's text.
+	/// </summary>
+	public enum TextAlignment
+	{
+		Left,
+		Center,
+		Right
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Brareza.LogViewer.UI.Controls
+{
+    public class LevelControlRoundTable : TableLayoutPanel
+    {
+        private int _borderRadius = 4;
+
+        [Category("Appearance")]
+        public int BorderRadius { get { return _borderRadius; } set { _borderRadius = value; } } 
+        
+        protected override void OnSizeChanged(EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            // The radius is passed as the ellipse width and height, so it acts as the corner
+            // diameter. The clip region is rebuilt on every resize.
+            Region = Region.FromHrgn(VerboseLevelControl.CreateRoundRectRgn(0, 0, Width, Height, _borderRadius, _borderRadius));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Brareza.NS.UI.Controls
+{
+	public enum DisableMode
+	{
+		Auto,
+		On,
+		Off
+	}
+}

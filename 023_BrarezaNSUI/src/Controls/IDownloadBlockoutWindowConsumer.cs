@@ -1,0 +1,11 @@
+namespace Brareza.NS.UI.Controls
+{
+	public interface IDownloadBlockoutWindowConsumer
+	{
+		bool ReadOnly
+		{
+			get; set;
+		}
+
+	}
+}

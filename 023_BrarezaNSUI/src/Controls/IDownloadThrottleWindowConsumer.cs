@@ -1,0 +1,11 @@
+namespace Brareza.NS.UI.Controls
+{
+	public interface IDownloadThrottleWindowConsumer
+	{
+		bool ReadOnly
+		{
+			get; set;
+		}
+
+	}
+}

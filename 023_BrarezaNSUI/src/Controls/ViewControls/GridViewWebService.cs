@@ -1,0 +1,12 @@
+namespace Brareza.NS.UI.Controls.ViewControls
+{
+    /// <summary>
+    /// Carries no members; it only declares the type.
+    /// </summary>
+    public class GridViewWebService
+    {
+        public GridViewWebService()
+        {
+        }
+    }
+}

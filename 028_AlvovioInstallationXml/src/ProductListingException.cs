@@ -1,0 +1,30 @@
+using System;
+
+namespace Alvovio.Installation.Xml
+{
+	/// <summary>
+	/// Exception thrown when there are problems parsing/writing a product listing
+	/// </summary>
+	public class ProductListingException : Exception
+	{
+		/// <summary>
+		/// Default ctor
+		/// </summary>
+		public ProductListingException() { }
+
+		/// <summary>
+		/// Constructs a new instance of <see cref="ProductListingException"/> 
+		/// with the given message.
+		/// </summary>
+		/// <param name="message">Exception description text</param>
+		public ProductListingException(string message) : this(message, null) { }
+
+		/// <summary>
+		/// Constructs a new instance of <see cref="ProductListingException"/> 
+		/// with the specified message and inner exception.
+		/// </summary>
+		/// <param name="message">Exception description text</param>
+		/// <param name="inner">An existing exception that gets wrapped by this one.</param>
+		public ProductListingException(string message, Exception inner) : base(message, inner) { }
+	}
+}
