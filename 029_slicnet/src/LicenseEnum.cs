@@ -12,6 +12,26 @@ namespace slic_net
         /// enumerator.
         /// </summary>
         private readonly LicenseEnumHandle _penum;
+
+        public LicenseEnum(LicenseEnumHandle penum)
+        {
+            _penum = penum;
+        }
+        /// <summary>
+        /// A new license object for the entry under the cursor, or null off the ends.
+        /// </summary>
+        public unsafe virtual ILicenseInfo Current
+        {
+            get
+            {
+                slic_cpp.LicenseInfo* lic = Module1.LicenseEnum_Current(_penum.op_MemberSelection());
+                return lic == null ? null : new LicenseInfo(new LicenseInfoHandle(lic));
+            }
+        }
+        public unsafe virtual bool MoveNext()
+        {
+            return Module1.LicenseEnum_MoveNext(_penum.op_MemberSelection());
+        }
         object IEnumerator.Current
         {
             get

@@ -10,6 +10,44 @@ namespace slic_net
         /// </summary>
         private readonly LicenseInfoHandle _plic;
 
+        public LicenseInfo(LicenseInfoHandle plic)
+        {
+            _plic = plic;
+        }
+        public unsafe virtual string FeatureName
+        {
+            get { return Module1.LicenseInfo_GetFeatureName(_plic.op_MemberSelection()); }
+        }
+        public unsafe virtual string Version
+        {
+            get { return Module1.LicenseInfo_GetVersion(_plic.op_MemberSelection()); }
+        }
+        public unsafe virtual DateTime StartDate
+        {
+            get { return Module1.LicenseInfo_GetStartDate(_plic.op_MemberSelection()); }
+        }
+        public unsafe virtual DateTime EndDate
+        {
+            get { return Module1.LicenseInfo_GetEndDate(_plic.op_MemberSelection()); }
+        }
+        /// <summary>
+        /// slic_constants.SlicDaysUndefined when the license has no end date.
+        /// </summary>
+        public unsafe virtual int ExpirationDays
+        {
+            get { return Module1.LicenseInfo_GetExpirationDays(_plic.op_MemberSelection()); }
+        }
+        public unsafe virtual bool IsTrialware
+        {
+            get { return Module1.LicenseInfo_GetTrialware(_plic.op_MemberSelection()) == slic_constants.IsTrialWare; }
+        }
+        public unsafe virtual string GetNamedOption(string name)
+        {
+            string value;
+            SlicException.Check(Module1.LicenseInfo_GetNamedOption(_plic.op_MemberSelection(), name, out value));
+            return value;
+        }
+
         /// <summary>
         /// Answered by the native library for the wrapped license on every read, nothing is cached.
         /// </summary>

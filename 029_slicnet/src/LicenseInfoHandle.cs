@@ -12,6 +12,48 @@ namespace slic_net
         /// </summary>
         private SCounter _Counter;
         private unsafe slic_cpp.LicenseInfo* _Resource;
+
+        /// <summary>
+        /// Takes ownership of r with a count of one; a null r leaves the handle empty.
+        /// </summary>
+        public unsafe LicenseInfoHandle(slic_cpp.LicenseInfo* r)
+        {
+            this._Resource = r;
+            if (r != null)
+            {
+                try
+                {
+                    this._Counter = new SCounter(1);
+                }
+                catch (Exception)
+                {
+                    this._Counter = null;
+                    this._Resource = (slic_cpp.LicenseInfo*)null;
+                    Module1.zo(r, 1u);
+                    throw;
+                }
+            }
+        }
+        private unsafe void dec_count()
+        {
+            SCounter r = this._Counter;
+            if (r != null && r.Dec() == 0)
+            {
+                slic_cpp.LicenseInfo* r2 = this._Resource;
+                try
+                {
+                    if (r2 != null)
+                    {
+                        Module1.zo(r2, 1u);
+                    }
+                }
+                finally
+                {
+                    this._Counter = null;
+                    this._Resource = (slic_cpp.LicenseInfo*)null;
+                }
+            }
+        }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
         {
             if (A_0)

@@ -9,6 +9,36 @@ namespace slic_net
     {
         private readonly LicenseManagerPersistHandle _pmgr;
 
+        public unsafe LicenseManagerPersist()
+        {
+            _pmgr = new LicenseManagerPersistHandle(Module1.CreateLicenseManagerPersist());
+        }
+        public unsafe virtual string LicenseDir
+        {
+            get
+            {
+                string dir;
+                SlicException.Check(Module1.GetLicenseDir(GetManagerPersist(), out dir));
+                return dir;
+            }
+        }
+        public unsafe virtual string GetConsolidatedLicenseFile(bool A_0)
+        {
+            string text;
+            SlicException.Check(Module1.GetConsolidatedLicenseFile(GetManagerPersist(), A_0, out text));
+            return text;
+        }
+        public unsafe virtual string ReadLicenseFile(string path)
+        {
+            string text;
+            SlicException.Check(Module1.ReadLicenseFile(GetManagerPersist(), path, out text));
+            return text;
+        }
+        public unsafe virtual void InstallLicense(string license)
+        {
+            SlicException.Check(Module1.InstallLicense(GetManagerPersist(), license));
+        }
+
         protected virtual unsafe slic_cpp.LicenseManagerPersist* GetManagerPersist()
         {
             return _pmgr.GetHandle();

@@ -12,6 +12,48 @@ namespace slic_net
         private unsafe slic_cpp.LicenseManagerPersist* _Resource;
 
         /// <summary>
+        /// Takes ownership of r with a count of one; a null r leaves the handle empty.
+        /// </summary>
+        public unsafe LicenseManagerPersistHandle(slic_cpp.LicenseManagerPersist* r)
+        {
+            this._Resource = r;
+            if (r != null)
+            {
+                try
+                {
+                    this._Counter = new SCounter(1);
+                }
+                catch (Exception)
+                {
+                    this._Counter = null;
+                    this._Resource = (slic_cpp.LicenseManagerPersist*)null;
+                    Module1.zo(r, 1u);
+                    throw;
+                }
+            }
+        }
+        private unsafe void dec_count()
+        {
+            SCounter r = this._Counter;
+            if (r != null && r.Dec() == 0)
+            {
+                slic_cpp.LicenseManagerPersist* r2 = this._Resource;
+                try
+                {
+                    if (r2 != null)
+                    {
+                        Module1.zo(r2, 1u);
+                    }
+                }
+                finally
+                {
+                    this._Counter = null;
+                    this._Resource = (slic_cpp.LicenseManagerPersist*)null;
+                }
+            }
+        }
+
+        /// <summary>
         /// Valid only while a count is held on this handle.
         /// </summary>
         public unsafe slic_cpp.LicenseManagerPersist* GetHandle()

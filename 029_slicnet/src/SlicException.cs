@@ -18,6 +18,16 @@ namespace slic_net
 		public SlicException()			
 		{
 		}
+        /// <summary>
+        /// Throws for any native return code other than success.
+        /// </summary>
+        internal static void Check(int rc)
+        {
+            if (rc != (int)slic_error_code.success)
+            {
+                throw new SlicException((slic_error_code)rc, "SLIC call failed: " + (slic_error_code)rc);
+            }
+        }
         public virtual slic_error_code ErrorCode 
         {
             get { return _errorCode; }
