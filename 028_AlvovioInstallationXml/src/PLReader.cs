@@ -4,11 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Alvovio.Installation.Logging;
-using Alvovio.Installation.Resources;
-using Alvovio.Installation.Security;
 using System.Xml;
 using System.Xml.Linq;
-using Alvovio.Installation.Resources;
 using Alvovio.Installation.Xml.Extensions;
 
 
@@ -771,8 +768,8 @@ namespace Alvovio.Installation.Xml
                 XmlNode nodeDisplayText = Validator.GetRequiredElement(nodeFeature, "displayText");
                 feature.SetProperty("DisplayText", GetString(pl, nodeDisplayText));
 
-                XmlNode nodeDescription = Validator.GetRequiredElement(nodeFeature, "description");
-                feature.SetProperty("Description", GetString(pl, nodeDescription));
+                XmlNode nodeFeatureDescription = Validator.GetRequiredElement(nodeFeature, "description");
+                feature.SetProperty("Description", GetString(pl, nodeFeatureDescription));
 
                 product.ManagementFeatures.Add(feature);
             }

@@ -324,7 +324,7 @@ namespace Alvovio.Installation.Xml
         /// </summary>
         public bool Installed
         {
-            get { return (InstallState != InstallState.None); }
+            get { return (InstallState != InstallState.NotInstalled); }
         }
 
         /// <summary>

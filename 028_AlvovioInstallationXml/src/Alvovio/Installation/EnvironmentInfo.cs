@@ -15,9 +15,10 @@ namespace Alvovio.Installation
         private static string _userSpecifiedCultureCode = string.Empty;
         /// <summary>
         /// Read once when the type is first used, so a later change of the user's language setting
-        /// is not seen by this process.
+        /// is not seen by this process. Off Windows, where kernel32 is absent, the current culture
+        /// stands for the user's language.
         /// </summary>
-        private static int _currentLCID = GetUserDefaultLangID();
+        private static int _currentLCID = Environment.OSVersion.Platform == PlatformID.Win32NT ? GetUserDefaultLangID() : CultureInfo.CurrentCulture.LCID;
         private static CultureInfo _currentCultureInfo = null;
         
         [DllImport("kernel32.dll")]
