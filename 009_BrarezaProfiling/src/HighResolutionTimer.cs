@@ -1,6 +1,5 @@
 using System;
-using System.ComponentModel;
-using System.Runtime.InteropServices;
+using System.Diagnostics;
 
 namespace Brareza.Profiling
 {
@@ -9,19 +8,6 @@ namespace Brareza.Profiling
     /// </summary>
     public class HighResolutionTimer
     {
-        /// <summary>
-        /// Gets the current counter value.
-        /// </summary>
-        [DllImport( "Kernel32.dll" )]
-        private static extern bool QueryPerformanceCounter( out long lpPerformanceCount );
-
-
-        /// <summary>
-        /// Gets the counter frequency value.
-        /// </summary>
-        [DllImport( "Kernel32.dll" )]
-        private static extern bool QueryPerformanceFrequency( out long lpFrequency );
-
         // Used to convert between UTC and high resolution counter.
         private static DateTime syncTime;
         private static long syncTicks;
@@ -31,13 +17,8 @@ namespace Brareza.Profiling
         /// </summary>
         static HighResolutionTimer()
         {
-            // Get high resolution timer frequency.
-            if ( QueryPerformanceFrequency( out frequency ) == false )
-            {
-                // Win32Exception with no arguments picks up the last Win32 error from the failed
-                // call.
-                throw new Win32Exception();
-            }
+            // Get high resolution timer frequency (the performance counter's where there is one).
+            frequency = Stopwatch.Frequency;
 
             // Get high resolution clock (equivalent to current time).
             syncTime = DateTime.UtcNow;
@@ -220,10 +201,7 @@ namespace Brareza.Profiling
         {
             get
             {
-                // The return value is ignored; a failed call leaves the counter at zero.
-                QueryPerformanceCounter( out long ticks );
-
-                return ticks;
+                return Stopwatch.GetTimestamp();
             }
         }
     }

@@ -84,6 +84,8 @@ namespace Brareza.Profiling.IO
 			catch
 			{
 				DestroyHandle();
+				// Nothing is left for the finalizer to close: it would read the missing view.
+				GC.SuppressFinalize( this );
 				throw;
 			}
 		}
