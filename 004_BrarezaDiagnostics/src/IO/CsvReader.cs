@@ -138,10 +138,16 @@ namespace Brareza.Diagnostics.IO
 	                    }
 	                    else
 	                    {
-	                        // end of quoted string
+	                        // end of quoted string; the character after the quote may
+	                        // already end the field or the row
 	                        row.Add(temp.ToString());
 	                        temp.Length = 0;
-	                        state = 3;
+	                        if (c == ',')
+	                            state = 0;
+	                        else if (c == '\n')
+	                            finished = true;
+	                        else
+	                            state = 3;
 	                    }
 	                    break;
 	            }

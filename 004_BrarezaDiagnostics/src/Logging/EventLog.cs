@@ -128,6 +128,11 @@ namespace Brareza.Diagnostics.Logging
             }
         }
 
+        /// <summary>
+        /// When set, every report is handed to this logger instead of the log file.
+        /// </summary>
+        public static ILogger Logger { get; set; }
+
         public static bool PauseLogging
         {
             get
@@ -151,6 +156,10 @@ namespace Brareza.Diagnostics.Logging
         /// <returns>Returns 0 for success, -1 for failure</returns>
         public static int BrireRenReportEvent(int severity, string source, string message)
         {
+			ILogger logger = Logger;
+			if (logger != null)
+				return logger.ReportEvent(severity, source, message);
+
 			// Module, process, subfolder and thread id are captured here at call time. The log
 			// folder, file name and limits are read later, at write time.
 			EventLogCallbackData callBackData	= new EventLogCallbackData();

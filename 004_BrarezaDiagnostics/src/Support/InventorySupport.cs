@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using Brareza.Diagnostics.Controls;
 namespace Brareza.Diagnostics.Support
 {
     public sealed class InventorySupport

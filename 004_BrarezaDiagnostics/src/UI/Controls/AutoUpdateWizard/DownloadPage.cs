@@ -10,7 +10,7 @@ namespace Brareza.Diagnostics.UI.Controls.AutoUpdateWizard
 	/// <summary>
 	/// StandardUpdateApplication wizard page for when downloading updates.
 	/// </summary>
-	public class DownloadPage : Brareza.Diagnostics.UI.Controls.AutoUpdateWizard.StandardWizardBasePage
+	public class DownloadPage : Brareza.Diagnostics.UI.Controls.StandardWizardBasePage
 	{
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TextBox textBox1;

@@ -1,0 +1,4 @@
+namespace Brareza.Diagnostics.SourceGrid
+{
+	public delegate void IndexRangeEventHandler(object sender, IndexRangeEventArgs e);
+}

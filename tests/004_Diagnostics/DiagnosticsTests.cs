@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Xml;
+using Brareza.Diagnostics.AutoUpdate;
+using Brareza.Diagnostics.IO;
+using Brareza.Diagnostics.Logging;
+using Xunit;
+
+namespace Brareza.Tests
+{
+    public class DiagnosticsTests
+    {
+        private class SmallLogConfig : LogConfig
+        {
+            public SmallLogConfig(string folder) : base(folder)
+            {
+                m_maxSize = 100;
+            }
+        }
+
+        private static XmlElement ReadEvent(string path)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(File.ReadAllText(path));
+            return document.DocumentElement;
+        }
+
+        [Fact]
+        public void EventLogWritesAnEntryThatReadsBack()
+        {
+            LogConfig saved = EventLog.Configuration;
+            string folder = Path.Combine(Path.GetTempPath(), "EventLogTest" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                EventLog.Configuration = new LogConfig(folder);
+                EventLog.ReportError("disk <full> & more", "Tests.Source");
+
+                XmlElement entry = ReadEvent(Path.Combine(folder, "a.log"));
+                Assert.Equal("event", entry.Name);
+                Assert.Equal("1", entry.GetAttribute("severity"));
+                Assert.Equal("Tests.Source", entry.GetAttribute("source"));
+                Assert.Equal(Thread.CurrentThread.ManagedThreadId.ToString(), entry.GetAttribute("thread"));
+                Assert.Equal("disk <full> & more", entry.InnerText);
+            }
+            finally
+            {
+                EventLog.Configuration = saved;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void EventLogDropsMaskedSeveritiesAndRotatesAnOversizedFile()
+        {
+            LogConfig saved = EventLog.Configuration;
+            string folder = Path.Combine(Path.GetTempPath(), "EventLogTest" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                EventLog.Configuration = new SmallLogConfig(folder);
+                EventLog.ReportVerbose("not written", "Tests");
+                Assert.False(File.Exists(Path.Combine(folder, "a.log")));
+
+                EventLog.ReportWarning("first", "Tests");
+                EventLog.ReportInfo("second", "Tests");
+
+                Assert.Equal("first", ReadEvent(Path.Combine(folder, "a1.log")).InnerText);
+                Assert.Equal("second", ReadEvent(Path.Combine(folder, "a.log")).InnerText);
+            }
+            finally
+            {
+                EventLog.Configuration = saved;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void CsvWriteThenRead()
+        {
+            StringWriter text = new StringWriter();
+            using (CsvWriter writer = new CsvWriter(text, false))
+            {
+                writer.WriteRow("plain", "a,b", "say \"hi\"", "", " padded");
+                writer.WriteRow("two\r\nlines", 42);
+            }
+
+            using (CsvReader reader = new CsvReader(new StringReader(text.ToString())))
+            {
+                Assert.Equal(new[] { "plain", "a,b", "say \"hi\"", "", " padded" }, reader.ReadRow());
+                Assert.Equal(new[] { "two\r\nlines", "42" }, reader.ReadRow());
+                Assert.Null(reader.ReadRow());
+            }
+        }
+
+        [Fact]
+        public void AutoUpdateRejectsAnUpdateWhoseSignatureDoesNotVerify()
+        {
+            int port = 18000 + new Random().Next(2000);
+            string prefix = "http://127.0.0.1:" + port + "/";
+            byte[] content = new byte[1024];
+
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                listener.BeginGetContext(result =>
+                {
+                    HttpListenerContext context = listener.EndGetContext(result);
+                    context.Response.ContentLength64 = content.Length;
+                    context.Response.OutputStream.Write(content, 0, content.Length);
+                    context.Response.Close();
+                }, null);
+
+                string productName = "Test" + Guid.NewGuid().ToString("N");
+                UpdateDescriptor descriptor = new UpdateDescriptor(productName, new Version(1, 0), null,
+                    prefix + "update.exe", Convert.ToBase64String(new byte[256]), string.Empty, string.Empty);
+
+                string folder = Path.Combine(Path.GetTempPath(), "ADUpdate", productName + " (1.0)");
+                try
+                {
+                    Assert.Null(new UpdateService().RetrieveUpdate(descriptor, null));
+                    Assert.False(File.Exists(Path.Combine(folder, "update.exe")));
+                }
+                finally
+                {
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
+                }
+            }
+        }
+    }
+}
