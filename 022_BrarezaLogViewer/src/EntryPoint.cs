@@ -1,3 +1,4 @@
+global using Brareza.Diagnostics.Utility;
 using System;
 using System.Deployment.Application;
 using System.Diagnostics;

@@ -6,9 +6,7 @@ namespace Brareza.LogViewer.Utility {
 	using System.Windows.Forms;
 	using System.Runtime.InteropServices;
 
-	using Parser;
 	using Constructs;
-	using Reflection;
 	using UI.Forms;
 
 	internal static class DBSupport {

@@ -31,7 +31,7 @@ namespace Brareza.LogViewer.Utility {
 		/// Same scheme with steps of 1024, e.g. 1536 gives "1.50 KB"; below 1024 bytes the raw
 		/// value is printed without decimals.
 		/// </summary>
-		public static string FormatMemorySize(double nValue, int nLevel) {
+		public static string FormatMemorySize(double nValue, int nLevel = 0) {
 			if (double.IsNaN(nValue))
 				return string.Empty;
 			nValue = Math.Abs(nValue);

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Drawing;
 
-namespace Brareza.LogViewer.Utility
+namespace Brareza.Diagnostics.Utility
 {
   /// <summary> Static common methods for XML </summary>
   public static class XmlHelper
@@ -48,13 +48,13 @@ namespace Brareza.LogViewer.Utility
     }
 
     /// <summary> Get attribute value or empty string </summary>
-    public static string GetAttr ( XmlNode oNode, string sName )
+    public static string GetAttr ( this XmlNode oNode, string sName )
     {
       return GetAttr ( oNode, sName, string.Empty );
     }
 
     /// <summary> Get attribute value or default </summary>
-    public static string GetAttr ( XmlNode oNode, string sName, string sDefault )
+    public static string GetAttr ( this XmlNode oNode, string sName, string sDefault )
     {
       // Nodes with no attribute collection, such as text nodes, fall back to the default instead
       // of throwing.

@@ -2,7 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Brareza.LogViewer.Utility
+namespace Brareza.Diagnostics.Utility
 {
 	// "Safe" dispose methods. Important features of SafeXXX methods are:
 	// a) They can be called multiple times, second and following calls won't
@@ -11,7 +11,7 @@ namespace Brareza.LogViewer.Utility
 	// b) They can accept NULL argument. This means that SafeDispose(null)
 	//    cannot be used as a part of null condition check.
 
-	internal static class SafeOps
+	public static class SafeOps
 	{
 		/// <summary>
 		/// Safely disposes an object. Also assignes null to the variable.

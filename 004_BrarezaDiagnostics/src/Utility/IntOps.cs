@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Brareza.LogViewer.Utility {
+namespace Brareza.Diagnostics.Utility {
 	public static class IntOps {
 		public static int Str2Int(string s, int d) {
 			var len = s?.Length ?? 0;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Brareza.LogViewer.Utility
+namespace Brareza.Diagnostics.Utility
 {
 	public static class BoolOps
 	{

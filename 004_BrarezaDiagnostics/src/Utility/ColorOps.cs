@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 
-namespace Brareza.LogViewer.Utility
+namespace Brareza.Diagnostics.Utility
 {
 	public static class ColorOps
 	{

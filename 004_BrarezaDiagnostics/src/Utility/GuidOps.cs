@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-namespace Brareza.LogViewer.Utility {
+namespace Brareza.Diagnostics.Utility {
 	using System;
 	using System.IO;
 	using System.Text;
@@ -8,7 +8,6 @@ namespace Brareza.LogViewer.Utility {
 	using System.Collections.Generic;
 	using System.Text.RegularExpressions;
 	using System.Globalization;
-	using Parser;
     using System.Collections.Concurrent;
 
     public static class GuidOps {

@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+
+namespace Brareza.Diagnostics.Utility
+{
+	public static class StringOps
+	{
+		/// <summary>Null and DBNull give an empty string; other values their invariant text.</summary>
+		public static string ToString(object o)
+		{
+			if (o == null || o is DBNull)
+				return string.Empty;
+			return Convert.ToString(o, CultureInfo.InvariantCulture);
+		}
+
+		public static bool IsNotEmpty(string s)
+		{
+			return !string.IsNullOrEmpty(s);
+		}
+
+		/// <summary>The first value unless it is empty, then the second.</summary>
+		public static string Choose(string first, string second)
+		{
+			return string.IsNullOrEmpty(first) ? second : first;
+		}
+
+		public static string Format(string format, params object[] args)
+		{
+			return string.Format(CultureInfo.CurrentCulture, format, args);
+		}
+	}
+}
