@@ -40,6 +40,7 @@ using GuidCollection = Brareza.Common.GuidCollection;
 
 namespace Brareza.AssetContractCommon.Utilities
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Role, permission and scope checks for the current user.
 	/// </summary>

@@ -5,6 +5,7 @@ using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.ItemManagement
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Created in sample collection of PS to give
 	/// some sugar on context menu actions

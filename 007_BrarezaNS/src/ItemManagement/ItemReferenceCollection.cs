@@ -8,6 +8,7 @@ using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.ItemManagement
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// A set of item references that can hand out a per-hint filtered view; adds and removes on
 	/// that view are passed through to the full set.

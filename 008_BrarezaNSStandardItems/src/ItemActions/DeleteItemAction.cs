@@ -12,6 +12,7 @@ using Brareza.NS.ItemManagement.DelayLoad;
 
 namespace Brareza.NS.StandardItems.ItemActions
 {
+	using Brareza.Common.Collections.Generic;
 	[Guid("539CABD3-CE27-4227-88D6-E89EE125310D")]
 	[Serializable]
 	public class DeleteItemAction : GenericItemAction, IItemActionCallback

@@ -14,6 +14,7 @@ using DelayLoad = Brareza.NS.ItemManagement.DelayLoad;
 
 namespace Brareza.NS.StandardItems.ItemActions
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Description: Item action that moves item to specified folder
 	/// </summary>

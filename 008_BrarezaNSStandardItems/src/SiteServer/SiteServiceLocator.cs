@@ -16,6 +16,7 @@ using Brareza.Resource.StandardResources;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {
+    using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Locates site service resources.
     /// </summary>

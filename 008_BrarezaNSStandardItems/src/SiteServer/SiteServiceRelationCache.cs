@@ -21,6 +21,7 @@ using Brareza.NS.Exceptions;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {
+    using Brareza.Common.Collections.Generic;
     /// <summary>
     /// This class provides the site - site service relations. Use this instead of the normal relation 
     /// cache for faster access.

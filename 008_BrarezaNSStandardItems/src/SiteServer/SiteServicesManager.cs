@@ -15,6 +15,7 @@ using Brareza.Resource.StandardResources;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {
+    using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Manager class for dealing with SiteServer related utilities, such as assigning
     /// Site Service controllers for targets and determining which managed site

@@ -27,6 +27,7 @@ using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Provides helper methods for common ResourceTarget operations.
 	/// </summary>

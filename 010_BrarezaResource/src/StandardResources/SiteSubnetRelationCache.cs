@@ -16,6 +16,7 @@ using Brareza.GroupCommunications.Constructs;
 
 namespace Brareza.Resource.StandardResources
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Caches site/subnet relation data. This class periodically invalidates the cache to keep the site/subnet mappings
 	/// as up to date as possible. However, if the Invalidate() method is called, the cache is invalidated immediately.

@@ -40,6 +40,7 @@ using Brareza.Common.Collections.Generic;
 
 namespace Brareza.TaskManagement.TaskBasedPolicies
 {
+	using Brareza.Common.Collections.Generic;
 	#region policies
 	[Serializable]
 	[Guid("9fb2eaab-db38-4da3-a470-fb82d296935a")]

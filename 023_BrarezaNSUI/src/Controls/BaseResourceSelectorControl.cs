@@ -16,6 +16,7 @@ using Brareza.NS.Security;
 
 namespace Brareza.NS.UI.Controls
 {
+	using Brareza.Common.Collections.Generic;
     [Obsolete("This class will be made internal to the platform.")]
     [ToolboxData("<{0}:BaseResourceSelectorControl runat=server></{0}:BaseResourceSelectorControl>")]
     [System.Runtime.InteropServices.GuidAttribute("58dc37e0-e085-4cf4-9774-d112d3d3a5c5")]

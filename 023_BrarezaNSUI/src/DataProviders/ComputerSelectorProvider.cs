@@ -19,6 +19,7 @@ using Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Computer selector item data provider. Provides information regarding all 
     /// computers within scope.

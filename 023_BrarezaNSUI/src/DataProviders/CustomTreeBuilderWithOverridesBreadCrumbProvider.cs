@@ -12,6 +12,7 @@ using Object=System.Object;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Gets data from provider and combines with state parameter to retrieve the tree
 	/// bread crumb data.

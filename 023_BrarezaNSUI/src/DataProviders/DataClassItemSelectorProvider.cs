@@ -13,6 +13,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
 	public class DataClassItemSelectorProvider : ItemSelectorProvider, IActivatable
 	{
 		private DataClassType m_dataClassType;

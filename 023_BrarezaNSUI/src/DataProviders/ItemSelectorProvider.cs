@@ -12,6 +12,7 @@ using System.Xml;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// the data source for the Item Selector web control
 	/// </summary>

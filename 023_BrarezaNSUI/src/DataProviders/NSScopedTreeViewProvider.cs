@@ -14,6 +14,7 @@ using Brareza.NS.Exceptions;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Utilizes QueryItemTreeBuilder to generate an ITreeViewNode managable by a
 	/// TreeViewControl instance.  This class is a

@@ -12,6 +12,7 @@ using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// data provider for the security entry selector control
 	/// </summary>

@@ -21,6 +21,7 @@ using Brareza.WebControls;
 
 namespace Brareza.NS.UI.DataProviders 
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// The <tt>ResourceSelectorProvider</tt> class provides the following data to the <see cref="ResourceSelectorControl"/>:
 	/// <ul>

@@ -7,6 +7,7 @@ using Brareza.Resource.StandardResources;
 
 namespace Brareza.NS.UI.SiteServer
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// Holds a site's name and subnet set as loaded, next to the set being edited, so the two can
 	/// be compared when the edit is saved.

@@ -33,6 +33,7 @@ using Server = Brareza.NS.Server;
 
 namespace Brareza.NS.StandardItems.SiteServer.PackageServer
 {
+	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// This class determines what codebases the specified resource should download packages from.
 	/// </summary>

@@ -14,6 +14,7 @@ using Brareza.WebControls;
 
 namespace Brareza.TaskManagement.UI.DataProviders
 {
+    using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Provider for Filtered Target Explorer Control, supplies grid data.
     ///

@@ -8,6 +8,7 @@ using Brareza.NS.Utilities;
 
 namespace Brareza.NS.UI.Controls.SelectorWrappers.Selection
 {
+    using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Returns back the exact values provided to the wrapper as selected.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace Brareza.WebControls
+namespace Brareza.Common.Scheduling
 {
     /// <summary>
     /// the RepeatType determines what timing options you have when running a task

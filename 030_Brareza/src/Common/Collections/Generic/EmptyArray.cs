@@ -1,0 +1,10 @@
+namespace Brareza.Common.Collections.Generic
+{
+    /// <summary>
+    /// One shared empty array per element type.
+    /// </summary>
+    public static class EmptyArray<T>
+    {
+        public static readonly T[] Instance = new T[0];
+    }
+}

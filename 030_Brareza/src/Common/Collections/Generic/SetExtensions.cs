@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+namespace Brareza.Common.Collections.Generic
+{
+    public static class SetExtensions
+    {
+        /// <summary>
+        /// True for a null set or one with no values.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this ISet<T> set)
+        {
+            return set == null || set.Count == 0;
+        }
+
+        /// <summary>
+        /// One of the set's values, or the default value for an empty set.
+        /// </summary>
+        public static T GetAny<T>(this ISet<T> set)
+        {
+            foreach (T item in set)
+            {
+                return item;
+            }
+            return default(T);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brareza.Common.Scheduling
+{
+    public class ModifierNetwork : Modifier
+    {
+        protected internal override string TypeName
+        {
+            get { return "Network"; }
+        }
+    }
+}
