@@ -14,6 +14,7 @@ using System.ComponentModel.Design.Serialization;
 using System.Drawing.Design;
 using System.Globalization;
 using System.Resources;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI
 {

@@ -4,6 +4,7 @@ using System.ComponentModel.Design.Serialization;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Brareza.Common.UI.Components;
 
 namespace Brareza.Common.UI
 {

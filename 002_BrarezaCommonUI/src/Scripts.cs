@@ -1,6 +1,7 @@
 using System;
 using System.Resources;
 using System.Text;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI
 {

@@ -13,6 +13,7 @@ namespace Brareza.NS.UI.Controls
 
 	using Brareza.NS.UI.Controls.Utilities;
 	using Brareza.NS.UI.Controls.Utilities.Persister;
+	using Persister = Brareza.NS.UI.Controls.Utilities.Persister;
 	using Brareza.NS.UI.Controls.Utilities.Converters;
 
 	using Image = System.Web.UI.WebControls.Image;
@@ -810,7 +811,7 @@ namespace Brareza.NS.UI.Controls
 		{
 			// Save this control
 			SessionStore oSessionStore = new SessionStore(this.Page.Session, m_InstanceGuid);
-			Persister persister = new Persister(oSessionStore);
+			Persister.Persister persister = new Persister.Persister(oSessionStore);
 			persister.SaveObject(m_InstanceGuid.ToString("B").ToUpper(), this);
 
 			m_collQueryString.Clear();

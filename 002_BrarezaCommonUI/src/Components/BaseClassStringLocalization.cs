@@ -5,6 +5,7 @@ using System.ComponentModel.Design.Serialization;
 using System.Drawing.Design;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Components
 {

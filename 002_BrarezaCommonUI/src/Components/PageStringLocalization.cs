@@ -4,7 +4,6 @@ namespace Brareza.Common.UI.Components
 	using System.Globalization;
 	using System.Collections.Specialized;
 	using System.ComponentModel;
-	using Brareza.Common.Pages;
 	using System.Resources;
 	using System.Web;
 	using System.Runtime.InteropServices;

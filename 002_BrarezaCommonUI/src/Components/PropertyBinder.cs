@@ -49,10 +49,10 @@ namespace Brareza.Common.UI.Components {
                 if (_page != null) {
                     // Try to access the base page container if the Page doesn't have
                     // one already
-                    FieldInfo field = _page.GetType().BaseType
+                    FieldInfo @field = _page.GetType().BaseType
                         .GetField("components", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                    if (field != null && typeof(IContainer).IsAssignableFrom(field.FieldType)) {
-                        _pageComponents = (IContainer)field.GetValue(_page);
+                    if (@field != null && typeof(IContainer).IsAssignableFrom(@field.FieldType)) {
+                        _pageComponents = (IContainer)@field.GetValue(_page);
                     }
                 }
             }

@@ -84,7 +84,8 @@ namespace Brareza.Common.UI.Components {
             // Keys are stored lowercased, and StringDictionary lowercases lookups, so the key's
             // case does not matter.
             string s = dictionary[localizationKey];
-            return s;
+            // A key with no text (no .resx here) answers with the key itself.
+            return s ?? localizationKey;
         }
 
         protected StringDictionary GetLocalizedStrings() {
@@ -129,8 +130,12 @@ namespace Brareza.Common.UI.Components {
         }
 
         protected ResourceSet GetResourceSet(CultureInfo locale) {
-            // Note: createIfNotExists = true, tryParents = true
-            return ResourceManager.GetResourceSet(locale, true, true);
+            // Note: createIfNotExists = true, tryParents = true; no resources at all gives no set.
+            try {
+                return ResourceManager.GetResourceSet(locale, true, true);
+            } catch (MissingManifestResourceException) {
+                return null;
+            }
         }
 
         protected Type SafeLookupType(Type type) {
@@ -140,6 +145,8 @@ namespace Brareza.Common.UI.Components {
 
         private StringDictionary ResourceSetToStringDictionary(ResourceSet resourceSet) {
             StringDictionary dictionary = new StringDictionary();
+            if (resourceSet == null)
+                return dictionary;
             foreach (System.Collections.DictionaryEntry entry in resourceSet) {
                 string key = entry.Key as string;
                 // Resources that are not strings are skipped.
@@ -155,6 +162,8 @@ namespace Brareza.Common.UI.Components {
         }
 
         private void MergeResourceSet(StringDictionary existingDictionary, ResourceSet resourceSet) {
+            if (resourceSet == null)
+                return;
             foreach (System.Collections.DictionaryEntry entry in resourceSet) {
                 string key = entry.Key as string;
                 string value = entry.Value as string;

@@ -10,6 +10,7 @@ using System.ComponentModel.Design;
 using System.Drawing.Design;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Components
 {

@@ -321,7 +321,7 @@ namespace Brareza.Common.UI.Components
                                     new LocalizationBinding(
                                         control.ID,
                                         propertyDescriptor.Name,
-                                        ComponentUtilities.GetComponentName(stringLocalizationService),
+                                        ComponentUtilities.GetComponentName((IComponent)stringLocalizationService),
                                         key);
 
 

@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
+using ResizeAction = Brareza.Common.UI.Controls.ButtonPanel.ResizeAction;
 
 namespace Brareza.Common.UI.Controls
 {	

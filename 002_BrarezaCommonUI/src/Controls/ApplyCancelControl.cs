@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using Brareza.Resource;
-
 namespace Brareza.Common.UI.Controls {
     [DefaultProperty("Type"),
     ToolboxData("<{0}:ApplyCancelControl runat=server></{0}:ApplyCancelControl>")]

@@ -16,7 +16,7 @@ namespace Brareza.Common.UI.Controls {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Brareza.Common.UI.Controls.ApplyCancelControl.Resources", typeof(ApplyCancelControl_Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::Brareza.SV.Resources.ResourceManagerEx("Brareza.Common.UI.Controls.ApplyCancelControl.Resources", typeof(ApplyCancelControl_Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

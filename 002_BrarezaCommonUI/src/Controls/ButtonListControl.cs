@@ -6,6 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
+using ResizeAction = Brareza.Common.UI.Controls.ButtonPanel.ResizeAction;
 
 namespace Brareza.Common.UI.Controls
 {

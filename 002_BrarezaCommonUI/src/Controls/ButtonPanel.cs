@@ -126,6 +126,7 @@ namespace Brareza.Common.UI.Controls
 		[System.Flags]
 		public enum ResizeAction
 		{
+			None = 0x0000,
 			/// <summary>Width should only be expanded.</summary>
 			EnsureMinWidth = 0x0001,
 			/// <summary>Width should be expanded or collaped.</summary>

@@ -7,6 +7,7 @@ using System.Xml;
 using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Controls
 {

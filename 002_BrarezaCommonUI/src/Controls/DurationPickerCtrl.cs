@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Resources;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Controls {
     [DefaultProperty("Text"),
@@ -25,7 +26,7 @@ namespace Brareza.Common.UI.Controls {
 
             // The text box is typed as TextBox, so callers get only the base members.
             tbDuration = new FilteredTextBox();
-            tbDuration.Width = Unit.Pixel(50);
+            tbDuration.Width = System.Web.UI.WebControls.Unit.Pixel(50);
             tbDuration.Style.Add("text-align", "right");
             Controls.Add(tbDuration);
 

@@ -5,6 +5,7 @@ using System.Resources;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Controls
 {

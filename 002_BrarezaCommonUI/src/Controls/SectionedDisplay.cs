@@ -6,6 +6,7 @@ using System.Xml;
 using System.Resources;
 using System.ComponentModel;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Controls
 {

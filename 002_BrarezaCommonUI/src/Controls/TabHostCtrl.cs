@@ -10,6 +10,7 @@ using System.Xml;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 
 namespace Brareza.Common.UI.Controls
 {

@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Web.UI;
+using Brareza.SV.Resources;
 #endregion
 
 namespace Brareza.Common.UI.UITypeEditors

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Brareza.SV.Resources;
 using Control = System.Web.UI.Control;
 using UserControl = System.Web.UI.UserControl;
 

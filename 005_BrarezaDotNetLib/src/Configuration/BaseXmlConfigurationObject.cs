@@ -235,7 +235,7 @@ namespace Brareza.DotNetLib.Configuration
             {
                 string err = null;
                 var xmlDoc = (_settingsFile == null) ? null : _settingsFile.LoadXml(out err);
-                if (xmlDoc == null || err == null)
+                if (xmlDoc == null || err != null)
                 {
                     return false;
                 }

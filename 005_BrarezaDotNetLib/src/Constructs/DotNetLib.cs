@@ -96,6 +96,11 @@ namespace Brareza.DotNetLib.Constructs
 		{
 		}
 
+		public SellarixReflectedMember(string type, string name, params Type[] arguments) : this(
+			() => Type.GetType(type, false), name, arguments)
+		{
+		}
+
 		public SellarixReflectedMember(IValueSource<Type> type, string name, params Type[] arguments)
 		{
 			_type = type;

@@ -19,6 +19,10 @@ namespace Brareza.DotNetLib.Constructs
         ThrottledWarning = 0x20000,
         ThrottledInfo = 0x40000,
         ThrottledVerbose = 0x80000,
-        ThrottledProfile = 0x100000
+        ThrottledProfile = 0x100000,
+        Trace = Verbose,
+        Severity03 = ThrottledWarning,
+        /// <summary>Logs the throttled severity on every call, without the interval.</summary>
+        LogAlways = 0x40000000
     }
 }

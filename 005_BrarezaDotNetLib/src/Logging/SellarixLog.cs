@@ -316,6 +316,11 @@ namespace Brareza.DotNetLib.Logging
 				                   arguments );
 		}
 
+		internal static void Report( SellarixLoggingLevel level, string source, string message )
+		{
+			Report( (int)level, source, message );
+		}
+
 		internal static void Report( int severity, string source, string message )
 		{
 			IBrarezaLog log = LogObject;

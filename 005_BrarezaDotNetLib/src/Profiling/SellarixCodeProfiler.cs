@@ -187,6 +187,11 @@ namespace Brareza.DotNetLib.Profiling
             }
         }
 
+        public void Attach( string name, object value )
+        {
+            Attach( this, name, value );
+        }
+
         [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
         [System.Runtime.TargetedPatchingOptOut( "Performance critical" )]
         public static

@@ -22,6 +22,11 @@ namespace Brareza.DotNetLib.Threading
             return null;
         }
 
+        public static string ExceptionMessage(this Exception e)
+        {
+            return Logging.SellarixLog.ExceptionMessage(e);
+        }
+
         public static bool IsFataltException(this Exception e)
         {
             return FirstFatalException(e) != null;

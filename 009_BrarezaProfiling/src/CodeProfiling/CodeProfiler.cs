@@ -11,7 +11,7 @@ namespace Brareza.Profiling.CodeProfiling {
 	/// <summary>
 	/// Each CodeProfiler object represents a method call
 	/// </summary>
-	public class CodeProfiler : IDisposable {
+	public partial class CodeProfiler : IDisposable {
 		private const string RemoteSubOperationsName = "RemoteSubOperations";
 		private const string ProfilerContextDataName = "CodeProfilerData";
 		private const int StatusRefreshPeriod = 5000;

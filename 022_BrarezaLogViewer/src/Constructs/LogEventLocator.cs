@@ -34,7 +34,7 @@ namespace Brareza.LogViewer.Constructs
 		public readonly byte[] Buffer = new byte[4096];
 
 
-		public LogEventLocator(Stream stream, int year, long positionSeed) : base(year, positionSeed)
+		public LogEventLocator(Stream stream, int year, long positionSeed = 0) : base(year, positionSeed)
 			{
 			_stream = stream;
 			}

@@ -36,7 +36,7 @@ namespace  Brareza.LogViewer.Constructs
             {
                 // Compares case-insensitively, so names that differ only in case count as one
                 // entry; only the first match is removed.
-                var text = Utility.StringOps.ToString(btn.Items[i]);
+                var text = StringOps.ToString(btn.Items[i]);
                 if (string.Compare(sFileName, text, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     btn.Items.RemoveAt(i);
@@ -254,7 +254,7 @@ namespace  Brareza.LogViewer.Constructs
 
             for (var i = 0; i < btn.Items.Count; i++)
             {
-                var o = Utility.StringOps.ToString(btn.Items[i]);
+                var o = StringOps.ToString(btn.Items[i]);
 
                 // Unlike the drop-down version, every item is written, whatever its type.
                 if (s != string.Empty) s += '\r';

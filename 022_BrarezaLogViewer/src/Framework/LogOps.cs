@@ -88,7 +88,7 @@ namespace Brareza.LogViewer.Framework
 		/// caller.
 		/// </summary>
 		[MethodImpl( MethodImplOptions.NoInlining )]
-		public static string BuildExceptionMessage( string header, Exception exception, string footer )
+		public static string BuildExceptionMessage( string header, Exception exception, string footer = null )
 		{
 			StringBuilder text = new StringBuilder( 4096 );
 

@@ -15,6 +15,7 @@ namespace Brareza.LogViewer.Monitoring
 		Major		= 0x00000040,
 		Processed	= 0x00000080,
 		Progress	= 0x00000100,
+		Process		= 0x00000200,
 
 		/// <summary>
 		/// Full is FullSilent plus Progress. Ui drops Stats, Details and Major and adds Processed.

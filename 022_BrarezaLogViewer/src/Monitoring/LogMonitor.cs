@@ -842,7 +842,7 @@ namespace Brareza.LogViewer.Monitoring
 			}
 		}
 
-		internal static int SyncSeverities {[TargetedPatchingOptOut("Performance critical"), MethodImpl(MethodImplOptions.AggressiveInlining)] get; set; }
+		internal static ESeveritySynchronization SyncSeverities {[TargetedPatchingOptOut("Performance critical"), MethodImpl(MethodImplOptions.AggressiveInlining)] get; set; }
 		internal static PriorityFilter NsLogOptions
 		{
 			get
@@ -870,9 +870,9 @@ namespace Brareza.LogViewer.Monitoring
 			}
 			set
 			{
-				if(SyncSeverities != 2)
+				if(SyncSeverities != ESeveritySynchronization.Agent)
 					RegistryOps.SetValue(@"SOFTWARE\Brareza\eXpress\Event Logging\LogFile\Severity", (int)value, 5);
-				if (SyncSeverities != 1 || !SmpAPI.IsNs7)
+				if (SyncSeverities != ESeveritySynchronization.Server || !SmpAPI.IsNs7)
 				    RegistryOps.SetValue(@"SOFTWARE\Brareza\Brareza Agent\Event Logging\LogFile\Severity", (int)value, 5);
 				if (RegistrySettings.HasWow6432Node)
 					RegistryOps.SetValue(@"SOFTWARE\Wow6432Node\Brareza\eXpress\Event Logging\LogFile\Severity", (int)value, 5);

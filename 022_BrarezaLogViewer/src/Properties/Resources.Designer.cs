@@ -267,7 +267,8 @@ namespace Brareza.LogViewer.Properties {
         internal static System.Drawing.Bitmap icn20Asc {
             get {
                 object obj = ResourceManager.GetObject("icn20Asc", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // Image lists refuse null: an absent image is a blank one.
+                return ((System.Drawing.Bitmap)(obj)) ?? new System.Drawing.Bitmap(16, 16);
             }
         }
         
@@ -281,7 +282,8 @@ namespace Brareza.LogViewer.Properties {
         internal static System.Drawing.Bitmap icn20Desc {
             get {
                 object obj = ResourceManager.GetObject("icn20Desc", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // Image lists refuse null: an absent image is a blank one.
+                return ((System.Drawing.Bitmap)(obj)) ?? new System.Drawing.Bitmap(16, 16);
             }
         }
         
@@ -512,7 +514,8 @@ namespace Brareza.LogViewer.Properties {
         internal static System.Drawing.Bitmap SubfolderMonitoring_16 {
             get {
                 object obj = ResourceManager.GetObject("SubfolderMonitoring_16", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // Image lists refuse null: an absent image is a blank one.
+                return ((System.Drawing.Bitmap)(obj)) ?? new System.Drawing.Bitmap(16, 16);
             }
         }
         
@@ -537,10 +540,25 @@ namespace Brareza.LogViewer.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap syvenor {
+            get {
+                object obj = ResourceManager.GetObject("syvenor", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap syvenor2 {
+            get {
+                object obj = ResourceManager.GetObject("syvenor2", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap tape {
             get {
                 object obj = ResourceManager.GetObject("tape", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                // Image lists refuse null: an absent image is a blank one.
+                return ((System.Drawing.Bitmap)(obj)) ?? new System.Drawing.Bitmap(16, 16);
             }
         }
         

@@ -17,6 +17,8 @@ namespace Brareza.LogViewer.Settings
         Templates       = 1 << 3,
         TemplateRun     = 1 << 4,
         Initialization  = 1 << 5,
+        LayoutOnly      = Layout,
+        All             = Layout | Settings | Templates | TemplateRun | Initialization,
     }
 
     public static class ELoadSaveModeExtension

@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using Brareza.LogViewer.Utility;
 using System.Diagnostics;
 using System.Reflection;
-using Brareza.LogViewer.UI.Controls.Browser;
 using Brareza.Profiling.Threading;
 
 #pragma warning disable 1591
@@ -65,16 +64,12 @@ namespace Brareza.LogViewer.Settings
                 {
                     try
                     {
-                        // CurrentDeployment throws InvalidDeploymentException outside a ClickOnce
-                        // deployment, hence the catch below.
-                        if (ApplicationDeployment.CurrentDeployment != null && ApplicationDeployment.IsNetworkDeployed)
-                        {
-                            _startupPath = ApplicationDeployment.CurrentDeployment.DataDirectory;
-                        }
+                        _startupPath = ClickOnceDataDirectory();
                     }
-                    catch (InvalidDeploymentException)
+                    catch (TypeLoadException)
                     {
-                        DialogBase.ShowExternal("ClickOnce: not deployed.");
+                        // ClickOnce exists on Windows only; Mono's System.Deployment is empty.
+                        DialogBase.ShowExternal("ClickOnce: not available.");
                     }
                     catch (Exception E)
                     {
@@ -123,6 +118,24 @@ namespace Brareza.LogViewer.Settings
         #region Settings
 
         static private SettingsAccessHelper _projectSettings;
+
+        private static String ClickOnceDataDirectory()
+        {
+            try
+            {
+                // CurrentDeployment throws InvalidDeploymentException outside a ClickOnce
+                // deployment, hence the catch below.
+                if (ApplicationDeployment.CurrentDeployment != null && ApplicationDeployment.IsNetworkDeployed)
+                {
+                    return ApplicationDeployment.CurrentDeployment.DataDirectory;
+                }
+            }
+            catch (InvalidDeploymentException)
+            {
+                DialogBase.ShowExternal("ClickOnce: not deployed.");
+            }
+            return null;
+        }
 
         static public SettingsAccessHelper Settings
         {

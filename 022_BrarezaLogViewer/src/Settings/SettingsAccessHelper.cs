@@ -18,7 +18,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Brareza.LogViewer.UI.Forms;
 using Brareza.LogViewer.Utility;
-using Brareza.LogViewer.Utility.DBSupport;
+using static Brareza.LogViewer.Utility.DBSupport;
 using Brareza.Profiling.Threading;
 using Timer=System.Threading.Timer;
 

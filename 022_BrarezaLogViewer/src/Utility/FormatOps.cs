@@ -24,6 +24,9 @@ namespace Brareza.LogViewer.Utility {
 					nValue, LargeNumberNames[nLevel]);
 			return FormatLargeNumber(nValue / 1000, nLevel + 1);
 		}
+		public static string FormatLargeNumber(this int nValue) {
+			return FormatLargeNumber(nValue, 0);
+		}
 		#endregion
 		#region FormatMemorySize
 		public static readonly string[] SizeNames = { "B", "KB", "MB", "GB", "TB", "PB" };

@@ -44,6 +44,11 @@ namespace Brareza.LogViewer.Utility
             if (s != null)
               onfile(zipFilenameEx + name, s);
           }
+        } else {
+          // Mono's package keeps no _zipArchive: its parts are read through the public API.
+          string zipFilenameEx = "zip://" + zipFilename + "#";
+          foreach (PackagePart part in z.GetParts())
+            onfile(zipFilenameEx + part.Uri.OriginalString.TrimStart('/'), part.GetStream(FileMode.Open, FileAccess.Read));
         }
       }
     }

@@ -2,6 +2,8 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.Web.UI.WebControls;
+using TreeNode = Microsoft.Web.UI.WebControls.TreeNode;
+using TreeNodeCollection = Microsoft.Web.UI.WebControls.TreeNodeCollection;
 using System.Web;
 
  

@@ -2,12 +2,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls ;
 using System.Web.UI.WebControls;
-using Brareza.NS.Logging ;
 using System.Data.SqlClient;
 using System.Resources;
 using Brareza.NS.UI.Controls.Utilities;
-using Brareza.NS.UI.Controls.Utilities.Icons ;
-using Brareza.NS.UI.Controls.Utilities.Exceptions ;
 using Brareza.NS.UI.Controls.Utilities.Converters ;
 
 namespace Brareza.NS.UI.Controls.CheckTree

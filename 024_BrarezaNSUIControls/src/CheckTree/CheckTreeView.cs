@@ -6,6 +6,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Microsoft.Web.UI.WebControls;
+using TreeNode = Microsoft.Web.UI.WebControls.TreeNode;
+using TreeNodeCollection = Microsoft.Web.UI.WebControls.TreeNodeCollection;
 
 namespace Brareza.NS.UI.Controls.CheckTree
 {

@@ -19,6 +19,10 @@ namespace Brareza.SV.Resources
     {
 		protected ResourceManager m_rmGlobal = null;
 
+		protected ResourceManagerEx()
+		{
+		}
+
 		public ResourceManagerEx(Type resourceSource) : base (resourceSource)
 		{
 			Assembly asbly = resourceSource.Assembly;
@@ -57,16 +61,15 @@ namespace Brareza.SV.Resources
 
 		public override string GetString(string name, System.Globalization.CultureInfo culture)
 		{
-			string result =  base.GetString(name, culture);
+			// With no .resx for either set, the key itself answers.
+			string result = null;
+			try { result = base.GetString(name, culture); } catch (MissingManifestResourceException) { }
 
 			if(result == null)
 			{
-				return m_rmGlobal.GetString(name, culture);
+				try { result = m_rmGlobal.GetString(name, culture); } catch (MissingManifestResourceException) { }
 			}
-			else
-			{
-				return result;
-			}
+			return result ?? name;
 		}
 
 		public override object GetObject(string name)

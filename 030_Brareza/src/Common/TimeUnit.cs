@@ -8,6 +8,7 @@ namespace Brareza.Common
     [Flags]
     public enum TimeUnit
     {
+        None = 0,
         Second = 0x01,
         Minute = 0x02,
         Hour = 0x04,

@@ -7,6 +7,7 @@ using System.ComponentModel.Design;
 using System.Resources;
 using Brareza.Common;
 using Brareza.Common.UI.Controls.Design;
+using Brareza.SV.Resources;
 
 
 namespace Brareza.Common.UI.Controls.WizardControls

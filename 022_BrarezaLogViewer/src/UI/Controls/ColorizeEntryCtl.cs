@@ -36,7 +36,7 @@ namespace Brareza.LogViewer.UI.Controls
             // empty combo throws. Index 1 is "Description", because 0 is "*".
             this.Column = 1;
             // Each new row starts with a random background, so new rules are easy to tell apart.
-            this.TextBack = Utility.ColorOps.RandomHighSaturationColor();
+            this.TextBack = ColorOps.RandomHighSaturationColor();
         }
 
         #region text properties
@@ -104,7 +104,7 @@ namespace Brareza.LogViewer.UI.Controls
             // A Ctrl-click picks a new random background without opening the dialog.
             if (Forms.DialogBase.IsControlDown)
             {
-                TextBack = Utility.ColorOps.RandomHighSaturationColor();
+                TextBack = ColorOps.RandomHighSaturationColor();
                 return;
             }
             using (ColorDialog clr = new ColorDialog())

@@ -17,7 +17,15 @@ namespace Brareza.LogViewer.UI.Controls
             base.OnSizeChanged(e);
             // The radius is passed as the ellipse width and height, so it acts as the corner
             // diameter. The clip region is rebuilt on every resize.
-            Region = Region.FromHrgn(VerboseLevelControl.CreateRoundRectRgn(0, 0, Width, Height, _borderRadius, _borderRadius));
+            try
+            {
+                Region = Region.FromHrgn(VerboseLevelControl.CreateRoundRectRgn(0, 0, Width, Height, _borderRadius, _borderRadius));
+            }
+            catch (DllNotFoundException)
+            {
+                // gdi32 exists on Windows only: the same rounded shape from a managed path.
+                Region = new Region(VerboseLevelControl.CreateRoundRect(new RectangleF(0, 0, Width, Height), _borderRadius / 2f));
+            }
         }
     }
 }

@@ -246,7 +246,7 @@ namespace Brareza.LogViewer.UI.Controls
                     ? _view.SelectionStart
                     : (_view.PageStart + _view.LoadedPageRows / 2);
 
-                if (pos >= 0 && pos < _view.TotalRows)
+                if (pos >= 0 && pos < _view.TotalRows && Properties.Resources.pagepos != null)
                 {
                     double xoff = (1.0 * pos / _view.TotalRows) * _viewRectangle.Width;
                     e.Graphics.DrawIcon(Properties.Resources.pagepos, _viewRectangle.Left + ((int)xoff - 2), 0);

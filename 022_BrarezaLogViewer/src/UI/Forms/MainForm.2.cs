@@ -11,14 +11,12 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Web;
-using Brareza.LogViewer.Support;
 using System.Windows.Forms;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.Framework;
+using Brareza.Profiling.Threading;
 using Brareza.LogViewer.Interfaces;
-using Brareza.LogViewer.Logging;
 using Brareza.LogViewer.Monitoring;
-using Brareza.LogViewer.Resources;
 using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Transform;
 using Brareza.LogViewer.UI.Controls;
@@ -40,7 +38,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 if (txtPreview.ItemGuid != Guid.Empty)
                 {
-                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, doubleClick: false);
+                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, false);
                     if (item != null)
                         System.Windows.Forms.Clipboard.SetText(item.ClassGuid.ToString());
                 }
@@ -57,7 +55,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 if (txtPreview.ItemGuid != Guid.Empty)
                 {
-                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, doubleClick: false);
+                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, false);
                     if (item != null)
                         System.Windows.Forms.Clipboard.SetText(item.Type);
                 }
@@ -74,7 +72,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 if (txtPreview.ItemGuid != Guid.Empty)
                 {
-                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, doubleClick: false);
+                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, false);
                     if (item != null)
                         System.Windows.Forms.Clipboard.SetText(item.Assembly);
                 }
@@ -342,7 +340,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 if (txtPreview.ItemGuid != Guid.Empty)
                 {
-                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, doubleClick: false);
+                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, false);
                     if (item != null)
                         System.Windows.Forms.Clipboard.SetText(item.Name);
                 }
@@ -359,7 +357,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 if (txtPreview.ItemGuid != Guid.Empty)
                 {
-                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, doubleClick: false);
+                    var item = CItemViewThread.GetItem(txtPreview.ItemGuid, false);
                     if (item != null)
                         System.Windows.Forms.Clipboard.SetText(item.FormatTooltip(txtPreview.ItemGuid).Replace("\n", "\r\n"));
                 }
@@ -628,7 +626,7 @@ namespace Brareza.LogViewer.UI.Forms
 			{
                 // Bookmarks are re-sorted, and kept, before the data is retransformed. This keeps
                 // them consistent with the new order.
-                gridLog.View.Bookmarks.Resort(keepThem: true);
+                gridLog.View.Bookmarks.Resort(true);
                 Transform.Retransform();
 			}
 			catch (Exception ex)

@@ -12,7 +12,6 @@ using Brareza.LogViewer.Monitoring;
 using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Transform;
 using Brareza.LogViewer.UI.Controls;
-using Brareza.LogViewer.UI.Utility;
 using Brareza.LogViewer.Utility;
 
 namespace Brareza.LogViewer.UI.Forms

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Brareza.LogViewer.Interfaces;
-using Brareza.LogViewer.Source.NSLog;
 using Brareza.LogViewer.Utility;
 using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Monitoring;

@@ -15,7 +15,7 @@ namespace Brareza.NS.UI.Controls.Utilities.Converters
 		public GuidConverter()
 		{
 			// Setup the resource manager
-			ResourceManager resourceManager = new ResourceManager(typeof(GuidConverter));
+			ResourceManager resourceManager = new Brareza.NS.Utilities.BrarezaResourceManager(typeof(GuidConverter));
 			m_errFailedToConvert = resourceManager.GetString(ERR_FailedToConvert);
 		}
 

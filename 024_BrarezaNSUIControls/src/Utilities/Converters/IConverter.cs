@@ -3,10 +3,8 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls ;
 using System.Web.UI.WebControls;
-using Brareza.NS.Logging ;
 using System.Data.SqlClient;
 using System.Resources;
-using Brareza.NS.UI.Controls.Utilities.Exceptions;
 
 namespace Brareza.NS.UI.Controls.Utilities.Converters
 {

@@ -16,7 +16,7 @@ namespace Brareza.NS.UI.Controls.Utilities.Converters
 		public WizardModeConverter()
 		{
 			//Setup the resource manager
-			ResourceManager resourceManager = new ResourceManager(typeof(ColorConverter));
+			ResourceManager resourceManager = new Brareza.NS.Utilities.BrarezaResourceManager(typeof(ColorConverter));
 			m_sFailedToConvertError = resourceManager.GetString("FailedToCreated");
 		}
 

@@ -2,8 +2,6 @@ using System;
 using System.Web.UI;
 using System.Web.UI.HtmlControls ;
 using System.Web.UI.WebControls;
-using Brareza.NS.Logging ;
-using Brareza.NS.StringUtility ;
 using System.Xml;
 
 namespace Brareza.NS.UI.Controls.Utilities.Persister

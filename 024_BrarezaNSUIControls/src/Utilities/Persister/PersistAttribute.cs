@@ -25,7 +25,7 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 			// Choose defaults for the user friendly enumeration
 			switch (Where)
 			{
-				case Scope.ServerOnly:
+				case Scope.Server:
 					m_StoreTypes.Add(typeof(SessionStore));
 					break;
 

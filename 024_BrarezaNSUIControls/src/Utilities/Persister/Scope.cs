@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using System.Resources;
-using Brareza.NS.Logging ;
 
 using Brareza.NS.UI.Controls.Utilities ;
 

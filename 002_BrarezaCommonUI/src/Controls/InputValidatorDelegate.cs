@@ -1,0 +1,4 @@
+namespace Brareza.Common.UI.Controls
+{
+	public delegate bool InputValidatorDelegate(string input);
+}

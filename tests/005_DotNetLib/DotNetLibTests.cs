@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Threading;
+using System.Xml;
+using Brareza.DotNetLib.Collections;
+using Brareza.DotNetLib.Threading;
+using Xunit;
+
+namespace Brareza.Tests
+{
+	public class DotNetLibTests
+	{
+		[Fact]
+		public void ThreadPoolRunsQueuedWork()
+		{
+			using (var pool = new SellarixThreadPool(0, 4) { Name = "test" })
+			using (var done = new CountdownEvent(10))
+			{
+				int sum = 0;
+				for (int i = 1; i <= 10; i++)
+				{
+					pool.QueueWorkItem(state => { Interlocked.Add(ref sum, (int)state); done.Signal(); }, i);
+				}
+				Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+				Assert.Equal(55, sum);
+				pool.Stop();
+			}
+		}
+
+		[Fact]
+		public void ParameterValuesRoundTripThroughXml()
+		{
+			var guid = Guid.NewGuid();
+			var when = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+			var values = new ParameterValueCollection
+			{
+				{ "@ReturnValue", -1 }, { "text", " a <b> & c " }, { "ok", true }, { "id", guid }, { "when", when },
+				{ "none", null }, { "names", new[] { "x", "y" } }, { "map", new Hashtable { { "k", 5 } } }
+			};
+
+			var sw = new StringWriter();
+			using (var wr = new XmlTextWriter(sw))
+			{
+				wr.WriteStartElement("root");
+				values.ToXml(wr, "params");
+				values.ToXml(wr, "input", true);
+				wr.WriteElementString("after", "1");
+				wr.WriteEndElement();
+			}
+
+			var r = new XmlTextReader(new StringReader(sw.ToString()));
+			r.MoveToContent();
+			ParameterValueCollection back = ParameterValueCollection.FromXml(r, "params");
+			ParameterValueCollection input = ParameterValueCollection.FromXml(r, "input");
+			r.MoveToContent();
+			Assert.Equal("after", r.LocalName);
+
+			Assert.Equal(8, back.Count);
+			Assert.Equal(-1, back["@ReturnValue"]);
+			Assert.Equal(" a <b> & c ", back["text"]);
+			Assert.Equal(true, back["ok"]);
+			Assert.Equal(guid, back["id"]);
+			Assert.Equal(when, back["when"]);
+			Assert.Null(back["none"]);
+			Assert.Equal(new[] { "x", "y" }, (string[])back["names"]);
+			Assert.Equal(5, ((Hashtable)back["map"])["k"]);
+			Assert.False(input.ContainsKey("none"));
+
+			// The stored form keeps simple values as plain text.
+			ParamInfo stored = values.ToSerializedParameterCollection()["text"];
+			Assert.Equal("System.String", stored.ParamType);
+			Assert.Equal(" a <b> & c ", stored.ParamValue);
+		}
+	}
+}
