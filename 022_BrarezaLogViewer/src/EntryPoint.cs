@@ -1,4 +1,5 @@
 global using Brareza.Diagnostics.Utility;
+global using Brareza.Common.Threading;
 using System;
 using System.Deployment.Application;
 using System.Diagnostics;

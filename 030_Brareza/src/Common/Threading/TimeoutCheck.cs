@@ -2,9 +2,9 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
-namespace Brareza.LogViewer.Constructs
+namespace Brareza.Common.Threading
 {
-	public class TimeoutCheck
+	public class TimeoutCheck : IDisposable
 	{
 		// For better performance
 		// Ticks
@@ -25,6 +25,17 @@ namespace Brareza.LogViewer.Constructs
 
 		public TimeoutCheck( )
 			: this( TimeSpan.TicksPerSecond, true )
+		{ }
+
+		public TimeoutCheck( long ticks )
+			: this( ticks, false )
+		{ }
+
+		public TimeoutCheck( TimeSpan span, bool ready )
+			: this( span.Ticks, ready )
+		{ }
+
+		public void Dispose( )
 		{ }
 
 		public DateTime LastReadyTime

@@ -1,0 +1,7 @@
+namespace Brareza.Common.Runtime
+{
+    public static class CommonPerformance
+    {
+        public static bool ReportPerformanceCounters = true;
+    }
+}

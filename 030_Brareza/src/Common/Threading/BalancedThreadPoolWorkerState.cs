@@ -1,0 +1,7 @@
+namespace Brareza.Common.Threading
+{
+    public class BalancedThreadPoolWorkerState : ThreadPoolWorkerState<BalancedThreadPoolWorkerRequest>
+    {
+        internal bool Retired;
+    }
+}

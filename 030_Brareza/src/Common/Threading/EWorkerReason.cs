@@ -1,0 +1,11 @@
+namespace Brareza.Common.Threading
+{
+    public enum EWorkerReason
+    {
+        LocalThreadPool_Fixed,
+        LocalThreadPool_QueueGrowth,
+        LocalThreadPool_Other,
+        BalancedThreadPool_Eco,
+        BalancedThreadPool_QueueGrowth
+    }
+}

@@ -1,0 +1,11 @@
+namespace Brareza.Common.Threading
+{
+    public interface IHouseKeepingCapable
+    {
+        long LastHouseKeepingTime { get; set; }
+
+        bool ReadyForHouseKeeping { get; }
+
+        void DoHouseKeeping();
+    }
+}

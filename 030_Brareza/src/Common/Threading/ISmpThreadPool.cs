@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace Brareza.Common.Threading
+{
+    public interface ISmpThreadPool
+    {
+        bool QueueUserWorkItem(WaitCallback callback, object state);
+    }
+}

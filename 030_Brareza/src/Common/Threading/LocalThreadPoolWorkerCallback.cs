@@ -1,0 +1,4 @@
+namespace Brareza.Common.Threading
+{
+    public delegate void LocalThreadPoolWorkerCallback(LocalThreadPoolWorkerState worker);
+}

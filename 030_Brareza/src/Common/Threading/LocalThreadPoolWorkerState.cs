@@ -1,0 +1,6 @@
+namespace Brareza.Common.Threading
+{
+    public class LocalThreadPoolWorkerState : ThreadPoolWorkerState<UserWorkItem>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Brareza.Common.Threading
+{
+    public static class SmpEntries
+    {
+        public static ISmpThreadPool MainPool { get; set; }
+    }
+}
