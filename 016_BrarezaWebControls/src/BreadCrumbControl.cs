@@ -7,9 +7,7 @@ using System.Web.UI.WebControls;
 using System.Runtime.InteropServices;
 using System.Web.UI.HtmlControls;
 using ComponentArt.Web.UI;
-using Brareza.WebControls.ScriptManager;
 using System.Drawing;
-using Brareza.WebControls.Utility;
 using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.WebControls
@@ -330,7 +328,7 @@ namespace Brareza.WebControls
 				// When a callback finishes, the client object's callbackComplete runs. It is
 				// addressed through this control's ClientID.
 				this.callback.ClientEvents.CallbackComplete = new ClientEvent("function(){" + this.ClientID + ".callbackComplete();}");
-				this.ScriptManager.ClientObjects.AddControl("callback", this.callback, ClientObject.ServerControlType.ClientObject);
+				this.ScriptManager.ClientObjects.AddControl("callback", this.callback, ScriptManager.ClientObject.ServerControlType.ClientObject);
 				this.Controls.Add(this.callback);
 				// Add the outer table
 				HtmlTable outerTable = new HtmlTable();
@@ -470,7 +468,7 @@ namespace Brareza.WebControls
 				{
 					throw new Exception("BreadCrumbControl: You must assign an ID to the control.");
 				}
-				this.ScriptManager.ClientObjects.AddControl("menu", this.menu, ClientObject.ServerControlType.ClientObject);
+				this.ScriptManager.ClientObjects.AddControl("menu", this.menu, ScriptManager.ClientObject.ServerControlType.ClientObject);
 
 				for (int i = 0; i < BreadCrumbItems.Count; i++)
 				{
@@ -494,7 +492,7 @@ namespace Brareza.WebControls
 					this.ScriptManager.ClientObjects.ExecuteScript("#thisObj.breadCrumbItems['" + itemValue + "'].text = '" + Common.Escaping.Escape(BreadCrumbItems[i].Text, Common.EscapeFor.JavaScript) + "'");
 				}
 				this.ScriptManager.ClientObjects.ModifyClientObject("cssClass", "\"" + this.CssClass + "\"");
-				this.ScriptManager.ClientObjects.AddControl("breadCrumbItemTable", this.itemTable, ClientObject.ServerControlType.HtmlElement);
+				this.ScriptManager.ClientObjects.AddControl("breadCrumbItemTable", this.itemTable, ScriptManager.ClientObject.ServerControlType.HtmlElement);
 				// Shrinking runs after every item and the item table are registered.
 				this.ScriptManager.ClientObjects.ExecuteScript("#thisObj.shrinkBreadCrumb()");
 				this.ScriptManager.ClientObjects.ExecuteScript("window.awc_breadCrumbControl = #thisObj;");

@@ -11,7 +11,8 @@ namespace Brareza.WebControls
         orange,
         purple,
         blue,
-        custom
+        custom,
+        White
     }
 
 

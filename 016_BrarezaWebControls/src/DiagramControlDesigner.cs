@@ -10,7 +10,6 @@ using ComponentArt.Web.UI;
 
 using Brareza.WebControls;
 using Brareza.WebControls.Secure;
-using Brareza.SecurityServices;
 
 
 namespace Brareza.WebControls

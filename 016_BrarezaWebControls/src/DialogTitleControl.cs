@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Resources;
 
-using Brareza.Common.Resources;
 
 namespace Brareza.WebControls
 {

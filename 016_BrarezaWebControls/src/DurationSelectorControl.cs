@@ -31,7 +31,7 @@ namespace Brareza.WebControls
     [ToolboxData("<{0}:DurationSelectorControl runat=\"server\" width=\"100%\"></{0}:DurationSelectorControl>")]
     [Guid("825A9A34-25A4-4af6-ADBE-6CEF0880D597")]
     [ControlBuilder(typeof(BrarezaCompositeControlBuilder))]
-    public class DurationSelectorControl : BrarezaCompositeControl, IMaintenanceWindowConsumer, System.Web.UI.IHierarchy
+    public class DurationSelectorControl : BrarezaCompositeControl, IMaintenanceWindowConsumer, IHierarchy
     {
         private const string ToXmlFieldName = "ToXml";
 

@@ -17,7 +17,9 @@ namespace Brareza.WebControls
         Enabled,
         NotInstalled,
         Critical,
-        Installed
+        Installed,
+        Active,
+        Inactive
     };
 
 

@@ -21,7 +21,7 @@ namespace Brareza.WebControls
 	[Designer(typeof(ExpandableStatusControlDesigner))]
 	[ToolboxData("<{0}:ExpandableStatusControl runat=server HeaderText=\"Header Text\" Width=\"100%\"></{0}:ExpandableStatusControl>"),
 	ToolboxBitmap(typeof(ExpandableStatusControl), "ExpandableStatusControl.ExpandableStatusControl.bmp")]
-	[ParseChildren(false), PersistChildren(true), RenderCssAndJSFilesAttribute(renderJSFile: true, renderCssFile: true)]
+	[ParseChildren(false), PersistChildren(true), RenderCssAndJSFiles(renderJSFile: true, renderCssFile: true)]
 	public class ExpandableStatusControl : ExpandableSectionControl , IHierarchy2
 	{
 		#region fields

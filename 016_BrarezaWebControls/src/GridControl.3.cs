@@ -626,7 +626,6 @@ namespace Brareza.WebControls
 		}
 
 
-		private GridControlColumnCollection _gridControlColumns = new GridControlColumnCollection();
 		/// <summary>
 		/// Collection of GridControlColumns.
 		/// </summary>        
@@ -706,7 +705,7 @@ namespace Brareza.WebControls
 		/// <summary>
 		/// GridDataBind event.
 		/// </summary>
-		public event GridDataBindEventHandler GridDataBind;
+		public event GridDataBindEventHandler GridDataBind { add { _DataBind += value; } remove { _DataBind -= value; } }
 
 
 		/// <summary>
@@ -782,7 +781,7 @@ namespace Brareza.WebControls
         [DefaultValue("")]
         [Localizable(false)]
         [Category("Brareza")]
-		public event GridCallbackEventHandler GridAfterCallback;
+		public event GridCallbackEventHandler GridAfterCallback { add { _DoGridCallbackExecuted += value; } remove { _DoGridCallbackExecuted -= value; } }
 
 
 		/// <summary>
@@ -793,7 +792,7 @@ namespace Brareza.WebControls
         [DefaultValue("")]
         [Localizable(false)]
         [Category("Brareza")]
-		public event GridCallbackEventHandler GridBeforeCallback;
+		public event GridCallbackEventHandler GridBeforeCallback { add { _DoGridCallbackBeingExecuted += value; } remove { _DoGridCallbackBeingExecuted -= value; } }
 
 		///<summary>
         ///    The grid fires its Scroll event after a user scrolls the scrollable grid.

@@ -13,7 +13,6 @@ using System.ComponentModel.Design;
 using System.Security.Principal;
 
 using ComponentArt.Web.UI;
-using Brareza.Security;
 using System.Resources;
 using Brareza.Profiling.CodeProfiling;
 
@@ -22,12 +21,6 @@ namespace Brareza.WebControls
     /// <summary>
     /// Brareza Grid Control
     /// </summary>
-    [DefaultProperty("Text"),
-    ToolboxData("<{0}:GridControl runat=server></{0}:GridControl>"),
-    System.Drawing.ToolboxBitmap(typeof(GridControl), "GridControl.GridControl.bmp"),
-    System.Runtime.InteropServices.Guid("CCC679BC-F25A-4a7f-BDB6-42E97876AFF2"),
-    Designer(typeof(GridControlDesigner)),
-    RenderCssAndJSFiles(true,true)]
     public partial class GridControl : BrarezaCompositeControl, IPersonalization
     {
         /// <summary>

@@ -13,6 +13,7 @@ using Brareza.WebControls;
 using Brareza.Common;
 using ComponentArt.Web.UI;
 using Brareza.Profiling;
+using CodeProfiling = Brareza.Profiling.CodeProfiling;
 
 
 namespace Brareza.WebControls

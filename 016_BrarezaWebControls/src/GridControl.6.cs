@@ -26,8 +26,6 @@ namespace Brareza.WebControls
 	{
 		
 		#region Sub Controls
-		private CheckBox showDetailsPanelCheckbox;
-		private TableCell critCountCell;
 		#endregion
 		
 		#region Page Events

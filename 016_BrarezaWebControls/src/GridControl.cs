@@ -16,21 +16,16 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
 using Brareza.Profiling;
-using Brareza.Web.UI;
-using Brareza.Web.UI.Secure;
 using Brareza.WebControls.Secure;
 
 using evo = ComponentArt.Web.UI;
 using brareza = Brareza.WebControls;
+using CodeProfiling = Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.WebControls
 {
     #region CONTROL DEFINITION
 
-    [RenderCssAndJSFiles(true, true)]
-    [ToolboxData("<{0}:GridControl runat=server></{0}:GridControl>")]
-    [ToolboxBitmap(typeof(GridControl), "GridControl.GridControl.bmp")]
-    [DefaultProperty("Text"), System.Runtime.InteropServices.Guid("CCC679BC-F25A-4a7f-BDB6-42E97876AFF2"), Designer(typeof(GridControlDesigner))]
     public partial class GridControl : BrarezaCompositeControl, IPersonalization
     {
 
@@ -83,25 +78,14 @@ namespace Brareza.WebControls
         [Category("Brareza"), Description("Gets or sets whether the session cache of the grid data should be emptied on callback."), DefaultValue(false), Localizable(false), Bindable(true)]
         public bool EnableDataSourceResetOnCallback = false; 
 		
-		private SortDirection _SortOrder;
         private bool _EnableManualPagingMode;
         private bool _allowGrouping;
         private bool _showActions;
         private bool _showDelete;
         private bool _showEdit;
-        private bool _showDetailsCheckbox;
-        private bool _showDetailsPanel;
-        private bool _enableDetailsPanel;
         private bool _showAddRemoveColumns;
-        private bool _AutoRefresh;
-        private bool _EnablePostBackOnEditButtonClick;
-        private bool _EnablePostBackOnDeleteButtonClick;
         private bool _enableActionsButton;
-        private bool _EnableEditButton;
-        private bool _EnableDeleteButton;
         private GridControlColumnCollection _gridControlColumns;
-        private ToolbarControl _Toolbar;
-        private bool _EnableClientSideInitiatedFirstLoad;
 
         //event handlers
         private GridDataBindEventHandler _DataBind;
@@ -192,16 +176,8 @@ namespace Brareza.WebControls
         private bool _AllowSorting = true;
         private string _DataKeyField = "awc_dkf";
         private bool _EnableAutomaticDataKeyField = true;
-        private string _SortBy = string.Empty;
-        private string _FilterBy = string.Empty;
-        private int _gridWidthWhenDetailsVisible = 350;
         private bool _showRefresh = true;
         private bool _showAutoRefresh = true;
-        private int _RefreshInterval = 30;
-        private bool _showToolbar = true;
-        private ArrayList _refreshItems = new ArrayList();
-        private GridAddRemoveColumnItemCollection _gridAddRemoveColumnItems = new GridAddRemoveColumnItemCollection();
-        private bool _EnablePersonalization = true;
         private List<evo.CallBack.CallbackEventHandler> _ColumnUpdateCallbackHandler = new List<ComponentArt.Web.UI.CallBack.CallbackEventHandler>();
         private ResourceManager rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
         private string _groupBy = string.Empty;

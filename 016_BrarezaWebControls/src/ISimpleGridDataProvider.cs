@@ -2,7 +2,6 @@ using System;
  
 using System.Data;
 using System.Runtime.InteropServices;
-using Brareza.WebControls.Utility;
 
 namespace Brareza.WebControls
 {

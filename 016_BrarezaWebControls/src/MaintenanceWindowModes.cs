@@ -8,7 +8,8 @@ namespace Brareza.WebControls
         /// <summary>Nested Mode</summary>
         Nested,
         /// <summary>StandAlone Mode</summary>
-        StandAlone
+        StandAlone,
+        SubControl
     }
 
 

@@ -7,7 +7,10 @@ namespace Brareza.WebControls
         /// </summary>
         ApplyCancel,
         OkCancel,
-        Close
+        Close,
+        Ok,
+        Cancel,
+        Success
     }
 
 

@@ -60,7 +60,7 @@ namespace Brareza.WebControls
 		private string _ID = "";
 		
 		// Tree node for this rule
-		private TreeViewNode _Node;
+		private ComponentArt.Web.UI.TreeViewNode _Node;
 
 		// Custom template for this rule
 		private NavigationCustomTemplate _NavigationCustomNodeTemplate;
@@ -229,7 +229,7 @@ namespace Brareza.WebControls
 		/// Gets or Sets the Tree View Node.
 		/// </summary>
 		[Category("Brareza"), Description("Gets or Sets the Tree View Node."), Bindable(true), Localizable(false), DefaultValue(null)]
-		public TreeViewNode Node
+		public ComponentArt.Web.UI.TreeViewNode Node
 		{
 			get{return _Node;}
 			set{_Node = value;}
@@ -276,7 +276,7 @@ namespace Brareza.WebControls
 			
 			
 			/* Create a Tree node for this parent node */
-			Node = new TreeViewNode();
+			Node = new ComponentArt.Web.UI.TreeViewNode();
 			/* Set values */
 			Node.LabelPadding = 0;
 			Node.Expanded = true;

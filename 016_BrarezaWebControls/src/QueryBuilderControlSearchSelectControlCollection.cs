@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Brareza.Common;
 using ComponentArt.Web.UI;
-using Error = Brareza.Common.ExceptionManagement;
 
 namespace Brareza.WebControls
 {

@@ -25,7 +25,7 @@ namespace Brareza.WebControls
 		/// <summary>
 		/// Strings are looked up from the resources of this class's own type.
 		/// </summary>
-		private ResourceManager rm = new System.Resources.ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
+		private ResourceManager rm = new ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
 
 		public ResourceSelectorControl()
 		{

@@ -19,11 +19,8 @@ using Brareza.Profiling.CodeProfiling;
 using Path = System.IO.Path;
 using ResourceManager = System.Resources.ResourceManager;
 using Brareza.WebControls.Secure;
-using ButtonControl = Brareza.WebControls.Secure.ButtonControl;
 using LabelControl = Brareza.WebControls.Secure.LabelControl;
-using DropDownListControl = Brareza.WebControls.Secure.DropDownListControl;
-using CheckBoxControl = Brareza.WebControls.Secure.CheckBoxControl;
-using Brareza.WebControls.Configurator;
+using CodeProfiling = Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.WebControls
 {
@@ -2073,13 +2070,13 @@ namespace Brareza.WebControls
 
             this.ScriptManager.ClientObjects.ModifyClientObject("viewType", "\"" + this.ViewType.ToString() + "\"");
 			this.ScriptManager.ClientObjects.AddControl( "quickApplyApply", this.quickApplyApply, ScriptManager.ClientObject.ServerControlType.HtmlElement );
-			this.ScriptManager.ClientObjects.AddControl( "infoCallback", this.infoCallback );
-			this.ScriptManager.ClientObjects.AddControl( "targetCallback", this.callback );
-			this.ScriptManager.ClientObjects.AddControl( "quickApplyWindow", this.quickApplyWindow );
-			this.ScriptManager.ClientObjects.AddControl( "quickApply", this.ssc ); // Quick Apply Dropdown
-			this.ScriptManager.ClientObjects.AddControl( "toolbar", this.grid.Toolbar ); // We add this so that we can modify the grid's dropdown menu easier
+			this.ScriptManager.ClientObjects.AddControl( "infoCallback", this.infoCallback, ScriptManager.ClientObject.ServerControlType.ClientObject );
+			this.ScriptManager.ClientObjects.AddControl( "targetCallback", this.callback, ScriptManager.ClientObject.ServerControlType.ClientObject );
+			this.ScriptManager.ClientObjects.AddControl( "quickApplyWindow", this.quickApplyWindow, ScriptManager.ClientObject.ServerControlType.ClientObject );
+			this.ScriptManager.ClientObjects.AddControl( "quickApply", this.ssc, ScriptManager.ClientObject.ServerControlType.ClientObject ); // Quick Apply Dropdown
+			this.ScriptManager.ClientObjects.AddControl( "toolbar", this.grid.Toolbar, ScriptManager.ClientObject.ServerControlType.ClientObject ); // We add this so that we can modify the grid's dropdown menu easier
 
-			this.ScriptManager.ClientObjects.AddControl( "grid", this.grid );
+			this.ScriptManager.ClientObjects.AddControl( "grid", this.grid, ScriptManager.ClientObject.ServerControlType.ClientObject );
 			this.ScriptManager.ClientObjects.ModifyClientObject( "quickApplyPrompt","\"" + rm.GetString("quickApplyPrompt") + "\"" );
 			this.ScriptManager.ClientObjects.ModifyClientObject( "tbWidth", this.TargetBuilderWindowWidth.ToString() );
 			this.ScriptManager.ClientObjects.ModifyClientObject( "enableGrouping", this.EnableGrouping.ToString().ToLower() );

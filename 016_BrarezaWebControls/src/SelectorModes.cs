@@ -7,7 +7,9 @@ namespace Brareza.WebControls
         /// </summary>
         Nested,
         Dialog,
-        StandAlone
+        StandAlone,
+        Selection,
+        Static
     }
 
 

@@ -14,7 +14,6 @@ using System.ComponentModel.Design;
 using Brareza.Profiling;
 
 using ComponentArt.Web.UI;
-using Brareza.Common.Interface;
 
 using Brareza.WebControls;
 using Brareza;

@@ -97,7 +97,7 @@ namespace Brareza.WebControls
                     if ( string.Compare( options.SortBy, column.DataColumn, true ) == 0 )
                     {
                         string url = "awc.axd?Directory=SimpleGridControl&Resource=";
-                        if ( options.SortOrder == SortOrder.Ascending )
+                        if ( options.SortOrder == System.Web.UI.WebControls.SortDirection.Ascending )
                             url += "asc.gif";
                         else
                             url += "desc.gif";
@@ -146,7 +146,7 @@ namespace Brareza.WebControls
             DataView dataView = data.DefaultView;
             if (string.Empty != options.SortBy)
             {
-                string sort = string.Format("{0} {1}", options.Columns[options.SortBy].DataColumn, (options.SortOrder == SortOrder.Ascending ? "ASC" : "DESC"));
+                string sort = string.Format("{0} {1}", options.Columns[options.SortBy].DataColumn, (options.SortOrder == System.Web.UI.WebControls.SortDirection.Ascending ? "ASC" : "DESC"));
                 if (string.Compare(dataView.Sort, sort, true) != 0)
                     dataView.Sort = sort;
             }

@@ -21,7 +21,7 @@ namespace Brareza.WebControls
 	 [ToolboxBitmap(typeof(SelectorControlBase), "SelectorControlBase.SelectorControlBase.bmp")]
 	public class SoftwareSelectorControl : SelectorControlBase
 	{
-		ResourceManager rm = new System.Resources.ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
+		ResourceManager rm = new ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
 
 		public SoftwareSelectorControl()
 		{

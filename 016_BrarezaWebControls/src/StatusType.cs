@@ -7,7 +7,11 @@ namespace Brareza.WebControls
         /// </summary>
         Info,
         Warning,
-        Error
+        Error,
+        Information,
+        Critical,
+        Success,
+        OK
     }
 
 

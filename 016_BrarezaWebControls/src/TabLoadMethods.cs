@@ -7,6 +7,7 @@ namespace Brareza.WebControls
 	public enum TabLoadMethods
 	{
 		Ajax,
-		Standard
+		Standard,
+		Delayed
 	}
 }

@@ -1,0 +1,11 @@
+using ComponentArt.Web.UI;
+
+namespace Brareza.WebControls
+{
+    /// <summary>
+    /// A wrapper around the ComponentArt.Web.UI.ClientTemplate type.
+    /// </summary>
+    public class GridControlClientTemplate : ClientTemplate
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using ComponentArt.Web.UI;
+
+namespace Brareza.WebControls
+{
+    /// <summary>
+    /// A row of the GridControl.
+    /// </summary>
+    public class GridControlItem : GridItem
+    {
+    }
+}

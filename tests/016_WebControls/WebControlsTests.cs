@@ -1,0 +1,152 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Security.Principal;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using Brareza.WebControls;
+using Brareza.WebControls.DataProviders;
+using Brareza.WebControls.Secure;
+using Xunit;
+
+namespace Brareza.Tests
+{
+    public class WebControlsTests
+    {
+        private class TestPage : Page
+        {
+            private readonly Control control;
+            public TestPage(Control control) { this.control = control; }
+            protected override void OnInit(EventArgs e) { base.OnInit(e); HtmlForm form = new HtmlForm(); Controls.Add(form); form.Controls.Add(control); }
+        }
+
+        /// <summary>Runs a page holding the control through the ASP.NET page cycle and answers its HTML.</summary>
+        private static string RenderInPage(Control control, StringWriter output)
+        {
+            new TestPage(control).ProcessRequest(HttpContext.Current);
+            HttpContext.Current.Response.Flush();
+            return output.ToString();
+        }
+
+        private static string Render(Control control)
+        {
+            StringWriter sw = new StringWriter();
+            control.RenderControl(new HtmlTextWriter(sw));
+            return sw.ToString();
+        }
+
+        private static StringWriter NewContext()
+        {
+            // The application ASP.NET reads its configuration for: the test folder at "/".
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            StringWriter output = new StringWriter();
+            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(output));
+            context.User = new GenericPrincipal(new GenericIdentity("tester"), new string[0]);
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current = context;
+            return output;
+        }
+
+        [Fact]
+        public void SecureLabelEscapesItsTextButKeepsUnderlines()
+        {
+            LabelControl label = new LabelControl();
+            label.Text = "<script>x</script> & <u>H</u>elp";
+            string html = Render(label);
+            Assert.Contains("&lt;script&gt;x&lt;/script&gt; &amp; <u>H</u>elp", html);
+            Assert.Equal("<script>x</script> & <u>H</u>elp", label.Text);
+        }
+
+        [Fact]
+        public void GridControlRendersTheRowsOfItsProvider()
+        {
+            StringWriter output = NewContext();
+            try
+            {
+                DataTable table = new DataTable("Items");
+                table.Columns.Add("Guid");
+                table.Columns.Add("Name");
+                table.Rows.Add("1", "First <row>");
+                table.Rows.Add("2", "Second row");
+                SimpleGridProvider provider = new SimpleGridProvider();
+                provider.DataSet.Tables.Add(table);
+
+                GridControl grid = new GridControl();
+                grid.DataProvider = provider;
+                GridControlColumn column = new GridControlColumn();
+                column.DataField = "Name";
+                column.HeadingText = "Name";
+                grid.GridControlColumns.Add(column);
+                grid.DataBind();
+                string html = RenderInPage(grid, output);
+                Assert.Contains("First &lt;row&gt;", html);
+                Assert.Contains("Second row", html);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        private class ItemsProvider : ISimpleGridProvider, ISimpleGridDataProvider
+        {
+            public ISimpleGridDataProvider DataProvider { get { return this; } }
+            public void OnBeforeGetData(SimpleGridControlOptions options, SimpleGridCallbackEventArgs args) { }
+            public string GetDataKeyField() { return "Guid"; }
+            public DataTable GetData(SimpleGridControlOptions options)
+            {
+                DataTable table = new DataTable();
+                table.Columns.Add("Guid");
+                table.Columns.Add("Name");
+                table.Rows.Add("1", "Beta");
+                table.Rows.Add("2", "Alpha");
+                return table;
+            }
+        }
+
+        /// <summary>A POST of the grid's options XML to the handler.</summary>
+        private class PostRequest : SimpleWorkerRequest
+        {
+            private readonly byte[] body;
+            public PostRequest(string xml, TextWriter output) : base("/", AppDomain.CurrentDomain.BaseDirectory, "SimpleGridCallbackHandler.axd", "", output) { body = Encoding.UTF8.GetBytes(xml); }
+            public override string GetHttpVerbName() { return "POST"; }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderContentLength ? body.Length.ToString() : index == HeaderContentType ? "text/xml" : base.GetKnownRequestHeader(index);
+            }
+        }
+
+        [Fact]
+        public void SimpleGridCallbackHandlerAnswersWithTheSortedRowsOfTheSessionProvider()
+        {
+            NewContext();
+            StringWriter output = new StringWriter();
+            HttpContext context = new HttpContext(new PostRequest("<gridOptions><options maxRows=\"50\" sortColumn=\"Name\" sortAscending=\"Ascending\" filter=\"\" groupBy=\"-1\" sessionId=\"s1\">"
+                + "<columns><column name=\"Name\" dataColumn=\"Name\" template=\"\" width=\"100\" visible=\"True\" render=\"True\" allowGroup=\"False\" /></columns>"
+                + "<columnOrder><column name=\"Name\" /></columnOrder></options><control id=\"grid1\" /><selectedItems /></gridOptions>", output));
+            SessionStateUtility.AddHttpSessionStateToContext(context, SessionStateUtility.GetHttpSessionStateFromContext(HttpContext.Current));
+            HttpContext.Current = context;
+            try
+            {
+                context.Session["s1.Provider"] = new ItemsProvider();
+                new SimpleGridCallbackHandler().ProcessRequest(context);
+                context.Response.Flush();
+                string answer = output.ToString();
+                Assert.Contains("result=\"success\"", answer);
+                Assert.True(answer.IndexOf("Alpha") > 0 && answer.IndexOf("Alpha") < answer.IndexOf("Beta"), answer);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+    }
+}
