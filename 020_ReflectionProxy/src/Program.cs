@@ -8,12 +8,10 @@ using System.Data;
 using System.Threading;
 using System.Runtime.Remoting.Channels;
 using System.Security;
-using Brareza.SecurityEngine;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Licensing;
 using Alvovio.Installation.PlatformInterface;
 using System.Reflection;
-using Brareza.Configuration;
 using Microsoft.Win32;
 using Alvovio.Installation.PlatformInterface.Licensing;
 using AppDomainManager = Alvovio.Installation.Helpers.AppDomainManager;
@@ -89,7 +87,7 @@ namespace ReflectionProxy
             {
                 try
                 {
-                    var brarezaNS = Assembly.Load("Brareza.NS, Version=7.0.0.0, Culture=neutral, PublicKeyToken=D516CB311CFB6E4F");
+                    var brarezaNS = Utils.BrarezaNS;
                     if (brarezaNS != null)
                     {
                         PropertyInfo prop;

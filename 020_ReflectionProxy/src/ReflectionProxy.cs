@@ -2,8 +2,6 @@ using Brareza.Database;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Licensing;
-using Brareza.NS.Services.Taskman;
-using Brareza.NS.StandardItems.Backup;
 using Alvovio.Installation.Helpers;
 using System;
 using System.Collections.Generic;
@@ -17,10 +15,7 @@ using System.Data.SqlClient;
 using System.Xml;
 using Brareza.NS.Utilities;
 using Brareza.NS.Configuration;
-using Brareza.Configuration.KeyManagement;
-using Brareza.Configuration;
 using Alvovio.Installation.PlatformInterface;
-using Alvovio.Installation.PlatformInterface.Configuration;
 using AppDomainManager = Alvovio.Installation.Helpers.AppDomainManager;
 
 namespace ReflectionProxy
@@ -35,7 +30,7 @@ namespace ReflectionProxy
             {
                 Utils.BrarezaNS.GetType("Brareza.NS.Security.SecurityContextManager").GetMethod("EnsureContextData").Invoke(null, new object[] { false });
 
-                var backupManagerType = Assembly.Load("Brareza.NS.StandardItems, Version=7.0.0.0, Culture=neutral, PublicKeyToken=D516CB311CFB6E4F")
+                var backupManagerType = Utils.BrarezaNSStandardItems
                     .GetType("Brareza.NS.StandardItems.Backup.NSBackupRestoreManager");
 
                 object res = backupManagerType.GetMethod("GetCurrentRepositoryPath", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
@@ -89,7 +84,7 @@ namespace ReflectionProxy
         {
             return AppDomainManager.ExecuteInAppDomain(delegate
             {
-                var backupManagerType = Assembly.Load("Brareza.NS.StandardItems, Version=7.0.0.0, Culture=neutral, PublicKeyToken=D516CB311CFB6E4F")
+                var backupManagerType = Utils.BrarezaNSStandardItems
                     .GetType("Brareza.NS.StandardItems.Backup.NSBackupRestoreManager");
 
                 object map = backupManagerType.GetMethod("GetAvailableBackupProvidersData", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
@@ -103,7 +98,7 @@ namespace ReflectionProxy
         {
             return AppDomainManager.ExecuteInAppDomain(delegate
             {
-                var brarezaNSAssembly = Assembly.Load("Brareza.NS, Version=7.0.0.0, Culture=neutral, PublicKeyToken=D516CB311CFB6E4F");
+                var brarezaNSAssembly = Utils.BrarezaNS;
                 var getItemMethod = brarezaNSAssembly.GetType("Brareza.NS.ItemManagement.Item").GetMethods().First(m => m.Name == "GetItem" && m.GetGenericArguments().Length == 0
                         && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(Guid), brarezaNSAssembly.GetType("Brareza.NS.ItemManagement.ItemLoadFlags") }));
 
@@ -122,14 +117,14 @@ namespace ReflectionProxy
                     }
                 }
 
-                return (Assembly.Load("Alvovio.Installation.PlatformInterface").GetType("Alvovio.Installation.PlatformInterface.Licensing.LicensingHelper").GetMethod("GetOfflineLicenseDetailsXML").Invoke(null, new object[] { sites }) as string) ?? string.Empty;
+                return (Assembly.Load("Brareza").GetType("Alvovio.Installation.PlatformInterface.Licensing.LicensingHelper").GetMethod("GetOfflineLicenseDetailsXML").Invoke(null, new object[] { sites }) as string) ?? string.Empty;
             });
 
         }
 
         public void ReinitLicenes()
         {
-            LicensingHelper.ReinitializeLicensing();
+            Brareza.NS.Licensing.LicensingHelper.ReinitializeLicensing();
         }
 
         public int ImportKMSKeys(string path, string password)
@@ -197,15 +192,18 @@ namespace ReflectionProxy
             var createConnectionMethodInfo = dbUtilsType.GetMethod("CreateConnection", BindingFlags.Public | BindingFlags.Static, null, new System.Type[] { }, null);
             var closeConnectionMethodInfo = dbUtilsType.GetMethod("CloseConnection", BindingFlags.Public | BindingFlags.Static);
 
-            //Set delegates
-            DbUtils.CreateExternalConnection = new Func<SqlConnection>(() =>
+            //Set delegates, unless the server's DbUtils is this very DbUtils (one assembly here): they would call themselves
+            if (dbUtilsType != typeof(DbUtils))
             {
-                return (SqlConnection)createConnectionMethodInfo.Invoke(null, null);
-            });
-            DbUtils.CloseExternalConnection = new Action<SqlConnection>((conn) =>
-            {
-                closeConnectionMethodInfo.Invoke(null, new object[] { conn });
-            });
+                DbUtils.CreateExternalConnection = new Func<SqlConnection>(() =>
+                {
+                    return (SqlConnection)createConnectionMethodInfo.Invoke(null, null);
+                });
+                DbUtils.CloseExternalConnection = new Action<SqlConnection>((conn) =>
+                {
+                    closeConnectionMethodInfo.Invoke(null, new object[] { conn });
+                });
+            }
 
             using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
             {

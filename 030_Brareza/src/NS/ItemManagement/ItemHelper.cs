@@ -15,6 +15,7 @@ namespace Brareza.NS.ItemManagement
     using System.Xml;
     using Brareza.NS.ItemManagement.DataAccessLayer;
     using Diagnostics.Logging;
+    using EventLog = Brareza.NS.Logging.EventLog;
     using Diagnostics.Utility;
 	using NS.ContextManagement;
     using NS.Exceptions;
@@ -77,7 +78,7 @@ SET CONCAT_NULL_YIELDS_NULL ON
         /// Does nothing when there are no class nodes, or when no product guid is passed and none
         /// can be found in the item node.
         /// </summary>
-        internal static void ImportClasses(XmlNode itemNode, Guid? prodGuid = null)
+        public static void ImportClasses(XmlNode itemNode, Guid? prodGuid = null)
         {
             XmlNodeList nodes = itemNode.SelectNodes("classes/class");
 
@@ -808,7 +809,7 @@ SET CONCAT_NULL_YIELDS_NULL ON
             throw new BrireRenItemImportException(sb.ToString());
 		}
 
-		internal static void ImportSql(XmlNode itemNode)
+		public static void ImportSql(XmlNode itemNode)
         {
             // SQL objects not marked postImport run before the plain database/sql nodes.
             CoreInstaller.InstallSqlObjectNodes(itemNode.SelectNodes("sqlObjects/sqlObject[@postImport != 'true' or not(@postImport)]"));
@@ -825,7 +826,7 @@ SET CONCAT_NULL_YIELDS_NULL ON
             if (systable == null || !Regex.IsMatch(systable, @"^[A-Za-z0-9_\.\[\]]+$"))
                 throw new BrireRenException("Invalid system table name: " + systable);
 
-            return (DatabaseAbilities.ExecuteScalarInt("select count(*) from " + systable + " where name = @name", "@name", name, 0) > 0);
+            return (DatabaseAbilities.ExecuteScalarInt("select count(*) from " + systable + " where name = @name", 0, "@name", name) > 0);
 
         }
 
