@@ -23,7 +23,9 @@ namespace Brareza.DotNetLib
         FailedNotAllowedEndpoint = 11,
         FailedNotAllowedServer = 12,
         FailedAgentNeedsToRegister = 13,
-        FailedAgentRegistrationInProgress = 14
+        FailedAgentRegistrationInProgress = 14,
+        UnspecifiedFatalException = 15,
+        LackOfFreeMemory = FailedLowMemory
     }
 
     /// <summary>
@@ -38,6 +40,8 @@ namespace Brareza.DotNetLib
         Informational = 1,
         Trace = 2,
         Warning = 3,
-        Error = 4
+        Error = 4,
+        None = NoLog,
+        Info = Informational
     }
 }

@@ -12,7 +12,7 @@ namespace Brareza.DotNetLib
 		/// <summary>
 		/// Returns defaultValue when the key or the value is missing.
 		/// </summary>
-		public static T ReadValue<T>(string keyName, string valueName, T defaultValue)
+		public static T ReadValue<T>(string keyName, string valueName, T defaultValue = default(T))
 		{
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName))
 			{

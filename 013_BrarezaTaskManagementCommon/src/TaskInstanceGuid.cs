@@ -4,7 +4,6 @@ using Brareza.DotNetLib;
 using System.Linq;
 using System.Collections.Generic;
 using Brareza.DotNetLib.Threading;
-using Brareza.DotNetLib.Interfaces;
 using System.Runtime;
 using System.Runtime.CompilerServices;
 

@@ -1,4 +1,5 @@
 using System;
+using Brareza.TaskManagement.Common.Execution.Exceptions;
 
 namespace Brareza.TaskManagement.Common {
 	static class TaskManagementExceptionExtensions {
@@ -26,6 +27,14 @@ namespace Brareza.TaskManagement.Common {
 		/// </summary>
 		public static bool IsFatalTaskManagementException( this Exception ex ) {
 			return null != ex.FirstFatalTaskManagementException();
+		}
+
+		/// <summary>
+		/// True for the exceptions a stopped task or job ends with.
+		/// </summary>
+		public static bool IsTaskStoppedException( this Exception ex ) {
+			return ex is TaskStoppedException || ex is JobStoppedException
+				|| ex is TaskStoppedBeforeStartException || ex is JobStoppedBeforeStartException;
 		}
 	}
 }

@@ -103,7 +103,9 @@ namespace Brareza.Tests
                 ThrottledActionRunner<int> runner = new ThrottledActionRunner<int>("test", Guid.Empty, pool);
                 for (int i = 0; i < 5; i++)
                     runner.Add(7, key => Interlocked.Add(ref runs, key), 1000, 100, 5000);
-                Thread.Sleep(600);
+                for (int waited = 0; runs == 0 && waited < 10000; waited += 50)
+                    Thread.Sleep(50);
+                Thread.Sleep(300);
                 Assert.Equal(7, runs);
             }
         }

@@ -43,7 +43,7 @@ namespace Brareza.DotNetLib.Logging
 		/// Divides by 1024 per level. For example, 1536 at level 0 gives "1.50 KB", and 500 gives
 		/// "500 B". The sign is dropped.
 		/// </summary>
-		public static string FormatMemorySize( double nValue, int nLevel )
+		public static string FormatMemorySize( double nValue, int nLevel = 0 )
 		{
 			if ( Double.IsNaN( nValue ) )
 			{

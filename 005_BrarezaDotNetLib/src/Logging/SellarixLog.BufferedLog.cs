@@ -9,7 +9,7 @@ namespace Brareza.DotNetLib.Logging
 	/// Batches log lines and reports them as one message. A lower severity number means a more
 	/// severe entry.
 	/// </summary>
-	internal interface IBufferedLog : IDisposable
+	public interface IBufferedLog : IDisposable
 	{
 		int Verbosity { get; }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Brareza.DotNetLib.Logging;
+using Brareza.Profiling.Threading;
 
 namespace Brareza.DotNetLib.Threading
 {

@@ -306,7 +306,7 @@ namespace Brareza.DotNetLib.Threading
             }
         }
 
-        public static bool Sleep(int ms, bool throwOnShutdown)
+        public static bool Sleep(int ms, bool throwOnShutdown = false)
         {
             // Returns false, or throws when asked, if shutdown is already flagged or begins during
             // the wait; true means the full interval elapsed.

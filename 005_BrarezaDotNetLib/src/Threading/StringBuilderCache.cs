@@ -60,7 +60,8 @@ namespace Brareza.DotNetLib.Threading
 					wr.IndentChar = settings.IndentChars[0];
 					wr.Indentation = settings.IndentChars.Length;
 				}
-				if (!settings.OmitXmlDeclaration)
+				// As XmlWriter does, only a whole document gets the declaration.
+				if (!settings.OmitXmlDeclaration && settings.ConformanceLevel == ConformanceLevel.Document)
 				{
 					wr.WriteStartDocument();
 				}

@@ -77,7 +77,7 @@ namespace Brareza.DotNetLib.Xml
 		}
 
 		/// <summary>
-		/// A required attribute that is missing throws an XmlException.
+		/// A required attribute that is missing throws an XmlItemNotFoundException.
 		/// </summary>
 		public static string GetAttr(XmlNode node, string name, bool required)
 		{
@@ -221,7 +221,7 @@ namespace Brareza.DotNetLib.Xml
 
 		private static XmlException MissingAttribute(string element, string name)
 		{
-			return new XmlException("The attribute \"" + name + "\" is missing on element \"" + element + "\".");
+			return new XmlItemNotFoundException("The attribute \"" + name + "\" is missing on element \"" + element + "\".");
 		}
 	}
 }

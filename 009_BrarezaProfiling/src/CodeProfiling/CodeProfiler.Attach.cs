@@ -9,6 +9,13 @@ namespace Brareza.Profiling.CodeProfiling {
 	/// The conditional forms attach only a value worth showing (non-empty, positive, true).
 	/// </summary>
 	public partial class CodeProfiler {
+		/// <summary>
+		/// The severity names the log level of the operation; the profiler's own filters decide whether it is profiled.
+		/// </summary>
+		public static CodeProfiler StartProfiling(int severity, string category, string subCategory) {
+			return StartProfiling(category, subCategory);
+		}
+
 		public static CodeProfiler StartProfilingTopCategory(string category, string subCategory) {
 			return StartProfiling(category, subCategory);
 		}

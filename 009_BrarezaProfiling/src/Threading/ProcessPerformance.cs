@@ -9,6 +9,9 @@ namespace Brareza.Profiling.Threading
 		private static TimeSpan _lastCpu;
 		private static DateTime _lastTime = DateTime.UtcNow;
 
+		/// <summary>The working set as of the last Update.</summary>
+		public static long MemoryUsed;
+
 		public static int Update()
 		{
 			long usage;
@@ -24,7 +27,7 @@ namespace Brareza.Profiling.Threading
 		{
 			using (var p = Process.GetCurrentProcess())
 			{
-				usage = p.WorkingSet64;
+				MemoryUsed = usage = p.WorkingSet64;
 				total = p.TotalProcessorTime;
 			}
 			DateTime now = DateTime.UtcNow;

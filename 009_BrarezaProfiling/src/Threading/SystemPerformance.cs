@@ -27,6 +27,12 @@ namespace Brareza.Profiling.Threading
 			}
 		}
 
+		/// <summary>The physical memory in use as of the last Update.</summary>
+		public static long MemoryUsed
+		{
+			get { return (long) (Memory.totalPhys - Memory.availPhys); }
+		}
+
 		public static int Update()
 		{
 			long usage;

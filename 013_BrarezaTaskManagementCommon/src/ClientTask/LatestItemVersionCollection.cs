@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Brareza.DotNetLib;
-using Brareza.DotNetLib.Serialization;
 
 namespace Brareza.TaskManagement.Common.ClientTask
 {

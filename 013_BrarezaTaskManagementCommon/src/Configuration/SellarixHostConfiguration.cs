@@ -6,11 +6,9 @@ using System.Security.Cryptography;
 using System.Xml.Serialization;
 using Brareza.DotNetLib.Configuration;
 using Brareza.DotNetLib.Threading;
-using Brareza.DotNetLib.Serialization;
 using Brareza.DotNetLib;
 using System.Security.Cryptography.X509Certificates;
 using Brareza.TaskManagement.Common.ClientTask.Communication;
-using Brareza.TaskManagement.Common.ClientTask.Client;
 using Microsoft.Win32;
 
 namespace Brareza.TaskManagement.Common.Configuration

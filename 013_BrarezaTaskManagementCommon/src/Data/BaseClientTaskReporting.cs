@@ -83,6 +83,28 @@ namespace Brareza.TaskManagement.Common.Data {
         protected abstract void WorkingThreadProc();
 
         /// <summary>
+        /// Starts the reporting: the subclass start, the "ReportStatusXml" request on the "DataLoader"
+        /// remoting service, and the working thread. Marked started first, so Stop cleans up after a
+        /// startup that failed half way.
+        /// </summary>
+        private void EngineStartupThreadProcessing(object configPath) {
+            Interlocked.Exchange(ref _started, 1);
+            try {
+                OnStart((string)configPath);
+                AddService("ReportStatusXml", OnReportStatusXml);
+                RemotingRequestService.Create("DataLoader", this, false);
+                WorkingThread = new Thread(WorkingThreadProc) {
+                    Name = "TaskStatusReporting",
+                    IsBackground = true
+                };
+                _stopThreads.Add(WorkingThread);
+                WorkingThread.Start();
+            } catch (Exception ex) {
+                SellarixLog.ReportExceptionWithSource(LogCategory, ex, "Failed to start the Task Status Reporting" + SellarixPerformance.ShutdownSuffix);
+            }
+        }
+
+        /// <summary>
         /// Only a string key "statusCollection" holding schema-valid XML is queued; every other
         /// input is logged and dropped, and the output table stays empty either way.
         /// </summary>
@@ -106,7 +128,7 @@ namespace Brareza.TaskManagement.Common.Data {
                     // The schema set is rebuilt from the embedded resource on every call.
                     XmlSchemaSet schema = new XmlSchemaSet();
                     schema.Add("urn:statusEvt-schema",
-                        XmlReader.Create(new StringReader(Resources.StatusEvent)));
+                        XmlReader.Create(new StringReader(Properties.Resources.StatusEvent)));
                     var document = XDocument.Parse(xmlToLog);
                     document.Validate(schema, null);
                     validatedSuccessfully = true;

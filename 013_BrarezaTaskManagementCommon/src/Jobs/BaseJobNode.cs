@@ -6,6 +6,7 @@ using System.Xml;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Threading;
 using Brareza.DotNetLib.Text;
+using Brareza.Diagnostics.Utility;
 using Brareza.DotNetLib.Xml;
 using Brareza.DotNetLib.Reflection;
 

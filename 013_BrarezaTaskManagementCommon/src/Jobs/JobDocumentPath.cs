@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Brareza.DotNetLib.Text;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.TaskManagement.Common.Jobs
 {

@@ -7,6 +7,7 @@ using System.Threading;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
+using PerformanceCounter = System.Diagnostics.PerformanceCounter;
 
 namespace Brareza.TaskManagement.Common.Performance
 {

@@ -1,5 +1,4 @@
 using System;
-using Brareza.DotNetLib.Security.Authorization;
 using System.Runtime.CompilerServices;
 using System.Runtime;
 

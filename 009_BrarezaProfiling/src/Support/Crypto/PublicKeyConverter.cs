@@ -4,9 +4,7 @@ using System.Security.Cryptography;
 
 namespace Brareza.Profiling.Support.Crypto
 {
-	/// <summary>
-	/// Encodes an RSA public key as a DER SubjectPublicKeyInfo (rsaEncryption, NULL parameters).
-	/// </summary>
+	// Encodes an RSA public key as a DER SubjectPublicKeyInfo (rsaEncryption, NULL parameters).
 	internal static class PublicKeyConverter
 	{
 		static readonly byte[] RsaAlgorithmIdentifier = { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01, 0x05, 0x00 };

@@ -150,7 +150,7 @@ namespace Brareza.TaskManagement.Common.Execution.Engine
         /// moved to inactive area.</param>
         /// <param name="logger">Optional logger to log the removal to</param>
         /// <returns>Returns true if the instance is found, false if the guid is not found at all.</returns>
-        public virtual bool ReleaseTaskInstance(TaskInstanceGuid taskInstanceGuid, IBufferedLog logger)
+        public virtual bool ReleaseTaskInstance(TaskInstanceGuid taskInstanceGuid, IBufferedLog logger = null)
         {
             // Returns before taking the lock, so a null guid never reaches the dictionary lookup.
             if (taskInstanceGuid == null)

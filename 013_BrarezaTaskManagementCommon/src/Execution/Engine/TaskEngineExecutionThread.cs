@@ -1,7 +1,5 @@
 using Brareza.DotNetLib;
-using Brareza.DotNetLib.SqlClient;
 using Brareza.DotNetLib.Logging;
-using Brareza.ServiceManager.Common;
 using Brareza.DotNetLib.Collections;
 using Brareza.TaskManagement.Common.Execution.Exceptions;
 using Brareza.TaskManagement.Common.Data;

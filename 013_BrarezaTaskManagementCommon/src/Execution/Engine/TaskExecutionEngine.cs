@@ -101,7 +101,7 @@ namespace Brareza.TaskManagement.Common.Execution.Engine
 		// Caching
 		protected BaseTaskInstanceCache m_instanceCache = null;
 
-		internal TaskExecutionEnginePerformanceMonitor m_perfMon;
+		internal TaskExecutionEnginePerformanceMonitor m_perfMon = new TaskExecutionEnginePerformanceMonitor();
 		#endregion // Parameters
 
 		#region Properties

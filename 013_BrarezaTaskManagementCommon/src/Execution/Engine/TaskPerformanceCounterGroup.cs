@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
+using PerformanceCounter = System.Diagnostics.PerformanceCounter;
 
 namespace Brareza.TaskManagement.Common.Execution.Engine {
     /// <summary>

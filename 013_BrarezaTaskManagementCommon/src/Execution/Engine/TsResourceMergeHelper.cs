@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Profiling;
-using Brareza.TaskManagement.Common.Execution.Contracts.Service;
 
 namespace Brareza.TaskManagement.Common.Execution.Engine {
     /// <summary>

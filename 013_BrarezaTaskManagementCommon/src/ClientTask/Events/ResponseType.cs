@@ -1,0 +1,6 @@
+namespace Brareza.TaskManagement.Common.ClientTask.Events
+{
+	public enum ResponseType
+	{
+	}
+}

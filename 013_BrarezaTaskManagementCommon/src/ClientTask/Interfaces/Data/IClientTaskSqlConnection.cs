@@ -1,0 +1,6 @@
+namespace Brareza.TaskManagement.Common.ClientTask.Interfaces.Data
+{
+	public interface IClientTaskSqlConnection
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Brareza.TaskManagement.Common.ClientTask.Interfaces.Data
+{
+	public interface IInternalClientTaskDataManagement : IDisposable
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using Brareza.DotNetLib.Collections;
+
+namespace Brareza.TaskManagement.Common.Data
+{
+	public interface IBaseTaskExecutionInstance
+	{
+		TaskInstanceGuid TaskInstanceGuid { get; }
+		Guid ParentTaskInstanceGuid { get; }
+		TaskVersionGuid TaskVersionGuid { get; }
+		JobNodeGuid JobNodeGuid { get; }
+		BrarezaResourceGuid ResourceGuid { get; }
+		ParameterValueCollection InputParameterValues { get; }
+		TaskInstanceStatus InstanceStatus { get; }
+		string InstanceType { get; }
+		int ReturnCode { get; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace Brareza.TaskManagement.Common.Execution.Engine
+{
+	public interface ITaskExecutionEngine
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Brareza.TaskManagement.Common.Execution.Engine
+{
+	public interface ITsResourceMergeHandler
+	{
+		void OnMerge(ITsResourceMergeRequest req);
+	}
+}
