@@ -324,5 +324,24 @@ namespace Brareza.Diagnostics.Utility {
 			return buf.ToString();
 		}
         #endregion
+
+		/// <summary>
+		/// The guids of a delimited list, in order; with skipInvalid, entries that are not guids are left out, else they throw.
+		/// </summary>
+		public static List<Guid> SplitAsList(string text, bool skipInvalid, char delimiter) {
+			var list = new List<Guid>();
+			if (string.IsNullOrEmpty(text))
+				return list;
+			foreach (var part in text.Split(delimiter)) {
+				var s = part.Trim();
+				if (s.Length == 0)
+					continue;
+				if (TryParse(s, out var guid))
+					list.Add(guid);
+				else if (!skipInvalid)
+					throw new FormatException("Not a guid: " + s);
+			}
+			return list;
+		}
 	}
 }

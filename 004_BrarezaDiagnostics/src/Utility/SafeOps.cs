@@ -14,6 +14,29 @@ namespace Brareza.Diagnostics.Utility
 	public static class SafeOps
 	{
 		/// <summary>
+		/// Closes a wait handle (if any) and sets the variable to null.
+		/// </summary>
+		public static void Close<T>( ref T handle )
+			where T : System.Threading.WaitHandle
+		{
+			T h = handle;
+			handle = null;
+			if ( h != null )
+				h.Close();
+		}
+
+		/// <summary>
+		/// Closes a wait handle (if any) and returns null, for fields that cannot be passed by ref.
+		/// </summary>
+		public static T Close<T>( T handle )
+			where T : System.Threading.WaitHandle
+		{
+			if ( handle != null )
+				handle.Close();
+			return null;
+		}
+
+		/// <summary>
 		/// Safely disposes an object. Also assignes null to the variable.
 		/// </summary>
 		public static void SafeDispose<T>( ref T value )

@@ -24,6 +24,27 @@ namespace Brareza.Diagnostics.Utility
 			return string.IsNullOrEmpty(first) ? second : first;
 		}
 
+		/// <summary>Same as Choose: the first string unless it is empty.</summary>
+		public static string ChooseString(string first, string second)
+		{
+			return Choose(first, second);
+		}
+
+		/// <summary>The values' texts joined by the delimiter; null gives an empty string.</summary>
+		public static string Glue(System.Collections.IEnumerable values, char delimiter)
+		{
+			if (values == null)
+				return string.Empty;
+			var sb = new System.Text.StringBuilder();
+			foreach (object value in values)
+			{
+				if (sb.Length > 0)
+					sb.Append(delimiter);
+				sb.Append(ToString(value));
+			}
+			return sb.ToString();
+		}
+
 		public static string Format(string format, params object[] args)
 		{
 			return string.Format(CultureInfo.CurrentCulture, format, args);

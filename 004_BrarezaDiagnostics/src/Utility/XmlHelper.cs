@@ -103,5 +103,57 @@ namespace Brareza.Diagnostics.Utility
       // the parsed value and def.
       return ColorOps.ToColor ( s, def );
     }
+
+    /// <summary> Guid attribute, or Guid.Empty when missing or not a guid. </summary>
+    public static Guid GetAttrGuid ( XmlNode oNode, string sName )
+    {
+      return GuidOps.Str2Guid ( GetAttr ( oNode, sName ), Guid.Empty );
+    }
+
+    /// <summary> Text of the named child element, or the default when there is none. </summary>
+    public static string GetChild ( XmlNode oNode, string sName, string sDefault )
+    {
+      XmlNode child = ( oNode != null ) ? oNode.SelectSingleNode ( sName ) : null;
+      return ( child != null ) ? child.InnerText : sDefault;
+    }
+
+    /// <summary> Text of the named child element, or empty string. </summary>
+    public static string GetChild ( XmlNode oNode, string sName )
+    {
+      return GetChild ( oNode, sName, string.Empty );
+    }
+
+    public static int GetChildInt ( XmlNode oNode, string sName, int nDefault )
+    {
+      return IntOps.Str2Int ( GetChild ( oNode, sName, null ), nDefault );
+    }
+
+    public static bool GetChildBool ( XmlNode oNode, string sName, bool bDefault )
+    {
+      return BoolOps.Str2Bool ( GetChild ( oNode, sName, null ), bDefault );
+    }
+
+    public static bool GetChildBool ( XmlNode oNode, string sName )
+    {
+      return GetChildBool ( oNode, sName, false );
+    }
+
+    public static Guid GetChildGuid ( XmlNode oNode, string sName )
+    {
+      return GuidOps.Str2Guid ( GetChild ( oNode, sName, null ), Guid.Empty );
+    }
+
+    /// <summary> Parses the text into a new document; with bThrow false, bad xml gives null instead of an exception. </summary>
+    public static XmlDocument LoadXml ( string sXml, bool bThrow )
+    {
+      var doc = new XmlDocument ( );
+      try {
+        doc.LoadXml ( sXml );
+      } catch ( XmlException ) {
+        if ( bThrow ) throw;
+        return null;
+      }
+      return doc;
+    }
   } 
 } // end of namespace 
