@@ -657,7 +657,7 @@ namespace Brareza.LogViewer.UI.Forms
         {
             // Runs on the vitality callback, which also drives MonitoredSettings.Check, so
             // external changes to the monitor options are re-applied periodically.
-            VitalityOps.VitalityValues.VitalityText = StringOps.Format("CPU: {0}%, RAM: {1}", VitalityOps.VitalityValues.CpuUsage, FormatOps.FormatMemorySize(VitalityOps.VitalityValues.MemoryUsage));
+            VitalityOps.VitalityValues.VitalityText = StringOps.Format("CPU: {0}%, RAM: {1}", VitalityOps.VitalityValues.CpuUsage, FormatOps.FormatMemorySize(VitalityOps.VitalityValues.MemoryUsage, 2));
 
             MonitoredSettings.Check();
         }
