@@ -35,7 +35,9 @@ namespace Brareza.Database
 		/// Timeouts are kept apart from Other so callers can handle them on their own;
 		/// CommandTimeout sets how long a command runs by default.
 		/// </summary>
-		Timeout
+		Timeout,
+		Custom,
+		TypeConversion
 	}
 
 

@@ -6,6 +6,7 @@ using Brareza.NS.Configuration;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.Scheduling;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.Collection.Scoping;

@@ -6,8 +6,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.CommonUI.UserControls;
-using Brareza.NS.Filtering;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.Configuration;

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.CommonUI.UserControls;
-using Brareza.NS.Filtering;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.Configuration;
 using Brareza.NS.ResourceManagement;

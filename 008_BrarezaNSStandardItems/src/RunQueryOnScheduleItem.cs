@@ -8,20 +8,11 @@ using System.Data.SqlClient;
 using Brareza.NS;
 using Brareza.Parameters;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Schema.Filters;
-using Brareza.NS.Schema.Definitions;
-using Brareza.NS.Schema.ItemDataSet;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Fields;
-using Brareza.NS.ItemManagement.Lifecycle;
-using Brareza.NS.ItemManagement.Policies;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Logging;
-using Brareza.NS.Logging.Fields;
 using Brareza.Database;
-using Brareza.NS.AuditManagement;
-using Brareza.NS.JobManagement;
 
 namespace Brareza.NS.StandardItems
 {

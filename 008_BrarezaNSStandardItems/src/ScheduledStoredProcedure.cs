@@ -10,8 +10,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Logging.Exceptions;
-using Brareza.NS.SecurityManagement;
 using Brareza.NS.Utilities;
 
 namespace  Brareza.NS.StandardItems

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using Brareza.Core;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Configuration;

@@ -4,9 +4,7 @@ using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using System.Xml;
-using Brareza.NS.ItemMgmt;
 using System.Runtime.InteropServices;
-using Brareza.NS.CacheManagement;
 using Brareza.Common;
 using System.Data;
 using System.Data.SqlClient;
@@ -14,7 +12,6 @@ using Brareza.NS.ContextManagement;
 using System.Resources;
 using Brareza.NS.Utilities;
 using System.Globalization;
-using Brareza.NS.SchemaManagement;
 using Brareza.Resource.Constants;
 
 namespace Brareza.Resource

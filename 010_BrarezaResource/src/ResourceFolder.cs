@@ -3,25 +3,18 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.InteropServices;
 using Brareza.Common.Collections.Generic;
-using Brareza.Common.Design.Copy;
 using Brareza.NS;
-using Brareza.NS.ConfigurationManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.ExceptionHandling;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.NS.Performance;
 using Brareza.NS.Presentation;
 using Brareza.NS.Security;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemMgmt;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.Resource.Constants;
 using Brareza.Resource.Utilities;
-using Brareza.Resource.Inventory.CommonDataClass.DataAccessLayer;
 using Brareza.Resource.DataAccessLayer;
-using Brareza.NS.StandardItems.Design.Copy;
 using System.Xml;
 
 namespace Brareza.Resource {

@@ -51,7 +51,6 @@ using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Policies;
 using Brareza.TaskManagement.UI.Web;
 using Microsoft.Web.Administration;
-using Resources = Brareza.TaskManagement.Constants.Loc.Resources;
 using PolicyConstants = Brareza.TaskManagement.Constants.Policies;
 using Guids = Brareza.TaskManagement.Constants.Guids;
 

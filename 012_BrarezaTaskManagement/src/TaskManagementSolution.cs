@@ -28,7 +28,6 @@ using Brareza.Security.UI;
 using Brareza.TaskManagement.TargetSpecification.ItemTargets;
 using Brareza.TaskManagement.UI.ParamControls;
 using WizardParam = Brareza.TaskManagement.UI.WizardParam;
-using Resources = Brareza.TaskManagement.Constants.Loc.Resources;
 using PolicyConstants = Brareza.TaskManagement.Constants.Policies;
 using System.Runtime.InteropServices;
 using Brareza.NS.StandardItems.Product;

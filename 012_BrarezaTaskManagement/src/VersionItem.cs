@@ -158,6 +158,14 @@ namespace Brareza.TaskManagement
 			get { return m_versionGuid; }
 		}
 
+		/// <summary>
+		/// For log text: "'Name' (item guid, version guid)".
+		/// </summary>
+		public string NameGuidVersion()
+		{
+			return "'" + (!string.IsNullOrEmpty(Name) ? Name : "<unknown name>") + "' (" + Guid + ", " + m_versionGuid + ")";
+		}
+
 		public string VersionModifiedBy
 		{
 			get { return m_versionModifiedBy; }

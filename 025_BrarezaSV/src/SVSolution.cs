@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS.StandardItems.Product;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
-using Brareza.NS.Security.RBA.Web;
 using Brareza.Common;
 using Brareza.SV.Constants;
 

@@ -5,8 +5,6 @@ using System.Data.OleDb;
 using Brareza.NS.Licensing;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Security.Principal;
-using Brareza.NS.Security.TreeManagement;
 
 using Brareza.NS.Logging;
 

@@ -6,25 +6,18 @@ using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.StandardItems.ItemActions;
 using Brareza.NS.StandardItems.Product;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.UI.Presentation;
 using Brareza.NS.UI;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Common;
-using Brareza.NS.Security.TreeManagement;
-using Brareza.NS.Security.Principal;
-using Brareza.NS.Security.RBA.Web;
 using Brareza.NS.Logging;
 using Brareza.SV.Resources;
 using Brareza.NS;
-using Brareza.SVSolution.Tasks;
 using Brareza.NS.Licensing;
 using Brareza.NS.Utilities;
 
 using Brareza.SV.Constants;
 using Brareza.SV.Utilities;
 using Brareza.Common;
-using Brareza.SV.Resources.Scripts;
 
 namespace Brareza.SV
 {
@@ -78,8 +71,8 @@ namespace Brareza.SV
 
 			//
 			//	make sure the SVSPlugin item has
-			//	Itemattributes(=18)
-			//	(_Hidden + _Nonremovable)
+			//	Itemattributes
+			//	(Hidden + NoDelete)
 			//
 			Item itemSVSPlugin = Item.GetItem(this.m_SVSGuid) as Item;
 			// A missing plugin item is skipped silently rather than treated as an error, so
@@ -88,21 +81,21 @@ namespace Brareza.SV
 			{
 				// Assignment replaces any attributes the item already had; only the hidden and
 				// non-removable flags remain set after this.
-				itemSVSPlugin.ItemAttributes = ItemAttributes._Hidden | ItemAttributes._Nonremovable;
+				itemSVSPlugin.ItemAttributes = ItemAttributes.Hidden | ItemAttributes.NoDelete;
 				itemSVSPlugin.Save();
 			}
 
 			//
 			//	make sure the SVEPlugin item has
-			//	Itemattributes(=18)
-			//	(_Hidden + _Nonremovable)
+			//	Itemattributes
+			//	(Hidden + NoDelete)
 			//
 			Item itemSVEPlugin = Item.GetItem(this.m_SVEGuid) as Item;
 			if (itemSVEPlugin != null)
 			{
 				// Same treatment as the SVS plugin: hidden from the tree and protected from
 				// removal.
-				itemSVEPlugin.ItemAttributes = ItemAttributes._Hidden | ItemAttributes._Nonremovable;
+				itemSVEPlugin.ItemAttributes = ItemAttributes.Hidden | ItemAttributes.NoDelete;
 				itemSVEPlugin.Save();
 			}
 		}

@@ -399,7 +399,7 @@ namespace Brareza.SV.Web
 				this.errorControl.StatusMessages.Clear();
 				this.pageDirtyCtrl.Dirty = false;
 
-				if (oCPackage.PackageSourceType == SourceType.SharedPath || oCPackage.PackageSourceType == SourceType.Local || oCPackage.PackageSourceType == SourceType.Url)
+				if (oCPackage.PackageSourceType == SourceType.Unc || oCPackage.PackageSourceType == SourceType.Local || oCPackage.PackageSourceType == SourceType.Url)
 				{
 					if (oCPackage.PackageLocation.Length > 0 || oCPackage.PackageDirectory.Length > 0 )
 					{		
@@ -442,7 +442,7 @@ namespace Brareza.SV.Web
 				this.oCAdvanced.SetPackage(ref m_pkgItem);
 
 				// Handle staging visible/hidden files
-				if (m_pkgItem.SourceType == SourceType.SharedPath || 
+				if (m_pkgItem.SourceType == SourceType.Unc || 
 					m_pkgItem.SourceType == SourceType.Local || 
 					m_pkgItem.SourceType == SourceType.Url)
 				{
@@ -529,7 +529,7 @@ namespace Brareza.SV.Web
 					string strAccount = string.Empty;
 					string strPwd = string.Empty;
 					bool bIsAppId = true;
-					SWDSupport.GetPackageAccessCredentials(ref strDomain, ref strAccount, ref strPwd, ref bIsAppId);
+					SWDSupport.GetPackageAccessCredentials(out strDomain, out strAccount, out strPwd, out bIsAppId);
 					
 					// test url path
 					try
@@ -665,7 +665,7 @@ namespace Brareza.SV.Web
 			{
 				SWDSupport.ManageDistributionPoints(this.m_pkgItem);
 				this.errorControl.StatusMessages.Add(m_resMgr.GetString("msgManageDistOk"));
-				if(SourceType.SharedPath == m_pkgItem.SourceType)
+				if(SourceType.Unc == m_pkgItem.SourceType)
 				{					
 					// since processing occurs later, if source is missing this informs the user that errors might occur
 					if(!System.IO.Directory.Exists(m_pkgItem.Location))

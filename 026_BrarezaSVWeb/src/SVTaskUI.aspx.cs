@@ -215,7 +215,7 @@ namespace Brareza.SV.Web
         if (!CalledFromSWPortal)
         {
           ItemPermissionAccess createChildAccess = new ItemPermissionAccess(new Guid(SecurityPermissionConstant.CreateChildrenGuid), string.Empty);
-          if (((m_advItem.ItemAttributes & Brareza.NS.ItemManagement.ItemAttributes.NoCopy) == Brareza.NS.ItemManagement.ItemAttributes.NoCopy)
+          if (((m_advItem.ItemAttributes & Brareza.NS.ItemManagement.ItemAttributes.NoClone) == Brareza.NS.ItemManagement.ItemAttributes.NoClone)
             || (!permissionCollection.Contains(createChildAccess)))
           {
             this.tbtnClone.Enabled = false;
@@ -450,7 +450,7 @@ namespace Brareza.SV.Web
     }
 
 
-    [Persist(Scope.Request)]
+    [Persist(Scope.Server)]
     public bool CalledFromSWPortal
     {
       get

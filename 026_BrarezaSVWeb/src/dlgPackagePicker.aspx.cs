@@ -34,9 +34,9 @@ namespace Brareza.SV.Web
 		// Get the instance of the Brareza.SV.Resources.ResourceManagerEx
 		protected Brareza.SV.Resources.ResourceManagerEx ResMgr = new ResourceManagerEx(typeof(dlgPackagePicker));
 
-		[PersistAttribute(Scope.Form)]
+		[PersistAttribute(Scope.Server)]
 		public Guid m_gSelectedPackageGuid = System.Guid.Empty;
-		[PersistAttribute(Scope.Form)]
+		[PersistAttribute(Scope.Server)]
 		public Guid m_gProgramGuid = System.Guid.Empty;
 		
 		private void Page_Init(object sender, EventArgs e)

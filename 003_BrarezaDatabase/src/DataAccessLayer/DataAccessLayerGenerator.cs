@@ -2030,17 +2030,18 @@ namespace Brareza.Database.DataAccessLayer
 					}
 
 					string statement = string.Format("reader.{0}({1})", ReaderGetMethodName(fi.FieldType), id);
+					ColumnNullAttribute[] nullAll = (ColumnNullAttribute[])fi.GetCustomAttributes(typeof(ColumnNullAttribute), false);
 										
-					if (IsFieldNullable(fi))
+					if (IsFieldNullable(fi) || nullAll.Length == 1)
 					{
 						codeGen.StartIf("reader.IsDBNull(" + id + ")");
-						codeGen.AssignVar(objectName + "." + fi.Name, "null");
+						codeGen.AssignVar(objectName + "." + fi.Name, nullAll.Length == 1 ? nullAll[0].Value : "null");
 						codeGen.StartElse();
 					}
 
 					codeGen.AssignWithCast(objectName + "." + fi.Name, GetTypeName(fi.FieldType), statement);
 
-					if (IsFieldNullable(fi))
+					if (IsFieldNullable(fi) || nullAll.Length == 1)
 					{
 						codeGen.EndIf();
 					}

@@ -24,6 +24,17 @@ namespace Brareza.Diagnostics.Utility
 			return string.IsNullOrEmpty(first) ? second : first;
 		}
 
+		/// <summary>The first value that is not empty, else the last one (null when there is none).</summary>
+		public static string Choose(params string[] values)
+		{
+			if (values == null || values.Length == 0)
+				return null;
+			foreach (string value in values)
+				if (!string.IsNullOrEmpty(value))
+					return value;
+			return values[values.Length - 1];
+		}
+
 		/// <summary>Same as Choose: the first string unless it is empty.</summary>
 		public static string ChooseString(string first, string second)
 		{

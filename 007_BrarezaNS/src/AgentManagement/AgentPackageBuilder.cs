@@ -23,6 +23,7 @@ using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Threading;
 
 using EventLog = Brareza.NS.Logging.EventLog;
+using Brareza.TaskManagement.Common.Execution.Exceptions;
 
 namespace Brareza.NS.AgentManagement
 {

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Brareza.Database;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Exceptions.ExceptionGenerator;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Messaging;
 using Brareza.NS.Configuration.DataAccessLayer;

@@ -6,7 +6,6 @@ using System.Resources;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 
-using Brareza.NS.Components;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Brareza.Common.Serialization.Binary;
 
 
 namespace Brareza.NS.ItemManagement

@@ -10,7 +10,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
 using Brareza.NS.Logging;
-using Brareza.NS.Subnets;
 using System.IO;
 
 namespace Brareza.NS.ItemTaskManagement

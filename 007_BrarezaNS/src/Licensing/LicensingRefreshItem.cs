@@ -65,7 +65,7 @@ namespace Brareza.NS.Licensing
 			{
 				if ( profiler != null )
 				{
-					profiler.AttachFunctionParameter( "checkIfReinitRequired", checkIfReinitRequired );
+					CodeProfiler.AttachFunctionParameter( profiler, "checkIfReinitRequired", checkIfReinitRequired );
 				}
 
 				lock ( LicenseStatusUpdateLock )

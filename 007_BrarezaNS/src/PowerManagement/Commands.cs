@@ -12,6 +12,7 @@ namespace Brareza.NS.PowerManagement
 		None					= 0x0000,
 		WOL						= 0x0001,
 		GetClientConfig			= 0x0002,
-		SendBasicInventory		= 0x0004 
+		SendBasicInventory		= 0x0004,
+		WOLMulticast			= 0x0008
 	}
 }

@@ -8,9 +8,7 @@ using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Tracing;
 using Brareza.NS;
-using Brareza.NS.CommonResourceTypes;
 
 namespace Brareza.NS.PowerManagement
 {

@@ -5,10 +5,7 @@ using System.Xml.Schema;
 
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Schema;
 using Brareza.NS.Logging;
-using Brareza.NS.ItemInterface;
-using Brareza.NS.Identification;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Exceptions;
 

@@ -10,6 +10,7 @@ namespace Brareza.NS.Scheduling
 		/// </summary>
 		Undefined = 0,
 		UTC,
+		Utc = UTC,
 		Agent,
 		Server
 	}

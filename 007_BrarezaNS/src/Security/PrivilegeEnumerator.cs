@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.LoggingService;
 
 namespace Brareza.NS.Security
 {

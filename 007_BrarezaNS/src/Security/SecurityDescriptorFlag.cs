@@ -14,6 +14,11 @@ namespace Brareza.NS.Security
 		None	= 0,
 		UpdateOwner = 1,
 		UpdateDiscretionaryAccessControlList = 2,
-		UpdateSystemAccessControlList = 4
+		UpdateSystemAccessControlList = 4,
+		// Also writes whether the entity inherits from its parent.
+		UpdateInheritance = 8,
+		DiscretionaryAccessControlList = UpdateDiscretionaryAccessControlList,
+		DiscretionaryAccessControlListCompleteRewrite = UpdateDiscretionaryAccessControlList,
+		DiscretionaryAccessControlListInheritanceFlags = UpdateDiscretionaryAccessControlList | UpdateInheritance
 	}
 }

@@ -10,6 +10,7 @@ using Brareza.NS.TaskManagement;
 using Brareza.NS.Utilities;
 using Brareza.Diagnostics.Utility;
 using Brareza.Profiling.CodeProfiling;
+using Brareza.TaskManagement.Common.Execution.Exceptions;
 
 namespace Brareza.NS.Security
 {

@@ -15,6 +15,7 @@ namespace Brareza.NS.Security
 		CopyPermissions		= 0x01,
 		RemovePermissions	= 0x02,
 		OverwritePermissions = 0x04,
-		InheritPermissions = 0x08
+		InheritPermissions = 0x08,
+		ApplyToNonContainers = InheritPermissions
 	}
 }

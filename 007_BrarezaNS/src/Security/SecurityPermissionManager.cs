@@ -8,7 +8,6 @@ using System.Data;
 using System.Security.Principal;
 using Brareza.Database;
 using Brareza.NS;
-using Brareza.NS.IdentityManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Brareza.NS.Logging;

@@ -12,6 +12,8 @@ namespace Brareza.NS.Security
 		/// Zero is the default, so an unset trustee reads as Unknown.
 		/// </summary>
 		Unknown = 0,
-		Windows = 1
+		Windows = 1,
+		User = 2,
+		Group = 3
 	}
 }

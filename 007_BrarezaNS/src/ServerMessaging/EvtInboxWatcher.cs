@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Runtime.TargetedPatchingOptOut;
+using System.Runtime;
 using System.Threading;
 using Brareza.NS.Logging;
 using Brareza.Profiling.Support;

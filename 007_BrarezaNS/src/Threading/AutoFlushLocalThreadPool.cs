@@ -4,7 +4,7 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.PerfCounters;
 using Brareza.NS.Utilities;
 using System.Security.Permissions;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.Security;
 using Brareza.Common.Threading;
 

@@ -12,7 +12,7 @@ using Brareza.NS.Utilities;
 using Brareza.NS.Security;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.PerfCounters;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 namespace Brareza.NS.Threading
 {

@@ -12,7 +12,7 @@ using Brareza.NS.Utilities;
 using Brareza.NS.Security;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.PerfCounters;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 namespace Brareza.NS.Threading
 {
@@ -109,26 +109,26 @@ namespace Brareza.NS.Threading
             
             // The trace interval is at least 5 seconds. Worked example: a stored 2 becomes 5
             // seconds (50,000,000 ticks), and the default is 30 seconds.
-            long trace = (Math.Max(a_minTraceSeconds, Settings.Get(BaseCoreSettingName + "TraceSeconds", 30))) * TimeSpan.TicksPerSecond;
-            int traceMaskVal = Settings.Get(BaseCoreSettingName + "Trace", 0);
+            long trace = (Math.Max(a_minTraceSeconds, Configuration.Core.Settings.Get(BaseCoreSettingName + "TraceSeconds", 30))) * TimeSpan.TicksPerSecond;
+            int traceMaskVal = Configuration.Core.Settings.Get(BaseCoreSettingName + "Trace", 0);
             
-            int sizeBlock = Settings.Get(BaseCoreSettingName + "SizeToBlock", maxQueueSizeUntilBlock);
-            int sizeBlockMs = Settings.Get(BaseCoreSettingName + "BlockMs", 500);
+            int sizeBlock = Configuration.Core.Settings.Get(BaseCoreSettingName + "SizeToBlock", maxQueueSizeUntilBlock);
+            int sizeBlockMs = Configuration.Core.Settings.Get(BaseCoreSettingName + "BlockMs", 500);
             // A stored value of zero or less falls back to the current block time. When nothing is
             // stored, the value is 500 ms, not the current block time.
             sizeBlockMs = sizeBlockMs > 0 ? sizeBlockMs : queueBlockMilliseconds;
 
-            int min = Settings.Get(BaseCoreSettingName + "ThreadCount", -1);
+            int min = Configuration.Core.Settings.Get(BaseCoreSettingName + "ThreadCount", -1);
             min = min > 0 ? min : minThreadCount;
-            int max = Settings.Get(BaseCoreSettingName + "ThreadCountMax", -1);
+            int max = Configuration.Core.Settings.Get(BaseCoreSettingName + "ThreadCountMax", -1);
             // The stored maximum is used only when it is positive and not below the chosen
             // minimum. Otherwise the current maximum is kept.
             max = max > 0 && max >= min ? max : maxThreadCount;
-            int idle = Settings.Get(BaseCoreSettingName + "IdleMs", DefaultIdleTimeout);
+            int idle = Configuration.Core.Settings.Get(BaseCoreSettingName + "IdleMs", DefaultIdleTimeout);
             idle = idle > 1 ? idle : DefaultIdleTimeout;
-            int housek = Settings.Get(BaseCoreSettingName + "HouseKeeping", 30);
+            int housek = Configuration.Core.Settings.Get(BaseCoreSettingName + "HouseKeeping", 30);
             housek = housek > 0 ? housek : 30;
-            int kill = Settings.Get(BaseCoreSettingName + "KillMs", -1);
+            int kill = Configuration.Core.Settings.Get(BaseCoreSettingName + "KillMs", -1);
             // The field is written here directly and then written again below with Interlocked. A
             // value of zero or less turns into -1.
             killTimeoutMilliseconds = kill > 0 ? kill : -1;

@@ -15,6 +15,8 @@ using Brareza.Common.Collections.Generic;
 using Brareza.Profiling.Support;
 using System.Runtime;
 using System.Runtime.CompilerServices;
+using ThreadMD5 = Alvovio.Installation.Logging.ThreadMD5;
+using ThreadSHA1 = Alvovio.Installation.Logging.ThreadSHA1;
 
 namespace Brareza.NS.Utilities
 {

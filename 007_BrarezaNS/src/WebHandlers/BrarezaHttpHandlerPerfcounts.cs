@@ -1,7 +1,6 @@
 using System;
 using Brareza.Common.Singletons;
 using Brareza.NS.Caching;
-using Brareza.NS.DataIdentity;
 using Brareza.NS.PerfCounters;
 
 namespace Brareza.NS.WebHandlers

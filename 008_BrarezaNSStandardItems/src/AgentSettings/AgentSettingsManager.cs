@@ -6,14 +6,9 @@ using System.Resources;
 using System.Runtime.InteropServices;
 
 using Brareza.Common;
-using Brareza.Common.ComPlusIncontracts;
-using Brareza.Data;
-using Brareza.Exceptions;
 using Brareza.NS;
-using Brareza.NS.Database;
 using Brareza.NS.Discovery;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.PolicyEngine;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems;
 using Brareza.NS.TaskManagement;

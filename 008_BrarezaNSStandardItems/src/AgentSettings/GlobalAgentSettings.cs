@@ -18,7 +18,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
 using Brareza.NS.Security.Cryptography;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Schema.PackageBuilder;
 
 namespace Brareza.NS.StandardItems.AgentSettings
 {

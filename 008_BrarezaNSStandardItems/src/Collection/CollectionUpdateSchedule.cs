@@ -15,7 +15,6 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.Messaging;
 using Brareza.NS.Utilities;
 using Brareza.NS.Configuration;
-using Brareza.NS.StandardItems.Collection.MessageHandling;
 
 namespace Brareza.NS.StandardItems.Collection
 {

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Xsl;
 using System.Runtime.InteropServices;
 
-using Brareza.NS.Database;
 using Brareza.NS.Messaging;
 using Brareza.NS.Utilities;
 

@@ -11,7 +11,6 @@ using Brareza.NS.Messaging;
 using Brareza.NS.Logging;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Security.SecurityContext;
 using Brareza.NS.Security;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.StandardItems.Collection.DataAccessLayer;

@@ -1,12 +1,9 @@
 using System;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Query;
-using Brareza.NS.StandardItems.FilterPlugins;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.NSMessaging;
 using Brareza.Common;
-using Brareza.NS.Factories;
-using Brareza.Messaging;
 using Brareza.DataSource;
 using System.Runtime.InteropServices;
 using Brareza.Parameters;

@@ -16,11 +16,8 @@ namespace Brareza.NS.StandardItems.ItemActions
     using Brareza.NS.ItemManagement;
     using Brareza.NS.Presentation;
     using Brareza.NS.ItemTaskManagement;
-    using Brareza.NS.Report;
     using Brareza.NS.Security;
     using Brareza.NS.StandardItems;
-    using Brareza.NS.StandardItems.Catalog;
-    using Brareza.NS.Query;
     using Brareza.NS.Utilities;
 
 	/// <summary>

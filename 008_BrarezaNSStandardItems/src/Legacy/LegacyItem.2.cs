@@ -11,7 +11,6 @@ using Brareza.NS.Utilities;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Administration;
 
 namespace Brareza.NS.StandardItems.Legacy
 {

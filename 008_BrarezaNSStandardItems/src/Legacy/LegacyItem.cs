@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Filtering;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Configuration;

@@ -3,7 +3,6 @@ using System.Data.OleDb;
 using System.Runtime.InteropServices;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.ServerSettings;
 using Brareza.NS.Utilities;
 
 namespace Brareza.NS.StandardItems.Legacy

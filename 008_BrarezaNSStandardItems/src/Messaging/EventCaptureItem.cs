@@ -8,12 +8,9 @@ using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ClientMessaging;
-using Brareza.NS.LicenseManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ResourceManagement.Database;
-using Brareza.NS.ResourceDiscovery.DataAccessLayer;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.StandardItems.ResourceDiscovery.DataAccessLayer;
 
 namespace Brareza.NS.StandardItems.Messaging
 {

@@ -8,9 +8,7 @@ using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Serialization;
 using Brareza.NS.Messaging;
-using Brareza.NS.Agents;
 using Brareza.NS.Utilities;
-using Brareza.NS.IPC;
 using Brareza.NS.ClientMessaging;
 using Brareza.NS.Licensing;
 

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Brareza.NS.StandardItems.SiteServer.EvtAdapters;
 
 namespace Brareza.NS.StandardItems.PackageServer
 {
@@ -8,7 +7,6 @@ namespace Brareza.NS.StandardItems.PackageServer
     using Brareza.NS.ItemManagement;
     using Brareza.NS.StandardItems.SiteServer;
     using Brareza.NS.StandardItems.SiteServer.Resources;
-    using Brareza.NS.StandardItems.SiteServer.SiteService;
 
     /// <summary>
     /// A COM-visible Guid is attached to an empty internal class, which adds no members or

@@ -1008,7 +1008,7 @@ namespace Brareza.NS.StandardItems.PackageServer
 				{
 					if (m_resMgr == null)
 					{
-						m_resMgr = new BrarezaResourceManager(typeof(Brareza.NS.StandardItems.SiteServer.PackageServer.PackageServer));
+						m_resMgr = new BrarezaResourceManager(typeof(Brareza.NS.StandardItems.PackageServer.PackageServer));
 					}
 				}
 				return m_resMgr;

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.Messaging;
-using Brareza.NS.StandardItems.ServerSettings;
 
 namespace Brareza.NS.StandardItems.Policies
 {

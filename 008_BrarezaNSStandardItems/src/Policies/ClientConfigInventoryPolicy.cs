@@ -6,7 +6,6 @@ using Brareza.NS;
 using Brareza.NS.ClientMessaging;
 using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Schema;
 using Brareza.NS.ScriptManagement;
 using Brareza.NS.SettingsManagement;
 using Brareza.NS.Storage;

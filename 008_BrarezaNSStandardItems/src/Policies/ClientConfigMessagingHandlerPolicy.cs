@@ -2,8 +2,6 @@ using System;
 using Brareza.NS.ClientMessaging;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.StandardItems.ServerSettings;
-using Brareza.NS.StandardItems.Actions;
 using Brareza.NS.StandardItems.Messaging;
 
 namespace Brareza.NS.StandardItems.Policies

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Brareza.Common;
-using Brareza.NS.Agent.Pipeline.ClientConfigurationPipeline;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.ClientMessaging;
 using Brareza.NS.ItemManagement;

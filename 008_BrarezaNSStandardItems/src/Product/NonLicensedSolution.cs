@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Brareza.NS.Communications;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 

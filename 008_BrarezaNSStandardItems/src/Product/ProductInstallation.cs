@@ -882,7 +882,7 @@ namespace Brareza.NS.StandardItems.Product
 				// Raised after all cleanup, and only for a fully successful product transaction. A
 				// failed default configuration throws first, so no message is sent then either.
 				if ( wasInstallSuccessful )
-					RaiseConfigurationMessage( ProductConfigurationType.InstallProduct );
+					RaiseConfigurationMessage( ProductConfigurationType.Configure );
 			}
 		}
 		/***************************************************************************/
@@ -958,7 +958,7 @@ namespace Brareza.NS.StandardItems.Product
 				// Not reached if post-uninstall threw, so the uninstall message requires both
 				// phases to succeed.
 				if ( wasSuccessful )
-					RaiseConfigurationMessage( ProductConfigurationType.UninstallProduct );
+					RaiseConfigurationMessage( ProductConfigurationType.Unconfigure );
 			}
 		}
 		/***************************************************************************/
@@ -1781,7 +1781,7 @@ namespace Brareza.NS.StandardItems.Product
 			// Uninstall NSMessaging Filters, Subscribers and Bindings
 			XmlNodeList nsMessageFilterSubscriberBindingInternalNodeList = 
 				installationNode.SelectNodes( "nsMessageFilterSubscriberBindings/nsMessageFilterSubscriberBinding" );
-			NSMessaging.DeleteNSMessageFilterSubscriberBindingsInternal( nsMessageFilterSubscriberBindingInternalNodeList );
+			Brareza.NS.Messaging.NSMessaging.DeleteNSMessageFilterSubscriberBindingsInternal( nsMessageFilterSubscriberBindingInternalNodeList );
 		
 			// DataChanged Message Registrations
 
@@ -2442,7 +2442,7 @@ namespace Brareza.NS.StandardItems.Product
 
 				XmlNodeList nsMessageFilterSubscriberBindingInternalNodeList = 
 					installationNode.SelectNodes( "nsMessageFilterSubscriberBindings/nsMessageFilterSubscriberBinding" );
-				NSMessaging.ImportNSMessageFilterSubscriberBindingsInternal( nsMessageFilterSubscriberBindingInternalNodeList );
+				Brareza.NS.Messaging.NSMessaging.ImportNSMessageFilterSubscriberBindingsInternal( nsMessageFilterSubscriberBindingInternalNodeList );
 			
 				// DataChanged Message Registrations
 

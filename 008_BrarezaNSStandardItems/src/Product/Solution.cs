@@ -818,6 +818,24 @@ namespace Brareza.NS.StandardItems.Product
 				return m_legacyXml;
 			}
 		}
+
+		/// <summary>
+		/// The licensing policy class of an older solution, built from the product guid; null uses the product's policies.
+		/// </summary>
+		public virtual Type LicensingPolicyType
+		{
+			get { return null; }
+		}
+
+		public override ILicensingPolicy[] LicensingPolicies
+		{
+			get
+			{
+				if (LicensingPolicyType == null)
+					return base.LicensingPolicies;
+				return new ILicensingPolicy[] { (ILicensingPolicy)Activator.CreateInstance(LicensingPolicyType, GetGuid()) };
+			}
+		}
 		#endregion
 
 		#region Protected Methods

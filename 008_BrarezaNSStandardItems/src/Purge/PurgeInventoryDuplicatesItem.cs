@@ -6,7 +6,6 @@ using System.Text;
 
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.DataSources;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.ItemActions;

@@ -90,7 +90,7 @@ namespace Brareza.NS.StandardItems.Purge
         /// Defaults used when saved XML has no purgeComputers block: purging off, and if turned on,
         /// retire computers out of contact for 6 months.
         /// </summary>
-        private TimeUnit m_PurgeComputersDurationUnit = TimeUnit.Months;
+        private TimeUnit m_PurgeComputersDurationUnit = TimeUnit.Month;
         private int m_PurgeComputersDuration = 6;
         private ComputerPurgeType m_PurgeComputersPurgeType = ComputerPurgeType.Retire;
         #endregion
@@ -305,7 +305,7 @@ namespace Brareza.NS.StandardItems.Purge
 				// condition is active.
 				int count = -1;	//Invalidate any count setting until it gets updated in the next section
 				int duration = -1;	//Invalidate any duration setting until it gets updated in the next section
-				TimeUnit units = TimeUnit.Days;
+				TimeUnit units = TimeUnit.Day;
 				PurgeConditions purgeConditions = PurgeConditions.None;
 				PurgeConditions enabledPurgeConditions = PurgeConditions.None;
 				
@@ -323,7 +323,7 @@ namespace Brareza.NS.StandardItems.Purge
 				duration = -1;
                 
 				//Enums
-				units = TimeUnit.Days;
+				units = TimeUnit.Day;
 				purgeConditions = PurgeConditions.None;
 				enabledPurgeConditions = PurgeConditions.None;
 				
@@ -708,7 +708,7 @@ namespace Brareza.NS.StandardItems.Purge
 				bool enabled = false;
 				int count = -1;	//Invalidate any count setting until it gets updated in the next section
 				int duration = -1;	//Invalidate any duration setting until it gets updated in the next section
-				TimeUnit units = TimeUnit.Days;
+				TimeUnit units = TimeUnit.Day;
 				PurgeConditions purgeConditions = PurgeConditions.None;
 				PurgeConditions enabledPurgeConditions = PurgeConditions.None;
 				
@@ -726,7 +726,7 @@ namespace Brareza.NS.StandardItems.Purge
 				duration = -1;
                 
 				//Enums
-				units = TimeUnit.Days;
+				units = TimeUnit.Day;
 				purgeConditions = PurgeConditions.None;
 				enabledPurgeConditions = PurgeConditions.None;
 				

@@ -8,9 +8,7 @@ using System.Runtime.InteropServices;
 
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Query;
-using Brareza.NS.StandardItems.Security;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.CommonUI.UserControls;
 using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;

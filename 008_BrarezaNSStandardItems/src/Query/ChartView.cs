@@ -5,7 +5,6 @@ using System.Data;
 using System.Collections.Specialized;
 
 using Brareza.NS.Exceptions;
-using Brareza.NS.Communications;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using Brareza.NS.Logging;
-using Brareza.NS.ItemCatalog;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Utilities;
 using Brareza.NS.Exceptions;

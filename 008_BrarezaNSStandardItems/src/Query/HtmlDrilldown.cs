@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Brareza.NS.Exceptions;
-using Brareza.NS.UWeldaVoment.Reports;
 using Brareza.NS.Utilities;
 
 namespace Brareza.NS.StandardItems.Query

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
 using Brareza.NS.Exceptions;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
 
 namespace Brareza.NS.StandardItems.Query

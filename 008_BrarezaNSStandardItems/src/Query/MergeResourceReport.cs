@@ -13,10 +13,8 @@ using System.Xml;
 using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.Localization;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
-using Brareza.NS.StandardItems.Security;
 
 namespace Brareza.NS.StandardItems.Query
 {

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.NS.QueryBuilding;
 using Brareza.NS.ResourceManagement;
 using System.Xml.Serialization;
 using System.Resources;

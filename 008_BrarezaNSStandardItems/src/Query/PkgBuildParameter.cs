@@ -4,9 +4,7 @@ using Microsoft.Win32;
 using System.Xml;
 
 using Brareza.NS;
-using Brareza.NS.Definitions;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Hierarchy;
 using System.Web;
 
 namespace Brareza.NS.StandardItems.Query

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data.SqlClient;
 using System.Security.Cryptography.X509Certificates;
 
-using Brareza.Common.MicroThreading;
 using Brareza.NS;
 using Brareza.NS.Utilities;
 using Brareza.NS.ContextManagement;

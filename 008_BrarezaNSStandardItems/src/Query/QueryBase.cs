@@ -9,11 +9,9 @@ namespace Brareza.NS.StandardItems.Query
 	using System.Data.SqlClient;
     using Brareza.NS.Configuration;
     using Brareza.NS.ContextManagement;
-	using Brareza.NS.StandardItems.Report;
 	using Brareza.NS.Logging;
     using Brareza.NS.Exceptions;
 
-    using Brareza.NS.StandardItems.Catalog;
     using Brareza.NS.Presentation;
     using Brareza.NS.Utilities;
 
@@ -134,7 +132,7 @@ namespace Brareza.NS.StandardItems.Query
 			}
 		}
 
-		public DelayedQuery RunDelayedQuery (DataSet ds, ReportRunStats reportStats )
+		public DelayedQuery RunDelayedQuery (DataSet ds, Report.ReportRunStats reportStats )
 		{
 			DelayedQuery dq = new DelayedQuery(this,ds, reportStats);
 			return dq;
@@ -148,10 +146,10 @@ namespace Brareza.NS.StandardItems.Query
         {
             DataSet m_result;
             QueryBase m_query;
-            ReportRunStats m_reportStats;
+            Report.ReportRunStats m_reportStats;
             bool m_haveRun = false;
 
-            public DelayedQuery(QueryBase query, DataSet dataSet, ReportRunStats reportStats)
+            public DelayedQuery(QueryBase query, DataSet dataSet, Report.ReportRunStats reportStats)
             {
                 m_result = dataSet;
                 m_query = query;

@@ -4,15 +4,10 @@ using System.Xml;
 using System.Data;
 using System.Data.SqlClient;
 
-using Brareza.DataSource.Provider.Models;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.DatabaseManagement;
 using Brareza.NS.Installation;
-using Brareza.NS.SecurityManagement;
-using Brareza.NS.SystemAdministration;
 using Brareza.NS.StandardItems;
-using Brareza.NS.SessionManager;
 using Brareza.Common;
 
 namespace Brareza.NS.StandardItems.Query

@@ -434,17 +434,17 @@ namespace Brareza.NS.StandardItems.Query
 						oDoc.LoadXml( m_FieldsLink.DialogData );
 						oNodes = oDoc.SelectNodes( "fields/field" );
 
-						foreach( XmlNode field in oNodes )
+						foreach( XmlNode @field in oNodes )
 						{
 							try
 							{
-								sOne = field.Attributes[ "value" ].Value;
-								sTwo = field.Attributes[ "display" ].Value;
+								sOne = @field.Attributes[ "value" ].Value;
+								sTwo = @field.Attributes[ "display" ].Value;
 								sValues = sOne.Split( new[]{ '.' } );
 							}
 							catch
 							{
-								EventLog.ReportWarning( "Failed to process field " + field.OuterXml
+								EventLog.ReportWarning( "Failed to process field " + @field.OuterXml
 									, "QueryBuilder::ProcessFields" );
 							}
 
@@ -506,17 +506,17 @@ namespace Brareza.NS.StandardItems.Query
 						oDoc.LoadXml( m_AdditionalFieldsLink.DialogData );
 						oNodes = oDoc.SelectNodes( "fields/field" );
 
-						foreach( XmlNode field in oNodes )
+						foreach( XmlNode @field in oNodes )
 						{
 							try
 							{
-								sOne = field.Attributes[ "value" ].Value;
-								sTwo = field.Attributes[ "display" ].Value;
+								sOne = @field.Attributes[ "value" ].Value;
+								sTwo = @field.Attributes[ "display" ].Value;
 								sValues = sOne.Split( new[]{ '.' } );
 							}
 							catch
 							{
-								EventLog.ReportWarning( "Failed to process field " + field.OuterXml
+								EventLog.ReportWarning( "Failed to process field " + @field.OuterXml
 									, "QueryBuilder::ProcessFields" );
 							}
 
@@ -737,17 +737,17 @@ namespace Brareza.NS.StandardItems.Query
 					oDoc.LoadXml( m_FieldsLink.DialogData );
 					oNodes = oDoc.SelectNodes( "fields/field" );
 
-					foreach( XmlNode field in oNodes )
+					foreach( XmlNode @field in oNodes )
 					{
 						try
 						{
-							sOne = field.Attributes[ "value" ].Value;
-							sTwo = field.Attributes[ "display" ].Value;
+							sOne = @field.Attributes[ "value" ].Value;
+							sTwo = @field.Attributes[ "display" ].Value;
 							sValues = sOne.Split( new[]{ '.' } );
 						}
 						catch
 						{
-							EventLog.ReportWarning( "Failed to process field " + field.OuterXml
+							EventLog.ReportWarning( "Failed to process field " + @field.OuterXml
 								, "QueryBuilder::ProcessFields" );
 						}
 

@@ -4,12 +4,11 @@ using System.Diagnostics;
 using System.Collections;
 using System.Runtime.InteropServices;
 
-using Brareza.NS.ProductIntegration;
 using Brareza.NS.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.StandardItems.Security;
 using Brareza.NS.ItemTaskManagement;
 using Brareza.NS.Exceptions;
 

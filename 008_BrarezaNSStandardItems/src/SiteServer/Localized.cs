@@ -1,5 +1,4 @@
 using System;
-using Brareza.Localization;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {

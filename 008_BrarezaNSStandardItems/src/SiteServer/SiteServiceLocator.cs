@@ -5,13 +5,8 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Logging;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Security.Filters;
-using Brareza.NS.Reporting.View;
 using Brareza.NS.StandardItems.SiteServer.Resources;
-using Brareza.NS.StandardItems.Exceptions;
-using Brareza.NS.Reporting;
 using Brareza.NS.Security.Authentication;
-using Brareza.NS.Security.Authorization;
 using Brareza.Resource.StandardResources;
 
 namespace Brareza.NS.StandardItems.SiteServer
@@ -45,7 +40,7 @@ namespace Brareza.NS.StandardItems.SiteServer
         {
             // When any site exists, lookup goes by closest site and subnets are ignored entirely;
             // subnet matching is used only when no sites are defined.
-            if (StandardResources.SiteSubnetRelationCache.SitesExist)
+            if (SiteSubnetRelationCache.SitesExist)
                 return GetSiteServiceIdsForAddressesBySite(addresses, siteServiceType);
             else
                 return GetSiteServiceIdsForAddressesBySubnet(addresses, siteServiceType);
@@ -65,7 +60,7 @@ namespace Brareza.NS.StandardItems.SiteServer
         {
             // Several addresses can map to the same site; the set returned here keeps each site
             // once.
-            ISet<System.Guid> sites = StandardResources.SiteSubnetRelationCache.GetClosestSitesForAddresses(ipAddresses);
+            ISet<System.Guid> sites = SiteSubnetRelationCache.GetClosestSitesForAddresses(ipAddresses);
             ISet<System.Guid> siteServices = GetSiteServiceIdsForSites(sites, siteServiceType);
             return siteServices;
         }
@@ -100,7 +95,7 @@ namespace Brareza.NS.StandardItems.SiteServer
             Set<System.Guid> siteServices = new Set<System.Guid>();
             // Services are collected per subnet only; no site or manual assignment is consulted on
             // this path.
-            foreach (System.Guid subnet in StandardResources.SiteSubnetRelationCache.GetSubnetsForAddresses(ipAddresses))
+            foreach (System.Guid subnet in SiteSubnetRelationCache.GetSubnetsForAddresses(ipAddresses))
             {
                 siteServices.AddRange(SiteServiceRelationCache.GetSiteServicesInSubnet(subnet, siteServiceType));
             }

@@ -31,6 +31,7 @@ using Brareza.Resource.StandardResources;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {
+    using Resource = Brareza.NS.ResourceManagement.Resource;
     using Brareza.Common.Collections.Generic;
     public static class UserData
     {

@@ -1,7 +1,4 @@
-using Brareza.NS.Schema;
-using Brareza.NS.Schema.Definition;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Exceptions;
 
 namespace Brareza.NS.StandardItems.SoftwareDelivery
 {

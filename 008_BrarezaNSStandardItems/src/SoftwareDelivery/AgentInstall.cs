@@ -7,7 +7,6 @@ using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using System.Runtime.InteropServices;
-using Brareza.Common.Resource;
 
 namespace Brareza.NS.StandardItems.SoftwareDelivery
 {

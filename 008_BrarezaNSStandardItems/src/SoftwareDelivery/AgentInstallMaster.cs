@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Brareza.NS.Common.Tasks;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
-using Brareza.NS.EventMgmt.Events;
-using Brareza.NS.Tasks;
 
 namespace Brareza.NS.StandardItems.SoftwareDelivery
 {

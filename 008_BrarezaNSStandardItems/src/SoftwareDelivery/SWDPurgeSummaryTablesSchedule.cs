@@ -7,6 +7,7 @@ using Brareza.NS;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Utilities;
 

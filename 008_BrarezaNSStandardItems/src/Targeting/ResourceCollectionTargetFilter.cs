@@ -18,6 +18,7 @@ using Brareza.NS.StandardItems.Targeting.DataAccessLayer;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	/// <summary>
 	/// Class used to hold any non-internal resource filters to be used in a target.
 	/// </summary>

@@ -34,6 +34,7 @@ using Brareza.NS.AgentManagement;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	/// <summary>
 	/// ResourceTarget is the class definition for a Resource Target.
 	/// </summary>

@@ -3,20 +3,13 @@ using System.Collections.Generic;
 
 using Brareza.Common.Collections.Generic;
 using Brareza.NS;
-using Brareza.NS.Common.Persistance;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.Security.Permissions;
-using Brareza.NS.Security.Permissions.RuleEnforcers;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.Collection.Static;
-using Brareza.NS.StandardItems.Collection.Filtered;
-using Brareza.NS.StandardItems.Targeting.ItemMan;
 using Brareza.NS.StandardItems.Targeting.DataAccessLayer;
-using Brareza.NS.StandardItems.Targeting.Settings;
 using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.StandardItems.Targeting

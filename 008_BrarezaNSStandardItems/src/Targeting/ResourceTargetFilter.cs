@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Brareza.Common;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DataClasses;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
@@ -18,6 +17,7 @@ using System.Xml;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	/// <summary>
 	/// A target filter that selects an explicit list of resources.
 	/// </summary>

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 
 using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems.Targeting.DataAccessLayer;
-using Brareza.NS.StandardItems.Targeting.InventoryResources;
-using Brareza.NS.StandardItems.Targeting.ManagedResources;
-using Brareza.NS.StandardItems.Targeting.Properties;
 using Brareza.NS.Targeting;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.Database;
 
 namespace Brareza.NS.StandardItems.Targeting
 {

@@ -4,10 +4,7 @@ using System.Runtime.InteropServices;
 
 using Brareza;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Database;
-using Brareza.NS.Database.Views;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.Reporting.Data;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Targeting.DataAccessLayer;
 using Brareza.Profiling.CodeProfiling;

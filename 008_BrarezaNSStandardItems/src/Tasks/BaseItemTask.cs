@@ -5,16 +5,12 @@ namespace Brareza.NS.StandardItems.Tasks
 	using System.Runtime.InteropServices;
 
 	using Brareza.NS;
-	using Brareza.NS.Common;
-	using Brareza.NS.ApplicationLogic;
 	using Brareza.NS.ItemManagement;
 	using Brareza.NS.ItemTaskManagement;
 	using Brareza.NS.Licensing;
 	using Brareza.NS.Scoping;
-	using Brareza.NS.SoftwarePackaging;
 
     using System.Xml;
-    using Brareza.NS.ItemTaskManagement.Server;
 
 	/// <summary>
 	/// Base implementation of standard item behaviour for ItemTasks

@@ -3,9 +3,6 @@ using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
-using Brareza.Common.Resources;
-using Brareza.Common.Utility;
-using Brareza.GroupCommunications.Messages;
 using Brareza.NS.ResourceManagement;
 
 namespace Brareza.Resource.StandardResources  

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
@@ -9,15 +10,11 @@ using Brareza.NS;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
-using Brareza.NS.ExceptionHandling;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemMgmt;
 using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.Security.UserMgmt;
 using Brareza.NS.Security;
-using Brareza.NS.SoftwareManagement;
 
 using System.Reflection;
 
@@ -25,7 +22,6 @@ using Brareza.Common.Collections;
 using Brareza.NS.DataAccessLayer;
 using Brareza.Resource.Constants;
 using Brareza.Resource.DataAccessLayer;
-using Brareza.Resource.Inventory.CommonDataClass.DataAccessLayer;
 
 namespace Brareza.Resource.StandardResources
 {
@@ -186,6 +182,20 @@ namespace Brareza.Resource.StandardResources
 				isComputerResource = true;
 			}
 			return isComputerResource;
+		}
+
+		/// <summary>
+		/// The resources among those given that are managed computers.
+		/// </summary>
+		public static IEnumerable<Guid> GetManagedComputerResources(IEnumerable<Guid> resourceGuids)
+		{
+			List<Guid> managed = new List<Guid>();
+			foreach (Guid resourceGuid in resourceGuids)
+			{
+				if (IsManagedComputerResource(resourceGuid))
+					managed.Add(resourceGuid);
+			}
+			return managed;
 		}
 
 		public static bool IsManagedComputerResource(Guid resourceGuid)

@@ -2,7 +2,6 @@ using System;
 using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemMgmt;
 using Brareza.NS.Security;
 using System.Runtime.InteropServices;
 using Brareza.NS.Exceptions;

@@ -4,7 +4,6 @@ using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.Resource.Constants;
-using Brareza.Resource.Presentation;
 using Brareza.Resource.StandardResources;
 using Brareza.Resource.StandardResources.DataAccessLayer;
 using Brareza.Resource.Utilities;

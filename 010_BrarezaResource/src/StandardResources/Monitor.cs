@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
 using Brareza.Resource.Constants;
-using Brareza.Resource.Presentation;
 using Brareza.Resource.StandardResources;
 using Brareza.Resource.StandardResources.DataAccessLayer;
 

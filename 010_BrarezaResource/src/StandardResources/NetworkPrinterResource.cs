@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using Brareza.NS;
-using Brareza.NS.ItemMgmt;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.Common;

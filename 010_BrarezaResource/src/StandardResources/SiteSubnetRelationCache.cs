@@ -387,7 +387,7 @@ namespace Brareza.Resource.StandardResources
 		/// Gets a list of all the sites.
 		/// </summary>
 		/// <returns>A set containing guids</returns>
-		public static ISet<Guid> GetSiteGuids()
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSiteGuids()
 		{
 			SiteCaches cache = siteCaches.Get();
 
@@ -398,7 +398,7 @@ namespace Brareza.Resource.StandardResources
 		/// Gets a list of all the sites.
 		/// </summary>
 		/// <returns>A set of SiteResources</returns>
-		public static ISet<SiteResource> GetSites()
+		public static Brareza.Common.Collections.Generic.ISet<SiteResource> GetSites()
 		{
 			SiteCaches cache = siteCaches.Get();
 
@@ -592,7 +592,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>The closest subnet for each address (or empty set if not found).</returns>
-		public static ISet<Guid> GetClosestSubnetsForAddresses(IEnumerable<string> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetClosestSubnetsForAddresses(IEnumerable<string> tcpipAddresses)
 		{
 			return GetClosestSubnetsForAddresses(ConvertIPStrings(tcpipAddresses));
 		}
@@ -604,7 +604,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>The closest subnet for each address (or empty set if not found).</returns>
-		public static ISet<Guid> GetClosestSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetClosestSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses)
 		{
 			SubnetLimit subnetLimit = SubnetLimit.ClosestOnly;
 
@@ -616,7 +616,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>All subnets for each address.</returns>
-		public static ISet<Guid> GetSubnetsForAddresses(IEnumerable<string> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsForAddresses(IEnumerable<string> tcpipAddresses)
 		{
 			return GetSubnetsForAddresses(ConvertIPStrings(tcpipAddresses));
 		}
@@ -626,7 +626,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>All subnets for each address.</returns>
-		public static ISet<Guid> GetSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses)
 		{
 			SubnetLimit subnetLimit = SubnetLimit.All;
 
@@ -638,7 +638,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>Subnets limited by site.</returns>
-		public static ISet<Guid> GetSubnetsLimitedBySitesForAddresses(IEnumerable<string> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsLimitedBySitesForAddresses(IEnumerable<string> tcpipAddresses)
 		{
 			return GetSubnetsLimitedBySitesForAddresses(ConvertIPStrings(tcpipAddresses));
 		}
@@ -648,7 +648,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>Subnets limited by site.</returns>
-		public static ISet<Guid> GetSubnetsLimitedBySitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsLimitedBySitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
 		{
 			SubnetLimit subnetLimit = SubnetLimit.Sites;
 
@@ -672,7 +672,7 @@ namespace Brareza.Resource.StandardResources
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <param name="subnetLimit">Type of results to return.</param>
 		/// <returns>All subnets for each address.</returns>
-		private static ISet<Guid> GetSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses, SubnetLimit subnetLimit)
+		private static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsForAddresses(IEnumerable<IPAddress> tcpipAddresses, SubnetLimit subnetLimit)
 		{
 			SubnetCaches subnetCache = subnetCaches.Get();
 			SiteSubnetCaches siteSubnetCache = null;
@@ -701,7 +701,7 @@ namespace Brareza.Resource.StandardResources
 		/// <param name="subnetLimit">The limit of subnets to return.</param>
 		/// <param name="subnetCache">The subnet cache.</param>
 		/// <param name="siteSubnetCache">The site subnet cache. Only used when limiting subnets to site.</param>
-		private static void GetSubnetsForAddress(ISet<Guid> results, IPAddress tcpipAddress, SubnetLimit subnetLimit, SubnetCaches subnetCache, SiteSubnetCaches siteSubnetCache)
+		private static void GetSubnetsForAddress(Brareza.Common.Collections.Generic.ISet<Guid> results, IPAddress tcpipAddress, SubnetLimit subnetLimit, SubnetCaches subnetCache, SiteSubnetCaches siteSubnetCache)
 		{
 			// Scans from the full address length down to 0, so the longest (most specific)
 			// matching mask is found first. Example: an IPv4 address gives 4 bytes << 3 = 32, so
@@ -742,7 +742,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>The closest site for each address.</returns>
-		public static ISet<Guid> GetClosestSitesForAddresses(IEnumerable<string> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetClosestSitesForAddresses(IEnumerable<string> tcpipAddresses)
 		{
 			return GetClosestSitesForAddresses(ConvertIPStrings(tcpipAddresses));
 		}
@@ -752,7 +752,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>The closest site for each address.</returns>
-		public static ISet<Guid> GetClosestSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetClosestSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
 		{
 			bool getClosestSiteOnly = true;
 
@@ -768,7 +768,7 @@ namespace Brareza.Resource.StandardResources
 		{
 			// Returns the single element if there is one. An address that is skipped or unmatched
 			// gives Guid.Empty.
-			ISet<Guid> sites = GetClosestSitesForAddresses(new IPAddress[] { tcpipAddress });
+			Brareza.Common.Collections.Generic.ISet<Guid> sites = GetClosestSitesForAddresses(new IPAddress[] { tcpipAddress });
 			foreach(Guid siteId in sites)
 				return siteId;
 
@@ -780,7 +780,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>All sites for each address.</returns>
-		public static ISet<Guid> GetSitesForAddresses(IEnumerable<string> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSitesForAddresses(IEnumerable<string> tcpipAddresses)
 		{
 			return GetSitesForAddresses(ConvertIPStrings(tcpipAddresses));
 		}
@@ -790,7 +790,7 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <returns>All sites for each address.</returns>
-		public static ISet<Guid> GetSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses)
 		{
 			bool getClosestSiteOnly = false;
 
@@ -820,7 +820,7 @@ namespace Brareza.Resource.StandardResources
 		/// <param name="tcpipAddresses">The addresses to look up the subnet for.</param>
 		/// <param name="getClosestSiteOnly">Should only closest site be returned?</param>
 		/// <returns>The sites found for the addresses.</returns>
-		private static ISet<Guid> GetSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses, bool getClosestSiteOnly)
+		private static Brareza.Common.Collections.Generic.ISet<Guid> GetSitesForAddresses(IEnumerable<IPAddress> tcpipAddresses, bool getClosestSiteOnly)
 		{
 			SubnetCaches subnetCache = subnetCaches.Get();
 			SiteSubnetCaches siteSubnetCache = siteSubnetCaches.Get();
@@ -858,7 +858,7 @@ namespace Brareza.Resource.StandardResources
 		/// <param name="closestSiteOnly">Should only closest site be returned?</param>
 		/// <param name="subnetCache">The subnet cache. </param>
 		/// <param name="siteSubnetCache">The site subnet cache.</param>
-		private static void GetSitesForAddress(ISet<Guid> results, IPAddress tcpipAddress, bool closestSiteOnly, SubnetCaches subnetCache, SiteSubnetCaches siteSubnetCache)
+		private static void GetSitesForAddress(Brareza.Common.Collections.Generic.ISet<Guid> results, IPAddress tcpipAddress, bool closestSiteOnly, SubnetCaches subnetCache, SiteSubnetCaches siteSubnetCache)
 		{
 			for(int addressBits = tcpipAddress.GetAddressBytes().Length << 3; addressBits >= 0; addressBits--)
 			{
@@ -938,12 +938,12 @@ namespace Brareza.Resource.StandardResources
 		/// </summary>
 		/// <param name="siteId">The site's guid.</param>
 		/// <returns>Subnet GUIDs.</returns>
-		public static ISet<Guid> GetSubnetsAssignedToSite(Guid siteId)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetSubnetsAssignedToSite(Guid siteId)
 		{
 			SiteSubnetCaches cache = siteSubnetCaches.Get();
 
 			Set<Guid> results;
-			ISet<Guid> found;
+			Brareza.Common.Collections.Generic.ISet<Guid> found;
 			// The result is copied, so callers can change it without touching the cached set.
 			if(cache.SitesToSubnets.TryGetValue(siteId, out found))
 				results = new Set<Guid>(found);

@@ -1,5 +1,4 @@
 using System;
-using Brareza.NS.ItemMgmt;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;

@@ -9,7 +9,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
-using Brareza.Resource.Interface.Avalanche;
 
 
 namespace Brareza.Resource.Utilities

@@ -866,7 +866,7 @@ namespace Brareza.TaskManagement.Data
 		[TargetedPatchingOptOut("Performance critical")]
 		internal static TaskDeviceSummaryRow GetTaskDevicesSummary()
 		{
-			return DataAccessLayer<TaskSummaryData>.Instance.CtsGetTaskDeviceSummary();
+			return DataAccessLayer<DAL.TaskSummaryData>.Instance.CtsGetTaskDeviceSummary();
 		}
 	}
 }

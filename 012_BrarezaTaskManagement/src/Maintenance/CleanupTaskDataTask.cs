@@ -22,7 +22,7 @@ using Brareza.GS.UI;
 using Brareza.GS.UI.Attributes;
 using Brareza.Licensing.LicenseMigration;
 using Brareza.NS;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Data;
 using Brareza.NS.DataAccessLayer;

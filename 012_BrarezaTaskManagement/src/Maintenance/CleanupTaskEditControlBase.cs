@@ -8,7 +8,7 @@ using Brareza.Common;
 using Brareza.DotNetLib.Security;
 using Brareza.GS.LogReader;
 using Brareza.GS.UI;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.Data;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.LocalizationServices;

@@ -34,7 +34,7 @@ namespace Brareza.TaskManagement.Maintenance
         {
             // Fill Task Table
             int count = 0;
-            DataTable SummaryTables = DataAccessLayer<TaskSummaryData>.Instance.SelectTaskRunSummaryByTask();
+            DataTable SummaryTables = DataAccessLayer<DAL.TaskSummaryData>.Instance.SelectTaskRunSummaryByTask();
             if (SummaryTables.Rows.Count != 0)
             {
 
@@ -77,7 +77,7 @@ namespace Brareza.TaskManagement.Maintenance
         {
             // Fill Resource Table
             int count = 0;
-            DataTable SummaryTables = DataAccessLayer<TaskSummaryData>.Instance.SelectTaskRunSummaryByResource();
+            DataTable SummaryTables = DataAccessLayer<DAL.TaskSummaryData>.Instance.SelectTaskRunSummaryByResource();
             if (SummaryTables.Rows.Count != 0)
             {
 

@@ -5,6 +5,7 @@ using Brareza.DotNetLib.Threading;
 using Brareza.NS.Logging;
 using Brareza.Profiling.Threading;
 using EventLog = Brareza.NS.Logging.EventLog;
+using PerformanceCounter = System.Diagnostics.PerformanceCounter;
 
 namespace Brareza.TaskManagement.Performance
 {

@@ -4,7 +4,7 @@ using System;
 using Brareza.Common.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.TargetedPatchingOptOut;
+using System.Runtime;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Xml;
 using Brareza.NS;

@@ -4,7 +4,7 @@ using System.Xml;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
 using Brareza.NS;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Logging;

@@ -29,6 +29,7 @@ using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.Message;
 using Brareza.TaskManagement.UI.TaskControls;
+using EventLog = Brareza.NS.Logging.EventLog;
 
 namespace Brareza.TaskManagement.ServerTasks
 {
@@ -115,7 +116,7 @@ namespace Brareza.TaskManagement.ServerTasks
 			// The summary row is started only for top-level runs, matching the completion path
 			// that closes it.
 			if (ShouldUpdateTaskRunSummary)
-				DataAccessLayer<TaskSummaryData>.Instance.StartTaskInstanceSummary(this.m_taskInstanceGuid.Guid, m_taskVersionGuid.Guid, Name, ExecutedBy, DateTime.Now);
+				DataAccessLayer<DAL.TaskSummaryData>.Instance.StartTaskInstanceSummary(this.m_taskInstanceGuid.Guid, m_taskVersionGuid.Guid, Name, ExecutedBy, DateTime.Now);
 		}
 
 		public override void Create()
@@ -159,7 +160,7 @@ namespace Brareza.TaskManagement.ServerTasks
 			// summary instead.
 			if (this.ShouldUpdateTaskRunSummary)
 			{
-				DataAccessLayer<TaskSummaryData>.Instance.CompleteTaskInstanceSummary(this.m_taskInstanceGuid.Guid, this.EndTime, (int)this.InstanceStatus);
+				DataAccessLayer<DAL.TaskSummaryData>.Instance.CompleteTaskInstanceSummary(this.m_taskInstanceGuid.Guid, this.EndTime, (int)this.InstanceStatus);
 				this.UpdateTaskInstanceSummary();
 			}
 
@@ -255,7 +256,7 @@ namespace Brareza.TaskManagement.ServerTasks
 			{
 				// Stop-requested children are counted with the failed ones in the summary's failed
 				// figure, e.g. 2 failed plus 1 stop-requested is stored as 3.
-				DataAccessLayer<TaskSummaryData>.Instance.UpdateInstanceChildCountSummary(this.m_taskInstanceGuid.Guid, this.ChildInstancesTotal, this.ChildInstancesSucceded, this.ChildInstancesFailed + this.ChildInstancesStopRequested, this.ChildInstancesRunning, this.ChildInstancesNotStarted, this.ChildInstancesReplicated);
+				DataAccessLayer<DAL.TaskSummaryData>.Instance.UpdateInstanceChildCountSummary(this.m_taskInstanceGuid.Guid, this.ChildInstancesTotal, this.ChildInstancesSucceded, this.ChildInstancesFailed + this.ChildInstancesStopRequested, this.ChildInstancesRunning, this.ChildInstancesNotStarted, this.ChildInstancesReplicated);
 			}
 		}
 

@@ -21,7 +21,7 @@ using Brareza.GroupCommunications.Caching.Configuration;
 using Brareza.GroupCommunications.Constructs;
 using Brareza.NS;
 using Brareza.NS.ConfigurationSettings;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.GroupCommunications;

@@ -1,6 +1,7 @@
 using System;
 
 using Brareza.Common;
+using Brareza.NS.UI.Controls.Utilities.Converters;
 
 namespace Brareza.SV.Converters
 {

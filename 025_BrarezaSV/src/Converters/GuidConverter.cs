@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Resources;
+using Brareza.NS.UI.Controls.Utilities.Converters;
 
 namespace Brareza.SV.Converters
 {

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Reflection;
 
 using Brareza.SV.Converters;
+using Brareza.NS.UI.Controls.Utilities.Converters;
 
 namespace Brareza.SV.Engine
 {

@@ -351,7 +351,7 @@ namespace Brareza.SV.Engine
 			ownerTrustee = securityDescriptor.Owner;
 			foreach(AccessControlEntry ace in securityDescriptor.DiscretionaryAccessControlList.AccessControlEntries)
 			{
-				if(ace.Type == AccessControlEntryType.AccessAllowed)
+				if(ace.Type == AccessControlEntryType.Allow)
 				{
 					// Denies take precedence over allows regardless of their order in the list,
 					// because both sets are collected before the difference is taken.
@@ -363,7 +363,7 @@ namespace Brareza.SV.Engine
 							allowedTrustees.Add(allowAce.Trustee);
 					}
 				}
-				else if(ace.Type == AccessControlEntryType.AccessDenied)
+				else if(ace.Type == AccessControlEntryType.Deny)
 				{
 					DenyAccessControlEntry denyAce = ace as DenyAccessControlEntry ;
 					

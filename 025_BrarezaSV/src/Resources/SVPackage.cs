@@ -5,12 +5,9 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using Brareza.NS.UI;
-using Brareza.NS.UI.Presentation;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Security.TreeManagement;
-using Brareza.NS.Security.Principal;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Utilities;
 using Brareza.NS.ContextManagement;
@@ -21,7 +18,6 @@ using Brareza.SV.Constants;
 using Brareza.SV.Tasks;
 using Brareza.SV.Utilities;
 using Brareza.Common;
-using Brareza.SVSolution.Tasks;
 using Brareza.NS.Logging;
 
 namespace Brareza.SV.Resources

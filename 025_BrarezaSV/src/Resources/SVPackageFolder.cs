@@ -9,17 +9,12 @@ using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Security.TreeManagement;
-using Brareza.NS.Security.Principal;
 using Brareza.NS.UI;
-using Brareza.NS.UI.Presentation;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Utilities;
-using Brareza.NS.ClassManagement;
 
 
 using Brareza.Resource;
-using Brareza.SVSolution.Tasks;
 
 
 using Brareza.SV.Constants;
@@ -91,7 +86,7 @@ namespace Brareza.SV.Resources
 						
 									ResourceManagerEx resourceMangerEx = new ResourceManagerEx( typeof(ResourceItem) );
 									String nameTemplateString = resourceMangerEx.GetString("NewResource");   
-									parentMenu.Items.Add(new ContextMenuItem(resourceTypeGuid, string.Format(nameTemplateString, resourceTypeItem.Name), itemUrl, ContextMenuItemTarget.PresentationRight, true));
+									parentMenu.Items.Add(new ContextMenuItem(resourceTypeGuid, string.Format(nameTemplateString, resourceTypeItem.Name), itemUrl, ContextMenuItemTarget.ContentArea, true));
 								}
 							}
 						}

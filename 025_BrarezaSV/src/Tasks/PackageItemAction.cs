@@ -6,7 +6,6 @@ using Brareza.Common;
 using Brareza.SV.Constants;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.ClassManagement;
 using Brareza.NS.StandardItems.ItemActions;
 using Brareza.NS.Security;
 using Brareza.NS.UI;

@@ -157,7 +157,7 @@ namespace Brareza.SV.Tasks
 				string strPkgGuid = XmlUtils.GetXmlNodeText(itemNode, "//SVTask/SVPackageGuid");
 				if(strPkgGuid != string.Empty)
 				{
-					PackageGuid = Guid.Empty;
+					PackageGuid = new Guid(strPkgGuid);
 				}
 
 				// An absent Settings node gives an empty string, which makes int.Parse throw into
@@ -205,7 +205,7 @@ namespace Brareza.SV.Tasks
 			// Settings is written as an integer, so the numbers of existing flag values must not
 			// change.
 			xmlBuilder.WriteStartElement("SVTask");
-			xmlBuilder.WriteElementString("SVPacageGuid", m_packageGuid.ToString("D"));			
+			xmlBuilder.WriteElementString("SVPackageGuid", m_packageGuid.ToString("D"));			
 			xmlBuilder.WriteElementString("Settings", ((int) Settings).ToString());		
 			xmlBuilder.WriteEndElement();
 				

@@ -40,8 +40,8 @@ namespace Brareza.SV.Tasks
                 contextMenu.Items.Add(newSwTaskMenu);
                 // The folder Guid is passed so that a task created in the wizard is placed in this
                 // folder.
-                newSwTaskMenu.Items.Add(new ContextMenuItem(Brareza.SV.Constants.Guids.SVSimplWizardMenuItem, rm.GetString("Simple"), Constants.Constants.strSimpleWiz + "&FolderGuid=" + Guid.ToString("D"), ContextMenuItemTarget.Default, true));
-                newSwTaskMenu.Items.Add(new ContextMenuItem(Guids.SVAdvWizardMenuItem, rm.GetString("Advanced"), Constants.Constants.strAdvancedWiz + "&FolderGuid=" + Guid.ToString("D"), ContextMenuItemTarget.Default, true));
+                newSwTaskMenu.Items.Add(new ContextMenuItem(Brareza.SV.Constants.Guids.SVSimplWizardMenuItem, rm.GetString("Simple"), Constants.Constants.strSimpleWiz + "&FolderGuid=" + Guid.ToString("D"), ContextMenuItemTarget.None, true));
+                newSwTaskMenu.Items.Add(new ContextMenuItem(Guids.SVAdvWizardMenuItem, rm.GetString("Advanced"), Constants.Constants.strAdvancedWiz + "&FolderGuid=" + Guid.ToString("D"), ContextMenuItemTarget.None, true));
             }
             catch(Exception e)
             {

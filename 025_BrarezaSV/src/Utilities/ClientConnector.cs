@@ -32,11 +32,11 @@ namespace Brareza.SV.Utilities
 		public static void TickleCollection(Guid CollectionGuid)
 		{
 			GuidCollection colMachines = ItemUtilities.GetCollectionMembers(CollectionGuid);
-			PowerManager.Interface.RunCommands((GuidCollection) colMachines, Commands.Tickle);
+			PowerManager.Interface.RunCommands((GuidCollection) colMachines, Commands.GetClientConfig);
 		}
 		public static void TickleMachine(System.Guid machineGuid)
 		{
-			PowerManager.Interface.RunCommands(machineGuid, Commands.Tickle);
+			PowerManager.Interface.RunCommands(machineGuid, Commands.GetClientConfig);
 		}
 		public static void WOLCollection(Guid CollectionGuid)
 		{

@@ -13,10 +13,8 @@ namespace Brareza.SV.Web.Controls
     using Brareza.NS.StandardItems.SoftwareDelivery;
     using Brareza.SV.Constants;
     using Brareza.SV.Resources;
-    using Brareza.SV.Resources.Controls;
     using Brareza.NS;
     using Brareza.NS.UI.Controls;
-    using Brareza.SV.Constants.FileNameAndExtension;
     using Brareza.SV.Web;
     using SVCCommon = Brareza.Common;
 
@@ -425,6 +423,17 @@ namespace Brareza.SV.Web.Controls
             this.ddPriority.Items.Add( new ListItem(this.m_resMgr.GetString("Normal"),"2"));
             this.ddPriority.Items.Add( new ListItem(this.m_resMgr.GetString("mnuPriorityHigh"),"3"));
             this.ddPriority.Items.Add( new ListItem(this.m_resMgr.GetString("mnuPriorityVHigh"),"4"));
+        }
+
+        /// <summary>
+        /// Positions in the priority list, as Priority reads and sets them.
+        /// </summary>
+        public enum Priorities
+        {
+            Low,
+            Normal,
+            AboveNormal,
+            High
         }
 
         /// <summary>

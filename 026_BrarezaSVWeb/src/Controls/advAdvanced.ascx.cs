@@ -130,10 +130,10 @@ namespace Brareza.SV.Web.Controls
         else // retain default values........
         {
             advItem.DownloadImmediately = true;
-            advItem.DownloadOption = Brareza.NS.StandardItems.SoftwareDelivery.DownloadOption.EveryBandwidth;
+            advItem.DownloadOption = Brareza.NS.StandardItems.SoftwareDelivery.DownloadOption.Always;
             advItem.MinimumExecutionSpeed = -1;
             advItem.MinimumDownloadSpeed = -1;
-            advItem.MulticastDownload = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Unavailable;
+            advItem.MulticastDownload = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Default;
         }
 
     }

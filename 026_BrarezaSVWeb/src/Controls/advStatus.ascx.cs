@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.SV.Resources;
-using Brareza.SV.Web.Controls.DateTimeCtrl;
 
 namespace Brareza.SV.Web.Controls
 {

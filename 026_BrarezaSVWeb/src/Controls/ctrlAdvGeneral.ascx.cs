@@ -14,17 +14,13 @@ namespace Brareza.SV.Web.Controls
 
 	using Brareza.NS;
 	using Brareza.NS.Exceptions;
-	using Brareza.NS.IO;
 	using Brareza.NS.ItemManagement;
 	using Brareza.NS.Logging;
-	using Brareza.NS.Policies;
 	using Brareza.NS.Security;
 	using Brareza.NS.UI;
 	using Brareza.NS.UI.Controls;
 	using Brareza.NS.StandardItems;
 	using Brareza.NS.StandardItems.SoftwareDelivery;
-	using Brareza.NS.StandardItems.SoftwareDelivery.UI;
-	using Brareza.NS.StandardItems.ScriptEditor;
 	using Brareza.Common;
 	using Brareza.Common.UI;
 	using Brareza.SV.Tasks;
@@ -487,7 +483,7 @@ namespace Brareza.SV.Web.Controls
 			ctrlRunOptions.Snapshot= m_advItem.Snapshot;
 
 			// Task Removal & Availability
-			if( ( m_advItem.ValidPeriodFlags & ValidPeriodFlags.ValidStartTime) == ValidPeriodFlags.ValidStartTime )
+			if( ( m_advItem.ValidPeriodFlags & ValidPeriodFlags.StartDate) == ValidPeriodFlags.StartDate )
 			{
 				ctrlTaskRemovalAvailability.ValidFrom			= true;
 				ctrlTaskRemovalAvailability.dtStartDate.Value	= m_advItem.ValidPeriodStart;
@@ -501,7 +497,7 @@ namespace Brareza.SV.Web.Controls
 			}
 
 			{
-				if((m_advItem.ValidPeriodFlags & ValidPeriodFlags.ValidEndTime) == ValidPeriodFlags.ValidEndTime)
+				if((m_advItem.ValidPeriodFlags & ValidPeriodFlags.EndDate) == ValidPeriodFlags.EndDate)
 				{
 					ctrlTaskRemovalAvailability.Until = 1;
 					ctrlTaskRemovalAvailability.dtEndDate.Value = m_advItem.ValidPeriodEnd;
@@ -640,12 +636,12 @@ namespace Brareza.SV.Web.Controls
 
 			// Remove / Availability
 			advItem.ValidPeriodFlags = (ValidPeriodFlags)0;
-			advItem.ValidPeriodFlags |= ValidPeriodFlags.ValidStartTime;
+			advItem.ValidPeriodFlags |= ValidPeriodFlags.StartDate;
 			advItem.ValidPeriodStart = ctrlTaskRemovalAvailability.dtStartDate.Value;
 
 			if( ctrlTaskRemovalAvailability.Until == 1 )
 			{
-				advItem.ValidPeriodFlags |= ValidPeriodFlags.ValidEndTime;
+				advItem.ValidPeriodFlags |= ValidPeriodFlags.EndDate;
 				advItem.ValidPeriodEnd = ctrlTaskRemovalAvailability.dtEndDate.Value;
 			}
 			// This assigns the UTC flag on m_advItem, not on advItem, so it reaches the saved item

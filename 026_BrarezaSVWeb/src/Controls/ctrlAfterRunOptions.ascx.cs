@@ -7,14 +7,11 @@ using System.ComponentModel;
 
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.UI;
 using Brareza.NS.Exceptions;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.NS.Users;
 using Brareza.NS.Utilities;
 
 using Brareza.SV.Resources;
-using Brareza.SV.SoftwareDelivery;
 using Brareza.SV.Constants;
 
 namespace Brareza.SV.Web.Controls

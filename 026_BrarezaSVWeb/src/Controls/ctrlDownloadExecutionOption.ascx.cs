@@ -11,7 +11,6 @@ using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.Exceptions;
 
 using Brareza.SV.Resources;
-using Brareza.SV.SoftwareDelivery;
 using Brareza.SV.Constants;
 
 namespace Brareza.SV.Web.Controls
@@ -61,12 +60,12 @@ namespace Brareza.SV.Web.Controls
 			get 
 			{
 				if (rdUseDefaults.Checked)
-					m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.UseDefaults;
+					m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Default;
 				else
 					if (cbMulticast.Checked)
-						m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.MulticastON;
+						m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Enable;
 					else
-						m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.MulticastOFF;
+						m_eMulticastOption = Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Disable;
 
 				return m_eMulticastOption; 
 			}
@@ -77,17 +76,17 @@ namespace Brareza.SV.Web.Controls
 
 				// MulticastON and MulticastOFF only set the checkbox and leave the radio buttons
 				// as they are; the caller sets UseSpecific itself.
-				if (m_eMulticastOption == Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.MulticastON)
+				if (m_eMulticastOption == Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Enable)
 				{
 					cbMulticast.Checked = true;
 				}
-				else if (m_eMulticastOption == Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.MulticastOFF)
+				else if (m_eMulticastOption == Brareza.NS.StandardItems.SoftwareDelivery.MulticastOption.Disable)
 				{
 					cbMulticast.Checked = false;
 				}
 				else
 				{
-					// Default to 'MulticastOption.UseDefaults', for any undefined value passed in.
+					// Default to 'MulticastOption.Default', for any undefined value passed in.
 					cbMulticast.Checked = false;
 					// rdUseSpecific is not cleared here; if it shares a group with rdUseDefaults
 					// the browser still shows one choice, but the server-side Checked flags can

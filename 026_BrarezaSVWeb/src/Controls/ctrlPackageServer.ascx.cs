@@ -14,7 +14,6 @@ namespace Brareza.SV.Web.Controls
     using Brareza.NS.StandardItems.SoftwareDelivery;
     using Brareza.SV.Constants;
     using Brareza.SV.Resources;
-    using Brareza.SV.Resources.Controls;
     using Brareza.NS.UI.Controls;
     using Brareza.Common;
     using SVCCommon = Brareza.Common;

@@ -333,7 +333,7 @@ namespace Brareza.SV.Web.Controls
                 tbUserDomain.Attributes.Add( "onchange", "javascript:PageDirtyCtrl_SetDirty(true);" );
                 ddProgramCanRun.Attributes.Add( "onchange", "javascript:PageDirtyCtrl_SetDirty(true);" );
             }
-            else if( WizardType.Equals( Brareza.NS.UI.Controls.WizardMode.Add ) )
+            else if( WizardType.Equals( Brareza.NS.UI.Controls.WizardMode.Simple ) )
             {
                 pnlStartWindow.Visible = false;
 

@@ -33,7 +33,7 @@ namespace Brareza.SV.Web.Controls
 		protected Brareza.SV.Resources.ResourceManagerEx m_resMgr = new ResourceManagerEx( typeof( ctrlProgramExecutionProperty ) );
 		protected Brareza.SV.Constants.UIMode m_PackageUIMode;
 		protected Brareza.SV.Constants.Platforms m_Platforms;
-		private WizardMode m_wizMode = WizardMode.AdvanceImport;
+		private WizardMode m_wizMode = WizardMode.Advanced;
 		protected String m_wizPage = string.Empty;
 
 		protected System.Web.UI.WebControls.Label lblEstDiskSpace;
@@ -371,7 +371,7 @@ namespace Brareza.SV.Web.Controls
 
 				ClientScript();
 			}
-			else if( WizardType.Equals( WizardMode.FirstTime ) )
+			else if( WizardType.Equals( WizardMode.Simple ) )
 			{
 				div_cmdline.Visible = false;
 				btnCmdLine.Disabled = true;
@@ -391,7 +391,7 @@ namespace Brareza.SV.Web.Controls
 					ClientScript();
 				}
 			}
-			else if( WizardType.Equals( WizardMode.AdvanceImport ) )
+			else if( WizardType.Equals( WizardMode.Advanced ) )
 			{
 				div_cmdline.Visible = false;
 				btnCmdLine.Disabled = true;

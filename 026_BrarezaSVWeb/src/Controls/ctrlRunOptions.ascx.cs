@@ -11,7 +11,6 @@ namespace Brareza.SV.Web.Controls {
 	using Brareza.SV.Constants;
 	using Brareza.SV.Tasks;
 	using Brareza.SV;
-	using Brareza.SV.Exceptions;
 	using Brareza.Common;
 	using Brareza.NS;
 	using Brareza.NS.Exceptions;

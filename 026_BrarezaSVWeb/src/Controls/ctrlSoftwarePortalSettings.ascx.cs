@@ -73,7 +73,7 @@ namespace Brareza.SV.Web.Controls
 		protected Brareza.SV.Constants.Platforms m_Platforms;
 		protected System.Web.UI.HtmlControls.HtmlInputHidden hdnACETrusteesIS;
 		protected System.Web.UI.HtmlControls.HtmlInputHidden hdnACETrusteesIOA;
-		private Brareza.NS.UI.Controls.WizardMode m_wizMode = Brareza.NS.UI.Controls.WizardMode.View;
+		private Brareza.NS.UI.Controls.WizardMode m_wizMode = Brareza.NS.UI.Controls.WizardMode.Simple;
 
 		#endregion
 
@@ -93,7 +93,7 @@ namespace Brareza.SV.Web.Controls
 		{
 			// Added for checking whether a user has Privilege or no
 			PrivilegeCollection	m_systemPrivilegeCollection = PrivilegePermission.GetEffectivePrivileges();
-			if ( m_systemPrivilegeCollection.Contains( Constants.Guids.guidSWRDefinition ) )
+			if ( m_systemPrivilegeCollection.Contains( Guids.guidSWRDefinition ) )
 			{
 				imgBtnAddInstallSoftware.Enabled = true;
 				imgBtnAddInstallOnApproval.Enabled = true;
@@ -163,7 +163,7 @@ namespace Brareza.SV.Web.Controls
 			}
 
 			//disable the checkboxes of the owner
-			if (!WizardType.Equals(WizardMode.Add))
+			if (!WizardType.Equals(WizardMode.Simple))
 			{
 				for (int i = 0; i < dgInstallSoftware.Items.Count; i ++)
 				{
@@ -180,7 +180,7 @@ namespace Brareza.SV.Web.Controls
 				}//for
 			}//if
 
-			if (WizardType.Equals(WizardMode.Add))
+			if (WizardType.Equals(WizardMode.Simple))
 			{
 				ShowOwner();
 				pnlOwner.Visible =  true;
@@ -581,7 +581,7 @@ namespace Brareza.SV.Web.Controls
 		protected void Fill_InstallSoftware()
 		{
 			Trustee owner = null;
-			if (WizardType.Equals(WizardMode.Add))
+			if (WizardType.Equals(WizardMode.Simple))
 			{
 				Fill_IS();
 			}
@@ -593,8 +593,8 @@ namespace Brareza.SV.Web.Controls
 
 				dsInstallSoftware.Tables.Add("InstallSoftware");
 				dsInstallSoftware.Tables[0].Columns.Add("Install Software");
-				TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Brareza.SV.Constants.Guids.ExecutePermission, ref owner);
-				TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Brareza.SV.Constants.Guids.ExecuteOnApprovalPermission, ref owner);
+				TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Brareza.SV.Constants.Guids.ExecutePermission, out owner);
+				TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Brareza.SV.Constants.Guids.ExecuteOnApprovalPermission, out owner);
 
 				foreach(Trustee trustee in m_coll)
 				{
@@ -646,7 +646,7 @@ namespace Brareza.SV.Web.Controls
 		protected void Fill_InstallOnApproval()
 		{
 			Trustee owner = null;
-			if (WizardType.Equals(WizardMode.Add))
+			if (WizardType.Equals(WizardMode.Simple))
 			{
 				Fill_IOA();
 			}
@@ -661,8 +661,8 @@ namespace Brareza.SV.Web.Controls
 
 				if (!IsPostBack)
 				{
-					TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecutePermission, ref owner);
-					TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecuteOnApprovalPermission, ref owner);
+					TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecutePermission, out owner);
+					TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecuteOnApprovalPermission, out owner);
 
 					foreach(Trustee trustee in m_coll)
 					{

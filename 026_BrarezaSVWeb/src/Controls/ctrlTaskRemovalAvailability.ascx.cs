@@ -5,7 +5,6 @@ namespace Brareza.SV.Web.Controls {
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using com.Brareza.SV.Common;
 	using Brareza.SV.Constants;
 	using Brareza.NS.Logging;
 	using Brareza.NS.Exceptions;
@@ -357,7 +356,7 @@ namespace Brareza.SV.Web.Controls {
 					cbValidFrom.Attributes.Add("onclick", "javascript:UpdateUI();javascript:PageDirtyCtrl_SetDirty(true);" );
 					dtEndDate.OnChange = "javascript:OnValidDatesChanged( false );javascript:PageDirtyCtrl_SetDirty(true);";
 					cbUTC.Attributes.Add("onclick","javascript:PageDirtyCtrl_SetDirty(true)");
-				} else if ( this.WizardType.Equals( Brareza.NS.UI.Controls.WizardMode.Wizard ) ) {
+				} else if ( this.WizardType.Equals( Brareza.NS.UI.Controls.WizardMode.Simple ) ) {
 					//Override the visibility if we are in wizard mode
 					pnlRemove.Visible = true;
 					// Register client side scripting to enable/disable the relevant controls for

@@ -13,35 +13,15 @@ using System.Data.SqlClient;
 using Brareza.Common;
 using Brareza.Common.UI;
 using Brareza.NS;
-using Brareza.NS.Agentability;
-using Brareza.NS.ConfigurationSettings;
-using Brareza.NS.EventManagement;
 using Brareza.NS.Exceptions;
-using Brareza.NS.ISAppDetection;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.NetworkConfiguration;
-using Brareza.NS.NetworkDiscovery;
-using Brareza.NS.NetworkManagement;
-using Brareza.NS.ProcessManagement;
-using Brareza.NS.Projects;
-using Brareza.NS.PropertyManagement;
-using Brareza.NS.Reporting;
-using Brareza.NS.ResourceDiscovery;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Snmp;
-using Brareza.NS.UI.WebControls;
-using Brareza.NS.UI.WebControls.UIControls;
-using Brareza.NS.UI.CommonWebControls;
-using Brareza.NS.Utility;
-using Brareza.NS.Policy;
-using Brareza.NS.Policy.Actions;
 
 using Brareza.SV.Resources;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.StandardItems;
-using Brareza.NS.UI.ControlsEx;
 
 using System.Collections.Generic;
 
@@ -317,7 +297,7 @@ namespace Brareza.SV.Web.Controls
 
                     // For CMAPI, PackageLocation is set further down from Location alone, with the
                     // file name appended to PackageDirectory instead.
-                    if (m_packageItem.SourceType != SourceType.CMAPI)
+                    if (m_packageItem.SourceType != SourceType.Url)
                     {
                         if (CharAtEndofString == @"\" || CharAtEndofString == @"/")
                         {
@@ -366,14 +346,14 @@ namespace Brareza.SV.Web.Controls
             // format), and SetPackage and PackageSourceType parse it back with Enum.Parse.
             if (m_packageItem.SourceType == default(SourceType))
             {
-                ctrlPackageSourceLocationPurgingOption.PackageSourceLocation = Enum.Format(typeof(SourceType), SourceType.LOCAL, "d");
+                ctrlPackageSourceLocationPurgingOption.PackageSourceLocation = Enum.Format(typeof(SourceType), SourceType.Local, "d");
             }
             else
             {
                 ctrlPackageSourceLocationPurgingOption.PackageSourceLocation = Enum.Format(typeof(SourceType), m_packageItem.SourceType, "d");
             }
 
-            if (m_packageItem.SourceType == SourceType.CMAPI)
+            if (m_packageItem.SourceType == SourceType.Url)
             {
                 // CMAPI locations are shown with exactly one trailing "/" added when it is
                 // missing.
@@ -422,13 +402,13 @@ namespace Brareza.SV.Web.Controls
             pkgItem.Language = tbLanguage.Text.Trim();
 
             SourceType sourceType = (SourceType)Enum.Parse(typeof(SourceType), ctrlPackageSourceLocationPurgingOption.PackageSourceLocation);
-            if (sourceType == SourceType.AeXNS)
+            if (sourceType == SourceType.Empty)
             {
-                pkgItem.SourceType = SourceType.AeXNS;
+                pkgItem.SourceType = SourceType.Empty;
             }
-            if (sourceType == SourceType.LOCAL)
+            if (sourceType == SourceType.Local)
             {
-                pkgItem.SourceType = SourceType.LOCAL;
+                pkgItem.SourceType = SourceType.Local;
 
                 // The Uri constructor throws UriFormatException for a relative path or an empty
                 // string. Local sources must be file URIs that are not UNC, for example
@@ -439,9 +419,9 @@ namespace Brareza.SV.Web.Controls
                 { }
                 else throw new BrireRenException(m_resMgr.GetString("errLocalOnly"));
             }
-            if (sourceType == SourceType.NETWORK)
+            if (sourceType == SourceType.Unc)
             {
-                pkgItem.SourceType = SourceType.NETWORK;
+                pkgItem.SourceType = SourceType.Unc;
 
                 // Network sources must be UNC paths, for example "\\server\share\app.vsa".
                 pkgUri = new Uri(ctrlPackageSourceLocationPurgingOption.PackageLocation.Trim());
@@ -450,17 +430,17 @@ namespace Brareza.SV.Web.Controls
                 { }
                 else throw new BrireRenException(m_resMgr.GetString("errUncOnly"));
             }
-            if (sourceType == SourceType.CMAPI)
+            if (sourceType == SourceType.Url)
             {
-                pkgItem.SourceType = SourceType.CMAPI;
+                pkgItem.SourceType = SourceType.Url;
             }
             // AeXNS packages keep their existing purge interval.
-            if (sourceType != SourceType.AeXNS)
+            if (sourceType != SourceType.Empty)
             {
                 pkgItem.DeleteAfterInterval = Convert.ToInt32(ctrlPackageSourceLocationPurgingOption.PackageRemove);
             }
 
-            if (sourceType == SourceType.LOCAL || sourceType == SourceType.NETWORK || sourceType == SourceType.CMAPI)
+            if (sourceType == SourceType.Local || sourceType == SourceType.Unc || sourceType == SourceType.Url)
             {
                 pkgItem.Location = ctrlPackageSourceLocationPurgingOption.PackageLocation;
             }
@@ -469,7 +449,7 @@ namespace Brareza.SV.Web.Controls
                 pkgItem.Location = string.Empty.Trim();
             }
 
-            if (sourceType == SourceType.CMAPI)
+            if (sourceType == SourceType.Url)
             {
                 pkgItem.PackageDirectory = ctrlPackageSourceLocationPurgingOption.PackageDirectory.Trim();
             }
@@ -480,7 +460,7 @@ namespace Brareza.SV.Web.Controls
 
             // Only LOCAL and NETWORK locations carry the file name, so only they are split into a
             // folder and a file name.
-            if (sourceType == SourceType.NETWORK || sourceType == SourceType.LOCAL)
+            if (sourceType == SourceType.Unc || sourceType == SourceType.Local)
             {
                 //TrimReverse package path - start
 

@@ -16,13 +16,11 @@ namespace Brareza.SV.Web.Controls
 	using Brareza.NS;
 	using Brareza.NS.UI;
 	using Brareza.NS.UI.Controls;
-	using Brareza.NS.UI.ControlsEx;
 	using Brareza.NS.ItemManagement;
 	using Brareza.NS.Utilities;
 	using Brareza.NS.Logging;
 	using Brareza.NS.Exceptions;
 	using Brareza.NS.ContextManagement;
-	using Brareza.NS.SoftwareManagementFramework;
 	using Brareza.NS.StandardItems.SoftwareDelivery;
 	using Brareza.Common;
 	using Brareza.Resource;
@@ -477,7 +475,7 @@ namespace Brareza.SV.Web.Controls
 
 				//get AfterRun
 				program.ActionAfterRun = (Brareza.NS.StandardItems.SoftwareDelivery.ActionAfterRun) int.Parse( ((ctrlAfterRunOptions)ctrlAfterRunOption).AfterRunningValue );
-				if( ActionAfterRun.Quit == program.ActionAfterRun ) 
+				if( ActionAfterRun.NoAction == program.ActionAfterRun ) 
 				{
 					program.ForceRestart = false;
 					program.MaximumRestartDeferal = 0;
@@ -493,7 +491,7 @@ namespace Brareza.SV.Web.Controls
 				//get environment
 				program.StartWindow = (Brareza.NS.StandardItems.SoftwareDelivery.StartWindow) int.Parse(((ctrlProgramExecutionEnvironment)this.ctrlProgramExecutionEnvironment).StartingWindow);
 				program.ExecutionContext = (Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext) int.Parse(((ctrlProgramExecutionEnvironment)this.ctrlProgramExecutionEnvironment).RunWithRights);
-				if(Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.FixedUser !=  program.ExecutionContext)
+				if(Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.SpecifiedAccount !=  program.ExecutionContext)
 				{
 					program.UserDomain = "";
 					program.UserName =  "";
@@ -736,7 +734,7 @@ namespace Brareza.SV.Web.Controls
 		{
 			((ctrlAfterRunOptions)ctrlAfterRunOption).ForceQuit = program.ForceRestart;
 			((ctrlAfterRunOptions)ctrlAfterRunOption).MaxRestartDeferral =
-				program.ActionAfterRun != Brareza.NS.StandardItems.SoftwareDelivery.ActionAfterRun.Quit ? "" + program.MaximumRestartDeferal : "0";
+				program.ActionAfterRun != Brareza.NS.StandardItems.SoftwareDelivery.ActionAfterRun.NoAction ? "" + program.MaximumRestartDeferal : "0";
 
 			((ctrlAfterRunOptions)ctrlAfterRunOption).LoadProgramScreen( program );			
 			
@@ -1099,9 +1097,9 @@ namespace Brareza.SV.Web.Controls
 							((ctrlNameDescription)this.ctrlNameDescriptions).Name = NewProg;
 							program.Description = "";
 							((ctrlNameDescription)this.ctrlNameDescriptions).Description = "";
-							program.StartWindow = StartWindow.WindowNormal;
-							program.ExecutionContext = ExecutionContext.CurrentUser;
-							program.ProgramCanRun = RunRestriction.NoUserLoggedOn;
+							program.StartWindow = StartWindow.Normal;
+							program.ExecutionContext = ExecutionContext.LoggedInAccount;
+							program.ProgramCanRun = RunRestriction.UserIsNotLoggedOn;
 							program.IsInteractive = false;
 							if(NewProg == m_resMgr.GetString("SettingsActivate"))
 							{
@@ -1207,9 +1205,9 @@ namespace Brareza.SV.Web.Controls
 				((ctrlNameDescription)this.ctrlNameDescriptions).Name = m_resMgr.GetString("NewProgram");
 				program.Description = "";
 				((ctrlNameDescription)this.ctrlNameDescriptions).Description = "";
-				program.StartWindow = StartWindow.WindowNormal;
-				program.ExecutionContext = ExecutionContext.CurrentUser;
-				program.ProgramCanRun = RunRestriction.NoUserLoggedOn;
+				program.StartWindow = StartWindow.Normal;
+				program.ExecutionContext = ExecutionContext.LoggedInAccount;
+				program.ProgramCanRun = RunRestriction.UserIsNotLoggedOn;
 				program.IsInteractive = false;
 				m_editedPrograms.Add( program );
 

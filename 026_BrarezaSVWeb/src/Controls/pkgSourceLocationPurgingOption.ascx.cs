@@ -15,9 +15,7 @@ using Brareza.Common;
 using Microsoft.Win32;
 
 // import classes in whc objects
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.UI;
-using Brareza.NS.UI.XmlUtils;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.StandardItems;
 
@@ -86,7 +84,7 @@ namespace Brareza.SV.Web.Controls
         protected double m_packageSize = -1;
 
         protected System.Data.DataTable m_dtPackageInstaller;
-        private Brareza.NS.UI.Controls.WizardMode m_wizMode = Brareza.NS.UI.Controls.WizardMode.CreateNew;
+        private Brareza.NS.UI.Controls.WizardMode m_wizMode = Brareza.NS.UI.Controls.WizardMode.Simple;
 
         // Stores the parameters of the BO package.
         protected System.Web.UI.HtmlControls.HtmlInputHidden hidPackageSettings;
@@ -369,7 +367,7 @@ namespace Brareza.SV.Web.Controls
             { 
                 // AutoPostBack is wanted only when creating a new package, so edits and other
                 // wizard modes do not post back on every change.
-                if (this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.CreateNew)
+                if (this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.Simple)
                 {
                     //Enabling AutoPostBack on PackageLocation textBox to adjust the UI if TextChanged occurs. Enabling of this property
                     //should take place as soon as the wizard is loaded (like an OnLoad) else the Location's textchanged event won't be fired.
@@ -377,7 +375,7 @@ namespace Brareza.SV.Web.Controls
                 }
             }
 
-            if (pkgSource == SourceType.Url && this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.CreateNew)
+            if (pkgSource == SourceType.Url && this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.Simple)
             {
                 // For a Url source the directory box drives the postback instead of the location
                 // box.
@@ -511,7 +509,7 @@ namespace Brareza.SV.Web.Controls
 
             // The retention choice is hidden while a new package is created and stays with
             // whatever default is selected.
-            if (this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.CreateNew)
+            if (this.PackageUIMode == Brareza.SV.Constants.UIMode.Create && this.WizMode == Brareza.NS.UI.Controls.WizardMode.Simple)
             {
                 this.lblDlRemoveTime.Visible = false;
                 this.ddRemoveTime.Visible = false;
@@ -719,7 +717,7 @@ namespace Brareza.SV.Web.Controls
 
             // The package service account is used for the file checks. When the process already
             // runs as admin, no impersonation happens and the process identity is used.
-            SWDSupport.GetPackageAccessCredentials(ref strPackageUserName, ref strPackageUserPassword, ref strPackageUserDomain, ref boolProcessIsAdmin);
+            SWDSupport.GetPackageAccessCredentials(out strPackageUserName, out strPackageUserPassword, out strPackageUserDomain, out boolProcessIsAdmin);
             ImpersonationContext imp = null;
 
             try 
@@ -859,7 +857,7 @@ namespace Brareza.SV.Web.Controls
             string strPackageUserPassword = null;
             string strPackageUserDomain = null;
 
-            SWDSupport.GetPackageAccessCredentials(ref strPackageUserName, ref strPackageUserPassword, ref strPackageUserDomain, ref boolProcessIsAdmin);
+            SWDSupport.GetPackageAccessCredentials(out strPackageUserName, out strPackageUserPassword, out strPackageUserDomain, out boolProcessIsAdmin);
             ImpersonationContext imp = null;
 
             try

@@ -17,14 +17,11 @@ namespace Brareza.SV.Web.ManageSV
     using Brareza.SV.Utilities;
     using Brareza.NS;
     using Brareza.NS.StandardItems;
-    using Brareza.NS.LicenseManagement;
     using Brareza.NS.StandardItems.SoftwareDelivery;
     using Brareza.NS.StandardItems.Collection;
     using Brareza.NS.StandardItems.Policies;
     using Brareza.NS.StandardItems.NSMessaging;
     using Brareza.NS.ItemManagement;
-    using Brareza.NS.ItemManagement.UI;
-    using Brareza.NS.ItemManagement.UI.Form;
     using Brareza.Resource;
     using Brareza.NS.Logging;
     using Brareza.NS.Utilities;
@@ -463,9 +460,9 @@ namespace Brareza.SV.Web.ManageSV
 				    Program.Name = arrCompName[i]+ " - "+ arrSVName[i] +"-"+arrSVText[i];
 				    Program.Description ="";
                     Program.StartWindow = StartWindow.Minimized;
-                    Program.ProgramCanRun = RunRestriction.WhetherOrNotUserIsLoggedOn;
+                    Program.ProgramCanRun = RunRestriction.None;
                     Program.IsInteractive = false;
-                    Program.ExecutionContext = ExecutionContext.UseSystemContext;
+                    Program.ExecutionContext = ExecutionContext.SystemAccount;
 				    string strSVText = (arrSVText[i].Trim()).ToLower();
 				    // Matching is done on the localized option text, lowercased on both sides; if
 				    // the posted text matches none of these, no command line is set and the

@@ -366,7 +366,7 @@ namespace Brareza.SV.Web.ManageSV
 					pkg = Item.CreateInstance(typeof(SVPackage).GUID) as SVPackage;
 					pkg.Create(Brareza.SV.Constants.Guids.Product);
 					pkg.Name = m_Item.Name + "-" + tbTaskName[i].ToString() + "-" + tbState[i];
-					((PackageItem)pkg).SourceType = SourceType.HTTP;
+					((PackageItem)pkg).SourceType = SourceType.Url;
 					Guid layerGuid = new Guid(tbGuiid[i].ToString().Trim());
 					pkg.SVLayerGuid = layerGuid;
 					string strLayerGuid = layerGuid.ToString();

@@ -8,18 +8,13 @@ using System.Web.UI.HtmlControls;
 using Brareza.NS.Exceptions;
 using Brareza.SV.Resources;
 using Brareza.SV.Utilities; 
-using Brareza.SV.Service.WebConsole;
 using Brareza.SV.Constants;
 using Brareza.SV.Engine;
 using Brareza.NS.Security;
 using Brareza.NS;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.DataGridExtensions;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Web.Extensions.DataGrid;
-using Brareza.SV.Deployment.WebControls;
-using Brareza.SV.Engine.Package.WebControls;
 using Brareza.SV.Portal.DataSets;
 using Brareza.NS.Logging;
                    

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Security.Principal;
 using Brareza.NS.Security;
-using Brareza.NS.UI.DataGridExtensions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
@@ -14,9 +13,7 @@ using Brareza.NS.UI.Controls;
 using Brareza.SV.Utilities;
 using Brareza.SV.Resources;
 using Brareza.SV.Constants;
-using Brareza.SV.Service.WebConsole;
 using Brareza.SV.Engine;
-using Brareza.SV.Endpoint;
 
 namespace Brareza.SV.Web.Portal
 {

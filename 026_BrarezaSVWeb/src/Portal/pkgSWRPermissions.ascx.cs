@@ -9,11 +9,9 @@ using System.Web.UI.HtmlControls;
 using System.Security.Principal;
 using Brareza.NS.Security;
 using Brareza.NS.Exceptions;
-using Brareza.NS.UI.DataGridExtensions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.NS.StandardItems.UI;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Logging;
 using Brareza.SV.Portal.DataSets;
@@ -21,8 +19,6 @@ using Brareza.SV.Resources;
 using Brareza.SV.Utilities;
 using Brareza.SV.Web.Portal;
 using Brareza.SV.Constants;
-using Brareza.SV.Service.WebConsole;
-using Brareza.SV.Web.Extensions.DataGrid;
 
 namespace Brareza.SV.Web.Portal
 {

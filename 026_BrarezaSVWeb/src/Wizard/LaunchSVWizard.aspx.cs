@@ -21,9 +21,7 @@ using Brareza.NS.UI.ContextMenus;
 using Brareza.SV.Utilities;
 using Brareza.SV.Constants;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Controls.ToolBarButtons;
 using Brareza.NS.UI.Controls.ViewControls;
-using Brareza.Resources;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.NSMessaging;
 using Brareza.NS.StandardItems.Query;
@@ -36,9 +34,7 @@ using Brareza.NS.Messaging;
 using Brareza.NS.Presentation;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.Common.File.Monitoring;
 using Brareza.SV.Resources;
-using Brareza.SV.SoftwareManagement;
 
 namespace Brareza.SV.Web.Wizard 
 {

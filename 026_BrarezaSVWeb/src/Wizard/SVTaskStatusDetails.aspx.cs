@@ -16,14 +16,11 @@ using Brareza.NS.UI.Controls;
 using Brareza.NS.ItemManagement;
 using Brareza.SV;
 using Brareza.SV.Utilities;
-using Brareza.SV.Queries;
 using Brareza.SV.Tasks;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.StandardItems.Query;
-using Brareza.NS.UI.CommonUtilities;
-using Brareza.NS.Query;
 
 namespace Brareza.SV.Web.Wizard
 {

@@ -8,10 +8,8 @@ namespace Brareza.SV.Web.Wizard
 	using Brareza.NS.UI;
 	using Brareza.NS.StandardItems;
 	using Brareza.NS.StandardItems.Policies;
-	using Brareza.NS.StandardItems.PackageServers;
 	using Brareza.NS.StandardItems.SoftwareDelivery;
 	using Brareza.NS.ItemManagement;
-	using Brareza.NS.UI.WebControls;
 	using Brareza.NS.UI.Controls;
 	using Brareza.SV;
 	using Brareza.SV.Constants;
@@ -19,12 +17,9 @@ namespace Brareza.SV.Web.Wizard
 	using Brareza.SV.Tasks;
 	using Brareza.SV.Utilities;
 	using Brareza.NS.Logging;
-	using Brareza.NS.Schema.Attributes;
 	using Brareza.NS.UI.Controls.Utilities.Persister;
-	using Brareza.NS.Database;
 	using Brareza.NS.Utilities;
 	using Brareza.NS.Exceptions;
-	using Brareza.NS.Schema.Attributes;
 	using Brareza.NS.Exceptions;
 	using Brareza.Common;
 	using CEUTILITYLib;
@@ -66,24 +61,24 @@ namespace Brareza.SV.Web.Wizard
 		/// Page scope, so the flag outlives the other controls' state; it is set only once
 		/// finishing has written every item.
 		/// </summary>
-		[PersistAttribute(Scope.Page)]
+		[PersistAttribute(Scope.Server)]
 		public bool    m_bCloseWizard = false;
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public bool    m_bEnabled = true;
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public string  m_strSVTaskName = "";
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public string  m_strPackageName = "";
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public string  m_strProgramName = "";
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public int  m_intSVPriority = 1;
 		/// <summary>
 		/// Becomes true once a task name has been posted back, even an empty one.
 		/// </summary>
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public bool    m_bFinishStatus = false;
-		[PersistAttribute(Scope.Control)]
+		[PersistAttribute(Scope.Server)]
 		public bool	   m_boolSummaryVisited = false;
 
 		#region Get Pages
@@ -613,7 +608,7 @@ namespace Brareza.SV.Web.Wizard
 			{
 				foreach(string strError in strErrors)
 				{
-					AddMessage(strError, MessageType.Error);
+					AddMessage(strError, MessageType.CriticalError);
 				}
 				ShowMessages();
 				return false;
@@ -930,13 +925,13 @@ namespace Brareza.SV.Web.Wizard
 						switch(this.ProgramPage.m_intAfterRunning)
 						{
 							case 0:
-								otmpPrgItem.ActionAfterRun = ActionAfterRun.NoActionRequired;
+								otmpPrgItem.ActionAfterRun = ActionAfterRun.NoAction;
 								break;
 							case 1:
-								otmpPrgItem.ActionAfterRun = ActionAfterRun.RestartNeeded;
+								otmpPrgItem.ActionAfterRun = ActionAfterRun.Restart;
 								break;
 							case 2:
-								otmpPrgItem.ActionAfterRun = ActionAfterRun.UserLogoffNeeded;
+								otmpPrgItem.ActionAfterRun = ActionAfterRun.Logoff;
 								break;
 						}
 					}
@@ -950,7 +945,7 @@ namespace Brareza.SV.Web.Wizard
 					otmpPrgItem.WorkingDirectory = otmpPrgItemFromPackage.WorkingDirectory;
 					// Restart settings are cleared when no action follows the run, so stale page
 					// values are not saved for it.
-					if (ActionAfterRun.NoActionRequired == otmpPrgItem.ActionAfterRun)
+					if (ActionAfterRun.NoAction == otmpPrgItem.ActionAfterRun)
 					{
 						otmpPrgItem.ForceRestart = false;
 						otmpPrgItem.MaximumRestartDeferal = 0;
@@ -965,7 +960,7 @@ namespace Brareza.SV.Web.Wizard
 					otmpPrgItem.ExecutionContext = (ExecutionContext) int.Parse(this.ProgramPage.m_strRunWithRights);
 					// Account details are stored only for the specific-user context and cleared
 					// for the others. The password is stored encrypted.
-					if (ExecutionContext.SpecificUser != otmpPrgItem.ExecutionContext)
+					if (ExecutionContext.SpecifiedAccount != otmpPrgItem.ExecutionContext)
 					{
 						otmpPrgItem.UserDomain = "";
 						otmpPrgItem.UserName = "";
@@ -1081,11 +1076,11 @@ namespace Brareza.SV.Web.Wizard
 			// The start time is always set. The end time is set only when the expiry option equals
 			// 1.
 			tmpAdvItem.ValidPeriodFlags = ValidPeriodFlags.None;
-			tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.StartTime;
+			tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.StartDate;
 			tmpAdvItem.ValidPeriodStart = CollectionSchedulePage.m_dtFromDateTime;
 			if (CollectionSchedulePage.m_intExpiresOn == 1)
 			{
-				tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.EndTime;
+				tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.EndDate;
 				tmpAdvItem.ValidPeriodEnd = CollectionSchedulePage.m_dtToDateTime;
 			}
 			tmpAdvItem.ValidDatesAreUTC = CollectionSchedulePage.m_boolDateTimeFormat;
@@ -1101,7 +1096,7 @@ namespace Brareza.SV.Web.Wizard
 			}
 			tmpAdvItem.ProgramGuid = PackagePage.m_gProgramGuid;
 					
-			tmpAdvItem.ItemAttributes = ItemAttributes.None;
+			tmpAdvItem.ItemAttributes = ItemAttributes.Normal;
 			tmpAdvItem.Name =m_strSVTaskName;
 			tmpAdvItem.Description = m_strSVTaskName;
 					
@@ -1119,7 +1114,7 @@ namespace Brareza.SV.Web.Wizard
 			}
 			else
 			{
-				tmpAdvItem.MulticastDownload = MulticastOption.ClientDefaults;
+				tmpAdvItem.MulticastDownload = MulticastOption.Default;
 			}
 					
 			tmpAdvItem.Enabled =	m_bEnabled;
@@ -1198,11 +1193,11 @@ namespace Brareza.SV.Web.Wizard
 				tmpAdvItem.Snapshot = CollectionSchedulePage.m_boolSnapshot;
 				tmpAdvItem.RemoveAfterRun = CollectionSchedulePage.m_boolTaskRemoval;
 				tmpAdvItem.ValidPeriodFlags = ValidPeriodFlags.None;
-				tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.StartTime;
+				tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.StartDate;
 				tmpAdvItem.ValidPeriodStart = CollectionSchedulePage.m_dtFromDateTime;
 				if (CollectionSchedulePage.m_intExpiresOn == 1)
 				{
-					tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.EndTime;
+					tmpAdvItem.ValidPeriodFlags |= ValidPeriodFlags.EndDate;
 					tmpAdvItem.ValidPeriodEnd = CollectionSchedulePage.m_dtToDateTime;
 				}
 				tmpAdvItem.ValidDatesAreUTC = CollectionSchedulePage.m_boolDateTimeFormat;
@@ -1217,7 +1212,7 @@ namespace Brareza.SV.Web.Wizard
 				}
 				tmpAdvItem.ProgramGuid = parmPrgGuid;
 				
-				tmpAdvItem.ItemAttributes = ItemAttributes.None;
+				tmpAdvItem.ItemAttributes = ItemAttributes.Normal;
 				tmpAdvItem.Name =m_strSVTaskName;
 				tmpAdvItem.Description = m_strSVTaskName;
 				
@@ -1235,7 +1230,7 @@ namespace Brareza.SV.Web.Wizard
 				}
 				else
 				{
-					tmpAdvItem.MulticastDownload = MulticastOption.ClientDefaults;
+					tmpAdvItem.MulticastDownload = MulticastOption.Default;
 				}
 				
 				tmpAdvItem.Enabled =	m_bEnabled;
@@ -1617,10 +1612,10 @@ namespace Brareza.SV.Web.Wizard
 				case Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.SystemAccount:
 					strProContext = "\"" + wizSVSummaryResMgr.GetString("SystemAccount") + "\"";
 					break;
-				case Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.LoggedInUser:
+				case Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.LoggedInAccount:
 					strProContext = "\"" + wizSVSummaryResMgr.GetString("LoggedInUser") + "\"";
 					break;
-				case Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.SpecificUser:
+				case Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext.SpecifiedAccount:
 					strProContext = " \"" + ProgramPage.m_strUserDomain + "\\" + ProgramPage.m_strUserName + "\"";
 					break;
 			}
@@ -1629,13 +1624,13 @@ namespace Brareza.SV.Web.Wizard
 			string strPrgrc = string.Empty;
 			switch(eProgramCanRun)
 			{
-				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserLoggedOn: 
+				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.None: 
 					strPrgrc = wizSVSummaryResMgr.GetString("WhetherLoggedOn");
 					break; 
-				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.OnlyWhenUserLoggedOn: 
+				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserIsLoggedOn: 
 					strPrgrc = wizSVSummaryResMgr.GetString("CommaOnlyWhenUserLoggedOn");
 					break; 
-				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.OnlyWhenNoUserLoggedOn:
+				case Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserIsNotLoggedOn:
 					strPrgrc = wizSVSummaryResMgr.GetString("OnlyNotLoggedOn");
 					break; 
 			}

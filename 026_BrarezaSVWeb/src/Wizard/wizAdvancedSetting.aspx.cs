@@ -6,9 +6,6 @@ using Brareza.NS;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Controls.Configuration.Console;
-using Brareza.NS.UI.Controls.Configuration.Console.Internal;
-using Brareza.NS.UI.Controls.Configuration.Console.Parts;
 using Brareza.NS.UI.Controls.Utilities.Persister;
 using Brareza.SV.Constants;
 using Brareza.SV.Web.Controls;
@@ -34,33 +31,33 @@ namespace Brareza.SV.Web.Wizard
 		protected System.Web.UI.WebControls.Label lblSubHeading1;
 		protected Brareza.SV.Resources.ResourceManagerEx m_ResMgr =new Brareza.SV.Resources.ResourceManagerEx(typeof (wizAdvancedSetting));
 		protected System.Web.UI.WebControls.CheckBox cbTrackStatusEvent;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolTrackstatusEvent = true;
-		[PersistAttribute(Scope.Session)]
-		public NS.StandardItems.SoftwareDelivery.MulticastOption m_eMulticastOption = MulticastOption.FalsePackageLocal;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
+		public NS.StandardItems.SoftwareDelivery.MulticastOption m_eMulticastOption = MulticastOption.Default;
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolUseClientDownloadDefaults = true;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolDownloadImmediately = true;
-		[PersistAttribute(Scope.Session)]
-		public NS.StandardItems.SoftwareDelivery.DownloadOption m_DownLoadOption = DownloadOption.ClientCanDownloadSpecified;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
+		public NS.StandardItems.SoftwareDelivery.DownloadOption m_DownLoadOption = DownloadOption.Always;
+		[PersistAttribute(Scope.Server)]
 		public int m_iMinimumExecutionSpeed = 0;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public int m_iMinimumDownloadSpeed = 0;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolExecuteLocal = false;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolExecuteServer = false;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public string m_strExecuteBandwidth = string.Empty;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public string m_strDownloadBandwidth = string.Empty;
 		protected Brareza.SV.Web.Controls.ctrlDownloadExecutionOption ctrlDownloadExecutionOption;
 		protected Brareza.SV.Web.Controls.ctrlNameDescription ctrlNameDesc;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public string m_strAgentName;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public string m_strAgentDescription;
 		private PrivilegeCollection privileges;
 		#region Page Persistence Properties
@@ -226,7 +223,7 @@ namespace Brareza.SV.Web.Wizard
 			{
 				foreach(string strMessage in strCol)
 				{
-					this.AddMessage(strMessage ,MessageType.Error);
+					this.AddMessage(strMessage ,MessageType.CriticalError);
 				}
 				this.ShowMessages();
 				return false;
@@ -300,7 +297,7 @@ namespace Brareza.SV.Web.Wizard
 				else
 				{
 					m_boolDownloadImmediately = true;
-					m_DownLoadOption = DownloadOption.ClientCanDownloadSpecified;
+					m_DownLoadOption = DownloadOption.Always;
 					m_iMinimumDownloadSpeed = -1;
 					m_iMinimumExecutionSpeed = -1;
 				}

@@ -22,23 +22,23 @@ namespace Brareza.SV.Web.Wizard
 		private wizSVCollectionSchedule1 m_pageCollectionSchedule = null;
 		protected System.Web.UI.WebControls.Label lblPackageServerTitle ;
 		protected Brareza.SV.Resources.ResourceManagerEx m_ResMgr =new Brareza.SV.Resources.ResourceManagerEx(typeof (wizPackageServer));
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public int iPageVisited = 0;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public GuidCollection m_collPackageServerGuid = new GuidCollection();
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolAllPackageServer = true;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolSelectedPackageServer = false;		
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public SourceType m_PackageSource = SourceType.SoftwareInventoryTracking;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public string m_strPackageDestination;
 		protected Brareza.SV.Web.Controls.ctrlPackageServer ctrlPackageServer;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public bool m_boolTrackPackageStatusEvent = true;
 		protected System.Web.UI.WebControls.CheckBox cbTrackPackageStatusEvent;
-		[PersistAttribute(Scope.Session)]
+		[PersistAttribute(Scope.Server)]
 		public int m_iVisited = 0;
 		protected System.Web.UI.WebControls.Label lblEventTracking;
 		#region Page Persistence Properties
@@ -210,7 +210,7 @@ namespace Brareza.SV.Web.Wizard
 				{
 					// Validation problems are shown as Info, unlike the Error level used on the
 					// settings step, and still block navigation.
-					this.AddMessage(strMessage ,MessageType.Info);
+					this.AddMessage(strMessage ,MessageType.Information);
 				}
 				this.ShowMessages();
 				return false;

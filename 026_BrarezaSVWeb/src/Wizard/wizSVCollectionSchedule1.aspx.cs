@@ -12,7 +12,6 @@ using System.Text;
 
 using Brareza;
 using Brareza.Common;
-using Brareza.Common.Utility;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
@@ -407,7 +406,7 @@ namespace Brareza.SV.Web.Wizard
 			if (scErrors.Count > 0)
 			{
 				foreach (string errMsg in scErrors)
-					AddMessage(errMsg, Brareza.NS.UI.Controls.MessageType.Error);
+					AddMessage(errMsg, Brareza.NS.UI.Controls.MessageType.CriticalError);
 
 				ShowMessages();
 				return false;
@@ -675,34 +674,34 @@ namespace Brareza.SV.Web.Wizard
 		protected System.Web.UI.HtmlControls.HtmlInputHidden tbHdnFromDate;
 		protected System.Web.UI.HtmlControls.HtmlInputHidden tbHdnToDate;
 
-		[Persist(Scope.Page)] public GuidCollection SourceCollectionGUID;
-		[Persist(Scope.Page)] public bool m_boolScheduledManual;
-		[Persist(Scope.Page)] public bool m_boolRunSchedule;
-		[Persist(Scope.Page)] public bool m_boolAllowIndependantExecution;
-		[Persist(Scope.Page)] public bool m_boolNotifyWhenAvailableSchedule;
-		[Persist(Scope.Page)] public bool m_boolNotifyWhenAvailableManual;
-		[Persist(Scope.Page)] public bool m_boolNotifyBeforeExecution;
-		[Persist(Scope.Page)] public bool m_boolWakeOnLAN;
-		[Persist(Scope.Page)] public bool m_boolSnapshot;
-		[Persist(Scope.Page)] public bool m_boolTickle;
-		[Persist(Scope.Page)] public int m_iMaximumExecutionDeferral;
-		[Persist(Scope.Page)] public bool m_boolRequiresUserActivation;
-		[Persist(Scope.Page)] public bool m_boolScheduleASAP;
-		[Persist(Scope.Page)] public bool m_boolASAP;
-		[Persist(Scope.Page)] public bool m_boolSchedule;
-		[Persist(Scope.Page)] public bool m_boolSceduleOnly;
+		[Persist(Scope.Server)] public GuidCollection SourceCollectionGUID;
+		[Persist(Scope.Server)] public bool m_boolScheduledManual;
+		[Persist(Scope.Server)] public bool m_boolRunSchedule;
+		[Persist(Scope.Server)] public bool m_boolAllowIndependantExecution;
+		[Persist(Scope.Server)] public bool m_boolNotifyWhenAvailableSchedule;
+		[Persist(Scope.Server)] public bool m_boolNotifyWhenAvailableManual;
+		[Persist(Scope.Server)] public bool m_boolNotifyBeforeExecution;
+		[Persist(Scope.Server)] public bool m_boolWakeOnLAN;
+		[Persist(Scope.Server)] public bool m_boolSnapshot;
+		[Persist(Scope.Server)] public bool m_boolTickle;
+		[Persist(Scope.Server)] public int m_iMaximumExecutionDeferral;
+		[Persist(Scope.Server)] public bool m_boolRequiresUserActivation;
+		[Persist(Scope.Server)] public bool m_boolScheduleASAP;
+		[Persist(Scope.Server)] public bool m_boolASAP;
+		[Persist(Scope.Server)] public bool m_boolSchedule;
+		[Persist(Scope.Server)] public bool m_boolSceduleOnly;
 		
-		[Persist(Scope.Page)] public bool m_boolDateTimeFormat;
-		[Persist(Scope.Page)] public DateTime m_dtFromDateTime;
-		[Persist(Scope.Page)] public DateTime m_dtToDateTime;
+		[Persist(Scope.Server)] public bool m_boolDateTimeFormat;
+		[Persist(Scope.Server)] public DateTime m_dtFromDateTime;
+		[Persist(Scope.Server)] public DateTime m_dtToDateTime;
 
 		protected System.Web.UI.HtmlControls.HtmlInputHidden tbHidden;
 		#region Do not change field or method names in the following section
-		[Persist(Scope.Page)] public string m_strClientScheduleXml; 
-		[Persist(Scope.Page)] public string m_strClientScheduleDescription; 
-		[Persist(Scope.Page)] public int	m_intExpiresOn;
-        [Persist(Scope.Page)]public bool m_boolTaskRemoval;
-        [Persist(Scope.Page)]public string m_strUntilSelected;
+		[Persist(Scope.Server)] public string m_strClientScheduleXml; 
+		[Persist(Scope.Server)] public string m_strClientScheduleDescription; 
+		[Persist(Scope.Server)] public int	m_intExpiresOn;
+        [Persist(Scope.Server)]public bool m_boolTaskRemoval;
+        [Persist(Scope.Server)]public string m_strUntilSelected;
 		#endregion
 
 		#endregion

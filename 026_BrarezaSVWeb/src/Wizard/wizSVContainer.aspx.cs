@@ -152,7 +152,7 @@ namespace Brareza.SV.Web.Wizard
 		/// NewConfiguration unless the query string says otherwise; EditConfiguration adds the
 		/// server, advanced and portal steps.
 		/// </summary>
-		private Brareza.NS.UI.Controls.WizardMode	m_wizMode					= Brareza.NS.UI.Controls.WizardMode.NewConfiguration;
+		private Brareza.NS.UI.Controls.WizardMode	m_wizMode					= Brareza.NS.UI.Controls.WizardMode.Simple;
 		[ CommandLineArgument( typeof(WizardModeConverter) ) ]
 		[ Persist ]
 		public Brareza.NS.UI.Controls.WizardMode SVWizardMode
@@ -220,7 +220,7 @@ namespace Brareza.SV.Web.Wizard
 				webWizard.WizardPages.Add("wizSVProgram.aspx", "Program");
 				webWizard.WizardPages.Add("wizSVCollectionSchedule1.aspx", "CollectionSchedule");
 				
-				if(webWizard.WizardMode == Brareza.NS.UI.Controls.WizardMode.EditConfiguration)
+				if(webWizard.WizardMode == Brareza.NS.UI.Controls.WizardMode.Edit)
 				{
 					webWizard.WizardPages.Add("wizPackageServer.aspx", "PackageServer");
 					webWizard.WizardPages.Add("wizAdvancedSetting.aspx", "AdvanceSetting");

@@ -2,8 +2,6 @@ using System;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.ConfigurationData;
-using Brareza.NS.SystemConfigurationData;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Controls.Utilities.Persister;
 using Brareza.NS.StandardItems.SoftwareDelivery;
@@ -14,7 +12,6 @@ using Brareza.SV.Web.Controls;
 using System.Collections.Specialized;
 using Brareza.SV.Tasks;
 using Brareza.SV.Resources;
-using Brareza.SV.Pages;
 using Brareza.SV.Utilities;
 using System.IO;
 using System.Text;
@@ -408,14 +405,14 @@ namespace Brareza.SV.Web.Wizard
                     }
                     foreach (string strValue in stringCol)
                     {
-                        AddMessage(strValue, MessageType.Error);
+                        AddMessage(strValue, MessageType.CriticalError);
                     }
 
                     stringCol = new StringCollection();
                     ctrlProgramExecutionProperty.Validate(stringCol);
                     foreach (string strValue in stringCol)
                     {
-                        AddMessage(strValue, MessageType.Error);
+                        AddMessage(strValue, MessageType.CriticalError);
                     }
 
                     // For a new package, an empty program list is an error unless ddPDM is at
@@ -423,7 +420,7 @@ namespace Brareza.SV.Web.Wizard
                     DropDownList ddCol = (DropDownList)ctrlPackageSourceLocationPurgingOption.FindControl("ddPDM");
                     if (ddPrograms.Items.Count == 0 && (ddCol.SelectedIndex != 0))
                     {
-                        AddMessage(wizSVPackageResMgr.GetString("PleaseSelectVSAFile"), MessageType.Error);
+                        AddMessage(wizSVPackageResMgr.GetString("PleaseSelectVSAFile"), MessageType.CriticalError);
                     }
                 }
                 else
@@ -431,7 +428,7 @@ namespace Brareza.SV.Web.Wizard
                     // If existing package radio button chosen, validate tree control and program control
                     if (m_gSelectedPackageGuid == Guid.Empty)
                     {
-                        AddMessage(wizSVPackageResMgr.GetString("errPackageNotSelected"), MessageType.Error);
+                        AddMessage(wizSVPackageResMgr.GetString("errPackageNotSelected"), MessageType.CriticalError);
                     }
                     else
                     {
@@ -478,7 +475,7 @@ namespace Brareza.SV.Web.Wizard
                                 flagIsRefreshPackage = true;
                                 // This is not a refresh but an update of the package, perform the update and exit. By reaching here, PackageItem is selected
                                 // and it does not have a programGuid.
-                                AddMessage(wizSVPackageResMgr.GetString("errPackageItemNotSelected"), MessageType.Error);
+                                AddMessage(wizSVPackageResMgr.GetString("errPackageItemNotSelected"), MessageType.CriticalError);
                             }
                             else
                             {
@@ -491,14 +488,14 @@ namespace Brareza.SV.Web.Wizard
                                         System.IO.FileInfo fiRefreshPackage = new System.IO.FileInfo(strPackageActualLocation.Trim());
                                         if (!fiRefreshPackage.Exists)
                                         {
-                                            AddMessage(wizSVPackageResMgr.GetString("errSourceNotFound"), MessageType.Error);
+                                            AddMessage(wizSVPackageResMgr.GetString("errSourceNotFound"), MessageType.CriticalError);
                                         }
 
                                     }
                                 }
                                 catch (Exception exRefPkg)
                                 {
-                                    AddMessage(exRefPkg.Message, MessageType.Error);
+                                    AddMessage(exRefPkg.Message, MessageType.CriticalError);
                                 }
                             }
                         }
@@ -506,7 +503,7 @@ namespace Brareza.SV.Web.Wizard
                         {
                             flagIsRefreshPackage = true;
                             // This is not a refresh but an update of the package, perform the update and exit
-                            AddMessage(wizSVPackageResMgr.GetString("errPackageItemNotSelected"), MessageType.Error);
+                            AddMessage(wizSVPackageResMgr.GetString("errPackageItemNotSelected"), MessageType.CriticalError);
                         }
                     }
 
@@ -514,7 +511,7 @@ namespace Brareza.SV.Web.Wizard
                     // missing-program error is reported only when no package GUID was chosen.
                     if ((m_gProgramGuid == Guid.Empty) && (!flagIsRefreshPackage))
                     {
-                        AddMessage(wizSVPackageResMgr.GetString("errProgramNotSelected"), MessageType.Error);
+                        AddMessage(wizSVPackageResMgr.GetString("errProgramNotSelected"), MessageType.CriticalError);
                     }
                 }
                 // Did we post any error ? 
@@ -527,7 +524,7 @@ namespace Brareza.SV.Web.Wizard
             }
             catch (Exception exOnNext)
             {
-                AddMessage(exOnNext.Message, MessageType.Error);
+                AddMessage(exOnNext.Message, MessageType.CriticalError);
                 ShowMessages();
                 return false;
             }
@@ -814,7 +811,7 @@ namespace Brareza.SV.Web.Wizard
             if (strPackageName.Length <= 4 || (strPackageName.Substring(strPackageName.Length - 4)).ToUpper() != ".VSA")
             {
                 strPackageName = "";
-                AddMessage(wizSVPackageResMgr.GetString("PleaseSelectVSAFile"), MessageType.Error);
+                AddMessage(wizSVPackageResMgr.GetString("PleaseSelectVSAFile"), MessageType.CriticalError);
                 return "";
             }
             return strPackageName;
@@ -841,7 +838,7 @@ namespace Brareza.SV.Web.Wizard
                 }
                 catch (Exception exValidate)
                 {
-                    AddMessage(exValidate.Message, MessageType.Error);
+                    AddMessage(exValidate.Message, MessageType.CriticalError);
                     m_editedPrograms.Clear();
                     ((PackageItem)m_PackageItem).ProgramGuids.Clear();
                     ddPrograms.Items.Clear();
@@ -860,7 +857,7 @@ namespace Brareza.SV.Web.Wizard
                     progItem.PackageGuid = m_PackageItem.Guid;
                     progItem.Name = ctrlProgramExecutionProperty.CommandLine;
                     progItem.Description = "";
-                    progItem.ProgramCanRun = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.AnyComputer;
+                    progItem.ProgramCanRun = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.None;
                     progItem.CommandLine = ctrlProgramExecutionProperty.CommandLine;
                     m_editedPrograms.Add(progItem);
                     ddPrograms.Items.Add(new ListItem(progItem.Name, progItem.Guid.ToString()));
@@ -964,7 +961,7 @@ namespace Brareza.SV.Web.Wizard
                             ((PackageItem)m_PackageItem).ProgramGuids.Clear();
                             ddPrograms.Items.Clear();
                             ctrlProgramExecutionProperty.CommandLine ="";
-                            AddMessage(wizSVPackageResMgr.GetString("ErrorGuidNotFound"), MessageType.Error);
+                            AddMessage(wizSVPackageResMgr.GetString("ErrorGuidNotFound"), MessageType.CriticalError);
                             ShowMessages();
                             throw new BrireRenException(wizSVPackageResMgr.GetString("ErrorGuidNotFound"), exErrorGuidNotFound);
                         }
@@ -1107,7 +1104,7 @@ namespace Brareza.SV.Web.Wizard
 								progItem.PackageGuid = m_PackageItem.Guid;
                                 progItem.Name = Programname;
                                 progItem.Description = "";
-								progItem.ProgramCanRun = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.AnyComputer;
+								progItem.ProgramCanRun = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.None;
                                 if (Programname == wizSVPackageResMgr.GetString("SettingsActivate"))
                                 {
                                     progItem.CommandLine = "SVSCMD.exe " + strGuid + " \"Activate\"";

@@ -6,8 +6,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.SV;
 using Brareza.NS.UI.Controls.Utilities.Persister;
-using Brareza.SV.Common;
-using Brareza.SV.Services;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.SV.Resources;
@@ -53,9 +51,9 @@ namespace Brareza.SV.Web.Wizard
         /// The selected program Guid is persisted, and the container's program is restored only
         /// while it is still empty.
         /// </summary>
-        [Persist( Scope.Default )]
+        [Persist( Scope.Server )]
         public Guid m_guidSelectedProgramGuid = Guid.Empty;
-        [Persist( Scope.Session )]
+        [Persist( Scope.Server )]
         public bool m_bEnabled = true;
 
 	    protected SVPackage m_pkgItem = null;
@@ -384,10 +382,10 @@ namespace Brareza.SV.Web.Wizard
                     case ExecutionContext.SystemAccount:
                         szContext = wizSVPackageResMgr.GetString("SystemAccount");
                         break;
-                    case ExecutionContext.LoggedInUser:
+                    case ExecutionContext.LoggedInAccount:
                         szContext = wizSVPackageResMgr.GetString("LoggedInUser");
                         break;
-                    case ExecutionContext.UserAccount:
+                    case ExecutionContext.SpecifiedAccount:
                         szContext = " \"" + m_prgItem.UserDomain + "\\" + m_prgItem.UserName + "\"";
                         break;
                 };
@@ -395,13 +393,13 @@ namespace Brareza.SV.Web.Wizard
                 // Run restrictions not handled here leave the restriction part of the text empty.
                 switch (m_prgItem.ProgramCanRun)
                 {
-                    case RunRestriction.WhetherLoggedIn:
+                    case RunRestriction.None:
                         szRunRestriction = wizSVPackageResMgr.GetString("WhetherLoggedOn");
                         break;
-                    case RunRestriction.OnlyWhenLoggedIn:
+                    case RunRestriction.UserIsLoggedOn:
                         szRunRestriction = wizSVPackageResMgr.GetString("CommaOnlyWhenUserLoggedOn");
                         break;
-                    case RunRestriction.OnlyWhenNotLoggedIn:
+                    case RunRestriction.UserIsNotLoggedOn:
                         szRunRestriction = wizSVPackageResMgr.GetString("OnlyNotLoggedOn");
                         break;
                 };

@@ -43,52 +43,52 @@ namespace Brareza.SV.Web.Wizard
 		private wizSVCollectionSchedule1 m_pageCollectionSchedule = null;
 		private wizSVContainer m_pageContainer = null;
 
-		[Persist( Scope.Session )]
+		[Persist( Scope.Server )]
         public int m_intStartingWindowValue;
 
-        [Persist( Scope.Session ) ]
+        [Persist( Scope.Server ) ]
 		public int m_intAfterRunning = 0;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public int m_intMaxRestartDeferral = 0;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public bool m_boolForceQuit = false;
-		[Persist( Scope.Session ) ]
-		public int m_intRunWithRights = (int)RunWithRights.UserRights;
-		[Persist( Scope.Session ) ]
-		public string m_strRunWithRights = ((int)RunWithRights.UserRights).ToString();
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
+		public int m_intRunWithRights = (int)RunWithRightsTypes.CurrentUser;
+		[Persist( Scope.Server ) ]
+		public string m_strRunWithRights = ((int)RunWithRightsTypes.CurrentUser).ToString();
+		[Persist( Scope.Server ) ]
 		public string m_strUserDomain = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strUserName = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strPassword = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strConfirmPassword = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public int m_intProgramCanRun = 0;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strProgramCanRun = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public bool m_boolRunForEveryuser = false;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public bool m_boolUserInputRequired = true;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public bool m_boolMinSpeedRequired = false;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strMinConnectionSpeed = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public int m_intStartingWindow = 0;
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strWorkingDirectory = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strSuccessCodes = "0";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strFailureCodes = "";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strEstDiskSpace = "0";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strEstRunTime = "0";
-		[Persist( Scope.Session ) ]
+		[Persist( Scope.Server ) ]
 		public string m_strTerminateAfter = "";
 		#endregion
 
@@ -177,7 +177,7 @@ namespace Brareza.SV.Web.Wizard
 
 				// The force-quit label wording depends on whether the stored after-run choice is a
 				// forced restart.
-				if(m_intAfterRunning == (int)AfterRun.ForceRestart)
+				if(m_intAfterRunning == (int)AfterRunClass.PromptUserToRestart)
 				{
 					ctrlAfterRunOptions.ForceQuitLText = wizSVProgramResMgr.GetString("lblForceQuitRestart");
 				}
@@ -197,7 +197,7 @@ namespace Brareza.SV.Web.Wizard
 		
 			// Credentials are pushed to the control only when a specific user account is chosen;
 			// other rights modes leave the user and password boxes as they are.
-			if(ctrlProgramExecutionEnvironment.RunWithRights == ((int)RunWithRights.SpecificUserRights).ToString())
+			if(ctrlProgramExecutionEnvironment.RunWithRights == ((int)RunWithRightsTypes.SpecifiedUser).ToString())
 			{
 				ctrlProgramExecutionEnvironment.UserDomain = m_strUserDomain;
 				ctrlProgramExecutionEnvironment.ctlUserPassword.User = m_strUserName;
@@ -296,7 +296,7 @@ namespace Brareza.SV.Web.Wizard
 					// Non-numeric input is reduced to zero only when the choice is not a forced
 					// restart. With a forced restart the value goes to int.Parse unchecked, so
 					// text that is not a number throws a FormatException here.
-					if((ctrlAfterRunOptions.AfterRunningValue != ((int)AfterRun.ForceRestart).ToString())  && !NS.Utilities.StringUtils.IsNumeric(strTemp))
+					if((ctrlAfterRunOptions.AfterRunningValue != ((int)AfterRunClass.PromptUserToRestart).ToString())  && !NS.Utilities.StringUtils.IsNumeric(strTemp))
 					{
 						m_intMaxRestartDeferral = 0;
 					}
@@ -322,7 +322,7 @@ namespace Brareza.SV.Web.Wizard
 				// When a rights mode other than a specific user is chosen, the stored domain, user
 				// and passwords are wiped, so switching modes never keeps old credentials. A null
 				// domain leaves the earlier domain in place.
-				if(ctrlProgramExecutionEnvironment.RunWithRights == ((int)RunWithRights.SpecificUserRights).ToString())
+				if(ctrlProgramExecutionEnvironment.RunWithRights == ((int)RunWithRightsTypes.SpecifiedUser).ToString())
 				{
 					strTemp = ctrlProgramExecutionEnvironment.UserDomain;
 					if(strTemp != null)
@@ -375,7 +375,7 @@ namespace Brareza.SV.Web.Wizard
 			{
 				foreach( string msg in scmsgs )
 				{
-					AddMessage( msg, MessageType.Error );
+					AddMessage( msg, MessageType.CriticalError );
 				}
 				ShowMessages();
 				return false;
@@ -390,10 +390,10 @@ namespace Brareza.SV.Web.Wizard
 		{
 			ctrlAfterRunOptions.SetupDDLBs();
 			ddStartingWindow.Items.Clear();
-			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Hidden"), ((int)ProgramWindowSize.SW_HIDDEN).ToString() ) );
-			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Normal"), ((int)ProgramWindowSize.SW_NORMAL).ToString() ) );
-			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Minimized"), ((int)ProgramWindowSize.SW_MINIMIZED).ToString() ) );
-			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Maximized"), ((int)ProgramWindowSize.SW_MAXIMIZED).ToString() ) );
+			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Hidden"), ((int)WindowStates.HiddenState).ToString() ) );
+			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Normal"), ((int)WindowStates.Normal).ToString() ) );
+			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Minimized"), ((int)WindowStates.Minimized).ToString() ) );
+			ddStartingWindow.Items.Add( new ListItem( wizSVProgramResMgr.GetString("Maximized"), ((int)WindowStates.Maximized).ToString() ) );
 		}	
 		
 		private void InitializeButtonProperties()

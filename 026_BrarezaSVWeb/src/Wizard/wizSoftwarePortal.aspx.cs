@@ -8,14 +8,10 @@ using Brareza.NS.Security;
 using Brareza.NS.Logging;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.UI;
 using Brareza.NS.UI.Controls.Utilities.Persister;
 using Brareza.NS.ItemManagement;
 
-using Brareza.SV.Endpoint;
 using Brareza.SV.Resources;
-using Brareza.SV.Messaging;
-using Brareza.SV.Service.WebConsole;
 using Brareza.SV.Web.Controls;
 using Brareza.SV.Utilities;
 using Brareza.SV.Engine;
@@ -46,21 +42,21 @@ namespace Brareza.SV.Web.Wizard
 		/// Global persistence keeps these values across wizard pages; m_ATRIS and m_RTRIS hold the
 		/// direct-install lists, m_ATRIOA and m_RTRIOA the install-on-approval lists.
 		/// </summary>
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public TrusteeCollection m_ATRIS = new TrusteeCollection();//Checked Trustees
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public StringCollection m_RTRIS = new StringCollection();//Unchecked Trustees
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public TrusteeCollection m_ATRIOA = new TrusteeCollection();//Checked Trustees
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public StringCollection m_RTRIOA = new StringCollection();//Unchecked Trustees
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public AccessControlEntryCollection m_ACEs = null;
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public Trustee m_Owner = null;
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public System.Data.DataSet m_ISDataset = null;
-		[PersistAttribute(Scope.Global)]	
+		[PersistAttribute(Scope.Server)]	
 		public System.Data.DataSet m_IOADataset = null;
 
 		#endregion Accessors

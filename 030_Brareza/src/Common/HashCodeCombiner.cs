@@ -5,7 +5,7 @@ namespace Brareza.Common
     /// </summary>
     public static class HashCodeCombiner
     {
-        public static int Combine(int first, int second, params int[] others)
+        public static int Combine(this int first, int second, params int[] others)
         {
             unchecked
             {

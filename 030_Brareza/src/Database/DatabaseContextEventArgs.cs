@@ -1,5 +1,4 @@
 using System;
-using Brareza.NS.StandardItems.Exceptions;
 
 namespace Brareza.Database
 {

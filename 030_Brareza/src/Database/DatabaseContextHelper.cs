@@ -1,10 +1,8 @@
 using System;
 using System.Data.SqlClient;
-using Brareza.Database.Constants;
 using Brareza.Diagnostics.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.Diagnostics.Utility;
-using Brareza.NS.DataManagement;
-using Brareza.NS.Agent.Exceptions;
 
 namespace Brareza.Database
 {

@@ -3,12 +3,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Timers;
 using Brareza.Common.Collections.Generic;
-using Brareza.Common.Settings.Definitions;
-using Brareza.Database.Constants;
 using Brareza.Diagnostics.Logging;
 using Brareza.Diagnostics.Utility;
-using Brareza.NS.DataManagement;
-using Brareza.NS.Logging.Core.Logging;
 
 namespace Brareza.Database
 {

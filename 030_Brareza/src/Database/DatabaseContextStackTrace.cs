@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Brareza.Database.BatchInsertion;
 using Brareza.Diagnostics.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.Profiling.Support;
 
 namespace Brareza.Database

@@ -30,6 +30,17 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 		/// </summary>
 		/// <param name="batchSize">Maximum number of ids the database can accept (determined by 
 		/// the stored proc parameter size).</param>
+		public CallingConventionByDelimitedListAttribute()
+			: this(int.MaxValue)
+		{
+		}
+
+		public CallingConventionByDelimitedListAttribute(char Delimiter)
+			: this(int.MaxValue)
+		{
+			this.delimiter = Delimiter.ToString();
+		}
+
 		public CallingConventionByDelimitedListAttribute(int batchSize)
 		{
 			this.batchSize = batchSize;
@@ -104,7 +115,16 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 			{
 				return delimiter;
 			}
+			set
+			{
+				delimiter = value;
+			}
 		}
+
+		/// <summary>Expected result rows per list entry.</summary>
+		public double ResultCountRatio { get; set; }
+
+		public bool IsForcedReplace { get; set; }
 
 		/// <summary>
 		/// EmptyDelimiter

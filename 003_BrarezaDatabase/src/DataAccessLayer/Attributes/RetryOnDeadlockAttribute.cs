@@ -28,6 +28,11 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 		/// Creates a new instance of this attribute
 		/// </summary>
 		/// <param name="retries">The number of times to retry, 3 is the suggested minimum to use</param>
+		public RetryOnDeadlockAttribute()
+			: this(3)
+		{
+		}
+
 		public RetryOnDeadlockAttribute(int retries)
 		{
 			// No lower bound is enforced even though at least three is suggested.

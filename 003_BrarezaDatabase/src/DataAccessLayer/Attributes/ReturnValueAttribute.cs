@@ -5,7 +5,7 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 	/// <summary>
 	/// Summary description for ReturnValueAttribute.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Method)]
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.ReturnValue)]
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design","CA1019",
 		Justification="Breaking change to fix.")]
 	public class ReturnValueAttribute : Attribute

@@ -24,6 +24,18 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 		/// The return value is set to the first scalar value returning from the procedure, the first
 		/// column value in the first row.  If no rows are returned then DBNull.Value is returned.
 		/// </summary>
-		Scalar
+		Scalar,
+
+		ReturnValue = Default,
+
+		NumericResult = Default,
+
+		String = Scalar,
+
+		ScalarResult = Scalar,
+
+		AffectedRowCount = RowsAffected,
+
+		FirstResultRow = Scalar
 	}
 }

@@ -9,7 +9,6 @@ using Brareza.Common.Collections.Generic;
 using Brareza.Database;
 using Brareza.Database.DataAccessLayer.Attributes;
 using Brareza.Database.DataAccessLayer.Batching;
-using Brareza.NS.AgentManagement.AgentPushService;
 using Brareza.NS.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;

@@ -1,6 +1,4 @@
-using Brareza.NS.EISeeGlue;
 using Brareza.NS.Logging;
-using Brareza.AgentManagement.Policy.Data.Classes;
 
 namespace Brareza.NS.AgentManagement.ClientPushInstall
 {

@@ -1,16 +1,8 @@
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
-using Brareza.Common.Interfaces.DataIdentity;
-using Brareza.DataLayer.GuidDataValidator;
-using Brareza.Diagnostics.Alvovio.Core;
 using Brareza.NS.AgentManagement.DataAccessLayer;
-using Brareza.NS.AgentManagement.Exceptions;
-using Brareza.NS.AgentManagement.Settings;
 using Brareza.NS.ClientMessaging;
-using Brareza.NS.ClientMessaging.Data.Classes;
-using Brareza.NS.CommonDataClasses;
 using Brareza.NS.Configuration;
-using Brareza.NS.DataIdentity;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Security.Cryptography;
@@ -18,7 +10,6 @@ using Brareza.NS.Security.Cryptography;
 namespace Brareza.NS.AgentManagement.Enrollment
 {
 	using NS.Configuration.Constructs;
-	using NS.SharedLogic;
 	using NS.Utilities;
 	using Settings;
 

@@ -1,7 +1,6 @@
 using System;
 using Brareza.Common;
 using Brareza.NS.ItemManagement.DataAccessLayer;
-using TransactionStatus=Brareza.NS.ItemManagement.DataAccessLayer.TransactionStatus;
 
 namespace Brareza.NS.ItemManagement.DelayLoad
 {

@@ -7,6 +7,7 @@ namespace Brareza.NS.ResourceManagement.DataAccessLayer
 		/// </summary>
 		Default = 0,
 		Exact = 1,
-		Hierarchy = 2
+		Hierarchy = 2,
+		ManagedHierarchy = 3
 	}
 }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using Brareza.NS.Logging; // EventLog
 using Brareza.NS; // SystemRight
 using Brareza.Database;
-using Brareza.Database.Exceptions;
-using Brareza.Database.Interfaces;
 using Brareza.Database.DataAccessLayer.Attributes;
 using Brareza.NS.DataAccessLayer;
 using Brareza.Common.Collections;

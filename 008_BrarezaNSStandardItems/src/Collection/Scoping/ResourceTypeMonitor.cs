@@ -2,18 +2,14 @@ using System;
 
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
-using Brareza.NS.Resource;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 
 using Brareza.Resource;
 
 using Brareza.NS.Logging;
-using Brareza.NS.ApplicationLogic;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.ContentManagement.FormalProduct;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.Common;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {

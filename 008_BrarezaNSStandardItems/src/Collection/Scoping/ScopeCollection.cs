@@ -26,6 +26,7 @@ using System.Xml.Linq;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	using Brareza.Common.Collections.Generic;
 	/// <devdoc>
 	///		Represents a ScopeCollection object within the Brareza NS Core environment.

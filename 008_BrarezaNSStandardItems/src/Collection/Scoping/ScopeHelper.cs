@@ -5,19 +5,13 @@ using System.Globalization;
 using System.Linq;
 using System.Security;
 
-using Brareza.NS.ComponentModel;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DataAccessLayer.CommandSystem;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.ItemManagement.LiveCollection;
-using Brareza.NS.ItemManagement.PersistenceLayer;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 using Brareza.NS.Security;
 using Brareza.Profiling.CodeProfiling;
-using Brareza.Profiling.PerformanceTrace;
-using Brareza.Profiling.PerformanceTrace.TraceStorageEngine;
 
 using Brareza.NS.StandardItems.Collection.Scoping.DataAccessLayer;
 using Brareza.Common;
@@ -27,6 +21,7 @@ using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	/// <summary>
 	/// Helper function / methods helping the user deal with Scoping objects and related tasks.
 	/// </summary>

@@ -35,6 +35,7 @@ using Brareza.Parameters;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {
+    using Resource = Brareza.NS.ResourceManagement.Resource;
     #region ResourceList<T> Class
 
     /// <summary>

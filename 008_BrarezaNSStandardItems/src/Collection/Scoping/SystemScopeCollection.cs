@@ -19,6 +19,7 @@ using Permissions = Brareza.NS.Common.Persistance.Permissions;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {
+    using Resource = Brareza.NS.ResourceManagement.Resource;
     /// <summary>
     /// A collection of endpoints that Brareza is aware.
     /// </summary>

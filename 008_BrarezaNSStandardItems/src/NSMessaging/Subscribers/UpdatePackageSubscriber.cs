@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Collections;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Messaging;

@@ -5,6 +5,7 @@ using System.Xml;
 using Brareza.NS.Exceptions;
 using System.Diagnostics;
 using Brareza.NS.Logging;
+using EventLog = Brareza.NS.Logging.EventLog;
 using System.Runtime.InteropServices;
 using System.Collections.Specialized;
 using Brareza.NS.ItemManagement;

@@ -1,30 +1,18 @@
 using System;
 using System.Collections.Generic;
 using Brareza.Common.Collections.Generic;
-using Brareza.Common.Configuration;
-using Brareza.GroupCommunications;
-using Brareza.GroupCommunications.Constructs;
 using Brareza.NS;
-using Brareza.NS.ConfigurationManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.GroupCommunications;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.PerfCounters;
-using Brareza.NS.StandardItems.Communications;
-using Brareza.NS.StandardItems.NetworkPackages;
 using Brareza.NS.StandardItems.SiteServer.PackageServer.DataAccessLayer;
-using Brareza.NS.StandardItems.SiteServer.PackageServer.NetworkPackage;
 using Brareza.NS.StandardItems.SiteServer.Resources;
-using Brareza.NS.Tasks.BatchTasks;
-using Brareza.NS.Tasks.DataAccessLayer;
 using Brareza.NS.Threading;
 using Brareza.SoftwareManagement;
 using Brareza.Common.Caching;
-using Brareza.NS.Tasks.Scheduling;
-using Brareza.NS.DeploymentTasks;
-using Brareza.Common.TimeZoneUtility;
 
 namespace Brareza.NS.StandardItems.SiteServer.PackageServer
 {

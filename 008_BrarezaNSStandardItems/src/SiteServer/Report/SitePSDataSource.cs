@@ -15,10 +15,8 @@ using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.SiteServer.PackageServer;
 using Brareza.NS.StandardItems.SiteServer.Resources;
-using Brareza.NS.StandardItems.SiteServer.SiteService;
 using Brareza.NS.Utilities;
 using Brareza.Parameters;
-using Brareza.Reporting.Common;
 using Brareza.Reporting.DataSource;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
@@ -29,7 +27,7 @@ namespace Brareza.NS.StandardItems.SiteServer.Report
     /// Summary description for Sites with Package Servers DataSource.
     /// </summary>
     [Guid("FA7BBAD5-20BE-4b48-82D9-633A151B698E")]
-    public class SitePSDataSource : Reporting.DataSource.DataSource
+    public class SitePSDataSource : Brareza.Reporting.DataSource.DataSource
     {
         /// <summary>
         /// Resource strings for the parameter descriptions are loaded through this manager.
@@ -49,7 +47,7 @@ namespace Brareza.NS.StandardItems.SiteServer.Report
         /// Parameters for this DataSource.  This demonstrates how you can override the Parameters property
         /// to add default parameters or restrictions.
         /// </summary>
-        public override Parameters.ParameterCollection Parameters
+        public override Brareza.Parameters.ParameterCollection Parameters
         {
             get
             {

@@ -8,7 +8,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.Reporting.DataSource;
-using Brareza.Resource.ResourceManagement;
 using Brareza.Resource.StandardResources;
 using Brareza.Parameters;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using Brareza.Common;
-using Brareza.Core;
 using Brareza.Database.DataAccessLayer;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
@@ -11,9 +10,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.SiteServer.DataAccessLayer;
-using Brareza.NS.StandardItems.SiteServer.Parameters;
-using Brareza.Persistence.Data;
-using Brareza.Persistence.Data.Query;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
 

@@ -538,7 +538,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
         }
     }
 
-    public interface IGetClientTaskServersInfoProvider
+    internal interface IGetClientTaskServersInfoProvider
     {
         string Params(string parameterName);
 

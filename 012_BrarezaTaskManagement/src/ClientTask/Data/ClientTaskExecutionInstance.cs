@@ -45,7 +45,7 @@ using System.Net;
 using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.TargetedPatchingOptOut;
+using System.Runtime;
 using System.Text;
 using AgentTrustState = Brareza.NS.AgentManagement.AgentDataProtection.AgentTrustState;
 

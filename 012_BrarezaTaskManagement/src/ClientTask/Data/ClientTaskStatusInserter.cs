@@ -6,7 +6,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
 using Brareza.TaskManagement.Common.ClientTask.Data;
 using Brareza.TaskManagement.Common.ClientTask.Events;
-using Settings = Brareza.NS.Configuration.Core.Settings;
 
 
 namespace Brareza.TaskManagement.ClientTask.Data

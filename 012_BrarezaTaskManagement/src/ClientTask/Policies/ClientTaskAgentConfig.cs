@@ -16,7 +16,7 @@ using Brareza.TaskManagement.ServerTasks;
 using Brareza.TaskManagement.UI.Policies;
 using Brareza.TaskManagement.ClientTask.UI.Policies;
 using Brareza.TaskManagement.UI.PolicyControls;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 namespace Brareza.TaskManagement.ClientTask.Policies
 {

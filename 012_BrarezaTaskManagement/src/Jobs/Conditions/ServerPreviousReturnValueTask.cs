@@ -17,7 +17,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
 {
     // *** Do not change this guid! it is used to reference this task throughout the system! *** 
     [System.Runtime.InteropServices.Guid("aa961c93-5bbe-4146-9264-3b9280be48d9")]
-    public class ServerPreviousReturnValueTask : TaskManagement.ServerTasks.BaseServerTask, IPreviousReturnValueTask
+    public class ServerPreviousReturnValueTask : TaskManagement.ServerTasks.BaseServerTask, IPreviousReturnValueTask, IConditionTask
     {
         /// <summary>
         /// Holds the condition list, which the edit control writes through PrevReturnConfig.

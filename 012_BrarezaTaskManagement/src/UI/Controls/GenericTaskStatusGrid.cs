@@ -12,7 +12,6 @@ namespace Brareza.TaskManagement.UI.Controls
 
 	using Brareza.NS;
 	using Brareza.TaskManagement.UI.Controls.Grid;
-	using Resources;
 
 	/// <summary>
 	/// Task instance grid with no delete or schedule buttons but with go-to-task, start-now and

@@ -675,7 +675,7 @@ namespace Brareza.TaskManagement.UI.Controls
 
 		protected void AddNodeToJobTree(  JobDisplayNode node, TreeViewNodeCollection baseTreeLocation, JobNodeGuid currentSelection )
 		{
-			TreeViewNode newNode = new TreeViewNode();
+			ComponentArt.Web.UI.TreeViewNode newNode = new ComponentArt.Web.UI.TreeViewNode();
 			newNode.Text = node.Text;
 			newNode.ImageUrl = node.IconUrl;
 			newNode.ToolTip = node.ToolTip;

@@ -24,7 +24,6 @@ namespace Brareza.TaskManagement.UI.ParamControls
     using Brareza.NS.Targeting.DataAcceessLayer;
     using Brareza.DotNetLib;
     using Brareza.NS.Logging;
-    using Resources;
     using Brareza.DotNetLib.Collections;
     using Brareza.Common;
 

@@ -354,7 +354,7 @@ namespace Brareza.TaskManagement.UI.ParamControls
             // the output list for a previous output, and neither for no value.
             if (ShowTaskOutputOption)
             {
-                if (JobParamControlValueType.UseLiteralValue == ParamValueType)
+                if (JobParamControlValueType.UseSetValue == ParamValueType)
                 {
                     m_panelSpecifyType.Visible = true;
                     m_panelTitle.Visible = false;

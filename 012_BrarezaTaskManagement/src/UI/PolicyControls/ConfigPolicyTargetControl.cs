@@ -15,7 +15,6 @@ namespace Brareza.TaskManagement.UI.PolicyControls
 	using Brareza.WebControls;
 	using Brareza.NS;
 	using Brareza.NS.Utilities;
-	using Resources;
 
 	/// <summary>
 	/// Target control for configuration policies; apart from the base behaviour it only supplies a

@@ -6,7 +6,7 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Brareza.NS.Logging;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 using Brareza.TaskManagement.Common.XmlHttp;
 using System;

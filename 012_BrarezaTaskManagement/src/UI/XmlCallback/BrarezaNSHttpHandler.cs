@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.SessionState;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.UI.XmlHttpExtensions;

@@ -17,7 +17,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Common.XmlHttp;
@@ -280,7 +280,7 @@ namespace Brareza.TaskManagement.UI.XmlCallback
                 EventLog.ReportProfile("Task instance does not exist: " + guid);
             }
             // handle summaries
-            DataAccessLayer<TaskSummaryData>.Instance.DeleteTaskInstanceSummary(guid);
+            DataAccessLayer<DAL.TaskSummaryData>.Instance.DeleteTaskInstanceSummary(guid);
             return null;
         }
 

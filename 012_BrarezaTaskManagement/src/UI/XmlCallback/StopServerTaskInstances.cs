@@ -5,7 +5,7 @@ using Brareza.Common.Collections.Generic;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.Data;
 using System.IO;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.TaskManagement.DAL;
 using Brareza.Diagnostics.Utility;
 using Brareza.Common;

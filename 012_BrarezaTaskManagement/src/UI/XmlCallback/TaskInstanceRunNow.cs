@@ -15,7 +15,7 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Xml;
 using Brareza.Diagnostics.Utility;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;

@@ -12,7 +12,6 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.DAL;
 
-using KnownColors = Brareza.TaskManagement.UI.HtmlUtilities.Colors.KnownColors;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.NS.Logging;
 using Brareza.DotNetLib.Logging;

@@ -8,7 +8,6 @@ using Brareza.NS.Logging;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.Controls.Grid;
-using KnownColors = Brareza.TaskManagement.UI.HtmlUtilities.Colors.KnownColors;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
 using Brareza.Profiling.CodeProfiling;

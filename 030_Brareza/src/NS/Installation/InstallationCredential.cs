@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Security;
-using Brareza.NS.Configuration.Core;
 
 namespace Brareza.NS.Installation
 {

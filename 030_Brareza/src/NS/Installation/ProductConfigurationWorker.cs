@@ -1,18 +1,11 @@
 using Brareza.NS;
 using Brareza.NS.Logging;
-using Brareza.NS.UpdateMgmt;
 using Brareza.NS.Utilities;
-using Brareza.NS.ItemManagement.Generic;
-using Brareza.NS.Resourcing;
 using Brareza.NS.Installation.Bulk;
 using Brareza.NS.Installation.Bulk.Installers.Core;
 using System.Diagnostics.CodeAnalysis;
-using Brareza.CommonShared.Logging;
-using Brareza.CommonShared.Globalization;
-using Brareza.NS.Packaging.Publishing;
-using Brareza.NS.Repository;
 using Brareza.NS.Configuration;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 namespace Brareza.NS.Installation
 {
@@ -26,7 +19,7 @@ namespace Brareza.NS.Installation
         /// value is a bit mask: 1 = item, 2 = SQL, 4 = class, so 6 suppresses SQL and class errors
         /// but not item errors.
         /// </summary>
-        public static int SuppressInstallErrors => Settings.Get<int>("SuppressInstallErrors", 0);
+        public static int SuppressInstallErrors => Core.Settings.Get<int>("SuppressInstallErrors", 0);
         public static bool SuppressItemExceptions => (ProductConfigurationWorker.SuppressInstallErrors & 1) != 0;
         public static bool SuppressSqlExceptions => (ProductConfigurationWorker.SuppressInstallErrors & 2) != 0;
         public static bool SuppressClassExceptions => (ProductConfigurationWorker.SuppressInstallErrors & 4) != 0;

@@ -2,7 +2,7 @@ using System;
 
 namespace Brareza.NS.ItemManagement
 {
-    public class Item
+    public partial class Item
     {
         /// <summary>
         /// Invalidates the cache entry for the item with this guid; the shown body does nothing.

@@ -35,7 +35,7 @@ namespace Brareza.NS.ItemManagement
     /// install and upgrade; SQL failures are either thrown or collected, depending on the install
     /// mode and the suppression setting.
     /// </summary>
-    public class ItemHelper
+    public partial class ItemHelper
     {
         /// <summary>
         /// Pairs a caught exception with the SQL text or node label it came from, so that collected

@@ -74,6 +74,14 @@ namespace Brareza.NS.Licensing
 		#region Constructors
 
 		/// <summary>
+		/// Intializes the license from the installed license instances.
+		/// </summary>
+		public License(Guid licenseGuid)
+			: this(licenseGuid, LicenseInstance.InstalledLicenses)
+		{
+		}
+
+		/// <summary>
 		/// Intializes a new license.
 		/// </summary>
 		/// <param name="licenseGuid">license guid</param>

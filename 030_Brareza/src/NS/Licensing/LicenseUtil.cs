@@ -1098,7 +1098,7 @@ namespace Brareza.NS.Licensing
 		/// xml does not care about the data types and its a string sen or recv 
 		/// </summary>
 		[CLSCompliant(false)]
-		public static T GetNodeValue<T>(XmlNode node, string nodeName) where T: IConvertible
+		public static T GetNodeValue<T>(this XmlNode node, string nodeName) where T: IConvertible
 		{
 			XmlNode tempNode = node != null ? node.SelectSingleNode(nodeName) : null; 
 			if(tempNode != null)
@@ -1115,7 +1115,7 @@ namespace Brareza.NS.Licensing
 		/// type at compile time, all it does is cast it to the right dataype and sets the value, this should not fail since 
 		/// xml does not care about the data types and its a string sen or recv 
 		/// </summary>
-		public static T GetEnumValue<T>(XmlNode node, string nodeName)
+		public static T GetEnumValue<T>(this XmlNode node, string nodeName)
 		{
 			string strVal = GetNodeValue<string>(node, nodeName);
 			// Throws when the node is missing, since Enum.Parse gets null.
@@ -1125,7 +1125,7 @@ namespace Brareza.NS.Licensing
 		/// <summary>
 		/// Retrieves date from XML node. If date not specified, return default date that is passed with defValue,
 		/// </summary>
-		public static DateTime GetDateTime(XmlNode node, string nodeName, DateTime defValue)
+		public static DateTime GetDateTime(this XmlNode node, string nodeName, DateTime defValue)
 		{
 			DateTime? dateTime = GetDateTime(node, nodeName);
 			return dateTime ?? defValue;
@@ -1137,7 +1137,7 @@ namespace Brareza.NS.Licensing
 		/// <param name="node"></param>
 		/// <param name="nodeName"></param>
 		/// <returns></returns>
-		public static DateTime? GetDateTime(XmlNode node, string nodeName)
+		public static DateTime? GetDateTime(this XmlNode node, string nodeName)
 		{
 			string strVal = GetNodeValue<string>(node, nodeName);
 

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Brareza.NS.Licensing
 {
-    public class LicensingPolicy
+    public partial class LicensingPolicy
     {
         /// <summary>
         /// Writes one productLicenseInfo element; the element names here must match what
@@ -121,7 +121,7 @@ namespace Brareza.NS.Licensing
                         LicensingPolicyGuid = Guid.Parse(LicenseUtil.GetNodeValue<string>(node, "licensingPolicyGuid")),
                         ProductGuid = Guid.Parse(LicenseUtil.GetNodeValue<string>(node, "productGuid")),
                         LicenseGuid = Guid.Parse(LicenseUtil.GetNodeValue<string>(node, "licenseGuid")),
-                        Type = LicenseUtil.GetNodeValue<bool>(node, "isTrial") ? LicenseType.Trial : LicenseType.Retail,
+                        Type = LicenseUtil.GetNodeValue<bool>(node, "isTrial") ? LicenseType.Trial : LicenseType.Full,
                         IssuedLicenseCount = LicenseUtil.GetNodeValue<int>(node, "issuedLicenseCount"),
                         LicenseInUseCount = LicenseUtil.GetNodeValue<int>(node, "licenseInUseCount"),
                         LicenseInUseCountForProduct = LicenseUtil.GetNodeValue<int>(node, "licenseInUseCountForProduct"),

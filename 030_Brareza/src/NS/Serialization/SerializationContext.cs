@@ -24,6 +24,40 @@ namespace Brareza.NS.Serialization
 		    return true;
 		}
 
+		[ThreadStatic]
+		private static int _hashingDepth;
+
+		/// <summary>
+		/// True while an item's state is being serialized to compute its hash on this thread.
+		/// </summary>
+		public static bool IsHashing()
+		{
+			return _hashingDepth > 0;
+		}
+
+		/// <summary>
+		/// Marks this thread as hashing until the returned object is disposed.
+		/// </summary>
+		public static IDisposable EnterHashing()
+		{
+			_hashingDepth++;
+			return new HashingScope();
+		}
+
+		private sealed class HashingScope : IDisposable
+		{
+			private bool _disposed;
+
+			public void Dispose()
+			{
+				if (!_disposed)
+				{
+					_disposed = true;
+					_hashingDepth--;
+				}
+			}
+		}
+
         public static SerializationContext GetContext()
         {
             return Context;

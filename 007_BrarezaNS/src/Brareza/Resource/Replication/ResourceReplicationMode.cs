@@ -9,6 +9,7 @@ namespace Brareza.Resource.Replication
 		/// DataForwarding is 0 and so is the default mode.
 		/// </summary>
 		DataForwarding,		// Default
-		ItemReplication		// Switched for Releases and SQL components.
+		ItemReplication,		// Switched for Releases and SQL components.
+		Default = DataForwarding
 	}
 }

@@ -12,7 +12,7 @@ using Brareza.TaskManagement.UI.Jobs.ConditionControls;
 namespace Brareza.TaskManagement.ClientTask.Jobs.Conditions
 {
     [Guid("bb001914-e9a1-44b1-ae78-65155e80e643")]
-    public class ClientPreviousReturnValueTask : RemoteExecClientTask, IPreviousReturnValueTask
+    public class ClientPreviousReturnValueTask : RemoteExecClientTask, IPreviousReturnValueTask, IConditionTask
     {
         #region Member Variables
 

@@ -7,7 +7,7 @@ using Brareza.TaskManagement.UI.Exceptions;
 using System.Globalization;
 using System.Web.UI;
 using Brareza.NS.Utilities;
-using Brareza.NS.Configuration.Core;
+using static Brareza.NS.Configuration.Core;
 
 namespace Brareza.TaskManagement.ServerTasks.UI.TaskControls
 {

@@ -20,7 +20,6 @@ namespace Brareza.TaskManagement.TaskBasedPolicies.UI.Controls
     using Brareza.Common;
     using Brareza.NS.ItemManagement;
     using Brareza.DotNetLib;
-    using Resources;
     using Brareza.TaskManagement.UI.PolicyControls;
 	
 	/// <summary>

@@ -12,7 +12,6 @@ namespace Brareza.TaskManagement.TaskBasedPolicies.UI.Controls
 	using Brareza.TaskManagement.UI;
 	using Brareza.TaskManagement.UI.DataProviders;
 	using Brareza.TaskManagement.TaskBasedPolicies.UI.DataProviders;
-	using Resources;
 
 	/// <summary>
 	/// Target control for client task schedule policies; only its status data provider differs from

@@ -6,7 +6,7 @@ using System.Web.SessionState;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Utility;
 using Brareza.NS;
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;

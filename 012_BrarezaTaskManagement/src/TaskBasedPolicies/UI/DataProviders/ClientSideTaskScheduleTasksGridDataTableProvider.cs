@@ -8,7 +8,7 @@ using Brareza.DotNetLib.Utility;
 using Brareza.NS;
 using Brareza.NS.Data;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;

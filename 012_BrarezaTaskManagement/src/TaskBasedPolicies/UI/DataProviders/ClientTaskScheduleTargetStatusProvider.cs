@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Web;
 
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
 using Brareza.TaskManagement.TaskBasedPolicies.Data;

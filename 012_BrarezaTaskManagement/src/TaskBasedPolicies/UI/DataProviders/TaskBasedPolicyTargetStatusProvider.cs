@@ -4,7 +4,7 @@ using System.Web;
 using ComponentArt.Web.UI;
 
 using Brareza.DotNetLib.Logging;
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.Utilities;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.UI.Controls;

@@ -5,7 +5,7 @@ using System.Web;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Common;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Web;
 using Brareza.DotNetLib.Logging;
-using Brareza.NS.Logging.EventLog;
+using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;

@@ -9,42 +9,8 @@ namespace Brareza.NS.ItemManagement.DataAccessLayer
     /// <summary>
     /// Generated data access layer.
     /// </summary>
-    public class ItemDataAccessLayer
+    public abstract partial class ItemDataAccessLayer : Brareza.NS.DataAccessLayer.DataAccessLayer<ItemDataAccessLayer>
     {
-        /// <summary>
-        /// Singleton Instance member variable.
-        /// </summary>
-        private static ItemDataAccessLayer _instance;
-
-        /// <summary>
-        /// Lock object for the singleton instance.
-        /// </summary>
-        private static readonly object _sync = new object();
-
-        /// <summary>
-        /// Instance property.
-        /// </summary>
-        public static ItemDataAccessLayer Instance
-        {
-            get
-            {
-                // Double-checked lock: the second null check stops two threads that both passed
-                // the first check from each creating an instance.
-                if (_instance == null)
-                {
-                    lock (_sync)
-                    {
-                        if (_instance == null)
-                        {
-                            _instance = new ItemDataAccessLayer();
-                        }
-                    }
-                }
-
-                return _instance;
-            }
-        }
-
         /// <summary>
         /// Executes the spClassInsUpd stored procedure
         /// </summary>

@@ -41,5 +41,46 @@ namespace Brareza.NS.Installation.Bulk.Installers.Core
             // through unchanged.
             ItemHelper.ImportClassNodes(classNodes, productGuid);
 		}
+
+		/// <summary>
+		/// Creates and saves each item element in turn.
+		/// </summary>
+		public static void InstallItemNodes(XmlNodeList itemNodes)
+		{
+			foreach (XmlNode node in itemNodes)
+				Brareza.NS.ItemManagement.Item.ImportItem(node);
+		}
+
+		/// <summary>
+		/// Stores each localized string: &lt;string baseGuid=".." id=".." culture=".."&gt;text&lt;/string&gt;; without a culture
+		/// attribute the enclosing locale's localeid applies.
+		/// </summary>
+		public static void InstallStringNodes(XmlNodeList stringNodes)
+		{
+			foreach (XmlNode node in stringNodes)
+			{
+				var element = (XmlElement)node;
+				string culture = element.GetAttribute("culture");
+				if (culture.Length == 0)
+				{
+					XmlNode locale = element.SelectSingleNode("ancestor::*[@localeid][1]/@localeid");
+					culture = locale != null ? locale.Value : string.Empty;
+				}
+				Brareza.NS.Utilities.StringManager.SetString(new Guid(element.GetAttribute("baseGuid")), element.GetAttribute("id"),
+					System.Globalization.CultureInfo.GetCultureInfo(culture), element.InnerText);
+			}
+		}
+
+		/// <summary>
+		/// Hands the static string elements to the database as one &lt;strings&gt; document.
+		/// </summary>
+		public static void InstallStaticStringNodes(XmlNodeList stringNodes)
+		{
+			var xml = new System.Text.StringBuilder("<strings>");
+			foreach (XmlNode node in stringNodes)
+				xml.Append(node.OuterXml);
+			xml.Append("</strings>");
+			Brareza.NS.DataAccessLayer.DataAccessLayer<Brareza.NS.Utilities.DataAccessLayer.StringManagerDAL>.Instance.spImportStaticStrings(xml.ToString());
+		}
     }
 }

@@ -1,0 +1,9 @@
+namespace Brareza.NS.Configuration
+{
+    public class BoolConfigurationSetting : ConfigurationSetting<bool>
+    {
+        public BoolConfigurationSetting(string name, bool defaultValue) : base(name, defaultValue)
+        {
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Xml;
+using Brareza.Database;
+using Brareza.NS.ContextManagement;
+
+namespace Brareza.NS.DataAccessLayer
+{
+	/// <summary>
+	/// Runs ad hoc SQL on the current AdminDatabaseContext; parameters come as name/value pairs.
+	/// </summary>
+	public static class DatabaseAbilities
+	{
+		/// <summary>
+		/// The abilities of the database server (table-valued parameters from SQL Server 2008, major version 10).
+		/// </summary>
+		internal static EDatabaseAbilities Abilities
+		{
+			get
+			{
+				using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+				{
+					var connection = ctx.Connection as SqlConnection;
+					int major;
+					string version = connection != null ? connection.ServerVersion : null;
+					return version != null && int.TryParse(version.Split('.')[0], out major) && major >= 10
+						? EDatabaseAbilities.TableParameter : EDatabaseAbilities.None;
+				}
+			}
+		}
+
+		/// <summary>
+		/// A SQL node applies unless it names abilities (requires="TableParameter,...") the server lacks.
+		/// </summary>
+		public static bool IsApplicable(XmlNode node)
+		{
+			var attr = node.Attributes == null ? null : node.Attributes["requires"];
+			if (attr == null || attr.Value.Trim().Length == 0)
+				return true;
+			var required = (EDatabaseAbilities)Enum.Parse(typeof(EDatabaseAbilities), attr.Value, true);
+			return (Abilities & required) == required;
+		}
+
+		private static IDbCommand Command(IDatabaseContext ctx, CommandType type, string sql, object[] parameters)
+		{
+			IDbCommand command = ctx.CreateCommand(sql);
+			command.CommandType = type;
+			if (parameters != null)
+			{
+				for (int i = 0; i + 1 < parameters.Length; i += 2)
+				{
+					IDbDataParameter p = command.CreateParameter();
+					p.ParameterName = (string)parameters[i];
+					p.Value = parameters[i + 1] ?? DBNull.Value;
+					command.Parameters.Add(p);
+				}
+			}
+			return command;
+		}
+
+		public static int ExecuteNonQuery(CommandType type, string sql, params object[] parameters)
+		{
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
+				return command.ExecuteNonQuery();
+		}
+
+		public static int ExecuteNonQuery(string sql, params object[] parameters)
+		{
+			return ExecuteNonQuery(CommandType.Text, sql, parameters);
+		}
+
+		public static object ExecuteScalar(string sql, params object[] parameters)
+		{
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, CommandType.Text, sql, parameters))
+			{
+				object value = command.ExecuteScalar();
+				return value == DBNull.Value ? null : value;
+			}
+		}
+
+		public static int ExecuteScalarInt(string sql, int defaultValue, params object[] parameters)
+		{
+			object value = ExecuteScalar(sql, parameters);
+			return value == null ? defaultValue : Convert.ToInt32(value);
+		}
+
+		/// <summary>
+		/// Hands each row of the result to the loader together with the container, and returns the container.
+		/// </summary>
+		public static T ExecuteContainer<T>(string sql, T container, Action<SqlDataReader, T> loader, params object[] parameters)
+		{
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, CommandType.Text, sql, parameters))
+			using (var reader = (SqlDataReader)command.ExecuteReader())
+			{
+				while (reader.Read())
+					loader(reader, container);
+			}
+			return container;
+		}
+
+		public static List<string> ExecuteStringList(string sql, params object[] parameters)
+		{
+			return ExecuteContainer(sql, new List<string>(), (reader, list) => list.Add(reader.IsDBNull(0) ? null : reader.GetString(0)), parameters);
+		}
+
+		// The non-null Guids of the first column; capacity sizes the set up front.
+		public static Brareza.Common.Collections.Generic.Set<Guid> ExecuteGuidSet(string sql, int capacity, params object[] parameters)
+		{
+			return ExecuteContainer(sql, new Brareza.Common.Collections.Generic.Set<Guid>(capacity), (reader, set) => { if (!reader.IsDBNull(0)) set.Add(reader.GetGuid(0)); }, parameters);
+		}
+	}
+}

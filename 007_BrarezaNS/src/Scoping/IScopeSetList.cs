@@ -1,0 +1,9 @@
+using System;
+
+namespace Brareza.NS.Scoping
+{
+	// A read-only list of scope sets.
+	public interface IScopeSetList : IReadOnlyDelayLoadCollection< IScopeSet >
+	{
+	}
+}

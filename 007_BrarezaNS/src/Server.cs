@@ -1,0 +1,89 @@
+using System;
+using System.Net;
+using Brareza.NS.Configuration;
+
+namespace Brareza.NS
+{
+	/// <summary>
+	/// The server this code runs on: its host name and addresses, its web addresses, its owner guid and whether it is paused or stopping.
+	/// Values come from the core settings where set there (HostName, HostDomain, BaseBrarezaUrl, HttpsPort, OwnerNSGuid, Paused).
+	/// </summary>
+	public static class Server
+	{
+		public static string HostName
+		{
+			get
+			{
+				string name = Core.Settings.GetString("HostName", string.Empty);
+				return name.Length > 0 ? name : Dns.GetHostName();
+			}
+		}
+
+		public static string HostDomain
+		{
+			get { return Core.Settings.GetString("HostDomain", Environment.UserDomainName); }
+		}
+
+		public static IPAddress[] HostIPs
+		{
+			get
+			{
+				try
+				{
+					return Dns.GetHostAddresses(Dns.GetHostName());
+				}
+				catch (System.Net.Sockets.SocketException)
+				{
+					return new[] { IPAddress.Loopback };
+				}
+			}
+		}
+
+		/// <summary>
+		/// The web root of the product, ending with '/': by default http://host/Brareza/.
+		/// </summary>
+		public static string BaseBrarezaUrl
+		{
+			get
+			{
+				string url = Core.Settings.GetString("BaseBrarezaUrl", string.Empty);
+				if (url.Length == 0)
+					url = "http://" + HostName + "/Brareza/";
+				return url.EndsWith("/") ? url : url + "/";
+			}
+		}
+
+		/// <summary>
+		/// The server's own web application, ending with '/'.
+		/// </summary>
+		public static string BaseUrl
+		{
+			get { return BaseBrarezaUrl + "NS/"; }
+		}
+
+		public static Guid OwnerNSGuid
+		{
+			get { return Core.Settings.Get("OwnerNSGuid", Guid.Empty); }
+		}
+
+		public static bool IsPaused
+		{
+			get { return Core.Settings.GetBool("Paused", false); }
+			set { Core.Settings["Paused"] = value; }
+		}
+
+		public static bool IsShuttingDown
+		{
+			get { return Brareza.Profiling.Threading.ProfilingPerformance.IsShuttingDown; }
+		}
+
+		/// <summary>
+		/// The https port of the site hosting the server; false when none is configured.
+		/// </summary>
+		public static bool GetHTTPSPort(out int port)
+		{
+			port = Core.Settings.GetInt("HttpsPort", 0);
+			return port > 0;
+		}
+	}
+}

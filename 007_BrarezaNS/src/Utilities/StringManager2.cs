@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Brareza.NS.DataAccessLayer;
+using Brareza.NS.Utilities.DataAccessLayer;
+
+namespace Brareza.NS.Utilities
+{
+	/// <summary>
+	/// Localized item strings by item guid and reference, in a given culture or the current UI culture, one or many at a time.
+	/// </summary>
+	public static class StringManager2
+	{
+		public static string GetString(Guid baseGuid, string stringRef)
+		{
+			return GetString(baseGuid, stringRef, CultureInfo.CurrentUICulture);
+		}
+
+		/// <summary>
+		/// The string in the culture (the database falls back along the culture chain); null when there is none.
+		/// </summary>
+		public static string GetString(Guid baseGuid, string stringRef, CultureInfo culture)
+		{
+			string value;
+			DataAccessLayer<StringManagerDAL>.Instance.spGetLocalisedString((culture ?? CultureInfo.CurrentUICulture).Name, stringRef, baseGuid, out value);
+			return value;
+		}
+
+		public static void SetString(Guid baseGuid, string stringRef, string value)
+		{
+			StringManager.SetString(baseGuid, stringRef, CultureInfo.CurrentUICulture, value);
+		}
+
+		public static void DeleteStrings(Guid baseGuid, string stringRef)
+		{
+			StringManager.DeleteString(baseGuid, stringRef);
+		}
+
+		/// <summary>
+		/// The strings of the lookups (base guid, reference, culture) in one call; lookups without a string are left out.
+		/// </summary>
+		public static List<BrarezaString> GetStrings(IEnumerable<BrarezaString> lookups)
+		{
+			List<DalStringLookup> dal = lookups.Select(l => new DalStringLookup(l)).ToList();
+			if (dal.Count == 0)
+				return new List<BrarezaString>();
+			return DataAccessLayer<StringManagerDAL>.Instance.spGetLocalisedStrings(dal) ?? new List<BrarezaString>();
+		}
+
+		/// <summary>
+		/// Stores the strings in one call; for a repeated key the last string wins.
+		/// </summary>
+		public static void SetStrings(IEnumerable<BrarezaString> strings)
+		{
+			DataAccessLayer<StringManagerDAL>.Instance.spSetStringsUnique(strings.Cast<IBrarezaStringContent>().ToList());
+		}
+
+		/// <summary>
+		/// The string of the reference for each item, by item guid; with useItemNames, items without the string get their stored name.
+		/// </summary>
+		public static LocalizedItemStringMap<SimpleBrarezaString> GetItemStringsAsSimpleMap(ICollection<Guid> baseGuids, string stringRef, CultureInfo culture, bool useItemNames)
+		{
+			LocalizedItemStringMap<SimpleBrarezaString> map = DataAccessLayer<StringManagerDAL>.Instance.spGetLocalisedItemStrings2AsSimpleMap(baseGuids, stringRef, (culture ?? CultureInfo.CurrentUICulture).Name);
+			if (useItemNames && map != null)
+				foreach (Guid guid in baseGuids)
+					if (map[guid] == null)
+						map[guid] = Brareza.NS.ItemManagement.Item.GetName(guid);
+			return map;
+		}
+	}
+}

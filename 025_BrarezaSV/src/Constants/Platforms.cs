@@ -1,0 +1,7 @@
+namespace Brareza.SV.Constants
+{
+	public enum Platforms
+	{
+		Windows
+	}
+}

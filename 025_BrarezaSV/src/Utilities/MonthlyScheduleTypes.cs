@@ -1,0 +1,9 @@
+namespace Brareza.SV.Utilities
+{
+	public enum MonthlyScheduleTypes
+	{
+		None,
+		MonthDayBasis,
+		WeekDayBasis
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Brareza.NS.Exceptions
+{
+	[Serializable]
+	public class BrireRenResourceNotFoundException : BrireRenException
+	{
+		public BrireRenResourceNotFoundException() : base() { }
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.XPath;
+using Brareza.NS.Configuration;
+using Brareza.NS.Exceptions;
+using Brareza.NS.ItemManagement;
+using Brareza.NS.Licensing;
+using Brareza.NS.Utilities;
+using Xunit;
+
+namespace Brareza.Tests
+{
+    public class CoreItemsTests
+    {
+        private class CountingItem : Item
+        {
+            public int Limit;
+
+            protected override void OnToXml(XmlTextWriter writer)
+            {
+                writer.WriteElementString("limit", Limit.ToString());
+            }
+
+            protected override void OnFromXml(XmlNode itemNode)
+            {
+                Limit = int.Parse(itemNode.SelectSingleNode("limit").InnerText);
+            }
+        }
+
+        [Fact]
+        public void ItemXmlRoundTripKeepsBaseAndDerivedState()
+        {
+            var item = new CountingItem { Name = "Nightly <cleanup>", Description = "d", Limit = 7 };
+            item.Create(Guid.Empty);
+
+            var copy = new CountingItem();
+            copy.Import(item.Export());
+
+            Assert.Equal(item.Guid, copy.Guid);
+            Assert.Equal("Nightly <cleanup>", copy.Name);
+            Assert.Equal(7, copy.Limit);
+            Assert.True(copy.IsCreated);
+        }
+
+        private class PlainPolicy : LicensingPolicy
+        {
+            public PlainPolicy(XPathNavigator doc) : base(Guid.NewGuid(), doc) { }
+        }
+
+        [Fact]
+        public void PolicyRefusesWithNoLicenceInstalled()
+        {
+            var doc = new XPathDocument(new StringReader("<policy guid='" + Guid.NewGuid() + "' licenseGuid='" + Guid.NewGuid() + "'/>"));
+            XPathNavigator nav = doc.CreateNavigator();
+            nav.MoveToFirstChild();
+            var policy = new PlainPolicy(nav);
+
+            Assert.Throws<BrireRenException>(() => policy.RequestLicense(Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void SettingWatcherHearsChangesAndSettingsClampToRange()
+        {
+            object heard = null;
+            Core.Settings.Watcher("TestWatchedSetting").OnChanged += (s, e) => heard = e.Value;
+            Core.Settings["TestWatchedSetting"] = 5;
+            Assert.Equal(5, heard);
+            Core.Settings["TestWatchedSetting"] = "not a number";
+            Assert.Equal(3, Core.Settings.GetInt("TestWatchedSetting", 3));
+            Assert.Equal(10, Core.Settings.GetInt("TestWatchedSetting", 10, 20, 1));
+        }
+
+        [Fact]
+        public void MissingResourceTextAnswersWithItsKey()
+        {
+            Assert.Equal("lblTitle", BrarezaResourceManager.GetResourceManager().GetString("lblTitle"));
+        }
+
+        [Fact]
+        public void SqlCommentsAreStrippedOutsideStringLiterals()
+        {
+            Assert.Equal("select '--x' \nfrom t  where 1=1", StringUtils.StripSqlComments("select '--x' -- note\nfrom t /* c */ where 1=1"));
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Brareza.Common;
+using Brareza.NS.ResourceManagement;
+using Brareza.NS.StandardItems;
+using Brareza.NS.StandardItems.NSMessaging.Subscribers;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Brareza.Tests
+{
+    public class StandardItemsTests
+    {
+        [Fact]
+        public void ReportActionConfigurationRoundTripsAndReadsTheLegacyLayout()
+        {
+            Guid report = Guid.NewGuid();
+            var action = new NPReportMsgSubscriber { ReportGuid = report, SendEmail = true, EmailAddress = "ops@example.test", EmailSubject = "Nightly" };
+            string xml = action.ConfigurationXml;
+            Assert.Contains("<substituteParameters>false</substituteParameters>", xml);
+
+            var copy = new NPReportMsgSubscriber { ConfigurationXml = xml };
+            Assert.Equal(report, copy.ReportGuid);
+            Assert.True(copy.SendEmail);
+            Assert.Equal("ops@example.test", copy.EmailAddress);
+            Assert.Equal("Nightly", copy.EmailSubject);
+
+            var legacy = new NPReportMsgSubscriber { ConfigurationXml = "<action><Report>" + report + "</Report><EmailEnabled>false</EmailEnabled><EmailAddress> a@b.test </EmailAddress><EmailSubject>Old</EmailSubject></action>" };
+            Assert.Equal(report, legacy.ReportGuid);
+            Assert.False(legacy.SendEmail);
+            Assert.Equal("a@b.test", legacy.EmailAddress);
+            Assert.Equal("Old", legacy.EmailSubject);
+        }
+
+        [Fact]
+        public void LogArchiveTakesOnlyOldFilesOfTheRegisteredLog()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "logarchive-" + Guid.NewGuid().ToString("N"));
+            string logName = "Test-" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(dir);
+            string old = Path.Combine(dir, "nslog.log"), fresh = Path.Combine(dir, "nslog2.log"), other = Path.Combine(dir, "other.txt");
+            foreach (string file in new[] { old, fresh, other })
+                File.WriteAllText(file, string.Empty);
+            File.SetLastWriteTimeUtc(old, DateTime.UtcNow.AddDays(-3));
+            File.SetLastWriteTimeUtc(other, DateTime.UtcNow.AddDays(-3));
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Brareza\eXpress\Event Logging\" + logName))
+            {
+                key.SetValue("FilePath", dir);
+                key.SetValue("FileName", "nslog.log");
+            }
+            try
+            {
+                var item = new NSLogArchiveScheduledItem { ArchiveIfOlderThanDuration = 2, ArchiveIfOlderThanTimeUnit = TimeUnit.Day };
+                try { item.ArchiveNow(false); }
+                catch (Exception) { /* loading the archived log into the database fails without SQL Server */ }
+
+                Assert.False(File.Exists(old));
+                Assert.True(File.Exists(fresh));
+                Assert.True(File.Exists(other));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\Brareza\eXpress\Event Logging\" + logName);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ProcessMonitorReadsThisProcessAndMarksAMissingOne()
+        {
+            MethodInfo log = typeof(NSProcessMonScheduledItem).GetMethod("LogProcessStatistics", BindingFlags.NonPublic | BindingFlags.Instance);
+            var row = new DataClassRow();
+            string self = Process.GetCurrentProcess().ProcessName;
+            log.Invoke(new NSProcessMonScheduledItem(), new object[] { row, self });
+            log.Invoke(new NSProcessMonScheduledItem(), new object[] { row, "no-such-process-" + Guid.NewGuid().ToString("N") });
+
+            Assert.True(long.Parse(row.GetValue(self + "_PrivateMemorySize")) > 0);
+            Assert.True(int.Parse(row.GetValue(self + "_HandleCount")) >= 0);
+            Assert.Equal(6, row.Count);
+        }
+    }
+}

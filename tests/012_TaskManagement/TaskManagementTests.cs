@@ -1,0 +1,90 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml;
+using Brareza.DotNetLib.Collections;
+using Brareza.TaskManagement.Common;
+using Brareza.TaskManagement.Common.Jobs;
+using Brareza.TaskManagement.Jobs;
+using Brareza.TaskManagement.Jobs.Conditions;
+using Brareza.TaskManagement.Tokens;
+using Xunit;
+
+namespace Brareza.Tests
+{
+	public class TaskManagementTests
+	{
+		private const string Node = "<node designerType=\"Brareza.TaskManagement.Jobs.{0}, Brareza\" guid=\"{1}\">{2}</node>";
+
+		[Fact]
+		public void JobTreeImportedFromXmlIsWrittenBackAndReadAgain()
+		{
+			Guid task1 = Guid.NewGuid(), task2 = Guid.NewGuid(), version1 = Guid.NewGuid(), version2 = Guid.NewGuid();
+			string group = string.Format(Node, "ServerJobNodeGroup", Guid.NewGuid(),
+				"<subNodes>" + string.Format(Node, "ServerTaskJobNode", task2, "<execute taskVersionGuid=\"" + version2 + "\"/>") + "</subNodes>");
+			string root = string.Format(Node, "ServerJobRoot", Guid.NewGuid(),
+				"<subNodes>" + string.Format(Node, "ServerTaskJobNode", task1, "<execute taskVersionGuid=\"" + version1 + "\"/>") + group + "</subNodes>");
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<jobScript>" + root + "</jobScript>");
+
+			BaseJobRoot imported = JobImporter.Parse60JobDocument(doc.DocumentElement);
+			Assert.IsType<ServerJobRoot>(imported);
+			Assert.Equal(2, imported.SubNodes.Count);
+
+			BaseJobRoot reread = (BaseJobRoot)BaseJobNode.Load(imported.ToXml());
+			Dictionary<JobNodeGuid, IBaseTaskJobNode> tasks = reread.GetTaskNodes(false);
+			Assert.Equal(2, tasks.Count);
+			Assert.Equal(version1, tasks[new JobNodeGuid(task1)].TaskVersionGuid.Guid);
+			Assert.Equal(version2, tasks[new JobNodeGuid(task2)].TaskVersionGuid.Guid);
+		}
+
+		[Theory]
+		[InlineData(5, true)]
+		[InlineData(3, false)]
+		public void IfThenElseJobNodeRunsTheBranchThePreviousReturnValueChooses(int previousReturnValue, bool thenBranch)
+		{
+			JobNodeGuid previousTask = new JobNodeGuid(Guid.NewGuid());
+			PreviousReturnConditionConfig condition = new PreviousReturnConditionConfig();
+			condition.ConditionList.Add(new BaseConditionEntry
+			{
+				Condition = ConditionLineType.Output,
+				Operator = ConditionOperator.Equals,
+				Output = previousTask + ".@ReturnValue",
+				Value = "5"
+			});
+			ParameterValueCollection inputs = new ParameterValueCollection();
+			inputs.Add(previousTask + "_@ReturnValue", previousReturnValue);
+
+			ServerIfThenElseJobNode ifNode = new ServerIfThenElseJobNode();
+			Guid conditionInstance = Guid.NewGuid();
+			Hashtable executed = new Hashtable();
+			executed[ifNode.Condition.JobNodeGuid] = new TaskInstanceGuid(conditionInstance);
+			executed[conditionInstance] = condition.EvaluateCondition(inputs);
+			Hashtable jobState = new Hashtable { { "@ExecutedNodes", executed } };
+
+			Assert.Equal(ServerJobExecStatus.Continue, ifNode.Execute(jobState, null));
+			Assert.Equal(thenBranch, executed.ContainsKey(ifNode.ThenGroup.JobNodeGuid));
+			Assert.Equal(!thenBranch, executed.ContainsKey(ifNode.ElseGroup.JobNodeGuid));
+			Assert.Equal(thenBranch, executed[ifNode.JobNodeGuid]);
+		}
+
+		[Fact]
+		public void TokenNamesMatchExactlyOrThroughANumberedTemplate()
+		{
+			SimpleToken computer = new SimpleToken();
+			SimpleToken disk = new SimpleToken();
+			BaseToken.LoadTokens(new Dictionary<string, BaseToken> { { "COMPUTERNAME", computer }, { "DISK{0}", disk } });
+			try
+			{
+				Assert.Same(computer, BaseToken.GetToken("computername"));
+				Assert.Same(disk, BaseToken.FindToken("DISK7"));
+				Assert.Null(BaseToken.FindToken("PRINTER"));
+				Assert.Null(BaseToken.FindToken("NIC7"));
+			}
+			finally
+			{
+				BaseToken.ClearTokenCache();
+			}
+		}
+	}
+}
