@@ -10,7 +10,6 @@ using Brareza.NS.Logging;
 using Brareza.AssetContractCommon.Settings;
 using Brareza.NS.DataAccessLayer;
 using Brareza.AssetContractCommon.DataAccessLayer;
-using Brareza.AssetContractCommon.Common;
 using Brareza.NS.Security;
 using Brareza.Resource;
 using Brareza.NS.ResourceManagement;

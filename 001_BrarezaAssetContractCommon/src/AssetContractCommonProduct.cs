@@ -6,24 +6,13 @@ using Brareza.NS.Licensing;
 
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Product;
-using Brareza.NS.ItemManagement.Collections;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Reporting;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
 
-using Brareza.CustomConsole.Common.VirtualDirectory;
-using Brareza.CustomConsole.Common.XMLSchema;
 
-using Brareza.Console.Licensing;
 
-using Brareza.TaskManagement.TaskDefDeploy.Server;
-using Brareza.Console.OffHostCommon;
 
-using Brareza.Reporting.Parameters.Dynamic;
-using Brareza.Reporting.Parameters.Query;
-using Brareza.AssetContractCommon.Dynamic;
-using Brareza.NSCommon.Utils.Security;
 using Brareza.AssetContractCommon.Utilities;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Brareza.CustomConsole;
 using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.UI.Portal;

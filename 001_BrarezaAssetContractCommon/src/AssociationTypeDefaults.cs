@@ -6,17 +6,8 @@ namespace Brareza.AssetContractCommon
 	using System.Xml.XPath;
 
 	using Brareza.NS;
-	using Brareza.NS.Schema;
-	using Brareza.NS.Expressions;
-	using Brareza.NS.IdentityManagement;
-	using Brareza.NS.SoftwareManagement;
 	using Brareza.NS.ItemManagement;
-	using Brareza.NS.ActivityManagement;
 	using Brareza.NS.Presentation;
-	using Brareza.NS.PackageFormat;
-	using Brareza.NS.PackageFormat.Items;
-	using Brareza.AssetContractCommon.LicenseScanData;
-	using Brareza.AssetContractCommon.MetaData;
 
 	using Brareza.Common;
 

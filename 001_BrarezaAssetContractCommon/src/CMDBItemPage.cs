@@ -10,16 +10,14 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.NS.ComponentManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Admin;
 using Brareza.NS.Security;
 using Brareza.NS.UI;
-using Brareza.NS.UI.ItemManagement;
 using Brareza.AssetContractCommon;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.AssetContractCommon.ResourceTypeDefinition;
 using Brareza.AssetContractCommon.Controls;
+using Brareza.NS.Logging;
 
 
 namespace Brareza.AssetContractCommon

@@ -18,7 +18,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems;
 using Brareza.NS.ItemTaskManagement;
-using Brareza.NS.SchedulingManagement;
 using Brareza.Reporting;
 using Brareza.Common;
 using Brareza.Resource;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using Brareza.NS;
-using Brareza.NS.IO;
 using System.Runtime.InteropServices;
 using System.Xml;
 using Brareza.NS.ItemManagement;

@@ -6,8 +6,6 @@ using Brareza.Common;
 using Brareza.NS;
 using Brareza.NS.Installation;
 using Brareza.NS.Logging;
-using Brareza.NS.Installation.InstallationRules;
-using Brareza.NS.Core;
 
 namespace Brareza.AssetContractCommon
 {

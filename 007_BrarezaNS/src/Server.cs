@@ -40,6 +40,28 @@ namespace Brareza.NS
 		}
 
 		/// <summary>
+		/// The first IPv4 address of the host (the loopback address when it has none).
+		/// </summary>
+		public static IPAddress HostIP
+		{
+			get
+			{
+				foreach (IPAddress address in HostIPs)
+					if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+						return address;
+				return IPAddress.Loopback;
+			}
+		}
+
+		/// <summary>
+		/// The name of the server resource with the guid.
+		/// </summary>
+		public static string GetNSNameFromGUID(Guid nsGuid)
+		{
+			return Brareza.NS.ItemManagement.Item.GetName(nsGuid);
+		}
+
+		/// <summary>
 		/// The web root of the product, ending with '/': by default http://host/Brareza/.
 		/// </summary>
 		public static string BaseBrarezaUrl
@@ -59,6 +81,14 @@ namespace Brareza.NS
 		public static string BaseUrl
 		{
 			get { return BaseBrarezaUrl + "NS/"; }
+		}
+
+		/// <summary>
+		/// The web application agents talk to, ending with '/'.
+		/// </summary>
+		public static string AgentUrl
+		{
+			get { return BaseUrl + "Agent/"; }
 		}
 
 		public static Guid OwnerNSGuid

@@ -17,7 +17,7 @@ namespace Brareza.Resource
 	/// rows and its associations with other resources.
 	/// </summary>
 	[Serializable]
-	public class ResourceItem : Item, IResource
+	public class ResourceItem : Brareza.NS.ResourceManagement.Resource, IResource
 	{
 		// Ids of the resource entries of context menus and item actions, by which callers find or
 		// remove those entries.

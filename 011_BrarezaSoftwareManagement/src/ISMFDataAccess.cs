@@ -6,38 +6,17 @@ using Brareza.Common;
 using Brareza.Database;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
-using Brareza.Database.Schema;
 
 using Brareza.NS;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.Diagnostics;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Inventory.InventoryCommon;
-using Brareza.NS.Inventory.InventoryCommon.dataclasses;
-using Brareza.NS.Inventory.InventoryCommon.inventoryrule;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Taxonomy;
-using Brareza.NS.LinkMaintenance;
 using Brareza.NS.Security;
-using Brareza.NS.Security.Interfaces;
-using Brareza.NS.Taxonomy.ClassManagement;
-using Brareza.NS.Taxonomy.ConfigDataStore;
-using Brareza.NS.Taxonomy.Formulas;
-using Brareza.NS.TaskManagement.Templates;
-using Brareza.NS.UI.UIContainer;
 using System.Collections;
 
-using Brareza.InventoryRuleManagement.baseClasses;
-using Brareza.InventoryRuleManagement.formulas;
-using Brareza.InventoryRuleManagement.items;
-using Brareza.InventoryRuleManagement.InventoryBrowserModel;
 
 using System.Data;
-using Brareza.NS.Taxonomy.Formulas.Link_Formulas;
-using Brareza.NS.Taxonomy.Quantifiers;
-using Brareza.NS.Taxonomy.SearchConditions;
 
-using Brareza.NS.StandardItems.LinkMaintenance;
 
 using Brareza.Reporting.DataSource;
 using Brareza.Resource;
@@ -165,6 +144,13 @@ namespace Brareza.SoftwareManagement
 
     #endregion
 
+
+    public interface ISMFDataAccess
+    {
+        IEnumerable<LegacySoftwareProductFilter> GetLegacySoftwareProductFilters();
+        IEnumerable<SoftwareProductFilter> GetSoftwareProductFilters();
+        IEnumerable<SoftwareProductFilter> GetSoftwareProductFilters(Guid productGuid);
+    }
 
     /// <summary>
     /// Thin adapter that forwards each call to the shared SoftwareManagementFrameworkDAL instance.

@@ -5,10 +5,6 @@ using System.Xml;
 
 using System.Runtime.InteropServices;
 
-using Brareza.NS.Schema;
-using Brareza.NS.Schema.UI;
-using Brareza.NS.Schema.Tasks;
-using Brareza.NS.SoftwareDeliveryHTTPService;
 
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;

@@ -11,14 +11,9 @@ using System.Web;
 using Brareza.NS;
 using Brareza.SoftwareManagement.Constants;
 using Brareza.NS.Logging;
-using Brareza.NS.IO;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Schema.UI;
-using Brareza.NS.Schema.Tasks;
 using Brareza.NS.UI;
 
-using XmlWriter = Brareza.NS.ItemManagement.XmlWriter;
-using Brareza.NS.SoftwareDeliveryHTTPService;
 using Brareza.NS.Security;
 using Brareza.SoftwareManagement.Utilities;
 using System.Linq;

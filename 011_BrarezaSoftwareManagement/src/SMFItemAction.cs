@@ -9,10 +9,6 @@ using Brareza.NS.StandardItems.ItemActions;
 using Brareza.SoftwareManagement.Constants;
 using Brareza.NS.ItemManagement;
 
-using Brareza.NS.Schema.Tasks;
-using Collection = Brareza.SoftwareManagement.Configuration.Client.Collection;
-using Model = Brareza.SoftwareManagement.Configuration.Client.Model;
-using XmlWriter = Brareza.NS.ItemManagement.XmlWriter;
 
 #endregion
 

@@ -4,7 +4,6 @@ using System.Xml;
 
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.CustomControl;
 using Brareza.NS.Utilities;
 
 

@@ -8,7 +8,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.UI.Controls;
-using Brareza.SoftwareManagement.Web.Client.Library;
 
 namespace Brareza.SoftwareManagement {
     /// <summary>

@@ -9,13 +9,8 @@ using Brareza.NS;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.std;
 using Brareza.NS.Utilities;
-using Brareza.NS.Tracing;
 
-using Brareza.NS.Taxonomy.ClassManagement;
-using Brareza.NS.Taxonomy.SearchConditions;
-using Brareza.NS.Taxonomy.Interfaces;
 
 
 using Brareza.Resource;

@@ -59,10 +59,6 @@ namespace Brareza.SoftwareManagement
 
     public class SoftwareManagementCollection : List<Guid>
     {
-        /// <summary>
-        /// Never assigned in the shown constructors, so as shown the resource-mirroring branches
-        /// below never run.
-        /// </summary>
         private readonly IResourceAssociations m_resAssoc;
 
         public SoftwareManagementCollection() { }
@@ -74,6 +70,11 @@ namespace Brareza.SoftwareManagement
         /// </summary>
         internal SoftwareManagementCollection(ICollection<Guid> ico) : base(ico ?? EmptyCollection<Guid>.Instance)
         {
+        }
+
+        internal SoftwareManagementCollection(IResourceAssociations resAssoc) : this(resAssoc == null ? null : resAssoc.Resources)
+        {
+            m_resAssoc = resAssoc;
         }
 
         /// <summary>

@@ -15,7 +15,6 @@ using Brareza.Database;
 using System.Collections.Specialized;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Xml;
-using Brareza.TaskManagement.Common.Attributes;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;

@@ -178,7 +178,7 @@ namespace Brareza.TaskManagement
 		/// <summary>
 		/// Properties built this way are required and have no default value.
 		/// </summary>
-		public TaskPropertyInfo(string name, Guid displayTypeGuid, Attribute[] attributes)
+		public TaskPropertyInfo(string name, Guid displayTypeGuid, params Attribute[] attributes)
 		{
             m_name = name;
 			m_attributes = attributes;

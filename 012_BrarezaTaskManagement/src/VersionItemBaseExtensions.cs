@@ -3,6 +3,7 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Serialization;
+using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Jobs;
 
 namespace Brareza.TaskManagement
@@ -15,7 +16,7 @@ namespace Brareza.TaskManagement
 // ReSharper disable once UnusedMethodReturnValue.Global (keep for debugging)
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		[TargetedPatchingOptOut("Performance critical")]
-		public static string NameGuid(this VersionItemBase me)
+		public static string NameGuid(this ManagementItem me)
 		{
 			// Null-tolerant for log text, e.g. "'Name' (guid)", and "<unknown name>" for a null
 			// item.
@@ -68,6 +69,16 @@ namespace Brareza.TaskManagement
 			// Never replicable when marked no-replication; system items are excluded only when
 			// they are also read-only.
 			return !attr.IsNoReplication() && (!attr.IsSystem() || !attr.IsReadonly());
+		}
+
+		public static IItemVersion GetVersion(this ItemVersionGuid me)
+		{
+			return VersionItem.GetVersion(me);
+		}
+
+		public static bool ContainsInputParameterKey(this IBaseTask me, string name)
+		{
+			return me.InputParameters.ContainsKey(name);
 		}
 	}
 }

@@ -36,5 +36,9 @@ namespace Brareza.TaskManagement.Common {
 			return ex is TaskStoppedException || ex is JobStoppedException
 				|| ex is TaskStoppedBeforeStartException || ex is JobStoppedBeforeStartException;
 		}
+
+		public static bool IsTaskInstanceNotFound( this Exception ex ) {
+			return ex is ITaskInstanceNotFoundException;
+		}
 	}
 }

@@ -14,10 +14,8 @@ using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Implicit;
 using Brareza.NS.Presentation;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.WebProvider;
 using Brareza.NS.Utilities;
 using Brareza.Common.UI;
 
@@ -212,7 +210,7 @@ namespace Brareza.NS.UI
 			foreach(DataRow row in toolbarTable.Rows)
 			{
 				//don't add help if the browser doesn't support it
-				if(level != BrowserSupportLevel.Supported && row["url"].ToString() == "help")
+				if(level != BrowserSupportLevel.Full && row["url"].ToString() == "help")
 					continue;
 
 				AddToolbarButton(toolbar, new Guid(Convert.ToString(row["guid"])), Convert.ToString(row["url"]), Convert.ToString(row["ImgUrl"]), Convert.ToString(row["tooltip"]), false, "none");

@@ -9,7 +9,6 @@ using System.Text;
 using System.Web;
 using System.Xml;
 
-using Brareza.NS.GlobalSettings;
 using Brareza.NS.Utilities;
 using Brareza.NS.Tree;
 using Brareza.NS.Logging;
@@ -19,8 +18,6 @@ using Brareza.NS.Presentation;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Framework;
-using Brareza.NS.UI.Framework.Console;
 using Brareza.NS;
 using Brareza.Profiling.CodeProfiling;
 
@@ -295,9 +292,9 @@ namespace Brareza.NS.UI
 			SqlCommand cmd;
 			DataTable dataTable = new DataTable();
 
-			// Any level other than Up counts as down-level, which limits the tabs to those flagged
+			// Any level other than Full counts as down-level, which limits the tabs to those flagged
 			// SupportsDownLevelBrowser.
-			bool reduceForDownlevel =  (BrowserSupport.GetLevel(browser) != BrowserSupportLevel.Up) ? true : false;
+			bool reduceForDownlevel =  (BrowserSupport.GetLevel(browser) != BrowserSupportLevel.Full) ? true : false;
 
 			using (DatabaseContext databaseContext = DatabaseContext.GetContext())
 			{

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Security;
 using Brareza.NS.Security;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;

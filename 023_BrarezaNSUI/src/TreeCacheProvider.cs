@@ -6,7 +6,6 @@ using System.Web;
 
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Configuration;
-using Brareza.NS.Profiler;
 using Brareza.NS.Logging;
 using Brareza.NS;
 using Brareza.NS.Security;

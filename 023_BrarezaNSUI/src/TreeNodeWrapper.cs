@@ -7,7 +7,6 @@ namespace Brareza.NS.UI
   using System.Runtime.InteropServices;
   using System.Xml;
   using Brareza.Diagnostics;
-  using Brareza.Diagnostics.Messages;
   using Brareza.Diagnostics.Utility;
   using Brareza.NS.ItemManagement;
   using Brareza.NS.Logging;

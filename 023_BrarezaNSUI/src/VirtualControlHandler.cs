@@ -292,6 +292,11 @@ namespace Brareza.NS.UI
 			return GetVirtualWindowPath((HttpRequest)null, controlClassGuid, queryParameters, transferCurrentQuery);
 		}
 
+		public static string GetVirtualWindowPath(Page page, Guid controlClassGuid)
+		{
+			return GetVirtualWindowPath(page, controlClassGuid, null, false);
+		}
+
 		/// <summary>
 		/// <para>Acquires the virtual window path (see <see cref="VirtualControlHandler" />) to a iesired control and 
 		/// passes on all necessary HTTP request parameters.

@@ -2,18 +2,13 @@ using System;
 using System.Web;
 using System.Web.UI;
 using Brareza.Common;
-using Brareza.Common.DataStrucs;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Controls.LeftPanes;
-using Brareza.NS.UI.Utility;
 using Brareza.NS.Utilities;
-using Brareza.Common.DundasCharts;
 using Brareza.WebControls;
-using Infragistics.JSON;
 using Brareza.NS.StandardItems.Query;
 
 namespace Brareza.NS.UI

@@ -13,7 +13,6 @@ using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.WebControls;

@@ -15,40 +15,25 @@ namespace Brareza.AssetContractCommon.Controls
 	using System.Web.UI.HtmlControls;
 
 	using Brareza.NS;
-	using Brareza.NS.Schema;
-	using Brareza.NS.Expressions;
 	using Brareza.NS.Utilities;
-	using Brareza.NS.ExpressionTemplate;
-	using Brareza.NS.UI.Style;
-	using Brareza.NS.IdentityManagement;
 	using Brareza.NS.Exceptions;
-	using Brareza.NS.SoftwareManagement;
 	using Brareza.NS.ItemManagement;
-	using Brareza.NS.ActivityManagement;
 	using Brareza.NS.Presentation;
-	using Brareza.NS.PackageFormat;
-	using Brareza.NS.PackageFormat.Items;
 	using Brareza.NS.UI;
 	using Brareza.NS.UI.Controls;
-	using Brareza.NS.UI.Controls.GridColumns;
-	using Brareza.NS.UI.Controls.WebTimer;
 	using Brareza.NS.StandardItems;
-	using Brareza.NS.SoftwareManagement.Releases.Configuration;
-	using Brareza.TaskManagement.TaskDefinitions;
 	using Brareza.Resource;
 
 	using Brareza.AssetContractCommon;
 	using Brareza.AssetContractCommon.Controls;
-	using Brareza.AssetContractCommon.Controls.WebUserControls;
 	using Brareza.AssetContractCommon.Controls.EditControls;
 	using Brareza.AssetContractCommon.Controls.EditControls.AssociationControls;
-	using Brareza.AssetContractCommon.LicenseScanData;
-	using Brareza.AssetContractCommon.MetaData;
 
 	using Brareza.Common;
 
 	using Brareza.WebControls;
 	using Brareza.AssetContractCommon.Utilities;
+	using Brareza.AssetContractCommon.Controls.Pickers;
 
 	/// <summary>
 	/// summary description for Asset7ResourceAssociationTreeEditCtrl

@@ -1,10 +1,8 @@
 using Brareza.AssetContractCommon.Controls.Pickers;
 using Brareza.AssetContractCommon.Interfaces;
 using Brareza.Common;
-using Brareza.Common.Utility;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Localization;
 using Brareza.NS.Logging;
 using Brareza.NS.UI.Controls.SelectorWrappers;
 using Brareza.NS.Utilities;

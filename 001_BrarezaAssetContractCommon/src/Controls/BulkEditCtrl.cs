@@ -17,10 +17,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.UI;
-using Brareza.NS.UI.DialogPageTypes;
-using Brareza.NS.UI.WebControls;
 using Brareza.Resource;
-using Brareza.Resource.DataClassesEdit;
 
 
 using Brareza.AssetContractCommon;

@@ -8,18 +8,15 @@ using System.Data;
 
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.NS.Data;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.DataSource;
 using Brareza.NS.Configuration;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems.Policies;
-using Brareza.NS.StandardItems.Policies.EditControls;
 using Brareza.NS.UI.Controls.SelectorWrappers;
 using Brareza.AssetContractCommon;
 using Brareza.AssetContractCommon.Controls;

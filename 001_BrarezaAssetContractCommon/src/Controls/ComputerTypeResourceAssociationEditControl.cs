@@ -6,14 +6,11 @@ using System.Web.UI;
 
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.NS.ComponentManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Admin;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems;
-using Brareza.NS.SchemaManagement;
 using Brareza.NS.UI;
 using Brareza.NS.ResourceManagement;
 

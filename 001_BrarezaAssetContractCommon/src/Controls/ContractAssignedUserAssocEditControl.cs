@@ -6,8 +6,6 @@ using Brareza.Common;
 using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
-using Brareza.NS.UI.Controls.Pickers;
-using Brareza.NS.UI.Pages;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.NS.DataAccessLayer;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Xml;
-using Brareza.AssetContract;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.TaskManagement.Common;

@@ -13,12 +13,7 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.TaskManagement;
 using Brareza.NS.UI;
-using Brareza.NS.UI.Forms;
-using Brareza.NS.UI.Pagers;
-using Brareza.NS.UI.Grids;
-using Brareza.NS.UI.TaskObjects.FrontEnd;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.CustomConsole;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
 

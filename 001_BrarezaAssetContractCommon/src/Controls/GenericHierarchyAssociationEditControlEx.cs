@@ -5,13 +5,9 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Resources;
 using System.Runtime.InteropServices;
-using Brareza.NS.HierarchyManagement;
-using Brareza.NS.StandardItemEvents;
 using Brareza.NS.Utilities;
 using Brareza.NS.Security; 
 using Brareza.NS.Exceptions;
-using Brareza.NS.HierarchyManagement.Utilities;
-using Brareza.NS.HierarchyManagement.DataAccessLayer;
 using Brareza.Common;
 using Brareza.AssetContractCommon.DataAccessLayer;
 

@@ -11,7 +11,6 @@ using System.Collections;
 using System.Text;
 using System.Xml;
 using System.IO;
-using Brareza.NSCommon.UI;
 using Brareza.AssetContractCommon.Controls.DataAccessLayer;
 using Brareza.Database.DataAccessLayer;
 using Brareza.NS.UI.Controls;
@@ -19,7 +18,6 @@ using Brareza.NS.Tree;
 using Brareza.Common;
 using Brareza.NS.Exceptions;
 using NSUI = Brareza.NS.UI.Controls;
-using NSQuery = Brareza.NS.Query;
 
 
 namespace Brareza.AssetContractCommon.Controls
@@ -75,7 +73,7 @@ namespace Brareza.AssetContractCommon.Controls
 		private			LinkButton 		m_linkButton	=	new LinkButton();
 		private			HtmlInputHidden m_hiddenReturnValue = new HtmlInputHidden();
 
-		[NonSerialized] private Brareza.Common.ResourceManagerEx m_resMgr = null;
+		[NonSerialized] private Brareza.SV.Resources.ResourceManagerEx m_resMgr = null;
 
 		/// <summary>
 		/// Every picker starts with these six root folders, so they are always sent to the dialog
@@ -852,7 +850,7 @@ namespace Brareza.AssetContractCommon.Controls
 
 		#region Resource Manager
 
-		private Brareza.Common.ResourceManagerEx ResMgr
+		private Brareza.SV.Resources.ResourceManagerEx ResMgr
 		{
 			get
 			{
@@ -861,7 +859,7 @@ namespace Brareza.AssetContractCommon.Controls
 				{
 					if (m_resMgr == null)
 					{
-						m_resMgr = new Brareza.Common.ResourceManagerEx(System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType);
+						m_resMgr = new Brareza.SV.Resources.ResourceManagerEx(System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType);
 					}
 				}
 				return m_resMgr;

@@ -11,7 +11,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Utilities;
 using Brareza.Common;
-using Brareza.AssetContractCommon.Controls.Constants;
 using Brareza.Resource.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.AssetContractCommon.Utilities;

@@ -10,7 +10,6 @@ using TD = System.ComponentModel.DesignerCategoryAttribute;
 using TDV = System.ComponentModel.DesignerSerializationVisibility;
 
 using Brareza.Common;
-using Brareza.NS.UI.Web;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;

@@ -16,7 +16,6 @@ using Brareza.AssetContractCommon.Utilities;
 using Brareza.Resource;
 using Brareza.AssetContractCommon.Controls.EditControls;
 using Brareza.Common;
-using Require = Brareza.NS.Utilities.Require;
 using System.Runtime.InteropServices;
 namespace Brareza.AssetContractCommon.Controls
 {

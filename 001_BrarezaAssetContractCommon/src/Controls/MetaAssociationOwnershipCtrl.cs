@@ -12,17 +12,12 @@ using Brareza.Common;
 using Brareza.Resource;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.Schema;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Localization;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.AssetContractCommon.Controls.EditControls;
-using Brareza.AssetContractCommon.Controls.ResourcePicker;
-using Brareza.AssetContractCommon.Controls.Tabs;
 using Brareza.AssetContractCommon.Utilities;
-using Require = Brareza.NS.Utilities.Require;
 using System.Runtime.InteropServices;
 namespace Brareza.AssetContractCommon.Controls
 {

@@ -7,18 +7,15 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.NS;
 using Brareza.NS.UI;
-using Brareza.NS.Schema;
 using Brareza.Common;
 using Brareza.Resource;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Localization;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.AssetContractCommon.Controls.EditControls;
-using Require = Brareza.NS.Utilities.Require;
 using System.Runtime.InteropServices;
 namespace Brareza.AssetContractCommon.Controls
 {

@@ -16,7 +16,6 @@ using Brareza.NS.Exceptions;
 using Brareza.Reporting;
 using Brareza.Reporting.Parameters;
 using Brareza.Reporting.Common;
-using Brareza.ResourceManagement.ComplianceReportingSolution.Controls;
 using Brareza.AssetContractCommon;
 
 namespace Brareza.AssetContractCommon.Controls

@@ -15,10 +15,7 @@ namespace Brareza.AssetContractCommon.Controls {
     using System.Resources;
     using System.Runtime.CompilerServices;
 
-    using Brareza.NS.Localization;
-    using Brareza.NS.IdentityManagement;
     using Brareza.NS.ItemManagement;
-    using Brareza.NS.ClassActivator;
     using Brareza.AssetContractCommon.EditFilters;
     using Brareza.AssetContractCommon.Controls.EditControls;
     using Brareza.AssetContractCommon.Controls.EditControls.AssociationControls;
@@ -27,22 +24,17 @@ namespace Brareza.AssetContractCommon.Controls {
     using Brareza.NS;
     using Brareza.NS.ResourceManagement;
     using Brareza.WebControls;
-    using Resources = Brareza.AssetContractCommon.Properties.Resources;
     using Brareza.AssetContractCommon.Utilities;
     using Brareza.NS.ContextManagement;
     using Brareza.NS.Security;
     using Brareza.NS.Exceptions;
     using Brareza.NS.Logging;
     using Brareza.NS.UI.Controls;
-    using Brareza.NS.UI.PageItems;
     using Brareza.DataSource;
-    using Brareza.Resource.ResourceViews;
     using Brareza.Common;
     using Brareza.AssetContractCommon.DataAccessLayer;
     using Brareza.NS.DataAccessLayer;
     using Brareza.NS.Utilities;
-    using Brareza.Resource.ResourceActions;
-    using Brareza.NS.UI.PageItems.View;
 
     [DefaultProperty("Text"), ToolboxData("<{0}:ResourceDetailsEditCtrl runat=server></{0}:ResourceDetailsEditor>"), GuidAttribute("4E4799EE-0C6B-4bb5-8425-F076285CDB49")]
     public class ResourceDetailsEditCtrl : WebControl {

@@ -17,17 +17,8 @@ using Brareza.AssetContractCommon.Controls.EditControls;
 using Brareza.AssetContractCommon.Controls.EditControls.AssociationControls;
 
 using Brareza.Parameters;
-using Brareza.Parameters.ParameterValueEditControls;
-using Brareza.Parameters.Exceptions;
-using Brareza.NS.Localization;
-using Brareza.NS.Schema;
 using Brareza.NS.Utilities;
-using Brareza.NS.ItemManagement.CustomEditControls;
 using Brareza.NS.UI.Controls.SelectorWrappers;
-using Brareza.NS.ItemManagement.Selector;
-using Brareza.Reporting.Parameters;
-using Brareza.Reporting.UI.Controls;
-using Brareza.Reporting.UI;
 using Brareza.AssetContractCommon;
 
 namespace Brareza.AssetContractCommon.Controls

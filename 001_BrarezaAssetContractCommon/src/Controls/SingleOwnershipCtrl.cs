@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -7,12 +8,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Brareza.NS.Exceptions;
-using Brareza.NS.Common;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Navigation;
-using Brareza.NS.UI.Permissions;
-using Brareza.NS.LocalizationEngine.ResourceBundles;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.ItemManagement;
@@ -23,7 +20,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.Resource;
 using Brareza.Common;
 
-using Brareza.AssetContractCommon.Constants;
 using Brareza.AssetContractCommon.Exceptions;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.AssetContractCommon.Controls.EditControls;

@@ -10,12 +10,9 @@ using Brareza.NS.Logging;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.UI.Controls.SelectorWrappers;
-using Brareza.NS.Database;
 using Brareza.NS.Utilities;
 using Brareza.Common;
-using Brareza.Common.GuidExtensions;
 using Brareza.NS.ResourceManagement;
-using Brareza.Resource.AssociationPickerToolboxItem;
 
 namespace Brareza.AssetContractCommon.Controls
 {

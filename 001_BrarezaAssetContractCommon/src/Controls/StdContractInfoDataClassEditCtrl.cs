@@ -10,9 +10,6 @@ namespace Brareza.AssetContractCommon.Controls
 	using Brareza.ResourcePlatform.UI.Controls.Exceptions;
 	using Brareza.Resource;
 	using Brareza.NS.Utilities;
-	using Brareza.NS.ExecutionContext;
-	using Brareza.NS.Diagnostics.DiagnosticContextManagement;
-	using Brareza.NS.ExecutionContext.Execution;
 	using Brareza.DotNetLib.Collections;
 	using Brareza.NS.Security;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Brareza.Common;
-using Brareza.Common.Administration.DataAccessLayer;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
-using Brareza.NS.Database;
 using Brareza.NS.DataAccessLayer;
 
 using Brareza.AssetContractCommon;

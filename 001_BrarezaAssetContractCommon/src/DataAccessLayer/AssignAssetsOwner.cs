@@ -5,7 +5,6 @@ namespace Brareza.AssetContractCommon.DataAccessLayer
 
 	using Brareza.NS.DataAccessLayer;
 	using Brareza.Database.DataAccessLayer.Attributes;
-	using Brareza.Database.DataAccessLayer.Parameters;
 
 	/// <summary>
 	/// One row per existing owner, with the name read from the first result column.

@@ -1,7 +1,6 @@
 using System.Data.SqlTypes;
 using System.Data;
 
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.DataAccessLayer;
 using Brareza.Common;
 using Brareza.NS.Security;

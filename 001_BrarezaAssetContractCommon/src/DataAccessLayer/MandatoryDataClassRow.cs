@@ -1,11 +1,8 @@
 using System;
 using Brareza.Database.DataAccessLayer.Attributes;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.UI.WebControls;
 using Brareza.Database.DataAccessLayer;
-using Brareza.Database.DataAccessLayer.Extensions;
 using Brareza.Common;
-using Brareza.Core;
 using Brareza.NS.Security;
 
 namespace Brareza.AssetContractCommon.DataAccessLayer

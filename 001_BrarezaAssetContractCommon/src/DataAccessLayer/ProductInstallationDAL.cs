@@ -7,9 +7,7 @@ using Brareza.NS.Security;
 using Brareza.Common;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
-using Brareza.Database.DataAccessLayer.Extensions;
 
-using Brareza.Core;
 
 namespace Brareza.AssetContractCommon.DataAccessLayer
 {

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 
 using Brareza.NS;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Security;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
-using Brareza.Database.DataAccessLayer.Extensions;
 using Brareza.Common;
-using Brareza.Core;
 
 namespace Brareza.AssetContractCommon.DataAccessLayer
 {

@@ -4,7 +4,6 @@ namespace Brareza.AssetContractCommon.DataAccessLayer
 
    using Brareza.NS.DataAccessLayer;
    using Brareza.Database.DataAccessLayer.Attributes;
-   using Brareza.Database.DataAccessLayer.Parameters;
 
 	//Setup this Data Access Layer, we are using a SQL database, yours could very well be different.
 	[RequiredResourceProvider(ResourceProviders.SQL, typeof(ResourceTypesDefaultsPageDAL))]

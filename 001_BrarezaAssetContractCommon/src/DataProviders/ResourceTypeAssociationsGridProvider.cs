@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Text;
-using Brareza.Common.Resources;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Localization;
-using Brareza.AssetContractCommon.DataProviders.PresentationParameters;
 using Brareza.AssetContractCommon.Settings;
 using Brareza.AssetContractCommon.EditFilters;
 using Brareza.NS.ResourceManagement;
@@ -194,7 +191,7 @@ namespace Brareza.AssetContractCommon.DataProviders
 						row["Name"] = associationType.ReverseDisplayName;
 					}
                     
-                    row["Type"] = (isForwardAssoc == true) ? Brareza.AssetContractCommon.EditFilters.EditFilter.Entry.DataType.ForwardAssoc : Brareza.AssetContractCommon.EditFilters.EditFilter.Entry.DataType.ReverseAssoc;
+                    row["Type"] = (isForwardAssoc == true) ? Brareza.AssetContractCommon.EditFilters.EditFilter.Entry.DataType.ForwardAssociation : Brareza.AssetContractCommon.EditFilters.EditFilter.Entry.DataType.ReverseAssociation;
 					
 					dt.Rows.Add(row);
 				}

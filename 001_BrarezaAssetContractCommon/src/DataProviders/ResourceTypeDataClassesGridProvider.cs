@@ -4,8 +4,6 @@ using System.Data;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Localization;
-using Brareza.AssetContractCommon.DataProviders.PresentationParameters;
 using Brareza.AssetContractCommon.Settings;
 using Brareza.AssetContractCommon.EditFilters;
 using Brareza.NS.ResourceManagement;

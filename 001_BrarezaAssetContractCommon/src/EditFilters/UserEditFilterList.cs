@@ -4,7 +4,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml;
-using Brareza.AssetContractCommon.Constants;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.ItemActions;
-using Brareza.NS.StandardItems.Grids;
 
 namespace Brareza.AssetContractCommon.ItemActions
 {

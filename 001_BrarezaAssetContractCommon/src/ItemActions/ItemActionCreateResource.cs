@@ -9,7 +9,6 @@ using System.Web;
 using Brareza.NS.Exceptions;
 using System.Resources;
 using Brareza.NS;
-using Brareza.NS.StandardItems.DataAccessLayer;
 
 namespace Brareza.AssetContractCommon.ItemActions
 {

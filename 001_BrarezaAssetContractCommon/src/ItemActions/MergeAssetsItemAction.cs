@@ -4,26 +4,21 @@ using System.Web;
 using System.Web.UI;
 
 using Brareza.Common;
-using Brareza.ResourcePlatform.Constants;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
 
-using Brareza.AssetContractCommon.LiquidTools;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.Resource;
 using Brareza.NS.StandardItems.ItemActions;
 using Brareza.NS.UI;
-using Brareza.AssetContractCommon.ResourceTypeDefinition.Assets;
-using Brareza.AssetContractCommon.ResourceTypeDefinition.Contracts;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General;
 using Brareza.AssetContractCommon.Settings;
 using Brareza.AssetContractCommon.Reports;
 using Brareza.TaskManagement.DisplayTypes;
 using Brareza.Common.Collections.Generic;
 using Brareza.DotNetLib.Collections;
-using Brareza.AssetContractCommon.ResourceTypeDefinition.General.TaxonomyData;
 
 namespace Brareza.AssetContractCommon.ItemActions
 {

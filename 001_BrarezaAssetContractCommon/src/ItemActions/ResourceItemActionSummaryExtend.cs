@@ -1,13 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Diagnostics.DiagnosticContextManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems;
-using Brareza.NS.ExecutionContext;
 using Brareza.NS.StandardItems.ItemActions;
 using Brareza.TaskManagement.Jobs;
-using Brareza.Common.Expression;
 
 namespace Brareza.AssetContractCommon.ItemActions
 {

@@ -5,15 +5,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Runtime.InteropServices;
 using Brareza.Common;
-using Brareza.Configuration;
 using Brareza.NS;
 using Brareza.NS.Logging;
-using Brareza.NS.Policy;
-using Brareza.NS.StandardItems.Grids;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.SecurityFramework.Principals.Services;
-using Brareza.NS.StandardItems.Policies.EditControls;
 using Brareza.NS.Utilities;
 
 namespace Brareza.AssetContractCommon.NPSubscribers

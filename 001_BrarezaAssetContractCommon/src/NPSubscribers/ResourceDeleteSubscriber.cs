@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Xml;
+using Brareza.Common;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
@@ -12,7 +13,6 @@ using Brareza.NS.Security;
 using Brareza.NS.StandardItems.Messaging;
 using Brareza.NS.StandardItems.NSMessaging;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
-using Brareza.NS.Strings;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 

@@ -8,15 +8,11 @@ using System.Xml.XPath;
 using System.Resources;
 using System.Runtime.InteropServices;
 using Brareza.NS;
-using Brareza.NS.QueryBuilding;
-using Brareza.NS.UI.ItemPickers;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.NS.Security;
 using Brareza.Common;
 using Brareza.AssetContractCommon.ResourceTypeDefinition;
-using Brareza.NS.Schema.BaseResources;
-using Brareza.NS.Schema.Definitions;
 using Brareza.NS.ResourceManagement;
 
 namespace Brareza.AssetContractCommon.NPSubscribers

@@ -10,27 +10,18 @@ using Brareza.AssetContractCommon.DataAccessLayer;
 using Brareza.Database.DataAccessLayer;
 using Brareza.DataSource;
 using Brareza.DataSource.Exceptions;
-using Brareza.DataSource.Features;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Installers;
 using Brareza.NS.StandardItems.NSMessaging;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
-using Brareza.Resource.StandardResources.ClassConstants;
 using Brareza.Resource.StandardResources.ComputerResource.WindowsDevice;
-using Brareza.Resource.Util;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Features;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Features.Licensing;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Tasks.DuplicateResourceMerge;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Utilities;
-using Brareza.ResourcePlatform.Utilities;
 using Brareza.NS.Utilities;
 
 namespace Brareza.AssetContractCommon.NPSubscribers

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
-using Brareza.Core;
 using Brareza.NS;
 using Brareza.TaskManagement.Common.Execution;
 

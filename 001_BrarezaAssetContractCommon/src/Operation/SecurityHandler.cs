@@ -7,7 +7,6 @@ namespace Brareza.AssetContractCommon.Operation
 	using Brareza.NS.Exceptions;
 	using Brareza.NS.Utilities;
 	using Brareza.NS;
-	using Brareza.NS.Saml;
 	using Brareza.NS.Security;
 	using Brareza.DotNetLib.Collections;
 

@@ -5,9 +5,6 @@ using System.Runtime.InteropServices;
 using Brareza.Common;
 using Brareza.DataSource;
 using Brareza.NS.ItemManagement;
-using Brareza.Parameters.Exceptions;
-using Brareza.Parameters.ParameterValueValidators;
-using Brareza.Parameters.Exceptions.ParameterValueValidatorExceptions;
 
 namespace Brareza.AssetContractCommon.Reports
 {

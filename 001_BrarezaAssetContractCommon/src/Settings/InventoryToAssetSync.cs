@@ -6,7 +6,6 @@ using Brareza.Common;
 using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.DataAccessLayer.BrireRenData.Settings;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.AssetContractCommon.Settings.DataAccessLayer;
 

@@ -6,7 +6,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Settings;
-using Brareza.CustomConsole;
 
 namespace Brareza.AssetContractCommon.Settings
 {

@@ -6,29 +6,15 @@ using System.Security.Principal;
 
 
 using Brareza.NS;
-using Brareza.NS.Collections;
-using Brareza.NS.ConfigurationManagement.DomainModel;
-using Brareza.NS.ConfigurationManagement.DomainModel.ConfigurationItems;
-using Brareza.NS.ConfigurationManagement.DataAccessLayer;
-using Brareza.NS.Database;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.XmlItems;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Discovery;
 using Brareza.NS.Utilities;
-using Brareza.NS.StandardItems.Reports;
-using Brareza.NS.StandardItems.ComputerGroups.Subscribers;
 
 using Brareza.Common;
-using Brareza.NS.Schema.PackageManagement;
-using Brareza.NS.Schema.ComputerManagement;
 using Brareza.Resource.StandardResources;
 using Brareza.AssetContractCommon.Settings.DataAccessLayer;
-using Brareza.NS.StandardItems.Reports.ReportDefinitions;
-using Brareza.NS.StandardItems.Reports.Views;
-using Brareza.NS.StandardItems.Reports.Subscribers;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.NS.DataAccessLayer;
 

@@ -15,19 +15,10 @@ namespace Brareza.AssetContractCommon.Summary
     using Brareza.NS.DataAccessLayer;
     using Brareza.NS.Logging;
     using Brareza.NS.Security;
-    using Brareza.NS.ConfigurationManagement.DataAccessLayer;
-    using Brareza.NS.ConfigurationManagement.DomainModel.ConfigurationItems;
-    using Brareza.Console;
     using Brareza.NS;
-    using Brareza.NS.StandardItems.ComputerGroups;
-    using Brareza.NS.StandardItems.ComputerManagement.DataAccessLayer;
-    using Brareza.NS.ConfigurationManagement.Subscribers.ConfigurationChangeSubscriber;
     using Brareza.NS.Utilities;
     using Brareza.NS.ItemManagement;
-    using Brareza.NS.Collections;
 
-    using Brareza.NS.Schema.Userobject;
-    using Brareza.NS.Schema.ComputerManagement;
     
     /// <summary>
 	/// Summary description for AssignedAssetCostSummary.
@@ -219,7 +210,7 @@ namespace Brareza.AssetContractCommon.Summary
             tblRow.Cells.Add(tblCell);
 
             //Insert a href asset name into a table
-            string strEditUrl = Brareza.AssetContractCommon.Summary.GeneralConstants.constUrlEditCreateResourcePage;
+            string strEditUrl = Brareza.AssetContractCommon.GeneralConstants.constUrlEditCreateResourcePage;
             string strHREF = string.Format("<a href='{0}?itemguid={1}' target='_DataEdit'>{2}</a>", strEditUrl, resGuid.ToString(), HttpUtility.HtmlEncode(strAssetName));
 
             tblCell = new HtmlTableCell();

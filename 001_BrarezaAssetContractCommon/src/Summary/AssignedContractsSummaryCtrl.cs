@@ -9,7 +9,6 @@ namespace Brareza.AssetContractCommon.Summary
 	using System.Web.UI.HtmlControls;
 	using Brareza.Database.DataAccessLayer;
 	using Brareza.AssetContractCommon.Summary.DataAccessLayer;
-	using Brareza.ResourceManagement;
 	using Brareza.AssetContractCommon.Controls;
 	using Brareza.NS.Utilities;
 

@@ -3,24 +3,15 @@ using System.Runtime.InteropServices;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Brareza.AssetContractCommon.DataAnalysis.GraphCtrl;
-using Brareza.AssetManagement;
 using Brareza.NS;
-using Brareza.NS.DataViewer.GraphCtrl;
-using Brareza.NS.ExceptionsUtilities.Internal;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
 using Brareza.NS.UI;
 using Brareza.NS.Utilities;
-using Brareza.NS.Web.Layout;
-using Brareza.NS.Web.Layout.Directive;
 using Brareza.Parameters;
-using Brareza.Resource.Web;
 using Params=Brareza.Parameters;
-using StandardItems=Brareza.NS.StandardItemTypes;
-using Brareza.Parameters.Exceptions;
 using Brareza.Resource.StandardResources;
 
 namespace Brareza.AssetContractCommon.Summary

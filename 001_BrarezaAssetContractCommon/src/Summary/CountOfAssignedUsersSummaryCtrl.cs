@@ -12,11 +12,9 @@ using Brareza.NS;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.Asset;
 using Brareza.NS.Logging;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General;
-using Brareza.AssetContractCommon.Constants;
 using Brareza.NS.DataAccessLayer;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.AssetContractCommon.Controls;
-using Brareza.NS.ResourceManagement.Constants;
 using Brareza.NS.Utilities;
 using System.Resources;
 

@@ -4,18 +4,12 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Runtime.InteropServices;
 using Brareza.NS;
-using Brareza.NS.Web.Layout;
-using Brareza.CommonUtils;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Dependencies;
 using Brareza.NS.UI;
 using Brareza.Common;
 using Brareza.Resource;
 using Brareza.TaskManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Web;
-using Brareza.Web.Resources;
-using Brareza.Common.Parsers;
 using System.Resources;
 using System.Web;
 using System.Web.UI;
@@ -27,7 +21,6 @@ using Brareza.NS.Logging ;
 
 using System.Xml;
 using Brareza.Common.UI;
-using StandardItems=Brareza.NS.StandardItemTypes;
 
 namespace Brareza.AssetContractCommon.Summary
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Sql;
 using System.Runtime.InteropServices;
 
-using Brareza.AeXOM.PropertyPages;
 
 using Brareza.NS;
 using Brareza.NS.Exceptions;
@@ -18,17 +17,12 @@ using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.UI.Attributes;
 
 using Brareza.NS.Security;
-using Brareza.ResourceManagement;
-using Brareza.ResourceManagement.Util;
-using Brareza.ResourceManagement.AssociationManagement;
 
 using Brareza.Resource;
 using Brareza.Common;
-using Brareza.Common.Utility;
 using Brareza.AssetContractCommon.Utilities;
 
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.TaskManagement;
 using Brareza.AssetContractCommon.Tasks;
 
 namespace Brareza.AssetContractCommon.Tasks

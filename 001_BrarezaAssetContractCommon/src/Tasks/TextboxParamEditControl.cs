@@ -7,7 +7,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.UI.Controls;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.UI;
-using Brareza.TaskManagement.Parameters;
 
 namespace Brareza.AssetContractCommon.Tasks
 {

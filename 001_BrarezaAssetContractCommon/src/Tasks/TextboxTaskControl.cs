@@ -10,7 +10,6 @@ using Brareza.TaskManagement;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.Common;
 
-using Brareza.TaskManagement.Parameters;
 
 namespace Brareza.AssetContractCommon.Tasks
 {

@@ -8,7 +8,6 @@ using Brareza.AssetContractCommon.ItemActions;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.Resources;
 using Brareza.NS.Security;
 using Brareza.Resource.Exceptions;
 using Brareza.Common;

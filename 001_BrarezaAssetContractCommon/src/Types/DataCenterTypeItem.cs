@@ -3,7 +3,6 @@ using System.Resources;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.StandardItems.CoreFunctions;
 using Brareza.Resource;
 
 

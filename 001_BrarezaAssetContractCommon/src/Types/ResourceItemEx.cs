@@ -1,8 +1,6 @@
 using System;
 using Brareza.Common;
-using Brareza.NS.Storage;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.ItemFramework;
 using Brareza.NS.Exceptions;
 using Brareza.Resource;
 using Brareza.NS.Security;

@@ -3,7 +3,6 @@ using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Utilities;
-using Brareza.AssetManagement.DataStructure;
 using Brareza.AssetContractCommon.Operation.Controls;
 using Brareza.Resource;
 

@@ -13,7 +13,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
 using Brareza.Reporting;
-using RM = Brareza.Resource.ResourceManager;
 using Brareza.Database.DataAccessLayer;
 
 namespace Brareza.AssetContractCommon.Utilities

@@ -10,8 +10,6 @@ using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 using Brareza.Resource;
 using Brareza.Database.DataAccessLayer;
-using Brareza.AssetContractCommon.Common;
-using Brareza.GroupCommunications;
 using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems.Collection.Scoping;
 

@@ -12,17 +12,13 @@ using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.UI.WebControls;
 
 using Brareza.Common;
 using Brareza.DotNetLib;
-using Brareza.GroupCommunications;
-using Brareza.NS.StandardItems.CoreFunctions;
 using Brareza.Parameters;
 using Brareza.Profiling;
 using Brareza.Resource;
 using Brareza.NS.StandardItems.Query;
-using Brareza.NS.StandardItems.Filter;
 
 using Brareza.AssetContractCommon.Utilities.DataAccessLayer;
 using Brareza.WebControls;
@@ -811,7 +807,7 @@ namespace Brareza.AssetContractCommon.Utilities
                 spc.AddMessage(smsg.Msg, smsg.Type);
                 // Every message is added even after a failure; the result is false if any message
                 // is a failure.
-                if (smsg.Type == Brareza.WebControls.StatusType.Failure)
+                if (smsg.Type == Brareza.WebControls.StatusType.Error)
                 {
                     bSuccess = false;
                 }

@@ -10,10 +10,8 @@ using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.UI;
 
 using Brareza.AssetContractCommon.Utilities.DataAccessLayer;
-using Brareza.AssetContractCommon.Utilities.DataMove;
 using Brareza.AssetContractCommon;
 
-using Brareza.NSCommon.Utils.Security;
 
 namespace Brareza.AssetContractCommon.Utilities
 {

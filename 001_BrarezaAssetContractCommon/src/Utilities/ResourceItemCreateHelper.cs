@@ -11,7 +11,6 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.ResourceManagement.ResourceTypes;
 using Brareza.Resource;
 
 namespace Brareza.AssetContractCommon.Utilities

@@ -5,8 +5,6 @@ using System.Web.UI;
 using Brareza.Reporting;
 using Brareza.Reporting.Parameters;
 using Brareza.Parameters;
-using Brareza.Parameters.Exceptions;
-using Brareza.ResourcePlatform.Constants;
 
 using Brareza.NS.Security;
 

@@ -1,20 +1,12 @@
 using System;
-using Brareza.NS.Storage;
 using Brareza.NS.ItemManagement;
 using Brareza.Resource;
 using Brareza.NS;
-using Brareza.NS.Schema.ClientServices.System;
-using Brareza.NS.Schema.ClientServices.Database;
 using Brareza.NS.Exceptions;
-using Brareza.NS.EventManagement.Database;
-using Brareza.NS.EventManagement.Event.Database;
-using Brareza.NS.Costing.Data;
 using Brareza.Database;
 using Brareza.AssetContractCommon.Types;
 using Brareza.NS.Logging;
-using Brareza.NS.EventManagement.Event;
 using Brareza.Common;
-using Brareza.NS.ConfigurationManagement;
 
 namespace Brareza.AssetContractCommon.Utilities
 {   

@@ -72,14 +72,54 @@ namespace Brareza.NS.DataAccessLayer
 			return ExecuteNonQuery(CommandType.Text, sql, parameters);
 		}
 
+		/// <summary>
+		/// The first result set of the command as a table.
+		/// </summary>
+		public static DataTable ExecuteDataTable(CommandType type, string sql, params object[] parameters)
+		{
+			var table = new DataTable();
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
+			using (IDataReader reader = command.ExecuteReader())
+				table.Load(reader);
+			return table;
+		}
+
+		/// <summary>
+		/// The guids of the first column of the result.
+		/// </summary>
+		public static Brareza.Common.GuidCollection ExecuteGuidCollection(string sql, int capacity, params object[] parameters)
+		{
+			return ExecuteContainer(sql, new Brareza.Common.GuidCollection(capacity), (reader, list) => list.Add(reader.GetGuid(0)), parameters);
+		}
+
 		public static object ExecuteScalar(string sql, params object[] parameters)
 		{
+			return ExecuteScalar(CommandType.Text, sql, parameters);
+		}
+
+		public static object ExecuteScalar(CommandType type, string sql, params object[] parameters)
+		{
 			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
-			using (IDbCommand command = Command(ctx, CommandType.Text, sql, parameters))
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
 			{
 				object value = command.ExecuteScalar();
 				return value == DBNull.Value ? null : value;
 			}
+		}
+
+		/// <summary>
+		/// The first column of the first row as a guid; Guid.Empty when there is no row or it is null.
+		/// </summary>
+		public static Guid ExecuteScalarGuid(string sql, params object[] parameters)
+		{
+			return ExecuteScalarGuid(CommandType.Text, sql, parameters);
+		}
+
+		public static Guid ExecuteScalarGuid(CommandType type, string sql, params object[] parameters)
+		{
+			object value = ExecuteScalar(type, sql, parameters);
+			return value is Guid ? (Guid)value : Guid.Empty;
 		}
 
 		public static int ExecuteScalarInt(string sql, int defaultValue, params object[] parameters)
@@ -106,6 +146,26 @@ namespace Brareza.NS.DataAccessLayer
 		public static List<string> ExecuteStringList(string sql, params object[] parameters)
 		{
 			return ExecuteContainer(sql, new List<string>(), (reader, list) => list.Add(reader.IsDBNull(0) ? null : reader.GetString(0)), parameters);
+		}
+
+		// The non-null Guids of the first column, in order; capacity sizes the list up front.
+		public static List<Guid> ExecuteGuidList(string sql, int capacity, params object[] parameters)
+		{
+			return ExecuteGuidList(CommandType.Text, sql, capacity, parameters);
+		}
+
+		public static List<Guid> ExecuteGuidList(CommandType type, string sql, int capacity, params object[] parameters)
+		{
+			var list = new List<Guid>(capacity);
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
+			using (IDataReader reader = command.ExecuteReader())
+			{
+				while (reader.Read())
+					if (!reader.IsDBNull(0))
+						list.Add(reader.GetGuid(0));
+			}
+			return list;
 		}
 
 		// The non-null Guids of the first column; capacity sizes the set up front.

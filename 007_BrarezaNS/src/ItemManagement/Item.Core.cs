@@ -133,6 +133,12 @@ namespace Brareza.NS.ItemManagement
 
 		public virtual void Import(XmlNode itemNode)
 		{
+			using (Brareza.NS.Serialization.SerializationContext.EnterImport())
+				ImportCore(itemNode);
+		}
+
+		private void ImportCore(XmlNode itemNode)
+		{
 			OnPreImport(itemNode);
 			FromXml(itemNode);
 			OnImport(itemNode);

@@ -60,6 +60,64 @@ namespace Brareza.NS.ItemManagement
 
 		protected virtual bool ContextMenuSupportedInDownLevel(Hashtable args) { return SupportsDownLevelBrowser(); }
 
+		/// <summary>
+		/// Adds to the menu the item actions that apply to this item.
+		/// </summary>
+		public virtual void GetContextMenuForItemActions(ContextMenu menu)
+		{
+			BuildContextMenuForItemActions(new Brareza.Common.GuidCollection(Guid), menu);
+		}
+
+		/// <summary>
+		/// Adds to the menu an entry for each installed item action (items implementing IItemAction) that applies to all the items.
+		/// </summary>
+		public static void BuildContextMenuForItemActions(Brareza.Common.GuidCollection itemGuids, ContextMenu menu)
+		{
+			foreach (IItem item in ItemHelper.GetItemsByInterface(typeof(IItemAction).GUID))
+			{
+				var action = item as IItemAction;
+				if (action != null && action.DoesItemActionApply(itemGuids))
+					menu.Items.Add(CreateContextMenuItemForItemAction(action, itemGuids, Guid.Empty));
+			}
+		}
+
+		/// <summary>
+		/// The menu entry running the action on the items: a callback entry carries "action guid:item guids" (comma separated),
+		/// a window entry opens the action's callback data (its url) with the items appended.
+		/// </summary>
+		public static ContextMenuItem CreateContextMenuItemForItemAction(IItemAction action, Brareza.Common.GuidCollection itemGuids, Guid parentGuid)
+		{
+			string items = string.Join(",", itemGuids);
+			ContextMenuItemTarget target;
+			string data;
+			switch (action.TargetType)
+			{
+				case ItemActionTarget.ItemCallback:
+					target = ContextMenuItemTarget.ItemActionCallBack;
+					data = action.Guid.ToString("B") + ":" + items;
+					break;
+				case ItemActionTarget.ModalDialog:
+					target = ContextMenuItemTarget.ModalDialog;
+					data = AppendItemGuids(action.CallbackData, items);
+					break;
+				case ItemActionTarget.VirtualWindow:
+					target = ContextMenuItemTarget.VirtualWindow;
+					data = AppendItemGuids(action.CallbackData, items);
+					break;
+				default:
+					target = ContextMenuItemTarget.NewWindow;
+					data = AppendItemGuids(action.CallbackData, items);
+					break;
+			}
+			return new ContextMenuItem(action.Guid, action.Name, data, target, true);
+		}
+
+		private static string AppendItemGuids(string url, string items)
+		{
+			url = url ?? string.Empty;
+			return url + (url.IndexOf('?') < 0 ? "?" : "&") + "ItemGuids=" + Uri.EscapeDataString(items);
+		}
+
 		public virtual bool IsCacheable { get { return true; } }
 
 		public virtual bool IsReplicable { get { return false; } }

@@ -31,6 +31,30 @@ namespace Brareza.NS.ItemManagement
 		public static readonly Guid ItemNewMenuContextMenuGuid = new Guid("7A3C5E10-2B4D-4F61-8E9A-0C1D2E3F4A0E");
 
 		/// <summary>
+		/// Returned from OnMenuCallback to have the console refresh the tree node showing the item.
+		/// </summary>
+		public static readonly Guid RefreshCurrentTreeNode = new Guid("7A3C5E10-2B4D-4F61-8E9A-0C1D2E3F4A0F");
+
+		/// <summary>
+		/// Deletes each item; when one fails the handler is told, and it returns whether to go on with the rest.
+		/// </summary>
+		public static void DeleteItems(IEnumerable<Guid> itemGuids, Func<Guid, Exception, bool> onError)
+		{
+			foreach (Guid guid in itemGuids)
+			{
+				try
+				{
+					DeleteItem(guid);
+				}
+				catch (Exception ex)
+				{
+					if (onError == null || !onError(guid, ex))
+						throw;
+				}
+			}
+		}
+
+		/// <summary>
 		/// States an item can be in (see Is).
 		/// </summary>
 		public enum EInternalState
@@ -73,6 +97,24 @@ namespace Brareza.NS.ItemManagement
 		public virtual Guid SecurityGuid
 		{
 			get { return Guid; }
+		}
+
+		/// <summary>
+		/// Loads the item after checking that the user holds each permission given on it (unless the flags ignore security);
+		/// BrireRenUnauthorizedAccessException when one is missing.
+		/// </summary>
+		public static IItem GetItem(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags)
+		{
+			if (permissions != null && (flags & ItemLoadFlags.IgnoreSecurity) == 0)
+				foreach (Guid permission in permissions)
+					if (!Brareza.NS.Security.SecurityCache.Demand(itemGuid, permission))
+						throw new BrireRenUnauthorizedAccessException("Access to item " + itemGuid.ToString("B") + " is denied.");
+			return GetItem(itemGuid, flags);
+		}
+
+		public static T GetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags) where T : class
+		{
+			return GetItem(itemGuid, permissions, flags) as T;
 		}
 
 		public virtual bool CanModify()

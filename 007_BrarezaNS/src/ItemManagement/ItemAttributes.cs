@@ -76,6 +76,10 @@ namespace Brareza.NS.ItemManagement
 		/// (For instance when you want to overwrite destination machine security policy)
 		/// </summary>
 
-		NoReplicateSecurity = 1024
+		NoReplicateSecurity = 1024,
+
+		None = Normal,
+
+		ReadOnly = Readonly
 	}
 }

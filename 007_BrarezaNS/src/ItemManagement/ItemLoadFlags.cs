@@ -47,6 +47,40 @@ namespace Brareza.NS.ItemManagement
 		/// <summary>
 		/// Item will return null if it is not available in cache
 		/// </summary>
-		OnlyIfCached = 0x20
+		OnlyIfCached = 0x20,
+
+		None = Default,
+
+		NoCache = 0x40,
+
+		ConsiderIncomplete = 0x80,
+
+		Shallow = 0x100,
+
+		Save = 0x200,
+
+		ReadOnly = 0x400,
+
+		SuppressAutoDownload = 0x800,
+
+		NoGetWritePermissions = 0x1000,
+
+		All = 0x2000,
+
+		Writable = Writeable,
+
+		WriteAccess = Writeable,
+
+		BypassSecurityManager = IgnoreSecurity,
+
+		SecurityBypass = IgnoreSecurity,
+
+		SkipSecurityCheck = IgnoreSecurity,
+
+		SkipPermissionCheck = IgnoreSecurity,
+
+		NonSecured = IgnoreSecurity,
+
+		Uncached = NoCache
 	}
 }

@@ -9,6 +9,10 @@ namespace Brareza.NS.ItemManagement
 		/// <exclude />
 		DependentChild = 1,
 		/// <exclude />
-		SingletonChild = 2
+		SingletonChild = 2,
+
+		Dependent = DependentChild,
+
+		External = 3
 	}
 }

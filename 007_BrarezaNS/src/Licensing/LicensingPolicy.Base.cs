@@ -203,6 +203,18 @@ namespace Brareza.NS.Licensing
 			return (current ?? product).LicensingPolicies ?? new ILicensingPolicy[0];
 		}
 
+		/// <summary>
+		/// The product's policy of the given guid; null when the product has no such policy.
+		/// </summary>
+		public static LicensingPolicy GetInstance(Guid productGuid, Guid licensingPolicyGuid)
+		{
+			var product = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.ItemManagement.IProduct>(productGuid, Brareza.NS.ItemManagement.ItemLoadFlags.IgnoreSecurity);
+			foreach (ILicensingPolicy policy in GetInstancesByProduct(product))
+				if (policy.LicensingPolicyGuid == licensingPolicyGuid)
+					return policy as LicensingPolicy;
+			return null;
+		}
+
 		public virtual void Dispose()
 		{
 		}

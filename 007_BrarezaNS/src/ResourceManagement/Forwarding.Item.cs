@@ -719,7 +719,7 @@ namespace Brareza.NS.ResourceManagement
 			if (col.Count > 1)
 			{
 				query.Append("in (");
-				GuidOps.GlueSingleQuoted(query, col, ',');
+				query.Append(GuidOps.GlueSingleQuoted(col, ','));
 				query.Append(')');
 			}
 			else

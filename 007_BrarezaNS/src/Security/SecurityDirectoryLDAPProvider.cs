@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 
 using Brareza.Common;
-using Brareza.Common.Data;
+using Alvovio.Installation.Logging;
 using Brareza.Common.Threading;
 using Brareza.Diagnostics.Utility;
 using Brareza.NS.Discovery;
@@ -835,7 +835,7 @@ namespace Brareza.NS.Security
         {
             try
             {
-                var bUseOldExport = RegistrySupport.GetValueIntBool(@"Software\Brareza\eXpress\Notification Server", "UseOldLDAPExport", false);
+                var bUseOldExport = RegistrySupport.GetValueIntBool(@"Software\Brareza\eXpress\Notification Server", "UseOldLDAPExport", false, RegistrySupport.DefaultRoot);
                 var exportName = bUseOldExport ? "ExportDirectoryData" : "ExportDirectoryData2";                
 
                 object[] parameters = {recordData, domain, searchString, wildCardSearching, pageSize, timeOut};

@@ -17,7 +17,8 @@ namespace Brareza.NS.Serialization
         Normal,
         Install,
         Upgrade,
-        Uninstall
+        Uninstall,
+        Export, Hash, Server, Source, StateData, Strict, MODE_SRC_DATABASE, MODE_SRC_WORKSTATION
     }
     /// <summary>
     /// This is used by items to tell if they are being serialized for storage, replication or the database.
@@ -35,6 +36,10 @@ namespace Brareza.NS.Serialization
         /// <summary>
         /// Hierarchy is 3.
         /// </summary>
-        Hierarchy
+        Hierarchy,
+        Unknown, Full, Configuration, Import, Export, ImportExport, InstallOrUpgrade, UpgradeErrorFixup, Primary, Extended, LocalMachine,
+        ServerBackup, ServerReplication, Backup, Copy, Clone, Create, SameState, Interprocess, Neighborhood, ExportClient, ExportClientCreate,
+        ExportComplete, ContentSharing, ConfigurationSharing, ConflictCopy, WithAssociatedInResolutionForClassGuid, WithAssociatedImplicit,
+        WithAssociatedForResolutionOnMove, StateCheck, Scoped, ReplicateVersions, Pickling, Notification, NonCoreDataOnly, InventoryForwarding, Domain
     }
 }

@@ -9,6 +9,7 @@ namespace Brareza.NS.Tree
 	{
 		private readonly List<TreeNode> _rootNodes = new List<TreeNode>();
 		private readonly Dictionary<TreeNodeId, TreeNode> _nodeLookup = new Dictionary<TreeNodeId, TreeNode>();
+		private readonly Dictionary<Guid, TreeBuilder> _builderLookup = new Dictionary<Guid, TreeBuilder>();
 
 		public IList<TreeNode> RootNodes
 		{
@@ -18,6 +19,12 @@ namespace Brareza.NS.Tree
 		public IDictionary<TreeNodeId, TreeNode> NodeLookup
 		{
 			get { return _nodeLookup; }
+		}
+
+		// The builder of each tree the fragment's nodes come from, by tree id.
+		public IDictionary<Guid, TreeBuilder> BuilderLookup
+		{
+			get { return _builderLookup; }
 		}
 
 		public bool HaveNodes

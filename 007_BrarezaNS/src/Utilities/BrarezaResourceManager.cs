@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Resources;
+using Brareza.Common;
 
 namespace Brareza.NS.Utilities
 {
@@ -34,6 +35,14 @@ namespace Brareza.NS.Utilities
 			{
 			}
 			return text ?? name;
+		}
+
+		/// <summary>
+		/// The text of the key, escaped for where it is written (a script literal, HTML, a query string...).
+		/// </summary>
+		public string GetString(string name, EscapeFor escapeFor)
+		{
+			return Escaping.Escape(GetString(name), escapeFor);
 		}
 	}
 }

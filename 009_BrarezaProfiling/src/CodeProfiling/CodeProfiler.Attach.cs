@@ -16,6 +16,17 @@ namespace Brareza.Profiling.CodeProfiling {
 			return StartProfiling(category, subCategory);
 		}
 
+		/// <summary>
+		/// Starts a nested operation only while the enclosing one is profiled; otherwise null.
+		/// </summary>
+		public static CodeProfiler StartProfiling(CodeProfiler parent, string category, string subCategory) {
+			return parent == null ? null : StartProfiling(category, subCategory);
+		}
+
+		public static CodeProfiler StartProfilingNamedSubOperation(CodeProfiler parent, string category, string operationName, bool local) {
+			return parent == null ? null : StartProfilingNamedSubOperation(category, operationName, local);
+		}
+
 		public static CodeProfiler StartProfilingTopCategory(string category, string subCategory) {
 			return StartProfiling(category, subCategory);
 		}

@@ -4,17 +4,12 @@ using System.Xml;
 
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.ItemTypes;
-using Brareza.NS.Reporting;
 
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.ClientTask;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;
 using Brareza.TaskManagement.Common.ClientTask.Platforms;
-using Brareza.TaskManagement.Common.Settings;
-using Brareza.TaskManagement.ExtraTaskActions;
-using Brareza.TaskManagement.SettingsExtensions;
 using System;
 
 

@@ -2,7 +2,6 @@ using System;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
-using Brareza.NS.Reporting;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.ClientTask;
 using System.Xml.XPath;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DataAccessLayer.Helper;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Licensing;

@@ -6,7 +6,6 @@ using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Execution;
-using Brareza.TaskManagement.Common.Settings;
 using Brareza.TaskManagement.ServerTasks;
 
 namespace Brareza.SoftwareManagement.ClientTasks

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 
 using Brareza.Profiling.Support;
+using Alvovio.Installation.Logging;
 
 namespace Brareza.SoftwareManagement.Extensions
 {

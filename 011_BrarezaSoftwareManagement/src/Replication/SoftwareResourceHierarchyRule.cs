@@ -7,8 +7,6 @@ using Brareza.Common.Collections.Generic;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Schema;
-using Brareza.NS.Resource;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Replication;
@@ -197,7 +195,7 @@ namespace Brareza.SoftwareManagement.Replication
     ORDER BY ResourceType.[Name]";
 
                 // ReadNonEmptyGuid runs per row and skips null or empty Guids.
-                DatabaseAbilities.ExecuteContainer(GetResourcesSql, result, "@ResourceType", resourceTypeGuid, ReadNonEmptyGuid);
+                DatabaseAbilities.ExecuteContainer(GetResourcesSql, result, ReadNonEmptyGuid, "@ResourceType", resourceTypeGuid);
             }
             return new GuidCollection(result);
         }

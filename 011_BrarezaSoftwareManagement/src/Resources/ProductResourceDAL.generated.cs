@@ -5,7 +5,6 @@ using Brareza.Database;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.Security.DataAccessLayer.Attributes;
 
 namespace Brareza.SoftwareManagement.Resources
 {

@@ -16,17 +16,13 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
-using Brareza.Notification;
 using Brareza.NS;
-using Brareza.NS.AutomaticDataLoadService.ClientModel;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems;
 using Brareza.SoftwareManagement;
 using Brareza.SoftwareManagement.DataClasses;
 using Brareza.SoftwareManagement.Utilities;
 using Brareza.SoftwareManagement.SearchEngine;
-using Brareza.NS.Security.Client;
-using Brareza.TaskManagement.Conditions;
 
 namespace Brareza.SoftwareManagement.Resources
 {

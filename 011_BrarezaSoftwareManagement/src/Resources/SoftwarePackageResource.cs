@@ -22,13 +22,11 @@ using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.SoftwareManagement.Constants;
+using ResourceAssociations = Brareza.SoftwareManagement.Constants.ResourceAssociations;
 using Brareza.SoftwareManagement.Messaging;
-using Brareza.SoftwareManagement.PackageRepository;
 using Brareza.SoftwareManagement.Utilities;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.ScheduleManagement;
-using Config=Brareza.NS.Configuration.Config;
 using StandardItems=Brareza.NS.StandardItems;
 using System.Linq;
 #endregion

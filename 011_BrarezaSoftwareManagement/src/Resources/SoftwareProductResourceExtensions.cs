@@ -4,7 +4,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.Resource;
 using Brareza.SoftwareManagement;
-using Brareza.SoftwareManagement.DataAccessLayer;
 using Brareza.SoftwareManagement.DataClasses;
 using Brareza.SoftwareManagement.Resources;
 

@@ -2,26 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brareza.NS.Logging;
-using Brareza.SoftwareManagement.Exceptions;
 
-using Brareza.SoftwareManagement.Common.Utilities;
-using Brareza.SoftwareManagement.UsageData;
 using Brareza.SoftwareManagement.Utilities;
 using Brareza.SoftwareManagement.Messaging;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.ComponentModel;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.ResourceManagement.NsAgent;
 using Task = System.Threading.Tasks.Task;
 using System.Data;
-using Brareza.NS.Common.Utils;
 using Brareza.NS.DataAccessLayer;
 using Brareza.SoftwareManagement.DataAccess;
 using Brareza.Database;
-using Brareza.SoftwareManagement.DataAccess.Utilities;
 using System.Data.SqlClient;
 using Brareza.SoftwareManagement.Resources;
-using Brareza.Profiling.Instrumentation.MemberInfo.MemberAttributes;
 
 namespace Brareza.SoftwareManagement.SDK
 {

@@ -34,7 +34,7 @@ namespace Brareza.SoftwareManagement.SDK
 
             // Each row writes attributes c1, c2 and so on, numbered from one by token position.
             // Values are XML-escaped because patterns can hold quotes and angle brackets.
-            result.AppendFormat(@"<dataclass guid=""{0}"">", DataClasses.NormalizedSoftwareProductFilter.TableGuid);
+            result.AppendFormat(@"<dataclass guid=""{0}"">", Constants.DataClasses.NormalizedSoftwareProductFilter.TableGuid);
             foreach (SoftwareProductFilter filter in filters)
             {
                 result.Append(@"<row ");
@@ -60,7 +60,7 @@ namespace Brareza.SoftwareManagement.SDK
         {
             EventLog.ReportInfo(string.Format(@"Legacy filters converted to {0} new filters.", filters.Count));
 
-            var dataClass = Item.GetItem<DataClass>(DataClasses.NormalizedSoftwareProductFilter.TableGuid);
+            var dataClass = Item.GetItem<DataClass>(Constants.DataClasses.NormalizedSoftwareProductFilter.TableGuid);
             var drSoftwareProductFilters = new DataClassRowCollection(dataClass);
 
             foreach (SoftwareProductFilter filter in filters)
@@ -229,7 +229,7 @@ namespace Brareza.SoftwareManagement.SDK
                                     : new FilterLiteral
                                         {
                                             FirstArgument = (FilterDefinitions.ArgType) andNode.Type,
-                                            Predicate = (andNode.Value[0] != '!') ? FilterDefinitions.PredicateType.Equal : FilterDefinitions.PredicateType.NotEqual,
+                                            Predicate = (andNode.Value[0] != '!') ? FilterDefinitions.PredicateType.Like : FilterDefinitions.PredicateType.NotLike,
                                             SecondArgument = (andNode.Value[0] != '!') ? andNode.Value : andNode.Value.Substring(1)
                                         }
                                 )

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Brareza.NS.ComponentModel;
-using Brareza.Profiling.Instrumentation.MemberInfo.MemberAttributes;
-using Brareza.SoftwareManagement.DataAccess.Impl;
 using Brareza.SoftwareManagement.Utilities;
 using System;
 

@@ -15,7 +15,7 @@ namespace Brareza.SoftwareManagement.Schedules
         /// Built once per item instance with the concrete data access and bridge implementations.
         /// </summary>
         SoftwareComponentsMaintenanceScheduleInternal _softwareCatalogNightlyScheduleInternal =
-            new SoftwareComponentsMaintenanceScheduleInternal(new InventoryDataAccessImp(), new NsFrameworkBridgeImpl());
+            new SoftwareComponentsMaintenanceScheduleInternal(new DataAccess.InventoryDataAccessImp(), new NsFrameworkBridgeImpl());
 
         public override void OnSchedule(string identifier)
         {

@@ -8,7 +8,6 @@ using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
-using Brareza.SoftwareManagement.Common;
 using Brareza.Profiling.CodeProfiling;
 
 using System.Data;

@@ -3,8 +3,6 @@ using System.Xml;
 using Brareza.Diagnostics;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.SoftwareManagement.Items;
-using Brareza.SoftwareManagement.SoftwareDelivery.SwdiWrapper;
 using Brareza.NS.Utilities;
 using System.Collections;
 using Brareza.Common;

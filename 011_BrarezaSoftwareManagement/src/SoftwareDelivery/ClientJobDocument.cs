@@ -6,7 +6,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.SoftwareManagement.Core.Administration;
 using Brareza.SoftwareManagement.Resources;
 using Brareza.SoftwareManagement.SoftwareDelivery;
 using Brareza.SoftwareManagement.Tasks;

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 
 using Brareza.Database;
-using Brareza.NS.AccessControl;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
@@ -26,6 +25,7 @@ using Brareza.Common;
 using Brareza.NS.AgentManagement;
 
 using Brareza.NS;
+using Configuration = Brareza.NS.Configuration;
 #endregion
 
 namespace Brareza.SoftwareManagement.SoftwareDelivery

@@ -10,7 +10,6 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.DelayedActivities;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.SoftwareManagement.Items;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.AgentManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;

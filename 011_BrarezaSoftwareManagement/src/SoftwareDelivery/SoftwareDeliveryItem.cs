@@ -12,40 +12,27 @@ using Brareza.Common;
 using Brareza.Diagnostics;
 using Brareza.NS;
 using Brareza.NS.Configuration;
-using Brareza.NS.ConfigurationItemsFramework;
-using Brareza.NS.ConfigurationItemsFramework.Data;
-using Brareza.NS.Database.Syntax;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Profiling;
 using Brareza.NS.Replication;
 using Brareza.NS.Replication.Hierarchy;
-using Brareza.NS.StandardItems.CustomInventory;
-using Brareza.NS.StandardItems.OS;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.Utilities;
-using Brareza.NS.Utilities.UI.Controls;
-using Brareza.NS.Utilities.UI.WebControls;
 
 using Brareza.Reporting;
 
 using Brareza.Resource;
-using Brareza.Resource.Filtering;
 
 using Brareza.SoftwareManagement;
-using Brareza.SoftwareManagement.Configuration;
 using Brareza.SoftwareManagement.Constants;
-using Brareza.SoftwareManagement.Managers;
+using ResourceAssociations = Brareza.SoftwareManagement.Constants.ResourceAssociations;
 using Brareza.SoftwareManagement.Resources;
 using Brareza.SoftwareManagement.Utilities;
 
 using Brareza.InventoryRuleManagement;
 using Brareza.InventoryRuleManagement.Constants;
-using Brareza.InventoryRuleManagement.Filtering;
-using Brareza.InventoryRuleManagement.Data;
-using Brareza.SoftwareManagement.SoftwareDelivery.UI;
 
 #region Description
 /* 	File: 		DeliveryItem.cs	

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brareza.SoftwareManagement.SoftwareClientItems;
-using Brareza.SoftwareManagement.Comparers;
 using Brareza.Common;
 using Brareza.Resource;
 using Brareza.SoftwareManagement.Constants;
+using ResourceAssociations = Brareza.SoftwareManagement.Constants.ResourceAssociations;
 using Brareza.NS.ItemManagement;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.NS.ContextManagement;

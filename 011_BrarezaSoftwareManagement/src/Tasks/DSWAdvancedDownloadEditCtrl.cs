@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Runtime.InteropServices;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.UI;
-using Brareza.TaskManagement.Dsl;
 using Brareza.TaskManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS;

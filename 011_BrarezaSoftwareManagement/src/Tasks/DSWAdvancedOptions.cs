@@ -2,16 +2,12 @@ using System.Xml;
 
 using Brareza.NS;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.Database.DatabaseSchemaManagement.SchemaTableObject;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.NS.Schema.Fields.LDAP;
-using Brareza.NS.Query;
-using Brareza.NS.Resources;
-using Brareza.NS.Resources.Fields.LDAP;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.Utilities;
+using Configuration = Brareza.NS.Configuration;
 
 using Brareza.InventoryRuleManagement;
 
@@ -21,7 +17,6 @@ using Brareza.TaskManagement;
 
 using Brareza.SoftwareManagement.Constants;
 using Brareza.SoftwareManagement.Resources;
-using Brareza.SoftwareManagement.Resources.Fields.LDAP;
 using Brareza.SoftwareManagement.SoftwareDelivery;
 using Brareza.SoftwareManagement.Utilities;
 using ExecutionContext = Brareza.NS.StandardItems.SoftwareDelivery.ExecutionContext;

@@ -8,33 +8,15 @@ using NSDiagnostics = Brareza.Diagnostics;
 using Brareza.NS.ItemManagement;
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.Scripting;
-using Brareza.Scripting.Resources;
 using Brareza.NS.Logging;
-using Brareza.NS.SchemaManagement;
 using Brareza.NS.Replication;
-using Brareza.Notification;
-using Brareza.NS.Resourcing;
-using Brareza.Export;
-using Brareza.Notification.Replication;
-using Brareza.NS.Replication.UserAPI;
-using Brareza.Replication.Filtering;
-using Brareza.NS.Expressions;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.ClientTask;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;
-using Brareza.TaskManagement.Common.Expression;
-using Brareza.StandardItems;
 using Brareza.SoftwareManagement.Resources;
-using Brareza.SoftwareManagement.Resources.Exceptions;
-using Brareza.Integration;
 using Brareza.NS.Security;
 using Brareza.TaskManagement.Common.ClientTask.Platforms;
-using Brareza.SoftwareManagement.Replicators;
-using Brareza.Utility;
-using Brareza.Schema.SoftwareManagement;
-using Brareza.SoftwareManagement.Tasks.SoftwareStatusEvents;
 
 namespace Brareza.SoftwareManagement.Tasks
 {

@@ -7,13 +7,9 @@ using Brareza.TaskManagement;
 using Brareza.DotNetLib.UI;
 using System.Runtime.InteropServices;
 using System.Resources;
-using Brareza.DotNetLib.UI.Configuration;
 using Brareza.DotNetLib.UI.WebControls;
 using Brareza.TaskManagement.TaskTypes;
 using Brareza.TaskManagement.UI;
-using Brareza.NS.UI.WebControls;
-using Brareza.NS.UI.Configuration;
-using Brareza.TaskManagement.UI.WebControls;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 

@@ -5,7 +5,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.TaskManagement.TaskTypes;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;
-using Brareza.NS.UI.WebControls;
 using System.Resources;
 using Brareza.NS.Utilities;
 

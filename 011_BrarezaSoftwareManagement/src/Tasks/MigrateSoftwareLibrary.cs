@@ -5,14 +5,11 @@ using Brareza.DotNetLib.Collections;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.SoftwareManagement.PackageRepository;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Configuration;
 using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.ServerTasks;
 using System.Runtime.InteropServices;
-using Brareza.TaskManagement.Common.Serializers;
-using Brareza.TaskManagement.Scheduling;
 
 namespace Brareza.SoftwareManagement.Tasks
 {

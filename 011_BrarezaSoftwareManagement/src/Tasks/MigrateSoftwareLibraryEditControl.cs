@@ -8,7 +8,6 @@ using Brareza.Common;
 using Brareza.DotNetLib.Collections;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
-using Brareza.TaskManagement.Common.Validation;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.ClientTask;
 using Brareza.TaskManagement;

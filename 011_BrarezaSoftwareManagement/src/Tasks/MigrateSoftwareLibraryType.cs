@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Brareza.NS.Security;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Security.Common;
 using Brareza.TaskManagement.ClientTask;
 using Brareza.TaskManagement;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brareza.Targeting;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Targeting;
 using Brareza.NS.StandardItems.Policies;

@@ -7,7 +7,6 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemTaskManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.SettingManagement;
 using Brareza.NS.Utilities;
 using Brareza.SoftwareManagement.Resources;
 

@@ -15,7 +15,6 @@ using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Support;
 using Brareza.SoftwareManagement.Constants;
 using Brareza.SoftwareManagement.Resources;
-using Brareza.StandardItems;
 
 namespace Brareza.SoftwareManagement.Utilities
 {

@@ -62,7 +62,7 @@ namespace Brareza.TaskManagement.DAL
         /// </summary>
         [ProcedureName("tmGetResourceTargetsGuids")]
         [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
-        public abstract List<Guid> GetResourceTargetsGuids(ICollection<Guid> ResourceGuids);
+        public abstract List<Guid> GetResourceTargetsGuids(IEnumerable<Guid> ResourceGuids);
 
         [ProcedureName("tmCanDeleteTask")]
         public abstract bool CanDeleteTask(Guid TaskGuid);

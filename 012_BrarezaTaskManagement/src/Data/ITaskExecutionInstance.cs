@@ -124,6 +124,13 @@ namespace Brareza.TaskManagement.Data
 		void Create();
 
 		/// <summary>
+		/// Loads the instance by its guid, from a row, or as the child of a parent on a job node.
+		/// </summary>
+		void Load(Common.TaskInstanceGuid taskInstanceGuid);
+		void Load(System.Data.DataRow dr);
+		void Load(Common.TaskInstanceGuid parentTaskInstanceGuid, Common.JobNodeGuid jobNodeGuid);
+
+		/// <summary>
 		/// Returns a count; the overload taking a context uses the caller's database context.
 		/// </summary>
 		int Delete();

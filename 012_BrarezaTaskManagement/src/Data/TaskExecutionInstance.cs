@@ -963,7 +963,7 @@ namespace Brareza.TaskManagement.Data
 		public virtual int Kill(ref int nNotKilled)
 		{
 			ParameterValueCollection outputPropertyValues = new ParameterValueCollection();
-			outputPropertyValues.Add(OutputPropertyConstants.ExceptionType, this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.UserTaskKilled));
+			outputPropertyValues.Add(OutputPropertyConstants.ExceptionType, this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.Killed));
 
 			ExecutionResult res = ExecutionResult.Completed(-1, false, outputPropertyValues);
 			return Kill(res, ref nNotKilled);
@@ -1066,7 +1066,7 @@ namespace Brareza.TaskManagement.Data
 		public virtual int KillChildInstances(ref int nNotKilled)
 		{
 			ParameterValueCollection outputPropertyValues = new ParameterValueCollection();
-			outputPropertyValues.Add(OutputPropertyConstants.ExceptionType, this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.UserTaskKilled));
+			outputPropertyValues.Add(OutputPropertyConstants.ExceptionType, this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.Killed));
 
 			ExecutionResult res = ExecutionResult.Completed(-1, false, outputPropertyValues);
 			return KillChildInstances(res, ref nNotKilled);
@@ -1344,7 +1344,7 @@ namespace Brareza.TaskManagement.Data
 		{
 			// Output properties exist only for finished runs. Any other state gets an empty
 			// collection without a query.
-			if (IsSucceededOrFailed())
+			if (this.IsSucceededOrFailed())
 			{
 				SerializedParameterCollection serializedOutputPropColl = new SerializedParameterCollection();
 				DatabaseAbilities.ExecuteContainer<SerializedParameterCollection>(
@@ -1915,7 +1915,7 @@ namespace Brareza.TaskManagement.Data
 			// Update any member variables that can be updated
 			if (dt == null || dt.Rows.Count <= 0)
 			{
-				throw new TaskInstanceNotFoundException(taskInstanceGuid, zeroRowsError);
+				throw new Common.Execution.Exceptions.TaskInstanceNotFoundException(zeroRowsError, taskInstanceGuid);
 			}
 			else
 			{

@@ -1,6 +1,5 @@
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.Common.Jobs;
-using Brareza.TaskManagement.Plugins;
 using Brareza.NS.StandardItems;
 using Brareza.NS;
 using Brareza.Common.Collections;

@@ -1,4 +1,3 @@
-using Brareza.DotNetLib.Util;
 using Brareza.NS.Logging;
 
 namespace Brareza.TaskManagement.Jobs

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Xml;
 using Brareza.Common;
 using Brareza.DotNetLib.Collections;
@@ -22,7 +21,6 @@ namespace Brareza.TaskManagement.Jobs
 	/// <summary>
 	/// A server side job: runs the tasks, groups and if/then/else conditions of its node tree in order.
 	/// </summary>
-	[Guid("3f0c6b52-8e1d-4a7b-9c25-6d4e8a1f7b30")]
 	public class ServerJob : BaseServerTask, IBaseJob
 	{
 		/// <summary>

@@ -5,6 +5,7 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Web;
 using System.Xml;
+using Brareza.DotNetLib;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Serialization;
 using Brareza.NS.Utilities;
@@ -31,7 +32,7 @@ namespace Brareza.TaskManagement.Jobs
         /// Caches the loaded task for 10 seconds, so repeated reads of Task within that time do not
         /// reload the version.
         /// </summary>
-        readonly TimedValue<IItemPresentation> _taskInstanceCache;
+        readonly Brareza.NS.Licensing.LicenseUtil.TimedValue<IItemPresentation> _taskInstanceCache;
 
         /// <summary>
         /// The creation time of cached task instance.
@@ -45,7 +46,7 @@ namespace Brareza.TaskManagement.Jobs
         {
             // LoadTaskPresentation reads m_taskVersionGuid when the cached value is loaded, so the
             // guid has to be set before Task is first read.
-            _taskInstanceCache = new TimedValue<IItemPresentation>(TimeSpan.FromSeconds(10), LoadTaskPresentation);
+            _taskInstanceCache = new Brareza.NS.Licensing.LicenseUtil.TimedValue<IItemPresentation>(TimeSpan.FromSeconds(10), LoadTaskPresentation);
         }
 
         private IItemPresentation LoadTaskPresentation()

@@ -8,32 +8,23 @@ using System.Web.UI.WebControls;
 using System.Xml;
 
 using Brareza.Common;
-using Brareza.Common.RDS;
 using Brareza.Common.Threading;
 using Brareza.Database;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.IO;
 using Brareza.DotNetLib.Security;
-using Brareza.DotNetLib.Utility;
 using Brareza.DotNetLib.Xml;
 using Brareza.Diagnostics.Utility;
-using Brareza.GS.LogReader;
-using Brareza.GS.UI;
-using Brareza.GS.UI.Attributes;
-using Brareza.Licensing.LicenseMigration;
 using Brareza.NS;
 using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Data;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.ProvisioningConfiguration;
 using Brareza.NS.Scheduling;
 using Brareza.NS.UI;
 using Brareza.NS.Utilities;
-using Brareza.OrgBrowser;
 using Brareza.Profiling.Threading;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Execution;
@@ -41,14 +32,10 @@ using Brareza.TaskManagement.Common.Execution.Exceptions;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.DisplayTypes;
-using Brareza.TaskManagement.IncidentManagement;
-using Brareza.TaskManagement.ParamTypes;
 using Brareza.TaskManagement.ServerTasks;
-using Brareza.TaskManagement.TaskControls;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.UI.ParamControls;
 using Brareza.TaskManagement.UI.TaskControls;
-using Brareza.WebServices;
 
 namespace Brareza.TaskManagement.Maintenance
 {

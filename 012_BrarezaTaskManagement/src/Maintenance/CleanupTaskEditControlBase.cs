@@ -6,21 +6,15 @@ using ComponentArt.Web.UI;
 
 using Brareza.Common;
 using Brareza.DotNetLib.Security;
-using Brareza.GS.LogReader;
-using Brareza.GS.UI;
 using static Brareza.NS.Configuration.Core;
-using Brareza.NS.Data;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.LocalizationServices;
 using Brareza.NS.Logging;
 using Brareza.NS.Scheduling;
 using Brareza.NS.UI;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.TaskControls;
 using Brareza.TaskManagement.UI.TaskControls;
 using Brareza.WebControls;
-using Brareza.WebControls.DataGridFeatures.Filtering;
 
 namespace Brareza.TaskManagement.Maintenance
 {

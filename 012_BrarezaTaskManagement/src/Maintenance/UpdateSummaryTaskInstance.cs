@@ -3,7 +3,6 @@ using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.ServerTasks;
 using Brareza.TaskManagement.TaskTypes;
 using Brareza.NS.ItemManagement;
-using Brareza.TaskManagement.ServerTasks.SiteServer;
 using System;
 
 

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Brareza.Common.Singletons;
 using Brareza.Common.Threading;
 using Brareza.Diagnostics.Logging;
-using Brareza.Diagnostics.Threading;
 using Brareza.NS.Messaging;
 using Brareza.NS.Threading;
 

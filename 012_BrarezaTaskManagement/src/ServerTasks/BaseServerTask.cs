@@ -14,6 +14,7 @@ using Brareza.NS.UI.Renderers;
 using Brareza.NS.UI.TreeManagement;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Common;
+using Brareza.TaskManagement.Common.Data;
 using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.Common.Execution.Engine;
 using Brareza.TaskManagement.Common.Execution.Exceptions;

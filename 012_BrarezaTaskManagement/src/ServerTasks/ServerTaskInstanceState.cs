@@ -7,15 +7,12 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.Threading;
 using Brareza.Common;
 using Brareza.Common.Collections;
-using Brareza.Resource.SmartMachine;
 using Brareza.NS;
 using Brareza.WebControls.DataProviders;
 using Brareza.Profiling;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Common.Exceptions;
-using Brareza.TaskManagement.Common.StringHandling;
 using Brareza.TaskManagement.DAL;
 
 using System.Runtime.Serialization.Formatters.Binary;

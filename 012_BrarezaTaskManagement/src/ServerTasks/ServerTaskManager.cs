@@ -56,7 +56,7 @@ namespace Brareza.TaskManagement.ServerTasks
             private readonly ServerTaskManager _host;
 
             public GetServerTaskRequestsData(ServerTaskManager host, Guid taskServerGuid, string requestXml)
-                : base(taskServerGuid, requestXml, LogCategory, LogHelper.ClientTaskServer)
+                : base(taskServerGuid, requestXml, ServerTaskManager.LogCategory, LogHelper.ClientTaskServer)
             {
                 _host = host;
             }
@@ -988,7 +988,7 @@ namespace Brareza.TaskManagement.ServerTasks
                 {
                     // A non-empty job node GUID marks a subinstance. Its parent is queued for a
                     // DoTask so it can go on after the child finishes.
-                    if (((Guid)instance.JobNodeGuid) != Guid.Empty)
+                    if (instance.JobNodeGuid.IsNotEmpty())
                     {
                         if (LogHelper.TaskExecution > 1)
                         {
@@ -1034,7 +1034,7 @@ namespace Brareza.TaskManagement.ServerTasks
 
                 AdminDatabaseContext.PerformTransactedDeadlockRetry(ctx =>
                 {
-                    serverInstance.CurrentState.Update();
+                    serverInstance.CurrentState.Update(ctx as DatabaseContext);
                 }
                 , "Recording task instance wakeup", LogCategory);
             }

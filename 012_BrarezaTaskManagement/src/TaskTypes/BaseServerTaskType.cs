@@ -1,18 +1,14 @@
 using System;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.ParamControls;
-using Brareza.TaskManagement.Indicators;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.PrimarySecondaryPairs;
 using Brareza.TaskManagement.DAL;
 using Brareza.NS.ItemManagement;
 using Brareza.DotNetLib.Xml;
 using Brareza.NS.Security;
 using Brareza.TaskManagement.ServerTasks;
-using Brareza.TaskManagement.RegisteredTaskProviders;
 using System.Runtime.InteropServices;
-using Brareza.TaskManagement.Services;
 
 namespace Brareza.TaskManagement.TaskTypes
 {

@@ -70,8 +70,8 @@ namespace Brareza.TaskManagement.Tokens
 		/// The registry value is re-read at most every 5 seconds, so a changed limit takes effect
 		/// without a restart.
 		/// </summary>
-		private static readonly TimedValue<int> MatchedTokenCacheSizeInstance =
-			new TimedValue<int>(
+		private static readonly Brareza.NS.Licensing.LicenseUtil.TimedValue<int> MatchedTokenCacheSizeInstance =
+			new Brareza.NS.Licensing.LicenseUtil.TimedValue<int>(
 				TimeSpan.FromSeconds(5.0),
 				() => RegistryHelper.GetValue(SettingsRegistryKey, NameMatchedTokenCacheSize, DefaultMatchedTokenCacheSize));
 

@@ -94,6 +94,25 @@ namespace Brareza.TaskManagement.UI
             set { m_TaskInputParameterValues = value; }
         }
 
+        public bool IsHierarchyManaged
+        {
+            get { return ItemHelper.IsHierarchyManaged(this); }
+        }
+
+        private bool ContainsInputParameterValue(string name)
+        {
+            return m_TaskInputParameterValues != null && m_TaskInputParameterValues.ContainsKey(name);
+        }
+
+        /// <summary>
+        /// The input parameter of that name when it holds a T, otherwise defaultValue.
+        /// </summary>
+        private T GetInputParameterValue<T>(string name, T defaultValue)
+        {
+            object value;
+            return m_TaskInputParameterValues != null && m_TaskInputParameterValues.TryGetValue(name, out value) && value is T ? (T)value : defaultValue;
+        }
+
 		public IBaseTask AssignedTask
 		{
 			get

@@ -9,6 +9,21 @@ namespace Brareza.TaskManagement.Common.Data
 	internal static class BaseTaskExecutionInstanceExtensions
 	{
 		/// <summary>
+		/// The input parameter of that name when it holds a T; otherwise false and default(T).
+		/// </summary>
+		public static bool TryGetInputParameterValue<T>(this IBaseTaskExecutionInstance me, string name, out T value)
+		{
+			object o;
+			if (me != null && me.InputParameterValues != null && me.InputParameterValues.TryGetValue(name, out o) && o is T)
+			{
+				value = (T)o;
+				return true;
+			}
+			value = default(T);
+			return false;
+		}
+
+		/// <summary>
 		/// This is meant for log text, so it never throws. A failing Name getter yields
 		/// "&lt;unavailable&gt;".
 		/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Brareza.DotNetLib.Collections;
 
 namespace Brareza.TaskManagement.Common.Data
@@ -11,6 +12,9 @@ namespace Brareza.TaskManagement.Common.Data
 		JobNodeGuid JobNodeGuid { get; }
 		BrarezaResourceGuid ResourceGuid { get; }
 		ParameterValueCollection InputParameterValues { get; }
+		ParameterValueCollection OutputPropertyValues { get; }
+		bool Success { get; }
+		Dictionary<TaskInstanceGuid, IBaseTaskExecutionInstance> ChildInstances { get; }
 		TaskInstanceStatus InstanceStatus { get; }
 		string InstanceType { get; }
 		int ReturnCode { get; }

@@ -64,6 +64,11 @@ namespace Brareza.TaskManagement.Common.Execution
             set { m_outputProperties = value; }
         }
 
+        public bool HaveOutputProperty(string name)
+        {
+            return m_outputProperties != null && m_outputProperties.ContainsKey(name);
+        }
+
         /// <summary>
         /// Gets or sets the status of the task.
         /// </summary>

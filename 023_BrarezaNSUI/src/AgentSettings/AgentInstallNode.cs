@@ -1,4 +1,5 @@
 using System;
+using Brareza.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;

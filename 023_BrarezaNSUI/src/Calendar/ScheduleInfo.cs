@@ -4,8 +4,6 @@ using System.Web;
 
 using Brareza.Common;
 using Brareza.NS.Exceptions;
-using Brareza.NS.ExportImport;
-using Brareza.NS.ExportImport.Items;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Scheduling;

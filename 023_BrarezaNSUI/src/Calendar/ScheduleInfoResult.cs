@@ -7,7 +7,6 @@ using System.Xml.Schema;
 using Brareza.NS;
 using Brareza.NS.Utilities;
 using Brareza.NS.Logging;
-using Brareza.NS.Targeting.Serialization;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Scheduling;

@@ -8,7 +8,6 @@ using System.CodeDom;
 using System.Drawing.Design;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.IO;
 using Brareza.NS.UI.UITypeEditors;
 using Brareza.Common.UI.Components;
 

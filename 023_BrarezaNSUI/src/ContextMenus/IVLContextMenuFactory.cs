@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 using Brareza.Common;
 using Brareza.Common.UI;
-using Brareza.Common.UI.CommonFolders;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.UI;
@@ -16,12 +15,10 @@ using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.Report;
 
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.Security.ActiveDirectory.ADClientCommon;
 using Brareza.NS.StandardItems.SiteServer;
 using Resource = Brareza.NS.ResourceManagement.Resource;
 

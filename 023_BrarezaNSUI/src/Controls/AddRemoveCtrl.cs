@@ -10,7 +10,6 @@ namespace Brareza.NS.UI.Controls
 	using System.Web.UI;
 	using System.Web.UI.HtmlControls;
 	using System.Web.UI.WebControls;
-	using Brareza.NS.UI.ScriptHelpers;
 	using Brareza.NS.Utilities;
 	using Brareza.NS.Exceptions;
 

@@ -13,6 +13,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
+using Brareza.NS.UI.Controls.SelectorWrappers;
 
 namespace Brareza.NS.UI.Controls
 {

@@ -9,15 +9,13 @@ using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Presentation;
 using Brareza.NS.Logging;
-using Brareza.NS.Provisioning.TableDefs;
-using Brareza.NS.Reporting;
-using Brareza.NS.Reporting.DataSources;
 using Brareza.NS.Utilities;
 using Brareza.WebControls;
 using ComponentArt.Web.UI;
 using ComponentArt.Web.UI.Extensions;
 using System.Collections;
 using Brareza.NS.Targeting;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.Controls
 {
@@ -134,10 +132,10 @@ namespace Brareza.NS.UI.Controls
 		protected override void OnPreRender(EventArgs e)
 		{
             // When the test is on (the default), the control is hidden unless the browser level is
-            // Supported.
+            // Full.
             if (m_bPerformBrowserTest)
             {
-                this.Visible = (Brareza.NS.Presentation.BrowserSupport.GetLevel(Page.Request.Browser) == Brareza.NS.Presentation.BrowserSupportLevel.Supported);
+                this.Visible = (Brareza.NS.Presentation.BrowserSupport.GetLevel(Page.Request.Browser) == Brareza.NS.Presentation.BrowserSupportLevel.Full);
             }
 
             // Script blocks are registered even when the control is hidden.

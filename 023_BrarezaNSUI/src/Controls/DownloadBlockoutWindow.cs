@@ -11,6 +11,7 @@ using System.Reflection;
 using Brareza.NS.Utilities;
 
 using System.Runtime.InteropServices;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.Controls
 {
@@ -26,7 +27,7 @@ namespace Brareza.NS.UI.Controls
     [Guid("72784917-7A3A-416d-B943-E99D2A82DDE8")]
     [ParseChildren(false), Brareza.WebControls.InternalReadOnlyHandling]
     [Obsolete("This class will be removed or made internal to the platform.", false)]
-    public class DownloadBlockoutWindow : Brareza.WebControls.WebControlsCompositeControl, Brareza.WebControls.IHierarchy
+    public class DownloadBlockoutWindow : Brareza.NS.UI.Controls.WebControlsCompositeControl, Brareza.WebControls.IHierarchy
     {
         ResourceManager rm = new BrarezaResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Text;
 
-using Brareza.NS.ItemManagement.Security;
 
 using Brareza.NS.UI;
 using System.Web.UI.Design;

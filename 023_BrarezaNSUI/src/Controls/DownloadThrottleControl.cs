@@ -20,6 +20,7 @@ namespace Brareza.NS.UI.Controls {
     using Brareza.Common.Scheduling;
     using ComponentArt.Web.UI;
     using Brareza.Profiling.CodeProfiling;
+    using ResourceManager = System.Resources.ResourceManager;
 
     [Brareza.WebControls.RenderCssAndJSFiles(false, true)]
     [Guid("D883C400-1964-4bbe-A9CA-644FB8300B14")]

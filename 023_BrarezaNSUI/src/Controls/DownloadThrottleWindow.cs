@@ -31,7 +31,7 @@ namespace Brareza.NS.UI.Controls
     System.Runtime.InteropServices.Guid( "72784917-7A3A-416d-B943-E99D2A82DDE8" ),
 	System.Obsolete("This class will be removed or made internal to the platform.")
 	]
-	public class DownloadThrottleWindow : Brareza.WebControls.WebControlsCompositeControl, Brareza.WebControls.IHierarchy
+	public class DownloadThrottleWindow : Brareza.NS.UI.Controls.WebControlsCompositeControl, Brareza.WebControls.IHierarchy
 	{
         #region defaults
 			bool _readOnly = false;

@@ -19,7 +19,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Query;
 using Brareza.NS.Tree;
 using Brareza.NS.Utilities;
 

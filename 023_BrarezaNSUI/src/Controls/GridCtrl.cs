@@ -12,7 +12,6 @@ using System.Xml;
 using System.Resources;
 using Brareza.NS.Utilities;
 using Brareza.NS.Logging;
-using Brareza.NS.UI.Utility;
 
 namespace Brareza.NS.UI.Controls
 {

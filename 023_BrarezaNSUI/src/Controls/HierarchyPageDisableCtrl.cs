@@ -5,10 +5,8 @@ using System.Collections;
 using System.Web.UI.WebControls;
 using Brareza.NS.ItemManagement;
 using System.Collections.Generic;
-using Brareza.NS.StandardItems.Bookmarking;
 using System.IO;
 using Brareza.Common.Collections.Generic;
-using Brareza.Security;
 #region debug include
 #endregion
 

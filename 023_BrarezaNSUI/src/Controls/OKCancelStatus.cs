@@ -11,10 +11,7 @@ using System.Web.UI.WebControls;
 using System.Web.Caching;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Storage;
-using Brareza.NS.UI.Caching;
 using Brareza.NS.Utilities;
-using Brareza.NSObjects;
 
 namespace Brareza.NS.UI.Controls
 {

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web;
 using ComponentArt.Web.UI;
-using Brareza.NS.StandardItems.DataProviders;
 using Brareza.NS.Utilities;
 using Brareza.WebControls;
 using Brareza.NS.StandardItems;
@@ -413,8 +412,8 @@ namespace Brareza.NS.UI.Controls
     /// </summary>
     private void SetSelectedNode( string id )
     {
-      TreeViewNode resultNode;
-      foreach ( TreeViewNode rootNode in _treeview.Nodes )
+      ComponentArt.Web.UI.TreeViewNode resultNode;
+      foreach ( ComponentArt.Web.UI.TreeViewNode rootNode in _treeview.Nodes )
       {
         resultNode = RecursiveSearch( id.ToLower(), rootNode );
         if ( null != resultNode )
@@ -430,12 +429,12 @@ namespace Brareza.NS.UI.Controls
     /// Depth-first search that compares IDs without regard to case. The id argument is already
     /// lower case.
     /// </summary>
-    private TreeViewNode RecursiveSearch( string id, TreeViewNode rootNode )
+    private ComponentArt.Web.UI.TreeViewNode RecursiveSearch( string id, ComponentArt.Web.UI.TreeViewNode rootNode )
     {
       if ( rootNode.ID.ToLower() == id ) return rootNode;
-      foreach ( TreeViewNode childNode in rootNode.Nodes )
+      foreach ( ComponentArt.Web.UI.TreeViewNode childNode in rootNode.Nodes )
       {
-        TreeViewNode output = RecursiveSearch( id, childNode );
+        ComponentArt.Web.UI.TreeViewNode output = RecursiveSearch( id, childNode );
         if ( null != output ) return output;
       }
       return null;

@@ -9,9 +9,7 @@ using Brareza.NS.Security;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Cache;
 using Univ = Brareza.NS;
-using Brareza.NS.Tasks;
 using Brareza.NS.Configuration;
 
 namespace Brareza.NS.UI.Controls

@@ -9,6 +9,7 @@ using Brareza.NS;
 using Brareza.NS.UI.Controls.ParamControls;
 using Brareza.Resource;
 using Brareza.NS.StandardItems.Query;
+using Parameter = Brareza.NS.StandardItems.Query.Parameter;
 
 namespace Brareza.NS.UI.Controls
 {

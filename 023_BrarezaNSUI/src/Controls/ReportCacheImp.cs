@@ -18,9 +18,9 @@ namespace Brareza.NS.UI.Controls
 		/// Wraps arbitrary token data so it can be stored in the report cache; a size of zero makes
 		/// it count as empty for size accounting.
 		/// </summary>
-		public class DummyReportObject : Utilities.ReportCache.IReportObject
+		public class DummyReportObject : Brareza.NS.Utilities.ReportCache.IReportObject
 		{
-			private Brareza.NS.Utilities.ReportCache.ReportObjectData m_reportObjectData = new Utilities.ReportCache.ReportObjectData ();
+			private Brareza.NS.Utilities.ReportCache.ReportObjectData m_reportObjectData = new Brareza.NS.Utilities.ReportCache.ReportObjectData ();
 			public object m_data;
 
 			public DummyReportObject ( object data )
@@ -28,7 +28,7 @@ namespace Brareza.NS.UI.Controls
 				m_data = data;
 			}
 			
-			public Utilities.ReportCache.ReportObjectData ReportObjectData
+			public Brareza.NS.Utilities.ReportCache.ReportObjectData ReportObjectData
 			{
 				get { return m_reportObjectData; }
 			}
@@ -39,7 +39,7 @@ namespace Brareza.NS.UI.Controls
 			}
  		}
 
-		public abstract Utilities.ReportCache.IReportObject this[ string strDataKey ] 
+		public abstract Brareza.NS.Utilities.ReportCache.IReportObject this[ string strDataKey ] 
 		{
 			get;
 			set;
@@ -136,11 +136,11 @@ namespace Brareza.NS.UI.Controls
 			{
 				// Reading the sub-cache with an empty key renews its expiry without fetching any
 				// report.
-				Utilities.ReportCache.Instance.RetrieveData ( SubCacheKey, string.Empty );
+				Brareza.NS.Utilities.ReportCache.Instance.RetrieveData ( SubCacheKey, string.Empty );
 				// need to refresh the sessionid cache, which indicates that the session
 				// is still being actively used.
 				string strKey = m_strSessionID + ":" + SessionGuid.ToString ();
-				Utilities.ReportCache.Instance.RetrieveData ( strKey, string.Empty );
+				Brareza.NS.Utilities.ReportCache.Instance.RetrieveData ( strKey, string.Empty );
 			}
 			catch (Exception  )
 			{
@@ -154,7 +154,7 @@ namespace Brareza.NS.UI.Controls
 		
 		#region other for support
 
-		public void Add ( string strDataKey, Utilities.ReportCache.IReportObject data )
+		public void Add ( string strDataKey, Brareza.NS.Utilities.ReportCache.IReportObject data )
 		{
 			this[strDataKey] = data;
 		}
@@ -162,13 +162,13 @@ namespace Brareza.NS.UI.Controls
 
 		public bool Remove ( string strDataKey )
 		{
-			return Utilities.ReportCache.Instance.Remove ( SubCacheKey, strDataKey ); 
+			return Brareza.NS.Utilities.ReportCache.Instance.Remove ( SubCacheKey, strDataKey ); 
 		}
 
 
 		public bool Contains ( string strDataKey )
 		{
-			return Utilities.ReportCache.Instance.Contains ( SubCacheKey, strDataKey );
+			return Brareza.NS.Utilities.ReportCache.Instance.Contains ( SubCacheKey, strDataKey );
 
 		}
 
@@ -179,13 +179,13 @@ namespace Brareza.NS.UI.Controls
 		/// <summary>
 		/// Operator to retrieve and store data into the session cache
 		/// </summary>
-		public override Utilities.ReportCache.IReportObject this[ string strDataKey]
+		public override Brareza.NS.Utilities.ReportCache.IReportObject this[ string strDataKey]
 		{
 			get
 			{
 				try
 				{
-					return (Utilities.ReportCache.IReportObject)Utilities.ReportCache.Instance.RetrieveData ( SubCacheKey, strDataKey );
+					return (Brareza.NS.Utilities.ReportCache.IReportObject)Brareza.NS.Utilities.ReportCache.Instance.RetrieveData ( SubCacheKey, strDataKey );
 
 				}
 				catch (Exception )
@@ -203,11 +203,11 @@ namespace Brareza.NS.UI.Controls
 				// for a specific page guid stores items without a limit.
 				if ( m_pageGuid != SessionGuid )
 				{
-					Utilities.ReportCache.Instance.Add ( SubCacheKey , strDataKey, value, MaxCacheTimeout);
+					Brareza.NS.Utilities.ReportCache.Instance.Add ( SubCacheKey , strDataKey, value, MaxCacheTimeout);
 				}
 				else 
 				{
-					Utilities.ReportCache.Instance.Add ( SubCacheKey , strDataKey, value, MaxCacheTimeout , m_nSessionItemLimit );
+					Brareza.NS.Utilities.ReportCache.Instance.Add ( SubCacheKey , strDataKey, value, MaxCacheTimeout , m_nSessionItemLimit );
 				}
 			}
 		}
@@ -216,7 +216,7 @@ namespace Brareza.NS.UI.Controls
 
 		public void AdjustReportObjectCache ()
 		{
-			( Utilities.ReportCache.Instance ).AdjustReportObjectCache ( SubCacheKey );
+			( Brareza.NS.Utilities.ReportCache.Instance ).AdjustReportObjectCache ( SubCacheKey );
 		}
 
 	}

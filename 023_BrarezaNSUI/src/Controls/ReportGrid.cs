@@ -17,18 +17,13 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
-using Brareza.NS.Resource;
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.UI.ContextMenus;
 using Brareza.NS.UI.Controls.ViewControls;
-using Brareza.NS.UI.ReportWebService;
-using Brareza.NS.UI.UIMenus;
-using Brareza.NS.UI.UIMenus.MenuServices;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
-using Brareza.NS.Utilities.ReportCache;
+using static Brareza.NS.Utilities.ReportCache;
 using Microsoft.Win32;
-using ICacheImp = Brareza.NS.UI.WebControls.ICacheImp;
+using ICacheImp = Brareza.NS.UI.Controls.ICacheImp;
 
 namespace Brareza.NS.UI.Controls
 {

@@ -18,7 +18,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Scheduling;
 using Brareza.NS.UI.Controls.DataAccessLayer;
 
-using Brareza.Data;
 using Brareza.Common;
 using Brareza.Common.UI;
 using Brareza.Common.Scheduling;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Controls.SilverlightGlobalization;
 
 namespace Brareza.NS.UI.Controls
 {

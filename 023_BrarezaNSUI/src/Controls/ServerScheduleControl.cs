@@ -21,7 +21,6 @@ using Brareza.NS.StandardItems;
 using Brareza.Common.Scheduling;
 using Brareza.NS.ItemManagement;
 using Brareza.NS;
-using Brareza.NS.Tasks;
 
 namespace Brareza.NS.UI.Controls
 {

@@ -17,7 +17,6 @@ using System.Web.UI.WebControls;
 using System.Web.Caching;
 
 using Brareza.Common;
-using Brareza.Common.Design;
 using Brareza.NS.Utilities;
 
 namespace Brareza.NS.UI.Controls

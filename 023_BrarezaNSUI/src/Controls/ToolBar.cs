@@ -121,13 +121,13 @@ namespace Brareza.NS.UI.Controls
 		}
 
 		/// <summary>
-		/// A page below the authorable support level never shows the toolbar, whatever Visible was
+		/// A page below full browser support never shows the toolbar, whatever Visible was
 		/// set to earlier.
 		/// </summary>
 		protected override void OnLoad( EventArgs e )
 		{
 			//toggle this control's visibility depending on the browser level of this page
-			this.Visible = ( BrowserSupport.GetLevel(this.Page.Request.Browser) == BrowserSupportLevel.AvailableAuthorable );
+			this.Visible = ( BrowserSupport.GetLevel(this.Page.Request.Browser) == BrowserSupportLevel.Full );
 			base.OnLoad( e );
 		}
 

@@ -12,10 +12,7 @@ using Brareza.NS.Utilities;
 using Comp = Brareza.NS.StandardItems.Computer;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Security;
-using Brareza.NS.Tracing;
-using Brareza.NS.Profiling;
 using Brareza.NS.ItemManagement;
-using Brareza.Configuration.UI.Controls;
 
 namespace Brareza.NS.UI.Controls
 {

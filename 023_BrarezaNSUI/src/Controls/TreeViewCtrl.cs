@@ -11,11 +11,6 @@ namespace Brareza.NS.UI.Controls
 	using System.Web.UI.WebControls;
 	using System.Xml;
 	using System.Xml.Xsl;
-	using Brareza.Common.TextFormatters;
-	using Brareza.Common.Utility;
-	using Brareza.NS.ConfigurationItems;
-	using Brareza.NS.GlobalEvents;
-	using Brareza.NS.NSWebWiz;
 	using Brareza.NS.Utilities;
 	using Infragistics.WebUI.UltraWebNavigator;
 

@@ -9,8 +9,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.Security.Cryptography;
 using Brareza.NS.UI;
 using Brareza.NS.Utilities;
-using Brareza.NS.Web.UI;
-using Brareza.NS.Web.UI.WebControls;
 using System.Security.Cryptography;
 
 namespace Brareza.NS.UI.Controls

@@ -11,7 +11,6 @@ namespace Brareza.NS.UI.Controls
     using Brareza.NS.Logging;
     using Brareza.Common;
     using Brareza.NS.Utilities;
-    using Brareza.NS.UI.PageState;
 
 
 

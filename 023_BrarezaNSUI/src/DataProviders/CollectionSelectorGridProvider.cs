@@ -9,7 +9,6 @@ using Brareza.NS.UI.Controls;
 using Brareza.Common;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.Common.Xml;
 using System.Xml;
 using Brareza.NS;
 

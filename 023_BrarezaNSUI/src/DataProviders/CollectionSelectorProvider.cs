@@ -1,18 +1,11 @@
 using System;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Projection;
-using Brareza.NS.EntityManagement.Projection;
-using Brareza.NS.Query;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Collection;
-using Brareza.NS.Querying;
 using Brareza.NS.ContextManagement;
 using Brareza.WebControls;
-using Brareza.Common.Filtering.Xml;
-using Brareza.NS.UI.Utilities;
 using Brareza.Resource;
-using Brareza.NS.Schema.Database;
 using Brareza.NS.StandardItems.Collection.Scoping;
 
 namespace Brareza.NS.UI.DataProviders

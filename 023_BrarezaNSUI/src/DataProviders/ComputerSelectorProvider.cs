@@ -19,6 +19,8 @@ using Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	using Brareza.Common.Collections.Generic;
     /// <summary>
     /// Computer selector item data provider. Provides information regarding all 

@@ -4,7 +4,6 @@ using Brareza.WebControls.DataProviders;
 using Brareza.NS.StandardItems;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.UI.Utilities;
 using Brareza.Resource;
 using System.Resources;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using Brareza.Common;
+using Brareza.WebControls;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;

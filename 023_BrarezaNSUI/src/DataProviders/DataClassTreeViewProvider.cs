@@ -8,7 +8,6 @@ using System.Data;
 using Brareza.NS.Logging;
 using Brareza.NS;
 using Brareza.NS.Presentation;
-using Brareza.NS.BaseManagement;
 
 namespace Brareza.NS.UI.DataProviders
 {

@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI;
+using Brareza.Common;
 
 using Brareza.WebControls;
 
-using Brareza.Common.GuidService;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.ItemManagement.Properties;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
-using Brareza.NS.Security.Properties;
 using Brareza.NS.Utilities;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;

@@ -5,6 +5,7 @@ using System.Xml;
 using Brareza.NS.StandardItems.Targeting;
 using System.Reflection;
 using System.Resources;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.DataProviders
 {

@@ -16,14 +16,12 @@ using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Schema;
-using Brareza.NS.SqlHelpers;
-using Brareza.NS.Storage;
 using Brareza.NS.Tree;
 using Brareza.NS.Security;
 using Brareza.NS.Configuration;
 using Brareza.NS.UI;
 using Brareza.NS.Utilities;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.DataProviders
 {

@@ -3,16 +3,11 @@ using System.Web;
 using Brareza.NS.ItemManagement;
 using Brareza.WebControls.DataProviders;
 using Brareza.NS.StandardItems;
-using Brareza.NS.Query;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.Common.Pagination;
 using System.Data;
 using System.Web.UI;
 using System.Web.Security;
-using Brareza.Security;
-using Brareza.NS.UI.Notifications.DataProviders;
-using Brareza.NS.Security.ActionHandlers;
 
 namespace Brareza.NS.UI.DataProviders
 {

@@ -6,14 +6,12 @@ using Brareza.NS.ContextManagement;
 using System.Data.SqlClient;
 using Brareza.NS.Configuration;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.QueryFilters;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.StandardItems.Package;
 
 namespace Brareza.NS.UI.DataProviders
 {

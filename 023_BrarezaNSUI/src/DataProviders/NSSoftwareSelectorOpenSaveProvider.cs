@@ -9,6 +9,7 @@ using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.UI.DataProviders;
 using Brareza.NS.UI.DataProviders.DataAccessLayer;
+using ResourceManager = System.Resources.ResourceManager;
 namespace Brareza.NS.UI.DataProviders
 {
 	/// <summary>

@@ -6,7 +6,6 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
-using Brareza.NS.SystemManagement.Etc;
 
 using Brareza.NS.Tree;
 using Brareza.NS.UI.Controls;

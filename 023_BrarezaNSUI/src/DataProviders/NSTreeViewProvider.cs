@@ -426,7 +426,7 @@ namespace Brareza.NS.UI.DataProviders
 				TreeViewNodeClass node = new TreeViewNodeClass();
 
 				// Request the culture from the request
-				Language_Locale_Item culture = CultureContext.GetEffectiveCulture();
+				string culture = CultureContext.GetEffectiveCulture();
 
 				DataTable treeTable = null;
 					using (DatabaseContext context = DatabaseContext.GetContext())

@@ -13,8 +13,8 @@ using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.Resource;
 using Brareza.NS.Exceptions;
-using Brareza.Common.CommonExceptions;
 using Brareza.NS.Security;
+using ResourceManager = System.Resources.ResourceManager;
 
 
 

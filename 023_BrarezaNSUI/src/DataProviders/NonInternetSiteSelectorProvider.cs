@@ -6,18 +6,14 @@ using System.Resources;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Services.ModelViews;
 
 using Brareza.Common;
 using Brareza.Common.Collections.Generic;
-using Brareza.Common.Specialized;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.StandardItems.Hierarchy.ModelViews;
 using Brareza.NS.StandardItems.Collection.Scoping.DataAccessLayer;
 using Brareza.NS.Tree;
 using Brareza.NS.UI.DataProviders.DataAccessLayer;
@@ -25,7 +21,6 @@ using Brareza.NS.Utilities;
 using Brareza.Resource;
 using Brareza.Resource.AccountManagement;
 using Brareza.Resource.StandardResources;
-using Brareza.NS.StandardItems.Util.Tree;
 using DataAccessLayer = Brareza.NS.DataAccessLayer;
 using ThreadDataContext = Brareza.NS.ContextManagement.ThreadDatabaseContext<Brareza.NS.ContextManagement.AdminDatabaseContext>;
 

@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
 using Brareza.WebControls;
-using Brareza.NS.Filtering;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Targeting;
 using Brareza.NS.Scoping;
-using Brareza.NS.ItemManagement.Builders;
 
 using Brareza.Common;
-using Brareza.NS.StandardItems.ConfigurationItems;
 using Brareza.NS.StandardItems.Targeting;
 using System.Runtime.InteropServices;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
-using Brareza.NS.Database;
-using Brareza.NS.Database.Collections;
 
 namespace Brareza.NS.UI.DataProviders
 {

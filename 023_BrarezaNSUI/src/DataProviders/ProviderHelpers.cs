@@ -5,10 +5,8 @@ using System.Xml.XPath;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
-using Brareza.NS.IO.RulesConfig;
 using Brareza.NS.Security;
 using Brareza.WebControls;
-using Brareza.WebControls.TreeControls;
 
 namespace Brareza.NS.UI.DataProviders
 {

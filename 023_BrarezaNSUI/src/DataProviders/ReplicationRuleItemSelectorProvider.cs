@@ -11,6 +11,8 @@ using Brareza.NS.ItemManagement.DelayLoad;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	/// <summary>
 	/// The item selector allows an arbitrary criteria to be applied for acceptable values.
 	/// </summary>

@@ -7,6 +7,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Security.DataAccessLayer;
 using Brareza.NS.Utilities;
+using Brareza.WebControls;
 using Brareza.WebControls.DataProviders;
 
 namespace Brareza.NS.UI.DataProviders

@@ -6,7 +6,6 @@ using System.Xml;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Filtering;
 
 namespace Brareza.NS.UI.DataProviders
 {

@@ -2,18 +2,13 @@ using System;
 using System.Xml;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Reporting;
 using Brareza.NS.Targeting;
 using Brareza.NS.Security;
-using Brareza.NS.IncidentManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Utilities;
-using Brareza.NS.StandardItems.Scheduling;
 using Brareza.NS.StandardItems.Query;
-using Brareza.NS.StandardItems.Collection.Configuration;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.ResourceManagement;
 using Brareza.NS.StandardItems.Targeting;
 
 

@@ -4,11 +4,9 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.WebControls;
-using Brareza.Api;
 using Brareza.NS.Utilities;
 using Brareza.WebControls.Secure;
 using Brareza.Resource;
-using Brareza.Resource.Security;
 
 namespace Brareza.NS.UI.DataProviders
 {

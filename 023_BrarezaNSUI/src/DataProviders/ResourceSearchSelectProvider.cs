@@ -15,6 +15,8 @@ using Brareza.NS.Security;
 
 namespace Brareza.NS.UI.DataProviders
 {
+    // The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+    using Resource = Brareza.NS.ResourceManagement.Resource;
     /// <summary>
     /// Searches resources, resource collections or scope collections for the current user and sorts
     /// matches by text.

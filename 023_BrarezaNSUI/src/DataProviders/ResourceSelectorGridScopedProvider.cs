@@ -4,7 +4,6 @@ using System.Data;
 using System.Web;
 using System.Collections.Generic;
 
-using Brareza.NS.Resources;
 using Brareza.WebControls;
 using Brareza.Common;
 using Brareza.NS.Utilities;

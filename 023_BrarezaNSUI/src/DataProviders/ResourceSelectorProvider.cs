@@ -12,15 +12,14 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.UI;
 using Brareza.NS.UI.DataProviders.DataAccessLayer;
-using Brareza.NS.UI.ItemManagement;
-using Brareza.NS.UI.ResourceManagement;
 using Brareza.NS.Utilities;
 using Brareza.WebControls;
 
 namespace Brareza.NS.UI.DataProviders 
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	using Brareza.Common.Collections.Generic;
 	/// <summary>
 	/// The <tt>ResourceSelectorProvider</tt> class provides the following data to the <see cref="ResourceSelectorControl"/>:

@@ -9,25 +9,21 @@ using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.ItemManagement.Designers;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
-using Brareza.NS.Scoping.Collection;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.ConfigurationItems;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
-using Brareza.NS.ItemManagement.Queries;
 
 using Microsoft.Win32;
 
 using Brareza.WebControls;
-using Brareza.NS.ItemManagement.Builders;
-using Brareza.NS.Database;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 
 	/// <summary>
 	/// Base for resource selectors; subclasses supply the grid rows for a chosen group.

@@ -4,6 +4,7 @@ using System.Text;
 using System.Resources;
 using System.Data;
 using System.Collections.Generic;
+using Brareza.Common;
 
 using Brareza.NS;
 using Brareza.NS.Utilities;
@@ -15,7 +16,6 @@ using Brareza.WebControls;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.Configuration;
-using Brareza.NS.UI.Pages;
 
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
@@ -28,6 +28,8 @@ using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	[System.Runtime.InteropServices.Guid("3c617e9e-d92d-419f-b759-2633cab8acad")]
 	public class ResourceTargetBuilderGridProvider : PostFilterProvider, IGridProvider
 	{

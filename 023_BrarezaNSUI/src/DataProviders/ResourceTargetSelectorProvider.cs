@@ -7,14 +7,10 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.NS.Scoping;
 using Brareza.NS.Security;
-using Brareza.NS.Security.Filters;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
-using Brareza.ScopeManagement.Targeting;
-using Brareza.Security;
 using Brareza.WebControls;
-using Brareza.WebControls.Services;
 using System.Xml;
 
 namespace Brareza.NS.UI.DataProviders
@@ -120,7 +116,7 @@ namespace Brareza.NS.UI.DataProviders
 
         // The memberships are joined with commas, so a user with no memberships passes an empty
         // string to TargetHelper.GetTargets.
-        List<string> memberships = SecurityTrusteeManager.GetCurrentUserMemberships();
+        List<string> memberships = new List<string>(SecurityTrusteeManager.GetCurrentUserMemberships());
         IResourceTargetList targets = TargetHelper.GetTargets(String.Join(",", memberships.ToArray()));
         // The targets are loaded as delay-load items so that only their GUIDs and names are needed
         // to sort and fill the table.

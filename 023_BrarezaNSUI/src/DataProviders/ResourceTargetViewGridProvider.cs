@@ -28,6 +28,8 @@ using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.UI.DataProviders
 {
+	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+	using Resource = Brareza.NS.ResourceManagement.Resource;
 	using Brareza.Common.Collections.Generic;
 
 	/// <summary>

@@ -6,26 +6,16 @@ using System.Collections.Generic;
 using System.Collections;
 using Brareza.NS.Security;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Projection;
-using Brareza.NS.EntityManagement.Projection;
-using Brareza.NS.Query;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.Collection.Scoping;
-using Brareza.NS.StandardItems.Selectors;
-using Brareza.NS.Resource.Selector;
-using Brareza.NS.StandardItems.Classification;
-using Brareza.NS.EntityManagement;
-using Brareza.NS.Filtering;
-using Brareza.NS.Querying;
 using Brareza.Resource.StandardResources;
 using Brareza.NS.ContextManagement;
 using Brareza.Resource;
 using Brareza.WebControls.DataProviders;
 using System.Web.UI;
 using Brareza.Common;
-using Brareza.NS.Security.ActionHandlers;
 
 
 

@@ -8,19 +8,16 @@ using Brareza.Common;
 using Brareza.Diagnostics.Utility;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Tree;
-using Brareza.NS.StandardItems.Hierarchy.ModelViews;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
 using Brareza.Resource.AccountManagement;
 using Brareza.WebControls;
-using Brareza.NS.StandardItems.Util.Tree;
 using DataAccessLayer = Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS.UI.DataProviders {
 	using System.Data.SqlClient;
 	using Brareza.Common.Collections.Generic;
-	using Database.DataAccessLayer.Core;
 	using Profiling.CodeProfiling;
 
 	/// <summary>

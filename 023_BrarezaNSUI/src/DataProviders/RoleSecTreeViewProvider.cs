@@ -14,13 +14,10 @@ using Brareza.NS.UI.Controls;
 
 using Brareza.NS.Tree;
 using Brareza.NS.UI.Portal;
-using Brareza.NS.UI.Portal.DataProviders;
-using Brareza.NS.UI.Portal.Data;
 using Brareza.NS.Utilities;
 using Brareza.Profiling.Support;
 using Brareza.WebControls;
 
-using Depth = Brareza.NS.UI.Portal.Data.Depth;
 using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.UI.DataProviders

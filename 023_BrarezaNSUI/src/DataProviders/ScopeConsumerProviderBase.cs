@@ -6,7 +6,6 @@ using Brareza.NS.Scoping;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.Common.Collections.Generic;
-using Brareza.NS.UI.ItemActions;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.Targeting;
 

@@ -3,7 +3,6 @@ using System.Data;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.NS.StandardItems.Collection;
-using Brareza.NS.StandardItems.Accounting;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.Common.Collections.Generic;

@@ -10,10 +10,11 @@ using Brareza.NS.Logging;
 
 using Brareza.Common;
 using Brareza.WebControls;
-using Brareza.WebControls.Interfaces;
 using Brareza.WebControls.Secure;
 
 using Brareza.Profiling.CodeProfiling;
+using WizardStep = Brareza.WebControls.WizardStep;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.Helpers 
 {

@@ -12,7 +12,6 @@ using Brareza.Diagnostics.Utility;
 using Brareza.NS.Caching;
 using Brareza.NS.Serialization;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.Filtering.SeverityAlert;
 using Brareza.NS.Replication;
 using Brareza.NS.Utilities;
 using Brareza.Resource;

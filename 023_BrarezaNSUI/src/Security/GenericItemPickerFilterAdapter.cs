@@ -8,17 +8,12 @@ using Brareza.Common;
 using Brareza.NS.Configuration;
 using Brareza.NS.Presentation;
 using Brareza.NS.Tree;
-using Brareza.NS.UI.Utility;
 using Brareza.NS.Utilities;
-using Brareza.NS.UI.QueryTree;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Tree;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Security.DataAccessLayer;
 using Brareza.NS.Logging;
-using Brareza.NS.UI.Utilities;
-using Brareza.NS.UI.Utilities.Exceptions;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -9,12 +9,10 @@ using Brareza.NS.Configuration;
 using Brareza.NS.Presentation;
 using Brareza.NS.Utilities;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Tree;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Security.DataAccessLayer;
 using Brareza.NS.Logging;
-using Brareza.NS.UI.Utilities;
 
 namespace Brareza.NS.UI.Security
 {

@@ -2,7 +2,6 @@ namespace Brareza.NS.UI.Settings
 {
   using System.Runtime.InteropServices;
   using System.Xml;
-  using Brareza.NS.Diagnostics.Messages;
   using Brareza.NS.Installation;
   using Brareza.NS.Serialization;
   using Brareza.Diagnostics;

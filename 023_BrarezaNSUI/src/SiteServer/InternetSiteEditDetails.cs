@@ -4,7 +4,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.Resource.StandardResources;
-using Brareza.NS.StandardItems.SiteServer.Types;
 
 namespace Brareza.NS.UI.SiteServer
 {

@@ -8,9 +8,7 @@ using Brareza.NS.UI.DataProviders;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
-using Brareza.NS.StandardItems.SiteServer.Services.Replication;
 using Brareza.WebControls;
-using Brareza.NS.StandardItems.DataProviders;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.Logging;
 using Brareza.Common; // for Escaping

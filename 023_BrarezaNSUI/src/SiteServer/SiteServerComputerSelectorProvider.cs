@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS;
-using Brareza.NS.LogManagement;
 
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
@@ -14,9 +13,7 @@ using Brareza.NS.StandardItems.Collection.Scoping;
 
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.StandardItems.SiteServer.Services.Replication;
 using Brareza.NS.Utilities;
-using Brareza.NS.UI.DataProviders.Adapters;
 using Brareza.WebControls;
 
 namespace Brareza.NS.UI.SiteServer

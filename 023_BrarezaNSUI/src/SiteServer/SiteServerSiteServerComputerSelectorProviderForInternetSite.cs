@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Brareza.Common.Collections.Generic;
-using Brareza.NS.Hierarchy;
 using Brareza.NS.StandardItems.SiteServer;
-using Brareza.NS.StandardItems.SiteServer.Types;
 using Brareza.NS.UI.DataProviders;
 
 namespace Brareza.NS.UI.SiteServer

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Runtime.InteropServices;
 using Brareza.Diagnostics.Utility;
-using Brareza.Logging;
 using Brareza.NS.Logging;
 using Brareza.Profiling.CodeProfiling;
 

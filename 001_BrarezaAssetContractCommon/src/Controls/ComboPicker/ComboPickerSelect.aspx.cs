@@ -17,7 +17,6 @@ using System.Threading;
 using System.Text;
 
 
-using Brareza.NS.Query;
 using Brareza.NS.Logging;
 
 #endregion

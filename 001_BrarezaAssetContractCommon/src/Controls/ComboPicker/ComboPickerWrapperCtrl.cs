@@ -13,10 +13,7 @@ using Brareza.NS.UI.Controls.SelectorWrappers;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
-using Brareza.Resource.Controls;
-using Brareza.NS.ResourceManagement.Controls;
 using Brareza.NS.UI;
-using Brareza.NS.ResourceManagement.Configuration;
 using Brareza.NS.Security;
 
 using GuidCollection = Brareza.Common.GuidCollection;

@@ -9,18 +9,12 @@ using System.Web.UI.WebControls;
 
 using Brareza.AssetContractCommon;
 using Brareza.AssetContractCommon.Controls.EditControls;
-using Brareza.AssetContractCommon.Reporting;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.NS.Cryptography;
 using Brareza.NS.Logging;
-using Brareza.NS.Reaction;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
 using Brareza.Reporting;
-using Brareza.Web.UI.Grid;
-using Brareza.Web.UI.UI.Web.UI;
 using Brareza.WebControls;
 
 namespace Brareza.AssetContractCommon.Controls.EditControls

@@ -10,15 +10,12 @@ using System.Web.UI.HtmlControls;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Filtering;
 using Brareza.Resource;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Utilities;
 using Brareza.ResourcePlatform.UI.Controls.Exceptions;
 using Brareza.AssetContractCommon.Controls.EditControls.AttributeControls;
 using Brareza.TaskManagement.UI.Controls;
-using Brareza.NS.UI.WebControls.Common;
 
 namespace Brareza.AssetContractCommon.Controls.EditControls
 {

@@ -6,15 +6,10 @@ using System.Drawing.Design;
 using System.Resources;
 using System.Runtime.InteropServices;
 
-using Brareza.Common.StateMapping.DataAccessLayer;
 using Brareza.NS;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Utilities;
-using Brareza.Common.StateMapping;
-using Brareza.NS.UI.Controls.DesignTimeSupport;
-using Brareza.Custom.Controls.ComboTreePicker;
-using Brareza.NS.UI.Controls.Filters;
 using Brareza.AssetContractCommon.Utilities;
 
 namespace Brareza.AssetContractCommon.Controls.Pickers

@@ -5,12 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using Brareza.Web.UI;
-using Brareza.Web.UI.Ajax;
-using Brareza.Web.UI.Rendering;
-using Brareza.Web.UI.Extensions;
 using Brareza.NS.Security;
-using Brareza.NS.ItemDataServices;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security.DataAccessLayer;
 using Brareza.Common;

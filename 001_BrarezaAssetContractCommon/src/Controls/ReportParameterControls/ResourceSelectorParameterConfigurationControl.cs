@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using Brareza.Common;
 using Brareza.Resource;
 using Brareza.NS;
-using Brareza.NS.Storage;
 using Brareza.AssetContractCommon.Types;
 using Brareza.NS.ItemManagement;
 using Brareza.AssetContractCommon.Utilities;

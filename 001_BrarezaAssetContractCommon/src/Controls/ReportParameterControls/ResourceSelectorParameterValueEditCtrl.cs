@@ -11,7 +11,6 @@ namespace Brareza.AssetContractCommon.Controls.ReportParameterControls
     using Brareza.Reporting.Interfaces;
     using Brareza.NS.UI.Controls.SelectorWrappers;
     using Brareza.Reporting.UI.Controls;
-    using Brareza.Parameters.ParameterValueEditControls;
     using Brareza.Reporting.UI;
     using Brareza.Parameters;
     using Brareza.Common;

@@ -5,12 +5,9 @@ using Brareza.Database;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.NS.Agent;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.PackageManagement;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.Resource;
-using Brareza.Resource.Util;
 using Brareza.NS.Security;
 
 namespace Brareza.AssetContractCommon.Frameworks.Command

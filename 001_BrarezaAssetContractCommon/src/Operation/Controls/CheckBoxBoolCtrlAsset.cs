@@ -6,7 +6,6 @@ using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.UI.ParamControls;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
-using Brareza.NS.Web.UI.WebControls.ControlCategory;
 
 namespace Brareza.AssetContractCommon.Operation.Controls
 {

@@ -3,14 +3,13 @@ using System.Runtime.InteropServices;
 using System.Web.UI.WebControls;
 using System.Reflection;
 
-using Brareza.NS.Networking;
 using Brareza.NS.Utilities;
 
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Attributes;
-using Brareza.AssetContractCommon.Settings.DuplicateComputerMerge;
+using static Brareza.AssetContractCommon.Settings.DuplicateComputerMerge;
 
 namespace Brareza.AssetContractCommon.Operation.Controls
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Brareza.Common;
-using Brareza.NS.Definitions;
 using Brareza.NS.StandardItems;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls.SelectorWrappers;

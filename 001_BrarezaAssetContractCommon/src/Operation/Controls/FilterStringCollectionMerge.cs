@@ -7,10 +7,8 @@ namespace Brareza.AssetContractCommon.Operation.Controls
 	using System.Security.Policy;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
-	using Brareza.NS.Database;
 	using Brareza.NS.Utilities;
 	using Brareza.TaskManagement;
-	using Brareza.TaskManagement.Common.UI;
 	using Brareza.TaskManagement.UI;
 	using Brareza.TaskManagement.UI.Attributes;
 	using System.Collections;

@@ -24,7 +24,6 @@ using Brareza.TaskManagement.UI.Exceptions;
 
 using Brareza.AssetContractCommon.Operation.PresentationAttributes;
 
-using ResourceType = Brareza.AssetContractCommon.ResourceType;
 
 namespace Brareza.AssetContractCommon.Operation.Controls
 {

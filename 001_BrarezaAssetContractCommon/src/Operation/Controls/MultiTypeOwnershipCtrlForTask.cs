@@ -13,18 +13,14 @@ using System.Data.SqlClient;
 
 
 using Brareza.AssetContractCommon.Controls;
-using Brareza.AssetContractCommon.Common;
 
 using Brareza.AssetContractCommon.Settings;
 using Brareza.AssetContractCommon.Utilities;
 
 using Brareza.NS;
-using Brareza.NS.Localization;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.QuickInfoManagement;
 
 using Brareza.Resource;
 
@@ -132,7 +128,7 @@ namespace Brareza.AssetContractCommon.Operation.Controls
             AssetContractGlobalSettings assetGlobalSetting = Item.GetItem<AssetContractGlobalSettings>(AssetContractCommonConstants.AssetContractGlobalSettingsItemGuid, ItemLoadFlags.NoCache);
 
             // Single ownership allows at most one owner row.
-            if (assetGlobalSetting.OwnershipStyle == Ownership.OwnershipStyle.Single && ((DataTable)this.ParameterValue).Rows.Count > 1)
+            if (assetGlobalSetting.OwnershipStyle == AssetContractGlobalSettings.OWNERSHIP_STYLE.single && ((DataTable)this.ParameterValue).Rows.Count > 1)
             {
                 throw new ParameterValidationException(ResMgr.GetString("single_ownership"));
             }

@@ -9,12 +9,10 @@ using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.UI.WebControls;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.DisplayTypes;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Attributes;
-using Brareza.TaskManagement.DisplayTypes.Legacy;
 
 using Brareza.AssetContractCommon.Operation.DisplayType;
 using Brareza.AssetContractCommon.Operation.PresentationAttributes;

@@ -10,8 +10,6 @@ using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement;
-using Brareza.TaskManagement.ApplicationFramework;
-using Brareza.TaskManagement.ObjectManager;
 using Brareza.TaskManagement.UI;
 using Brareza.NS.UI;
 using Brareza.AssetContractCommon;

@@ -12,8 +12,6 @@ using Brareza.TaskManagement.DisplayTypes;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.Data;
-using Brareza.Web.TaskManagement;
-using Brareza.Reporting.Parameters;
 
 using Brareza.AssetContractCommon.Operation.PresentationAttributes;
 using System.Runtime.InteropServices;

@@ -4,22 +4,13 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using Brareza.NS;
-using Brareza.NS.Cache;
 using Brareza.NS.UI;
-using Brareza.NS.UI.AssetManagement.Forms;
-using Brareza.NS.UI.AssetManagement.Forms.Common;
-using Brareza.NS.UI.AssetManagement.Forms.Common.Controls;
 using Brareza.NS.Exceptions;
 using Brareza.TaskManagement.DisplayTypes;
-using Brareza.NS.Resources;
-using Brareza.NS.Schema.AssetManagement;
-using Brareza.NS.Schema.ComputerManagement;
-using Brareza.NS.Schema.Userobject;
 
 using Brareza.AssetContractCommon.Operation.ItemActions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.StandardItems.Collections.Subscribers;
 
 using Brareza.NS.StandardItems;
 using Brareza.WebControls;

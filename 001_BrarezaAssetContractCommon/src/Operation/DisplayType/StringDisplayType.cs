@@ -5,13 +5,9 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Internal;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.DisplayTypes;
-using Brareza.CommonUtils ;
-using Brareza.TaskManagement.DataAccessLayer; 
-using Brareza.NS.SqlQueryUtilities; 
 
 
 namespace Brareza.AssetContractCommon.Operation.DisplayType

@@ -6,8 +6,7 @@ using Brareza.TaskManagement.DisplayTypes;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
 using Brareza.AssetContractCommon.ResourceTypeDefinition;
-using Brareza.AssetContractCommon.Entities.Job;
-using Brareza.AssetContractCommon.Settings.DuplicateUserMerge;
+using static Brareza.AssetContractCommon.Settings.DuplicateUserMerge;
 
 namespace Brareza.AssetContractCommon.Operation.DisplayType
 {

@@ -11,7 +11,6 @@ using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems.Collection;
 using System.Data;
 using System.Data.SqlClient;
-using Brareza.NS.StandardItems.IncludeExclude;
 using Brareza.Common;
 using Brareza.WebControls;
 
@@ -142,13 +141,13 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                         catch (BrireRenUnauthorizedAccessException ex)
                         {
                             EventLog.ReportException(ex.Message, ex);
-                            Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.GetString("Unauthorisedmsg")));
+                            Msgs.Add(new StatusMsg(StatusType.Error, resMgr.GetString("Unauthorisedmsg")));
                         }
                         // This is null too when the item exists but is not an explicit-resource
                         // collection.
                         if (EditCollection == null)
                         {
-                            Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.SELECT_COLLECTION_MSG));
+                            Msgs.Add(new StatusMsg(StatusType.Error, resMgr.SELECT_COLLECTION_MSG));
                             return false;
                         }
                         if (ResourceItems != null)
@@ -162,19 +161,19 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                     }
                     else
                     {
-                        Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.SELECT_COLLECTION_MSG));
+                        Msgs.Add(new StatusMsg(StatusType.Error, resMgr.SELECT_COLLECTION_MSG));
                     }
                 }
                 else
                 {
-                    Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.NOCREATECOLLECTIONPRIVILEGE));
+                    Msgs.Add(new StatusMsg(StatusType.Error, resMgr.NOCREATECOLLECTIONPRIVILEGE));
                 }
                 return true;
             }
             catch (Exception e)
             {
                 EventLog.ReportError(e.ToString(), "Add To Filter");
-                Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.EXCEPTIONOCCURED));
+                Msgs.Add(new StatusMsg(StatusType.Error, resMgr.EXCEPTIONOCCURED));
                 return false;
             }
         }

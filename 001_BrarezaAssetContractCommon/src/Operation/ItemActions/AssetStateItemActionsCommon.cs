@@ -4,19 +4,13 @@ using Brareza.Common;
 using Brareza.WebControls;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;
-using Brareza.ResourcePlatform.Features;
-using Brareza.ResourcePlatform.Utilities;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
 using System.Collections.Generic;
 using Brareza.NS;
 using Brareza.TaskManagement;
 using Brareza.AssetContractCommon.Utilities;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Utilities;
-using Brareza.Resource.StandardResources.ClassConstants;
-using Brareza.ResourcePlatform.StandardResources.ComputerResource.Features;
 using System.Resources;
-using Brareza.Resource.Util;
 using System.Text;
 using Brareza.NS.Utilities;
 using Brareza.NS.Security;
@@ -78,7 +72,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                     {
                         // The new state association is set on every item before the matching
                         // accounting fields are written. This happens whichever state is chosen.
-                        Brareza.ResourcePlatform.Utilities.GeneralHelpers.SetResourceAssociationsVolatile(AssetConstants.constFixedAssetStateAssociationItemGuid, ResItem, new GuidCollection(AssetStateGuid), true, true);
+                        Brareza.AssetContractCommon.Utilities.GeneralHelpers.SetResourceAssociationsVolatile(AssetConstants.constFixedAssetStateAssociationItemGuid, ResItem, new GuidCollection(AssetStateGuid), true, true);
                        
                         //update accounting info tab
                         if (AssetStateGuid == AssetConstants.constFixedAssetStateGuidDisposed)
@@ -148,11 +142,11 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 
                 // The result line is added with SUCCESS status even when some or all assets
                 // failed. The error details follow in a separate ERROR message.
-                Msgs.Add(new StatusMsg(StatusType.SUCCESS, String.Format(resMgr.DSRESULTCOUNTMSG3, assetCountSuccess.ToString(), assetCountError.ToString(), Assets.Count.ToString())));
+                Msgs.Add(new StatusMsg(StatusType.Success, String.Format(resMgr.DSRESULTCOUNTMSG3, assetCountSuccess.ToString(), assetCountError.ToString(), Assets.Count.ToString())));
 
                 if (errorMsg.Length > 0)
                 {
-                    Msgs.Add(new StatusMsg(StatusType.ERROR, String.Format(resMgr.DSERRORINFOMSG1, errorMsg.ToString())));
+                    Msgs.Add(new StatusMsg(StatusType.Error, String.Format(resMgr.DSERRORINFOMSG1, errorMsg.ToString())));
                 }
                 // Returns true whenever the loop finishes, even if no asset was saved. It returns
                 // false only when an exception escapes the loop.
@@ -161,7 +155,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
             catch (Exception ex)
             {
                 EventLog.ReportError(ex.ToString(), "Add To Filter");
-                Msgs.Add(new StatusMsg(StatusType.ERROR, resMgr.EXCEPTIONOCCURED));
+                Msgs.Add(new StatusMsg(StatusType.Error, resMgr.EXCEPTIONOCCURED));
                 return false;
             }
 
@@ -264,7 +258,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
         private static int RemoveAssociationByType(ResourceItem ResItm, Guid AssocTypeGuid)
         {
             Hashtable table = new Hashtable();
-            GuidCollection oldChildsAssetsGuids = Brareza.ResourcePlatform.Utilities.GeneralHelpers.GetResourceAssociations(AssocTypeGuid, ResItm.Guid, true);
+            GuidCollection oldChildsAssetsGuids = Brareza.AssetContractCommon.Utilities.GeneralHelpers.GetResourceAssociations(AssocTypeGuid, ResItm.Guid, true);
 
             try
             {
@@ -281,7 +275,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 }
                 else
                 {
-                    table = Brareza.ResourcePlatform.Utilities.GeneralHelpers.RemoveAssociations(ResItm, oldChildsAssetsGuids, AssocTypeGuid, true);
+                    table = Brareza.AssetContractCommon.Utilities.GeneralHelpers.RemoveAssociations(ResItm, oldChildsAssetsGuids, AssocTypeGuid, true);
                 }
             }
             catch (Exception Ex)
@@ -379,10 +373,10 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 {
                     returnVal = false;
                     EventLog.ReportError(ex.ToString(), "Set Asset State");
-                    Msgs.Add(new StatusMsg(StatusType.ERROR, String.Format(resMgr.GetString("Error_Setting_Asset_State"), fixedAssetRes.Name)));
+                    Msgs.Add(new StatusMsg(StatusType.Error, String.Format(resMgr.GetString("Error_Setting_Asset_State"), fixedAssetRes.Name)));
                 }
             }
-            Msgs.Add(new StatusMsg(StatusType.SUCCESS, String.Format(resMgr.GetString("Set_Asset_State_Success"), assetCount)));
+            Msgs.Add(new StatusMsg(StatusType.Success, String.Format(resMgr.GetString("Set_Asset_State_Success"), assetCount)));
             #endregion
             return returnVal;
         }     

@@ -8,13 +8,7 @@ using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ResourceManagement.Database;
 using Brareza.NS.Security;
-using Brareza.NS.UI.ItemActions;
 using Brareza.NS.Utilities;
-using Brareza.NS.Views;
-using Brareza.NS.Views.Filters.Default;
-using Brareza.NS.Views.ViewItems.Default;
-using Brareza.NS.Views.ViewItems.Filters;
-using Brareza.NS.Web.UI.Controls;
 using Brareza.AssetContractCommon.Operation.Controls;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.DotNetLib;
@@ -45,9 +39,9 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
             int succeededRequests = 0;
             // The single slot holds the expected type guid that InvalidResourceItem reports. It is
             // overwritten in place for each asset.
-            GuidCollection requestGuids = new GuidCollectionUnique();
+            GuidCollectionUnique requestGuids = new GuidCollectionUnique();
             requestGuids.Add(GeneralConstants.constLocationTypeGuid);
-            Guid resourceType = Resource.GetResourceType(assetLocation);
+            Guid resourceType = Brareza.NS.ResourceManagement.Resource.GetResourceType(assetLocation);
             if (!ResourceModelHelpers.IsBaseOf(GeneralConstants.constLocationTypeGuid,
                         resourceType))
             {
@@ -58,7 +52,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 // Switch the reported expected type from location to asset before each asset
                 // check.
                 requestGuids[0] = AssetConstants.constAssetTypeGuid;
-                resourceType = Resource.GetResourceType(guid);
+                resourceType = Brareza.NS.ResourceManagement.Resource.GetResourceType(guid);
                 if (!ResourceModelHelpers.IsBaseOf(AssetConstants.constAssetTypeGuid,
                             resourceType))
                 {
@@ -159,11 +153,11 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 if (updatedAssetsCount > 0)
                 {
                     if (IncludeAssociatedAssets)
-                        Msgs.Add(new StatusMsg(StatusType.success, string.Format(
+                        Msgs.Add(new StatusMsg(StatusType.Success, string.Format(
                                                    resMgr.MESSAGE_SUCCESS_ASSOC_ASSETS
                                                    , updatedAssetsCount.ToString(), tempAssetGuids.Count.ToString())));
                     else
-                        Msgs.Add(new StatusMsg(StatusType.success, string.Format(
+                        Msgs.Add(new StatusMsg(StatusType.Success, string.Format(
                                                    resMgr.MESSAGE_SUCCESS
                                                    , updatedAssetsCount.ToString(), tempAssetGuids.Count.ToString())));
                 }
@@ -171,7 +165,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 // selected and 3 succeeded reports 2, followed by the detail text.
                 if (oErrMsg.Length > 0)
                 {
-                    Msgs.Add(new StatusMsg(StatusType.error, string.Format(
+                    Msgs.Add(new StatusMsg(StatusType.Error, string.Format(
                                                resMgr.MESSAGE_ERROR,
                                                (tempAssetGuids.Count - updatedAssetsCount)) + oErrMsg.ToString()));
                 }
@@ -182,13 +176,13 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
             catch (InvalidResourceItem iEx)
             {
                 EventLog.ReportError(iEx.ToString(), "Assign Asset to Location");
-                Msgs.Add(new StatusMsg(StatusType.error, resMgr.GetString("InvalidResourceType")));
+                Msgs.Add(new StatusMsg(StatusType.Error, resMgr.GetString("InvalidResourceType")));
                 return false;
             }
             catch (Exception ex)
             {
                 EventLog.ReportError(ex.ToString(), "Assign Asset to Location");
-                Msgs.Add(new StatusMsg(StatusType.error, resMgr.EXCEPTIONOCCURED));
+                Msgs.Add(new StatusMsg(StatusType.Error, resMgr.EXCEPTIONOCCURED));
                 return false;
             }
         }

@@ -19,14 +19,11 @@ using Brareza.WebControls;
 using Brareza.TaskManagement.Data;
 using Brareza.AssetContractCommon;
 using Brareza.AssetContractCommon.Operation;
-using Brareza.AssetContractCommon.Operation.DisplayTypeEdit;
 using Brareza.AssetContractCommon.Operation.PresentationAttributes;
 using Brareza.NS.Security;
-using Brareza.ResourceManagement.UI;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.NS.Logging;
 using Brareza.Resource;
-using Brareza.ResourceManagement;
 using Brareza.AssetContractCommon.Operation.DisplayType;
 
 
@@ -193,7 +190,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 }
                 if (errorDetails.Length > 0)
                 {
-                    Msgs.Add(new StatusMsg(StatusType.Failure, string.Format(resMgr.MESSAGE_ERROR, failureCount) + errorDetails.ToString()));
+                    Msgs.Add(new StatusMsg(StatusType.Error, string.Format(resMgr.MESSAGE_ERROR, failureCount) + errorDetails.ToString()));
                     // Any single failure makes the result false, even when other assets were saved
                     // and a success message was added.
                     anySet = false;
@@ -203,13 +200,13 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
             catch(DifferingOwnerResourceTypes ex) 
             {
                 EventLog.ReportError(ex.ToString(), "Assign Assets Owners");
-                Msgs.Add(new StatusMsg(StatusType.Failure,resMgr.GetString("Differing_ResourceType")));
+                Msgs.Add(new StatusMsg(StatusType.Error,resMgr.GetString("Differing_ResourceType")));
                 return false;
             }
             catch (Exception ex)
             {
                 EventLog.ReportError(ex.ToString(), "Assign Assets Owners");
-                Msgs.Add(new StatusMsg(StatusType.Failure, resMgr.EXCEPTIONOCCURED));
+                Msgs.Add(new StatusMsg(StatusType.Error, resMgr.EXCEPTIONOCCURED));
                 return false;
             }
         }

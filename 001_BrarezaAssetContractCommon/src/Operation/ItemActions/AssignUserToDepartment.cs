@@ -7,7 +7,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems;
 using Brareza.Parameters;
-using Brareza.NS.UI.Parameters;
 
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General;
 using Brareza.AssetContractCommon.Exceptions;
@@ -21,7 +20,6 @@ using Brareza.NS.Utilities;
 using Brareza.WebControls;
 
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.DataProviders.ItemManagementItems;
 using Brareza.AssetContractCommon.Utilities;
 using System.Resources;
 using Brareza.NS.Security;
@@ -119,7 +117,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 }
                 // The summary counts successes against the number requested. For example, "3 of 5"
                 // when two items failed or could not be loaded.
-                Msgs.Add(new StatusMsg(StatusType.Message, string.Format(resMgr.MESSAGE_SUCCESS, success.ToString(), Users.Count.ToString())));
+                Msgs.Add(new StatusMsg(StatusType.Info, string.Format(resMgr.MESSAGE_SUCCESS, success.ToString(), Users.Count.ToString())));
                 if (sbErrorDetails.Length > 0)
                 {
                     // The error header takes the failed count. The detail text follows it without

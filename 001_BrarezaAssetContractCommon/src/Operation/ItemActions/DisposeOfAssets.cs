@@ -13,30 +13,20 @@ using System.Security.Principal;
 
 using Brareza.Common;
 using Brareza.Common.UI;
-using Brareza.Common.Passports;
 using Brareza.NS.Logging;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Navigation;
-using Brareza.NS.Pagination;
-using Brareza.NS.IO;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.Resources;
 using Brareza.NS.Security;
-using Brareza.NS.UI.WebControls;
-using Brareza.NS.UI.WebResources;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems;
 
-using SortDirection = Brareza.NS.Pagination.SortDirection;
 using Item = Brareza.NS.ItemManagement.Item;
-using HttpException = Brareza.NS.Exceptions.HttpException;
 using DataGridItem = System.Web.UI.WebControls.DataGridItem;
 
 using Brareza.Common.UI;
 using Brareza.NS.Exceptions;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebControls;
 using Brareza.AssetContractCommon.Utilities;
 
 namespace Brareza.AssetContractCommon.Operation.ItemActions

@@ -8,23 +8,17 @@ using Brareza.WebControls;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems;
 using Brareza.Parameters;
-using Brareza.NS.UI.Parameters;
 
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
 using Brareza.NS.Utilities;
-using Brareza.NS.IO;
-using Brareza.NS.Expressions;
 
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.DataProviders.ItemManagementItems;
 using Brareza.Common;
 using Brareza.NS.Security;
 
-using Brareza.AssetManagement;
 using Brareza.AssetContractCommon.Utilities;
 using System.Collections.Generic;
-using Brareza.AssetManagement.Frameworks.Bootstrap;
 
 namespace Brareza.AssetContractCommon.Operation.ItemActions
 {

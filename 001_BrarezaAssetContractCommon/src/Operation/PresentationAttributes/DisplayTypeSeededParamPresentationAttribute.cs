@@ -1,6 +1,5 @@
 using System;
 
-using Brareza.NS.LocalizationEngine.ResourceBundles;
 using Brareza.NS.UI;
 using Brareza.NS.UI.Controls;
 using Brareza.TaskManagement.Common;

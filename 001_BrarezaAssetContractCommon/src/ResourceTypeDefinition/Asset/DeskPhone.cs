@@ -5,12 +5,10 @@ using System.Runtime.InteropServices;
 using Brareza.NS;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.StandardItems.SchemaEntities;
 using Brareza.NS.TaskManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Utilities.DataLoader;
 using Brareza.Resource.StandardResources;
 using Brareza.AssetContractCommon;
 

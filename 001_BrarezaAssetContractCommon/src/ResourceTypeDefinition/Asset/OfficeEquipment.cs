@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Brareza.NS.Resources;
 using Brareza.NS.ResourceManagement;
 using Brareza.Resource.StandardResources;
 using Brareza.NS.Security;
 using Brareza.AssetContractCommon;
 using System.Web.Management;
-using Brareza.NS.IO;
 using Brareza.NS.ItemManagement;
 
 namespace Brareza.AssetContractCommon.ResourceTypeDefinition.Asset

@@ -12,7 +12,6 @@ using Brareza.NS;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.UI.Pages;
 using Brareza.NS.Utilities;
 
 using Brareza.Resource;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Brareza.NS.ItemManagement;
-using Brareza.Resource.Contract;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 
 using Brareza.NS.ItemManagement;
 using Brareza.Resource;
-using Brareza.Resource.ResourceDefinition;
 
 namespace Brareza.AssetContractCommon.ResourceTypeDefinition.General
 {

@@ -2,7 +2,6 @@ using System;
 using Brareza.NS;
 using Brareza.NS.Scoping;
 using Brareza.AssetContractCommon.DataAccessLayer;
-using Brareza.AssetContractCommon.Common;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;

@@ -4,7 +4,6 @@ using Brareza.AssetContractCommon.Types;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
-using Brareza.Resource.Types;
 using Brareza.NS.Security;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General.DataAccessLayer;
 

@@ -12,14 +12,12 @@ using Brareza.Resource;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
 
-using Brareza.Common.Taxonomy;
 using Brareza.Common.Collections;
 using System.Runtime.InteropServices;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General.DataAccessLayer;
 using Brareza.NS.DataAccessLayer;
 
-using Brareza.AssetContractCommon.ResourceTypeDefinition.Assets;
 
 namespace Brareza.AssetContractCommon.ResourceTypeDefinition.General
 {

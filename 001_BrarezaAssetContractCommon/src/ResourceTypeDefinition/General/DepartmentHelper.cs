@@ -1,5 +1,4 @@
 using System;
-using Brareza.AssetContractCommon.Constants;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General.DataAccessLayer;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.Common;

@@ -13,8 +13,6 @@ using Brareza.NS.Security;
 using Brareza.Resource;
 
 using Brareza.AssetContractCommon.Utilities;
-using Brareza.AssetContractCommon.ResourceTypeAccounting;
-using Brareza.AssetContractCommon.ResourceTypeContract;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General.DataAccessLayer;
 
 namespace  Brareza.AssetContractCommon.ResourceTypeDefinition.General 

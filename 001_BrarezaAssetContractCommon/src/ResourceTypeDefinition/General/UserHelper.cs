@@ -1,6 +1,5 @@
 using System;
 
-using Brareza.AssetContractCommon.Constants;
 using Brareza.AssetContractCommon.Exceptions;
 using Brareza.AssetContractCommon.Utilities;
 using Brareza.Common;

@@ -5,12 +5,9 @@ using Brareza.NS;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.SqlHelper;
 using Brareza.Resource;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.EntityInspectorCore;
-using Brareza.AssetContractCommon.Summary.Query;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
 

@@ -36,6 +36,11 @@ namespace Brareza.Database.DataAccessLayer.Attributes
 
 		AffectedRowCount = RowsAffected,
 
-		FirstResultRow = Scalar
+		FirstResultRow = Scalar,
+		ExecuteScalar = Scalar,
+		AffectedRows = RowsAffected,
+		ReturnCode = Default,
+		Return = Default,
+		FirstIntOutput = Default
 	}
 }

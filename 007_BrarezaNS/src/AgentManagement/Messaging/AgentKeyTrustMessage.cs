@@ -5,7 +5,6 @@ using Brareza.NS;
 using Brareza.NS.Messaging;
 using Brareza.NS.Utilities;
 using Brareza.NS.Logging;
-using Modifier = Brareza.Profiling.Modifier;
 
 namespace Brareza.NS.AgentManagement.Messaging
 {

@@ -10,7 +10,6 @@ using Brareza.Database.DataAccessLayer.Attributes;
 using Brareza.Database.DataAccessLayer.Batching;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ResourceManagement.DelayLoad;
-using Brareza.NS.ResourceManagement.Providers;
 
 namespace Brareza.NS.Security.DataAccessLayer
 {

@@ -319,7 +319,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                             Set<Guid> predefinedForeign = DatabaseAbilities.ExecuteGuidSet(query,
                                                                                            3,
                                                                                            "@resources",
-                                                                                           GuidOps.Glue(block),
+                                                                                           GuidOps.Glue(block, ','),
                                                                                            "@cts",
                                                                                            clientTaskServerGuid);
                             if (null != predefinedForeign && predefinedForeign.Count > 0)

@@ -3,7 +3,6 @@ using System.Xml;
 using Brareza.NS;
 using Brareza.NS.Security;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.UI.ClientTask;
 
 namespace Brareza.TaskManagement.ClientTask.BaseWeb
 {

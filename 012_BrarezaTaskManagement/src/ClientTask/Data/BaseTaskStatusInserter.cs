@@ -14,7 +14,6 @@ using Brareza.Profiling.CodeProfiling;
 using TaskManagementDalTaskInstance = Brareza.TaskManagement.DAL.TaskInstance;
 using CommonPerformanceCounter = Brareza.DotNetLib.Threading.PerformanceCounter;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Common.Task;
 using Brareza.TaskManagement.Common.ClientTask.Events;
 
 using Brareza.Diagnostics.Logging;

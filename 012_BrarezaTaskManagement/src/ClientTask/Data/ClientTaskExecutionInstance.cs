@@ -219,7 +219,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                 {
                     {
                         OutputPropertyConstants.ExceptionType,
-                        this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.TaskStopped)
+                        this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.Stopped)
                         }
                 };
                 SerializedParameterCollection outputParamsSer = outputParams.ToSerializedParameterCollection();
@@ -281,7 +281,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                 if (result.OutputProperties.TryGetValue(OutputPropertyConstants.ExceptionType, out object exceptionTypeObj))
                     exceptionType = exceptionTypeObj.ToString();
                 else
-                    exceptionType = this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.TaskKilled);
+                    exceptionType = this.GetExceptionName(BaseTaskExecutionInstanceExtensions.KnownExceptionType.Killed);
 
                 ParameterValueCollection outputParams = new ParameterValueCollection
                 {

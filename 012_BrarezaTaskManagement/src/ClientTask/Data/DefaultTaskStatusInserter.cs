@@ -1,5 +1,4 @@
 using Brareza.NS.Logging;
-using Brareza.NS.Schema;
 
 using Brareza.TaskManagement.Common.Data;
 using Brareza.DotNetLib;

@@ -1,6 +1,5 @@
 using System;
 using Brareza.TaskManagement.UI.Exceptions;
-using Brareza.TaskManagement.Tasks;
 
 namespace Brareza.TaskManagement.ClientTask.Exceptions
 {

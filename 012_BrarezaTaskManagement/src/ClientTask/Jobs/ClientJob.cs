@@ -55,7 +55,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 
 			foreach (IBaseTaskJobNode node in taskNodes.Values)
 			{
-				permissions.AddRange(((IBaseTask)this.VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid)).RequiredPermissions);
+				permissions.AddRange(((IBaseTask)VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid)).RequiredPermissions);
 			}
 
 			base.OnGetRequiredPermissions(permissions);
@@ -67,7 +67,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 
 			foreach (IBaseTaskJobNode node in taskNodes.Values)
 			{
-				filterCollectionGuids.AddRange(((IBaseTask)this.VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid)).FilterCollectionGuids);
+				filterCollectionGuids.AddRange(((IBaseTask)VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid)).FilterCollectionGuids);
 			}
 
 			base.OnGetFilterCollectionGuids(filterCollectionGuids);
@@ -84,7 +84,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 			if (node is IBaseTaskJobNode)
 			{
 				IBaseTaskJobNode taksNode = (IBaseTaskJobNode)node;
-				IClientTask task = (IClientTask)this.VersionItem.GetVersion((ItemVersionGuid)taksNode.TaskVersionGuid);
+				IClientTask task = (IClientTask)VersionItem.GetVersion((ItemVersionGuid)taksNode.TaskVersionGuid);
 				capableGuids = task.GetComputersCapableOfRunningThisTask();
 			}
 			else if (node is IBaseIfThenElseJobNode)
@@ -345,7 +345,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 
 			foreach (IBaseTaskJobNode node in taskNodes.Values)
 			{
-				IBaseTask child = (IBaseTask)this.VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid);
+				IBaseTask child = (IBaseTask)VersionItem.GetVersion((ItemVersionGuid)node.TaskVersionGuid);
 				child.ProcessPreExecute(instance, userRoles);
 			}
 		}
@@ -453,7 +453,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 			Brareza.DotNetLib.Collections.ParameterValueCollection retVal = new Brareza.DotNetLib.Collections.ParameterValueCollection();
 			Brareza.DotNetLib.Collections.ParameterValueCollection workingParams = baseParams.Clone();
 
-			IBaseTask task = (IBaseTask)this.VersionItem.GetVersion((ItemVersionGuid)taskNode.TaskVersionGuid);
+			IBaseTask task = (IBaseTask)VersionItem.GetVersion((ItemVersionGuid)taskNode.TaskVersionGuid);
 			task.ProcessPreExecuteInputParameters(workingParams, userRoles);
 
 			foreach (string key in workingParams.Keys)

@@ -3,7 +3,6 @@ using System.Text;
 using Brareza.TaskManagement.ClientTask.Data;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
-using Brareza.XmlCore;
 using Brareza.Common;
 using System.Runtime.CompilerServices;
 using Brareza.TaskManagement.UI.TaskControls;

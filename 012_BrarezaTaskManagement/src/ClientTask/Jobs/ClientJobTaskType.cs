@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Web.UI;
 using Brareza.DotNetLib.Collections;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ProviderFramework;
-using Brareza.NS.ProviderFramework.Adapters;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;

@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Net.Sockets;
 using Brareza.NS;
 using Brareza.NS.StandardItems;
-using Brareza.NS.Replication;
-using Brareza.NS.Replication.Hierarchy;
 
 using Brareza.TaskManagement.Common;
 

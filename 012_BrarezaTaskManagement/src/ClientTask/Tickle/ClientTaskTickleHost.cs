@@ -45,6 +45,7 @@ using Brareza.Resource.StandardResources;
 using AgentTrustState = Brareza.NS.AgentManagement.AgentDataProtection.AgentTrustState;
 using EndpointTrustState = Brareza.TaskManagement.Common.Constants.EndpointTrustState;
 using EventLog = Brareza.NS.Logging.EventLog;
+using SafeOps = Brareza.DotNetLib.Threading.SafeOps;
 using Guid = System.Guid;
 
 namespace Brareza.TaskManagement.ClientTask.Tickle {

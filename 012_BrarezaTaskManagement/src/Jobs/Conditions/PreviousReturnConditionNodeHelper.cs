@@ -11,6 +11,7 @@ using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.UI.Controls.Jobs;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
+using Brareza.NS.ItemManagement;
 using Brareza.TaskManagement.Plugins.Tasks;
 using System.Linq;
 

@@ -16,8 +16,6 @@ using Brareza.WebControls;
 using Brareza.TaskManagement.Common.Security;
 using Brareza.TaskManagement.TaskTypes;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Common.TaskDefinitions;
-using Brareza.TaskManagement.Common.Localization;
 
 namespace Brareza.TaskManagement.UI.Controls
 {

@@ -6,7 +6,6 @@ namespace Brareza.TaskManagement.UI.Controls
 	
 	using Brareza.NS.UI;
     using Brareza.NS.Utilities;
-	using Brareza.NS.Localization;
 	using Brareza.TaskManagement.TaskTypes;
 	using Brareza.WebControls;
 

@@ -375,7 +375,7 @@ namespace Brareza.TaskManagement.UI.Controls
                 CachedTaskInputParameters = CachedTaskSchedule.TaskInputParameterValues;
 
                 ScheduleOptions.SetScheduleInformation(false, CachedTaskSchedule.ScheduleXml, CachedTaskSchedule.SharedScheduleGuid);
-                InternalSetTask(VersionItem.GetVersion(CachedTaskSchedule.TaskToRunGuid));
+                InternalSetTask((IBaseTask)VersionItem.GetVersion(CachedTaskSchedule.TaskToRunGuid));
             }
         }
 
@@ -645,7 +645,7 @@ namespace Brareza.TaskManagement.UI.Controls
             // An empty selection is ignored, which keeps the previous task and its inputs.
             if(m_taskPicker.SelectedTaskGuid.IsNotEmpty())
             {                
-                InternalSetTask(VersionItem.GetVersion(m_taskPicker.SelectedTaskGuid));
+                InternalSetTask((IBaseTask)VersionItem.GetVersion(m_taskPicker.SelectedTaskGuid));
                 m_scheduleOptions.SelectedTask = m_taskPicker.SelectedTaskGuid.Guid; 
             }
         }

@@ -4,29 +4,17 @@ using System.Data.SqlClient;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.StandardItems.UI.Data;
 using Brareza.NS.ResourceManagement;
 using Brareza.WebControls;
-using Brareza.NS.StandardItems.UI.Controls;
-using Brareza.TaskManagement.UI.ComplianceDisplay.DataProviders;
 using Brareza.Diagnostics;
 using System.Data.Common;
 using Brareza.DotNetLib;
-using Brareza.NS.StandardItems.UI.Web.AssetManagement;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Xml;
-using Brareza.NS.StandardItems.UI.Inventory.DataProviders;
-using Brareza.DotNetLib.Expressions;
-using Brareza.NS.Expressions;
 using Brareza.NS.Security;
-using Brareza.NS.Expressions.Compiler;
-using Brareza.NS.StandardItems.UI.Web;
-using Brareza.NS.ComputerGroups;
 using Brareza.NS.StandardItems;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Data.Intrinsics;
 using Brareza.TaskManagement.UI.Controls;
-using Brareza.TaskManagement.UI.Tasks.DataProviders;
 
 namespace Brareza.TaskManagement.UI.DataProviders
 {

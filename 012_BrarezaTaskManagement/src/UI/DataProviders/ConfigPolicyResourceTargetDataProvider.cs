@@ -4,7 +4,6 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Reporting;
 using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.Targeting;

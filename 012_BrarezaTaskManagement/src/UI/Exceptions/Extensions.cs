@@ -3,7 +3,6 @@ using Brareza.Common;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.Utility;
 using Brareza.TaskManagement.Common.Constants;
 
 namespace Brareza.TaskManagement.UI.Exceptions

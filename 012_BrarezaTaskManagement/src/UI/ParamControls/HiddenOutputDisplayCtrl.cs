@@ -13,8 +13,6 @@ using Brareza.NS.UI.WebParts ;
 using Brareza.NS ;
 using Brareza.TaskManagement.Data ;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.IO;
-using Brareza.TaskManagement.ServerControls;
 using Brareza.WebControls;
 
 namespace Brareza.TaskManagement.UI.ParamControls

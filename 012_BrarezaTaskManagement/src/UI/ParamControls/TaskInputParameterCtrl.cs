@@ -5,23 +5,16 @@ using System.Web.UI.WebControls;
 
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
-using Brareza.DotNetLib.Extensibility;
 using Brareza.DotNetLib.UI;
 
 using Ns = Brareza.NS;
 using Utils = Brareza.DotNetLib.Utility;
 
 using Brareza.TaskManagement;
-using Brareza.TaskManagement.Definitions;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Extensibility;
 using Brareza.NS;
-using Brareza.NS.UI.Extensibility;
-using Brareza.TaskManagement.CmdLibrary;
 
 using Brareza.DotNetLib.UI.WebControls;
-using Brareza.DotNetLib.Serialization;
-using Brareza.DotNetLib.Util;
 
 namespace Brareza.TaskManagement.UI.ParamControls
 {

@@ -1,11 +1,6 @@
-using Brareza.NS.UI.UIExtensions;
-using Brareza.Security.UI;
 using System.Web;
 using Brareza.DotNetLib;
-using Brareza.NS.StandardItems.UI.PageControls;
-using Brareza.NS.NotificationServer.Common;
 using Brareza.NS.ContextManagement;
-using Brareza.Security;
 using ComponentArt.Web.UI;
 using Brareza.TaskManagement.Common;
 using Brareza.NS.Utilities;

@@ -9,8 +9,6 @@ using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI.DataProviders;
 using Brareza.NS.Logging;
-using Brareza.NS.BusinessRules;
-using Brareza.NS.BusinessRules.UI.Resources;
 using Brareza.NS.Security;
 using Brareza.NS.Security.Constructs;
 using Brareza.NS.StandardItems.Targeting;

@@ -6,13 +6,9 @@ using Brareza.DotNetLib.Xml;
 using Brareza.NS.Logging;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Data ;
-using Brareza.TaskManagement.IO;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.UI.Controls.Grid;
 using Brareza.TaskManagement.UI.TaskControls;
-using Brareza.DotNetLib.FileSystem.Resolvers;
-using Brareza.DotNetLib.XmlSerialization;
-using Brareza.TaskManagement.IO.XmlSerialization;
 using Brareza.DotNetLib.Logging;
 
 namespace Brareza.TaskManagement.UI.PortalControls

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Brareza.DotNetLib;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebParts;
 using Brareza.NS;
 using Brareza.NS.UI.UIBinding ;
 using Brareza.TaskManagement.UI.Controls;

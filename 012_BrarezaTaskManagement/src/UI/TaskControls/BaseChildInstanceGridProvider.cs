@@ -11,7 +11,6 @@ using Brareza.NS ;
 using Brareza.NS.Security ;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.IO;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
 

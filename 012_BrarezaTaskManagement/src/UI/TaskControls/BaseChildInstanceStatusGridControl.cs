@@ -7,12 +7,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Brareza.NS;
-using Brareza.TaskManagement.ServerControls;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.TaskControls;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data ;
-using Brareza.TaskManagement.Setup;
 using Brareza.TaskManagement.UI.Controls.Grid;
 using Brareza.NS.Utilities;
 

@@ -13,7 +13,6 @@ using Brareza.TaskManagement.Data;
 using Brareza.NS.Utilities;
 using Brareza.DotNetLib.Logging;
 using Brareza.NS.Security;
-using Brareza.DotNetLib.UI.Helpers;
 
 namespace Brareza.TaskManagement.UI.TaskControls
 {

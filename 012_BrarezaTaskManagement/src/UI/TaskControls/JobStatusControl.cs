@@ -4,7 +4,6 @@ using Brareza.TaskManagement.Common;
 using Brareza.WebControls;
 using System.Runtime.InteropServices;
 using System.IO;
-using Brareza.NS.Services;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.UI.Web;
 using System.Security.Principal;

@@ -15,7 +15,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Hierarchy.UI.WebControls;
 using Brareza.WebControls;
 
-using Resources = Brareza.TaskManagement.UI.Resources;
+using Resources = Brareza.TaskManagement.Resources;
 
 namespace Brareza.TaskManagement.UI.TaskControls
 {

@@ -154,7 +154,7 @@ function {2}()
         {
             WebControls.ToolbarButtonControl refresh = new WebControls.ToolbarButtonControl();
             refresh.ID = "refresh";
-            refresh.Text = Brareza.TaskManagement.UI.Resources.GetString("refresh");
+            refresh.Text = Brareza.TaskManagement.Resources.GetString("refresh");
             refresh.LeftIconUrl = "/Brareza/NS/Images/icn20Refresh.gif";
             // The button runs the client-side refresh function, which raises the toolbar postback.
             refresh.ClientSideOnClick = String.Concat(RefreshFunction, "();");
@@ -305,7 +305,7 @@ function {2}()
             EnsureChildControls();
             // m_sectionOutput stays null when the output section was hidden or construction
             // failed, hence the check.
-            if (null != m_sectionOutput) m_sectionOutput.HeaderText = Brareza.TaskManagement.UI.Resources.GetString("outputProperties");
+            if (null != m_sectionOutput) m_sectionOutput.HeaderText = Brareza.TaskManagement.Resources.GetString("outputProperties");
         }
 
         private void TaskInstanceDetailControl_PreRender(object sender, EventArgs e)
@@ -496,8 +496,8 @@ function {2}()
 
                         // The property name passed through FixControlName becomes the control ID,
                         // so it is unique within this control's naming scope.
-                        rowDisplayCtrl.ID = JavascriptHelper.FixControlName(sTemp);
-                        row.Cells[1].Controls.Add(rowDisplayCtrl);
+                        ((Control)rowDisplayCtrl).ID = JavascriptHelper.FixControlName(sTemp);
+                        row.Cells[1].Controls.Add((Control)rowDisplayCtrl);
                     }
                 }
             }

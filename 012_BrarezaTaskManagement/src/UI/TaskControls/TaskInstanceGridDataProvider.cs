@@ -5,7 +5,6 @@ namespace Brareza.TaskManagement.UI.TaskControls
 
 	using Brareza.TaskManagement.Data;
 	using Brareza.TaskManagement.ClientTask;
-	using Brareza.DotNetLib.BrarezaException;
 	using Brareza.TaskManagement.Common;
 	using Brareza.DotNetLib;
 	using Brareza.Profiling.CodeProfiling;

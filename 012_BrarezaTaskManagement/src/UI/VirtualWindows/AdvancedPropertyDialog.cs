@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using Brareza.TaskManagement.Common;
 using Brareza.DotNetLib.UI.WebControls;
 using Brareza.NS;
+using Brareza.NS.ItemManagement;
 
 namespace Brareza.TaskManagement.UI.VirtualWindows
 {

@@ -4,14 +4,11 @@ using Brareza.Database;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.ExecutionStream.DataAccessLayer;
 using Brareza.TaskManagement.UI;
-using Brareza.DotNetLib.Time;
 using Brareza.Common.Threading;
 using Brareza.Diagnostics.Utility;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.ContextManagement.Profiles;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
@@ -29,7 +26,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Linq;
 using System.Threading;
-using Brareza.TaskManagement.Configuration;
 
 
 namespace Brareza.TaskManagement.UI.XmlCallback

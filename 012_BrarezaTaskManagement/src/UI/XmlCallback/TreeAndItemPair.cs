@@ -1,5 +1,4 @@
 using Brareza.DotNetLib.Collections;
-using Brareza.NS.UI.Navigation;
 using Brareza.TaskManagement.Common;
 using System;
 using System.Web;

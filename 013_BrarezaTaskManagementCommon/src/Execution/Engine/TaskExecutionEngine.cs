@@ -233,6 +233,21 @@ namespace Brareza.TaskManagement.Common.Execution.Engine
 			}
 		}
 
+		/// <summary>
+		/// Starts the engine: the check-for-work event, the main thread (which retries start-up)
+		/// and the pending and skipped request threads. The settings come from the constructor.
+		/// </summary>
+		public virtual void Start(string configPath)
+		{
+			CreateCheckForWorkEvent();
+			m_threadMain = new Thread(TaskExecutionEngineMain) { Name = LoggingSource + "Main", IsBackground = true };
+			m_threadProcessPendingRequests = new Thread(ProcessPendingRequestsThreadProc) { Name = LoggingSource + "PendingRequests", IsBackground = true };
+			m_threadProcessSkippedRequests = new Thread(ProcessSkippedRequestsThreadProc) { Name = LoggingSource + "SkippedRequests", IsBackground = true };
+			m_threadMain.Start();
+			m_threadProcessPendingRequests.Start();
+			m_threadProcessSkippedRequests.Start();
+		}
+
 		/// <summary>Signals the engine to check for work now.</summary>
 		public virtual void CheckForNewTasks()
 		{
@@ -2476,6 +2491,7 @@ internal sealed class TsResourceMergeRequestData : ITsResourceMergeRequestData
 	private readonly Action<ITsResourceMergeRequestData> _onComplete;
 	private readonly HashSet<Guid> _remoteTaskservers = new HashSet<Guid>(); // supporting inter-task server merge
 
+	public TsResourceMergeRequestData(DataTable dt) : this(dt, null) { }
 	public TsResourceMergeRequestData(DataTable dt, Action<ITsResourceMergeRequestData> onComplete)
 	{
 		this._dt = dt;

@@ -12,11 +12,8 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Scheduling;
 using Brareza.NS.Logging;
-using Brareza.NS.QuerySystem;
-using Brareza.NS.QuerySystem.ExpressionEvaluator;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.AgentSettings;
-using Brareza.NS.Schema;
 using Brareza.NS.Replication;
 using Brareza.Resource;
 

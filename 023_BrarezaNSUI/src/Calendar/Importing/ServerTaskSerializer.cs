@@ -20,6 +20,7 @@ using Brareza.NS.UI.Controls.DataAccessLayer;
 using Brareza.NS.UI.Calendar.Importing.DataAccessLayer;
 using Brareza.NS.Utilities;
 using Brareza.NS.DataAccessLayer;
+using EventLog = Brareza.NS.Logging.EventLog;
 
 namespace Brareza.NS.UI.Calendar.Importing
 {

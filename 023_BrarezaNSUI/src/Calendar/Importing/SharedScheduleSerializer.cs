@@ -8,6 +8,7 @@ using Brareza.NS.UI.Calendar.Store;
 using Brareza.NS.UI.Calendar.Importing;
 
 using Brareza.NS.Scheduling;
+using Brareza.NS.Utilities;
 
 using System.Runtime.InteropServices;
 using System.Resources;

@@ -14,6 +14,8 @@ using Brareza.NS.ResourceManagement;
 
 namespace Brareza.NS.UI.Calendar.Store
 {
+    // The namespace Brareza.Resource would hide the Resource class from code under Brareza.
+    using Resource = Brareza.NS.ResourceManagement.Resource;
     using Brareza.Common.Collections.Generic;
 
     /// <summary>

@@ -7,8 +7,6 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Brareza.Database;
-using Brareza.NS.StatusProviderBase;
-using Brareza.NS.DatabaseEntities;
 using Brareza.Common;
 using Brareza.NS.Logging;
 using Brareza.NS.ItemManagement;

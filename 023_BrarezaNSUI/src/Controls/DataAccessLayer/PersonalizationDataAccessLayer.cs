@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Xml.XPath;
 using Brareza.Database.DataAccessLayer;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.ProxyServices;
-using Brareza.NS.UI.Presentation;
 using Brareza.NS.Utilities;
 using System.Collections.Generic;
 using Brareza.NS.Exceptions;
@@ -18,6 +16,6 @@ namespace Brareza.NS.UI.Controls.DataAccessLayer
 	    /// as a delimited list.
 	    /// </summary>
 	    [CallingConventionByDelimitedList(10)]
-		public abstract void spUserSettingsSet(List<Brareza.NS.UI.Controls.personalizationHelper> PesonalizationSettings);
+		public abstract void spUserSettingsSet(List<Brareza.NS.UI.personalizationHelper> PesonalizationSettings);
     }
 }

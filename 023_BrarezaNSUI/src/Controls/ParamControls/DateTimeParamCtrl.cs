@@ -10,7 +10,7 @@ using Brareza.Common.UI;
 namespace Brareza.NS.UI.Controls.ParamControls
 {
     [Obsolete( "This class will be removed or made internal to the platform." )]
-    public class DateTimeParamCtrl : BaseParameterCtrl, Brareza.NS.UI.Controls.IParameterCtrl, System.Web.UI.INamingContainer
+    public class DateTimeParamCtrl : BaseParameterCtrl, Brareza.NS.UI.Controls.ParamControls.IParameterCtrl, System.Web.UI.INamingContainer
     {
 		protected DateTimeCtrl dateTimeCtrl;
 

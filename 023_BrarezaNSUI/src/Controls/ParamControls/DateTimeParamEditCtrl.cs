@@ -9,6 +9,7 @@ using System.Resources;
 using System.Globalization;
 using Brareza.Common.UI.Controls;
 using Brareza.Database;
+using Parameter = Brareza.NS.StandardItems.Query.Parameter;
 
 namespace Brareza.NS.UI.Controls.ParamControls
 {

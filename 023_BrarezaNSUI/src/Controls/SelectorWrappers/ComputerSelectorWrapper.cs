@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 
 using Brareza.NS;
 using Brareza.NS.Exceptions;
-using ConfigurationRes = Brareza.NS.Configuration.Server.Resources.Resource;
 using System.Configuration;
 #endregion
 

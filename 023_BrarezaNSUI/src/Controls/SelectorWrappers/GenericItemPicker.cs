@@ -11,7 +11,6 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers
     using Brareza.NS.Utilities;
     using Brareza.Common;
     using Brareza.WebControls;
-    using Brareza.Common.UI.AppearanceManagement;
 
     /// <summary>
     /// Encapsulates a selector that can be used to select items using a popup picker as a selection interface

@@ -8,17 +8,13 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.Security;
 using System.Xml.Serialization;
-using Brareza.Common.Xml;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Exceptions;
-using Brareza.NS.EventHandling;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Utilities;
-using Brareza.NS.UI.Controls.RecurrencePatternControlStates;
-using Localized = Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls.Controls.TargetSelectorRadioBtn.Localized;
 using Brareza.Common.Collections.Generic;
 
 namespace Brareza.NS.UI.Controls.SelectorWrappers

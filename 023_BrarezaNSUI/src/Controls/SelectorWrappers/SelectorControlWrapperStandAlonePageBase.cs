@@ -75,7 +75,7 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers
     /// </summary>
     public void InitClientScript()
     {
-      IBrarezaResourceManager rm = BrarezaResourceManager.GetResourceManager();
+      BrarezaResourceManager rm = BrarezaResourceManager.GetResourceManager();
       // The message is escaped as a JavaScript string literal, because it is placed inside double
       // quotes in the script.
       clientSideStringsScript = string.Format(

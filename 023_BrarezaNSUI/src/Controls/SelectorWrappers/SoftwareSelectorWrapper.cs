@@ -6,7 +6,6 @@ using Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls;
 
 using Brareza.NS;
 using Brareza.NS.Exceptions;
-using ConfigurationRes = Brareza.NS.Configuration.Server.Resources.Resource;
 using System.Configuration;
 #endregion
 

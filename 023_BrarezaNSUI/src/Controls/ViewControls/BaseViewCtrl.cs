@@ -7,21 +7,17 @@ using System.Web.UI.HtmlControls;
 using System.Data;
 using System.Resources;
 using Brareza.Common;
-using Brareza.NS.Storage;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
-using Brareza.NS.Reporting;
-using Brareza.NS.Requests;
 using Brareza.NS.Security;
 using Brareza.NS.StandardItems.Query;
 using Brareza.WebControls;
 using Brareza.NS.Presentation;
 using Brareza.NS;
-using Brareza.NS.Common;
 using Brareza.NS.Utilities;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.Formatting;
+using ResourceManager = System.Resources.ResourceManager;
 
 namespace Brareza.NS.UI.Controls.ViewControls
 {

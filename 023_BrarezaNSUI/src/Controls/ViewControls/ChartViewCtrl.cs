@@ -5,22 +5,18 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Infragistics.UltraChart.Data;
 using Infragistics.WebUI.UltraWebChart;
 
 using Brareza.Common;
-using Brareza.CommonUI.Data;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Presentation;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Utility;
 using Brareza.NS.Utilities;
 
 using Infragistics.WebUI.UltraWebNavigator;
-using Infragistics.UltraChart.Shared.Styles;
 using Infragistics.UltraChart.Shared.Events;
 
 

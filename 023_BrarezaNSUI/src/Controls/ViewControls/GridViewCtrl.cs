@@ -22,10 +22,10 @@ using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.UI;
-using Brareza.NS.UI.UserPreferences;
 using Brareza.NS.Utilities;
 using Brareza.Profiling;
 using Brareza.WebControls;
+using ResourceManager = System.Resources.ResourceManager;
 using UIUtilities = Brareza.Common.UIUtilities;
 using GridView = Brareza.NS.StandardItems.Query.GridView;
 using Parameter = Brareza.NS.StandardItems.Query.Parameter;
@@ -336,7 +336,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
             }
             set
             {
-                if (BrowserSupport.GetLevel(Context.Request.Browser) == BrowserSupportLevel.NetFriendly)
+                if (BrowserSupport.GetLevel(Context.Request.Browser) == BrowserSupportLevel.Full)
                 {
                     Grid.Height = this.Height;
                 }
@@ -359,7 +359,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
 
             RegisterPagingUpdateScript();
 
-            if( BrowserSupport.GetLevel( Page.Request.Browser ) == BrowserSupportLevel.DownLevel )
+            if( BrowserSupport.GetLevel( Page.Request.Browser ) == BrowserSupportLevel.Downlevel )
             {
     			Type resourceType = MethodBase.GetCurrentMethod().ReflectedType;
 

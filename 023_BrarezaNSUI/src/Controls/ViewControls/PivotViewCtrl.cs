@@ -7,7 +7,6 @@ using Brareza.NS.ContextManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
-using Brareza.NS.Storage;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.Query;
 using System.Web.UI;
@@ -15,10 +14,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Brareza.NS.ItemManagement;
 using Brareza.Common;
-using Brareza.NS.Common;
 using Brareza.NS.Utilities;
 using Brareza.NS.Security;
-using Brareza.NS.Resources;
 using Brareza.NS.UI.Controls.ViewControls;
 
 namespace Brareza.NS.UI.Controls.ViewControls

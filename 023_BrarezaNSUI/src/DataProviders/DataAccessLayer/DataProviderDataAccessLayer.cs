@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brareza.NS.DatabaseSchema;
 using Brareza.NS.DataAccessLayer;
 using Brareza.Database.DataAccessLayer.Attributes;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Resources;
 using Brareza.NS.Exceptions;
-using Brareza.NS.Query;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.PluginManager;
 using Brareza.NS.Utilities;
 using Brareza.WebControls;
 

@@ -4,7 +4,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.Targeting;
-using Brareza.NS.UI.ItemActions;
 using Brareza.WebControls;
 using Brareza.NS.Utilities;
 using Brareza.NS.StandardItems;

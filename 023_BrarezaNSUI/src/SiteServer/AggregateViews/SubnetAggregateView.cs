@@ -1,7 +1,6 @@
 using Brareza.NS.Presentation;
 using Brareza.WebControls;
 using Brareza.NS.StandardItems.SiteServer;
-using Brareza.NS.Resource.DataProviders;
 using Brareza.Resource;
 using Brareza.NS.UI.DataProviders;
 using System.Collections.Generic;

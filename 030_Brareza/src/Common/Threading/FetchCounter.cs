@@ -65,6 +65,11 @@ namespace Brareza.Common.Threading
             Applicable++;
         }
 
+        public void NextApplicable(long count)
+        {
+            Applicable += count;
+        }
+
         public void NextApplicable(DateTime now)
         {
             Applicable++;

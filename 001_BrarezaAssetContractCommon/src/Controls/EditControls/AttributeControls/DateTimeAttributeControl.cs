@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.UI.Pages;
 using Brareza.NS.Utilities;
 using Brareza.AssetContractCommon.Controls;
 using Brareza.Resource;

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
-using Brareza.Web.UI.EditControls;
 using Brareza.Resource;
 using Brareza.AssetContractCommon.DataAccessLayer;
 using Brareza.Resource.Exceptions;

@@ -4,8 +4,6 @@ using System.Web.UI.WebControls;
 using System.Runtime.InteropServices;
 using Brareza.Resource;
 using Brareza.NS.Exceptions;
-using Brareza.Resource.Security;
-using Brareza.NSCommon.UI;
 
 using Brareza.AssetContractCommon.Utilities;
 

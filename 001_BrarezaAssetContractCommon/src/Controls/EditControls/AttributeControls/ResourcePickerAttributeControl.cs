@@ -17,7 +17,6 @@ using Brareza.NS.ItemManagement;
 
 
 using Brareza.AssetContractCommon.Controls.Pickers;
-using Brareza.NS.UI.Comboboxes;
 
 using Brareza.Resource.Exceptions;
 using Brareza.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using Brareza.NS;
-using Brareza.NS.Schema;
 using Brareza.NS.Security;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.ClientTask.Data;

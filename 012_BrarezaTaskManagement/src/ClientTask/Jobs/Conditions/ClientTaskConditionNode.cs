@@ -5,6 +5,7 @@ using System.Xml;
 using Brareza.NS;
 using Brareza.TaskManagement.Common.ClientTask.Jobs;
 using Brareza.TaskManagement.Common.Jobs;
+using Brareza.DotNetLib;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Serialization;

@@ -7,7 +7,6 @@ using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.DisplayTypes;
 using Brareza.TaskManagement.ServerTasks;
-using Brareza.TaskManagement.Services;
 using Brareza.TaskManagement.UI.ParamControls;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.NS;

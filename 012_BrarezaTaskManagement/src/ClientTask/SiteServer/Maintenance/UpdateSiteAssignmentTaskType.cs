@@ -1,10 +1,8 @@
 using System;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.ParamControls;
-using Brareza.TaskManagement.Indicators;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.PrimarySecondaryPairs;
 using Brareza.TaskManagement.DAL;
 using Brareza.NS.Security;
 using System.Runtime.InteropServices;

@@ -14,17 +14,7 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.Threading;
 using Brareza.DotNetLib.UI.Web;
 using Brareza.NS;
-using Brareza.NS.ItemViews.Framework.Web.UI.Layout;
-using Brareza.NS.LegacyPropertyEditing.Web.UI;
-using Brareza.NS.StandardCommands.Web.UI.Commands;
-using Brareza.NS.SystemViews.Web.UI;
 using Brareza.WebControls;
-using Brareza.NS.List;
-using Brareza.NS.UI.Service;
-using Brareza.NS.ViewFramework;
-using Brareza.NS.Web.UI;
-using Brareza.NS.Web.UI.Commands;
-using Brareza.NS.WhatIfData;
 using System.Data;
 using System.Drawing;
 

@@ -8,7 +8,6 @@ namespace Brareza.TaskManagement.ClientTask.UI.TaskControls
 	using Brareza.TaskManagement.UI.TaskControls;
 	using Brareza.TaskManagement.Data;
 	using Brareza.NS.Utilities;
-	using Brareza.TaskManagement.UI.DataProviders.HierarchyData;
 
 	/// <summary>
 	/// Summary description for ClientTaskStatusControlGridProvider.

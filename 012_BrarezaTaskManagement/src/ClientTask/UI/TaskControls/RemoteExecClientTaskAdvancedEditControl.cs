@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Web.UI.WebControls;
 
 using Brareza.DotNetLib.UI.Web;
-using Brareza.GS.UI;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.TaskManagement.ClientTask.Platforms;

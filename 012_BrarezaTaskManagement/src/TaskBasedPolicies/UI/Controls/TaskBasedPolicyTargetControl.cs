@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web.UI;
-using Brareza.Common.ASP;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Brareza.NS.Utilities;

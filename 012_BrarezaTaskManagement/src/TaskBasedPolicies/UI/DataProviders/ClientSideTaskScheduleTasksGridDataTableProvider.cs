@@ -4,9 +4,7 @@ using System.Web;
 using System.Web.SessionState;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
-using Brareza.DotNetLib.Utility;
 using Brareza.NS;
-using Brareza.NS.Data;
 using Brareza.NS.ItemManagement;
 using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.StandardItems.Targeting;
@@ -14,7 +12,6 @@ using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.Data.Stored_Procedures;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
 

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Brareza.NS.UI;
-using Brareza.NS.UI.Menus;
 
 using Brareza.DotNetLib.UI.WebControls;
 

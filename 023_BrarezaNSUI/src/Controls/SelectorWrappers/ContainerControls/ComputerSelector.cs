@@ -1,17 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using Brareza.Common.Logging;
-using Brareza.Common.Serialization;
 using Brareza.Common.UI;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
-using Brareza.NS.SystemManagement;
-using Brareza.NS.SystemManagement.DataAccessLayer;
-using Brareza.NS.SystemManagement.Etc.ResourceFilters;
 using Brareza.NS.UI.Controls.SelectorWrappers;
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.Navigation;
 using Brareza.WebControls;
 using Brareza.NS;
 using Brareza.WebControls.DataProviders;

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Brareza.NS;
 using Brareza.NS.Utilities;
-using Brareza.Web.UI.Script;
 using Brareza.WebControls;
 using Brareza.Resource;
 using Brareza.NS.Exceptions;

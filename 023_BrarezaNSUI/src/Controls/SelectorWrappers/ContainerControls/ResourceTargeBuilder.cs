@@ -4,17 +4,11 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using ComponentArt.Web.UI;
 using Brareza.WebControls;
-using Brareza.NS.StandardItems.UI;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.AssetManagement;
-using Brareza.NS.StandardItems.Files;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.StandardItems.Targeting;
 
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.Extensions;
-using Brareza.NS.UI.Extensions.DataProviders;
-using Brareza.NS.UI.Integration.WCAT;
 
 namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
 {

@@ -9,7 +9,6 @@ using Brareza.AssetContractCommon.Utilities;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.Utilities;
 using Brareza.WebControls;
 using AacDrcEditControl = Brareza.AssetContractCommon.Controls.EditControls;
@@ -125,7 +124,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls.StaticControls.Relat
 
 			// Looks for the details editor under the page's first control. If it is not found,
 			// nothing changes and no warning is logged.
-			ResourceDetailsEditCtrl rdec = this.Page.Controls[0].FindControl("resourceDetailsEditor") as Brareza.AssetContractCommon.Controls.EditControls.ResourceDetailsEditCtrl;
+			ResourceDetailsEditCtrl rdec = this.Page.Controls[0].FindControl("resourceDetailsEditor") as Brareza.AssetContractCommon.Controls.ResourceDetailsEditCtrl;
 			if (rdec != null)
 			{
 				DataClassEditControlCollection dcecc = rdec.DataClassControls;

@@ -7,8 +7,6 @@ using Brareza.TaskManagement.ServerTasks;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.XmlCallback;
-using Brareza.TaskManagement.UI.Web;
-using Brareza.Web.Html;
 using Brareza.WebControls;
 using ComponentArt.Web.UI;
 using System.Web.UI.WebControls;

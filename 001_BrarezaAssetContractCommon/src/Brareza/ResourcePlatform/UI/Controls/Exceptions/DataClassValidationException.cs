@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 
-using Brareza.Resource.Data;
 using Brareza.Resource;
 using Brareza.Common;
 using Brareza.DataSource;

@@ -1,0 +1,12 @@
+namespace Brareza.SoftwareManagement.CommandLineUtility
+{
+    public enum InstallMode
+    {
+        NotSet,
+        Any,
+        Install,
+        Uninstall,
+        Advertise,
+        Repair
+    }
+}

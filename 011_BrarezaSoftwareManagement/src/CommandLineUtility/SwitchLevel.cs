@@ -1,0 +1,8 @@
+namespace Brareza.SoftwareManagement.CommandLineUtility
+{
+    public enum SwitchLevel
+    {
+        Secondary,
+        Main
+    }
+}

@@ -1,0 +1,4 @@
+namespace Brareza.SoftwareManagement.DataClasses
+{
+	public delegate void MSIProductsRowChangeEventHandler(object sender, MSIProductsRowChangeEvent e);
+}

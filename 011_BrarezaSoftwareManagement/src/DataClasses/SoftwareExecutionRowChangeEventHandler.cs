@@ -1,0 +1,4 @@
+namespace Brareza.SoftwareManagement.DataClasses
+{
+	public delegate void SoftwareExecutionRowChangeEventHandler(object sender, SoftwareExecutionRowChangeEvent e);
+}

@@ -1,0 +1,4 @@
+namespace Brareza.SoftwareManagement.DataClasses
+{
+	public delegate void VersionKnownAsRowChangeEventHandler(object sender, VersionKnownAsRowChangeEvent e);
+}

@@ -1,0 +1,4 @@
+namespace Brareza.SoftwareManagement.DataClasses
+{
+	public delegate void WindowsOperatingSystemRowChangeEventHandler(object sender, WindowsOperatingSystemRowChangeEvent e);
+}

@@ -1,0 +1,7 @@
+namespace Brareza.SoftwareManagement
+{
+	public interface IDeliverSoftwareTask
+	{
+		bool IsTaskChanged();
+	}
+}

@@ -1,0 +1,8 @@
+namespace Brareza.NS.Replication.Hierarchy
+{
+	public enum HierarchyNodeRelationship
+	{
+		Inbound,
+		Outbound
+	}
+}

@@ -1,0 +1,9 @@
+namespace Brareza.NS.Replication.Hierarchy
+{
+	public enum HierarchyReplicationDirection
+	{
+		Inbound,
+		Outbound,
+		NsAndDownstreams
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Brareza.NS.Replication
+{
+	public class ReplicationRuleCollection : List<ReplicationRule>
+	{
+	}
+}

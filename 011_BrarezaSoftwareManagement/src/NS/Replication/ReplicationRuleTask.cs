@@ -1,0 +1,8 @@
+namespace Brareza.NS.Replication
+{
+	public enum ReplicationRuleTask
+	{
+		AddOrUpdateItem,
+		DeleteItem
+	}
+}

@@ -1,0 +1,12 @@
+namespace Brareza.NS.Replication
+{
+	public enum ReplicationRuleType
+	{
+		Item,
+		Folder,
+		FilterByItem,
+		FilterByOrganization,
+		FilterByPrivileges,
+		FilterByRole
+	}
+}

@@ -1,0 +1,6 @@
+namespace Brareza.SoftwareManagement.Resources
+{
+	public interface ISEPInstallationFileResource
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Brareza.SoftwareManagement.Resources
+{
+	public enum SepMode
+	{
+		Undefined
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Brareza.SoftwareManagement.SDK
+{
+    public interface IFilterLiterals
+    {
+        FilterDefinitions.Operations Glue { get; }
+        IEnumerable<IFilterLiteral> Clauses { get; }
+    }
+}

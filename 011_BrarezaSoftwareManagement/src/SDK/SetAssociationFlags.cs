@@ -1,0 +1,8 @@
+namespace Brareza.SoftwareManagement.SDK
+{
+    public enum SetAssociationFlags
+    {
+        Added,
+        Removed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Brareza.SoftwareManagement.SearchEngine
+{
+	public struct DBField
+	{
+		public string DisplayName;
+		public string DatabaseFieldName;
+		public FieldType FieldDataType;
+	}
+}

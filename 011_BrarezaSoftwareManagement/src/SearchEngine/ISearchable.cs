@@ -1,0 +1,9 @@
+using System;
+
+namespace Brareza.SoftwareManagement.SearchEngine
+{
+	public interface ISearchable
+	{
+		Guid SearchEngineClassGuid { get; }
+	}
+}

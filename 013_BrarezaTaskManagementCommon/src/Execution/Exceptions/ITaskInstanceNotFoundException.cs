@@ -1,0 +1,7 @@
+namespace Brareza.TaskManagement.Common.Execution.Exceptions
+{
+	public interface ITaskInstanceNotFoundException
+	{
+		TaskInstanceGuid NotFoundTaskInstanceGuid { get; }
+	}
+}

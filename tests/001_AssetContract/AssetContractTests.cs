@@ -1,0 +1,90 @@
+using System;
+using System.Data;
+using System.Xml;
+using Brareza.AssetContractCommon.Operation;
+using Brareza.AssetContractCommon.Tasks;
+using Brareza.DotNetLib.Collections;
+using Brareza.TaskManagement.Common.Execution;
+using Xunit;
+
+namespace Brareza.Tests
+{
+	public class AssetContractTests
+	{
+		public static bool Halve(int value, out int half)
+		{
+			half = value / 2;
+			return value % 2 == 0;
+		}
+
+		private static Operation OperationWith(string handlers)
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml("<handlers>" + handlers + "</handlers>");
+			return new Operation { HandlerXML = doc.DocumentElement };
+		}
+
+		[Fact]
+		public void HandlerFactoryTakesTheFirstRunHandlerAndTheLastSecurityHandler()
+		{
+			Operation operation = OperationWith("<handler type='Security' functionName='first'/><handler type='Schedule' scheduleGuid='x'/>"
+				+ "<handler type='StaticFunction'/><handler type='Security' functionName='last'/>");
+
+			Assert.IsType<ScheduleHandler>(HandlerFactory.GetHandler(operation));
+			Assert.Equal("last", HandlerFactory.GetSecurityHandler(operation).HandlerXML.Attributes["functionName"].Value);
+			Assert.Null(HandlerFactory.GetSecurityHandler(OperationWith("<handler type='Schedule'/>")));
+			Assert.Throws<ArgumentException>(() => HandlerFactory.GetHandler(OperationWith("<handler type='Security'/>")));
+		}
+
+		[Fact]
+		public void StaticMethodHandlerCallsTheNamedMethodAndHandsBackItsOutParameters()
+		{
+			IOperationHandler handler = HandlerFactory.GetHandler(OperationWith("<handler type='StaticFunction' assembly='"
+				+ typeof(AssetContractTests).Assembly.FullName + "' typeName='" + typeof(AssetContractTests).FullName + "' functionName='Halve'/>"));
+			Assert.IsType<StaticMethodHandler>(handler);
+
+			var output = new ParameterValueCollection();
+			ExecutionResult odd = handler.Execute(new ParameterValueCollection { { "value", 7 } }, output);
+			Assert.False(odd.Success);
+			Assert.Equal(-1, odd.ReturnValue);
+			Assert.Equal(3, output["half"]);
+
+			ExecutionResult even = handler.Execute(new ParameterValueCollection { { "value", 8 } }, new ParameterValueCollection());
+			Assert.True(even.Success);
+			Assert.Equal(0, even.ReturnValue);
+		}
+
+		[Fact]
+		public void AssetOwnerCsvIsSplitOnNewlinesAndCommasOnly()
+		{
+			DataTable table = AssetOwnersSyncTask.csvToDataTable("_rowId,_childAssetGuid\r\n1,a\r\n\n2,b", true);
+			Assert.Equal(new[] { "_rowId", "_childAssetGuid\r" }, new[] { table.Columns[0].ColumnName, table.Columns[1].ColumnName });
+			Assert.Equal(2, table.Rows.Count);
+			Assert.Equal("a\r", table.Rows[0][1]);
+			Assert.Equal("b", table.Rows[1][1]);
+
+			Assert.Equal("col2", AssetOwnersSyncTask.csvToDataTable("x,y", false).Columns[1].ColumnName);
+			Assert.Equal(0, AssetOwnersSyncTask.csvToDataTable("\n\n", true).Columns.Count);
+			Assert.Throws<IndexOutOfRangeException>(() => AssetOwnersSyncTask.csvToDataTable("a,b\n1", true));
+		}
+
+		private sealed class OwnersSync : AssetOwnersSyncTask
+		{
+			public bool Run(string data) { return AssetOwnersSync(data); }
+		}
+
+		[Fact]
+		public void AssetOwnersSyncSkipsChildAssetsNamedByMoreThanOneRow()
+		{
+			Guid child = Guid.NewGuid();
+			string csv = "_rowId,_childAssetGuid,_ResourceGuid,_ownerGuids\n"
+				+ "1," + child + "," + Guid.NewGuid() + "," + Guid.NewGuid() + "\n"
+				+ "2," + child + "," + Guid.NewGuid() + "," + Guid.NewGuid();
+
+			// Both rows name the same child, so nothing is loaded or saved and the run completes.
+			Assert.True(new OwnersSync().Run(csv));
+			Assert.True(new OwnersSync().Run("_rowId,_other\n1,x"));
+			Assert.Throws<Brareza.NS.Exceptions.BrireRenException>(() => new OwnersSync().Run("_rowId,_childAssetGuid\n1,not-a-guid"));
+		}
+	}
+}

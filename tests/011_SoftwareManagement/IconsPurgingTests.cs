@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using Brareza.NS.Configuration;
+using Brareza.SoftwareManagement.Resources;
+using Brareza.SoftwareManagement.Tasks;
+using Xunit;
+
+namespace Brareza.Tests
+{
+	public class IconsPurgingTests
+	{
+		[Fact]
+		public void UploadsOlderThanADayArePurgedAndIconsStayWithoutTheDatabase()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "brareza-icons-" + Guid.NewGuid().ToString("N"));
+			object oldInstallPath = Core.Settings["InstallPath"];
+			Core.Settings["InstallPath"] = root;
+			try
+			{
+				SoftwareComponentResource.EnsureUploadsDirExists();
+				string stale = Path.Combine(SoftwareComponentResource.UploadIconsDirectory, "stale.png");
+				string fresh = Path.Combine(SoftwareComponentResource.UploadIconsDirectory, "fresh.png");
+				string icon = Path.Combine(SoftwareComponentResource.AppIconsDirectory, "unused.png");
+				File.WriteAllText(stale, "x");
+				File.WriteAllText(fresh, "x");
+				File.WriteAllText(icon, "x");
+				File.SetLastWriteTime(stale, DateTime.Now.AddDays(-2));
+
+				new IconsPurging().OnSchedule(null);
+
+				Assert.False(File.Exists(stale));
+				Assert.True(File.Exists(fresh));
+				// The list of icons in use comes from SQL Server, absent here: that step fails and deletes nothing.
+				Assert.True(File.Exists(icon));
+			}
+			finally
+			{
+				Core.Settings["InstallPath"] = oldInstallPath;
+				Directory.Delete(root, true);
+			}
+		}
+	}
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Security.Principal;
+using System.Threading;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using Brareza.NS.ContextManagement;
+using Brareza.NS.UI;
+using Brareza.NS.UI.SiteServer;
+using Brareza.NS.UI.WebHandlers;
+using Xunit;
+
+namespace Brareza.Tests
+{
+	public class NSUITests
+	{
+		private class TestPage : Page
+		{
+			private readonly Control control;
+			public TestPage(Control control) { this.control = control; }
+			protected override void OnInit(EventArgs e) { base.OnInit(e); HtmlForm form = new HtmlForm(); Controls.Add(form); form.Controls.Add(control); }
+		}
+
+		private class TestApplication : BrarezaWebApplication
+		{
+			public void PreRequestHandlerExecute() { Application_PreRequestHandlerExecute(this, EventArgs.Empty); }
+		}
+
+		/// <summary>Hands the request to the application object as ASP.NET would, with the application started.</summary>
+		private static void Attach(HttpApplication app)
+		{
+			Type factory = typeof(HttpApplication).Assembly.GetType("System.Web.HttpApplicationFactory");
+			factory.GetField("app_start_needed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(factory.GetField("theFactory", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), false);
+			typeof(HttpApplication).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, HttpContext.Current);
+		}
+
+		private static StringWriter NewContext(string url, string query, IPrincipal user)
+		{
+			AppDomain.CurrentDomain.SetData(".appVPath", "/");
+			AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+			StringWriter output = new StringWriter();
+			HttpContext.Current = new HttpContext(new HttpRequest("", url, query), new HttpResponse(output)) { User = user };
+			return output;
+		}
+
+		[Fact]
+		public void ShortcutIconIsTheItemIconWithTheOverlayOnTopAsPng()
+		{
+			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			string overlayPath = HttpContext.Current.Server.MapPath("/Brareza/images/icn20Shortcut.gif");
+			string iconPath = Path.Combine(Path.GetTempPath(), "nsui_icon.png");
+			Directory.CreateDirectory(Path.GetDirectoryName(overlayPath));
+			using (Bitmap icon = new Bitmap(16, 16))
+			using (Bitmap overlay = new Bitmap(16, 16, PixelFormat.Format32bppArgb))
+			{
+				using (Graphics g = Graphics.FromImage(icon)) g.Clear(Color.Red);
+				using (Graphics g = Graphics.FromImage(overlay)) { g.Clear(Color.Transparent); g.FillRectangle(Brushes.Blue, 0, 8, 8, 8); }
+				icon.Save(iconPath, ImageFormat.Png);
+				overlay.Save(overlayPath, ImageFormat.Png);
+			}
+			MethodInfo draw = typeof(GetIconHandler).GetMethod("DrawShortcut", BindingFlags.NonPublic | BindingFlags.Static);
+			byte[] png = (byte[])draw.Invoke(null, new object[] { HttpContext.Current.Server, iconPath });
+
+			Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, new[] { png[0], png[1], png[2], png[3] });
+			using (Bitmap result = new Bitmap(new MemoryStream(png)))
+			{
+				Assert.Equal(Color.Red.ToArgb(), result.GetPixel(12, 2).ToArgb());
+				Assert.Equal(Color.Blue.ToArgb(), result.GetPixel(2, 12).ToArgb());
+			}
+		}
+
+		[Fact]
+		public void RequestCultureSetsTheThreadAndCultureContextAndAnUnknownOneFallsBackToEnUs()
+		{
+			CultureInfo before = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				IPrincipal anonymous = new GenericPrincipal(new GenericIdentity(""), new string[0]);
+				NewContext("http://127.0.0.1/Brareza/NS/access_denied.aspx", "culture=fr-FR", anonymous);
+				TestApplication app = new TestApplication();
+				Attach(app);
+				app.PreRequestHandlerExecute();
+				Assert.Equal("fr-FR", Thread.CurrentThread.CurrentCulture.Name);
+				Assert.Equal("fr-FR", Thread.CurrentThread.CurrentUICulture.Name);
+				Assert.Equal("fr-FR", CultureContext.GetEffectiveCulture());
+
+				NewContext("http://127.0.0.1/Brareza/NS/access_denied.aspx", "culture=xx-nowhere", anonymous);
+				Attach(app);
+				app.PreRequestHandlerExecute();
+				Assert.Equal("en-US", Thread.CurrentThread.CurrentCulture.Name);
+			}
+			finally
+			{
+				CultureContext.FreeContextData();
+				Thread.CurrentThread.CurrentCulture = before;
+				Thread.CurrentThread.CurrentUICulture = before;
+			}
+		}
+
+		[Fact]
+		public void AggregateStatisticsChartCountsServersWithoutTheDatabase()
+		{
+			StringWriter output = NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			DefaultAggregateStatisticsControl control = new DefaultAggregateStatisticsControl();
+			List<Guid> all = new List<Guid>();
+			for (int i = 0; i < 10; i++) all.Add(Guid.NewGuid());
+			control.AllServers = all;
+			control.ServersWithService = all.GetRange(0, 6);
+			new TestPage(control).ProcessRequest(HttpContext.Current);
+			HttpContext.Current.Response.Flush();
+			string html = output.ToString();
+
+			// No site service controller: none installed, 6 pending, 4 without the service.
+			Assert.Matches("PendingInstall</td><td>6<", html.Replace("\r", "").Replace("\n", "").Replace("\t", ""));
+			Assert.Matches("NotInstalled</td><td>4<", html.Replace("\r", "").Replace("\n", "").Replace("\t", ""));
+		}
+	}
+}
