@@ -1,5 +1,3 @@
-global using Brareza.Diagnostics.Utility;
-global using Brareza.Common.Threading;
 using System;
 using System.Deployment.Application;
 using System.Diagnostics;
@@ -11,6 +9,7 @@ using Brareza.LogViewer.Feeds;
 using Brareza.LogViewer.UI.Forms;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer
 {

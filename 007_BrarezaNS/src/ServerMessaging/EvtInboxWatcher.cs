@@ -5,6 +5,7 @@ using System.Runtime;
 using System.Threading;
 using Brareza.NS.Logging;
 using Brareza.Profiling.Support;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.NS.ServerMessaging
 {

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Xml;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Constructs
 	{

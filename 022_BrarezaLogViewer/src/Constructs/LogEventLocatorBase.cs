@@ -3,6 +3,7 @@ using System.Text;
 using Brareza.LogViewer.Monitoring;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Constructs
 	{

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Brareza.LogViewer.UI.Forms;
 using Settings = Brareza.LogViewer.Settings;
 using System.ComponentModel;
+using Brareza.Diagnostics.Utility;
 
 namespace  Brareza.LogViewer.Constructs
 {

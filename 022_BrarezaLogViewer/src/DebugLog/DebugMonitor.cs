@@ -17,6 +17,8 @@ using Brareza.LogViewer.Framework;
 using Brareza.LogViewer.Monitoring;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.DebugLog
 {

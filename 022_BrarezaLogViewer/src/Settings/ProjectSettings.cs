@@ -12,6 +12,7 @@ using Brareza.LogViewer.Utility;
 using System.Diagnostics;
 using System.Reflection;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
 
 #pragma warning disable 1591
 

@@ -21,6 +21,7 @@ using Brareza.LogViewer.Utility;
 using static Brareza.LogViewer.Utility.DBSupport;
 using Brareza.Profiling.Threading;
 using Timer=System.Threading.Timer;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Settings {
   public class SettingsAccessHelper : IDisposable {

@@ -10,6 +10,7 @@ using Brareza.LogViewer.UI.Forms;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Framework;
 using Brareza.Profiling.Threading;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.Transform
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
+using Brareza.Diagnostics.Utility;
 // ReSharper disable once CheckNamespace - can't rename: Legacy compatibility, external dependencies rely on it's existence
 namespace Brareza.LogViewer.Utility
 {

@@ -7,6 +7,8 @@ using System.Threading;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.UI.Forms;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.Utility
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Brareza.LogViewer.Framework;
 using Brareza.LogViewer.UI.Forms;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
 {

@@ -1,3 +1,4 @@
+using Brareza.Diagnostics.Utility;
 namespace Brareza.LogViewer.Utility {
 	using System;
 	using System.IO;

@@ -1,4 +1,5 @@
 using System;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
 {

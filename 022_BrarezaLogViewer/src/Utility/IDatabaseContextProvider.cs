@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.UI.Forms;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
 {

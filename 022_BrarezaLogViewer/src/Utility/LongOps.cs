@@ -1,3 +1,4 @@
+using Brareza.Diagnostics.Utility;
 namespace Brareza.LogViewer.Utility {
 	public static class LongOps {
 		public static bool IsLong(string s) {

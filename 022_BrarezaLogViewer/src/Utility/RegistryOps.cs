@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using Microsoft.Win32;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
 {

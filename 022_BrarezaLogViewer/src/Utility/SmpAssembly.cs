@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Brareza.LogViewer.Constructs;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.Utility
 {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Brareza.LogViewer.UI.Forms;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
 {

@@ -8,6 +8,7 @@ using Brareza.Database.BatchInsertion;
 using Brareza.Diagnostics.Logging;
 using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.Profiling.Support;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.Database
 {

@@ -15,6 +15,7 @@ using Brareza.NS.ResourceManagement;
 using Brareza.NS.Threading;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Support;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.NS.AgentManagement.AgentStatusCollector
 {

@@ -2,6 +2,7 @@ using System.Xml;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.Utility;
 using Drw = System.Drawing;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Controls
 {

@@ -17,6 +17,7 @@ using Prp = System.ComponentModel.PropertyChangedEventArgs;
 using Prs = System.ComponentModel.PropertyChangedEventHandler;
 using Rnd = System.Random;
 using Cat = System.ComponentModel.CategoryAttribute;
+using Brareza.Diagnostics.Utility;
 
 
 namespace Brareza.LogViewer.UI.Controls

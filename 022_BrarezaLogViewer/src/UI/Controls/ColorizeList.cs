@@ -8,6 +8,7 @@ using System.Xml;
 using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Utility;
 using Drw = System.Drawing;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Controls
 {

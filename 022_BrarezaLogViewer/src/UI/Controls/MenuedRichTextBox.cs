@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Brareza.LogViewer.Utility;
 using System.Text.RegularExpressions;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Controls
 {

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.UI.Forms;
 using Brareza.LogViewer.Utility;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Controls
 {

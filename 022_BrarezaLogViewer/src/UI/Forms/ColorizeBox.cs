@@ -6,6 +6,7 @@ using System.Xml;
 using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Utility;
 using Brareza.LogViewer.UI.Controls;
+using Brareza.Diagnostics.Utility;
 
 
 namespace Brareza.LogViewer.UI.Forms

@@ -17,6 +17,7 @@ using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
 
 using Action = System.Action;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Forms
 {

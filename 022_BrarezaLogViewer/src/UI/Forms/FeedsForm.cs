@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 using Brareza.LogViewer.Feeds;
 using Brareza.LogViewer.Utility;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Forms
 {

@@ -16,6 +16,8 @@ using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.UI.Forms
 {

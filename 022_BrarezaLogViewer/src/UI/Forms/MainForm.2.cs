@@ -21,6 +21,7 @@ using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Transform;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Utility;
+using Brareza.Diagnostics.Utility;
 
 
 namespace Brareza.LogViewer.UI.Forms

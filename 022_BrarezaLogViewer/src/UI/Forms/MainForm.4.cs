@@ -31,6 +31,7 @@ using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Utility;
 using Brareza.Profiling.Support;
 using Brareza.Profiling.Threading;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Forms
 {

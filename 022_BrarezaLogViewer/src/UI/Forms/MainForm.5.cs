@@ -18,6 +18,7 @@ using Brareza.LogViewer.Monitoring;
 using Brareza.LogViewer.Transform;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Utility;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Forms
 {

@@ -23,6 +23,7 @@ using System.IO;
 using System.Management;
 using System.Security.Permissions;
 using Brareza.LogViewer.UI.Forms;
+using Brareza.Common.Threading;
 
 namespace Brareza.LogViewer.UI.Forms
 {

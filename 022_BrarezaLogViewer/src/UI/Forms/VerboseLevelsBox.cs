@@ -8,6 +8,7 @@ using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.Utility;
 using Microsoft.Win32;
+using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.UI.Forms
 {
