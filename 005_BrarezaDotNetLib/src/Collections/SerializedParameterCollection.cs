@@ -57,21 +57,9 @@ namespace Brareza.DotNetLib.Collections
 		public void FromXml(XmlReader r, string nodeName)
 		{
 			XmlTextReaderHelper.MoveToExpectedNode(r, nodeName);
-			if (r.IsEmptyElement)
+			XmlObjectFormatter.ReadChildren(r, () =>
 			{
-				r.Read();
-				return;
-			}
-			r.Read();
-			while (!r.EOF)
-			{
-				r.MoveToContent();
-				if (r.NodeType == XmlNodeType.EndElement)
-				{
-					r.Read();
-					return;
-				}
-				if (r.NodeType == XmlNodeType.Element && r.LocalName == "param")
+				if (r.LocalName == "param")
 				{
 					string name = r.GetAttribute("name");
 					string type = r.GetAttribute("type");
@@ -81,7 +69,7 @@ namespace Brareza.DotNetLib.Collections
 				{
 					r.Read();
 				}
-			}
+			});
 		}
 	}
 }

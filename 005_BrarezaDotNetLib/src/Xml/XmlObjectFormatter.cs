@@ -133,7 +133,7 @@ namespace Brareza.DotNetLib.Xml
 		/// Calls readChild for each child element of the element the reader stands on (each call must
 		/// consume its element) and leaves the reader after the parent's end tag.
 		/// </summary>
-		private static void ReadChildren(XmlReader r, Action readChild)
+		internal static void ReadChildren(XmlReader r, Action readChild)
 		{
 			if (r.IsEmptyElement)
 			{
