@@ -145,7 +145,8 @@ namespace Brareza.WebControls
 
                     System.Diagnostics.Trace.WriteLine(string.Format("ResourceDealer loading assembly {0} for resources", strAssembly));
 
-                    Assembly objResourceAssem = Assembly.Load(strAssembly);
+                    // The controls now ship inside the one Brareza assembly; their resources keep the old name prefix.
+                    Assembly objResourceAssem = typeof(ResourceDealer).Assembly;
 
                     // Render the resource
                     RenderResource(objResourceAssem, strResFile, blnGIF, blnJPG, blnPNG, blnJS, blnCSS, blnSWF, blnBMP);
