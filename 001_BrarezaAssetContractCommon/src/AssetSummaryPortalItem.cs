@@ -27,22 +27,21 @@ namespace Brareza.AssetContractCommon
 				{
 					return Guid.Empty;
 				}
-				return summaries[0].ChildItemGuid;
+				return summaries.GetFirst( RESOURCE_TYPE_SUMMARY ).ChildItemGuid;
 			}
 			set
 			{
 				ItemReferenceCollection summaries = References[ RESOURCE_TYPE_SUMMARY ];
 				if (summaries.Count == 0)
 				{
-					// The first assignment adds a dependency reference; later ones change the
-					// existing reference in place.
+					// The first assignment adds a dependency reference; later ones replace the
+					// existing reference.
 					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.Dependency );
 				}
 				else
 				{
-					ItemReference r = summaries[0];
-					r.ChildItemGuid = value;
-					r.ReferenceType = ItemReferenceType.Dependency;
+					References.Remove( summaries.GetFirst( RESOURCE_TYPE_SUMMARY ) );
+					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.Dependency );
 				}
 			}
 		}

@@ -37,7 +37,12 @@ namespace Brareza.Database
 		/// </summary>
 		Timeout,
 		Custom,
-		TypeConversion
+		TypeConversion,
+
+		DatabaseDeadlock = Deadlock,
+		ItemDeadlock = Deadlock,
+		TransactionCausedDeadlock = Deadlock,
+		DatabaseTimeout = Timeout
 	}
 
 

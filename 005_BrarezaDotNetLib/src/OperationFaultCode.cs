@@ -25,7 +25,20 @@ namespace Brareza.DotNetLib
         FailedAgentNeedsToRegister = 13,
         FailedAgentRegistrationInProgress = 14,
         UnspecifiedFatalException = 15,
-        LackOfFreeMemory = FailedLowMemory
+        GenericMisconfiguration = 16,
+        IncorrectClientGuidFormat = 17,
+        PersistSettingsNoOperation = 18,
+        InvalidOperation = 19,
+        ObjectNotFound = 20,
+        TaskNotSupported = 21,
+        BadProtocol = 22,
+        LackOfFreeMemory = FailedLowMemory,
+        ServerBusy = FailedActivitiesPaused,
+        ServiceUnreachable = FailedServerIsUnreachable,
+        UnknownFault = UnspecifiedFatalException,
+        AgentAccessDenied = FailedNotAllowedEndpoint,
+        Authorization = FailedNotAllowedServer,
+        NotFound = ObjectNotFound
     }
 
     /// <summary>
@@ -42,6 +55,7 @@ namespace Brareza.DotNetLib
         Warning = 3,
         Error = 4,
         None = NoLog,
-        Info = Informational
+        Info = Informational,
+        SellarixLogWarning = Warning
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS
@@ -29,6 +30,11 @@ namespace Brareza.NS
 		public static object CreateInstance(string assembly, string typeName)
 		{
 			return Activator.CreateInstance(Type.GetType(typeName + ", " + assembly, true), true);
+		}
+
+		public static object CreateInstance(string assembly, string typeName, params object[] args)
+		{
+			return Activator.CreateInstance(Type.GetType(typeName + ", " + assembly, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
 		}
 	}
 }

@@ -10,6 +10,15 @@ namespace Brareza.NS
 	/// </summary>
 	public static class Server
 	{
+		private static readonly Lazy<Brareza.GroupCommunications.Channel> nsChannel =
+			new Lazy<Brareza.GroupCommunications.Channel>(() => new Brareza.GroupCommunications.Channel(new Brareza.GroupCommunications.Address(HostName)));
+
+		// The channel to the group of notification servers, addressed by this server's host name.
+		public static Brareza.GroupCommunications.Channel GetNSChannel()
+		{
+			return nsChannel.Value;
+		}
+
 		public static string HostName
 		{
 			get

@@ -13,12 +13,9 @@ using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Parameters;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.UI.Controls;
-using Brareza.NS.Utility;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ItemManagement.ManagedItemData;
 
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.StandardItems.Query;

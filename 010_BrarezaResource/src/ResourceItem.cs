@@ -219,10 +219,35 @@ namespace Brareza.Resource
 					cmd.Parameters.AddWithValue("@keyValue", key.Value.ToUpper());
 					cmd.ExecuteNonQuery();
 				}
+
+				// Other resources of the type that hold one of these keys are duplicates of this one.
+				DuplicateItemArgs duplicates = new DuplicateItemArgs();
+				foreach (ResourceKey key in m_keys)
+				{
+					cmd = (SqlCommand)dbContext.CreateCommand("select distinct k.ResourceGuid from ResourceKey k join vResourceItem r on r.Guid = k.ResourceGuid " +
+						"where r.ResourceTypeGuid = @type and k.ResourceGuid <> @guid and k.KeyName = @keyName and k.KeyValue = @keyValue");
+					cmd.Parameters.AddWithValue("@type", ResourceTypeGuid);
+					cmd.Parameters.AddWithValue("@guid", Guid);
+					cmd.Parameters.AddWithValue("@keyName", key.Name);
+					cmd.Parameters.AddWithValue("@keyValue", key.Value.ToUpper());
+					using (SqlDataReader reader = cmd.ExecuteReader())
+					{
+						while (reader.Read())
+							if (!duplicates.Duplicates.Contains(reader.GetGuid(0)))
+								duplicates.Duplicates.Add(reader.GetGuid(0));
+					}
+				}
+				if (duplicates.Duplicates.Count > 0)
+					ResolveDuplicateItems(duplicates);
 			}
 
 			if (m_data != null)
 				m_data.Save();
+		}
+
+		// Called on save with the other resources of the type that share a key with this one.
+		protected virtual void ResolveDuplicateItems(DuplicateItemArgs args)
+		{
 		}
 
 		/// <summary>

@@ -12,6 +12,7 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
+using Brareza.NS.Utilities;
 using System.Collections;
 
 

@@ -15,6 +15,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
 
 using Brareza.NS.Security;
+using Brareza.NS.Utilities;
 using Brareza.SoftwareManagement.Utilities;
 using System.Linq;
 using static Brareza.SoftwareManagement.PackageRepositoryConfig;

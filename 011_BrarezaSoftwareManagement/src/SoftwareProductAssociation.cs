@@ -210,7 +210,7 @@ namespace Brareza.SoftwareManagement
     }
 
     public static class SoftwareManagementCollectionExtensions {
-        public static IEnumerable<Brareza.NS.ResourceManagement.DataAccessLayer.NameGuidRow> EnumNameGuid( this ICollection<Guid> guids, bool demandSecurity = true ) {
+        public static IEnumerable<Brareza.NS.ResourceManagement.DataAccessLayer.GuidNameRow> EnumNameGuid( this ICollection<Guid> guids, bool demandSecurity = true ) {
             if ( demandSecurity ) {
                 // With security on, the Guid set can shrink to those the caller may read. A null
                 // result yields nothing.
@@ -225,7 +225,7 @@ namespace Brareza.SoftwareManagement
                 var names = Brareza.NS.Utilities.StringManager2.GetNamesMap( guids, missingOrUnnamedEventName: false );
 
                 foreach ( var item in guids ) {
-                    yield return new Brareza.NS.ResourceManagement.DataAccessLayer.NameGuidRow() {
+                    yield return new Brareza.NS.ResourceManagement.DataAccessLayer.GuidNameRow() {
                         Guid = item,
                         Name = names[item],
                     };
@@ -233,7 +233,7 @@ namespace Brareza.SoftwareManagement
             }
         }
 
-        public static IEnumerable<T> EnumItems<T>( this ICollection<Guid> guids, Brareza.NS.ItemManagement.ItemLoadFlags loadFlags, bool throwIfNotLoadable = false ) where T : Brareza.NS.ItemManagement.IItem {
+        public static IEnumerable<T> EnumItems<T>( this ICollection<Guid> guids, Brareza.NS.ItemManagement.ItemLoadFlags loadFlags, bool throwIfNotLoadable = false ) where T : class, Brareza.NS.ItemManagement.IItem {
             if ( guids != null ) {
                 if ( guids.Count <= 0 )
                     yield break;

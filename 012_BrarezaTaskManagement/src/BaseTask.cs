@@ -27,6 +27,7 @@ using Brareza.TaskManagement.Common.Tokens;
 using Brareza.TaskManagement.TaskTypes;
 using Brareza.TaskManagement.Tokens;
 using Brareza.TaskManagement.DAL;
+using Brareza.NS.Configuration;
 using Brareza.NS.Configuration.Constructs;
 using Brareza.TaskManagement.Common.Security;
 using Brareza.TaskManagement.UI.Attributes;
@@ -37,7 +38,6 @@ using Brareza.NS.Exceptions;
 using Brareza.TaskManagement.Common.Data;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.ClientTask;
-using Brareza.NS.DataAccessLayer.SqlDataProvider;
 
 namespace Brareza.TaskManagement
 {
@@ -968,6 +968,14 @@ namespace Brareza.TaskManagement
 				DataAccessLayer<ItemDataAccessLayer>.Instance.spDeleteItemFilter(Guid);
 			}
 		}
+		// A task reaches this server from the server that owns it, where it also originated.
+		public Guid ReplicationSourceNSGuid { get { return OwnerNSGuid; } }
+		public string ReplicationSourceNSName { get { return NS.Server.GetNSNameFromGUID(OwnerNSGuid); } }
+		public string ReplicationSourceNSUrl { get { return "http://" + ReplicationSourceNSName + "/Brareza/"; } }
+		public Guid ReplicationOriginNSGuid { get { return ReplicationSourceNSGuid; } }
+		public string ReplicationOriginNSName { get { return ReplicationSourceNSName; } }
+		public string ReplicationOriginNSUrl { get { return ReplicationSourceNSUrl; } }
+
 		public override GuidCollection GetDependentItems()
 		{
 			// Start with those from the base class, convert to the right type of collection

@@ -14,44 +14,27 @@ using System.IO;
 using Microsoft.Win32;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.UI.UIExtensions;
-using Brareza.NS.UI.UIExtensions.Rules;
-using Brareza.NS.UI.UIExtensions.Rules.RuleContexts;
-using Brareza.NS.Database;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DetailedDescription;
 using Brareza.NS.Installation;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Constants = Brareza.TaskManagement.Constants;
 using Brareza.NS.Logging;
 using EventLog = Brareza.NS.Logging.EventLog;
-using Brareza.NS.LocalizationCommon;
-using Brareza.NS.NotificationServer.Common;
 using Brareza.NS.Serialization;
-using Brareza.NS.SoftwareManagement;
 using Brareza.NS.StandardItems.Collection;
-using Brareza.NS.StandardItems.Hierarchy;
-using Brareza.NS.StandardItems.Lock;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.StandardItems.Product;
-using Brareza.NS.StandardItems.Resource;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.NS.StandardItems.UI.Brireren;
-using Brareza.NS.StandardItems.UI.WebPartContainer;
 using Brareza.NS.Utilities.AgentSite;
-using Brareza.Security;
 using Brareza.NS.Security;
-using Brareza.Security.UI;
 using Brareza.TaskManagement.ClientTask.SiteServer;
 using Brareza.TaskManagement.ClientTask.SiteServer.Policies;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Policies;
-using Brareza.TaskManagement.UI.Web;
 using Microsoft.Web.Administration;
-using PolicyConstants = Brareza.TaskManagement.Constants.Policies;
 using Guids = Brareza.TaskManagement.Constants.Guids;
 
 namespace Brareza.TaskManagement
@@ -787,7 +770,7 @@ namespace Brareza.TaskManagement
 
                 EventLog.ReportInfo("TaskManagementInstallation: restoring task server associated filters... ");
                 Guid tsClassGuid = new Guid("2ef03107-5954-40ea-b430-cc9f479de2ca");
-                Brareza.Common.Collections.Generic.ISet<Guid> tsGuids = ItemHelper.GetGuidsByClassAsSet(tsClassGuid);
+                Brareza.Common.Collections.Generic.ISet<Guid> tsGuids = ItemHelper.GetItemGuidsByClassAsSet(tsClassGuid);
                 foreach (Guid tsGuid in tsGuids)
                 {
                     // check if ts associated filter is damaged

@@ -9,8 +9,6 @@ using Constants = Brareza.TaskManagement.Constants;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.TaskManagement.UI.ParamControls;
-using WizardParam = Brareza.TaskManagement.UI.WizardParam;
-using PolicyConstants = Brareza.TaskManagement.Constants.Policies;
 using System.Runtime.InteropServices;
 using Brareza.NS.StandardItems.Product;
 using Solution=Brareza.NS.StandardItems.Product.Solution;

@@ -30,6 +30,15 @@ namespace Brareza.TaskManagement.Common
             get { return "@CompRequirements"; }
         }
         /// <summary>
+        /// The resources the task fails before it runs, each with the reason
+        /// </summary>
+        public static string ResourcesToFailParameterName
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            [TargetedPatchingOptOut("Performance critical")]
+            get { return "@ResourcesToFail"; }
+        }
+        /// <summary>
         /// Expanded resources
         /// </summary>
         public static string ExpandedResourcesParameterName

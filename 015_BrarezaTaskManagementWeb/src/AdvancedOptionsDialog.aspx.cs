@@ -9,7 +9,6 @@ using Brareza.WebControls;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.UI.VirtualWindows;
-using Brareza.TaskManagement.ActiveTasks;
 using Brareza.TaskManagement.UI;
 
 using Brareza.NS.ItemManagement;
@@ -94,7 +93,7 @@ namespace Brareza.TaskManagement.Web
 
 			// Any one of these conditions makes the dialog view-only: OK is disabled and a notice
 			// explains why, but the settings are still shown.
-			if ( IsHistory || ViewReadOnly || !Task.UserCanEdit || ( ( ( ItemAttributes ) Task.ItemAttributes ).IsReadOnly())
+			if ( IsHistory || ViewReadOnly || !Task.UserCanEdit || ( ( ( ItemAttributes ) Task.ItemAttributes ) & ItemAttributes.ReadOnly ) != 0
 				|| ItemHelper.IsHierarchyManaged( Task.Guid ) )
 			{
 				m_okCancel.ConfirmationControl.ButtonOK.Enabled = false;

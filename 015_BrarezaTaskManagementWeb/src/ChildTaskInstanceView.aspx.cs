@@ -109,7 +109,7 @@ namespace Brareza.TaskManagement.Web
 				// generic title is shown.
 				try
 				{
-					var taskVersion = ( IBaseTask )TaskVersion.GetVersion( TaskInstance.TaskVersionGuid );
+					var taskVersion = ( IBaseTask )VersionItem.GetVersion( TaskInstance.TaskVersionGuid );
 					m_dialogTitle.Text = taskVersion.Name;
 				}
 				catch ( Exception e )

@@ -4,7 +4,6 @@ using System;
 using System.Runtime.InteropServices;
 using Brareza.Common.Collections.Generic;
 
-using Brareza.TaskManagement.ActiveTasks;
 
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI;
@@ -79,7 +78,7 @@ namespace Brareza.TaskManagement.Web
             // Restrict computers to show in the selector
             if( !( TaskVersionGuid.IsEmpty() ) )
             {
-                var taskVersion = ( IBaseTask )TaskVersion.GetVersion( TaskVersionGuid );
+                var taskVersion = ( IBaseTask )VersionItem.GetVersion( TaskVersionGuid );
                 var clientTask  = taskVersion as IClientTask;
 
                 if( clientTask != null )

@@ -13,7 +13,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Xml;
-using Resources = Brareza.TaskManagement.UI.Resources;
+using Resources = Brareza.TaskManagement.Resources;
 using Brareza.Common;
 
 namespace Brareza.TaskManagement.Web

@@ -113,7 +113,7 @@ namespace Brareza.TaskManagement.Web
 				m_task = (IBaseTask)Item.GetItem(ItemGuid.Guid, ItemLoadFlags.Writeable);
 				m_taskEditControl.SaveTaskValues(Task);
 				Task.Save();
-				m_statusPanel.AddMessage( string.Format( Resources.GetString("taskSaved"), Task.Name ));
+				m_statusPanel.AddMessage( string.Format( Resources.GetString("taskSaved"), Task.Name ), StatusType.Info );
 				m_basePageDirtyCtrl.Dirty = false; //Page is now clean
 				InitializeControls();
 			}
@@ -138,7 +138,7 @@ namespace Brareza.TaskManagement.Web
 		protected void CancelButton_Click(object sender, System.EventArgs e)
 		{
 			InitializeControls();
-			m_statusPanel.AddMessage(Resources.GetString("taskChangeCanceled"));
+			m_statusPanel.AddMessage(Resources.GetString("taskChangeCanceled"), StatusType.Info);
 			m_pageLayout.TopSection.SectionHeightEm = 10;
 		}
 

@@ -8,10 +8,7 @@ using Brareza.NS;
 using Brareza.NS.Logging;
 using Brareza.NS.Settings;
 using Brareza.NS.UI;
-using Brareza.NS.Util;
 using Brareza.TaskManagement.ClientTask.BaseWeb;
-using Brareza.TaskManagement.Utility;
-using Brareza.Web;
 
 namespace Brareza.TaskManagement.Web
 {

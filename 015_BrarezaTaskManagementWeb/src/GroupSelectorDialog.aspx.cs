@@ -43,14 +43,14 @@ namespace Brareza.TaskManagement.Web
                 string mode = Request.QueryString["Mode"];
 
                 if (string.IsNullOrEmpty(mode))
-                    return ResourceTargetBuilderMode.Devices;
+                    return ResourceTargetBuilderMode.Computers;
 
                 switch (mode)
                 {
                     case "User": return ResourceTargetBuilderMode.Users;
-                    case "All": return ResourceTargetBuilderMode.Both;
+                    case "All": return ResourceTargetBuilderMode.All;
                     default:
-                        return ResourceTargetBuilderMode.Devices;
+                        return ResourceTargetBuilderMode.Computers;
                 }
             }
         }
@@ -61,9 +61,9 @@ namespace Brareza.TaskManagement.Web
             {
                 switch (Mode)
                 {
-                    case ResourceTargetBuilderMode.Both:
+                    case ResourceTargetBuilderMode.All:
                         return new TaskDeviceTargetBuilderProvider();
-                    case ResourceTargetBuilderMode.Devices:
+                    case ResourceTargetBuilderMode.Computers:
                         return new ResourceTargetComputerBuilderProvider();
                     case ResourceTargetBuilderMode.Users:
                     default:
@@ -82,10 +82,10 @@ namespace Brareza.TaskManagement.Web
             m_selector.OperatingMode = Brareza.WebControls.SelectorModes.Dialog;
             m_selector.Mode = Mode;
 
-            if (Mode != ResourceTargetBuilderMode.Both)
+            if (Mode != ResourceTargetBuilderMode.All)
                 return;
 
-            m_selector.Mode = ResourceTargetBuilderMode.Devices;
+            m_selector.Mode = ResourceTargetBuilderMode.Computers;
             m_selector.AllowGroupChange = true;
         }
 		
@@ -101,7 +101,7 @@ namespace Brareza.TaskManagement.Web
                 try
                 {
                     var targetGuid = new[] { TargetGuid };
-                    var filteredGuids = TargetHelper.FilterTargets(targetGuid, FilterMode.Edit);
+                    var filteredGuids = TargetHelper.FilterTargets(targetGuid, FilterMode.Write);
                     var results = filteredGuids != null && filteredGuids.Any(filteredTargetGuid => filteredTargetGuid == TargetGuid);
 
                     if (results == true)

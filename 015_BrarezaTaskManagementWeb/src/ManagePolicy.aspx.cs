@@ -11,15 +11,12 @@ using System.Security.Principal;
 using Brareza;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Threading;
-using Brareza.NS.Diagnostics;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.RTL;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.UI.DataProviders;
 using Brareza.NS.Utilities;
 using Brareza.NS.Logging;
-using Brareza.NS.TreeNode;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.WebControls;
 

@@ -12,19 +12,16 @@ using System.Runtime.InteropServices;
 
 using Brareza.NS;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebControls;
 using Brareza.NS.ItemManagement;
 
-using Brareza.DotNetLib.FxExtensions;
-using Brareza.DotNetLib.FxExtensions.Service;
 
 using Brareza.Common;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Resources;
 using Brareza.TaskManagement.UI.Exceptions;
 
 using Brareza.WebControls;
 using System.IO;
+using NSItemAttributes = Brareza.NS.ItemManagement.ItemAttributes;
 
 namespace Brareza.TaskManagement.Web
 {
@@ -33,13 +30,13 @@ namespace Brareza.TaskManagement.Web
     /// instance, so two open copies of the page each keep their own object.
     /// </summary>
     [Guid("99837069-79ed-4d79-a6e6-d402d6fb69a2")]
-    public class ManageTask : Brareza.TaskManagement.UI.BrarezaPageInstanceCachePage, TaskManagement.UI.IPageDirtyControlPage
+    public class ManageTask : Brareza.TaskManagement.UI.BrarezaPageInstanceCachePage, Brareza.TaskManagement.UI.IPageDirtyControlPage
     {
         #region Protected member variables...
 
         [Obsolete("This is no longer used.  Use m_cachedTask instead.")]
         protected IBaseTask m_task;
-        protected TaskManagement.UI.TaskControls.TaskEditControl m_taskEditControl;
+        protected Brareza.TaskManagement.UI.TaskControls.TaskEditControl m_taskEditControl;
 
         private Brareza.TaskManagement.UI.Controls.DialogBannerBottomControl m_okCancel = new Brareza.TaskManagement.UI.Controls.DialogBannerBottomControl();
 
@@ -286,7 +283,7 @@ namespace Brareza.TaskManagement.Web
             // Messages added before this point are cleared as the children are built.
             m_statusPanel.RemoveAllMessages();
 
-            m_taskEditControl = new TaskManagement.UI.TaskControls.TaskEditControl( this.ItemGuid, true, m_basePageDirtyCtrl );
+            m_taskEditControl = new Brareza.TaskManagement.UI.TaskControls.TaskEditControl( this.ItemGuid, true, m_basePageDirtyCtrl );
             m_taskEditControl.CachedTaskName = CachedTaskName;
             m_taskEditControl.ID = "m_editControl";
             m_placeTaskControl.Controls.Add(m_taskEditControl);
@@ -532,7 +529,7 @@ namespace Brareza.TaskManagement.Web
                     sw.Write(Escaping.Escape(Item.GetName(guidRef), EscapeFor.None));
                 }
 
-                m_statusPanel.AddMessage(string.Format(( Task is TaskManagement.Jobs.IBaseJob ) ? Resources.GetString("jobUsedByItem") : Resources.GetString("taskUsedByItem"), sw.ToString()), StatusType.Info);
+                m_statusPanel.AddMessage(string.Format(( Task is Brareza.TaskManagement.Jobs.IBaseJob ) ? Resources.GetString("jobUsedByItem") : Resources.GetString("taskUsedByItem"), sw.ToString()), StatusType.Info);
             }
         }
         /// <summary>
@@ -541,7 +538,7 @@ namespace Brareza.TaskManagement.Web
         /// </summary>
         private void CheckSecurity()
         {
-            if(Task is TaskManagement.Jobs.IBaseJob)
+            if(Task is Brareza.TaskManagement.Jobs.IBaseJob)
             {
                 if(!Task.UserCanEdit) m_statusPanel.AddMessage(Resources.GetString("userCantModifyJob"), StatusType.Info);
                 if(!Task.UserCanRun) m_statusPanel.AddMessage(Resources.GetString("userCantRunJob"), StatusType.Info);

@@ -10,11 +10,8 @@ using Brareza.NS;
 using Brareza.NS.UI;
 using Brareza.NS.ItemManagement;
 
-using Brareza.DotNetLib.FxExtensions;
-using Brareza.DotNetLib.FxExtensions.Service;
 
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.Resources;
 
 using Brareza.WebControls;
 

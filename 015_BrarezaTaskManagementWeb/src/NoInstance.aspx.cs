@@ -7,8 +7,6 @@ using System.Web.UI.HtmlControls;
 using Brareza.Diagnostics.Utility;
 using Brareza.TaskManagement.UI;
 using Brareza.WebControls;
-using Brareza.NS.ServiceIntegration;
-using Brareza.NS.Config;
 
 #endregion
 

@@ -23,7 +23,7 @@ namespace Brareza.TaskManagement.Web
 			try
 			{
 				if ( NS.Security.SecurityCache.Demand(
-				         itemGuid.Guid, Brareza.NS.Security.SecurityConstantGuids.Read ) )
+				         itemGuid.Guid, Brareza.NS.Security.SecurityPermissionConstant.Read ) )
 				{
 					NS.ItemManagement.IItemPresentation itemPres;
 					// try to get it as a version
@@ -32,12 +32,12 @@ namespace Brareza.TaskManagement.Web
 						// Any failure to load the GUID as a version falls back to loading it as a
 						// plain item. If that also throws, the exception propagates and no
 						// response element is written.
-						itemPres = NS.ItemManagement.VersionItem.GetVersion( itemGuid );
+						itemPres = ( NS.ItemManagement.IItemPresentation )Brareza.TaskManagement.VersionItem.GetVersion( itemGuid );
 					}
 					catch
 					{
 						// otherwise get it as a regular item
-						itemPres = NS.ItemManagement.Item.GetItem( itemGuid.Guid );
+						itemPres = ( NS.ItemManagement.IItemPresentation )NS.ItemManagement.Item.GetItem( itemGuid.Guid );
 					}
 
 					// DEF:22066 - Peek task folders open in wrong view in Task Management

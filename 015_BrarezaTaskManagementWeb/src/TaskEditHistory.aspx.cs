@@ -6,11 +6,9 @@ namespace Brareza.TaskManagement.Web
 
     using Brareza.TaskManagement.Common;
 
-    using Brareza.TaskManagement.ScheduleSettings;
 
     using Brareza.TaskManagement;
 
-    using Brareza.TaskManagement.Feature.AdvancedFilter;
 
     using Brareza.TaskManagement.UI.Controls;
 
@@ -24,7 +22,6 @@ namespace Brareza.TaskManagement.Web
 
 
 
-    using Brareza.TaskServerTasks;
 
     using System.Web.UI.WebControls;
 

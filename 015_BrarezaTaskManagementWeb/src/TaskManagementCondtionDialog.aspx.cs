@@ -16,7 +16,6 @@ using Brareza.TaskManagement.Jobs;
 using Brareza.TaskManagement.Jobs.Conditions;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Controls;
-using Brareza.TaskManagement.UI.Messages;
 using Brareza.WebControls;
 using Brareza.WebControls.DataProviders;
 

@@ -29,9 +29,9 @@ namespace Brareza.TaskManagement.Web
         protected Brareza.DotNetLib.UI.WebControls.SectionLayoutControl m_createNewLayout;
         protected Brareza.WebControls.DialogTitleControl m_dialogBanner;
 
-        protected Controls.CreateNewTaskControl m_createNewControl;
-        protected Controls.DialogBannerBottomControl m_okCancel;
-        protected Controls.TaskManagementPersonalizationControl m_basePersonalization;
+        protected Brareza.TaskManagement.UI.Controls.CreateNewTaskControl m_createNewControl;
+        protected Brareza.TaskManagement.UI.Controls.DialogBannerBottomControl m_okCancel;
+        protected Brareza.TaskManagement.UI.Controls.TaskManagementPersonalizationControl m_basePersonalization;
 
         protected NSClassGuid ClassFilter
         {

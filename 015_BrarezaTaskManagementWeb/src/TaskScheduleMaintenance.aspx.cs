@@ -8,12 +8,8 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.IO;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
-using Brareza.NS.UI.WebControls;
-using Brareza.NS.UI.WebControls.Theme;
-using Brareza.NS.Query;
 using Brareza.NS.ItemManagement;
 using Brareza.TaskManagement;
-using Brareza.TaskManagement.Adapters;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.Exceptions;
@@ -21,34 +17,20 @@ using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.DataProviders;
 using Brareza.TaskManagement.UI.Exceptions;
-using Brareza.TaskManagement.UI.ToolSets;
 using Brareza.TaskManagement.Logging;
 
 using ComponentArt.Web.UI;
 
 using Brareza.Common;
 using Brareza.NS;
-using Brareza.NS.ItemManagement.Define.Selectors.Querying;
 using Brareza.NS.Licensing;
-using Brareza.NS.Policy;
-using Brareza.NS.SerializationClasses;
 using Brareza.NS.StandardItems;
-using Brareza.NS.StandardItems.Selection;
-using Brareza.NS.Storage;
 using Brareza.NS.UI.DataProviders;
-using Brareza.NS.UI.WebControls.Toolbars;
-using Brareza.NS.UI.Web;
-using Brareza.NS.Web;
 using Brareza.Profiling.CodeProfiling;
 
-using Brareza.TaskManagement.Availability;
-using Brareza.TaskManagement.UI.Cache;
-using Brareza.TaskManagement.Web.Common;
 
 using Brareza.WebControls;
-using Brareza.TaskManagement.UI.ControlHelpers;
 
-using Brareza.TaskManagement.UI.Specializations;
 
 namespace Brareza.TaskManagement.Web
 {
@@ -242,8 +224,8 @@ namespace Brareza.TaskManagement.Web
             // Populate the child controls immediately during the first pass after a task activity submits against the page
             if (ModifySchedule)
             {
-                m_sc.OperatingMode = TaskScheduleControlMode.Edit;
-                m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.Edit;
+                m_sc.OperatingMode = TaskScheduleControlMode.ModifyExisting;
+                m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.StaticTask;
                 m_sc.TaskSchedule = (TaskSchedule)Item.GetItem( ScheduleGuid.Guid , ItemLoadFlags.Uncached);
             }
             else if (TaskItemGuid.IsNotEmpty())
@@ -258,7 +240,7 @@ namespace Brareza.TaskManagement.Web
                     IBaseTask t = item as IBaseTask;
                     if (t != null)
                     {
-                        m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.Edit;
+                        m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.StaticTask;
                         m_sc.Task = t;
                     }
                     else
@@ -267,15 +249,15 @@ namespace Brareza.TaskManagement.Web
                         if (schedule != null)
                         {
                             // this is a task schedule being copied to right-click/manage/tasks/schedule, copy/paste
-                            m_sc.OperatingMode = TaskScheduleControlMode.Edit;
-                            m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.Edit;
+                            m_sc.OperatingMode = TaskScheduleControlMode.ModifyExisting;
+                            m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.StaticTask;
                             m_sc.TaskSchedule = schedule;
                         }
                     }
                 }
                 else
                 {
-                    m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.Edit;
+                    m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.StaticTask;
                     m_sc.Task = (IBaseTask)VersionItem.GetVersion(new ItemVersionGuid(TaskItemGuid.Guid));
                 }
                 // This runs after every branch above, so m_sc.Task must be set by then; for a
@@ -289,7 +271,7 @@ namespace Brareza.TaskManagement.Web
             else
             {
                 // allow the user to create a new task schedule and then choose a task later
-                m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.None;
+                m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.UserCanSelectTask;
                 m_sc.ScheduleOptions.SetScheduleInformation(true, string.Empty, Guid.Empty);
             }
 

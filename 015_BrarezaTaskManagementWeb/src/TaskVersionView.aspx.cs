@@ -19,6 +19,7 @@ using Brareza.NS.UI;
 using Brareza.NS.UI.DataProviders;
 using Brareza.Common;
 using Brareza.TaskManagement.Jobs;
+using ItemAttribute = Brareza.NS.ItemManagement.ItemAttributes;
 
 namespace Brareza.TaskManagement.Web
 {

@@ -15,7 +15,6 @@ using Brareza.Common;
 using Brareza.Common.Delegates;
 using Brareza.Diagnostics.Utility;
 using Brareza.NS;
-using Brareza.NS.Framework;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
@@ -244,7 +243,7 @@ namespace Brareza.TaskManagement.Web
                                     dr["Name"] = simple.Name;
                                     dr["_Description"] = simple.Description;
                                     dr["_Attributes"] = (int)simple.ItemAttributes;
-                                    dr["_ItemImage"] = simple.GetTreeNodeImage();
+                                    dr["_ItemImage"] = simple.GetTreeNodeImage(Brareza.NS.ItemManagement.TreeNodeImage.Default);
                                     dr["_SqlStatement"] = simple.SqlStatement;
                                     dr["_BaseTokenName"] = simple.BaseTokenName;
 

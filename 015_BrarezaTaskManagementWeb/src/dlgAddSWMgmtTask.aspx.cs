@@ -46,18 +46,14 @@ namespace Brareza.TaskManagement.Web {
     using Brareza.TaskManagement;
 
     using Brareza.NS.ItemManagement;
+    using ItemAttribute = Brareza.NS.ItemManagement.ItemAttributes;
 
 
 
-    using Brareza.TaskServerTasks;
 
-    using Brareza.TaskManagement.ScheduleSettings;
 
-    using Brareza.TaskManagement.Utility;
 
-    using Brareza.TaskManagement.Feature;
 
-    using Brareza.TaskManagement.Server;
 
 
 

@@ -10,7 +10,9 @@ namespace Brareza.WebControls
         /// <summary>Open in a Nested Page Widget</summary>
         Nested,
         /// <summary>Open in a StandAlone window</summary>
-        StandAlone
+        StandAlone,
+        /// <summary>Embedded in the control that schedules (as Nested)</summary>
+        ControlScheduling = Nested
     }
 
 

@@ -153,6 +153,28 @@ namespace Brareza.NS.UI
 		}
 		
 		/// <summary>
+		/// Set by a page whose postbacks must carry the anti-XSRF token.
+		/// </summary>
+		protected bool CheckAntiXsrfToken { get; set; }
+
+		/// <summary>
+		/// Set by a page whose postbacks must come from a page of this host.
+		/// </summary>
+		protected bool CheckReferrer { get; set; }
+
+		protected override void OnPreInit( System.EventArgs e )
+		{
+			if ( IsPostBack )
+			{
+				if ( CheckReferrer && ( Request.UrlReferrer == null || !string.Equals( Request.UrlReferrer.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase ) ) )
+					throw new HttpException( 403, "The request does not come from a page of this server." );
+				if ( CheckAntiXsrfToken )
+					Brareza.TaskManagement.CsrfToken.Demand();
+			}
+			base.OnPreInit( e );
+		}
+
+		/// <summary>
 		/// OnInit
 		/// </summary>
 		/// <param name="e"></param>

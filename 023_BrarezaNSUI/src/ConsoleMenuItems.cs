@@ -1,6 +1,7 @@
 using System;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
+using Brareza.NS.StandardItems;
 using Brareza.NS.Serialization;
 
 
@@ -83,7 +84,7 @@ namespace Brareza.NS.UI
             {
                 // Order matters: the imported item must exist before it can be moved, and
                 // parentGuid serves as both the destination folder and the category to join.
-                item = Item.ImportItem(xml);
+                item = Item.ImportItem(Brareza.Diagnostics.Utility.XmlHelper.LoadXml(xml, true).DocumentElement);
                 Folder.MoveToFolder(item.Guid, parentGuid);
                 // When parentGuid does not load as a category, AddItemToCategory leaves things
                 // unchanged.

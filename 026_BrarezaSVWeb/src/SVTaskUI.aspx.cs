@@ -316,7 +316,7 @@ namespace Brareza.SV.Web
             Guid serverItemGuid = Guid.Empty;
             Brareza.NS.ItemManagement.ItemReferenceCollection refColl = advItem.References["swditem uses powermanagerscheduler item"];
             if (refColl.Count > 0)
-              serverItemGuid = refColl[0].ChildItemGuid;
+              serverItemGuid = System.Linq.Enumerable.First(refColl).ChildItemGuid;
 			// Now creates the scheduler item for collections, schedule and whether we need tickle or not
 			serverItemGuid = ClientConnector.CreateWOLSchedulerItem(serverItemGuid, advItem.Name, advItem.AppliesToCollections, advItem.ClientScheduleXml, advItem.Tickle);
           

@@ -51,6 +51,25 @@ namespace Brareza.SV.Web
 		private string m_sNotRun = String.Empty;
 		private string m_sSuccess = String.Empty;
 	    
+		private void Page_Load(object sender, EventArgs e)
+		{
+			if (Request.Params["TaskGuid"] != null)
+				guidAdvItem = new Guid(Request.Params["TaskGuid"]);
+			if (!IsPostBack)
+			{
+				CreateSchemaAndPopulateDataSet();
+				return;
+			}
+			// A postback works on the rows, sort and filter kept in ViewState.
+			dsSVItemInfo = (DataSet)ViewState["dsSVItemInfo"];
+			g_strSortOrder = (string)ViewState["strSortOrder"] ?? g_strSortOrder;
+			g_strFilterExpr = (string)ViewState["strFilterExpr"] ?? g_strFilterExpr;
+			if (!string.IsNullOrEmpty(Request["tbDateFilter"]))
+				ddDateFilterSelectionChanged(Request["tbDateFilter"]);
+			else
+				BindDataSet();
+		}
+
 		#region Web Form Designer generated code
 		override protected void OnInit(EventArgs e)
 		{

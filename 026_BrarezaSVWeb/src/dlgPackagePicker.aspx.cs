@@ -86,6 +86,11 @@ namespace Brareza.SV.Web
 		}
 		#endregion
 
+		private void Page_Load(object sender, EventArgs e)
+		{
+			UpdateTree(Brareza.SV.Constants.Guids.PackageTreeGuid);
+		}
+
 		private void UpdateTree( System.Guid treeGuid )
 		{
 			SVPackageTree.TreeGuid = treeGuid;

@@ -68,6 +68,18 @@ namespace Brareza.Tests
 			Assert.Throws<IndexOutOfRangeException>(() => AssetOwnersSyncTask.csvToDataTable("a,b\n1", true));
 		}
 
+		[Fact]
+		public void AssetSummaryPortalItemReplacesItsResourceTypeReference()
+		{
+			var item = new Brareza.AssetContractCommon.AssetSummaryPortalItem();
+			Guid second = Guid.NewGuid();
+			Assert.Equal(Guid.Empty, item.ResourceTypeGuid);
+			item.ResourceTypeGuid = Guid.NewGuid();
+			item.ResourceTypeGuid = second;
+			Assert.Equal(second, item.ResourceTypeGuid);
+			Assert.Equal(1, item.References["resourcetypesummary"].Count);
+		}
+
 		private sealed class OwnersSync : AssetOwnersSyncTask
 		{
 			public bool Run(string data) { return AssetOwnersSync(data); }

@@ -80,7 +80,7 @@ namespace Brareza.Tests
         [Fact]
         public void SqlCommentsAreStrippedOutsideStringLiterals()
         {
-            Assert.Equal("select '--x' \nfrom t  where 1=1", StringUtils.StripSqlComments("select '--x' -- note\nfrom t /* c */ where 1=1"));
+            Assert.Equal("select '--x' \nfrom t where 1=1", StringUtils.StripSqlComments("select '--x' -- note\nfrom t/* c */where 1=1"));
         }
     }
 }

@@ -129,5 +129,22 @@ namespace Brareza.Tests
             Assert.Throws<ArgumentException>(() => summary.GetPageDisplayName("other"));
             Assert.Throws<ArgumentNullException>(() => summary.GetPage("", Guid.NewGuid()));
         }
+
+        [Fact]
+        public void SiteSubnetCacheInvalidatesOnceAndIgnoresItsOwnGroupEcho()
+        {
+            int invalidated = 0;
+            EventHandler count = (sender, e) => invalidated++;
+            SiteSubnetRelationCache.Invalidated += count;
+            try
+            {
+                SiteSubnetRelationCache.Invalidate();
+            }
+            finally
+            {
+                SiteSubnetRelationCache.Invalidated -= count;
+            }
+            Assert.Equal(1, invalidated);
+        }
     }
 }

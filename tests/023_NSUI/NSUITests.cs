@@ -10,7 +10,10 @@ using System.Threading;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using System.Xml;
 using Brareza.NS.ContextManagement;
+using Brareza.NS.Scheduling;
+using Brareza.NS.UI.Calendar.Importing;
 using Brareza.NS.UI;
 using Brareza.NS.UI.SiteServer;
 using Brareza.NS.UI.WebHandlers;
@@ -119,6 +122,20 @@ namespace Brareza.Tests
 			// No site service controller: none installed, 6 pending, 4 without the service.
 			Assert.Matches("PendingInstall</td><td>6<", html.Replace("\r", "").Replace("\n", "").Replace("\t", ""));
 			Assert.Matches("NotInstalled</td><td>4<", html.Replace("\r", "").Replace("\n", "").Replace("\t", ""));
+		}
+
+		[Fact]
+		public void BlockoutRunsDailyFromItsStartForItsDurationPastMidnight()
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<blockout enabled=\"true\" startTime=\"22:00\" duration=\"180\"/>");
+			MethodInfo get = typeof(BlockoutPeriodSerializer).GetMethod("GetTriggerForBlockoutNode", BindingFlags.NonPublic | BindingFlags.Static);
+			Trigger trigger = (Trigger)get.Invoke(null, new object[] { doc.DocumentElement, TriggerTimeZoneSetting.UTC });
+
+			ScheduledItemOccurrence[] runs = trigger.GetOccurrences(DateTime.Today, DateTime.Today.AddDays(2));
+			Assert.Equal(2, runs.Length);
+			Assert.Equal(DateTime.Today.AddHours(22), runs[0].StartTime);
+			Assert.Equal(DateTime.Today.AddDays(1).AddHours(1), runs[0].EndTime);
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Brareza.AssetContractCommon.Controls
 
         protected override Type CustomSelectorPluginType
         {
-            get { return typeof( ComboResourcePickerWrapper ); }
+            get { return typeof( ComboPicker.ComboPickerWrapperCtrl ); }
         }
 
         protected override string CustomSelectorPluginStateString

@@ -14,8 +14,6 @@ using Brareza.NS.StandardItems.Query;
 using Brareza.NS.Utilities;
 using Brareza.NS.Exceptions;
 using Brareza.Reporting;
-using Brareza.Reporting.Parameters;
-using Brareza.Reporting.Common;
 using Brareza.AssetContractCommon;
 
 namespace Brareza.AssetContractCommon.Controls
@@ -258,7 +256,7 @@ namespace Brareza.AssetContractCommon.Controls
             // use report guid to find report type
             try
             {
-                List<ItemClassRow> icr = DataAccessLayer<ItemDataAccessLayer>.Instance.spItemClassGet(reportGuid);
+                List<ItemClassRow> icr = Brareza.NS.DataAccessLayer.DataAccessLayer<ItemDataAccessLayer>.Instance.spItemClassGet(reportGuid);
                 IItem item = ClassActivator.CreateInstance(icr[0].Assembly, icr[0].Type) as IItem;
                 
                 if (item is IReportManagementItem)

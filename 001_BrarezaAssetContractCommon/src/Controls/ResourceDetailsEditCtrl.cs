@@ -117,7 +117,7 @@ namespace Brareza.AssetContractCommon.Controls {
                 if (m_ResourceTypeGuid == Guid.Empty && Page.Request.QueryString["resourcetypeguid"] != null) {
                     m_ResourceTypeGuid = new Guid(Page.Request.QueryString["resourcetypeguid"]);
                 } else if (m_ResourceTypeGuid == Guid.Empty && this.ResourceItemGuid != Guid.Empty) {
-                    m_ResourceTypeGuid = ((global::Brareza.NS.ResourceManagement.Resource)ResourceItem).ResourceTypeGuid;
+                    m_ResourceTypeGuid = ResourceItem.ResourceTypeGuid;
                 }
                 return m_ResourceTypeGuid;
             }
@@ -261,7 +261,7 @@ namespace Brareza.AssetContractCommon.Controls {
                     }
                 }
                 if (string.IsNullOrEmpty(m_summaryUrl) && ResourceItem != null) {
-                    m_summaryUrl = ResourceItem.GetSummaryPageUrl();
+                    m_summaryUrl = ResourceItem.GetSummaryPageUrl(null);
                 }
                 if (m_summaryUrl == null) {
                     m_summaryUrl = string.Empty;
@@ -561,7 +561,7 @@ namespace Brareza.AssetContractCommon.Controls {
                     // The stored set is cleared and rebuilt from the control's list, so whatever
                     // the control holds replaces what was stored; Guid.Empty entries from
                     // unselected slots are dropped.
-                    Common.GuidCollection associations = assoc.Resources;
+                    Common.Collections.Generic.ISet<Guid> associations = assoc.Resources;
                     associations.Clear();
 
                     if (assocCtrl.AssociationsList != null) {
@@ -846,8 +846,8 @@ namespace Brareza.AssetContractCommon.Controls {
             Dictionary<EditFilter.Entry, IItem> itemsToReturn = new Dictionary<EditFilter.Entry, IItem>(editFilter.Count, new EditFilter.EntryEqualityComparer());
             
             Common.GuidCollection validResourceFields = this.ResourceTypeItem.DataClasses;
-            Common.GuidCollection validForwardAssociations = ResourceAssociationType.GetAssociationTypesForResourceType(this.ResourceTypeGuid, true, true);
-            Common.GuidCollection validReverseAssociations = ResourceAssociationType.GetAssociationTypesForResourceType(this.ResourceTypeGuid, true, false);
+            Common.GuidCollection validForwardAssociations = new Common.GuidCollection(ResourceAssociationType.GetAssociationTypesForResourceType(this.ResourceTypeGuid, true, true));
+            Common.GuidCollection validReverseAssociations = new Common.GuidCollection(ResourceAssociationType.GetAssociationTypesForResourceType(this.ResourceTypeGuid, true, false));
 
             bool allowEntry;
 
@@ -1190,7 +1190,7 @@ namespace Brareza.AssetContractCommon.Controls {
                 // Existing links fill the control; otherwise the page defaults are passed in as
                 // starting selections.
                 if (associationsCollections != null && ResourceItem != null && associationsCollections[assocType.Guid] != null) {
-                    ctrl.AssociationsList = associationsCollections[assocType.Guid].Resources;
+                    ctrl.AssociationsList = new Common.GuidCollection(associationsCollections[assocType.Guid].Resources);
                 } else if (m_defaultValues != null) {
                     ctrl.DefaultAssociations = m_defaultValues;
                 }

@@ -76,7 +76,7 @@ namespace Brareza.AssetContractCommon.Controls
 		/// DataUpdate, not used
 		/// </summary>
 		/// <param name="parameter"></param>
-		public override void DataUpdate(Parameter parameter)
+		public override void DataUpdate(Brareza.NS.StandardItems.Query.Parameter parameter)
 		{
 		}
 	}

@@ -41,9 +41,9 @@ namespace Brareza.AssetContractCommon.EditFilters
 				if( !dataClass.UserEditable )
 					continue;
 
-				// Only single-instance data classes are offered; every other class type is
+				// Only single-instance data classes are offered; multi-row classes are
 				// skipped.
-				if( dataClass.ClassType != DataClassType.SingleInstance )
+				if( dataClass.MultiRow )
 					continue;
 
 				if( !dataClass.CheckPermission( SecurityPermissionConstant.DataClassRead ) )

@@ -15,7 +15,6 @@ using Brareza.NS.StandardItems.ItemActions;
 using Brareza.NS.UI;
 using Brareza.AssetContractCommon.ResourceTypeDefinition.General;
 using Brareza.AssetContractCommon.Settings;
-using Brareza.AssetContractCommon.Reports;
 using Brareza.TaskManagement.DisplayTypes;
 using Brareza.Common.Collections.Generic;
 using Brareza.DotNetLib.Collections;

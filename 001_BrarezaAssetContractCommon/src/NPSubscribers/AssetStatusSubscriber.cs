@@ -17,6 +17,7 @@ using Brareza.Resource.StandardResources;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.StandardItems.NSMessaging;
+using ItemAttribute = Brareza.NS.ItemManagement.ItemAttributes;
 
 namespace Brareza.AssetContractCommon.NPSubscribers
 {

@@ -21,7 +21,6 @@ using Brareza.NS.StandardItems.NSMessaging.Subscribers;
 using Brareza.NS.StandardItems.Policies;
 using Brareza.Resource;
 using Brareza.Resource.StandardResources;
-using Brareza.Resource.StandardResources.ComputerResource.WindowsDevice;
 using Brareza.NS.Utilities;
 
 namespace Brareza.AssetContractCommon.NPSubscribers

@@ -268,7 +268,7 @@ private System.Guid m_taskTypeGuid;
             // Only the first operationUI reference is used; the operation is expected to have at
             // least one.
             ItemReferenceCollection opUIRefParam = operation.References[operationUIReferenceName];
-            ItemReference control = opUIRefParam[0];
+            ItemReference control = opUIRefParam.GetFirst(operationUIReferenceName);
             OperationUIItems opUIItem = Item.GetItem<OperationUIItems>(control.ChildItemGuid);
 
             foreach (string key in operation.inParameters.Keys)
@@ -280,19 +280,19 @@ private System.Guid m_taskTypeGuid;
                 if (this.InputValueMapping.ContainsKey(key) && this.InputValueMapping[key] != null)
                 {
                     propInfo = new TaskPropertyInfo(key, true, this.InputValueMapping[key], parameterDetails.ParamTypeGuid,
-                                new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
+                                new Attribute[] { new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
                                                 parameterDetails.CtrlStringGuid,
                                                 (System.Guid)opUIItem.ParamControlGuids[key],
-                                                parameterDetails.ParamTypeGuid)
+                                                parameterDetails.ParamTypeGuid) }
                                 );
                 }
                 else
                 {
                     propInfo = new TaskPropertyInfo(key, true, null, parameterDetails.ParamTypeGuid,
-                                new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
+                                new Attribute[] { new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
                                                 parameterDetails.CtrlStringGuid,
                                                 (System.Guid)opUIItem.ParamControlGuids[key],
-                                                parameterDetails.ParamTypeGuid)
+                                                parameterDetails.ParamTypeGuid) }
                                 );
                 }
                 inputParams.Add(propInfo);
@@ -304,7 +304,7 @@ private System.Guid m_taskTypeGuid;
             base.OnGetOutputProperties(outputProps);
             Operation operation = Item.GetItem<Operation>(this.OperationGuid);
             ItemReferenceCollection opUIRefParam = operation.References[operationUIReferenceName];
-            ItemReference control = opUIRefParam[0];
+            ItemReference control = opUIRefParam.GetFirst(operationUIReferenceName);
             OperationUIItems opUIItem;
             foreach (string key in operation.outParameters.Keys)
             {
@@ -314,10 +314,10 @@ private System.Guid m_taskTypeGuid;
                 // Output properties never carry a value; only their presentation is described.
                 TaskPropertyInfo propInfo = new TaskPropertyInfo(key, true, null,
                                                                     parameterDetails.ParamTypeGuid,
-                                new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
+                                new Attribute[] { new DisplayTypeSeededParamPresentationAttribute(parameterDetails.LblStringGuid,
                                                                                     parameterDetails.CtrlStringGuid,
                                                                                     (System.Guid) opUIItem.ParamControlGuids[key],
-                                                                                    parameterDetails.ParamTypeGuid)
+                                                                                    parameterDetails.ParamTypeGuid) }
                                 );
 
                 outputProps.Add(propInfo);

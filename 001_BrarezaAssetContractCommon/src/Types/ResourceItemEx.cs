@@ -19,7 +19,7 @@ namespace Brareza.AssetContractCommon.Types
         {
             // An item counts as stored once it has been persisted, or once it has a creation date
             // other than DateTime.MinValue.
-            return m_isItemPersistedToStore || CreatedDate != DateTime.MinValue;
+            return IsCreated || CreatedDate != DateTime.MinValue;
         }
     }
 }

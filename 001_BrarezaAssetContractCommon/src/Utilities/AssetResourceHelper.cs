@@ -63,7 +63,7 @@ namespace Brareza.AssetContractCommon.Utilities
                 bool added = false;
                 string currentAuthenticationName = SecurityContextManager.GetAuthenticationNameFromContext();
                 Trustee currentTrustee = SecurityTrusteeManager.GetTrustee(currentAuthenticationName);
-                SecurityPermission baseWritePermission = SecurityPermissionManager.GetPermission(SecurityPermissionConstant.Write);
+                ItemPermissionAccess baseWritePermission = SecurityPermissionManager.GetPermission(SecurityPermissionConstant.Write);
                 ScopeSet scopeSetOrg = Item.GetItem(GeneralConstants.constUserCreatedResourcesOrgView, ItemLoadFlags.Writable | ItemLoadFlags.NoCache) as ScopeSet;
                 // scopeSetOrg is cast with as and used without a check, so a missing view item
                 // ends in a NullReferenceException, rethrown below.
@@ -94,7 +94,7 @@ namespace Brareza.AssetContractCommon.Utilities
                     //invalidate this trustee's cached security privileges
                     SecurityCache.InvalidateTrustee(currentTrustee.Identity);
                     InvalidatingSecurityCacheHack spinner = new InvalidatingSecurityCacheHack();
-                    Channel nsChannel = Server.GetNSChannel();
+                    Brareza.GroupCommunications.Channel nsChannel = Server.GetNSChannel();
                     nsChannel.SendObject(spinner);
 
                     trusteeScopeCollection.Name = currentAuthenticationName;

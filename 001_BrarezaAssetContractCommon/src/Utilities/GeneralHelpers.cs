@@ -41,7 +41,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		/// <param name="AssociationType"></param>
 		/// <param name="oResourceItem"></param>
 		/// <returns></returns>
-		public static GuidCollection MakeNewAssociationCollection(Guid AssociationType, ResourceItem oResourceItem, bool ParentAssociation)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> MakeNewAssociationCollection(Guid AssociationType, ResourceItem oResourceItem, bool ParentAssociation)
 		{
 			// The association type guid selects which list of the resource's parent or child
 			// associations is created and returned.
@@ -49,11 +49,11 @@ namespace Brareza.AssetContractCommon.Utilities
 			oGuid = oResourceItem.Guid;
 			GuidCollection rtnValue = new GuidCollection();
 			IResourceAssociations oResourceAssociations = null;
-			GuidCollection oAssociatedResources = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oAssociatedResources = null;
 			ResourceAssociationsCollection oResourceAssociationCollection = null;
 
 			// Get the resource association type of the desired type
-			Item oItem = Item.GetItem(AssociationType);
+			Item oItem = Item.GetItem(AssociationType) as Item;
 			// The cast yields null when the guid names an item that is not a
 			// ResourceAssociationType; Load then receives that null.
 			ResourceAssociationType oRAType = (oItem as ResourceAssociationType);
@@ -99,7 +99,7 @@ namespace Brareza.AssetContractCommon.Utilities
         public static Hashtable SetResourceAssociations(
 			Guid AssociationType, ResourceItem oResourceItem, GuidCollection NewAssociations, bool ParentAssociation, bool ClearBeforeAdd)
 		{
-			GuidCollection oCurrentAssociations = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oCurrentAssociations = null;
 			Hashtable failures = new Hashtable();
 
 			// The requested association type has to exist on the chosen side of this resource
@@ -195,7 +195,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		{
 			// Same flow as SetResourceAssociations but with no check of the association type on
 			// either resource and no failure list.
-			GuidCollection oCurrentAssociations = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oCurrentAssociations = null;
 			Hashtable failures = new Hashtable();
 
 			// Get a copy of the current Associations
@@ -247,7 +247,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			Guid rtnGuid = Guid.Empty;
 			rtnGuid = oResourceItem.Guid;
 			GuidCollection rtnValue = new GuidCollection();
-			GuidCollection oAssociatedResources = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oAssociatedResources = null;
 
 			Hashtable failures = new Hashtable();
 
@@ -291,7 +291,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			Guid rtnGuid = Guid.Empty;
 			rtnGuid = oResourceItem.Guid;
 			GuidCollection rtnValue = new GuidCollection();
-			GuidCollection oAssociatedResources = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oAssociatedResources = null;
 
 			// Get a copy of the current Associations
 			oAssociatedResources = GetResourceAssociationsRef(AssociationType, oResourceItem, ParentAssociation);
@@ -322,7 +322,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		{
 			//get the resource item
 			ResourceItem oResourceItem = Item.GetItem(ResourceGuid) as ResourceItem;
-			GuidCollection oAssociatedResources = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oAssociatedResources = null;
 			GuidCollection rtnValue = new GuidCollection();
 
 			// Get a copy of the current Associations
@@ -331,7 +331,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			// Make sure we have a place to get from
 			if (oAssociatedResources != null && oAssociatedResources.Count > 0)
 			{
-				rtnValue = oAssociatedResources;
+				rtnValue = new GuidCollection(oAssociatedResources);
 			}
 
 			return rtnValue;
@@ -343,10 +343,10 @@ namespace Brareza.AssetContractCommon.Utilities
 		/// <param name="oResourceItem"></param>
 		/// <param name="AssociationType"></param>
 		/// <returns></returns>
-		public static GuidCollection GetResourceAssociationsRef(Guid AssociationType, ResourceItem oResourceItem, bool ParentAssociation)
+		public static Brareza.Common.Collections.Generic.ISet<Guid> GetResourceAssociationsRef(Guid AssociationType, ResourceItem oResourceItem, bool ParentAssociation)
 		{
 			IResourceAssociations oResourceAssociations = null;
-			GuidCollection oAssociatedResources = null;
+			Brareza.Common.Collections.Generic.ISet<Guid> oAssociatedResources = null;
 
 			try
 			{

@@ -3,7 +3,6 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.UI;
 using Brareza.Reporting;
-using Brareza.Reporting.Parameters;
 using Brareza.Parameters;
 
 using Brareza.NS.Security;

@@ -133,6 +133,12 @@ namespace Brareza.Diagnostics.Logging
         /// </summary>
         public static ILogger Logger { get; set; }
 
+        public static bool IsTrace { get { return (config.Severity & SEVERITY_TRACE) != 0; } }
+
+        public static bool IsProfile { get { return (config.Severity & SEVERITY_PROFILE) != 0; } }
+
+        public static bool IsVerbose { get { return IsTrace; } }
+
         public static bool PauseLogging
         {
             get

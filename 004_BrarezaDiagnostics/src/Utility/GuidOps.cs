@@ -61,13 +61,16 @@ namespace Brareza.Diagnostics.Utility {
 		/// skipped, and the same collection is returned for chaining.
 		/// </summary>
 		public static T AllGuids<T>(T collectionToFill, string textToParse) where T:class, ICollection<Guid> {
+			return AllGuids(collectionToFill, textToParse, true, true);
+		}
+		public static T AllGuids<T>(T collectionToFill, string textToParse, bool skipEmpty, bool skipDuplicates) where T:class, ICollection<Guid> {
 			if (collectionToFill == null)
 				throw new ArgumentNullException(nameof(collectionToFill));
 			if (string.IsNullOrEmpty(textToParse))
 				return collectionToFill;
 			var matches = AnyGuidRegex.Matches(textToParse)
 				.Cast<Match>().Select(m => Str2Guid(m.Value, Guid.Empty))
-				.Where(guid => (guid != Guid.Empty) && !collectionToFill.Contains(guid));
+				.Where(guid => (!skipEmpty || guid != Guid.Empty) && (!skipDuplicates || !collectionToFill.Contains(guid)));
 			foreach (var guid in matches)
 				collectionToFill.Add(guid);
 			return collectionToFill;
@@ -263,6 +266,13 @@ namespace Brareza.Diagnostics.Utility {
 				buf.Append(guid);
 			}
 			return buf.ToString();
+		}
+		/// <summary>
+		/// At most limit guids; with markTruncated a longer collection ends with "..." after them.
+		/// </summary>
+		public static string Glue(ICollection<Guid> guids, char delimiter, int limit, bool markTruncated) {
+			var text = Glue(guids.Take(limit), delimiter);
+			return markTruncated && guids.Count > limit ? text + delimiter + "..." : text;
 		}
 		public static string Glue(ICollection<Guid> guids, string format, string delimiter) {
 			var buf = new StringBuilder(guids.Count * (delimiter.Length + 40));

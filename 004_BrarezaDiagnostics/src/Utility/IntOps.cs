@@ -67,7 +67,7 @@ namespace Brareza.Diagnostics.Utility {
 			}
 			return d;
 		}
-		public static int Obj2Int(object o) {
+		public static int Obj2Int(this object o) {
 			return Obj2Int(o, 0);
 		}
 		public static uint Obj2UInt(object o, uint d) {

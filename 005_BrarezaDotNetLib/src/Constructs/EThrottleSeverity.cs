@@ -22,6 +22,7 @@ namespace Brareza.DotNetLib.Constructs
         ThrottledProfile = 0x100000,
         Trace = Verbose,
         Severity03 = ThrottledWarning,
+        Minute = ThrottledError,
         /// <summary>Logs the throttled severity on every call, without the interval.</summary>
         LogAlways = 0x40000000
     }

@@ -1,15 +1,12 @@
 using System;
 
 using Brareza.NS;
-using Brareza.NS.Database;
 using Brareza.NS.Configuration;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.ItemManagement.Security;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Brareza.NS.Logging;
 
-using Brareza.NS.Security.Cryptography.DataAccessLayer;
 using Brareza.NS.AgentManagement.DataAccessLayer;
 
 namespace Brareza.NS.AgentManagement

@@ -2,10 +2,8 @@ using System;
 using System.Net;
 
 using Brareza.NS;
-using Brareza.NS.Database;
 using Brareza.NS.Configuration;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.ItemManagement.Security;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
 using Brareza.NS.Logging;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Database;
 using Brareza.NS.Configuration;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Logging;

@@ -7,9 +7,7 @@ using System.Security.Permissions;
 
 using Brareza.NS.Configuration;
 using Brareza.NS.Configuration.Constructs;
-using Brareza.NS.Diagnostics;
 using Brareza.NS.Logging;
-using Brareza.NS.WebConsole;
 using Brareza.Diagnostics;
 
 namespace Brareza.NS.AgentManagement

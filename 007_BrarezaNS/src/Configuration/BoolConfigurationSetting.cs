@@ -1,4 +1,4 @@
-namespace Brareza.NS.Configuration
+namespace Brareza.NS.Configuration.Constructs
 {
     public class BoolConfigurationSetting : ConfigurationSetting<bool>
     {

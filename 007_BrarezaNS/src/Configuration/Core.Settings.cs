@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Xml;
 using Microsoft.Win32;
+using Brareza.NS.Configuration.Constructs;
 
 namespace Brareza.NS.Configuration
 {

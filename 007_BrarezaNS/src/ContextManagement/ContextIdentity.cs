@@ -14,5 +14,11 @@ namespace Brareza.NS.ContextManagement
 		/// Only Configure.Notification.Report permission
 		/// </summary>
 		Reporting,
+
+		SYSTEM = Admin,
+		Administrative = Admin,
+		BrarezaPrimary = Admin,
+		ServerInternal = Admin,
+		DatabaseServer = Admin
 	}
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Brareza.NS.ContextManagement
 {
 	/// <summary>
@@ -6,5 +8,12 @@ namespace Brareza.NS.ContextManagement
 	/// </summary>
 	public class DatabaseContext : NSDatabaseContext<DatabaseContext>
 	{
+		/// <summary>
+		/// The context for an identity: reporting work reads in a context of its own, outside the caller's transaction.
+		/// </summary>
+		public static DatabaseContext GetContext(ContextIdentity identity)
+		{
+			return identity == ContextIdentity.Reporting ? GetContext(false, IsolationLevel.ReadCommitted, true) : GetContext();
+		}
 	}
 }

@@ -122,6 +122,11 @@ namespace Brareza.NS.DataAccessLayer
 			return value is Guid ? (Guid)value : Guid.Empty;
 		}
 
+		public static int ExecuteScalarInt(string sql, params object[] parameters)
+		{
+			return ExecuteScalarInt(sql, 0, parameters);
+		}
+
 		public static int ExecuteScalarInt(string sql, int defaultValue, params object[] parameters)
 		{
 			object value = ExecuteScalar(sql, parameters);
@@ -133,14 +138,47 @@ namespace Brareza.NS.DataAccessLayer
 		/// </summary>
 		public static T ExecuteContainer<T>(string sql, T container, Action<SqlDataReader, T> loader, params object[] parameters)
 		{
+			return ExecuteContainer(CommandType.Text, sql, container, loader, parameters);
+		}
+
+		public static T ExecuteContainer<T>(CommandType type, string sql, T container, Action<SqlDataReader, T> loader, params object[] parameters)
+		{
 			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
-			using (IDbCommand command = Command(ctx, CommandType.Text, sql, parameters))
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
 			using (var reader = (SqlDataReader)command.ExecuteReader())
 			{
 				while (reader.Read())
 					loader(reader, container);
 			}
 			return container;
+		}
+
+		/// <summary>
+		/// The reader's result for the first row, or default(TResult) when there is no row.
+		/// </summary>
+		public static TResult ExecuteRow<TResult, TState>(CommandType type, string sql, TState state, Func<SqlDataReader, TState, TResult> reader, params object[] parameters)
+		{
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, type, sql, parameters))
+			using (var dataReader = (SqlDataReader)command.ExecuteReader(CommandBehavior.SingleRow))
+				return dataReader.Read() ? reader(dataReader, state) : default(TResult);
+		}
+
+		/// <summary>
+		/// The columns the query would return (it is compiled, not run); an invalid query throws.
+		/// </summary>
+		public static DataTable ExecuteSchemaTable(string sql, params object[] parameters)
+		{
+			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
+			using (IDbCommand command = Command(ctx, CommandType.Text, sql, parameters))
+			using (IDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+				return reader.GetSchemaTable();
+		}
+
+		public static string ExecuteScalarString(string sql, params object[] parameters)
+		{
+			object value = ExecuteScalar(sql, parameters);
+			return value == null ? null : value.ToString();
 		}
 
 		public static List<string> ExecuteStringList(string sql, params object[] parameters)

@@ -78,6 +78,15 @@ namespace Brareza.NS.DelayedActivities
 		RawArgument = 0x1000,
 
 		/// <summary>
+		/// Execution options of a queued activity instance (QueueExecuteInstance).
+		/// </summary>
+		ExecutionRetry = 0x2000,
+		ExecutionDisableAccess = 0x4000,
+		ExecutionDisableTask = 0x8000,
+		ForceFirstExecution = 0x10000,
+		ExecuteOnNewRun = 0x20000,
+
+		/// <summary>
 		/// Filter threads which are allowed to use ParamOut parameters, NOT suported by HC
 		/// </summary>
 		Writeable = 0x100000,

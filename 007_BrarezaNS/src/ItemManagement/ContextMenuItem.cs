@@ -50,6 +50,14 @@ namespace Brareza.NS.ItemManagement
             _targetName = ContextMenuItemTarget.ContentArea == target ? "" : "_blank";
         }
 
+        /// <summary>
+        /// A separator entry under the given guid.
+        /// </summary>
+        public ContextMenuItem(Guid guid)
+            : this(guid, String.Empty, String.Empty, ContextMenuItemTarget.Separator, true)
+        {
+        }
+
         public ContextMenuItem(Guid guid, string name, string data, string postData, ContextMenuItemTarget target, bool bEnabled)
             : this(guid, name, data, target, bEnabled)
         {

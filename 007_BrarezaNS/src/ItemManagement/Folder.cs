@@ -37,6 +37,39 @@ namespace Brareza.NS.ItemManagement
 		}
 
 		/// <summary>
+		/// Files the item in this folder; returns how many items the folder then holds.
+		/// </summary>
+		public virtual int Add(IItem item)
+		{
+			MoveToFolder(item.Guid, Guid);
+			return DatabaseAbilities.ExecuteScalarInt("select count(*) from ItemFolder where ParentFolderGuid = @folder", 0, "@folder", Guid);
+		}
+
+		public virtual void Remove(IItem item)
+		{
+			Remove(item.Guid);
+		}
+
+		/// <summary>
+		/// Takes the item out of this folder; an item the folder does not hold is left alone.
+		/// </summary>
+		public virtual void Remove(Guid itemGuid)
+		{
+			DatabaseAbilities.ExecuteNonQuery(CommandType.Text, "delete from ItemFolder where ItemGuid = @item and ParentFolderGuid = @folder", "@item", itemGuid, "@folder", Guid);
+			InvalidateCachedItem(itemGuid);
+		}
+
+		public virtual bool Contains(IItem item)
+		{
+			return item != null && Contains(item.Guid);
+		}
+
+		public virtual bool Contains(Guid itemGuid)
+		{
+			return DatabaseAbilities.ExecuteScalarInt("select count(*) from ItemFolder where ItemGuid = @item and ParentFolderGuid = @folder", 0, "@item", itemGuid, "@folder", Guid) > 0;
+		}
+
+		/// <summary>
 		/// Makes folderGuid the only folder holding the item.
 		/// </summary>
 		public static void MoveToFolder(Guid itemGuid, Guid folderGuid)

@@ -65,7 +65,7 @@ namespace Brareza.NS.ItemManagement
 	/// Direction constants that hint at what direction the replication should go
 	/// </summary>
 	[Obsolete("Hierarchy filters now decide upon item replication direction", false)]
-	public enum ReplicationDirection {rdNotReplicated = 0, rdUp = 1, rdDown = 2, rdBoth = rdUp | rdDown};
+	public enum ReplicationDirection {rdNotReplicated = 0, rdUp = 1, rdDown = 2, rdBoth = rdUp | rdDown, ServerToOriginator = rdUp};
 
 	/// <summary>
 	/// Options that further describe how an item is replicated

@@ -30,8 +30,8 @@ namespace Brareza.NS.ItemManagement
 		public Guid OwnerNSGuid { get; protected set; }
 		public Guid ProductGuid { get; protected set; }
 		public IProduct Product { get { return ProductGuid == Guid.Empty ? null : TryGetItem(ProductGuid) as IProduct; } }
-		public virtual string Name { get; set; }
-		public virtual string Description { get; set; }
+		public virtual string Name { get { return m_name; } set { m_name = value; } }
+		public virtual string Description { get { return m_description; } set { m_description = value; } }
 		public ItemAttributes ItemAttributes { get; set; }
 		public bool IsCreated { get { return _isCreated; } }
 		public DateTime CreatedDate { get { return _createdDate; } }
@@ -43,14 +43,18 @@ namespace Brareza.NS.ItemManagement
 
 		public virtual void Create(Guid solnGuid)
 		{
-			_guid = solnGuid == Guid.Empty ? Guid.NewGuid() : solnGuid;
+			if (_guid == Guid.Empty)
+				_guid = Guid.NewGuid();
+			else
+				ItemIsCreatedWithPredefinedGuid = true;
+			ProductGuid = solnGuid;
 			_isCreated = true;
 			_createdDate = _modifiedDate = DateTime.UtcNow;
 			_createdBy = _modifiedBy = Environment.UserName;
 			OnCreate();
 		}
 
-		public void Load(Guid itemGuid)
+		public virtual void Load(Guid itemGuid)
 		{
 			string state = null;
 			DatabaseAbilities.ExecuteContainer("select [State] from [Item] where [Guid] = @guid", new object(),
@@ -77,8 +81,9 @@ namespace Brareza.NS.ItemManagement
 		private void SaveCore()
 		{
 			bool isNew = !_isCreated;
+			SaveCreated = isNew;
 			if (isNew)
-				Create(_guid);
+				Create(ProductGuid);
 			_modifiedDate = DateTime.UtcNow;
 			_modifiedBy = Environment.UserName;
 			OnSave(!isNew);
@@ -96,6 +101,7 @@ namespace Brareza.NS.ItemManagement
 		{
 			if ((ItemAttributes & ItemAttributes.NoDelete) != 0)
 				throw new InvalidOperationException("The item " + ToString(this) + " cannot be deleted.");
+			CheckReferenceDeletion();
 			OnPreDelete();
 			OnDelete();
 			DatabaseAbilities.ExecuteNonQuery(CommandType.Text, "delete from [Item] where [Guid]=@guid", "@guid", _guid);
@@ -183,16 +189,15 @@ namespace Brareza.NS.ItemManagement
 			var sb = new StringBuilder();
 			using (var writer = new XmlTextWriter(new StringWriter(sb)))
 			{
-				ToXml(writer);
-				OnExport(writer);
+				ToXml(writer, true);
 			}
 			return sb.ToString();
 		}
 
 		/// <summary>
-		/// Writes the item element; derived items write their state inside it through OnToXml.
+		/// Writes the item element; derived items write their state inside it through OnToXml (and, on export, OnExport).
 		/// </summary>
-		public void ToXml(XmlTextWriter writer)
+		public void ToXml(XmlTextWriter writer, bool export = false)
 		{
 			writer.WriteStartElement("item");
 			writer.WriteAttributeString("guid", _guid.ToString("B"));
@@ -211,6 +216,8 @@ namespace Brareza.NS.ItemManagement
 			WriteSchedule(writer);
 			WriteHierarchyEditableStates(writer);
 			OnToXml(writer);
+			if (export)
+				OnExport(writer);
 			writer.WriteEndElement();
 		}
 
@@ -292,6 +299,7 @@ namespace Brareza.NS.ItemManagement
 			if (classGuid == Guid.Empty)
 				throw new BrireRenItemNotFoundException("The item " + itemGuid.ToString("B") + " does not exist.");
 			Item item = CreateInstance(classGuid);
+			item.ItemLoadFlags = flags;
 			item.Load(itemGuid);
 			return item;
 		}
@@ -357,6 +365,11 @@ namespace Brareza.NS.ItemManagement
 		public static string ToString(IItem item)
 		{
 			return item == null ? "<null>" : "'" + item.Name + "' " + item.Guid.ToString("B");
+		}
+
+		public static string ToString(Guid itemGuid, string name)
+		{
+			return "'" + name + "' " + itemGuid.ToString("B");
 		}
 
 		public override string ToString()

@@ -30,6 +30,16 @@ namespace Brareza.NS.ItemManagement
 		}
 
 		/// <summary>
+		/// Writes the item's references now, outside Save; force writes them even when they were never read.
+		/// </summary>
+		protected void SaveItemReferences(bool force)
+		{
+			if (force && _references == null)
+				_references = References;
+			SaveReferences();
+		}
+
+		/// <summary>
 		/// Replaces the item's stored references with the ones held, when they were read or changed.
 		/// </summary>
 		private void SaveReferences()

@@ -9,7 +9,7 @@ namespace Brareza.NS.ItemManagement
 	/// </summary>
 	public partial class Item
 	{
-		public bool ScheduleEnabled { get; set; }
+		public virtual bool ScheduleEnabled { get; set; }
 
 		public string ScheduleXml { get; set; }
 

@@ -112,6 +112,31 @@ namespace Brareza.NS.ItemManagement
 			return GetItem(itemGuid, flags);
 		}
 
+		/// <summary>
+		/// False (no exception) when no item of that guid and type exists or a permission is missing.
+		/// </summary>
+		public static bool TryGetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags, out T item) where T : class
+		{
+			try
+			{
+				item = GetItem(itemGuid, permissions, flags) as T;
+			}
+			catch (BrireRenItemNotFoundException)
+			{
+				item = null;
+			}
+			catch (BrireRenUnauthorizedAccessException)
+			{
+				item = null;
+			}
+			return item != null;
+		}
+
+		public static T GetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions) where T : class
+		{
+			return GetItem(itemGuid, permissions, ItemLoadFlags.Default) as T;
+		}
+
 		public static T GetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags) where T : class
 		{
 			return GetItem(itemGuid, permissions, flags) as T;
@@ -138,8 +163,8 @@ namespace Brareza.NS.ItemManagement
 		public static IItem CreateItem(Guid productGuid, Guid classGuid, Guid itemGuid)
 		{
 			Item item = CreateInstance(classGuid);
-			item.ProductGuid = productGuid;
-			item.Create(itemGuid);
+			item.Guid = itemGuid;
+			item.Create(productGuid);
 			return item;
 		}
 

@@ -67,6 +67,12 @@ namespace Brareza.NS.ItemManagement
 
 		All = 0x2000,
 
+		SuppressCloning = NoCache,
+
+		NoModelSubItems = Shallow,
+
+		Modify = Writeable,
+
 		Writable = Writeable,
 
 		WriteAccess = Writeable,
@@ -81,6 +87,74 @@ namespace Brareza.NS.ItemManagement
 
 		NonSecured = IgnoreSecurity,
 
-		Uncached = NoCache
+		Uncached = NoCache,
+
+		WriteRequired = Writeable,
+
+		WriteLock = Writeable,
+
+		ForceLoad = NoCache,
+
+		BypassCache = NoCache,
+
+		Skeleton = Shallow,
+
+		Fast = Shallow,
+
+		Deep = Default,
+
+		DefaultDB = Default,
+		AllBaseLevelCompatible = Default,
+		Base = Default,
+		MissingElementException = Default,
+		AutoReload = NoCache,
+		SkipCacheAfter = NoCache,
+		WriteableIfPossible = Writeable,
+		Trash = Default,
+		PeekNoDatabase = OnlyIfCached,
+		Shared = Default,
+		AutoDownload = Default,
+		Native = 0x4000,
+		WriteLockIgnoreSecurity = Writeable | IgnoreSecurity,
+		CacheIfLoad = Default,
+		Cached = Default,
+		BuildRelationalData = Default,
+
+		ByPassSecurity = IgnoreSecurity,
+		NoAuthorization = IgnoreSecurity,
+		Normal = Default,
+		SkipCache = NoCache,
+		Editable = Writeable,
+		Minimal = Shallow,
+		UseItemCache = Cached,
+		DataOnly = 0x8000,
+		DelayLoad = 0x10000,
+		Erase = 0x20000,
+		LoadInstallState = 0x40000,
+		LoadSecurity = 0x80000,
+		WithSecurity = LoadSecurity,
+		LoadWithReadOnlyConnection = 0x100000,
+		MustAlreadyExist = 0x200000,
+		Overwrite = 0x400000,
+		PreserveChanges = 0x800000,
+		RecurseOnce = 0x1000000,
+		Redirected = 0x2000000,
+		SkipRelationships = 0x4000000,
+		UpgradeLoad = 0x8000000,
+		WaitIfPending = 0x10000000,
+		WithReferences = 0x20000000,
+		Filters = 0x40000000,
+		OverrideSecurity = IgnoreSecurity,
+		SkipHistory = Default,
+		MinLoadFlags = Default,
+		IgnoreFlags = IgnoreAttributes | IgnoreSecurity,
+		Branch = Default,
+		Version = Default,
+		Edit = Writeable,
+		SkipResourceSecurityCheck = IgnoreSecurity,
+		Immutable = ReadOnly,
+		Header = Shallow,
+
+		LoadDepth = Deep
 	}
 }

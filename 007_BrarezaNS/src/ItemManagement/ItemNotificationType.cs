@@ -32,5 +32,8 @@ namespace Brareza.NS.ItemManagement
 
 		/// <exclude/>
 		ForceDelete = 8,
+
+		Created = Add,
+		ItembeingClonedEvent = Clone
 	}
 }

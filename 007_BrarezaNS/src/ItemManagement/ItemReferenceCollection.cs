@@ -222,6 +222,11 @@ namespace Brareza.NS.ItemManagement
 			Add(new ItemReference(itemGuid, hint, type), true);
 		}
 
+		public void Add(Guid itemGuid, string hint)
+		{
+			Add(itemGuid, hint, ItemReferenceType.Default);
+		}
+
 		[TargetedPatchingOptOut("Performance critical")]
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void Add(ItemReference reference)

@@ -19,6 +19,8 @@ namespace Brareza.NS.ItemManagement
 		/// <summary>
 		/// Shortcut image
 		/// </summary>
-		Shortcut = 2
+		Shortcut = 2,
+		Open = Expanded,
+		Small = Default
 	}
 }

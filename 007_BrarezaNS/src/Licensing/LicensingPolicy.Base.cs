@@ -117,7 +117,7 @@ namespace Brareza.NS.Licensing
 			if (IsInUseLicense(resourceGuid))
 				return;
 			if (!IsUnlimited(license) && ProductInUseCount >= license.Count)
-				throw new BrireRenException("All " + license.Count + " licences of licensing policy " + _licensingPolicyGuid.ToString("B") + " are in use.");
+				throw new LicenseExceededException("All " + license.Count + " licences of licensing policy " + _licensingPolicyGuid.ToString("B") + " are in use.");
 			DatabaseAbilities.ExecuteNonQuery(CommandType.Text, "insert into LicenseInUse (LicensingPolicyGuid, ResourceGuid) values (@policy, @resource)",
 				"@policy", _licensingPolicyGuid, "@resource", resourceGuid);
 		}

@@ -38,6 +38,8 @@ namespace Brareza.NS.Logging
 		public static bool IsError { get { return IsLoggableSeverity(SEVERITY_ERROR); } }
 		public static bool IsWarning { get { return IsLoggableSeverity(SEVERITY_WARNING); } }
 		public static bool IsInfo { get { return IsLoggableSeverity(SEVERITY_INFORMATION); } }
+		public static bool IsInformation { get { return IsInfo; } }
+		public static bool IsTrace { get { return IsLoggableSeverity(SEVERITY_TRACE); } }
 		public static bool IsVerbose { get { return IsLoggableSeverity(SEVERITY_VERBOSE); } }
 		public static bool IsProfile { get { return IsLoggableSeverity(SEVERITY_PROFILE); } }
 		public static bool IsDeadlock { get { return IsLoggableSeverity(DBDeadlockReporting & 0xFF); } }
@@ -52,6 +54,26 @@ namespace Brareza.NS.Logging
 		public static void ReportEvent(int severity, string source, string message)
 		{
 			BrireRenReportEvent(severity, source, message);
+		}
+
+		/// <summary>
+		/// Records an event: the row goes into the table of the event data class the guid names.
+		/// </summary>
+		public static void ReportEvent(Guid eventClassGuid, Brareza.NS.ResourceManagement.DataClassRow row)
+		{
+			var dataClass = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.ResourceManagement.DataClass>(eventClassGuid);
+			var columns = new StringBuilder("[_ResourceGuid]");
+			var values = new StringBuilder("@p0");
+			var parameters = new List<object> { "@p0", row.ResourceGuid == Guid.Empty ? (object)DBNull.Value : row.ResourceGuid };
+			foreach (Brareza.NS.ResourceManagement.DataClassColumn column in row)
+			{
+				string name = "@p" + (parameters.Count / 2);
+				columns.Append(", [").Append(column.Name.Replace("]", "]]")).Append(']');
+				values.Append(", ").Append(name);
+				parameters.Add(name);
+				parameters.Add(column.Value);
+			}
+			Brareza.NS.DataAccessLayer.DatabaseAbilities.ExecuteNonQuery("insert into " + dataClass.DataTableNameQualifiedEscaped + " (" + columns + ") values (" + values + ")", parameters.ToArray());
 		}
 
 		public static void ReportError(string message) { ReportEvent(SEVERITY_ERROR, GetCallerDetails(), message); }
@@ -126,6 +148,12 @@ namespace Brareza.NS.Logging
 			void Attach(string name, object value);
 			void AttachNotNull(string name, object value);
 			void ReportProgress(string message);
+			void ReportProgress(int severity, params object[] progress);
+		}
+
+		public static IMeasureOperation MeasureOperation(int severity, string message, string category)
+		{
+			return new MeasuredOperation(severity, null, message, category, null, null);
 		}
 
 		public static IMeasureOperation MeasureOperation(int severity, string message, string category, string operation, object details = null)
@@ -185,6 +213,12 @@ namespace Brareza.NS.Logging
 			{
 				if (IsProfiling)
 					ReportEvent(_severity, _category, "Operation in progress: " + _message + ", " + message + ", time=" + _watch.Elapsed);
+			}
+
+			public void ReportProgress(int severity, params object[] progress)
+			{
+				if (IsLoggableSeverity(severity))
+					ReportEvent(severity, _category, "Operation in progress: " + _message + ", " + string.Join(", ", progress ?? new object[0]) + ", time=" + _watch.Elapsed);
 			}
 
 			public void Dispose()

@@ -18,6 +18,15 @@ namespace Brareza.NS.Messaging
 		private NSMessagePriority _priority = NSMessagePriority.Normal;
 		private string _source = string.Empty;
 
+		public NSMessage()
+		{
+		}
+
+		protected NSMessage(NSMessagePriority priority)
+		{
+			_priority = priority;
+		}
+
 		public DateTime CreatedDate
 		{
 			get { return _createdDate; }
@@ -30,7 +39,7 @@ namespace Brareza.NS.Messaging
 			set { _priority = value; }
 		}
 
-		public string Source
+		public virtual string Source
 		{
 			get { return _source; }
 			set { _source = value ?? string.Empty; }

@@ -9,6 +9,7 @@ namespace Brareza.NS.Messaging
 	public enum NSMessagePriority {
 		VeryHigh = 1000,
 		High = 500,
+		MedHigh = 250,
 		Normal = 0,
 		Low = -500,
 		VeryLow = -1000

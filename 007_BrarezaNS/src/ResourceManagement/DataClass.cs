@@ -26,6 +26,11 @@ namespace Brareza.NS.ResourceManagement
 			get { return "[dbo].[" + (DataTableName ?? string.Empty).Replace("]", "]]") + "]"; }
 		}
 
+		public string CommonDataTableNameEscaped
+		{
+			get { return DataTableNameQualifiedEscaped; }
+		}
+
 		public string InvariantName
 		{
 			get { return GetInvariantName(Guid); }

@@ -10,7 +10,7 @@ namespace Brareza.NS.ResourceManagement
 	// Gathers rows of one data class, resource by resource, and loads them into the data class
 	// table through a data loader connection. A full load replaces the rows each resource has;
 	// a partial load changes only the columns given.
-	public class DataClassRowCollection
+	public class DataClassRowCollection : IDisposable
 	{
 		private const string ResourceGuidColumn = "_ResourceGuid";
 
@@ -58,6 +58,13 @@ namespace Brareza.NS.ResourceManagement
 			m_current.RowAction = action;
 			m_rows.Add(m_current);
 			m_current = new DataClassRow { ResourceGuid = m_current.ResourceGuid };
+		}
+
+		// Drops the rows not yet committed.
+		public void Dispose()
+		{
+			m_rows.Clear();
+			m_current = null;
 		}
 
 		public void CommitData(IDataLoaderConnection connection)

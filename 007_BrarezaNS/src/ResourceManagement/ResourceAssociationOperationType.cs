@@ -8,6 +8,10 @@ namespace Brareza.NS.ResourceManagement
         None,
         Update,
         Replace,
-        Delete
+        Delete,
+        Add = Update,
+        Inserted = Update,
+        Removed = Delete,
+        Override = Replace
     }
 }

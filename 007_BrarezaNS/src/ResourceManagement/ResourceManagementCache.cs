@@ -10,6 +10,7 @@ namespace Brareza.NS.ResourceManagement {
 	using System.Web.Services.Protocols;
 	using Brareza.Common.Singletons;
 	using Brareza.Database;
+	using Brareza.NS.Configuration;
 	using Brareza.NS.Configuration.Constructs;
 	using Brareza.NS.ContextManagement;
 	using Brareza.NS.DataAccessLayer;

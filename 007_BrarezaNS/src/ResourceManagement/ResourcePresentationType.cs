@@ -6,6 +6,7 @@ namespace Brareza.NS.ResourceManagement
         /// The values are explicit, so stored values keep their meaning if members are reordered.
         /// </summary>
         PerResource = 0,
-        PerResourceType = 1
+        PerResourceType = 1,
+        Resource = PerResource
     }
 }

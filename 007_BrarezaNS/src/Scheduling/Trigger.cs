@@ -30,6 +30,11 @@ namespace Brareza.NS.Scheduling
 
 		public TriggerTimeZoneSetting TimeZoneSetting { get; private set; }
 
+		public bool Enabled
+		{
+			get { return CommonTrigger.Enabled; }
+		}
+
 		internal Sched.Schedule ToSchedule()
 		{
 			var schedule = new Sched.Schedule

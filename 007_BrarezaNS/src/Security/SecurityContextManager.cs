@@ -60,9 +60,21 @@ namespace Brareza.NS.Security
 			if ( user == null )
 				throw new ArgumentNullException( "user" );
 			Dictionary<string, string> context = new Dictionary<string, string>();
-			context[TokenUser] = user.User == null ? user.Name : user.User.Value;
+			string sid, groups;
+			try
+			{
+				sid = user.User == null ? user.Name : user.User.Value;
+				groups = user.Groups == null ? string.Empty : string.Join( ",", user.Groups.Select( g => g.Value ) );
+			}
+			catch ( NotImplementedException )
+			{
+				// Mono's WindowsIdentity has no SIDs: the account name stands for the user, with no groups.
+				sid = user.Name;
+				groups = string.Empty;
+			}
+			context[TokenUser] = sid;
 			context[AuthenticationNameKey] = user.Name;
-			context[TokenGroups] = user.Groups == null ? string.Empty : string.Join( ",", user.Groups.Select( g => g.Value ) );
+			context[TokenGroups] = groups;
 			context[ClientMachineName] = Environment.MachineName;
 			t_context = context;
 			if ( test && GetEffectivePrivileges().Count == 0 )

@@ -10,6 +10,9 @@ namespace Brareza.NS.Targeting
 		/// </summary>
 		Union = 0,
 		Intersect = 1,
-		Except = 2
+		Except = 2,
+
+		Add = Union,
+		Difference = Except
 	}
 }

@@ -10,6 +10,11 @@ namespace Brareza.NS.Targeting
 		/// </summary>
 		ScopeCollection = 0,
 		ResourceCollection = 1,
-		IndividualResources = 2
+		IndividualResources = 2,
+
+		Scope = ScopeCollection,
+		Resource = IndividualResources,
+		DynamicQuery = IndividualResources,
+		ResourceAttribute = 3
 	}
 }

@@ -18,7 +18,9 @@ namespace Brareza.NS.Tree
 		/// <summary>
 		/// Hide node if the tree or tree fragment does not contain any nodes.
 		/// </summary>
-		Never = 2
+		Never = 2,
+		Yes = Always,
+		AllItems = Always
 	}
 	#endregion
 	

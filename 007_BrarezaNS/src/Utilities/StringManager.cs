@@ -22,6 +22,20 @@ namespace Brareza.NS.Utilities
 		}
 
 		/// <summary>
+		/// The string prefix + stringRef of the first base guid, in order, that has one; null when none has.
+		/// </summary>
+		public static string GetString(IEnumerable<Guid> baseGuids, string prefix, string stringRef)
+		{
+			foreach (Guid baseGuid in baseGuids)
+			{
+				string value = GetString(baseGuid, prefix + stringRef);
+				if (value != null)
+					return value;
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// The item's strings in the current UI culture, by reference.
 		/// </summary>
 		public static StringSet GetStringSet(Guid baseGuid)

@@ -68,5 +68,23 @@ namespace Brareza.NS.Utilities
 						map[guid] = Brareza.NS.ItemManagement.Item.GetName(guid);
 			return map;
 		}
+
+		/// <summary>
+		/// The stored names of the items by guid, read in one query; a guid with no item or no name maps to null,
+		/// which is logged when missingOrUnnamedEventName is set.
+		/// </summary>
+		public static Dictionary<Guid, string> GetNamesMap(ICollection<Guid> itemGuids, bool missingOrUnnamedEventName = true)
+		{
+			var names = new Dictionary<Guid, string>(itemGuids.Count);
+			foreach (Guid guid in itemGuids)
+				names[guid] = null;
+			DatabaseAbilities.ExecuteContainer("select i.[Guid], i.[Name] from dbo.fnListToGuidTableDal2(@guids) t join [Item] i on i.[Guid] = t.ui", names,
+				(reader, map) => map[reader.GetGuid(0)] = reader.IsDBNull(1) ? null : reader.GetString(1),
+				"@guids", string.Join(",", itemGuids.Select(g => g.ToString())));
+			if (missingOrUnnamedEventName)
+				foreach (KeyValuePair<Guid, string> name in names.Where(n => string.IsNullOrEmpty(n.Value)))
+					Brareza.NS.Logging.EventLog.ReportWarning("The item " + name.Key.ToString("B") + " is missing or has no name.");
+			return names;
+		}
 	}
 }

@@ -9,7 +9,7 @@ namespace Brareza.NS.Utilities
 		/// <summary>
 		/// The text of the node the XPath selects under the given node; the default when there is none.
 		/// </summary>
-		public static string GetXmlNodeText(XmlNode node, string xpath, string defaultValue)
+		public static string GetXmlNodeText(this XmlNode node, string xpath, string defaultValue)
 		{
 			XmlNode found = node == null ? null : node.SelectSingleNode(xpath);
 			return found == null ? defaultValue : found.InnerText;

@@ -379,7 +379,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
 				MoveToFolder(new Guid(restoreXmlElement.SelectSingleNode("parentFolderGuid").InnerText));
 			}
 
-			((CollectionBase)(References["PolicyAppliesToCollection"])).Clear();
+			References["PolicyAppliesToCollection"].Clear();
 			XmlNodeList theNodes = restoreXmlElement.SelectNodes("applyToCollections/collectionGuid");
 			foreach (XmlNode node in theNodes)
 				References.Add(new Guid(node.InnerText), "PolicyAppliesToCollection", ItemReferenceType.Dependency);
@@ -698,7 +698,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
 			}
 			set
 			{
-				((CollectionBase)(this.References["PolicyAppliesToCollection"])).Clear();
+				this.References["PolicyAppliesToCollection"].Clear();
 
 				// Assigning replaces all existing collection references; the value must enumerate
 				// as Guid or the cast throws.

@@ -12,7 +12,6 @@ using Brareza.Common;
 using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
-using Brareza.NS.IO;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
@@ -402,8 +401,8 @@ namespace Brareza.NS.StandardItems.AgentSettings
                 {
                     if (item is IItemClientConfig)
                     {
-                        AgentManagement.PolicyCache.InvalidatePolicy(Guid);
-                        AgentManagement.TargetPolicyCache.InvalidatePolicy(Guid);
+                        Brareza.NS.AgentManagement.PolicyCache.InvalidatePolicy(Guid);
+                        Brareza.NS.AgentManagement.TargetPolicyCache.InvalidatePolicy(Guid);
                     }
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 
@@ -180,9 +181,10 @@ namespace Brareza.NS.StandardItems.Collection
                         // The DAL returns the table-creation script as text, which runs in its own
                         // context before the tables are populated.
                         DataAccessLayer<DeltaCollectionUpdateScheduleDAL>.Instance.spDeltaUpdateTableDefinitionsGet(out sql);
-                        // true overrides the performance timeout, since the script may take longer
-                        // than a normal command.
-                        deltaCreateTableContext.CreateCommand(sql, /*commandTimeout overridePerformanceTimeout*/ true).ExecuteNonQuery();
+                        // No command timeout, since the script may take longer than a normal command.
+                        IDbCommand createTableCommand = deltaCreateTableContext.CreateCommand(sql);
+                        createTableCommand.CommandTimeout = 0;
+                        createTableCommand.ExecuteNonQuery();
                     }
 
                     // Fills the delta tables with inventory changed since the oldest membership

@@ -31,7 +31,7 @@ namespace Brareza.NS.StandardItems.Collection
     /// </summary>
     [Guid("36F5962C-32CA-4959-9163-A5179EDA55AA")]
     [Serializable]
-    public abstract class NSResourceCollectionBase : ManagementItem, INSResourceCollection
+    public abstract class NSResourceCollectionBase : ManagementItem, INSResourceCollection, Brareza.NS.ItemManagement.IResourceCollection
     {
         /// <summary>
         /// Represents the name of the column within the managed dependency table,

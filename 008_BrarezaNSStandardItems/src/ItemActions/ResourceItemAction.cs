@@ -1,11 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 using System.Xml;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.DataClasses;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.Resource;
@@ -87,16 +87,12 @@ namespace Brareza.NS.StandardItems.ItemActions
 		/// <param name="bExistingItem">If true, this is an existing item</param>
 		protected override void OnSave(bool bExistingItem)
 		{
-			// The index is stepped back after each Remove so the element that shifts into slot i
-			// is still checked.
-			for (int i=0; i<References.Count; i++)
+			foreach (ItemReference newItemRef in new List<ItemReference>(References))
 			{
 				//	only add 'ResourceTypeItems' to this list
-				ItemReference newItemRef = References[i];
 				if(!IsResourceTypeItem(newItemRef.ChildItemGuid))
 				{
 					References.Remove(newItemRef);
-					i--;
 					EventLog.ReportError( "Unable to save this resource guid"+newItemRef.ChildItemGuid.ToString("B")+ " to ItemReference. Item guid=" +this.Guid.ToString("B") );
 				}
 			}

@@ -13,7 +13,6 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.Serialization;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.NS.Security;
-using Brareza.NS.Resource.AccountManagement;
 using Brareza.NS.ContextManagement;
 
 namespace Brareza.NS.StandardItems.Messaging

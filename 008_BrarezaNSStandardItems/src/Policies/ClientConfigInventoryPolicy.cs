@@ -6,10 +6,6 @@ using Brareza.NS;
 using Brareza.NS.ClientMessaging;
 using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;
-using Brareza.NS.ScriptManagement;
-using Brareza.NS.SettingsManagement;
-using Brareza.NS.Storage;
-using Brareza.NS.Storage.Filters;
 using Brareza.NS.ResourceManagement; 
 
 namespace Brareza.NS.StandardItems.Policies

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using Brareza.Common;
 using Brareza.Common.Collections.Generic;
-using Brareza.NS.Agent.Pipeline.ClientConfigurationPipeline;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
@@ -85,6 +84,19 @@ namespace Brareza.NS.StandardItems.Policies
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// The presentation the policy offers the agent; a policy that has one overrides this.
+		/// </summary>
+		public virtual ESmaPresentation EditableSmaPresentation
+		{
+			get { return ESmaPresentation.Unspecified; }
+		}
+
+		protected ESmaPresentation ActiveSmaPresentation
+		{
+			get { return EditableSmaPresentation; }
+		}
 
 		#region Hints
 		/// <summary>
@@ -373,7 +385,7 @@ namespace Brareza.NS.StandardItems.Policies
 			}
 			else
 			{
-				Guid targetGuid = References[PrivateResourceTargetHint][0].ChildItemGuid;
+				Guid targetGuid = References.GetFirst(PrivateResourceTargetHint).ChildItemGuid;
 				target = Item.GetItem(targetGuid, ItemLoadFlags.Writeable) as ResourceTarget;
 				if (target == null)
 				{
@@ -618,6 +630,8 @@ namespace Brareza.NS.StandardItems.Policies
 		#endregion
 
 		#region Properties
+		public const string NameOfResourceTargetsHep = "ResourceTargets";
+
 		/// <summary>
 		///	Gets/sets the collection of computer groups (resource targets) to which this item is applied.
 		///	Policies only apply to Computers/CollectionItems.

@@ -227,7 +227,7 @@ namespace Brareza.NS.StandardItems.Policies
 				}
 				// This expects at least one NPMessageFilter reference; if there is none, indexing
 				// fails and the error is wrapped as an import messaging error below.
-				Guid msgFilterGuid = this.References["NPMessageFilter"][0].ChildItemGuid;
+				Guid msgFilterGuid = this.References.GetFirst("NPMessageFilter").ChildItemGuid;
 				foreach (ItemReference reference in this.References["NPMessageSubscriber"])
 				{
 					Brareza.NS.Messaging.NSMessaging.RegisterNSMessageFilterSubscriberBinding(msgFilterGuid, reference.ChildItemGuid);

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.Logging;
-using Brareza.NS.Common;
-using Brareza.NS.Common.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 

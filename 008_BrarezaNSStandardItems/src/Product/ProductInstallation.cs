@@ -16,7 +16,6 @@ using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DataManagement;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Installation;
 using Brareza.NS.Installation.Bulk.Installers.Core;
@@ -29,16 +28,11 @@ using Brareza.NS.Serialization;
 using Brareza.NS.Settings;
 using Brareza.NS.Security;
 using Brareza.NS.Security.AccountManagement;
-using Brareza.NS.Security.AccountManagement.ClrEntities;
-using Brareza.NS.Security.AccountManagement.DataAccessLayer;
 using Brareza.NS.Security.Cryptography;
 using Brareza.NS.Security.DataAccessLayer;
 using Brareza.NS.StandardItems.Product.DataAccessLayer;
-using Brareza.NS.StandardItems.Product.InstallationPackage;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.NS.Utilities;
-using Brareza.NS.Utilities.NSSqlBatchRunner;
-using Brareza.NS.Profile;
 using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.StandardItems.Product

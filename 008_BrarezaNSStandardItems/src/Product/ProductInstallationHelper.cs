@@ -144,7 +144,7 @@ namespace Brareza.NS.StandardItems.Product
             // order returned.
             installedVersions.Add ( Core.ProductGuid );
 
-            installedVersions.AddRange ( ProductConfiguration.GetInstalledProductGuids () );
+            installedVersions.AddRange ( Brareza.NS.Licensing.ProductManager.GetInstalledProducts () );
 
             // Find the most recently installed version that doesn't have a new rollout policy.
             // Likewise, remember the program items associated with that older version.

@@ -22,6 +22,11 @@ namespace Brareza.NS.StandardItems.Query
 			m_drilldowns.Clear();
 		}
 
+		public Drilldown this[int index]
+		{
+			get { return (Drilldown)m_drilldowns[index]; }
+		}
+
 		public int Count
 		{
 			get { return m_drilldowns.Count; }

@@ -41,6 +41,16 @@ namespace Brareza.NS.StandardItems.Query
 			get { return HaveActiveQuery && ActiveQuery.Drilldowns.Count > 0; }
 		}
 
+		public bool HaveActiveViews
+		{
+			get { return HaveActiveQuery && ActiveQuery.Views.Count > 0; }
+		}
+
+		public DrilldownArray ActiveDrilldowns
+		{
+			get { return HaveActiveQuery ? ActiveQuery.Drilldowns : new DrilldownArray(); }
+		}
+
 		public ParameterArray ActiveParameters
 		{
 			get { return HaveActiveQuery ? ActiveQuery.Parameters : CommonParameters; }

@@ -51,6 +51,14 @@ namespace Brareza.NS.StandardItems.Query
 			get { return m_defaultViewIndex < m_views.Count ? (ViewBase)m_views[m_defaultViewIndex] : null; }
 		}
 
+		/// <summary>
+		/// The view shown now, or null when there is none.
+		/// </summary>
+		public ViewBase CurrentView
+		{
+			get { return m_currentViewIndex < m_views.Count ? (ViewBase)m_views[m_currentViewIndex] : null; }
+		}
+
 		public IEnumerator GetEnumerator()
 		{
 			return m_views.GetEnumerator();

@@ -7,7 +7,6 @@ using System.IO;
 using System.Xml;
 
 using Brareza.NS.Exceptions;
-using Brareza.NS.Interfaces;
 using Brareza.NS.Logging;
 using Brareza.NS.Presentation;
 using Brareza.NS.Security;

@@ -7,7 +7,6 @@ using System.Security;
 using Brareza.DataSource;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.EntityManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
@@ -70,7 +69,7 @@ namespace Brareza.NS.StandardItems.Reporting
                     return;
                 }
 
-                bool createPermissions = CheckPermission(SecurityPermissionConstant.CreateChildren, ItemAttributes.DenyCreateChildren);
+                bool createPermissions = CheckPermission(SecurityPermissionConstant.CreateChildren);
                 bool canModify = CanModify();
                 bool isFullSupportBrowser = ItemPresentationHelper.IsFullSupportBrowser(args);
 

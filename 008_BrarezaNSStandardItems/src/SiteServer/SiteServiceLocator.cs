@@ -179,5 +179,35 @@ namespace Brareza.NS.StandardItems.SiteServer
             }
             return serverNames;
         }
+
+        /// <summary>
+        /// The computers hosting the machine's site services with their server names: the manually assigned
+        /// ones, else those found by the machine's addresses; computers without a name are left out.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<System.Guid, string>> GetSiteServers(System.Guid resourceId, ISet<IPAddress> ipAddresses, SiteServiceController siteServiceType)
+        {
+            ISet<System.Guid> siteServices = GetSiteServiceIdsByManualAssignment(resourceId, siteServiceType);
+            if (ListHelper.IsNullOrEmpty(siteServices))
+                siteServices = GetSiteServiceIdsForAddresses(ipAddresses, siteServiceType);
+            return ToNamedComputers(siteServices);
+        }
+
+        /// <summary>
+        /// The servers of an agent on the internet: only those assigned to it (directly or by site), never by its addresses.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<System.Guid, string>> GetSiteServersForInternet(System.Guid resourceId, SiteServiceController siteServiceType)
+        {
+            return ToNamedComputers(GetSiteServiceIdsByManualAssignment(resourceId, siteServiceType));
+        }
+
+        private static IEnumerable<KeyValuePair<System.Guid, string>> ToNamedComputers(ISet<System.Guid> siteServices)
+        {
+            foreach (System.Guid computer in SiteServiceRelationCache.ConvertSiteServicesToComputers(siteServices))
+            {
+                string serverName = SiteServiceRelationCache.GetSitesServerName(computer);
+                if (!string.IsNullOrEmpty(serverName))
+                    yield return new KeyValuePair<System.Guid, string>(computer, serverName);
+            }
+        }
     }
 }

@@ -12,12 +12,12 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Utilities;
 using Brareza.Common.Collections.Generic;
 using Brareza.GroupCommunications.Constructs;
-using Brareza.Common.ResourceManagement;
 using Brareza.GroupCommunications;
 using Brareza.NS.Configuration;
 using Brareza.Common.Caching;
 using Brareza.NS.Caching;
 using Brareza.NS.Exceptions;
+using Brareza.NS.Targeting;
 
 namespace Brareza.NS.StandardItems.SiteServer
 {
@@ -586,9 +586,14 @@ namespace Brareza.NS.StandardItems.SiteServer
         /// </summary>
         public static Guid GetSiteServiceByComputerByType(Guid computerId, SiteServiceController siteServiceType)
         {
+            return GetSiteServiceByComputerByType(computerId, siteServiceType.SiteServiceResourceTypeId);
+        }
+
+        public static Guid GetSiteServiceByComputerByType(Guid computerId, Guid siteServiceResourceTypeId)
+        {
             foreach (Guid ss in GetSiteServicesByComputer(computerId))
             {
-                if (GetSiteServiceResourceType(ss) == siteServiceType.SiteServiceResourceTypeId)
+                if (GetSiteServiceResourceType(ss) == siteServiceResourceTypeId)
                     return ss;
             }
             return Guid.Empty;

@@ -326,7 +326,7 @@ namespace Brareza.NS.StandardItems.SiteServer
         public static void RemoveManualSiteAssignment(Guid computer, Guid site)
         {
             ComputerResource foundComputer = Item.GetItem<ComputerResource>(computer, ItemLoadFlags.Writeable);
-            GuidCollection siteAssociations = foundComputer.Data.ParentResourceAssociations[SiteServiceRelationCache.SiteServerSiteManualAssignmentAssociationTypeGuid].Resources;
+            Brareza.Common.Collections.Generic.ISet<Guid> siteAssociations = foundComputer.Data.ParentResourceAssociations[SiteServiceRelationCache.SiteServerSiteManualAssignmentAssociationTypeGuid].Resources;
             // Removing a site that is not assigned is a no-op, but the computer is still saved and
             // the cache invalidated.
             if (siteAssociations.Contains(site)) siteAssociations.Remove(site);

@@ -6,24 +6,15 @@ using System.Reflection;
 using Brareza.Common;
 using Brareza.Common.Collections;
 using Brareza.Common.Collections.Generic;
-using Brareza.Common.Collections.Generic.Permissions;
-using Brareza.Common.Collections.Generic.Toolkit;
 using Brareza.Common.Delegates;
-using Brareza.Common.Diagnostics;
 using Brareza.Profiling.CodeProfiling;
-using Brareza.Common.Resource;
-using Brareza.Common.Security;
-using Brareza.Common.Security.Permissions;
-using Brareza.Common.Utility.Localization;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.Notification;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 using Brareza.NS.Security;
-using Brareza.NS.Settings.SecuredItem;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.StandardItems.SiteServer.Resources;
 using Brareza.NS.StandardItems.Targeting;
@@ -1061,6 +1052,10 @@ namespace Brareza.NS.StandardItems.SiteServer
         /// </summary>
         /// <typeparam name="T">An implementor of IItem.</typeparam>
         /// <param name="items">The items to sort.</param>
+        private static void SortItems<T>( IList<DelayLoadIItem<T>> items ) where T : IItem
+        {
+            ListHelper.Sort( items, Comparisons.ConvertThenCompare<DelayLoadIItem<T>, string>( item => item.Name ) );
+        }
         private static void SortItems<T>( IList<T> items ) where T : IItem
         {
             Converter<T, string> conv = delegate(T iitem)

@@ -11,6 +11,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// </summary>
 		NoAction=1,
 		Restart=2,
-		Logoff=3
+		Logoff=3,
+		None = NoAction
 	}
 }

@@ -12,5 +12,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// Same bit as PackageFlags.StatusEventsEnabled.
 		/// </summary>
 		StatusEventsEnabled = (1<<8),
+		StatusMessagingEnabled = StatusEventsEnabled,
+		Expedite = NoScheduleRetry
 	}
 }

@@ -144,6 +144,14 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 			get { return m_priority; }
 			set	{ m_priority = value; }
 		}
+		// The stored Priority values, lowest to highest.
+		public static class Priorities
+		{
+			public const short Low = 1;
+			public const short Normal = 2;
+			public const short AboveNormal = 3;
+			public const short High = 4;
+		}
 		public bool AllowIndependentExecution
 		{
 			get	{ return m_bAllowIndependentExec; }

@@ -15,6 +15,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// <summary>Disable multicast</summary>
 		Disable=2,
 		/// <summary>The default: use the multicast setting from the destination client</summary>
-		Default
+		Default,
+		Unicast = Disable
 	}
 }

@@ -19,5 +19,6 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		Sms=3,
 		/// <summary>The package targets Macintosh platforms</summary>
 		Mac=4,
+		Transfer=5,
 	}
 }

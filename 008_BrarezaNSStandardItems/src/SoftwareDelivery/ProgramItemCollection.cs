@@ -43,6 +43,21 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 			m_programs.Add(program);
 		}
 
+		public void Remove(Guid programGuid)
+		{
+			m_programs.RemoveAll(p => p.Guid == programGuid);
+		}
+
+		public void Clear()
+		{
+			m_programs.Clear();
+		}
+
+		public ICollection<ProgramItem> Values
+		{
+			get { return m_programs.ToArray(); }
+		}
+
 		public IEnumerator<ProgramItem> GetEnumerator()
 		{
 			return m_programs.GetEnumerator();

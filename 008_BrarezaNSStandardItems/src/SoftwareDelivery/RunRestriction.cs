@@ -13,6 +13,12 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// </summary>
 		None=1,
 		UserIsLoggedOn=2,
-		UserIsNotLoggedOn=3
+		UserIsNotLoggedOn=3,
+		Both = None,
+		UserLoggedOn = UserIsLoggedOn,
+		OnlyWhenUserIsLoggedOn = UserIsLoggedOn,
+		User = UserIsLoggedOn,
+		UserRequired = None,
+		NewOrChanged = UserIsLoggedOn
 	}
 }

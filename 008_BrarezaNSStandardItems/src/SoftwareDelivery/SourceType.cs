@@ -23,5 +23,22 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		Empty = 3,
 		Url = 4,
 		External = 5,
+		NoSource = Empty,
+		DP = 6,
+		HttpFtp = 7,
+		directory = Local,
+		DirectFromLocation = 8,
+		PackageServer = 9,
+		CopyToLocation = 10,
+		CopyToLocationDirectly = 11,
+		fileExisting = 12,
+		Distribution = 13,
+		MANAGED = 14,
+		CASCADED = 15,
+		SMP = 16,
+		PDMDistributed = 17,
+		SoftwareInventoryTracking = 18,
+		OrgUnitManaged = 19,
+		SiliconImage = 20
 	}
 }

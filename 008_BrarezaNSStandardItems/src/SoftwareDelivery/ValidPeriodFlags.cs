@@ -12,6 +12,9 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		None = 0,
 		StartDate = 1,
 		EndDate = 2,
-		Both = StartDate | EndDate
+		Both = StartDate | EndDate,
+		Valid = None,
+		After = StartDate,
+		Before = EndDate
 	}
 }

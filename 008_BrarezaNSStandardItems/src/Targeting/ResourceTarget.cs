@@ -11,7 +11,6 @@ using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
-using Brareza.NS.ItemManagement.Events;
 using Brareza.NS.Targeting;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Logging;
@@ -20,7 +19,6 @@ using Brareza.NS.Scoping;
 using Brareza.NS.Security;
 using Brareza.NS.Security.DataAccessLayer;
 using Brareza.NS.Serialization;
-using Brareza.NS.Serialization.Events;
 
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.StandardItems.Targeting;

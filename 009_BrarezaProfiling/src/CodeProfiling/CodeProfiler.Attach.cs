@@ -10,6 +10,12 @@ namespace Brareza.Profiling.CodeProfiling {
 	/// </summary>
 	public partial class CodeProfiler {
 		/// <summary>
+		/// Severities at which a page's parts are profiled: information, and profile only for HEAD requests.
+		/// </summary>
+		public const int PagePart = 4;
+		public const int HeadPagePart = 16;
+
+		/// <summary>
 		/// The severity names the log level of the operation; the profiler's own filters decide whether it is profiled.
 		/// </summary>
 		public static CodeProfiler StartProfiling(int severity, string category, string subCategory) {

@@ -342,7 +342,7 @@ namespace Brareza.SoftwareManagement.ClientTasks
             // The GUIDs are joined with commas into one parameter that the table function splits
             // apart.
             DatabaseAbilities.ExecuteNonQuery(CommandType.Text, sql,
-                "@guids", Brareza.Diagnostics.Utility.GuidOps.Glue(computers, ","),
+                "@guids", Brareza.Diagnostics.Utility.GuidOps.Glue(computers, ','),
                 "@JobGuid", jobGuid);
         }
 

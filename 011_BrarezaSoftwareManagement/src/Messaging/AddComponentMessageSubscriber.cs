@@ -25,7 +25,7 @@ namespace Brareza.SoftwareManagement.Messaging
         /// </summary>
         private static readonly AddComponentMessageProcessor MessageProcessor = new AddComponentMessageProcessor
         {
-            DataAccessLayer = new InventoryDataAccessImp(),
+            DataAccessLayer = new DataAccess.InventoryDataAccessImp(),
             NsFrameworkBridge = new NsFrameworkBridgeImpl(),
         };
 

@@ -51,8 +51,7 @@ where PackageGuid = @pkgGuid  ";
                     return false;
                 }
 
-                // The 100 passed here is forwarded to ExecuteScalar along with the query.
-                var result = DatabaseAbilities.ExecuteScalar<int>(packageUsageSql, 100, "@pkgGuid", packageId);
+                var result = DatabaseAbilities.ExecuteScalarInt(packageUsageSql, 0, "@pkgGuid", packageId);
                 CodeProfiler.Attach(cp, "affectedPdTasks", result > 0);
                 return result > 0;
             }

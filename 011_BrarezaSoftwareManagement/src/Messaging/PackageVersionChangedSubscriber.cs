@@ -85,7 +85,7 @@ where qdUsage.PackageGuid =  @pkgGuid";
                             // caught below for this row only.
                             var item = Item.GetItem(qd, ItemLoadFlags.Base | ItemLoadFlags.MissingElementException | ItemLoadFlags.AutoReload) as Brareza.TaskManagement.BaseTask;
 
-                            item.Save(true);
+                            item.Save();
 
                             EventLog.ReportVerbose("Updated version of task " + item);
                         }

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using Brareza.NS.Configuration;
 using Brareza.NS.ItemManagement;
 using Brareza.Resource;
 using Brareza.SoftwareManagement.SoftwareDelivery;
+using Brareza.SoftwareManagement.Tasks;
 using Brareza.SoftwareManagement.Utilities;
 using Associations = Brareza.SoftwareManagement.Constants.ResourceAssociations;
 using RuleAssociations = Brareza.InventoryRuleManagement.Constants.ResourceAssociations;
@@ -62,6 +64,50 @@ namespace Brareza.SoftwareManagement.Resources
 		{
 			get { return new SoftwareManagementCollection(Data.ChildResourceAssociations[Associations.SoftwareComponentDependsonSoftwareComponent]); }
 		}
+
+		/// <summary>
+		/// The guids of the component's own detection and applicability check tasks, derived from its guid.
+		/// </summary>
+		public Guid IsInstalledTaskGuid
+		{
+			get { return DerivedGuid("IsInstalledTask"); }
+		}
+
+		public Guid ApplicabilityTaskGuid
+		{
+			get { return DerivedGuid("ApplicabilityTask"); }
+		}
+
+		/// <summary>
+		/// The task checking the detection rule, brought up to date with it; null without a rule.
+		/// </summary>
+		public InventoryRuleCheck DetectionTask
+		{
+			get { return DetectionRule == Guid.Empty ? null : InventoryRuleCheck.CreateOrUpdateTask(this, true, SoftwareManagementHelper.BuildItemNameString("Detection check: " + Name)); }
+		}
+
+		public InventoryRuleCheck ApplicabilityCheckTask
+		{
+			get { return ApplicabilityRule == Guid.Empty ? null : InventoryRuleCheck.CreateOrUpdateTask(this, false, SoftwareManagementHelper.BuildItemNameString("Applicability check: " + Name)); }
+		}
+
+		private Guid DerivedGuid(string purpose)
+		{
+			using (MD5 md5 = MD5.Create())
+			{
+				byte[] guid = Guid.ToByteArray();
+				byte[] text = System.Text.Encoding.UTF8.GetBytes(purpose);
+				byte[] data = new byte[guid.Length + text.Length];
+				guid.CopyTo(data, 0);
+				text.CopyTo(data, guid.Length);
+				return new Guid(md5.ComputeHash(data));
+			}
+		}
+
+		/// <summary>
+		/// Set while a software import that overwrites existing resources restores this one.
+		/// </summary>
+		internal bool IsSoftwareImportWithOverwriteOption { get; set; }
 
 		public bool IsDeliverable
 		{

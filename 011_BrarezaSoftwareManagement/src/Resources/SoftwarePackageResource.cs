@@ -73,7 +73,7 @@ namespace Brareza.SoftwareManagement.Resources
         {
             // "top 1 1" returns 1 when any library package exists, and the check treats anything
             // other than 0 as true.
-            return DatabaseAbilities.ExecuteScalarInt(Queries.AnySoftwareLibraryPackage) != 0;
+            return DatabaseAbilities.ExecuteScalarInt(Queries.AnySoftwareLibraryPackage, 0) != 0;
         }
 
         public bool IsUnconfigured()

@@ -78,7 +78,7 @@ namespace Brareza.SoftwareManagement.Resources {
 
             // Missing attributes fall back to the defaults: trueCode 1, falseCode 0,
             // terminateAfter 2.
-            TaskGuid = XmlHelper.GetAttrGuid(ruleXmlNode, "taskGuid", System.Guid.Empty);
+            TaskGuid = XmlHelper.GetAttrGuid(ruleXmlNode, "taskGuid");
             TrueDetectionReturnCode = XmlHelper.GetAttrInt(ruleXmlNode, "trueCode", DefaultTrueCode);
             FalseDetectionReturnCode = XmlHelper.GetAttrInt(ruleXmlNode, "falseCode", DefaultFalseCode);
             TerminatedAfter = XmlHelper.GetAttrInt(ruleXmlNode, "terminateAfter", DefaultTerminateAfter);

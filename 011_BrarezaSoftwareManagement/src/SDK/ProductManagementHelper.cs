@@ -169,11 +169,9 @@ namespace Brareza.SoftwareManagement.SDK
 
                 try
                 {
-                    return DatabaseAbilities.ExecuteList(cmd,
-                        10,
-                        null,
-                        null,
-                        (SqlDataReader reader) =>
+                    return DatabaseAbilities.ExecuteContainer(cmd,
+                        new List<ComponentProductPair>(10),
+                        (SqlDataReader reader, List<ComponentProductPair> pairs) =>
                         {
                             // Column 1 can be NULL when the component has no product. GetGuid
                             // throws on DBNull, and the catch leaves Guid.Empty.
@@ -187,11 +185,11 @@ namespace Brareza.SoftwareManagement.SDK
                             {
 
                             }
-                            return new ComponentProductPair()
+                            pairs.Add(new ComponentProductPair()
                             {
                                 ComponentGuid = reader.GetGuid(0),
                                 ProductGuid = prodGuid
-                            };
+                            });
                         })
                         .Select(cpPair =>
                         {

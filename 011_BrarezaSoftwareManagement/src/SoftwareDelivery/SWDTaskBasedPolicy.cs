@@ -19,6 +19,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Replication.Hierarchy.EmergencyPolicyUpdate;
 using Brareza.NS.Serialization;
+using Brareza.NS.StandardItems.Policies;
 using Brareza.NS.Utilities;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Support;

@@ -725,7 +725,7 @@ namespace Brareza.SoftwareManagement.Tasks
 
         private bool AllowTargetingToNonLicensedComputers
         {
-            get { return Settings.GetBool(SmsAllowJobTargetingToNonLicensedComputers, false); }
+            get { return Brareza.NS.Configuration.Core.Settings.GetBool(SmsAllowJobTargetingToNonLicensedComputers, false); }
         }
 
         private bool CheckSmsLicense
@@ -856,7 +856,7 @@ namespace Brareza.SoftwareManagement.Tasks
                 // otherwise targets are limited to the all-computers filter. The setter does
                 // nothing, so this value cannot be overridden.
                 return PartOfJob && AllowTargetingToNonLicensedComputers
-						? (Brareza.Common.Collections.Generic.ISet<Guid>) EmptySet<Guid>.Instance
+						? (Brareza.Common.Collections.Generic.ISet<Guid>) Brareza.Common.Collections.Generic.EmptySet<Guid>.Instance
 						: AllManagedComputersSet;
             }
             set

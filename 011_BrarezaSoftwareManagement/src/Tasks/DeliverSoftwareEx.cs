@@ -283,7 +283,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 				SoftwareDeliveryItem.LoadFromXml(deliverySoftwareItemNode);
 			}
 
-			_stateHash = itemNode.GetXmlNodeText( "stateHash", string.Empty );
+			_stateHash = XmlUtils.GetXmlNodeText( itemNode, "stateHash", string.Empty );
 			// Captured before any recalculation so ResaveRequired compares against what is
 			// actually stored.
 			_previousSaveHash = _stateHash;
@@ -478,7 +478,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 							// Here, unlike in CurrentAgentHandlerXml, a package whose source type
 							// is the default counts as containing no file, and nothing is updated
 							// if the package item cannot be loaded.
-							_deliverTask.PackageContainsFile = (packageResource.SourceType == default( SoftwarePackageResource.SourceTypeType ) )  ? "False" : "True";
+							_deliverTask.PackageContainsFile = (packageResource.SourceType == default( SoftwarePackageResource.SourceTypes ) )  ? "False" : "True";
 							_deliverTask.PackageGuid = SoftwareDeliveryItem.PackageGuid;
 							_deliverTask.PackageName = packageResource.Name;
 						}

@@ -1081,7 +1081,7 @@ namespace Brareza.SoftwareManagement.Tasks
 			sql.Append(")");
 			try
 			{
-                string sqlQuery = sql.ToStringExitSafe();
+                string sqlQuery = sql.ToString();
 				AdminDatabaseContext.PerformTransactedDeadlockRetry(
 					ctx =>
 						{

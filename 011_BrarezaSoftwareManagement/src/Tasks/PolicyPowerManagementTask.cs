@@ -96,7 +96,7 @@ namespace Brareza.SoftwareManagement.Tasks
                         {
                             // Only computer resources are kept, and the Contains check removes
                             // duplicates across targets.
-                            if (((Resource.GetResourceType(newGuid))==ResourceType.ComputerResourceTypeGuid) && !resources.Contains(newGuid))
+                            if (((Brareza.NS.ResourceManagement.Resource.GetResourceType(newGuid))==Brareza.NS.ResourceManagement.ResourceType.ComputerResourceTypeGuid) && !resources.Contains(newGuid))
                             {
                                 resources.Add(newGuid);
                             }

@@ -528,7 +528,7 @@ namespace Brareza.SoftwareManagement.Utilities
         }
 
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "Brareza.NS.ItemManagement.Item.TryGetItem``1(System.Guid,``0@)")]
-        private static void StripSecurityAndOrigin<T>(XmlWriter xwr, Guid guid, Boolean stripSecurity) where T : IItem
+        private static void StripSecurityAndOrigin<T>(XmlWriter xwr, Guid guid, Boolean stripSecurity) where T : class, IItem
         {
             // An empty Guid or an unresolvable item writes nothing, so the result of TryGetItem is
             // used only through this guard.

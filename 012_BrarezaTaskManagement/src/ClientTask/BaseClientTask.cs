@@ -9,6 +9,8 @@ using System.Threading;
 using System.Xml;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
+using Brareza.DotNetLib.Constructs;
+using EThrottleSeverity = Brareza.DotNetLib.Constructs.EThrottleSeverity;
 using Brareza.DotNetLib.Data;
 using Brareza.DotNetLib.Helpers;
 using Brareza.DotNetLib.Logging;
@@ -56,11 +58,11 @@ using Brareza.TaskManagement.ClientTask.Jobs;
 using Brareza.TaskManagement.ClientTask.Jobs.Conditions;
 using Brareza.TaskManagement.ClientTask.TaskAttributes;
 using Brareza.TaskManagement.DisplayTypes;
+using Brareza.TaskManagement.ClientTask.DisplayTypes;
 using Brareza.TaskManagement.TaskAttributes;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.TaskManagement.UI.ParamControls;
 using Brareza.TaskManagement.ClientTask.Exceptions;
-using Brareza.TaskManagement.ClientTask.DisplayTypes;
 using Brareza.TaskManagement.ClientTask.UI.ParamControls;
 
 namespace Brareza.TaskManagement.ClientTask

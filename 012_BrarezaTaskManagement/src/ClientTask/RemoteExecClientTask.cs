@@ -9,7 +9,7 @@ using Brareza.TaskManagement.Common.ClientTask.Interfaces.Tasks;
 using System.Collections.Specialized;
 using System.Runtime.InteropServices;
 using System.Xml;
-using TaskControlList = Brareza.TaskManagement.Common.TaskControlList;
+using TaskControlList = Brareza.TaskManagement.TaskControlList;
 
 namespace Brareza.TaskManagement.ClientTask
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices;
 using Brareza.Database.DataAccessLayer.Attributes;
+using Brareza.Database.DataAccessLayer.Batching;
 using Brareza.NS.DataAccessLayer;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;

@@ -492,6 +492,11 @@ namespace Brareza.TaskManagement.Data
 
         [MethodImpl( MethodImplOptions.AggressiveInlining )]
         [TargetedPatchingOptOut("Performance critical")]
+        internal static bool IsNullOrEmpty( this DataTable dt )
+        {
+            return dt == null || dt.Rows.Count == 0;
+        }
+
         internal static void BulkCopy( this DataTable dt, string targetTable, int batchSize = 0 )
         {
 	        // Opens its own context, so the copy is committed separately from any work the caller

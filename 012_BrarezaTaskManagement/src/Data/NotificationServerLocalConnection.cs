@@ -57,7 +57,7 @@ namespace Brareza.TaskManagement.Data
 	/// <summary>
 	/// An implementation of INotificationServer interfaces for using the local database.
 	/// </summary>
-	public sealed class NotificationServerLocalConnection: INotificationServerConnectionV5, IDisposable
+	public sealed partial class NotificationServerLocalConnection: INotificationServerConnection, IDisposable
 	{
 		private const string LogCategory = "TaskServer";
 

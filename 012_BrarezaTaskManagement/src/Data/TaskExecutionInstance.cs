@@ -389,6 +389,14 @@ namespace Brareza.TaskManagement.Data
 		}
 
 		/// <summary>
+		/// Whether BuildExceptionMessage needs the task's output properties.
+		/// </summary>
+		public virtual bool IsTaskOutputRequiredToBuildExceptionMessage
+		{
+			get { return false; }
+		}
+
+		/// <summary>
 		/// Returns whether the exception is a known exception.  Known exceptions are those exceptions that are
 		/// specified strictly in the documentation.
 		/// </summary>

@@ -1,5 +1,4 @@
 using System;
-using Brareza.NS.Localization;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Execution.Exceptions;
 using Guid = System.Guid;

@@ -1,5 +1,4 @@
 using System;
-using Brareza.GroupCommunications.Constructs;
 using Brareza.NS.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.GroupCommunications;

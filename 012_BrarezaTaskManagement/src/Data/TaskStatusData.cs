@@ -10,7 +10,6 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.Resource;
-using Brareza.NS.Schema.ResourceData;
 using System.Collections.Generic;
 using Brareza.NS.Utilities;
 using Brareza.Profiling.CodeProfiling;
@@ -23,7 +22,6 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.DataAccessLayer.Attribute;
 using Brareza.TaskManagement.DAL;
 
 namespace Brareza.TaskManagement.Data

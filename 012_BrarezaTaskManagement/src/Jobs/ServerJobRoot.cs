@@ -7,7 +7,6 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Web;
 using Brareza.DotNetLib.Collections;
-using Brareza.NS.SchedulingServices;
 using Brareza.NS.Serialization;
 using Brareza.NS.UI.Controls;
 using Brareza.NS.Utilities;

@@ -55,7 +55,7 @@ namespace Brareza.TaskManagement.Messaging
             }
         }
 
-        public static bool OnBeforeResourceMerge(Guid action, Guid baseGuid, Resource target,
+        public static bool OnBeforeResourceMerge(Guid action, Guid baseGuid, NS.ResourceManagement.Resource target,
             BeforeResourceMergeEventArgs args)
         {
             try

@@ -10,8 +10,6 @@ using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems;
 using Brareza.NS.UI;
-using Brareza.NS.UI.Renderers;
-using Brareza.NS.UI.TreeManagement;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Data;
@@ -145,7 +143,7 @@ namespace Brareza.TaskManagement.ServerTasks
 				{
 					profilerExecute.AttachItemGuid(Guid);
 					profilerExecute.AttachNotEmpty("instance", ServerTaskExtensions.NameGuid(instance));
-					profilerExecute.AttachFunctionParameter("reason", request.Operation);
+					profilerExecute.Attach("reason", request.Operation);
 				}
 
 				IServerTaskExecutionInstance inst = (IServerTaskExecutionInstance)instance;

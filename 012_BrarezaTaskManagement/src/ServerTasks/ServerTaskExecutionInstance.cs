@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 
 using Brareza.DotNetLib;
-using Brareza.DotNetLib.Linq;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
 
@@ -12,7 +11,6 @@ using Brareza.NS;
 using Brareza.NS.Configuration;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
-using Brareza.NS.EntityManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 
@@ -20,16 +18,15 @@ using Brareza.Profiling;
 
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Data;
-using Brareza.TaskManagement.Common.Diagnostics;
 using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.Common.Execution.Engine;
-using Brareza.TaskManagement.Common.Notification;
 using Brareza.TaskManagement.Data;
 
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.Message;
 using Brareza.TaskManagement.UI.TaskControls;
 using EventLog = Brareza.NS.Logging.EventLog;
+using CodeProfiling = Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.TaskManagement.ServerTasks
 {

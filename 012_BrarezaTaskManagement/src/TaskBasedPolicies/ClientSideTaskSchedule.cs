@@ -702,6 +702,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
         protected string m_scheduleXml = string.Empty;
         protected TaskVersionGuid m_taskVersionGuid = TaskVersionGuid.EmptyTask;
         protected ParameterValueCollection m_inputParameters;
+        protected ItemReferenceType m_referenceType = ItemReferenceType.External;
 
         //Constructors
         public TaskAndInputParametersEntry()
@@ -716,6 +717,23 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
             // check only catches values set later through InputParameters.
             m_inputParameters = inputParameters ?? new ParameterValueCollection();
             m_scheduleXml = scheduleXml;
+        }
+
+        public TaskAndInputParametersEntry( TaskVersionGuid taskVersionGuid, ParameterValueCollection inputParameters, string scheduleXml, ItemReferenceType referenceType )
+            : this( taskVersionGuid, inputParameters, scheduleXml )
+        {
+            m_referenceType = referenceType;
+        }
+
+        /// <summary>
+        /// How the policy references the task when it is saved.
+        /// </summary>
+        public ItemReferenceType ReferenceType
+        {
+            get
+            {
+                return m_referenceType;
+            }
         }
 
         //Doers

@@ -7,20 +7,16 @@ using System.Runtime.InteropServices;
 using System.Xml;
 
 using Brareza.DotNetLib;
+using Brareza.DotNetLib.Collections;
 using Brareza.Reporting;
 using Brareza.NS;
 using Brareza.NS.UI;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.EventLogging;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.ReportingSupport;
 using Brareza.NS.Scoping;
 using Brareza.NS.Serialization;
 using Brareza.NS.Configuration;
-using Brareza.NS.StandardItems.Eventing;
-using Brareza.NS.StandardItems.Filters;
 using Brareza.NS.Targeting;
-using Brareza.TaskManagement.TaskTrigger;
 using Brareza.TaskManagement.Common;
 using Brareza.NS.ResourceManagement;
 using Brareza.DotNetLib.Xml;
@@ -31,7 +27,6 @@ using Brareza.NS.AgentManagement;
 using Brareza.Common;
 using Brareza.NS.Replication;
 
-using CS2TA = Brareza.TaskManagement.Common.Converters.ClientServerToTypesafe;
 using Brareza.NS.Logging;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.DotNetLib.Threading;
@@ -147,7 +142,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
 				if( cp != null )
 				{
 					CodeProfiler.AttachGuid( cp, "policyGuid", this.Guid );
-					CodeProfiler.AttachCountOf<KeyValuePair<Guid, PolicyComplianceStatusEntry>>( cp, "compliances", compliance );
+					CodeProfiler.AttachCountOf( cp, "compliances", compliance );
 				}
 
 				// serialize the compliance values as an inventory message
@@ -236,7 +231,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
 				if( cp != null )
 				{
 					CodeProfiler.AttachGuid( cp, "policyGuid", this.Guid );
-					CodeProfiler.AttachCountOf<KeyValuePair<Guid, TaskInstanceGuid>>( cp, "entries", entries );
+					CodeProfiler.AttachCountOf( cp, "entries", entries );
 				}
 
 				Brareza.NS.ResourceManagement.DataClassRows rows = new Brareza.NS.ResourceManagement.DataClassRows(false);
@@ -564,7 +559,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
 					// GetVersion can fail when the task version has been deleted. In that case the
 					// catch records the reference by the version guid instead of the task guid.
 					IBaseTask task = (IBaseTask)VersionItem.GetVersion(entry.TaskVersionGuid);
-					this.References.Add( task.Guid, ServerTaskBasedPolicy.PolicyUsesTaskHint, ItemReferenceType.External );
+					this.References.Add( task.Guid, ServerTaskBasedPolicy.PolicyUsesTaskHint, entry.ReferenceType );
 				}
 				catch( Exception ex )
 				{

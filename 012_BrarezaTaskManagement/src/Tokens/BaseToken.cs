@@ -16,11 +16,7 @@ using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Text;
-using Brareza.GroupCommunications.Caching;
-using Brareza.GroupCommunications.Caching.Configuration;
-using Brareza.GroupCommunications.Constructs;
 using Brareza.NS;
-using Brareza.NS.ConfigurationSettings;
 using static Brareza.NS.Configuration.Core;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
@@ -29,13 +25,13 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.UI.GridControls;
 using Brareza.NS.Utilities;
 using Brareza.Profiling;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Support;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Tokens;
+using TextParsing = Brareza.Diagnostics.Utility.TextParsing;
 
 
 namespace Brareza.TaskManagement.Tokens

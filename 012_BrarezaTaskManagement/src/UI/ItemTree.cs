@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using System.Data.SqlClient;
 using System.Collections;
 using System.Data;
-using Brareza.DotNetLib.StandardTypes;
 using Brareza.DotNetLib;
 using Brareza.NS.ContextManagement;
 using Brareza.TaskManagement.Common;

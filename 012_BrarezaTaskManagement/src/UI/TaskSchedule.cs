@@ -36,7 +36,6 @@ using Brareza.TaskManagement.ClientTask.Exceptions;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.DAL;
-using Brareza.TaskManagement.Objects;
 using Brareza.TaskManagement.ServerTasks;
 using Brareza.WebControls;
 
@@ -612,7 +611,7 @@ namespace Brareza.TaskManagement.UI
                         TaskInstanceGuid instance = ExecuteTaskInstance();
                         if (EventLog.IsVerbose)
                             EventLog.ReportVerbose(
-                                "Task instance " + this.NameGuid(instance) +
+                                "Task instance " + instance +
                                 " started from task " +
                                 ManagementItem.ToString(TaskToRunGuid.Guid, false) +
                                 " by schedule " + this);

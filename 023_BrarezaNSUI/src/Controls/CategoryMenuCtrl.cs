@@ -73,11 +73,11 @@ namespace Brareza.NS.UI.Controls
 				{
 					Brareza.NS.ItemManagement.IContextMenuBase cmb = (Brareza.NS.ItemManagement.IContextMenuBase)en.Current;
 
-					if(cmb.Target == Brareza.NS.ItemManagement.ContextMenuItemTarget.SubMenuItem)
+					if(cmb.Target == Brareza.NS.ItemManagement.ContextMenuItemTarget.ContextMenu)
 					{
 						this.RecursivelyRenderMenu((Brareza.NS.ItemManagement.ContextMenu)cmb);
 					}
-					else if(cmb.Target != Brareza.NS.ItemManagement.ContextMenuItemTarget.Divider)
+					else if(cmb.Target != Brareza.NS.ItemManagement.ContextMenuItemTarget.Separator)
 					{	
 						// Create the menu
 						HyperLink t = new HyperLink();

@@ -416,7 +416,7 @@ namespace Brareza.NS.UI.Controls
 					// CheckNumeric on key press.
 					Brareza.WebControls.Secure.TextBoxControl ctl = new Brareza.WebControls.Secure.TextBoxControl();
 					ctl.ID = "AmountControl";
-                    ctl.EscapingMode = Brareza.WebControls.Secure.TextBoxEscapingMode.Unchanged;
+                    ctl.EscapingMode = Brareza.WebControls.Secure.TextBoxEscapingMode.Normal;
                     ctl.Style.Add( HtmlTextWriterStyle.Width, "70px" );
 					// Five characters allow at most 99999.
 					ctl.MaxLength = 5;

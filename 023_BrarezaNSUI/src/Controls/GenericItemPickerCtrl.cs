@@ -61,7 +61,7 @@ namespace Brareza.NS.UI.Controls
 		private bool m_showimage = true; // should we show the selected value dialog box or not?
 		private bool m_registerPostBack = true;
 		private int m_maxinlist = 3; // maximum number of items to show in the control when not selected if multiselect
-		private HideOnEmpty m_hideOnEmpty = HideOnEmpty.EmptyFolders;
+		private HideOnEmpty m_hideOnEmpty = HideOnEmpty.Always;
 		private string m_classguid = String.Empty;
 		private string m_storedprocname = "spConstructFolderTree";
 		private string m_sqlquery = String.Empty;

@@ -410,7 +410,7 @@ namespace Brareza.NS.UI.Controls
 
                 // Filter item texts are set by index and assume the three items added in
                 // CreateChildControls, in ShowAll, Assigned, Unassigned order.
-                if( PkgSvrAssignmentType.PackageServer == AssignmentType )
+                if( PkgSvrAssignmentType.Individual == AssignmentType )
                 {
                     ddFilter.Items[ 0 ].Text    = m_strings.mnuAllPkgSvrs;
                     ddFilter.Items[ 1 ].Text    = m_strings.mnuAssignedPkgSvrs;
@@ -751,7 +751,7 @@ namespace Brareza.NS.UI.Controls
                                 tblTempCmd.ExecuteNonQuery();
 
                                 // Step 2: Execute the stored procedure
-                                if( PkgSvrAssignmentType.PackageServer == this.AssignmentType )
+                                if( PkgSvrAssignmentType.Individual == this.AssignmentType )
                                     tblTempCmd.CommandText = "spGetPkgSvrsForPkgSvrCtrl_Assigned";
                                 else
                                     tblTempCmd.CommandText = "spGetSitesForPkgSvrCtrl_Assigned";
@@ -1013,7 +1013,7 @@ namespace Brareza.NS.UI.Controls
                     }
 
                     // Convert the table to a set of guids and the selected indicator
-                    bool    bReset  = ( m_lastMethod != this.AssignmentType && PkgSvrAssignmentType.PackageServer == paType );
+                    bool    bReset  = ( m_lastMethod != this.AssignmentType && PkgSvrAssignmentType.Individual == paType );
                     // Every bind rebuilds the baseline selected set from the database, so it
                     // tracks stored state, not user edits.
                     m_selectedGuids.Clear();
@@ -1080,7 +1080,7 @@ namespace Brareza.NS.UI.Controls
                     }
 
                     // Call the actual stored procedure
-                    if( PkgSvrAssignmentType.PackageServer == method )
+                    if( PkgSvrAssignmentType.Individual == method )
                     {
                         if( PkgSvrSelectionFilter.Unassigned == m_currentFilter )
                         {

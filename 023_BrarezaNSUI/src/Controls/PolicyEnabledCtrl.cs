@@ -102,7 +102,7 @@ namespace Brareza.NS.UI.Controls
 			// Items that are not securable are enabled or disabled without a permission demand.
 			if (securable != null)
 			{
-				securable.DemandPermission(SecurityPermissionConstant.Write, ItemAttributes.FullEditing);
+				securable.DemandPermission(SecurityPermissionConstant.Write, ItemAttributes.Normal);
 				securable.DemandPermission(SecurityPermissionConstant.PolicyEnable);
 			}
 			itemActive.Enabled = policyEnabled;

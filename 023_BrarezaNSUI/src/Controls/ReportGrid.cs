@@ -1047,7 +1047,7 @@ namespace Brareza.NS.UI.Controls
                             Hashtable excludeTable = new Hashtable();
                             excludeTable[ContextMenuItemTarget.Collection] = true;
                             excludeTable[ContextMenuItemTarget.Item] = true;
-                            menu.PurgeUnwantedMenuItems(excludeTable);
+                            menu.PurgeUnwantedMenuItems(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<ContextMenuItemTarget>(excludeTable.Keys)));
                             m_categoryMenuCtrl.SourceContextMenu = menu;
                         }
                     }

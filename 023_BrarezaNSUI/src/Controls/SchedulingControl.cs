@@ -21,6 +21,7 @@ using Brareza.NS.UI.Controls.DataAccessLayer;
 using Brareza.Common;
 using Brareza.Common.UI;
 using Brareza.Common.Scheduling;
+using Schedule = Brareza.Common.Scheduling.Schedule;
 
 namespace Brareza.NS.UI.Controls {
 
@@ -1416,7 +1417,7 @@ namespace Brareza.NS.UI.Controls {
 			{
 				// The item is reloaded with SkipData before the choices are copied onto it. This
 				// replaces any instance cached earlier in the request.
-				m_scheduleItem = (ItemManagement.IItemScheduling) ItemManagement.Item.GetItem((Guid)ViewState["ItemGuid"],ItemManagement.ItemLoadFlags.SkipData);
+				m_scheduleItem = (ItemManagement.IItemScheduling) ItemManagement.Item.GetItem((Guid)ViewState["ItemGuid"],ItemManagement.ItemLoadFlags.Shallow);
 				m_scheduleItem.ScheduleEnabled = ScheduleEnabled;
 				m_scheduleItem.ScheduleXml = ScheduleXml;
 				m_scheduleItem.SharedScheduleGuid = ScheduleGuid;				

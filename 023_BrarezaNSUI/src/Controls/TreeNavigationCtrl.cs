@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.Utilities;
-using Comp = Brareza.NS.StandardItems.Computer;
 using Brareza.NS.Security;
 using Brareza.NS.UI.Security;
 using Brareza.NS.ItemManagement;

@@ -231,7 +231,7 @@ namespace Brareza.NS.UI.DataProviders
 		/// </summary>
 		public virtual BreadCrumbControlColors BackgroundColor
 		{
-			get{ return BreadCrumbControlColors.Gray;}
+			get{ return BreadCrumbControlColors.custom;}
 		}
 
 		/// <summary>

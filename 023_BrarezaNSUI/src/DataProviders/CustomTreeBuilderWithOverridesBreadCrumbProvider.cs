@@ -313,7 +313,7 @@ namespace Brareza.NS.UI.DataProviders
 		{
 			get
 			{
-				return Brareza.WebControls.BreadCrumbControlColors.Blue;
+				return Brareza.WebControls.BreadCrumbControlColors.blue;
 			}
 		}
 		#endregion

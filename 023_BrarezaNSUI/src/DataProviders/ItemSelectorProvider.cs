@@ -132,7 +132,7 @@ namespace Brareza.NS.UI.DataProviders
 		itemTable.Columns.Add(sortOrder);
 		
 		// get the specified folder
-		Folder folder = Item.GetItem<Folder>( currentGroup, ItemLoadFlags.NonSecure );
+		Folder folder = Item.GetItem<Folder>( currentGroup, ItemLoadFlags.NonSecured );
 
 		// construct from children
 		if (folder != null)

@@ -184,7 +184,7 @@ namespace Brareza.NS.UI.DataProviders
 		{
 			get
 			{
-				BreadCrumbControlColors color = BreadCrumbControlColors.Default;
+				BreadCrumbControlColors color = BreadCrumbControlColors.custom;
 
 				try
 				{
@@ -194,11 +194,11 @@ namespace Brareza.NS.UI.DataProviders
 					// other item types keep Default.
 					if (item is INSResourceCollection || item is IResourceCollection)
 					{
-						color = BreadCrumbControlColors.Collection;
+						color = BreadCrumbControlColors.darkblue;
 					}
 					else if (item is Policy)
 					{
-						color = BreadCrumbControlColors.Policy;
+						color = BreadCrumbControlColors.purple;
 					}
 				}
 				catch

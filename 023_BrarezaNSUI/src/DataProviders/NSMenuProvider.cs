@@ -422,7 +422,7 @@ namespace Brareza.NS.UI.DataProviders
 			else if (item is IItemPresentation)
 			{
 				IItemPresentation itemPresentation = item as IItemPresentation;
-				return itemPresentation.GetTreeNodeImage(TreeNodeImage.Normal);
+				return itemPresentation.GetTreeNodeImage(TreeNodeImage.Default);
 			}
 
 			return "awc.axd?Directory=MenuControl&Resource=empty.gif"; ;

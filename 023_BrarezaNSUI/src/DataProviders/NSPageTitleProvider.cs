@@ -129,7 +129,7 @@ namespace Brareza.NS.UI.DataProviders
                 IItemPresentation itemPresentation = this.m_item as IItemPresentation;
 				if( itemPresentation != null )
 				{
-					return itemPresentation.GetTreeNodeImage( TreeNodeImage.Medium );
+					return itemPresentation.GetTreeNodeImage( TreeNodeImage.Default );
 				}
 				else
 				{                    
@@ -172,7 +172,7 @@ namespace Brareza.NS.UI.DataProviders
 		{
 			// Input is filtered before the before-event, so handlers see the stored value. Both
 			// events get the same writeable item instance that is saved.
-			string inputString = Brareza.Common.InputValidation.FilterUnsafeInput( newTitle );
+			string inputString = Brareza.WebControls.WebControlUtilities.FilterUnsafeInput( newTitle );
 
             Item item = this.GetItem( m_itemGuid, true );
             
@@ -194,7 +194,7 @@ namespace Brareza.NS.UI.DataProviders
 
         public virtual void UpdateDescription( String newDescription )
 		{ 
-			string inputString = Brareza.Common.InputValidation.FilterUnsafeInput( newDescription );
+			string inputString = Brareza.WebControls.WebControlUtilities.FilterUnsafeInput( newDescription );
 			Brareza.NS.ItemManagement.Item item = this.GetItem( m_itemGuid, true );
             
             if ( BeforeUpdateDescription != null )

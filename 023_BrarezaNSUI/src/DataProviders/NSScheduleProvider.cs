@@ -21,7 +21,7 @@ namespace Brareza.NS.UI.DataProviders
 
       // The schedules are loaded with unsecured access, so the list does not depend on what the
       // current user may read.
-      IList<Schedule> schedules = ItemHelper.GetItemsByClass<Schedule>(ItemLoadFlags.UnsecuredAccess);
+      IList<Schedule> schedules = ItemHelper.GetItemsByClass<Schedule>(ItemLoadFlags.IgnoreSecurity);
       foreach(Schedule schedule in schedules)
       {
         SharedSchedule sharedSchedule = new SharedSchedule(schedule.Name, schedule.Guid.ToString(), schedule.ScheduleXml, schedule.SecurityGuid.ToString());

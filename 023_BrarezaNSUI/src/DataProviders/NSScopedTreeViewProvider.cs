@@ -163,7 +163,7 @@ namespace Brareza.NS.UI.DataProviders
 				// Guids go to the stored procedure as comma-joined strings; each returned guid
 				// must be in _nodesList or the indexer throws.
 				IList<Guid> disableThese =
-					DataAccessLayer<ItemHelperDal>.Instance.spFilterNonResourceItemGuidsByClassGuids(
+					Brareza.NS.DataAccessLayer.DataAccessLayer<ItemHelperDal>.Instance.spFilterNonResourceItemGuidsByClassGuids(
 						String.Join(",", nodeGuidStrs),
 						String.Join(",", excludeClassStrs),
 						true);

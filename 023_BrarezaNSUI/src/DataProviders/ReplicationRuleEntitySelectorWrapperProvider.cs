@@ -77,7 +77,7 @@ namespace Brareza.NS.UI.DataProviders
 				// after it is disposed.
 				using (DatabaseContext.GetContext(false))
 				{
-					table = Security.DataAccessLayer.SecurityDataAccessLayer.Instance.spGetSecurityPrivileges();
+					table = Brareza.NS.Security.DataAccessLayer.SecurityDataAccessLayer.Instance.spGetSecurityPrivileges();
 				}
 				if( table != null )
 				{
@@ -140,7 +140,7 @@ namespace Brareza.NS.UI.DataProviders
 
 				using (DatabaseContext.GetContext(false))
 				{
-					table = Security.DataAccessLayer.SecurityDataAccessLayer.Instance.spGetSecurityRoles();
+					table = Brareza.NS.Security.DataAccessLayer.SecurityDataAccessLayer.Instance.spGetSecurityRoles();
 				}
 				if( table != null )
 				{

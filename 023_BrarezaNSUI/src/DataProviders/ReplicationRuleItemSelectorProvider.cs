@@ -37,7 +37,7 @@ namespace Brareza.NS.UI.DataProviders
 			itemTable.Columns.Add(sortExpression);
 
 
-			Folder folder = Item.GetItem<Folder>(currentGroup, ItemLoadFlags.SkipSecurity);
+			Folder folder = Item.GetItem<Folder>(currentGroup, ItemLoadFlags.IgnoreSecurity);
 			if (null != folder)
 			{
 				// Build the list of possible items
@@ -59,12 +59,12 @@ namespace Brareza.NS.UI.DataProviders
 						bool parentVisible = (delayLoadItem.ItemAttributes & ItemAttributes.Hidden) != ItemAttributes.Hidden;
 						if (parentVisible && !folderAttributes.TryGetValue(delayLoadItem.ParentFolderGuid, out parentVisible))
 						{
-							DelayLoadIItem<Item> parentFolder = DelayLoadIItem<Item>.GetItem(delayLoadItem.ParentFolderGuid);
+							DelayLoadIItem<Item> parentFolder = new DelayLoadIItem<Item>(delayLoadItem.ParentFolderGuid);
 							parentVisible = (parentFolder.ItemAttributes & ItemAttributes.Hidden) != ItemAttributes.Hidden;
 							folderAttributes[delayLoadItem.ParentFolderGuid] = parentVisible;
 						}
 
-						bool thisVisible = (delayLoadItem.ItemAttributes & ItemAttributes.Unaccessible) != ItemAttributes.Unaccessible;
+						bool thisVisible = (delayLoadItem.ItemAttributes & ItemAttributes.ReadAccessDenied) != ItemAttributes.ReadAccessDenied;
 
 						// List only visible, accessible items
 						if (parentVisible && thisVisible)

@@ -123,15 +123,15 @@ namespace Brareza.NS.UI.DataProviders
 			{
 				// Any Mode other than the three listed leaves the list null, so no resources are
 				// returned.
-				if (Mode == ResourceTargetBuilderMode.resources)
+				if (Mode == ResourceTargetBuilderMode.All)
 				{
 					list = DataAccessLayer<DataProviderDataAccessLayer>.Instance.spResourceSearchSelectProviderByResourceType(searchString, uiLocale, maxRecords, trusteeString, null);
 				}
-				else if (Mode == ResourceTargetBuilderMode.computers)
+				else if (Mode == ResourceTargetBuilderMode.Computers)
 				{
 					list = DataAccessLayer<DataProviderDataAccessLayer>.Instance.spResourceSearchSelectProviderByResourceType(searchString, uiLocale, maxRecords, trusteeString, "493435F7-3B17-4C4C-B07F-C23E7AB7781F");
 				}
-				else if (Mode == ResourceTargetBuilderMode.users)
+				else if (Mode == ResourceTargetBuilderMode.Users)
 				{
 					list = DataAccessLayer<DataProviderDataAccessLayer>.Instance.spResourceSearchSelectProviderByResourceType(searchString, uiLocale, maxRecords, trusteeString, "FD864F19-4437-4A4F-8709-58EB5E3AE0A4");
 				}

@@ -231,7 +231,7 @@ namespace Brareza.NS.UI.DataProviders
 					}
 
 					// Loads resource names together in one call rather than one item at a time.
-					IList<DelayLoadIItem<Resource>> resourceNames = DelayLoadIItem<Resource>.GetItems(resources.Keys, true);
+					IList<DelayLoadIItem<Resource>> resourceNames = DelayLoadIItem<Resource>.GetItems(resources.Keys, true, ItemLoadFlags.Default);
 
 					dataDocument.LoadXml("<items></items>");
 					dataDocument.DocumentElement.SetAttribute("id", targetGuid.ToString());
@@ -326,7 +326,7 @@ namespace Brareza.NS.UI.DataProviders
 					else
 					{
 						//or the default scope collection as the resource filter
-						rfilter = new ScopeCollectionTargetFilter(ResourceTargetOperation.Scope, ScopeHelper.AllScopeCollectionGuid, Guid.NewGuid());
+						rfilter = new ScopeCollectionTargetFilter(ResourceTargetOperation.Intersect, ScopeHelper.AllScopeCollectionGuid, Guid.NewGuid());
 					}
 					target.Filters.Add(rfilter);
 					target.Save();

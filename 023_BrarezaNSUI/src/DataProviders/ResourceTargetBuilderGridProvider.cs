@@ -175,7 +175,7 @@ namespace Brareza.NS.UI.DataProviders
 						}
 
 						//get filter operation
-						ResourceTargetOperation operation = ResourceTargetOperation.Include;
+						ResourceTargetOperation operation = ResourceTargetOperation.Add;
 						attribute = filter.Attributes["operation"];
 						if (attribute != null)
 						{
@@ -355,7 +355,7 @@ namespace Brareza.NS.UI.DataProviders
 							filter as ResourceTargetBuilderPostFilter.ResourceCollectionPostFilter;
 						//force a target membership update for collection to make sure that we don't leave the model with outdated membership information
 
-						INSResourceCollection collection = Item.GetItem<INSResourceCollection>(collectionFilter.ResourceCollectionGuid, ItemLoadFlags.BypassNotFoundException); ;
+						INSResourceCollection collection = Item.TryGetItem(collectionFilter.ResourceCollectionGuid) as INSResourceCollection;
 
 
 

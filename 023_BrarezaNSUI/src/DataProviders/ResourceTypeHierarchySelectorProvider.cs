@@ -77,7 +77,7 @@ namespace Brareza.NS.UI.DataProviders
 			dt.Columns.Add("Name");
 
 			//Get the resource types, based on the group
-			DataAccessLayer<ResourceManagementDataAccessLayer> access = DataAccessLayer<ResourceManagementDataAccessLayer>.Instance;
+			ResourceManagementDataAccessLayer access = DataAccessLayer<ResourceManagementDataAccessLayer>.Instance;
 			// Reads the names in the current UI culture.
 			DataTable rt = access.spGetResourceTypeFromBaseType(currentGroup, CultureInfo.CurrentUICulture.Name, false);
 

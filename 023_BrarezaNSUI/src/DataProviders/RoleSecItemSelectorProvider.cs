@@ -65,7 +65,7 @@ namespace Brareza.NS.UI.DataProviders {
 					ShowFoldersOnly = ShowFoldersOnly,
 					ExcludeResources = ExcludeResources,
 					SelectedNodeGuid = RoleSecSelectorTreeViewProvider.RootFolderGuid,
-					HideOnEmptyMode = ShowHiddenItems ? HideOnEmpty.OnlyFoldersHideOnEmpty : HideOnEmpty.HideEmptyFolders
+					HideOnEmptyMode = ShowHiddenItems ? HideOnEmpty.HiddenOnEmptyItems : HideOnEmpty.Always
 				};
 				return retval;
 			}
@@ -388,7 +388,7 @@ namespace Brareza.NS.UI.DataProviders {
 			}
 
 			retval.ShowGuidOnEmptyName = true;
-			retval.HideOnEmptyMode = ((mode & EQueryFlags.SkipHidden) == 0) ? HideOnEmpty.OnlyFoldersHideOnEmpty : HideOnEmpty.HideEmptyFolders;
+			retval.HideOnEmptyMode = ((mode & EQueryFlags.SkipHidden) == 0) ? HideOnEmpty.HiddenOnEmptyItems : HideOnEmpty.Always;
 			return retval;
 		}
 

@@ -118,7 +118,7 @@ namespace Brareza.NS.UI.DataProviders {
 
 				if (item is IItemPresentation)
 				{
-					strItemName = ((IItemPresentation)item).GetTreeNodeImage(TreeNodeImage.None);
+					strItemName = ((IItemPresentation)item).GetTreeNodeImage(TreeNodeImage.Default);
 				}
 			}
 

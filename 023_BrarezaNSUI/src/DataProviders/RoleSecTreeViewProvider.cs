@@ -36,7 +36,7 @@ namespace Brareza.NS.UI.DataProviders
 		private const string MaxNodeGuidString = @"71c4537e-65a3-4e4b-984a-7cc711ce255a";
 		private TreeViewNodeClass _oSelectedNode;
 		private bool _bShowHiddenItems = false;
-		private HideOnEmpty _eHideOnEmptyMode = HideOnEmpty.OnEmptyAssetsAndQueries;
+		private HideOnEmpty _eHideOnEmptyMode = HideOnEmpty.HiddenOnEmptyItems;
 
 		public RoleSecTreeViewProvider() : base()
 		{

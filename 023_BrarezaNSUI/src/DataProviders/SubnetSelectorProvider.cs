@@ -48,7 +48,7 @@ namespace Brareza.NS.UI.DataProviders
             {
                 
                 //grab the group items, which will return in a less specific class type so we need to requery after
-                Brareza.Common.Collections.Generic.IReadOnlyList<DelayLoadIItem<SubnetResource>> groupItems = ScopeHelper.GetDelayLoadInheritedMembership<SubnetResource>(currentGroup);
+                System.Collections.Generic.IReadOnlyList<DelayLoadIItem<SubnetResource>> groupItems = ScopeHelper.GetDelayLoadInheritedMembership<SubnetResource>(currentGroup);
                 if (groupItems != null && groupItems.Count > 0)
                 {
                     //put the items in a more useful list

@@ -34,7 +34,7 @@ namespace Brareza.NS.UI.DataProviders
 			dt.Columns.Add( "ItemGuid" );
 			dt.Columns.Add( "Name" );
 
-			Brareza.Common.Collections.Generic.IReadOnlyList<DelayLoadIItem<UserResource>> users = null;
+			System.Collections.Generic.IReadOnlyList<DelayLoadIItem<UserResource>> users = null;
 			if( currentGroup == Guid.Empty )
 			{
 				users = ScopeHelper.GetDelayLoadInheritedMembership<UserResource>( ScopeHelper.UserScopeCollectionGuid );

@@ -28,7 +28,7 @@ namespace Brareza.NS.UI.Security
     {
       this.m_adapter = new GenericItemPickerFilterAdapter();
       // The picker adapter is told not to register its own postback.
-      this.m_adapter.ItemPickerRegisterPostBack = false;
+      ((GenericItemPickerFilterAdapter)this.m_adapter).ItemPickerRegisterPostBack = false;
       this.m_allPermissions = false;
       this.m_baseClassGuid = Guid.Empty;
 			this.m_defaultPermissions = new GuidCollection();
@@ -590,8 +590,8 @@ namespace Brareza.NS.UI.Security
 					if (this.m_baseClassGuid != Guid.Empty)
 					{
 						treeBuilder.Filters.Add(new
-							Brareza.NS.Tree.Filters.ItemClassTreeFilter(
-							this.m_baseClassGuid, true));
+							Brareza.NS.Tree.Filters.ItemClassesTreeFilter(
+							new GuidCollection(this.m_baseClassGuid), true));
 					}
 
 					treeBuilder.Save();

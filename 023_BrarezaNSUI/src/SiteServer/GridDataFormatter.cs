@@ -36,7 +36,7 @@ namespace Brareza.NS.UI.SiteServer
 				// Only columns typed exactly as bool become checkboxes; nullable or string flags
 				// stay as text.
 				if( gridData.ShowBoolsAsCheckboxes && column.DataType == typeof(bool) )
-					newColumn.ColumnType = GridControlColumnType.Checkbox;
+					newColumn.ColumnType = GridControlColumnType.CheckBox;
 
 				columns.Add(newColumn);
 			}

@@ -53,7 +53,7 @@ namespace Brareza.NS.UI.SiteServer
       Brareza.Common.Collections.Generic.ISet<Guid> services = SiteServicesManager.GetRelevantSiteServiceControllersForComputers(Brareza.Common.Delegates.Converters.OneToList(Server));
 
       // Get only the relevant site services
-      _services = Item.GetItems<SiteServiceController>(services, ItemLoadFlags.AutoCheckin);
+      _services = Item.GetItems<SiteServiceController>(services, ItemLoadFlags.Default);
 
       // Initialize the display based on the number of services
       _serviceSections = new List<ExpandableStatusControl>();
@@ -75,7 +75,7 @@ namespace Brareza.NS.UI.SiteServer
           string basicStatsText = ssc.UI.GetBasicStatisticsText(Server);
           Control basicStatsControl = ssc.UI.GetBasicStatisticsControl(Server);
           string statsCaption = null;
-          SiteServiceStatus status = ssc.UI.GetBasicStatisticsStatus(Server, out statsCaption);
+          SiteServiceStatus status = ssc.UI.GetBasicStatisticsStatus(Server, ref statsCaption);
           if (basicStatsControl is WebControl)
             ((WebControl)basicStatsControl).Style.Add(HtmlTextWriterStyle.Padding, "5px");
 
@@ -115,10 +115,10 @@ namespace Brareza.NS.UI.SiteServer
     {
       switch (status)
       {
-        case SiteServiceStatus.Default: return ExpandableStatus.Good;
+        case SiteServiceStatus.OK: return ExpandableStatus.Ok;
         case SiteServiceStatus.Warning: return ExpandableStatus.Warning;
-        case SiteServiceStatus.Error: return ExpandableStatus.Error;
-        case SiteServiceStatus.Unknown: return ExpandableStatus.Info;
+        case SiteServiceStatus.Error: return ExpandableStatus.Critical;
+        case SiteServiceStatus.NotInstalled: return ExpandableStatus.NotInstalled;
         default:
           EventLog.ReportError("Unknown site service status: " + status.ToString());
           return ExpandableStatus.Warning;

@@ -92,7 +92,7 @@ namespace Brareza.NS.UI.SiteServer
         {
             // The full path of entity guids is passed on, so the target page can rebuild the same
             // trail.
-            IList<Guid> guidPath = path.ConvertAll<Guid>(delegate(TreeNodeId nodeId) { return nodeId.EntityId; });
+            IList<Guid> guidPath = new List<TreeNodeId>(path).ConvertAll<Guid>(delegate(TreeNodeId nodeId) { return nodeId.EntityId; });
 
             string targetUrl = treeBuilder.GetNodeUrl(node.Id.EntityId);
             targetUrl = SiteServerTreeBuilder.AppendUrlInformation(targetUrl, guidPath);

@@ -78,13 +78,13 @@ namespace Brareza.NS.UI.SiteServer
         {
             // With no controller the status defaults to healthy rather than in progress.
             if (SiteServiceController == null)
-               return SiteServiceStatus.Healthy;
+               return SiteServiceStatus.OK;
 
             Guid serviceGuid = SiteServiceRelationCache.GetSiteServiceByComputerByType(server, SiteServiceController);
 
             // The single service guid is wrapped in a list because the active check works on sets
             // of services.
-            IList<Guid> serviceList = Delegates.Converters.OneToList(serviceGuid);
+            IList<Guid> serviceList = Brareza.Common.Delegates.Converters.OneToList(serviceGuid);
             Brareza.Common.Collections.Generic.ISet<Guid> services = SiteServiceController.CheckSiteServicesActive(serviceList);
 
             // An empty result means the service is not active on this server yet, which is
@@ -92,9 +92,9 @@ namespace Brareza.NS.UI.SiteServer
             bool statisticsAvailable = services.Count != 0;
 
             if (!statisticsAvailable)
-                return SiteServiceStatus.InProgress;
+                return SiteServiceStatus.NotInstalled;
 
-            return SiteServiceStatus.Healthy;
+            return SiteServiceStatus.OK;
         }
 
         /// <summary>

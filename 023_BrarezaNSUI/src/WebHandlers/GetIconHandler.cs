@@ -121,7 +121,7 @@ namespace Brareza.NS.UI.WebHandlers
             try
             {
                 IItemPresentation ip;
-                if (!Item.TryGetItem<IItemPresentation>(guid, null, ItemLoadFlags.None, out ip))
+                if (!Item.TryGetItem<IItemPresentation>(guid, ItemLoadFlags.None, out ip))
                     return false;
                 if (ip == null)
                     return false;
@@ -129,7 +129,7 @@ namespace Brareza.NS.UI.WebHandlers
                 string sTreeNodeImage = req.Params["TreeNodeImage"];
                 TreeNodeImage treeNodeImage = sTreeNodeImage != null
                     ? (TreeNodeImage)Enum.Parse(typeof(TreeNodeImage), sTreeNodeImage, true)
-                    : TreeNodeImage.Normal;
+                    : TreeNodeImage.Default;
 
                 iconUrl = ip.GetTreeNodeImage(treeNodeImage);
 

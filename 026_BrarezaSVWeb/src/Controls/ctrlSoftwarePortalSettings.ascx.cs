@@ -993,7 +993,7 @@ namespace Brareza.SV.Web.Controls
 
 					if (Guid != Guid.Empty)
 					{
-						Item = Item.GetItem(Guid);
+						Item = (Item)Item.GetItem(Guid);
 						if(Item == null)
 						{
 							throw new BrireRenItemNotFoundException();
@@ -1131,7 +1131,7 @@ namespace Brareza.SV.Web.Controls
 
 					if (Guid != Guid.Empty)
 					{
-						Item = Item.GetItem(Guid);
+						Item = (Item)Item.GetItem(Guid);
 						if(Item == null)
 						{
 							throw new BrireRenItemNotFoundException();

@@ -105,7 +105,7 @@ namespace Brareza.SV.Web.ManageSV
 				    btnCancel.Text = m_resMgr.GetString("Cancel");
 					// itemGuid can hold several comma-separated GUIDs; only the label takes the
 					// first one, and a value of more than one GUID fails to parse here.
-					Item PackageItem = Brareza.NS.ItemManagement.Item.GetItem(new Guid(Request.Params["itemGuid"]));
+					Item PackageItem = (Item)Brareza.NS.ItemManagement.Item.GetItem(new Guid(Request.Params["itemGuid"]));
 					Label1.Text = PackageItem.Name; 
 					CreateSchemaAndPopulateDataSet();
 				}

@@ -129,7 +129,7 @@ namespace Brareza.SV.Web.Wizard
 
         private void HideControl()
         {
-            HtmlGenericControl reportAdditionalToolBar = reportControl.AdditionalToolBar;
+            Brareza.NS.UI.Controls.ReportToolBar reportAdditionalToolBar = reportControl.AdditionalToolBar;
             // Cells 0, 1, 3 and 4 of the first top-table row are hidden; this relies on the report
             // control's toolbar row having at least five cells.
             TableRow tableRow = reportControl.TopTable.Rows[0];

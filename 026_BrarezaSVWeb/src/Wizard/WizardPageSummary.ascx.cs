@@ -1280,7 +1280,7 @@ namespace Brareza.SV.Web.Wizard
 					ItemReferenceCollection refs = advItem.References["swditem uses powermanagerscheduler item"];
 					if (refs.Count > 0)
 					{
-						pmSchedulerItem = refs[0].ChildItemGuid;
+						pmSchedulerItem = System.Linq.Enumerable.First(refs).ChildItemGuid;
 					}
 					pmSchedulerItem = ClientConnector.CreateWOLSchedulerItem(pmSchedulerItem, advItem.Name, advItem.AppliesToCollections, advItem.ClientScheduleXml, advItem.Tickle);
 					if (refs.Count == 0)

@@ -256,6 +256,45 @@ namespace Brareza.SV.Web.Wizard
 			SVPackageTree.CabPath = Brareza.SV.Utilities.PathService.GetNSVirtualDir() + @"/NSCap/Bin/Win32/x86/AeXNSAdminContext.cab";
 			SVPackageTree.BehaviorPath = Brareza.SV.Utilities.PathService.GetNSIncludesVirtualDir() + "/";
 		}
+        private void Page_Load(object sender, System.EventArgs e)
+        {
+            HaveWritePermission = true;
+            if (m_editedPrograms == null)
+            {
+                m_editedPrograms = new Brareza.NS.StandardItems.SoftwareDelivery.ProgramItemCollection();
+            }
+            if (!IsPostBack)
+            {
+                rdoPkgExisting.Checked = m_bPkgExisting;
+                rdoPkgNew.Checked = !m_bPkgExisting;
+                UpdateTree(Brareza.SV.Constants.Guids.PackageTreeGuid);
+                FillProgramsForPackage();
+            }
+            UpdateUI();
+        }
+
+        // Hooked to the PageSave persistence event: keeps what the page's controls hold in the persisted fields the later steps read.
+        public void SavePage()
+        {
+            InitializeButtonProperties();
+            if (IsPostBack)
+            {
+                m_bPkgExisting = rdoPkgExisting.Checked;
+                if (tbPackageGuid.Value != string.Empty)
+                {
+                    m_gSelectedPackageGuid = new Guid(tbPackageGuid.Value);
+                }
+                m_strPackageLocation = ctrlPackageSourceLocationPurgingOption.PackageLocation;
+                m_strPackageDirectory = ctrlPackageSourceLocationPurgingOption.PackageDirectory;
+                m_strPackageRemove = ctrlPackageSourceLocationPurgingOption.PackageRemove;
+                m_strCommandLine = ctrlProgramExecutionProperty.CommandLine;
+                if (HaveWritePermission)
+                {
+                    SetProgram();
+                }
+            }
+        }
+
         private void Page_PreRender(object sender, System.EventArgs e)
         {
             tbHdnPackageLocation.Value = ctrlPackageSourceLocationPurgingOption.PackageLocationClientID;

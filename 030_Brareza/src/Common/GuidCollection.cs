@@ -112,5 +112,10 @@ namespace Brareza.Common
         {
             return new GuidCollection(guids);
         }
+
+        public static GuidCollection FromArray(Guid[] guids, bool unique)
+        {
+            return unique ? new GuidCollectionUnique(guids) : new GuidCollection(guids);
+        }
     }
 }

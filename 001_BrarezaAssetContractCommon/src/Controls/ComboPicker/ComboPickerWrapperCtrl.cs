@@ -313,7 +313,7 @@ function GetComboPickerSelected()
 				{
 					this.EnsureChildControls();
 					ResourceTypeGuids = new GuidCollection();
-					ResourceTypeGuids.AddRange((System.Collections.ICollection)(Guid[])argumentArray[0]);
+					ResourceTypeGuids.AddRange((Guid[])argumentArray[0]);
 					AllowMultipleSelect = (bool)argumentArray[1];
 				}
 				else

@@ -908,7 +908,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
 
 		private string GetColumnDisplayName( Brareza.NS.ResourceManagement.DataClassAttribute dcColumn )
 		{
-			return StringManager.GetString(m_dataClassItem.Guid , "column." , dcColumn.columnName);
+			return StringManager.GetString(m_dataClassItem.Guid , "column." + dcColumn.columnName);
 		}
 
 		public virtual void saveAttribValues( DataTable dataTable )

@@ -7,6 +7,7 @@ using Brareza.WebControls;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DelayLoad;
+using ItemAttribute = Brareza.NS.ItemManagement.ItemAttributes;
 
 namespace Brareza.AssetContractCommon.Controls.Pickers
 {

@@ -7,7 +7,6 @@ using System.Web;
 using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using Brareza.Common.Singletons;
-using Brareza.Diagnostics.Threading;
 using Brareza.NS.Configuration;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;

@@ -87,7 +87,7 @@ namespace Brareza.NS.AgentManagement.ConnectionProfiles
     public static string GenerateDefaultInstallXML(bool bHttps)
     {
       //load default connection profile
-      Item itemConnectionProfile = Item.GetItem(Core.NSCommunicationProfileGuid);
+      Item itemConnectionProfile = Item.GetItem(Core.NSCommunicationProfileGuid) as Item;
       if (itemConnectionProfile == null)
         throw new InvalidOperationException("Failed to load default connection profile.");
 

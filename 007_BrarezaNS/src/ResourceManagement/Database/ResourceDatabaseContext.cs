@@ -39,5 +39,13 @@ namespace Brareza.NS.ResourceManagement.Database
 			context.AuditMachineName = auditMachineName;
 			return context;
 		}
+
+		/// <summary>
+		/// Records in the audit trail that the resource was changed, by whom and from which machine.
+		/// </summary>
+		public void AuditResourceChanges(Guid resourceGuid)
+		{
+			Brareza.NS.Logging.EventLog.ReportInfo(string.Format("Resource {0} changed by '{1}' on '{2}'.", resourceGuid.ToString("B"), AuditUserName, AuditMachineName), "Audit");
+		}
 	}
 }

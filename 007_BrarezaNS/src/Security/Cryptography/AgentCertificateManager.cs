@@ -7,9 +7,7 @@ using System.Web.Services.Protocols;
 
 using Brareza.NS.Configuration;
 using Brareza.NS;
-using Brareza.NS.AgentManagement.StateTracker;
 using Brareza.Database;
-using Brareza.NS.ProfilerServices;
 using System.Web;
 
 namespace Brareza.NS.Security.Cryptography

@@ -16,7 +16,6 @@ using Brareza.NS.Installation;
 using Brareza.NS.StandardItems.Messaging;
 using Brareza.NS.StandardItems.Reporting;
 using Brareza.NS.StandardItems.Policies;
-using Brareza.NS.StandardItems.Provider.Compliance;
 
 namespace Brareza.NS.StandardItems.Collection.Legacy
 {

@@ -14,6 +14,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
     internal class DelayLoadIScopeCollection : DelayLoadIItem<IScopeCollection>
     {
         public DelayLoadIScopeCollection() { }
+        public DelayLoadIScopeCollection(Guid guid) : base(guid) { }
         public DelayLoadIScopeCollection(Guid guid, ItemLoadFlags flags) : base(guid, flags) { }
         public DelayLoadIScopeCollection(IScopeCollection instance) : base(instance) { }
     }

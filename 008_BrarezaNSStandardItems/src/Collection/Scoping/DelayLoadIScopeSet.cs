@@ -14,6 +14,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
     internal class DelayLoadIScopeSet : DelayLoadIItem<IScopeSet>
     {
         public DelayLoadIScopeSet() { }
+        public DelayLoadIScopeSet(Guid guid) : base(guid) { }
         public DelayLoadIScopeSet(Guid guid, ItemLoadFlags flags) : base(guid, flags) { }
         public DelayLoadIScopeSet(IScopeSet instance) : base(instance) { }
     }

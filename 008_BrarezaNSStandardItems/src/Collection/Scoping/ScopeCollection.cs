@@ -1424,7 +1424,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 					ContextMenu cm = contextMenu.FindMenu( PresentationFolder.PresentationFolderContextMenuGuid );
 					if( null != cm )
 					{
-						bool assignAllowed = CheckPermission( SecurityPermissionConstant.CreateChildren, ItemAttributes.MustBeChildStandalone );
+						bool assignAllowed = CheckPermission( SecurityPermissionConstant.CreateChildren );
 						// The entry is shown but disabled unless the user may create children, may
 						// modify this group and the browser is fully supported.
 						cm.Items.Add( new ContextMenuItem( ScopeCreateContextMenuGuid, arm.GetString( "newScope" ), String.Format( "/Brareza/NS/Admin/Collections/ResourceViews/NewResourceGroup.aspx?ScopeSetGuid={0}&ParentScopeCollectionGuid={1}", m_scopeSet.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.treenavigator, ( assignAllowed && canModifyThis ) ? fullSupport : false ) );
@@ -1507,7 +1507,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 		/// </summary>
 		protected virtual bool CanAssignResources()
 		{
-			return CheckPermission( SecurityPermissionConstant.Write, ItemAttributes.ObjSecurity );
+			return CheckPermission( SecurityPermissionConstant.Write );
 		}
 		#endregion
 	}

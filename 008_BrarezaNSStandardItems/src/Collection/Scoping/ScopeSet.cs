@@ -12,7 +12,6 @@ using Brareza.Profiling.CodeProfiling;
 using Brareza.Resource;
 using System.Collections;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Security.SecurityTrusteeManagement;
 using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -458,7 +457,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				// again; keys without a loaded instance stay delay-loaded.
 				if ( existingList.ContainsInstance( existingKey ) )
 				{
-					newList.Add( existingKey, existingList[existingKey] );
+					newList.Add( existingList[existingKey] );
 				}
 				else
 				{
@@ -496,7 +495,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 			{
 				if ( existingList.ContainsInstance( existingKey ) )
 				{
-					newList.Add( existingKey, existingList[existingKey] );
+					newList.Add( existingList[existingKey] );
 				}
 				else
 				{
@@ -1214,7 +1213,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 			base.OnGetCurrentContextMenu( args, contextMenu );
 
 			BrarezaResourceManager resourceManager = ( BrarezaResourceManager ) BrarezaResourceManager.GetResourceManager(); 
-			bool writePermission = CheckPermission( SecurityPermissionConstant.Write, ItemAttributes.Active );
+			bool writePermission = CheckPermission( SecurityPermissionConstant.Write );
 			bool clonable = CanClone();
 			bool fullSupportBrowser = ItemPresentationHelper.IsFullSupportBrowser( args );
 
@@ -1249,7 +1248,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 					ContextMenu pfMenu = contextMenu.FindMenu( PresentationFolder.PresentationFolderContextMenuGuid );
 					if ( null != pfMenu )
 					{
-						bool createChildrenPermission = CheckPermission( SecurityPermissionConstant.CreateChildren, ItemAttributes.Active );
+						bool createChildrenPermission = CheckPermission( SecurityPermissionConstant.CreateChildren );
 
 						// The empty parent guid asks the dialog to create a collection at the root
 						// of this set.

@@ -8,29 +8,18 @@ using Brareza.NS.Logging;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Utilities;
 using Brareza.NS.Security;
-using Brareza.NS.TraceLogging;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Scoping;
-using Brareza.NS.ComputerManagement;
-using Brareza.NS.DataAccessLayer.DataSchema;
-using Brareza.NS.DataAccessLayer.DataSchema.Metadata;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.Collection.Scoping.DataAccessLayer;
-using Brareza.NS.StandardItems.Provider.Compliance.DataAccessLayer;
 using Brareza.NS.StandardItems.Query;
 using System.Data.Common;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Profiling;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.Database.DataAccessLayer;
 using Brareza.Database;
-using Brareza.NS.DataAccessLayer.BusinessObjects.Metadata;
-using Brareza.NS.DataAccessLayer.DataManager;
 using Brareza.NS.ItemManagement.DataAccessLayer;
-using Brareza.NS.ItemManagement.DataAccessLayer.DataSchema;
-using Brareza.NS.ItemManagement.DataAccessLayer.DataSchema.Mapping;
-using Brareza.NS.ItemManagement.DataAccessLayer.Mapping;
 using Brareza.Parameters;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
@@ -167,7 +156,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                     ItemReferenceCollection references = References[ScopeCollectionResourceTypeHint];
                     if (references.Count > 0)
                     {
-                        _resourceTypeGuid = references[0].ChildItemGuid;
+                        _resourceTypeGuid = references.GetFirst(ScopeCollectionResourceTypeHint).ChildItemGuid;
                     }
                 }
 

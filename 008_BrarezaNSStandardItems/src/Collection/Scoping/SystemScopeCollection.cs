@@ -5,17 +5,14 @@ using System.Data.SqlClient;
 using System.Xml;
 
 using Brareza.Common.Collections.Generic;
-using Brareza.NS.Common.Persistance;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Scoping;
 using Brareza.NS.Logging;
 using Brareza.Profiling.CodeProfiling;
-using Brareza.NS.Security.Permissions;
 
 using Resource = Brareza.NS.ResourceManagement.Resource;
-using Permissions = Brareza.NS.Common.Persistance.Permissions;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {

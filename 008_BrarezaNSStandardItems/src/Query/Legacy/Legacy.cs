@@ -7,7 +7,6 @@ using System.Data;
 
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.NS.StandardItems.Communication;
 using Brareza.NS.Utilities;
 using Brareza.NS.Exceptions;
 

@@ -550,7 +550,7 @@ namespace Brareza.NS.StandardItems.SiteServer.PackageServer
                         //IsReplicationPackage is not sufficient for 6.x packages -
                         //> should also consider packages with 'ReplicationSourceGuid' set
 
-                        Brareza.NS.ItemManagement.IItemReplication replicationItem = packageItem;
+                        Brareza.NS.ItemManagement.IItemReplication replicationItem = packageItem as Brareza.NS.ItemManagement.IItemReplication;
                         if (replicationItem != null)
                         {
                             Guid nsGuid = replicationItem.ReplicationSourceNSGuid;
@@ -1994,7 +1994,7 @@ namespace Brareza.NS.StandardItems.SiteServer.PackageServer
 		}
 
 		[Serializable]
-		public class CodebaseCollection : Collection<Codebase>
+		public class CodebaseCollection : List<Codebase>
 		{
 			public CodebaseCollection()
 			{

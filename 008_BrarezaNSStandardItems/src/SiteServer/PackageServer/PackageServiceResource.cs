@@ -13,12 +13,10 @@ using Brareza.NS.Configuration;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.SiteServer.Resources;
-using Brareza.NS.QueryBuilding ;
 using Brareza.NS.StandardItems.Query;
 using Brareza.NS.Utilities;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;
-using Brareza.NS.PkgHandlerService;
 
 namespace Brareza.NS.StandardItems.SiteServer.PackageServer
 {

@@ -21,7 +21,6 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
     using Brareza.NS.ItemManagement;
     using Brareza.NS.Security;
     using Brareza.NS.StandardItems.SiteServer;
-    using Brareza.NS.Utilities.ResourceInfo;
     using Brareza.TaskManagement.ClientTask.SiteServer;
     using Brareza.TaskManagement.Common.ClientTask.SiteServer;
     using Brareza.TaskManagement.Common.Performance;

@@ -5,15 +5,9 @@ using Brareza.DotNetLib;
 using Brareza.NS;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Logging.Support;
-using Brareza.NS.Querying;
 using Brareza.NS.StandardItems;
-using Brareza.NS.UI.ClientReplication.ManageHierarchyMembers;
-using Brareza.NS.UI.ClientReplication.ManageHierarchyMembersResources;
-using Brareza.NS.UI.WebControls.Verification;
 using Brareza.Resource.StandardResources;
 using Brareza.TaskManagement.Data;
-using Brareza.TaskManagement.UI.ClientTask;
 
 namespace Brareza.TaskManagement.ClientTask.BaseWeb
 {

@@ -8,13 +8,9 @@ using Brareza.DotNetLib.Logging;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Logging.Support;
-using Brareza.NS.Web;
 using Brareza.Profiling.Support;
-using Brareza.TaskManagement.Agent;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.UI.ClientTask;
-using NS_INSTANCE_INFRASTRUCTURE;
+using SafeOps = Brareza.Diagnostics.Utility.SafeOps;
 
 namespace Brareza.TaskManagement.ClientTask.BaseWeb
 {

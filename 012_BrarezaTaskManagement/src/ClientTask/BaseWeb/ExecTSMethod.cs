@@ -17,7 +17,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using Brareza.TaskManagement.Common.ClientTask.Data;
 using Brareza.TaskManagement.Common.Data;
-using Brareza.TaskManagement.Common.Environment;
 using Brareza.NS.AgentManagement;
 using Brareza.TaskManagement.Common.Configuration;
 using System.ServiceModel;

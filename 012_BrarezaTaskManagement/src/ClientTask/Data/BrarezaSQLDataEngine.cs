@@ -5,14 +5,11 @@ using System.Runtime.CompilerServices;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
-using Brareza.NS.ConfigurationManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Security;
 using Brareza.Profiling.CodeProfiling;
-using Brareza.TaskManagement.ClientTask.Common.Deployment;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;
-using Brareza.TaskManagement.Common.ClientTask.Agent.Data;
 using Brareza.TaskManagement.Common.ClientTask.Data;
 using Brareza.TaskManagement.Common.ClientTask.Interfaces.Tasks;
 

@@ -6,14 +6,12 @@ using Brareza.DotNetLib.Text;
 using Brareza.NS;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.Configuration;
-using Brareza.NS.ConfigurationSettings;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.Replication;
-using Brareza.NS.ServerSettings;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.NS.StandardItems.SiteServer;
 using Brareza.NS.Utilities;
@@ -29,8 +27,6 @@ using Brareza.TaskManagement.Common.ClientTask.Platforms;
 using Brareza.TaskManagement.Common.Data;
 using Brareza.TaskManagement.Common.Execution;
 using Brareza.TaskManagement.Common.Execution.Engine;
-using Brareza.TaskManagement.Common.Filtering;
-using Brareza.TaskManagement.Common.Filtering.Filters.Basis;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.ServerTasks;
@@ -48,6 +44,7 @@ using System.Runtime.InteropServices;
 using System.Runtime;
 using System.Text;
 using AgentTrustState = Brareza.NS.AgentManagement.AgentDataProtection.AgentTrustState;
+using TextParsing = Brareza.Diagnostics.Utility.TextParsing;
 
 namespace Brareza.TaskManagement.ClientTask.Data
 {

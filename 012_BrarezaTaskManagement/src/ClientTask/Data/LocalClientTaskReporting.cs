@@ -18,7 +18,6 @@ using Brareza.Profiling.Threading;
 using Brareza.TaskManagement.ClientTask.Data;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask.Events;
-using Brareza.TaskManagement.Common.ClientTask.Interfaces.CasRestApi;
 using Brareza.TaskManagement.Common.ClientTask.Interfaces.Data;
 using Brareza.TaskManagement.Common.Data;
 using Brareza.TaskManagement.Performance;

@@ -9,7 +9,7 @@ namespace Brareza.TaskManagement.ClientTask.Exceptions
     /// Message is overridden to return its own field, so only constructors that set that field give
     /// a non-empty message.
     /// </summary>
-    public class RunTaskSecurityException : BrireRenSecurityException, UI.Exceptions.IUIValidationException
+    public class RunTaskSecurityException : BrireRenSecurityException, TaskManagement.UI.Exceptions.IUIValidationException
     {
         #region Member Variables
 

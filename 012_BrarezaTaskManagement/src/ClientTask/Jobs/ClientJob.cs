@@ -5,10 +5,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;
 using Brareza.TaskManagement.Common.Jobs;
-using Brareza.TaskManagement.Common.RemoteAgent;
 using Brareza.TaskManagement.Jobs;
-using Brareza.XmlCore;
-using Brareza.TaskManagement.Common.Common;
 using Brareza.TaskManagement.Common.Data;
 using Brareza.Common;
 using System.Collections.Generic;
@@ -28,7 +25,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 	/// Summary description for ClientJob.
 	/// </summary>
 	[Guid("12EE457F-F97C-4864-B9F8-FCDB4E6447DB")]
-	public class ClientJob : RemoteExecClientTask, IBaseJob, UI.ITaskAdvancedProperties
+	public class ClientJob : RemoteExecClientTask, IBaseJob, TaskManagement.UI.ITaskAdvancedProperties
 	{
 		/// <summary>
 		/// Holds the ordered tree of child task nodes that this job runs; it is replaced wholesale
@@ -287,11 +284,11 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
                     // to this system. The guid attribute must be present, or this line throws.
                     if ((!NS.ItemManagement.Item.ItemExists(new System.Guid(itemNode.Attributes["guid"].Value))))
                     {
-                        using (NS.Profiling.CodeProfiling.CodeProfiler profiler = 
-                            NS.Profiling.CodeProfiling.CodeProfiler.StartProfiling("Client Job", "ReplaceNodesOfEmbededExistingItems"))
+                        using (Brareza.Profiling.CodeProfiling.CodeProfiler profiler = 
+                            Brareza.Profiling.CodeProfiling.CodeProfiler.StartProfiling("Client Job", "ReplaceNodesOfEmbededExistingItems"))
                         {
                             if (profiler != null)
-                                NS.Profiling.CodeProfiling.CodeProfiler.Attach(profiler, "SourceItem", new System.Guid(itemNode.Attributes["guid"].Value));
+                                Brareza.Profiling.CodeProfiling.CodeProfiler.Attach(profiler, "SourceItem", new System.Guid(itemNode.Attributes["guid"].Value));
 
                             ServerJob.ReplaceNodesOfEmbededExistingItems(itemNode);
 

@@ -20,7 +20,6 @@ using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Sockets;
 using Brareza.DotNetLib.Xml;
 using Brareza.DotNetLib.Threading;
-using Brareza.Diagnostics.Threading;
 using Brareza.Diagnostics.Utility;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.Profiling.Threading;

@@ -8,11 +8,9 @@ using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Jobs;
 using Brareza.NS.Serialization;
 using Brareza.TaskManagement.UI.Attributes;
-using Brareza.TaskManagement.UI.Controls.Jobs;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
 using Brareza.NS.ItemManagement;
-using Brareza.TaskManagement.Plugins.Tasks;
 using System.Linq;
 
 namespace Brareza.TaskManagement.Jobs.Conditions

@@ -11,6 +11,7 @@ using Brareza.Common.Collections;
 using Brareza.DotNetLib;
 using Brareza.NS.Utilities;
 using Brareza.NS.Serialization;
+using Serialization = Brareza.NS.Serialization;
 
 namespace Brareza.TaskManagement.Jobs.Conditions
 {

@@ -10,14 +10,10 @@ using Brareza.DotNetLib;
 
 using Brareza.NS.Utilities;
 using Brareza.NS.Security;
-using Brareza.NS.HierarchyManagement;
-using Brareza.NS.Web;
 using Brareza.NS;
 using Brareza.TaskManagement.UI;
-using Brareza.NS.DataTypes;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.Controls.Grid;
-using Brareza.NS.ViewManagement;
 using Brareza.WebControls;
 using System.Runtime.CompilerServices;
 

@@ -24,9 +24,7 @@ using Brareza.NS.Security;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Reflection;
 using Brareza.Diagnostics.Utility;
-using Brareza.Common.Compatibility;
 using Brareza.TaskManagement.UI.Exceptions;
-using Guids = Brareza.TaskManagement.Common.Guids;
 
 namespace Brareza.TaskManagement.UI.Controls
 {
@@ -205,7 +203,7 @@ namespace Brareza.TaskManagement.UI.Controls
             // Check that user has read permission to task, give error if not
             // as this protects against backdoor exploitation of picker security
 
-            if ( !SecurityCache.Demand( task.Guid, SecurityConstantGuids.Read ) )
+            if ( !SecurityCache.Demand( task.Guid, SecurityPermissionConstant.Read ) )
             {
                 string message = "Failed to add item " + task.Guid
                     + " to job " + m_job.Guid
@@ -612,7 +610,7 @@ namespace Brareza.TaskManagement.UI.Controls
 
         public virtual NSTreeGuid AddExistingRootTreeGuid
         {
-            get { return ( Guids.Trees.Tasks ); }
+            get { return ( Trees.Tasks ); }
         }
 
         public virtual Guid TitleStringGuid

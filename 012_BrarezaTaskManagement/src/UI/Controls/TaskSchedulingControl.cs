@@ -19,6 +19,7 @@ using Brareza.DotNetLib.Text;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.Exceptions;
 using Brareza.Profiling.CodeProfiling;
+using TextParsing = Brareza.Diagnostics.Utility.TextParsing;
 
 namespace Brareza.TaskManagement.UI.Controls
 {

@@ -14,7 +14,6 @@ using Brareza.NS.Logging;
 using Brareza.NS.Security;
 using Brareza.NS.UI;
 using Brareza.NS.Utilities;
-using Brareza.TaskManagement.DataClasses;
 
 namespace Brareza.TaskManagement.UI.DataProviders
 {

@@ -143,7 +143,7 @@ namespace Brareza.TaskManagement.UI.DataProviders
 					new Dictionary<Guid, PolicyResourceStatusData>());
 				// Only resources are kept from the evaluated target before rows are built.
 				Brareza.NS.Scoping.IResourceList testResources = Brareza.NS.StandardItems.Collection.Scoping.ScopeHelper.FilterResources(resourceTarget.Evaluate());
-				foreach (Resource r in testResources)
+				foreach (NS.ResourceManagement.Resource r in testResources)
 				{
 					policyStatus[resourceTarget.Guid].Resources[r.Guid] =
 						new PolicyResourceStatusData(r.Name, Ok, Ok, Ok, string.Empty, 0, PolicyCompliance.Unknown);

@@ -5,7 +5,6 @@ using System.Xml;
 using Brareza.DotNetLib.Xml;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Jobs;
-using Brareza.TaskManagement.Common.TaskInfo;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.Jobs;
 

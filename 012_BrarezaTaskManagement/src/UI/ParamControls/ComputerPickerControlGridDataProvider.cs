@@ -12,7 +12,6 @@ using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
-using Brareza.NS.Reporting;
 using Brareza.NS.Scoping;
 using Brareza.NS.StandardItems.Collection.Scoping;
 using Brareza.NS.Targeting;

@@ -8,7 +8,6 @@ using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.UI;
 
 using Ns = Brareza.NS;
-using Utils = Brareza.DotNetLib.Utility;
 
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;

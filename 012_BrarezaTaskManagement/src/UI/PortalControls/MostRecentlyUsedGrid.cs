@@ -6,7 +6,6 @@ using Brareza.WebControls;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.DataProviders;
 using Brareza.TaskManagement.UI.Controls.Grid;
-using Brareza.TaskManagement.DataClasses;
 
 using Brareza.NS;
 using Brareza.NS.UI;

@@ -8,19 +8,15 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Brareza.DotNetLib;
 using Brareza.NS.UI;
-using Brareza.NS.UI.WebParts;
 using Brareza.NS;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.IO;
 using Brareza.TaskManagement.Data;
-using Brareza.NS.UI.UIBinding ;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
 using Brareza.WebControls;
 using Brareza.NS.Security ;
 using Brareza.TaskManagement.UI.TaskControls;
 using Brareza.TaskManagement.ClientTask.SiteServer.UI;
-using Brareza.TaskManagement.IO.Helpers;
 
 namespace Brareza.TaskManagement.UI.PortalControls
 {

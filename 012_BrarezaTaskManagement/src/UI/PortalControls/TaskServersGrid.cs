@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using Brareza.DotNetLib;
 using Brareza.NS.UI;
 using Brareza.NS;
-using Brareza.NS.UI.UIBinding ;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid ;
 

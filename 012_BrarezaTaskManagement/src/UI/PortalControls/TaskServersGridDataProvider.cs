@@ -10,16 +10,11 @@ using Brareza.DotNetLib;
 using Brareza.NS;
 using Brareza.NS.Security ;
 using Brareza.NS.UI ;
-using Brareza.NS.UI.UIBinding ;
-using Brareza.NS.UI.DataSources ;
 using Brareza.TaskManagement.Common;
-using Brareza.TaskManagement.IO;
 using Brareza.NS.Logging;
-using Brareza.TaskManagement.UI.Common;
 using Brareza.TaskManagement.UI.Controls.Grid;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.ClientTask.SiteServer.UI;
-using Brareza.DotNetLib.FileSystem;
 using Brareza.TaskManagement.UI.PortalControls;
 using Brareza.DotNetLib.Logging;
 

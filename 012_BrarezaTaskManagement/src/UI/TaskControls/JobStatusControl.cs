@@ -181,7 +181,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
                 // of failing the whole list.
                 itemGuid = ItemVersionCache.GetItemVersion(taskVerGuid.Guid).Guid;
             }
-            catch (Exceptions.ItemVersionNotFoundException)
+            catch (TaskManagement.Exceptions.ItemVersionNotFoundException)
             {
                 return false;
             }

@@ -12,7 +12,6 @@ using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Attributes;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Hierarchy.UI.WebControls;
 using Brareza.WebControls;
 
 using Resources = Brareza.TaskManagement.Resources;

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Diagnostics.CodeAnalysis;
 
 using Brareza.Common;
-using Brareza.Common.Zip;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.UI.Web;
@@ -15,7 +14,6 @@ using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Attributes;
-using Brareza.Web;
 using Brareza.WebControls;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;

@@ -1,7 +1,6 @@
 using Brareza.Common.Collections;
 using Brareza.Common.Collections.Generic;
 using Brareza.Diagnostics.Utility;
-using Brareza.NS.ContextManagement.Profiles;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.ItemManagement.DataAccessLayer;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Brareza.TaskManagement.Configuration;
 
 namespace Brareza.TaskManagement.UI.XmlCallback
 {

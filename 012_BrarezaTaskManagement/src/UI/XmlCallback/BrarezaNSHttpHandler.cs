@@ -5,12 +5,11 @@ using System.Web.SessionState;
 using static Brareza.NS.Configuration.Core;
 using Brareza.NS.Logging;
 using Brareza.NS.Security;
-using Brareza.NS.UI.XmlHttpExtensions;
 using Brareza.TaskManagement.Common;
 using Brareza.DotNetLib.Reflection;
 using Brareza.NS;
 using Brareza.TaskManagement.Common.XmlHttp;
-using Brareza.TaskManagement.Configuration;
+using CodeProfiling = Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.TaskManagement.UI.XmlCallback
 {

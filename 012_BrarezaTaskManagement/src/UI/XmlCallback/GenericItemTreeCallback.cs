@@ -7,6 +7,7 @@ using System.Xml;
 using System.Web;
 using Brareza.DotNetLib.Text;
 using Brareza.NS.Security;
+using TextParsing = Brareza.Diagnostics.Utility.TextParsing;
 
 namespace Brareza.TaskManagement.UI.XmlCallback
 {

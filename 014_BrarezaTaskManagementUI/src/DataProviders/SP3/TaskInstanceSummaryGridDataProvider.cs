@@ -191,7 +191,7 @@ namespace Brareza.TaskManagement.UI.DataProviders.SP3
         /// Empty guid returns default without a lookup; a null result is cached too, so a missing
         /// item is fetched only once.
         /// </summary>
-        private T GetItem<T>(Guid guid) where T : IItem
+        private T GetItem<T>(Guid guid) where T : class, IItem
         {
             if (guid == Guid.Empty)
             {

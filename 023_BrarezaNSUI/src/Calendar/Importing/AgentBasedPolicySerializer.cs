@@ -229,7 +229,7 @@ namespace Brareza.NS.UI.Calendar.Importing
             }
 
             // Compute timeContext
-            ScheduleTimeContext timeContext = ScheduleTimeContext.Utc;
+            ScheduleTimeContext timeContext = ScheduleTimeContext.UTC;
 
             // Get the Item as an Item, since that is what ScheduleInfoInput needs.
             GuidCollection additionalGuids = new GuidCollection();           
@@ -240,7 +240,7 @@ namespace Brareza.NS.UI.Calendar.Importing
             }           
 
             // Generate item instance
-            ScheduleInfoInput result = new ScheduleInfoInput(sourceItemCast, this.GetType(), calSched, timeContext, ScheduledItemType.OneTime, new ReadOnlyGuidCollection(additionalGuids));
+            ScheduleInfoInput result = new ScheduleInfoInput(sourceItemCast, this.GetType(), calSched, timeContext, ScheduledItemType.Event, new ReadOnlyGuidCollection(additionalGuids));
             return result;               
         }
 

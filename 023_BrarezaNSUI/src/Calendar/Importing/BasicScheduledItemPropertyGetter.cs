@@ -38,7 +38,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 			{
 				IItemPresentation sourceItemPresentation = (IItemPresentation)sourceItem;
 				// Only the small tree image is used for the icon; null becomes an empty string.
-				string url = sourceItemPresentation.GetTreeNodeImage( TreeNodeImage.Small );
+				string url = sourceItemPresentation.GetTreeNodeImage( TreeNodeImage.Default );
 				if ( url == null ) url = string.Empty;
 				return url;
 			}

@@ -250,8 +250,8 @@ namespace Brareza.NS.UI.Calendar.Importing
 					sourceItem,
 					GetType(),
                     schedule,
-					ScheduleTimeContext.Agent,
-					ScheduledItemType.Alert,
+					ScheduleTimeContext.Client,
+					ScheduledItemType.Period,
 					new ReadOnlyGuidCollection( new GuidCollection() ) );
 			}
 			else
@@ -302,8 +302,8 @@ namespace Brareza.NS.UI.Calendar.Importing
 
             // The trigger runs every day from today for 100 years, so its start date moves with
             // the day the serializer runs.
-            return new TriggerDaily(DateTime.Today, DateTime.Today.AddYears(100), TriggerInnerRepetitionInfo.Empty, 
-                new TriggerByTimeInfoDaily(start, end, 1), timezoneSetting);
+            return new Trigger(new Brareza.Common.Scheduling.TriggerDaily { RunTime = start, Duration = duration },
+                DateTime.Today, DateTime.Today.AddYears(100), timezoneSetting);
         }
 		#endregion
 	}

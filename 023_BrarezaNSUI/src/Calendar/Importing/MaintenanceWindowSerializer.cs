@@ -181,7 +181,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 					// Maintenance windows are created with no extra resource targets.
 					ReadOnlyGuidCollection resourceGuids = new ReadOnlyGuidCollection(new GuidCollection());
 
-					input = new ScheduleInfoInput(sourceItem, this.GetType(), schedule, ScheduleTimeContext.AgentRelative, ScheduledItemType.Default, resourceGuids);
+					input = new ScheduleInfoInput(sourceItem, this.GetType(), schedule, ScheduleTimeContext.Client, ScheduledItemType.Period, resourceGuids);
 
 				}
 				catch (XmlException ex)

@@ -210,7 +210,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 
 				// Times are fixed UTC and the item is a base item with an empty, read-only
 				// extra-guid list.
-				scheduleInput = new ScheduleInfoInput( item, this.GetType(), ScheduleTimeContext.FixedUtc, ScheduledItemType.BaseScheduledItem, new ReadOnlyGuidCollection( new GuidCollection() ) );
+				scheduleInput = new ScheduleInfoInput( item, this.GetType(), ScheduleTimeContext.UTC, ScheduledItemType.Event, new ReadOnlyGuidCollection( new GuidCollection() ) );
 			}
 			// Null when scheduling is disabled, so disabled tasks never reach the calendar.
 			return scheduleInput;

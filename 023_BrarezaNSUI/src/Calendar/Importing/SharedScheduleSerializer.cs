@@ -150,8 +150,8 @@ namespace Brareza.NS.UI.Calendar.Importing
 					new ScheduleInfoInput(
 					sched, 
 					this.GetType(), 
-					ScheduleTimeContext.Universal,
-					ScheduledItemType.DataMaintenance,
+					ScheduleTimeContext.UTC,
+					ScheduledItemType.Period,
 					new ReadOnlyGuidCollection( new GuidCollection() ) );
 
 				// enabled

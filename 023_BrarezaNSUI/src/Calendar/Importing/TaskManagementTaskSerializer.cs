@@ -276,8 +276,8 @@ namespace Brareza.NS.UI.Calendar.Importing
 				    sourceItem,
 				    GetType(),
 				    calendarSchedule,
-				    ScheduleTimeContext.Utc,
-				    ScheduledItemType.Users,
+				    ScheduleTimeContext.UTC,
+				    ScheduledItemType.Event,
 				    new ReadOnlyGuidCollection( specifiedResourceGuids ),
 				    new ReadOnlyGuidCollection( specifiedResourceTargetGuids ) );
 			}

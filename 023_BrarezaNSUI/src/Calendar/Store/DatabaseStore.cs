@@ -37,7 +37,7 @@ namespace Brareza.NS.UI.Calendar.Store
 				info.CalendarScheduleXml, 
 				info.SourceItemTypeGuid, 
 				info.SerializerTypeGuid, 
-				info.ScheduledItemType == ScheduledItemType.PeriodEvent, 
+				info.ScheduledItemType == ScheduledItemType.Period, 
 				(int)info.TimeContext,
 				info.SharedScheduleGuid);
 		}
@@ -391,7 +391,7 @@ namespace Brareza.NS.UI.Calendar.Store
 					// can be shorter than the input list.
 					if (Item.TryGetItem(row.SourceItemGuid, out item))
 					{
-						ScheduleInfoResult singleReturnItem = new ScheduleInfoResult(item, row.ImporterTypeGuid, row.ScheduleXml, (ScheduleTimeContext) row.ScheduleTimeContext, row.IsPeriodItem ? ScheduledItemType.PeriodEvent : ScheduledItemType.ScheduledTask, row.SharedScheduleGuid, occurrenceCreationStartTime, occurrenceCreationEndTime);
+						ScheduleInfoResult singleReturnItem = new ScheduleInfoResult(item, row.ImporterTypeGuid, row.ScheduleXml, (ScheduleTimeContext) row.ScheduleTimeContext, row.IsPeriodItem ? ScheduledItemType.Period : ScheduledItemType.Event, row.SharedScheduleGuid, occurrenceCreationStartTime, occurrenceCreationEndTime);
 						returnList.Add(singleReturnItem);
 					}
 					else
@@ -585,7 +585,7 @@ namespace Brareza.NS.UI.Calendar.Store
 						{
 							// The row's own ScheduleXml is passed here, not the resolved shared
 							// XML. For shared-schedule rows the two can differ.
-							ScheduleInfoResult singleReturnItem = this.GetSingleScheduledItem(singleResultData.SourceItemGuid, singleResultData.ImporterTypeGuid, singleResultData.ScheduleXml, (ScheduleTimeContext) singleResultData.ScheduleTimeContext, singleResultData.IsPeriodItem ? ScheduledItemType.PeriodEvent : ScheduledItemType.ScheduledTask, singleResultData.SharedScheduleGuid, start, end, filterBy, queryResources, queryResourceTargets);
+							ScheduleInfoResult singleReturnItem = this.GetSingleScheduledItem(singleResultData.SourceItemGuid, singleResultData.ImporterTypeGuid, singleResultData.ScheduleXml, (ScheduleTimeContext) singleResultData.ScheduleTimeContext, singleResultData.IsPeriodItem ? ScheduledItemType.Period : ScheduledItemType.Event, singleResultData.SharedScheduleGuid, start, end, filterBy, queryResources, queryResourceTargets);
 							if(singleReturnItem != null)
 							{
 								singleReturnItem.IncludeChildItemsInSerializerOutput = includeChildItems;

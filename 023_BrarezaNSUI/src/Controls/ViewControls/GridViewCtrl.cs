@@ -863,23 +863,23 @@ namespace Brareza.NS.UI.Controls.ViewControls
 
             targetWindow = dd.IsNewWindow ? dd.NewWindowTarget : "_self";
 
-            // Same-window, new-window and unrecognised drilldowns all produce New; only modal
-            // drilldowns produce Modal.
+            // Same-window, new-window and unrecognised drilldowns all produce NewWindow; only modal
+            // drilldowns produce ModalDialog.
             if (dd.IsSameWindow)
             {
-				window = ContextMenuItemTarget.New.ToString();
+				window = ContextMenuItemTarget.NewWindow.ToString();
             }
             else if (dd.IsNewWindow)
             {
-                window = ContextMenuItemTarget.New.ToString();
+                window = ContextMenuItemTarget.NewWindow.ToString();
             }
             else if (dd.IsModalWindow)
             {
-                window = ContextMenuItemTarget.Modal.ToString();
+                window = ContextMenuItemTarget.ModalDialog.ToString();
             }
             else
             {
-                window = ContextMenuItemTarget.New.ToString();
+                window = ContextMenuItemTarget.NewWindow.ToString();
             }
 
             localisedText = GetDrilldownName(dd);

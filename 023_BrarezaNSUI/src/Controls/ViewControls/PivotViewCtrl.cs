@@ -230,7 +230,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
             Item item = (Item)DataSource;
             bool isSecuritySetting = false;
             // Editing is allowed only when the AlwaysUpToDate attribute is not set.
-            if ((item.ItemAttributes & ItemAttributeSet.AlwaysUpToDate) != ItemAttributeSet.AlwaysUpToDate)
+            if ((item.ItemAttributes & ItemAttributes.NoModify) != ItemAttributes.NoModify)
                 isSecuritySetting = true;
             return SecurityCache.Demand(item.Guid, SecurityPermissionConstant.Write) && isSecuritySetting;
         }

@@ -18,7 +18,7 @@ namespace Brareza.NS.UI.SiteServer.AggregateViews
 		/// </summary>
 		public override IPageTitleProvider GetPageTitleProvider()
 		{
-			Brareza.NS.ItemManagement.Item site = Brareza.NS.ItemManagement.Item.GetItem( SiteGuid );
+			Brareza.NS.ItemManagement.Item site = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.ItemManagement.Item>( SiteGuid );
 			BrarezaResourceManager manager = UIProvider.GetResourceManager();
 			string title = string.Format( manager.GetString( "SiteResourceTargetsTitle" ), site.Name );
 			string description = string.Format( manager.GetString( "SiteResourceTargetsDescription" ), site.Name );

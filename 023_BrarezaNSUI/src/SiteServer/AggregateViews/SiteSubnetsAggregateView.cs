@@ -20,7 +20,7 @@ namespace Brareza.NS.UI.SiteServer.AggregateViews
 		public override IPageTitleProvider GetPageTitleProvider()
 		{
 			// Expects SiteGuid to name an existing item, since site.Name is read without a check.
-			Brareza.NS.ItemManagement.Item site = Brareza.NS.ItemManagement.Item.GetItem( SiteGuid );
+			Brareza.NS.ItemManagement.Item site = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.ItemManagement.Item>( SiteGuid );
 			BrarezaResourceManager manager = UIProvider.GetResourceManager();
 			string title = string.Format( manager.GetString( "SiteSubnetsTitle" ), site.Name );
 			string description = string.Format( manager.GetString( "SiteSubnetsDescription" ), site.Name );

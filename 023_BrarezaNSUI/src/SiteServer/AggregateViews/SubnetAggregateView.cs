@@ -30,7 +30,7 @@ namespace Brareza.NS.UI.SiteServer.AggregateViews
 
         public IList<Guid> GetSubnets()
         {
-            Guid siteGuid = StandardResources.SiteSubnetRelationCache.GetSiteParticipationForSubnet( _subnetGuid );
+            Guid siteGuid = Brareza.Resource.StandardResources.SiteSubnetRelationCache.GetSiteParticipationForSubnet( _subnetGuid );
 
 			// See the comment in GetSubnets() in SiteAggregateView for an explanation of
 			// what's going on here.

@@ -48,9 +48,9 @@ namespace Brareza.NS.UI.SiteServer.PackageServer
 		public override SiteServiceStatus GetBasicStatisticsStatus(Guid server, ref string overrideStatusText)
 		{
 			SiteServiceStatus baseStatus = base.GetBasicStatisticsStatus(server, ref overrideStatusText);
-			// A disabled service keeps its disabled status; the package counts are only checked
-			// for enabled servers.
-			if (baseStatus == SiteServiceStatus.Disabled)
+			// A service not yet active keeps its status; the package counts are only checked
+			// for active services.
+			if (baseStatus == SiteServiceStatus.NotInstalled)
 			{
 				return baseStatus;
 			}
@@ -60,7 +60,7 @@ namespace Brareza.NS.UI.SiteServer.PackageServer
 			// if the stats are ok, and there aren't any invalid packages then the status is ok
 			if (statsOk && invalidPackages == 0)
 			{
-				return SiteServiceStatus.Ok;
+				return SiteServiceStatus.OK;
 			}
 			// otherwise there's a problem
 			else

@@ -358,7 +358,7 @@ namespace Brareza.Common.Scheduling
                 writer.WriteAttributeString("Duration", timed == null ? "0" : ((int)timed.Duration.TotalMinutes).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("Interval", timed == null ? "0" : ((int)timed.Repetition.TotalMinutes).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("KillAtEnd", "0");
-                writer.WriteAttributeString("Disabled", "0");
+                writer.WriteAttributeString("Disabled", trigger.Enabled ? "0" : "1");
                 writer.WriteAttributeString("Exact", trigger.AtExactEventOnly ? "1" : "0");
                 writer.WriteAttributeString("Description", timed == null
                     ? "At " + trigger.Kind
@@ -448,6 +448,7 @@ namespace Brareza.Common.Scheduling
                 }
                 string exact = element.GetAttribute("Exact");
                 trigger.AtExactEventOnly = exact == "1" || string.Equals(exact, "true", StringComparison.OrdinalIgnoreCase);
+                trigger.Enabled = AttributeInt(element, "Disabled") == 0;
                 XmlNode beginNode = element.SelectSingleNode("BeginDate");
                 DateTime begin = beginNode == null ? StartDate : ParseDate(beginNode.InnerText);
                 XmlNode endNode = element.SelectSingleNode("EndDate");

@@ -7,6 +7,8 @@ namespace Brareza.Common.Scheduling
     {
         public bool AtExactEventOnly { get; set; }
 
+        public bool Enabled { get; set; } = true;
+
         internal abstract RepeatType Kind { get; }
 
         internal abstract int OldType { get; }

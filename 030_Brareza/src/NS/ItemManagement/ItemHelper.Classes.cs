@@ -88,6 +88,27 @@ namespace Brareza.NS.ItemManagement
         }
 
         /// <summary>
+        /// The given classes and every class that derives from one of them.
+        /// </summary>
+        public static GuidCollection GetChildClassGuids(GuidCollection rootClassGuids)
+        {
+            var result = new GuidCollection();
+            foreach (Guid root in rootClassGuids)
+            {
+                if (!result.Contains(root))
+                    result.Add(root);
+                foreach (Guid child in DatabaseAbilities.ExecuteContainer(
+                    "select b.ClassGuid from [ClassBaseClass] b where b.BaseClassGuid = @root",
+                    new GuidCollection(), (reader, list) => list.Add(reader.GetGuid(0)), "@root", root))
+                {
+                    if (!result.Contains(child))
+                        result.Add(child);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// The item's class and every class it derives from.
         /// </summary>
         public static GuidCollection GetItemBaseClassGuids(Guid itemGuid)

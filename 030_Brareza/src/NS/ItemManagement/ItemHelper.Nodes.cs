@@ -17,6 +17,16 @@ namespace Brareza.NS.ItemManagement
     public partial class ItemHelper
     {
         /// <summary>
+        /// The item guid of a tree node key, which may also hold the parent's guid after it (else Guid.Empty).
+        /// </summary>
+        public static Guid GetNodeGuid(string key, out Guid parentGuid)
+        {
+            var guids = System.Text.RegularExpressions.Regex.Matches(key ?? string.Empty, "[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}");
+            parentGuid = guids.Count > 1 ? new Guid(guids[1].Value) : Guid.Empty;
+            return guids.Count > 0 ? new Guid(guids[0].Value) : Guid.Empty;
+        }
+
+        /// <summary>
         /// The item guid of a result row (its Guid or ItemGuid column); false when the row has none.
         /// </summary>
         public static bool GetItemGuidFromDataRow(DataRow row, out Guid itemGuid)

@@ -199,11 +199,21 @@ namespace Brareza.NS.Serialization
 		{
 			get
 			{
-				return new Hashtable()
+				return _parameters;
+			}
+		}
+
+		private readonly Hashtable _parameters = new Hashtable()
                            {
                                {"SqlObjectResetConnectionSettings", true}
                            };
-			}
+
+		/// <summary>
+		/// Sets a parameter that replication of the items serialized in this context reads.
+		/// </summary>
+		public void SetReplicationParameter(string name, object value)
+		{
+			_parameters[name] = value;
 		}
 	}
 }

@@ -8,8 +8,6 @@ using System.Data.SqlClient;
 
 
 using Brareza.NS.Security.Cryptography;
-using Brareza.NS.StandardItems.Scheduling;
-using Brareza.NS.SchedulingEngine;
 using Brareza.NS;
 using Brareza.NS.Exceptions;
 using Brareza.Common;
@@ -26,7 +24,6 @@ using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.NS.AgentManagement;
 using Brareza.NS.StandardItems.AgentSettings;
 using Brareza.NS.StandardItems.Targeting;
-using Brareza.NS.Discovery.DataAccessLayer;
 using Brareza.Profiling.CodeProfiling;
 
 namespace Brareza.NS.Discovery

@@ -10,5 +10,6 @@ namespace Brareza.NS.Replication.Hierarchy
 	{
 		public Guid ServerGuid { get; set; }
 		public HierarchyNodeRelationship Relationship { get; set; }
+		public string ServerName { get; set; }
 	}
 }

@@ -6,6 +6,7 @@ using System.Xml;
 using Brareza.Database;
 using Brareza.DotNetLib.Data;
 using Brareza.NS.Configuration;
+using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.StandardItems.Policies;

@@ -5,17 +5,14 @@ using System.Web.UI.WebControls;
 using System.Runtime.InteropServices;
 using Brareza.WebControls;
 using Brareza.NS.Utilities;
-using Brareza.NS.HierarchyManagement;
 using Brareza.NS.Security;
 using Brareza.NS;
 
 
 using Brareza.TaskManagement.Common;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Web.ItemClass;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.Data;
-using Brareza.NS.Web;
 using Brareza.TaskManagement.ClientTask.SiteServer;
 using Brareza.TaskManagement.UI.Controls.Grid;
 

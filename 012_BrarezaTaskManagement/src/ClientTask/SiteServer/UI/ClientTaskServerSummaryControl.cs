@@ -10,15 +10,11 @@ using Brareza.Common;
 using Brareza.DotNetLib.UI.Web;
 using Brareza.NS.Security;
 using Brareza.NS.Utilities;
-using Brareza.NS.Web;
-using Brareza.NS.Web.ItemClass;
-using Brareza.TaskManagement.ClientTask.SiteServer.DAL;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.DAL;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Controls;
-using Brareza.TaskManagement.Services;
 using System.Diagnostics.CodeAnalysis;
 
 

@@ -13,15 +13,12 @@ using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.Resource;
-using Brareza.Resource.Group;
-using Brareza.Resource.ResourceSet;
 using Brareza.TaskManagement;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Data;
 using Brareza.TaskManagement.UI;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
-using Brareza.TaskManagement.UI.Settings;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.NS.Utilities;
 

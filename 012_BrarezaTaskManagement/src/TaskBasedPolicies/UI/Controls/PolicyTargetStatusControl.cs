@@ -25,7 +25,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using WebViewError=Brareza.NS.UI.Web.WebViewError;
 
 namespace Brareza.TaskManagement.TaskBasedPolicies.UI.Controls
 {

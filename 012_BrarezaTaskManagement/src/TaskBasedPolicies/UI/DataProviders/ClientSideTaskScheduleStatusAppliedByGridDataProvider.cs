@@ -4,14 +4,12 @@ using System.Diagnostics;
 using System.Web;
 using System.Web.SessionState;
 using Brareza.DotNetLib.Logging;
-using Brareza.DotNetLib.Utility;
 using Brareza.NS;
 using EventLog = Brareza.NS.Logging.EventLog;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Brareza.Profiling.CodeProfiling;
 using Brareza.TaskManagement.TaskBasedPolicies.Data;
-using Brareza.TaskManagement.Data.Stored_Procedures;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Brareza.DotNetLib.Caching;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Jobs;
 using Brareza.TaskManagement.Jobs;
@@ -243,7 +242,7 @@ namespace Brareza.TaskManagement.UI.Jobs.ConditionControls
 
                 var rule = new SimpleQueryBuilderRule
                 {
-                    Condition = ConditionLineType.Or == item.Condition ? SimpleQueryBuilderRuleCondition.Or : SimpleQueryBuilderRuleCondition.And,
+                    Condition = ConditionLineType.Or == item.Condition ? SimpleQueryBuilderRuleCondition.OR : SimpleQueryBuilderRuleCondition.AND,
                     SearchSelectControl1SelectedItem = new SimpleQueryBuilderRuleItem() { Text = outputDisplayText, Value = item.Output },
                     SearchSelectControl2SelectedItem = new SimpleQueryBuilderRuleItem() { Text = opText, Value = opText },
                     SearchSelectControl3SelectedItem = new SimpleQueryBuilderRuleItem() { Text = item.Value, Value = item.Value },

@@ -68,7 +68,7 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
 			// Set up the basic columns to be filtered on
 			sc = new Brareza.WebControls.ComputerSelectorControl();
 			sc.ID = "sc";
-			sc.OperatingMode = SelectorModes.ResourceQuery;
+			sc.OperatingMode = SelectorModes.Dialog;
 
 			Controls.Add(sc);
 

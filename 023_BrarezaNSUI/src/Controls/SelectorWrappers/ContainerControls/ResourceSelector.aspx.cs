@@ -55,7 +55,7 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
 
             sc = new Brareza.WebControls.ResourceSelectorControl();
             sc.ID="sc";
-            sc.OperatingMode = Brareza.WebControls.SelectorModes.OperationalSelector;
+            sc.OperatingMode = Brareza.WebControls.SelectorModes.Dialog;
             sc.ShowAdvancedSearchButton = false;
             Controls.Add(sc);
 

@@ -67,7 +67,7 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
 			sc.ID = "sc";
 			
 			// set the operating mode to single so the selector returns a single value.
-			sc.OperatingMode = SelectorModes.ModeSingleSelectorSimple;
+			sc.OperatingMode = SelectorModes.Dialog;
 			
 			// Add the control to the list of controls for this object
 			Controls.Add( sc );

@@ -52,7 +52,7 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
 
 			sc = new Brareza.WebControls.UserSelectorControl();
 			sc.ID = "sc";
-			sc.OperatingMode = Brareza.WebControls.SelectorModes.Modal;
+			sc.OperatingMode = Brareza.WebControls.SelectorModes.Dialog;
 
 			this.Controls.Add(sc);
 			this.ChildControlsCreated = true;

@@ -15,6 +15,25 @@ namespace Brareza.Common.Collections.Generic
         }
 
         /// <summary>
+        /// The elements in consecutive lists of at most batchSize, in order.
+        /// </summary>
+        public static IEnumerable<List<T>> InBatchesOf<T>(this IEnumerable<T> collection, int batchSize)
+        {
+            var batch = new List<T>(batchSize);
+            foreach (T item in collection)
+            {
+                batch.Add(item);
+                if (batch.Count == batchSize)
+                {
+                    yield return batch;
+                    batch = new List<T>(batchSize);
+                }
+            }
+            if (batch.Count > 0)
+                yield return batch;
+        }
+
+        /// <summary>
         /// Some element of the collection (the first enumerated), or the default when it is empty.
         /// </summary>
         public static T GetAny<T>(IEnumerable<T> collection)

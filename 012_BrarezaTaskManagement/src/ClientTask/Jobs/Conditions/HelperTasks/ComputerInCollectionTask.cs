@@ -8,7 +8,6 @@ using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Runtime.Serialization;
 using Brareza.NS;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.Schema;
 using Brareza.NS.StandardItems.Collection;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.ClientTask;

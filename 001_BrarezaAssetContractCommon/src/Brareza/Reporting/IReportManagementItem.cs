@@ -1,0 +1,8 @@
+using Brareza.NS.ItemManagement;
+
+namespace Brareza.Reporting
+{
+	public interface IReportManagementItem : IItem
+	{
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Brareza.NS.ResourceManagement
+{
+	/// <summary>
+	/// Raised before a resource is merged into the target resource; Item is the resource merged away.
+	/// </summary>
+	public class BeforeResourceMergeEventArgs : EventArgs
+	{
+		public BeforeResourceMergeEventArgs(Guid item)
+		{
+			Item = item;
+		}
+
+		public Guid Item { get; private set; }
+	}
+}

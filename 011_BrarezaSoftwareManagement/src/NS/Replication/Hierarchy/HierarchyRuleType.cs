@@ -1,0 +1,7 @@
+namespace Brareza.NS.Replication.Hierarchy
+{
+	public enum HierarchyRuleType
+	{
+		UrgentTask
+	}
+}

@@ -1,0 +1,7 @@
+namespace Brareza.NS.Replication
+{
+	public enum ReplicationMode
+	{
+		EnhancedReplication
+	}
+}

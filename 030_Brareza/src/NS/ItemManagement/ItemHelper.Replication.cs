@@ -1,0 +1,15 @@
+using System;
+
+namespace Brareza.NS.ItemManagement
+{
+	public partial class ItemHelper
+	{
+		/// <summary>
+		/// Forgets what replication keeps of the item (its replication hash), so its next replication sees it as changed.
+		/// </summary>
+		public static void InvalidateReplicationCache(Guid itemGuid)
+		{
+			Item.InvalidateCachedHashStrings(itemGuid);
+		}
+	}
+}
