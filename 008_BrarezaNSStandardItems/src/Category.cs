@@ -6,17 +6,13 @@ using Brareza.NS.ItemManagement;
 
 namespace Brareza.NS.StandardItems
 {
-	/// <summary>
-	/// A console category: the items filed under it are its references under the member hint.
-	/// </summary>
+	// A console category: the items filed under it are its references under the member hint.
 	[Guid("5E2A7C14-3B9D-4F0E-8A61-C7D2B4E9F013")]
 	public class Category : Item, ICategoryItem
 	{
 		public const string MemberHint = "categorymember";
 
-		/// <summary>
-		/// The categories the item is filed under.
-		/// </summary>
+		// The categories the item is filed under.
 		public static GuidCollection GetItemCategories(Guid itemGuid)
 		{
 			return DatabaseAbilities.ExecuteGuidCollection(

@@ -75,7 +75,7 @@ namespace Brareza.NS.StandardItems
 				
 			EventLog.ReportInfo( "Generating primary user inventory for 5.X computers.", "PrimaryUserGenerationItem" );
 
-			ConfigurationSettings configurationSettings = Core.Settings;
+			Core.SettingsCollection configurationSettings = Core.Settings;
 			double nextRunTime = 0;
 			string errString = string.Empty;
 			TimeSpan t;

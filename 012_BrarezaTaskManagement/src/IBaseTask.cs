@@ -13,7 +13,7 @@ namespace Brareza.TaskManagement
 	[Guid("63d428e4-defd-48b4-b511-93b9469c4741")]
 	public interface IBaseTask : IItemVersion, IItemReference, IItemReplication
 	{
-		/// <summary>Gets the page that shows the task.</summary>
+		// The page that shows the task.
 		string GetUrl(System.Collections.Hashtable args);
 
 		/// <summary>Gets the saved input parameters for the version.</summary>

@@ -9,14 +9,10 @@ using Brareza.TaskManagement.Data;
 
 namespace Brareza.TaskManagement
 {
-	/// <summary>
-	/// The resources input parameter of a task (computers, collections, targets) as guids.
-	/// </summary>
+	// The resources input parameter of a task (computers, collections, targets) as guids.
 	internal static class ResourcesParameterExtensions
 	{
-		/// <summary>
-		/// The resources parameter as given; empty when it is absent or holds no guids.
-		/// </summary>
+		// The resources parameter as given; empty when it is absent or holds no guids.
 		public static GuidCollection GetResourcesParameter(this ParameterValueCollection parameters)
 		{
 			object value;
@@ -24,10 +20,7 @@ namespace Brareza.TaskManagement
 			return guids as GuidCollection ?? (guids == null ? new GuidCollection() : new GuidCollection(guids));
 		}
 
-		/// <summary>
-		/// The resources parameter with merged resources replaced by the ones they were merged into; with clientEnabledOnly
-		/// the devices known to be unmanaged (no agent) are left out.
-		/// </summary>
+		// The resources parameter with merged resources replaced by the ones they were merged into; with clientEnabledOnly the devices known to be unmanaged (no agent) are left out.
 		public static GuidCollection ResolveResourcesParameter(this ParameterValueCollection parameters, bool clientEnabledOnly)
 		{
 			GuidCollection resolved = parameters.GetResourcesParameter().ResolveMerged();
@@ -49,9 +42,7 @@ namespace Brareza.TaskManagement
 			return new Set<Guid>(parameters.ResolveResourcesParameter(clientEnabledOnly));
 		}
 
-		/// <summary>
-		/// The guids with merged resources replaced by the ones they were merged into.
-		/// </summary>
+		// The guids with merged resources replaced by the ones they were merged into.
 		public static GuidCollection ResolveMerged(this GuidCollection guids)
 		{
 			return TaskExecutionEngine.ResolveMerged(guids, count => new GuidCollection(count));

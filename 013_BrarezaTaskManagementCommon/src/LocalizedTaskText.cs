@@ -2,9 +2,7 @@ using Brareza.NS.Utilities;
 
 namespace Brareza.TaskManagement.Common
 {
-	/// <summary>
-	/// Text shared by the task status displays.
-	/// </summary>
+	// Text shared by the task status displays.
 	public static class LocalizedTaskText
 	{
 		public static readonly BrarezaResourceManager Resources = BrarezaResourceManager.GetResourceManager(typeof(LocalizedTaskText));

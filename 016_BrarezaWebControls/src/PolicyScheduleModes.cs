@@ -11,7 +11,7 @@ namespace Brareza.WebControls
         Nested,
         /// <summary>Open in a StandAlone window</summary>
         StandAlone,
-        /// <summary>Embedded in the control that schedules (as Nested)</summary>
+        // Embedded in the control that schedules (as Nested)
         ControlScheduling = Nested
     }
 

@@ -30,6 +30,9 @@ namespace Brareza.WebControls
         private ResourceTargetBuilderMode _Mode;
         private Boolean customUrlGotSet = false;
 
+        // Shows the group drop-down, so the user can pick another group to build from.
+        public bool AllowGroupChange;
+
         /// <summary>
         /// Choosing a mode also picks that mode's standalone selector page, unless SelectorUrl was
         /// set explicitly. Set SelectorUrl after Mode if you want to override it.
@@ -240,6 +243,7 @@ namespace Brareza.WebControls
                         break;
                 }
                 
+                EnableFolderDropDown = AllowGroupChange;
                 grid.ShowAdvancedSearchButton = false;
                 grid.EnableAdvancedSearch = true;
 

@@ -10,7 +10,14 @@ namespace Brareza.WebControls
         /// <summary>Users Only</summary>
         Users,
         /// <summary>Computers Only</summary>
-        Computers
+        Computers,
+        Aggregate,
+        UserBasedAggregation,
+        ComputerBasedAggregation,
+        Computer = Computers,
+        RequestTargetService = All,
+        SelectComputerService = Computers,
+        SelectUserService = Users
     }
 
 

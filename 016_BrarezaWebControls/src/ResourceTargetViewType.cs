@@ -9,7 +9,11 @@ namespace Brareza.WebControls
         Resources,
         Computers,
         Targets,
-        Users
+        Users,
+        ResourceTarget = Targets,
+        Computer = Computers,
+        User = Users,
+        ResourceTargets = Targets
     }
 
 

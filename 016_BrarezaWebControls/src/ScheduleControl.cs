@@ -268,6 +268,16 @@ namespace Brareza.WebControls
 			set { _ClientSideOnScheduleTypeChange = value; }
 		}
 
+		// Shows a choice of the time zone the schedule's times are in.
+		public bool ShowTimeZoneOption { get; set; }
+
+		// Whether the agent's local time is offered as the schedule's time zone (the default), besides server time and UTC.
+		public bool AllowAgentTimeZoneOption
+		{
+			get { return _AllowAgentTimeZoneOption; }
+			set { _AllowAgentTimeZoneOption = value; }
+		}
+
 		/// <summary>
 		/// Gets/Sets the FromXml (as an XmlDocument).
 		/// </summary>
@@ -318,6 +328,9 @@ namespace Brareza.WebControls
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.LoadXml(scheduleXml.Value);
+					XmlElement schedule = (doc.SelectSingleNode("//schedule") ?? doc.SelectSingleNode("//Schedule")) as XmlElement;
+					if (ShowTimeZoneOption && schedule != null)
+						schedule.SetAttribute("tz", timeZone.SelectedValue);
 					return doc;
 				}
 			}
@@ -359,6 +372,9 @@ namespace Brareza.WebControls
 		System.Resources.ResourceManager rm = new System.Resources.ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
 		string _SharedGuid = string.Empty;
 		CheckBox overrideMaintenanceWindow = new CheckBox();
+		DropDownList timeZone = new DropDownList();
+		Panel timeZoneDiv = new Panel();
+		private bool _AllowAgentTimeZoneOption = true;
 		private Panel runOptionsDiv;
 		private Panel mainDiv;
 		private Panel whenUserChoosesDiv;
@@ -469,6 +485,9 @@ namespace Brareza.WebControls
 					// is tried first and the capitalised one second.
 					scheduleNode = xml.DocumentElement.SelectSingleNode("//Schedule"); // DRM schedule xml has this capitalized
 				}
+				XmlAttribute tz = scheduleNode == null ? null : scheduleNode.Attributes["tz"];
+				if (tz != null && timeZone.Items.FindByValue(tz.Value) != null)
+					timeZone.SelectedValue = tz.Value;
 
 			}
 			catch (Exception)
@@ -1082,6 +1101,16 @@ namespace Brareza.WebControls
 			runOption3Label.ID = "ScheduleRunOption3Label";
 			runOption3Label.Text = rm.GetString("PowerOn");
 
+			//Time zone of the schedule's times (the schedule's tz attribute)
+			mainDiv.Controls.Add(timeZoneDiv);
+			timeZoneDiv.ID = "ScheduleTimeZoneDiv";
+			timeZoneDiv.Controls.Add(new LiteralControl(rm.GetString("TimeZone") + " "));
+			timeZoneDiv.Controls.Add(timeZone);
+			timeZone.ID = "ScheduleTimeZone";
+			timeZone.Items.Add(new ListItem(rm.GetString("AgentTime"), "Local"));
+			timeZone.Items.Add(new ListItem(rm.GetString("ServerTime"), "Server"));
+			timeZone.Items.Add(new ListItem(rm.GetString("UTC"), "UTC"));
+
 			Controls.Add(mainDiv);
 			EnsureChildControls();
 		}
@@ -1175,6 +1204,10 @@ namespace Brareza.WebControls
 
 		protected override void OnPreRender(EventArgs e)
 		{
+			timeZoneDiv.Visible = ShowTimeZoneOption;
+			ListItem agentTime = timeZone.Items.FindByValue("Local");
+			if (!AllowAgentTimeZoneOption && agentTime != null)
+				timeZone.Items.Remove(agentTime);
 			//16.1.4.2: We need to store the shared schedule so if it gets
 			//edited while our page is still open we will put the correct one back
 			//into the dropdown list

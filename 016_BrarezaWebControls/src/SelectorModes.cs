@@ -9,7 +9,8 @@ namespace Brareza.WebControls
         Dialog,
         StandAlone,
         Selection,
-        Static
+        Static,
+        Selector
     }
 
 

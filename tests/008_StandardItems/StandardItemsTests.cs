@@ -6,6 +6,8 @@ using Brareza.Common;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
+using Brareza.NS.StandardItems.Targeting;
+using Brareza.NS.Targeting;
 using Microsoft.Win32;
 using Xunit;
 
@@ -79,6 +81,14 @@ namespace Brareza.Tests
             Assert.True(long.Parse(row.GetValue(self + "_PrivateMemorySize")) > 0);
             Assert.True(int.Parse(row.GetValue(self + "_HandleCount")) >= 0);
             Assert.Equal(6, row.Count);
+        }
+
+        [Fact]
+        public void TargetFilterTypeCodeRecreatesTheSameKindOfFilter()
+        {
+            foreach (TargetFilter filter in new TargetFilter[] { new ResourceTargetFilter(ResourceTargetOperation.Union, Guid.NewGuid()),
+                new ScopeCollectionTargetFilter(ResourceTargetOperation.Union), new ResourceCollectionTargetFilter(ResourceTargetOperation.Union) })
+                Assert.IsType(filter.GetType(), TargetFilter.Create(filter.Type, Guid.NewGuid()));
         }
     }
 }

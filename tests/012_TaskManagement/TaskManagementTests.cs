@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using Brareza.DotNetLib.Collections;
+using Brareza.NS.Serialization;
+using Brareza.TaskManagement.ClientTask;
 using Brareza.TaskManagement.Common;
 using Brareza.TaskManagement.Common.Jobs;
 using Brareza.TaskManagement.Jobs;
@@ -69,10 +71,23 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void UrgentReplicationRootInstanceReachesTheExportThroughTheOpenSerializationContext()
+		{
+			Guid root = Guid.NewGuid();
+			using (SerializationContext outer = SerializationContext.SetContext(SerializationScope.Replication))
+			using (SerializationContext urgent = SerializationContext.SetContextDefault(SerializationScope.NonCoreDataOnly))
+			{
+				urgent.SetReplicationParameter(BaseClientTask.RootTaskInstanceGuid, root);
+				Assert.Equal(root, SerializationContext.GetContext().Parameters[BaseClientTask.RootTaskInstanceGuid]);
+			}
+			Assert.Null(SerializationContext.GetContext().Parameters[BaseClientTask.RootTaskInstanceGuid]);
+		}
+
+		[Fact]
 		public void TokenNamesMatchExactlyOrThroughANumberedTemplate()
 		{
-			SimpleToken computer = new SimpleToken();
-			SimpleToken disk = new SimpleToken();
+			SimpleToken computer = new SimpleToken { BaseTokenName = "COMPUTERNAME" };
+			SimpleToken disk = new SimpleToken { BaseTokenName = "DISK{0}" };
 			BaseToken.LoadTokens(new Dictionary<string, BaseToken> { { "COMPUTERNAME", computer }, { "DISK{0}", disk } });
 			try
 			{

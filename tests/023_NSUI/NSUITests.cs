@@ -43,6 +43,13 @@ namespace Brareza.Tests
 			typeof(HttpApplication).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, HttpContext.Current);
 		}
 
+		// A request whose virtual paths map under the temp folder (Mono's SimpleWorkerRequest maps none outside a host).
+		private class TempFolderRequest : System.Web.Hosting.SimpleWorkerRequest
+		{
+			public TempFolderRequest() : base("/", Path.GetTempPath(), "", "", new StringWriter()) { }
+			public override string MapPath(string virtualPath) { return Path.Combine(Path.GetTempPath(), virtualPath.TrimStart('/')); }
+		}
+
 		private static StringWriter NewContext(string url, string query, IPrincipal user)
 		{
 			AppDomain.CurrentDomain.SetData(".appVPath", "/");
@@ -56,6 +63,7 @@ namespace Brareza.Tests
 		public void ShortcutIconIsTheItemIconWithTheOverlayOnTopAsPng()
 		{
 			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			HttpContext.Current = new HttpContext(new TempFolderRequest());
 			string overlayPath = HttpContext.Current.Server.MapPath("/Brareza/images/icn20Shortcut.gif");
 			string iconPath = Path.Combine(Path.GetTempPath(), "nsui_icon.png");
 			Directory.CreateDirectory(Path.GetDirectoryName(overlayPath));

@@ -267,9 +267,7 @@ namespace Brareza.Diagnostics.Utility {
 			}
 			return buf.ToString();
 		}
-		/// <summary>
-		/// At most limit guids; with markTruncated a longer collection ends with "..." after them.
-		/// </summary>
+		// At most limit guids; with markTruncated a longer collection ends with "..." after them.
 		public static string Glue(ICollection<Guid> guids, char delimiter, int limit, bool markTruncated) {
 			var text = Glue(guids.Take(limit), delimiter);
 			return markTruncated && guids.Count > limit ? text + delimiter + "..." : text;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.AgentManagement
 {
-	/// <summary>
-	/// The client policy content built for a policy or resource; an entry is dropped when the policy or resource changes.
-	/// </summary>
+	// The client policy content built for a policy or resource; an entry is dropped when the policy or resource changes.
 	public static class PolicyCache
 	{
 		private static readonly Dictionary<Guid, string> s_policies = new Dictionary<Guid, string>();

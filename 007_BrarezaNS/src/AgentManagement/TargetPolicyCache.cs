@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.AgentManagement
 {
-	/// <summary>
-	/// Which policies apply through which resource targets; entries are dropped when a policy or target changes.
-	/// </summary>
+	// Which policies apply through which resource targets; entries are dropped when a policy or target changes.
 	public static class TargetPolicyCache
 	{
 		private static readonly Dictionary<Guid, HashSet<Guid>> s_policiesByTarget = new Dictionary<Guid, HashSet<Guid>>();

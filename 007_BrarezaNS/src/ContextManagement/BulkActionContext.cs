@@ -3,10 +3,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.ContextManagement
 {
-	/// <summary>
-	/// Groups the actions of one bulk operation on the current thread: nested uses share the context, and the
-	/// actions queued with RunOnceLater run once each when the outermost use ends.
-	/// </summary>
+	// Groups the actions of one bulk operation on the current thread: nested uses share the context, and the actions queued with RunOnceLater run once each when the outermost use ends.
 	public sealed class BulkActionContext : IDisposable
 	{
 		[ThreadStatic]
@@ -17,9 +14,7 @@ namespace Brareza.NS.ContextManagement
 
 		public string Action { get; private set; }
 
-		/// <summary>
-		/// Opens a context for the action, or joins the one already open on this thread.
-		/// </summary>
+		// Opens a context for the action, or joins the one already open on this thread.
 		public static BulkActionContext Start(string action)
 		{
 			BulkActionContext context = t_current;
@@ -34,9 +29,7 @@ namespace Brareza.NS.ContextManagement
 			return Start(action);
 		}
 
-		/// <summary>
-		/// Queues the callback to run when the context ends; a second callback under the same key is dropped.
-		/// </summary>
+		// Queues the callback to run when the context ends; a second callback under the same key is dropped.
 		public void RunOnceLater(string key, ActionCallback callback)
 		{
 			foreach (KeyValuePair<string, ActionCallback> queued in _actions)

@@ -6,9 +6,7 @@ using Brareza.NS.Security;
 
 namespace Brareza.NS.ContextManagement
 {
-	/// <summary>
-	/// The user a request runs for (the thread's principal, else the process account) and the privileges granted to it.
-	/// </summary>
+	// The user a request runs for (the thread's principal, else the process account) and the privileges granted to it.
 	public sealed class UserContext
 	{
 		private ICollection<Guid> _effectivePrivileges;

@@ -153,9 +153,7 @@ namespace Brareza.NS.DataAccessLayer
 			return container;
 		}
 
-		/// <summary>
-		/// The reader's result for the first row, or default(TResult) when there is no row.
-		/// </summary>
+		// The reader's result for the first row, or default(TResult) when there is no row.
 		public static TResult ExecuteRow<TResult, TState>(CommandType type, string sql, TState state, Func<SqlDataReader, TState, TResult> reader, params object[] parameters)
 		{
 			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())
@@ -164,9 +162,7 @@ namespace Brareza.NS.DataAccessLayer
 				return dataReader.Read() ? reader(dataReader, state) : default(TResult);
 		}
 
-		/// <summary>
-		/// The columns the query would return (it is compiled, not run); an invalid query throws.
-		/// </summary>
+		// The columns the query would return (it is compiled, not run); an invalid query throws.
 		public static DataTable ExecuteSchemaTable(string sql, params object[] parameters)
 		{
 			using (var ctx = DatabaseContext<AdminDatabaseContext>.GetContext())

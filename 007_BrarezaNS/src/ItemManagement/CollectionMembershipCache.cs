@@ -29,9 +29,7 @@ namespace Brareza.NS.ItemManagement
 			return result;
 		}
 
-		/// <summary>
-		/// Keeps in resources only those that belong to every one of the collections; returns how many collections were applied.
-		/// </summary>
+		// Keeps in resources only those that belong to every one of the collections; returns how many collections were applied.
 		public static int IntersectAll(ISet<Guid> resources, IEnumerable<Guid> collectionGuids)
 		{
 			int applied = 0;

@@ -50,9 +50,7 @@ namespace Brareza.NS.ItemManagement
             _targetName = ContextMenuItemTarget.ContentArea == target ? "" : "_blank";
         }
 
-        /// <summary>
-        /// A separator entry under the given guid.
-        /// </summary>
+        // A separator entry under the given guid.
         public ContextMenuItem(Guid guid)
             : this(guid, String.Empty, String.Empty, ContextMenuItemTarget.Separator, true)
         {

@@ -36,9 +36,7 @@ namespace Brareza.NS.ItemManagement
 			return (ItemAttributes & ItemAttributes.NoModify) == 0;
 		}
 
-		/// <summary>
-		/// Files the item in this folder; returns how many items the folder then holds.
-		/// </summary>
+		// Files the item in this folder; returns how many items the folder then holds.
 		public virtual int Add(IItem item)
 		{
 			MoveToFolder(item.Guid, Guid);
@@ -50,9 +48,7 @@ namespace Brareza.NS.ItemManagement
 			Remove(item.Guid);
 		}
 
-		/// <summary>
-		/// Takes the item out of this folder; an item the folder does not hold is left alone.
-		/// </summary>
+		// Takes the item out of this folder; an item the folder does not hold is left alone.
 		public virtual void Remove(Guid itemGuid)
 		{
 			DatabaseAbilities.ExecuteNonQuery(CommandType.Text, "delete from ItemFolder where ItemGuid = @item and ParentFolderGuid = @folder", "@item", itemGuid, "@folder", Guid);

@@ -10,9 +10,9 @@ namespace Brareza.NS.ItemManagement
 		private bool? _restrictsItemReferenceDeletion;
 
 		/// <summary>
-		/// The flags GetItem loaded the item with.
+		/// The flags GetItem loaded the item with; an item made in code is writeable.
 		/// </summary>
-		public ItemLoadFlags ItemLoadFlags { get; protected set; }
+		public ItemLoadFlags ItemLoadFlags { get; protected set; } = ItemLoadFlags.Writeable;
 
 		/// <summary>
 		/// The item was created under a guid it was given, not a new one.

@@ -11,9 +11,7 @@ namespace Brareza.NS.ItemManagement
 			ImportLegacy(doc.DocumentElement);
 		}
 
-		/// <summary>
-		/// Reads 5.5 item xml: the item's own legacy reader, then what a derived item imports from it.
-		/// </summary>
+		// Reads 5.5 item xml: the item's own legacy reader, then what a derived item imports from it.
 		public void ImportLegacy(XmlNode itemNode)
 		{
 			OnFromLegacyXml(itemNode);

@@ -29,9 +29,7 @@ namespace Brareza.NS.ItemManagement
 			}
 		}
 
-		/// <summary>
-		/// Writes the item's references now, outside Save; force writes them even when they were never read.
-		/// </summary>
+		// Writes the item's references now, outside Save; force writes them even when they were never read.
 		protected void SaveItemReferences(bool force)
 		{
 			if (force && _references == null)

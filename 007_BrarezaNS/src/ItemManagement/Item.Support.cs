@@ -112,9 +112,7 @@ namespace Brareza.NS.ItemManagement
 			return GetItem(itemGuid, flags);
 		}
 
-		/// <summary>
-		/// False (no exception) when no item of that guid and type exists or a permission is missing.
-		/// </summary>
+		// False (no exception) when no item of that guid and type exists or a permission is missing.
 		public static bool TryGetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags, out T item) where T : class
 		{
 			try

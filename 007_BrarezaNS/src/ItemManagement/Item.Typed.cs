@@ -4,24 +4,18 @@ using System.Xml;
 
 namespace Brareza.NS.ItemManagement
 {
-	/// <summary>
-	/// Typed loading and the protected names under which derived items reach the item's own state.
-	/// </summary>
+	// Typed loading and the protected names under which derived items reach the item's own state.
 	public partial class Item
 	{
 		private Guid _baseGuid;
 
-		/// <summary>
-		/// The stored name and description, as set, whatever a derived item shows in their place.
-		/// </summary>
+		// The stored name and description, as set, whatever a derived item shows in their place.
 		protected string m_name;
 		protected string m_description;
 		protected bool m_nameDirty;
 		protected bool m_descriptionDirty;
 
-		/// <summary>
-		/// The guid the item's localized strings are kept under: its own guid unless set otherwise.
-		/// </summary>
+		// The guid the item's localized strings are kept under: its own guid unless set otherwise.
 		protected Guid m_baseGuid { get { return _baseGuid == Guid.Empty ? _guid : _baseGuid; } set { _baseGuid = value; } }
 		protected Guid m_itemGuid { get { return _guid; } set { _guid = value; } }
 		protected bool m_isCreated { get { return _isCreated; } set { _isCreated = value; } }
@@ -40,9 +34,7 @@ namespace Brareza.NS.ItemManagement
 
 		protected virtual void OnUpdateItem(XmlElement updateTypeElement) { }
 
-		/// <summary>
-		/// The item stored under the alias.
-		/// </summary>
+		// The item stored under the alias.
 		public static IItem GetItem(string alias)
 		{
 			object guid = Brareza.NS.DataAccessLayer.DatabaseAbilities.ExecuteScalar("select top 1 [Guid] from [Item] where [Alias] = @alias", "@alias", alias);
@@ -56,9 +48,7 @@ namespace Brareza.NS.ItemManagement
 			return (ItemAttributes & ItemAttributes.NoClone) == 0;
 		}
 
-		/// <summary>
-		/// Tells the item scheduler the item changed: cached copies are dropped so scheduled work reads it afresh.
-		/// </summary>
+		// Tells the item scheduler the item changed: cached copies are dropped so scheduled work reads it afresh.
 		protected void NotifyItemScheduler(ItemNotificationType notification)
 		{
 			InvalidateCachedItem(_guid);
@@ -69,9 +59,7 @@ namespace Brareza.NS.ItemManagement
 			return item.Name;
 		}
 
-		/// <summary>
-		/// An uncreated instance of the class built with the constructor arguments, taking the item guid when it is created.
-		/// </summary>
+		// An uncreated instance of the class built with the constructor arguments, taking the item guid when it is created.
 		public static Item CreateInstance(Guid classGuid, object[] args, Guid itemGuid)
 		{
 			Item item = (Item)Activator.CreateInstance(ClassActivator.GetType(classGuid), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, args, null);
@@ -89,9 +77,7 @@ namespace Brareza.NS.ItemManagement
 			return GetItems<T>(itemGuids, ItemLoadFlags.Default);
 		}
 
-		/// <summary>
-		/// Loads the items of type T in the order given; guids of missing items or of other types are skipped.
-		/// </summary>
+		// Loads the items of type T in the order given; guids of missing items or of other types are skipped.
 		public static IList<T> GetItems<T>(IEnumerable<Guid> itemGuids, ItemLoadFlags flags) where T : class
 		{
 			var items = new List<T>();
@@ -104,9 +90,7 @@ namespace Brareza.NS.ItemManagement
 			return items;
 		}
 
-		/// <summary>
-		/// Loads the items of type T that exist; false when any of them could not be loaded as T.
-		/// </summary>
+		// Loads the items of type T that exist; false when any of them could not be loaded as T.
 		public static bool TryGetItems<T>(IEnumerable<Guid> itemGuids, ItemLoadFlags flags, out IList<T> items) where T : class
 		{
 			var loaded = new List<T>();

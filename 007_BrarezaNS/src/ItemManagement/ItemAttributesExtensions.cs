@@ -1,8 +1,6 @@
 namespace Brareza.NS.ItemManagement
 {
-	/// <summary>
-	/// Tests of single item attribute flags.
-	/// </summary>
+	// Tests of single item attribute flags.
 	public static class ItemAttributesExtensions
 	{
 		public static bool IsHidden(this ItemAttributes attributes)

@@ -4,9 +4,7 @@ using Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS.ItemManagement
 {
-	/// <summary>
-	/// Reads and writes the stored references (ItemReference rows) of an item by its guid.
-	/// </summary>
+	// Reads and writes the stored references (ItemReference rows) of an item by its guid.
 	public static class ItemReferenceHelper
 	{
 		public static ItemReferenceCollection Load(Guid parentItemGuid)
@@ -16,9 +14,7 @@ namespace Brareza.NS.ItemManagement
 				"@parent", parentItemGuid);
 		}
 
-		/// <summary>
-		/// Replaces the item's stored references with the ones given.
-		/// </summary>
+		// Replaces the item's stored references with the ones given.
 		public static void Save(Guid parentItemGuid, ItemReferenceCollection references)
 		{
 			Delete(parentItemGuid);

@@ -1,8 +1,6 @@
 namespace Brareza.NS.Licensing
 {
-	/// <summary>
-	/// Handles the licensing policy events of the server; a reinit event reloads the installed products and licences.
-	/// </summary>
+	// Handles the licensing policy events of the server; a reinit event reloads the installed products and licences.
 	public sealed class LicensingPolicyEventProcessor
 	{
 		public static readonly LicensingPolicyEventProcessor Instance = new LicensingPolicyEventProcessor();
@@ -11,9 +9,7 @@ namespace Brareza.NS.Licensing
 		{
 		}
 
-		/// <summary>
-		/// Reinitializes licensing at once instead of waiting for the next licensing event.
-		/// </summary>
+		// Reinitializes licensing at once instead of waiting for the next licensing event.
 		public void SendReinitEventNow()
 		{
 			LicensingHelper.ReinitializeLicensing();

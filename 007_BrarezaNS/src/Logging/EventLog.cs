@@ -56,24 +56,10 @@ namespace Brareza.NS.Logging
 			BrireRenReportEvent(severity, source, message);
 		}
 
-		/// <summary>
-		/// Records an event: the row goes into the table of the event data class the guid names.
-		/// </summary>
+		// Records an event: the row goes into the table of the event data class the guid names.
 		public static void ReportEvent(Guid eventClassGuid, Brareza.NS.ResourceManagement.DataClassRow row)
 		{
-			var dataClass = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.ResourceManagement.DataClass>(eventClassGuid);
-			var columns = new StringBuilder("[_ResourceGuid]");
-			var values = new StringBuilder("@p0");
-			var parameters = new List<object> { "@p0", row.ResourceGuid == Guid.Empty ? (object)DBNull.Value : row.ResourceGuid };
-			foreach (Brareza.NS.ResourceManagement.DataClassColumn column in row)
-			{
-				string name = "@p" + (parameters.Count / 2);
-				columns.Append(", [").Append(column.Name.Replace("]", "]]")).Append(']');
-				values.Append(", ").Append(name);
-				parameters.Add(name);
-				parameters.Add(column.Value);
-			}
-			Brareza.NS.DataAccessLayer.DatabaseAbilities.ExecuteNonQuery("insert into " + dataClass.DataTableNameQualifiedEscaped + " (" + columns + ") values (" + values + ")", parameters.ToArray());
+			Brareza.NS.ResourceManagement.DataClassRowCollection.LoadEvents(eventClassGuid, new Brareza.NS.ResourceManagement.DataClassRows(1) { row });
 		}
 
 		public static void ReportError(string message) { ReportEvent(SEVERITY_ERROR, GetCallerDetails(), message); }

@@ -2,9 +2,7 @@ using System;
 
 namespace Brareza.NS.ResourceManagement
 {
-	/// <summary>
-	/// Raised before a resource is merged into the target resource; Item is the resource merged away.
-	/// </summary>
+	// Raised before a resource is merged into the target resource; Item is the resource merged away.
 	public class BeforeResourceMergeEventArgs : EventArgs
 	{
 		public BeforeResourceMergeEventArgs(Guid item)

@@ -33,6 +33,32 @@ namespace Brareza.NS.ResourceManagement
 			_ignoreMissingResources = ignoreMissingResources;
 		}
 
+		// Resolves the ref names an inventory message gives its resources.
+		public ResourceImporter ResourceImporter { get; set; }
+
+		// Loads the resourceAssociations element the reader is positioned on: <resourceAssociation typeGuid=".." parent=".."
+		// operation="Update|Replace|Delete"> with <child> elements, parent and children given as guids or ref names.
+		public void LoadResourceAssociations(System.Xml.XmlReader reader)
+		{
+			var element = (System.Xml.XmlElement)new System.Xml.XmlDocument().ReadNode(reader);
+			var associations = new ResourceAssociationDataCollection();
+			foreach (System.Xml.XmlElement node in element.SelectNodes("resourceAssociation"))
+			{
+				string operation = node.GetAttribute("operation");
+				var association = new ResourceAssociationData(new Guid(node.GetAttribute("typeGuid")), ResourceGuid(node.GetAttribute("parent")),
+					operation.Length == 0 ? ResourceAssociationOperationType.Update : (ResourceAssociationOperationType)Enum.Parse(typeof(ResourceAssociationOperationType), operation, true));
+				foreach (System.Xml.XmlElement child in node.SelectNodes("child"))
+					association.ChildResourceGuids.Add(ResourceGuid(child.InnerText));
+				associations.Add(association);
+			}
+			LoadResourceAssociations(associations);
+		}
+
+		private Guid ResourceGuid(string reference)
+		{
+			return ResourceImporter != null ? ResourceImporter.GetResourceGuid(reference) : new Guid(reference);
+		}
+
 		public void LoadResourceAssociations(ResourceAssociationDataCollection associations)
 		{
 			foreach (ResourceAssociationData association in associations)

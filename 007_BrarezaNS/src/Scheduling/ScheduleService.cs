@@ -3,14 +3,10 @@ using Brareza.NS.ItemManagement;
 
 namespace Brareza.NS.Scheduling
 {
-	/// <summary>
-	/// Runs schedules on demand, outside their triggers.
-	/// </summary>
+	// Runs schedules on demand, outside their triggers.
 	public class ScheduleService
 	{
-		/// <summary>
-		/// Runs now every enabled scheduled item that follows the shared schedule.
-		/// </summary>
+		// Runs now every enabled scheduled item that follows the shared schedule.
 		public void ProcessSchedule(string sharedScheduleGuid)
 		{
 			Guid scheduleGuid = new Guid(sharedScheduleGuid);

@@ -3,9 +3,7 @@ using System.Security.Principal;
 
 namespace Brareza.NS.Security
 {
-	/// <summary>
-	/// A security context scope on the current thread: sets the context user until disposed, then restores the context before it.
-	/// </summary>
+	// A security context scope on the current thread: sets the context user until disposed, then restores the context before it.
 	public sealed class SecurityContext : IDisposable
 	{
 		private readonly byte[] _previous;
@@ -17,14 +15,10 @@ namespace Brareza.NS.Security
 			InternalQuery = internalQuery;
 		}
 
-		/// <summary>
-		/// True when the scope serves the server's own queries rather than a user's request.
-		/// </summary>
+		// True when the scope serves the server's own queries rather than a user's request.
 		public bool InternalQuery { get; private set; }
 
-		/// <summary>
-		/// Keeps the thread's context user; a thread without one gets the identity it runs as.
-		/// </summary>
+		// Keeps the thread's context user; a thread without one gets the identity it runs as.
 		public static SecurityContext GetContext(bool internalQuery)
 		{
 			SecurityContext context = new SecurityContext(internalQuery);
@@ -40,9 +34,7 @@ namespace Brareza.NS.Security
 			return context;
 		}
 
-		/// <summary>
-		/// The context of the server's account (callers pass AppIdentity.AccountGuid; the guid is not looked up): the identity the server process runs as.
-		/// </summary>
+		// The context of the server's account (callers pass AppIdentity.AccountGuid; the guid is not looked up): the identity the server process runs as.
 		public static SecurityContext GetContext(Guid accountGuid, bool internalQuery)
 		{
 			SecurityContext context = new SecurityContext(internalQuery);

@@ -2,9 +2,7 @@ using System;
 
 namespace Brareza.NS.Security
 {
-	/// <summary>
-	/// Identifiers of the built-in roles and of the well-known trustees that stand for everyone and for authenticated users.
-	/// </summary>
+	// Identifiers of the built-in roles and of the well-known trustees that stand for everyone and for authenticated users.
 	public static class SecurityRoleConstant
 	{
 		public static readonly Guid BrarezaAdministratorsGuid = new Guid( "28ee03a8-2ea5-4056-8013-5ea83758e81b" );

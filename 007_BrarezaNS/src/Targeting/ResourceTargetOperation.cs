@@ -13,6 +13,9 @@ namespace Brareza.NS.Targeting
 		Except = 2,
 
 		Add = Union,
-		Difference = Except
+		Difference = Except,
+		Include = Union,
+		LimitTo = Intersect,
+		List = Intersect
 	}
 }

@@ -5,9 +5,7 @@ namespace Brareza.NS.Targeting
 {
 	using Brareza.Common.Collections.Generic;
 
-	/// <summary>
-	/// Evaluated members of resource targets, read from the target membership table and kept until invalidated.
-	/// </summary>
+	// Evaluated members of resource targets, read from the target membership table and kept until invalidated.
 	public static class TargetMembershipCache
 	{
 		private static readonly Dictionary<Guid, Set<Guid>> s_members = new Dictionary<Guid, Set<Guid>>();

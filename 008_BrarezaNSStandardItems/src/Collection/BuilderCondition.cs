@@ -5,9 +5,7 @@ using Brareza.NS.StandardItems.Query;
 
 namespace Brareza.NS.StandardItems.Collection
 {
-	/// <summary>
-	/// A condition the query builder wrote: &lt;condition negated="..."&gt; holding the comparison as text.
-	/// </summary>
+	// A condition the query builder wrote: <condition negated="..."> holding the comparison as text.
 	[Serializable]
 	public class BuilderCondition : ICondition
 	{

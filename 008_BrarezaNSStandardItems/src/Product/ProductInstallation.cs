@@ -840,7 +840,7 @@ namespace Brareza.NS.StandardItems.Product
 					}
 				
 					//register msi version for this product.
-					Product.RegisterMsiVersion(m_msiProductCode, ProductGuid);
+					Brareza.NS.StandardItems.Product.Product.RegisterMsiVersion(m_msiProductCode, ProductGuid);
 				}
 				finally
 				{

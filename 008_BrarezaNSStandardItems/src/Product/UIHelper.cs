@@ -9,11 +9,7 @@ using Brareza.NS.DataAccessLayer;
 
 namespace Brareza.NS.StandardItems.Product
 {
-	/// <summary>
-	/// Installs the console UI a product descriptor declares. Each element is the row of the table of its kind:
-	/// matched on its guid attribute (or, for mappings without one, on all its attributes), its attributes filling
-	/// the columns of the same name. Unconfiguring deletes the rows the elements name.
-	/// </summary>
+	// Installs the console UI a product descriptor declares. Each element is the row of the table of its kind: matched on its guid attribute (or, for mappings without one, on all its attributes), its attributes filling the columns of the same name. Unconfiguring deletes the rows the elements name.
 	public static class UIHelper
 	{
 		public static void ConfigureConsoles(XmlNodeList nodes) { Configure("Console", Guid.Empty, nodes); }
@@ -55,10 +51,8 @@ namespace Brareza.NS.StandardItems.Product
 		public static void ConfigureRMResourceTypeWebParts(Guid productGuid, XmlNodeList nodes) { Configure("RMResourceTypeWebPart", productGuid, nodes); }
 		public static void UnconfigureRMResourceTypeWebParts(Guid productGuid, XmlNodeList nodes) { Unconfigure("RMResourceTypeWebPart", nodes); }
 
-		/// <summary>
-		/// Adds or updates the row of each element; a table with a ProductGuid column records the product too.
-		/// </summary>
-		private static void Configure(string table, Guid productGuid, XmlNodeList nodes)
+		// Adds or updates the row of each element; a table with a ProductGuid column records the product too.
+		internal static void Configure(string table, Guid productGuid, XmlNodeList nodes)
 		{
 			if (nodes == null || nodes.Count == 0)
 				return;
@@ -97,7 +91,7 @@ namespace Brareza.NS.StandardItems.Product
 			}
 		}
 
-		private static void Unconfigure(string table, XmlNodeList nodes)
+		internal static void Unconfigure(string table, XmlNodeList nodes)
 		{
 			if (nodes == null)
 				return;
@@ -121,9 +115,13 @@ namespace Brareza.NS.StandardItems.Product
 			}
 		}
 
-		/// <summary>
-		/// The DataTable filter that finds an element's row: its guid, or all its attributes when it has none.
-		/// </summary>
+		// Deletes every row the product configured in the table.
+		internal static void Unconfigure(string table, Guid productGuid)
+		{
+			DatabaseAbilities.ExecuteNonQuery("delete from " + Table(table) + " where [ProductGuid] = @productGuid", "@productGuid", productGuid);
+		}
+
+		// The DataTable filter that finds an element's row: its guid, or all its attributes when it has none.
 		private static string RowFilter(XmlNode node)
 		{
 			var filter = new StringBuilder();

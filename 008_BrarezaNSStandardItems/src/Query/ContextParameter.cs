@@ -3,9 +3,7 @@ using System.Xml;
 
 namespace Brareza.NS.StandardItems.Query
 {
-	/// <summary>
-	/// Parameter whose value comes from the context the report runs in.
-	/// </summary>
+	// Parameter whose value comes from the context the report runs in.
 	[Serializable]
 	[Obsolete("6.0 reporting will be removed at some future date.")]
 	public class ContextParameter : Parameter

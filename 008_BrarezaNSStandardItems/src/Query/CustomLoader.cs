@@ -4,14 +4,10 @@ using Brareza.NS.Exceptions;
 
 namespace Brareza.NS.StandardItems.Query
 {
-	/// <summary>
-	/// Creates the custom classes a report names by assembly and class, checking the type they must have.
-	/// </summary>
+	// Creates the custom classes a report names by assembly and class, checking the type they must have.
 	public static class CustomLoader
 	{
-		/// <summary>
-		/// Creates the class named by the node's assembly and class attributes and, for a query parameter, reads it from the node.
-		/// </summary>
+		// Creates the class named by the node's assembly and class attributes and, for a query parameter, reads it from the node.
 		public static object CreateInstanceFromXml(XmlNode node)
 		{
 			XmlAttribute assembly = node.Attributes["assembly"], className = node.Attributes["class"];
@@ -24,9 +20,7 @@ namespace Brareza.NS.StandardItems.Query
 			return instance;
 		}
 
-		/// <summary>
-		/// Creates the class; fails when it is not of the required type.
-		/// </summary>
+		// Creates the class; fails when it is not of the required type.
 		public static object CreateAndVerify(string assembly, string className, Type requiredType)
 		{
 			Type type = Type.GetType(className + ", " + assembly, true);

@@ -180,10 +180,7 @@ namespace Brareza.NS.StandardItems.SiteServer
             return serverNames;
         }
 
-        /// <summary>
-        /// The computers hosting the machine's site services with their server names: the manually assigned
-        /// ones, else those found by the machine's addresses; computers without a name are left out.
-        /// </summary>
+        // The computers hosting the machine's site services with their server names: the manually assigned ones, else those found by the machine's addresses; computers without a name are left out.
         public static IEnumerable<KeyValuePair<System.Guid, string>> GetSiteServers(System.Guid resourceId, ISet<IPAddress> ipAddresses, SiteServiceController siteServiceType)
         {
             ISet<System.Guid> siteServices = GetSiteServiceIdsByManualAssignment(resourceId, siteServiceType);
@@ -192,9 +189,7 @@ namespace Brareza.NS.StandardItems.SiteServer
             return ToNamedComputers(siteServices);
         }
 
-        /// <summary>
-        /// The servers of an agent on the internet: only those assigned to it (directly or by site), never by its addresses.
-        /// </summary>
+        // The servers of an agent on the internet: only those assigned to it (directly or by site), never by its addresses.
         public static IEnumerable<KeyValuePair<System.Guid, string>> GetSiteServersForInternet(System.Guid resourceId, SiteServiceController siteServiceType)
         {
             return ToNamedComputers(GetSiteServiceIdsByManualAssignment(resourceId, siteServiceType));

@@ -7,16 +7,12 @@ using Brareza.NS.Targeting;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
-	/// <summary>
-	/// Stores the permissions a resource consumer (a policy, a task) needs on the resources it targets.
-	/// </summary>
+	// Stores the permissions a resource consumer (a policy, a task) needs on the resources it targets.
 	public static class ResourceConsumerSecurityHelper
 	{
 		private const string Hint = "resourceConsumerSecurity";
 
-		/// <summary>
-		/// Replaces the consumer's required permissions with the stored ones, when any are stored.
-		/// </summary>
+		// Replaces the consumer's required permissions with the stored ones, when any are stored.
 		public static void Load(IResourceConsumerSecurity consumer)
 		{
 			List<Guid> stored = DataAccessLayer<ItemHelperDal>.Instance.spLoadItemRequiredPermissions(consumer.Guid, Hint);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.StandardItems.Targeting
 {
-	/// <summary>
-	/// The owner trustees of resource targets; an entry is dropped when its target changes.
-	/// </summary>
+	// The owner trustees of resource targets; an entry is dropped when its target changes.
 	public static class TargetOwnerCache
 	{
 		private static readonly Dictionary<Guid, string> s_owners = new Dictionary<Guid, string>();

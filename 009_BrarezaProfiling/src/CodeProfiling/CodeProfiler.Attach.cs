@@ -9,9 +9,7 @@ namespace Brareza.Profiling.CodeProfiling {
 	/// The conditional forms attach only a value worth showing (non-empty, positive, true).
 	/// </summary>
 	public partial class CodeProfiler {
-		/// <summary>
-		/// Severities at which a page's parts are profiled: information, and profile only for HEAD requests.
-		/// </summary>
+		// Severities at which a page's parts are profiled: information, and profile only for HEAD requests.
 		public const int PagePart = 4;
 		public const int HeadPagePart = 16;
 

@@ -2,14 +2,10 @@ namespace Brareza.TaskManagement.Data
 {
 	public sealed partial class NotificationServerLocalConnection
 	{
-		/// <summary>
-		/// Task management settings the local connection reads.
-		/// </summary>
+		// Task management settings the local connection reads.
 		private static class Settings
 		{
-			/// <summary>
-			/// The task management version ("major.minor.build.revision") registering task servers must match: this assembly's.
-			/// </summary>
+			// The task management version ("major.minor.build.revision") registering task servers must match: this assembly's.
 			public static string Version
 			{
 				get { return typeof(Settings).Assembly.GetName().Version.ToString(); }

@@ -7,9 +7,7 @@ using Brareza.TaskManagement.UI.XmlCallback;
 
 namespace Brareza.TaskManagement.Hierarchy
 {
-	/// <summary>
-	/// Sent to a child server to stop the task instances there that were started from the given parent instances.
-	/// </summary>
+	// Sent to a child server to stop the task instances there that were started from the given parent instances.
 	[Guid("1781a051-fa5e-408e-adb0-27ad8258ddc4")]
 	public class StopTaskInstancesEvent : HierarchyEvent
 	{

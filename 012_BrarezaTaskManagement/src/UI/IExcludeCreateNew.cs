@@ -1,8 +1,6 @@
 namespace Brareza.TaskManagement.UI
 {
-	/// <summary>
-	/// Marks a task type that is not offered for creating a new task.
-	/// </summary>
+	// Marks a task type that is not offered for creating a new task.
 	public interface IExcludeCreateNew
 	{
 	}

@@ -155,7 +155,7 @@ namespace Brareza.NS.UI.DataProviders
 		/// case-insensitively), and "operation" defaults to Include. An unparsable operation makes
 		/// Enum.Parse throw out of the whole method. Unknown or missing types are skipped.
 		/// </summary>
-		protected virtual void ProcessFilterXml(IResourceTarget target)
+		protected internal virtual void ProcessFilterXml(IResourceTarget target)
 		{
 			//set the target filter xml attributes if we have them.
 			if (m_filterXml != null)

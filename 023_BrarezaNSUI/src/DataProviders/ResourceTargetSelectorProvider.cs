@@ -120,7 +120,7 @@ namespace Brareza.NS.UI.DataProviders
         IResourceTargetList targets = TargetHelper.GetTargets(String.Join(",", memberships.ToArray()));
         // The targets are loaded as delay-load items so that only their GUIDs and names are needed
         // to sort and fill the table.
-        IList<DelayLoadIItem<IResourceTarget>> resourceTargetList = DelayLoadItemHelper.GetDelayLoadIItemsByGuid(targets.Keys, true);
+        IList<DelayLoadIItem<IResourceTarget>> resourceTargetList = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IResourceTarget>(targets.Keys, true);
         // Sorting happens here, before the rows are added, because the table keeps rows in
         // insertion order and has no sort of its own.
         ListHelper.Sort(resourceTargetList, Comparisons.ConvertThenCompare(delegate(DelayLoadIItem<IResourceTarget> target)

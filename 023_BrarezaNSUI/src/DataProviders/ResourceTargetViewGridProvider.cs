@@ -30,6 +30,7 @@ namespace Brareza.NS.UI.DataProviders
 {
 	// The namespace Brareza.Resource would hide the Resource class from code under Brareza.
 	using Resource = Brareza.NS.ResourceManagement.Resource;
+	using ResourceType = Brareza.NS.ResourceManagement.ResourceType;
 	using Brareza.Common.Collections.Generic;
 
 	/// <summary>
@@ -428,8 +429,8 @@ namespace Brareza.NS.UI.DataProviders
 			modeColumn = targetTable.Columns.Add("Mode");
 			rowEnabledColumn = targetTable.Columns.Add("RowEnabled", typeof ( bool ) );
 			
-			IEnumerable<Guid> editableTargets = TargetHelper.FilterTargets(ResourceTargets, FilterMode.ConstantOR);
-			IEnumerable<Guid> readOnlyTargets = TargetHelper.FilterTargets(ResourceTargets, FilterMode.Default);
+			IEnumerable<Guid> editableTargets = TargetHelper.FilterTargets(ResourceTargets, FilterMode.Read);
+			IEnumerable<Guid> readOnlyTargets = TargetHelper.FilterTargets(ResourceTargets, FilterMode.Write);
 
 			ISet<Guid> editableTargetsSet = new Set<Guid>( editableTargets );
 			ISet<Guid> readOnlyTargetsSet = new Set<Guid>( readOnlyTargets );

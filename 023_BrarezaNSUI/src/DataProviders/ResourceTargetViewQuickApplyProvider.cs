@@ -239,9 +239,9 @@ namespace Brareza.NS.UI.DataProviders
 					}
 				}
 				// 0b.	Then we can ask TargetHelper.FilterTargets which targets
-				//		are auto-gen resource targets.
+				//		are auto-gen resource targets (read mode drops the targets no trustee owns).
 				Set<Guid> authoritativeTargets = new Set<Guid>(
-					TargetHelper.FilterTargets( targets, FilterMode.ExcludeAutoGenTargets ) );
+					TargetHelper.FilterTargets( targets, FilterMode.Read ) );
 
 
 				// For each match,                

@@ -73,6 +73,43 @@ namespace Brareza.NS.Security.Cryptography
 			return certificate;
 		}
 
+		// Makes the master certificate of each certificateAuthority element (attribute type; validYears, default 10) that is not configured yet: a self-signed CA "CN=<type>" with a new 2048-bit RSA key, kept with its key in the machine's personal store.
+		public static void ConfigureCAs(System.Xml.XmlNodeList caNodes)
+		{
+			if (caNodes == null)
+				return;
+			foreach (System.Xml.XmlElement node in caNodes)
+			{
+				string type = node.GetAttribute("type");
+				if (GetMasterCertificate(type, false) != null)
+					continue;
+				string years = node.GetAttribute("validYears");
+				using (RSA key = RSA.Create())
+				{
+					key.KeySize = 2048;
+					var request = new CertificateRequest("CN=" + type, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+					request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+					request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign | X509KeyUsageFlags.DigitalSignature, true));
+					request.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(request.PublicKey, false));
+					using (X509Certificate2 created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(years.Length == 0 ? 10 : int.Parse(years))))
+					{
+						var certificate = new X509Certificate2(created.Export(X509ContentType.Pfx), (string)null,
+							X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+						var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+						store.Open(OpenFlags.ReadWrite);
+						try
+						{
+							store.Add(certificate);
+						}
+						finally
+						{
+							store.Close();
+						}
+					}
+				}
+			}
+		}
+
 		/// <summary>
 		/// The master certificate of the type, or null when none is configured.
 		/// </summary>

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 
 namespace Brareza.NS.StandardItems.Collection.Scoping
 {
-	/// <summary>
-	/// Pending moves (key to new parent) and removals of keys. A key is never both moved and removed: the later
-	/// change replaces the earlier one.
-	/// </summary>
+	// Pending moves (key to new parent) and removals of keys. A key is never both moved and removed: the later change replaces the earlier one.
 	[Serializable]
 	class ChangeTracker<TKey, TValue>
 	{

@@ -6,9 +6,7 @@ using Brareza.TaskManagement.DisplayTypes;
 
 namespace Brareza.TaskManagement.ClientTask.DisplayTypes
 {
-    /// <summary>
-    /// The completion requirements of a client task (how many computers, within what time).
-    /// </summary>
+    // The completion requirements of a client task (how many computers, within what time).
     [GuidAttribute("25df2b05-1964-4b46-9f60-8417b103d8cc")]
     public class ClientTaskCompletionRequirementsDisplayType : BasePropertyDisplayType
     {

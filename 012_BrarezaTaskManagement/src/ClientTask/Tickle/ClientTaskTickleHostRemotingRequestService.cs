@@ -2,9 +2,7 @@ using System.ServiceModel;
 using Brareza.DotNetLib;
 
 namespace Brareza.TaskManagement.ClientTask.Tickle {
-  /// <summary>
-  /// The remoting request service through which requests reach the ClientTaskTickleHost.
-  /// </summary>
+  // The remoting request service through which requests reach the ClientTaskTickleHost.
   [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
 #pragma warning disable 618
   public class ClientTaskTickleHostRemotingRequestService : RemotingRequestService

@@ -318,5 +318,10 @@ namespace Brareza.TaskManagement.UI.DataProviders
         }
 
         #endregion
+
+        // The open/save provider the picker's open/save page creates by type name.
+        public class OpenSaveProvider : Brareza.NS.UI.DataProviders.ResourceSelectorProviderBase.OpenSaveProvider
+        {
+        }
     }
 }

@@ -21,6 +21,7 @@ namespace Brareza.TaskManagement.UI.ParamControls
     using Brareza.TaskManagement.UI.Controls;
     using Brareza.TaskManagement.UI.DataProviders;
     using Brareza.NS;
+    using Brareza.NS.Targeting.DataAcceessLayer;
     using Brareza.DotNetLib;
     using Brareza.NS.Logging;
     using Brareza.DotNetLib.Collections;

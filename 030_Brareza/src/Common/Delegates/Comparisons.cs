@@ -3,14 +3,10 @@ using System.Collections.Generic;
 
 namespace Brareza.Common.Delegates
 {
-    /// <summary>
-    /// Builds comparisons from conversions.
-    /// </summary>
+    // Builds comparisons from conversions.
     public static class Comparisons
     {
-        /// <summary>
-        /// Compares two values by what the converter makes of them.
-        /// </summary>
+        // Compares two values by what the converter makes of them.
         public static Comparison<T> ConvertThenCompare<T, TKey>(Converter<T, TKey> converter)
         {
             Comparer<TKey> comparer = Comparer<TKey>.Default;

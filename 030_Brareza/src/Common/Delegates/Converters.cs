@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 namespace Brareza.Common.Delegates
 {
-    /// <summary>
-    /// Conversions between single values and collections.
-    /// </summary>
+    // Conversions between single values and collections.
     public static class Converters
     {
         public static List<T> OneToList<T>(this T item)

@@ -5,9 +5,7 @@ namespace Brareza.NS.ItemManagement
 {
 	public partial class ItemHelper
 	{
-		/// <summary>
-		/// Writes the trustees (by SID) an item is shared with as &lt;trustees&gt;&lt;trustee sid="..."/&gt;...&lt;/trustees&gt;.
-		/// </summary>
+		// Writes the trustees (by SID) an item is shared with as <trustees><trustee sid="..."/>...</trustees>.
 		public static void SerializeTrustees(XmlTextWriter xmlBuilder, IEnumerable<string> sids)
 		{
 			xmlBuilder.WriteStartElement("trustees");
@@ -20,9 +18,7 @@ namespace Brareza.NS.ItemManagement
 			xmlBuilder.WriteEndElement();
 		}
 
-		/// <summary>
-		/// The SIDs of the item node's trustees element; null when the node has none.
-		/// </summary>
+		// The SIDs of the item node's trustees element; null when the node has none.
 		public static IEnumerable<string> DeserializeTrustees(XmlNode itemNode, bool skipEmpty)
 		{
 			XmlNode trusteesNode = itemNode.SelectSingleNode("trustees");

@@ -3,14 +3,10 @@ namespace Brareza.NS.Serialization
 	using System;
 	using System.Collections.Generic;
 
-	/// <summary>
-	/// What the replication serializing in the current SerializationContext has said about the items it sends.
-	/// </summary>
+	// What the replication serializing in the current SerializationContext has said about the items it sends.
 	public static class ReplicationContext
 	{
-		/// <summary>
-		/// True unless the replication lists the item among those it sends only as dependencies of other items.
-		/// </summary>
+		// True unless the replication lists the item among those it sends only as dependencies of other items.
 		public static bool IsNotDependent(Guid itemGuid)
 		{
 			SerializationContext context = SerializationContext.GetContext();

@@ -199,7 +199,8 @@ namespace Brareza.NS.Serialization
 		{
 			get
 			{
-				return _parameters;
+				// A context SetContextDefault opened inside another one shares the open one's parameters.
+				return (!_pushed && _current != null ? _current : this)._parameters;
 			}
 		}
 
@@ -208,12 +209,10 @@ namespace Brareza.NS.Serialization
                                {"SqlObjectResetConnectionSettings", true}
                            };
 
-		/// <summary>
-		/// Sets a parameter that replication of the items serialized in this context reads.
-		/// </summary>
+		// Sets a parameter that replication of the items serialized in this context reads.
 		public void SetReplicationParameter(string name, object value)
 		{
-			_parameters[name] = value;
+			Parameters[name] = value;
 		}
 	}
 }

@@ -1,18 +1,12 @@
 namespace Brareza.NS.Serialization
 {
-	/// <summary>
-	/// Names of the SerializationContext parameters that replication sets.
-	/// </summary>
+	// Names of the SerializationContext parameters that replication sets.
 	public static class WellKnownParameter
 	{
-		/// <summary>
-		/// The guid of the server the serialized items replicate to.
-		/// </summary>
+		// The guid of the server the serialized items replicate to.
 		public const string ReplicationDestinationNsGuid = "ReplicationDestinationNsGuid";
 
-		/// <summary>
-		/// The guids (an ICollection of Guid) of the items sent only as dependencies of other items.
-		/// </summary>
+		// The guids (an ICollection of Guid) of the items sent only as dependencies of other items.
 		public const string ReplicationDependentItems = "ReplicationDependentItems";
 	}
 }

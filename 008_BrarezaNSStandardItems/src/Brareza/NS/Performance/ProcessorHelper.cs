@@ -4,9 +4,7 @@ using System.Threading;
 
 namespace Brareza.NS.Performance
 {
-	/// <summary>
-	/// Lets long installation loops give way while the machine's processors are busy.
-	/// </summary>
+	// Lets long installation loops give way while the machine's processors are busy.
 	public static class ProcessorHelper
 	{
 		private const float BusyPercent = 90f;
@@ -20,9 +18,7 @@ namespace Brareza.NS.Performance
 			return counter;
 		});
 
-		/// <summary>
-		/// Sleeps in short pauses while total processor use stays above the busy mark, for at most a few seconds.
-		/// </summary>
+		// Sleeps in short pauses while total processor use stays above the busy mark, for at most a few seconds.
 		public static void SuspendThreadOnProcessorActivity()
 		{
 			for (int pause = 0; pause < MaxPauses && s_processorTime.Value.NextValue() > BusyPercent; pause++)

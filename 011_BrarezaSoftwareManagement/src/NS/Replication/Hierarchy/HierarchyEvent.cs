@@ -6,10 +6,7 @@ using Brareza.NS.Utilities;
 
 namespace Brareza.NS.Replication.Hierarchy
 {
-	/// <summary>
-	/// An item sent to other servers of the hierarchy to act there: it runs when imported (ExecuteOnImport) and deletes itself after
-	/// running (DeleteOnCompletion).
-	/// </summary>
+	// An item sent to other servers of the hierarchy to act there: it runs when imported (ExecuteOnImport) and deletes itself after running (DeleteOnCompletion).
 	public abstract class HierarchyEvent : Item
 	{
 		public bool ExecuteOnImport { get; set; }
@@ -24,17 +21,13 @@ namespace Brareza.NS.Replication.Hierarchy
 				Delete();
 		}
 
-		/// <summary>
-		/// Sends the event to the server of the node with the next hierarchy replication; immediate asks for it to go first.
-		/// </summary>
+		// Sends the event to the server of the node with the next hierarchy replication; immediate asks for it to go first.
 		public static void Raise(HierarchyEvent hierarchyEvent, HierarchyNodeItem node, bool immediate)
 		{
 			QueueForReplication(hierarchyEvent.Guid, node.ServerGuid, immediate);
 		}
 
-		/// <summary>
-		/// Puts an item on the queue of items hierarchy replication sends to the server.
-		/// </summary>
+		// Puts an item on the queue of items hierarchy replication sends to the server.
 		protected internal static void QueueForReplication(Guid itemGuid, Guid serverGuid, bool immediate)
 		{
 			DatabaseAbilities.ExecuteNonQuery(

@@ -4,9 +4,7 @@ using Brareza.NS.ItemManagement;
 
 namespace Brareza.NS.Replication.Hierarchy
 {
-	/// <summary>
-	/// The servers of the hierarchy this server knows.
-	/// </summary>
+	// The servers of the hierarchy this server knows.
 	public static class NodeManager
 	{
 		public static IList<HierarchyNodeItem> GetNodes()
@@ -14,9 +12,7 @@ namespace Brareza.NS.Replication.Hierarchy
 			return Item.GetItems<HierarchyNodeItem>(ItemHelper.GetGuidsByClass(typeof(HierarchyNodeItem).GUID));
 		}
 
-		/// <summary>
-		/// The servers below this one.
-		/// </summary>
+		// The servers below this one.
 		public static IList<HierarchyNodeItem> GetChildren()
 		{
 			return GetNodes().Where(node => node.Relationship == HierarchyNodeRelationship.Outbound).ToList();

@@ -6,10 +6,7 @@ using Brareza.NS.Utilities;
 
 namespace Brareza.NS.Replication.Hierarchy
 {
-	/// <summary>
-	/// Replicates its items to the servers in its direction at once, without waiting for the scheduled replication; on import the
-	/// receiving server passes it on while hops remain (MaximumHops -1: no limit).
-	/// </summary>
+	// Replicates its items to the servers in its direction at once, without waiting for the scheduled replication; on import the receiving server passes it on while hops remain (MaximumHops -1: no limit).
 	[Guid("2fef1764-33cb-4894-a2b7-611dcbdc59d5")]
 	public class UrgentHierarchyRule : HierarchyEvent
 	{

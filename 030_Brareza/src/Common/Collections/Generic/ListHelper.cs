@@ -14,9 +14,7 @@ namespace Brareza.Common.Collections.Generic
             return collection == null || !collection.Any();
         }
 
-        /// <summary>
-        /// The elements in consecutive lists of at most batchSize, in order.
-        /// </summary>
+        // The elements in consecutive lists of at most batchSize, in order.
         public static IEnumerable<List<T>> InBatchesOf<T>(this IEnumerable<T> collection, int batchSize)
         {
             var batch = new List<T>(batchSize);

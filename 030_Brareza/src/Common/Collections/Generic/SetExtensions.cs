@@ -12,9 +12,7 @@ namespace Brareza.Common.Collections.Generic
             return set == null || set.Count == 0;
         }
 
-        /// <summary>
-        /// True for a null sequence or one with no values.
-        /// </summary>
+        // True for a null sequence or one with no values.
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> collection)
         {
             if (collection == null)

@@ -11,6 +11,12 @@ namespace Brareza.NS.Installation.Bulk.Installers.Core
 	/// </summary>
 	public static class CoreInstaller
 	{
+		// The product whose installation is running; Guid.Empty between installations.
+		public static Guid CurrentlyInstallingProductGuid { get; set; }
+
+		// How each product's items are to be installed, as its descriptor's bulkInstaller element says.
+		public static readonly BulkInstallerConfiguration Configuration = new BulkInstallerConfiguration();
+
         /// <summary>
         /// Imports the given SQL object nodes.
         /// </summary>

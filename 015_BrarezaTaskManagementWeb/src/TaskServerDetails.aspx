@@ -1,0 +1,13 @@
+<%@ Page Language="C#" Inherits="Brareza.TaskManagement.Web.TaskServerDetails" %>
+<%@ Register TagPrefix="tmc" Namespace="Brareza.TaskManagement.UI.Controls" Assembly="Brareza" %>
+<html>
+<head runat="server">
+<title id="title" runat="server"></title>
+</head>
+<body>
+<form id="mainForm" runat="server">
+<asp:PlaceHolder id="m_placeStatusControl" runat="server" />
+<tmc:TaskManagementPersonalizationControl id="m_basePersonalization" runat="server" />
+</form>
+</body>
+</html>

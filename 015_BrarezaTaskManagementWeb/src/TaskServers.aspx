@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="Brareza.TaskManagement.Web.TaskServers" %>
+<html>
+<body>
+<asp:PlaceHolder id="m_placeGrid" runat="server" />
+</body>
+</html>

@@ -1,0 +1,9 @@
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlNameDescription" %>
+<asp:Panel id="pnlControls" runat="server" />
+<asp:Label id="lblName" runat="server" />
+<asp:TextBox id="txtName" runat="server" />
+<asp:Label id="lblDescription" runat="server" />
+<asp:TextBox id="txtDescription" runat="server" />
+<asp:Label id="lblPriority" runat="server" />
+<asp:DropDownList id="ddPriority" runat="server" />
+<table id="tbNameDesc" runat="server"></table>

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Portal.dlgSecurityDescriptor" %>
+<html>
+<body>
+<form runat="server">
+<input type="hidden" id="txtHidden" runat="server" />
+</form>
+</body>
+</html>

@@ -1,0 +1,32 @@
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVCollectionSchedule1" %>
+<%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
+<%@ Register TagPrefix="sv" TagName="ctrlRunOptions" Src="~/Controls/ctrlRunOptions.ascx" %>
+<%@ Register TagPrefix="sv" TagName="ctrlTaskRemovalAvailability" Src="~/Controls/ctrlTaskRemovalAvailability.ascx" %>
+<html>
+<body>
+<form runat="server">
+<asp:Label id="lblTitle" runat="server" />
+<asp:CheckBox id="CheckBox2" runat="server" />
+<asp:CheckBox id="Checkbox3" runat="server" />
+<asp:CheckBox id="Checkbox4" runat="server" />
+<asp:CheckBox id="Checkbox6" runat="server" />
+<asp:CheckBox id="Checkbox7" runat="server" />
+<asp:CheckBox id="Checkbox8" runat="server" />
+<asp:ImageButton id="Imagebutton2" runat="server" />
+<asp:Panel id="Panel1" runat="server" />
+<asp:Label id="lblAppliesToCollection" runat="server" />
+<nsui:CollectionPickerCtrl id="collectionPicker" runat="server" />
+<asp:Label id="lblScheduleTitle" runat="server" />
+<asp:Label id="lblCollectionTitle" runat="server" />
+<asp:Label id="lblRequiredField" runat="server" />
+<input type="hidden" id="tbHdnScheduleDescription" runat="server" />
+<input type="hidden" id="tbHdnBeginDate" runat="server" />
+<input type="hidden" id="tbHdnFromDate" runat="server" />
+<input type="hidden" id="tbHdnToDate" runat="server" />
+<input type="hidden" id="tbHidden" runat="server" />
+<sv:ctrlRunOptions id="ctrlRunOptions" runat="server" />
+<sv:ctrlTaskRemovalAvailability id="ctrlTaskRemovalAvailability" runat="server" />
+<asp:Label id="lblNameMandatory" runat="server" />
+</form>
+</body>
+</html>

@@ -1,0 +1,22 @@
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVSummary" %>
+<%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
+<html>
+<body>
+<form runat="server">
+<asp:Label id="lblSVTitle" runat="server" />
+<asp:Label id="lblSVTaskName" runat="server" />
+<asp:TextBox id="tbSVTaskName" runat="server" />
+<asp:Label id="lblPackageName" runat="server" />
+<asp:TextBox id="tbPackageName" runat="server" />
+<asp:Label id="lblSummaryTitle" runat="server" />
+<asp:DataGrid id="dgSummary" runat="server" />
+<asp:Label id="lblRequiredField" runat="server" />
+<input type="hidden" id="tbHidden" runat="server" />
+<asp:CheckBox id="cbEnabled" runat="server" />
+<asp:Panel id="pnlPackageProgramName" runat="server" />
+<asp:Label id="lblProgramName" runat="server" />
+<asp:TextBox id="tbProgramName" runat="server" />
+<sv:ctrlNameDescription id="ctrlNameDesc" runat="server" />
+</form>
+</body>
+</html>
