@@ -71,6 +71,14 @@ namespace Brareza.NS
 		}
 
 		/// <summary>
+		/// True when servers of the hierarchy sit below this one.
+		/// </summary>
+		public static bool IsParentNS()
+		{
+			return Brareza.NS.Replication.Hierarchy.NodeManager.GetChildren().Count > 0;
+		}
+
+		/// <summary>
 		/// The web root of the product, ending with '/': by default http://host/Brareza/.
 		/// </summary>
 		public static string BaseBrarezaUrl

@@ -451,7 +451,7 @@ namespace Brareza.TaskManagement
                     XmlElement element = doc.CreateElement("add");
                     element.SetAttribute("verb", "*");
                     element.SetAttribute("path", "BrarezaNSHttpHandler.aspx");
-                    element.SetAttribute("type", "Brareza.TaskManagement.UI.XmlCallback.BrarezaNSHttpHandler, Brareza.TaskManagement, Version=8.0.0.0, Culture=neutral, PublicKeyToken=99B1E4CC0D03F223");
+                    element.SetAttribute("type", "Brareza.TaskManagement.UI.XmlCallback.BrarezaNSHttpHandler, Brareza");
                     element.SetAttribute("validate", "false");
 
                     httpHandlerNode.AppendChild(element);

@@ -551,7 +551,7 @@ namespace Brareza.TaskManagement.Web
                 if(!Task.UserCanRun) m_statusPanel.AddMessage(Resources.GetString("userCantRunTask"), StatusType.Info);
                 if((Task.ItemAttributes & NSItemAttributes.ReadOnly) != NSItemAttributes.None) m_statusPanel.AddMessage(Resources.GetString("readOnlyTask"), StatusType.Info);
                 if(Brareza.NS.ItemManagement.ItemHelper.IsHierarchyManaged(Task)) m_statusPanel.AddMessage(Resources.GetString("hierarchyManagedTask"), StatusType.Info);
-                if((((NSItemAttributes.ReadOnly | NSItemAttributes.System) & Task.ItemAttributes) == (NSItemAttributes.ReadOnly | NSItemAttributes.System)) && false) 
+                if((((NSItemAttributes.ReadOnly | NSItemAttributes.System) & Task.ItemAttributes) == (NSItemAttributes.ReadOnly | NSItemAttributes.System)) && Brareza.NS.Server.IsParentNS()) 
                     m_statusPanel.AddMessage(Resources.GetString("readOnlySystemTask"), StatusType.Info);
             }   
         }           

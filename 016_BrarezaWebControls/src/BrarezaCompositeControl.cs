@@ -18,7 +18,7 @@ namespace Brareza.WebControls
 
         public BrarezaCompositeControl() : base()
         {
-            rm = new System.Resources.ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);            
+            rm = new ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);            
         }
 
         public bool IsCallback

@@ -43,7 +43,7 @@ namespace Brareza.WebControls
 		private bool _EnableSettingPageDirtyOnChange;
 
 		//resource manager for components
-		System.Resources.ResourceManager rm =  new System.Resources.ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
+		System.Resources.ResourceManager rm = new ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
 
 		/// <summary>
 		/// Both boxes take numeric input only, which the int.Parse calls in the SelectedDate getter

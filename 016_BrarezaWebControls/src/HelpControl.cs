@@ -195,7 +195,7 @@ namespace Brareza.WebControls
 		/// Resource strings such as "noOnHelp" are looked up against the resources of the declaring
 		/// type.
 		/// </summary>
-		private System.Resources.ResourceManager rm = new System.Resources.ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
+		private System.Resources.ResourceManager rm = new ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
 
 		/// <summary>
 		/// Constructor for the HelpControl

@@ -251,7 +251,7 @@ namespace Brareza.WebControls
 		/// The resources are looked up by this class's type. This is where "loadingMenu" is read
 		/// from during rendering.
 		/// </summary>
-		private System.Resources.ResourceManager rm = new System.Resources.ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
+		private System.Resources.ResourceManager rm = new ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
 
 		private string _ClientSideOnItemSelect = string.Empty;
 		internal ComponentArt.Web.UI.ItemLook Look;

@@ -369,7 +369,7 @@ namespace Brareza.WebControls
 		DropDownList batchIntervalUnitType = new DropDownList();
 		Panel scheduleInBatchesDiv = new Panel();
 		Panel powerOnDiv = new Panel();
-		System.Resources.ResourceManager rm = new System.Resources.ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
+		System.Resources.ResourceManager rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
 		string _SharedGuid = string.Empty;
 		CheckBox overrideMaintenanceWindow = new CheckBox();
 		DropDownList timeZone = new DropDownList();

@@ -224,7 +224,7 @@ namespace Brareza.WebControls
         /// SelectorControlBase, even for derived controls. Resource strings therefore always come
         /// from this class's resources.
         /// </summary>
-        protected System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
+        protected System.Resources.ResourceManager Resources = new ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
         #endregion
 
 

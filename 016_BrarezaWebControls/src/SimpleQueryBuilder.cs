@@ -370,7 +370,7 @@ namespace Brareza.WebControls
 		/// Looks up resources by the type that declares this field, so the dialog title, labels and
 		/// messages all come from PasswordControl's resources.
 		/// </summary>
-		private System.Resources.ResourceManager rm = new System.Resources.ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
+		private System.Resources.ResourceManager rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
 
 		/// <summary>
 		/// The callback is public and has the fixed ID "callback". The client object registered

@@ -1,15 +1,9 @@
 <%@ Page Language="C#" Inherits="Brareza.SV.Web.SVPackageUI" %>
-<%@ Register TagPrefix="sv" TagName="pkgPackage" Src="~/Controls/pkgPackage.ascx" %>
-<%@ Register TagPrefix="sv" TagName="pkgPrograms" Src="~/Controls/pkgPrograms.ascx" %>
-<%@ Register TagPrefix="sv" TagName="pkgAdvanced" Src="~/Controls/pkgAdvanced.ascx" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="cuic" Namespace="Brareza.Common.UI.Controls" Assembly="Brareza" %>
 <html>
 <body>
 <form runat="server">
-<sv:pkgPackage id="oCPackage" runat="server" />
-<sv:pkgPrograms id="oCPrograms" runat="server" />
-<sv:pkgAdvanced id="oCAdvanced" runat="server" />
 <nsui:PageDirtyCtrl id="pageDirtyCtrl" runat="server" />
 <nsui:ToolBar id="contextToolBar" runat="server" />
 <nsui:ToolBar id="topToolBar" runat="server" />

@@ -1,9 +1,6 @@
 <%@ Page Language="C#" Inherits="Brareza.SV.Web.SVTaskUI" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="cuic" Namespace="Brareza.Common.UI.Controls" Assembly="Brareza" %>
-<%@ Register TagPrefix="sv" TagName="advGeneral" Src="~/Controls/ctrlAdvGeneral.ascx" %>
-<%@ Register TagPrefix="sv" TagName="advAdvanced" Src="~/Controls/advAdvanced.ascx" %>
-<%@ Register TagPrefix="sv" TagName="advStatus" Src="~/Controls/advStatus.ascx" %>
 <html>
 <body>
 <form runat="server">
@@ -18,9 +15,6 @@
 <nsui:ErrorCtrl id="errorControl" runat="server" />
 <nsui:NavigationCtrl id="NavigationCtrl1" runat="server" />
 <input type="hidden" id="tbGuidSelected" runat="server" />
-<sv:advGeneral id="oCGeneral" runat="server" />
-<sv:advAdvanced id="oCAdvanced" runat="server" />
-<sv:advStatus id="oCStatus" runat="server" />
 <div id="divToolBar" runat="server"></div>
 <table id="tbBtnErrCtrl" runat="server"></table>
 </form>

@@ -425,7 +425,7 @@ namespace Brareza.Diagnostics.Support
 		{
 			try
 			{
-				System.Reflection.Assembly  asm = System.Reflection.Assembly.Load( "Brareza.NS, Version=7.1.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f" );
+				System.Reflection.Assembly  asm = System.Reflection.Assembly.Load( "Brareza" );
 				Type	type = asm.GetType( "Brareza.NS.Installation.DbConfiguration" );
 
 				return (string) type.InvokeMember( "Password",

@@ -157,7 +157,7 @@ namespace Brareza.DotNetLib.Logging
 			// The server logger ignores load failures so a null result falls through to the agent
 			// logger. The agent logger does not ignore them, so its failure reaches the catch in
 			// LogObject.
-			return InstantiateLog( "Brareza.TaskManagement.Logging.BrarezaServerLog", "Brareza.TaskManagement, Version=8.0.0.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223", true);
+			return InstantiateLog( "Brareza.TaskManagement.Logging.BrarezaServerLog", "Brareza", true);
 		}
 
 		private static IBrarezaLog NsAgentLog()

@@ -15,7 +15,7 @@ namespace Brareza.DotNetLib.Profiling
         /// value is null and every call here does nothing.
         /// </summary>
         internal static SellarixOneTimeValueSource<Type> CodeProfilerType = new SellarixOneTimeValueSource<Type>(
-            () => Type.GetType( "Brareza.Profiling.CodeProfiling.CodeProfiler, Brareza.Profiling, Version=8.0.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f", false ) );
+            () => Type.GetType( "Brareza.Profiling.CodeProfiling.CodeProfiler, Brareza", false ) );
 
         /// <summary>
         /// Each delegate is bound to a method of the optional profiler type. A Value of null means

@@ -60,21 +60,9 @@ namespace Brareza.NS.Security
 			if ( user == null )
 				throw new ArgumentNullException( "user" );
 			Dictionary<string, string> context = new Dictionary<string, string>();
-			string sid, groups;
-			try
-			{
-				sid = user.User == null ? user.Name : user.User.Value;
-				groups = user.Groups == null ? string.Empty : string.Join( ",", user.Groups.Select( g => g.Value ) );
-			}
-			catch ( NotImplementedException )
-			{
-				// Mono's WindowsIdentity has no SIDs: the account name stands for the user, with no groups.
-				sid = user.Name;
-				groups = string.Empty;
-			}
-			context[TokenUser] = sid;
+			context[TokenUser] = UserSid( user );
 			context[AuthenticationNameKey] = user.Name;
-			context[TokenGroups] = groups;
+			context[TokenGroups] = GroupSids( user );
 			context[ClientMachineName] = Environment.MachineName;
 			t_context = context;
 			if ( test && GetEffectivePrivileges().Count == 0 )
@@ -216,7 +204,20 @@ namespace Brareza.NS.Security
 		{
 			string tokenUser = GetTokenUserFromContext();
 			isUser = tokenUser != null;
-			return isUser && identity != null && identity.User != null && string.Equals( tokenUser, identity.User.Value, StringComparison.OrdinalIgnoreCase );
+			return isUser && identity != null && string.Equals( tokenUser, UserSid( identity ), StringComparison.OrdinalIgnoreCase );
+		}
+
+		// Mono's WindowsIdentity has no SIDs (User and Groups throw): the account name stands for the user, with no groups.
+		private static string UserSid( WindowsIdentity user )
+		{
+			try { return user.User == null ? user.Name : user.User.Value; }
+			catch ( NotImplementedException ) { return user.Name; }
+		}
+
+		private static string GroupSids( WindowsIdentity user )
+		{
+			try { return user.Groups == null ? string.Empty : string.Join( ",", user.Groups.Select( g => g.Value ) ); }
+			catch ( NotImplementedException ) { return string.Empty; }
 		}
 
 		/// <summary>

@@ -373,7 +373,7 @@ namespace Brareza.NS.UI.Controls
             // The image file names come from the resources bound to this class, while the tooltip
             // comes from the Brareza resource manager. A new prefix therefore needs entries in
             // both places.
-            ResourceManager Resource = new System.Resources.ResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
+            ResourceManager Resource = new Brareza.NS.Utilities.BrarezaResourceManager(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType);
             button.ImageAlign = ImageAlign.Middle;
             string baseUrl = "/Brareza/images/";
             // The URL is "/Brareza/images/" followed by the resource value, so the resource must

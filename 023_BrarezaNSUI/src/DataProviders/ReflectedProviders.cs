@@ -12,23 +12,23 @@ namespace Brareza.NS.UI.DataProviders
 	{
 		public static IMenuProvider CreateXmlMenuProvider()
 		{
-			object o = ClassActivator.CreateInstance("Brareza.WebControls.DataProviders, Version=2.0.0.0, Culture=neutral, PublicKeyToken=a98f6369edef8f57", "Brareza.WebControls.DataProviders.XmlMenuProvider");
+			object o = ClassActivator.CreateInstance("Brareza", "Brareza.WebControls.DataProviders.XmlMenuProvider");
 			return (IMenuProvider)o;
 		}
 
 		public static IMenuProvider CreateSimpleMenuProvider()
 		{
-			object o = ClassActivator.CreateInstance("Brareza.WebControls.DataProviders, Version=2.0.0.0, Culture=neutral, PublicKeyToken=a98f6369edef8f57", "Brareza.WebControls.DataProviders.SimpleMenuProvider");
+			object o = ClassActivator.CreateInstance("Brareza", "Brareza.WebControls.DataProviders.SimpleMenuProvider");
 			return (IMenuProvider)o;
 		}
 
 		public static IPageTitleProvider CreateSimplePageTitleProvider(string title, string description, string iconUrl, IMenuProvider contextMenuProvider)
 		{
-			object o = ClassActivator.CreateInstance("Brareza.WebControls.DataProviders, Version=2.0.0.0, Culture=neutral, PublicKeyToken=a98f6369edef8f57", "Brareza.WebControls.DataProviders.SimplePageTitleProvider");
+			object o = ClassActivator.CreateInstance("Brareza", "Brareza.WebControls.DataProviders.SimplePageTitleProvider");
 
 			// The same assembly is loaded here again to get the type for setting properties by
 			// reflection. The menu provider argument is not applied.
-			Assembly assembly = Assembly.Load("Brareza.WebControls.DataProviders, Version=2.0.0.0, Culture=neutral, PublicKeyToken=a98f6369edef8f57");
+			Assembly assembly = Assembly.Load("Brareza");
 			Type type = assembly.GetType("Brareza.WebControls.DataProviders.SimplePageTitleProvider");
 
 			type.InvokeMember("Title", BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, o, new object[] { title });

@@ -68,7 +68,7 @@ namespace Brareza.SV.Web.Controls
             {
                 // BaseType is used because the runtime type is the class generated from the
                 // markup; its base names this class's resources.
-                m_resMgr = new System.Resources.ResourceManager(GetType().BaseType);
+                m_resMgr = new Brareza.NS.Utilities.BrarezaResourceManager(GetType().BaseType);
 
                 cbAlternateDownload.Text = m_resMgr.GetString("lblAlternateDownload");
                 cbEnablePackageStatus.Text = m_resMgr.GetString("lblPSEE");

@@ -12,7 +12,6 @@
 <input type="hidden" id="txtSVName" runat="server" />
 <input type="hidden" id="txtClearAll" runat="server" />
 <asp:TextBox id="lblType" runat="server" />
-<nsui:FlexGridCtrl id="flx" runat="server" />
 <input type="hidden" id="txtResourceGuid" runat="server" />
 <asp:Label id="Label1" runat="server" />
 <nsui:ReportCtrl id="ReportControl" runat="server" />

@@ -17,7 +17,6 @@
 <asp:TextBox id="txtType" runat="server" />
 <nsui:ReportCtrl id="ReportControl" runat="server" />
 <nsui:ErrorCtrl id="errorControl" runat="server" />
-<nsui:FlexGridCtrl id="flx" runat="server" />
 <input type="hidden" id="txtSVStateOriginal" runat="server" />
 <input type="hidden" id="txtResourceGuid" runat="server" />
 <input type="hidden" id="txtTaskName" runat="server" />

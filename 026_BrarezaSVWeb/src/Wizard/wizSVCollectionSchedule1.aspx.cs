@@ -714,7 +714,7 @@ namespace Brareza.SV.Web.Wizard
 
 		protected bool m_bPkgExisting = false;
 		
-		protected Brareza.SV.Resources.ResourceManagerEx wizSVCollectionResMgr;
+		protected Brareza.SV.Resources.ResourceManagerEx wizSVCollectionResMgr = new Brareza.SV.Resources.ResourceManagerEx(typeof(wizSVCollectionSchedule1));
 		
 	}
 }

@@ -96,7 +96,7 @@ namespace Brareza.TaskManagement.UI.Controls
 					@"
 					function {0}()
 					{{
-						doXmlHttpCallbackAsync( '{1}', '/Brareza/TaskManagement/callback/CallbackControlCallback.aspx?Control={2}&ClientID={1}{3}', '{4}', 
+						doXmlHttpCallbackAsync( '{1}', '/Brareza/TaskManagement/Callback/CallbackControlCallback.aspx?Control={2}&ClientID={1}{3}', '{4}', 
 							'/Brareza/Console/images/grid/spinner.gif', null, {1}Complete );
 					}}
 					function {1}Complete( success, ex )

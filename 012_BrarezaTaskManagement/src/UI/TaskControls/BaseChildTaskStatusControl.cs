@@ -37,7 +37,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
         /// <summary>
         /// The following fields are used to construct the control
         /// </summary>
-        private const string taskStatusDetailsControlPath = "~/controls/TaskStatusDetailsControl.ascx";
+        private const string taskStatusDetailsControlPath = "~/Controls/TaskStatusDetailsControl.ascx";
 
         /// <summary>
         /// field to hold the instance object

@@ -12,7 +12,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Communication
     internal static class NsAgentDataProtection
     {
         private static readonly NsReflectedType NsType =
-            new NsReflectedType("Brareza.NS.AgentManagement.AgentDataProtection, Brareza.NS, Version=8.0.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f");
+            new NsReflectedType("Brareza.NS.AgentManagement.AgentDataProtection, Brareza");
         private static readonly NsReflectedMember NsGetResourceEncryptionKey = new NsReflectedMember(NsType, "GetResourceEncryptionKey", MemberTypes.Method, BindingFlags.Public | BindingFlags.Static);
         private static readonly NsReflectedMember NsEncryptPolicyContent = new NsReflectedMember(NsType, "EncryptPolicyContent", MemberTypes.Method, BindingFlags.Public | BindingFlags.Static);
 

@@ -11,7 +11,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Communication
     /// </summary>
     internal static class NsConfigurationCore
     {
-        private static readonly NsReflectedType NsType = new NsReflectedType("Brareza.NS.Configuration.Core, Brareza.NS, Version=8.0.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f");
+        private static readonly NsReflectedType NsType = new NsReflectedType("Brareza.NS.Configuration.Core, Brareza");
         private static readonly NsReflectedMember NsResourceGuidProperty = new NsReflectedMember(NsType, "NSResourceGuid", MemberTypes.Property, BindingFlags.Public | BindingFlags.Static);
 
         public static bool IsBound

@@ -12,7 +12,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Communication
     internal static class NsLocal
     {
         private static readonly NsReflectedType NsType =
-          new NsReflectedType("Brareza.TaskManagement.Data.NotificationServerLocalConnection, Brareza.TaskManagement, Version=8.0.0.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223");
+          new NsReflectedType("Brareza.TaskManagement.Data.NotificationServerLocalConnection, Brareza");
 
         private static bool? _isLocal = null;
         public static bool IsLocal

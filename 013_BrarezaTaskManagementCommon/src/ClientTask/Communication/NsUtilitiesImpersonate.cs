@@ -13,7 +13,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Communication
     internal static class NsUtilitiesImpersonate
     {
         private static readonly NsReflectedType NsType =
-            new NsReflectedType("Brareza.NS.Utilities.Impersonate, Brareza.NS, Version=8.0.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f");
+            new NsReflectedType("Brareza.NS.Utilities.Impersonate, Brareza");
         private static readonly NsReflectedMember NsImpersonateAsSvcMethod = new NsReflectedMember(NsType, "ImpersonateAsSvc", MemberTypes.Method, BindingFlags.Public | BindingFlags.Static);
         private static readonly NsReflectedMember NsIsCurrentUserServiceAccount = new NsReflectedMember(NsType, "IsCurrentUserServiceAccount", MemberTypes.Method, BindingFlags.Public | BindingFlags.Static);
 

@@ -2,10 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Xml;
 
 using Brareza.DataSource;
 using Brareza.DataSource.Exceptions;
+using Brareza.NS.ContextManagement;
 using Brareza.NS.ItemManagement;
 using Brareza.Parameters;
 
@@ -127,6 +129,35 @@ namespace Brareza.Reporting.DataSource
 			m_data = null;
 			m_hasData = false;
 			m_isRunning = false;
+		}
+
+		// Runs the SQL (or reads only its schema) into m_data; a failure ends in the data source's own exceptions.
+		protected void Fill(string sql, bool schemaOnly, string what)
+		{
+			try
+			{
+				DataSet data = new DataSet();
+				using (DatabaseContext context = DatabaseContext.GetContext())
+				{
+					SqlDataAdapter adapter = new SqlDataAdapter((SqlCommand)context.CreateCommand(sql));
+					if (schemaOnly)
+						adapter.FillSchema(data, SchemaType.Source);
+					else
+						adapter.Fill(data);
+				}
+				m_data = data;
+				m_hasData = !schemaOnly && data.Tables.Count > 0 && data.Tables[0].Rows.Count > 0;
+			}
+			catch (DataSourceException)
+			{
+				throw;
+			}
+			catch (Exception e)
+			{
+				if (schemaOnly)
+					throw new DataSourceSchemaException("Failed to retrieve schema information of the " + what + ".", e);
+				throw new DataSourceRunException("An error occurred attempting to run the " + what + ".", e);
+			}
 		}
 
 		protected object GetCurrentParameterValue(string name)

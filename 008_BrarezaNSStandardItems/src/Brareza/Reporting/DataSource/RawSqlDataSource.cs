@@ -69,31 +69,7 @@ namespace Brareza.Reporting.DataSource
 
 		private void Fill(bool schemaOnly)
 		{
-			try
-			{
-				DataSet data = new DataSet();
-				using (DatabaseContext context = DatabaseContext.GetContext())
-				{
-					SqlCommand command = (SqlCommand)context.CreateCommand(ResolvedQuery);
-					SqlDataAdapter adapter = new SqlDataAdapter(command);
-					if (schemaOnly)
-						adapter.FillSchema(data, SchemaType.Source);
-					else
-						adapter.Fill(data);
-				}
-				m_data = data;
-				m_hasData = !schemaOnly && data.Tables.Count > 0 && data.Tables[0].Rows.Count > 0;
-			}
-			catch (DataSourceException)
-			{
-				throw;
-			}
-			catch (Exception e)
-			{
-				if (schemaOnly)
-					throw new DataSourceSchemaException("Failed to retrieve schema information of the SQL query.", e);
-				throw new DataSourceRunException("An error occurred attempting to run the SQL query.", e);
-			}
+			Fill(ResolvedQuery, schemaOnly, "SQL query");
 		}
 
 		public override void Run()

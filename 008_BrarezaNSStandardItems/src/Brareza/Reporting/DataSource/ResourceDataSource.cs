@@ -31,27 +31,8 @@ namespace Brareza.Reporting.DataSource
 
 		private void Fill(bool schemaOnly)
 		{
-			try
-			{
-				DataSet data = new DataSet();
-				m_query.TestMode = TestMode;
-				using (DatabaseContext context = DatabaseContext.GetContext())
-				{
-					SqlDataAdapter adapter = new SqlDataAdapter((SqlCommand)context.CreateCommand(m_query.ToSqlString()));
-					if (schemaOnly)
-						adapter.FillSchema(data, SchemaType.Source);
-					else
-						adapter.Fill(data);
-				}
-				m_data = data;
-				m_hasData = !schemaOnly && data.Tables.Count > 0 && data.Tables[0].Rows.Count > 0;
-			}
-			catch (Exception e)
-			{
-				if (schemaOnly)
-					throw new DataSourceSchemaException("Failed to retrieve schema information of the resource query.", e);
-				throw new DataSourceRunException("An error occurred attempting to run the resource query.", e);
-			}
+			m_query.TestMode = TestMode;
+			Fill(m_query.ToSqlString(), schemaOnly, "resource query");
 		}
 
 		public override void Run()
