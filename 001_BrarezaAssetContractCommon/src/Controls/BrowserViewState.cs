@@ -90,7 +90,7 @@ namespace Brareza.AssetContractCommon.Controls {
 		{
 			StringBuilder dataBuilder = null;
 			
-			ResourceManager ResMgr = new ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
+			ResourceManager ResMgr = new Brareza.NS.Utilities.BrarezaResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
 
 			// With no data nothing is rendered and no client script is emitted.
 			if( _oDataTable.Count > 0 )

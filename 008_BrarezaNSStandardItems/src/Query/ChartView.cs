@@ -613,7 +613,7 @@ namespace Brareza.NS.StandardItems.Query
 		{
 			get
 			{
-				return "Brareza.NS.UI";
+				return "Brareza";
 			}
 		}
 		/// <summary>

@@ -41,7 +41,7 @@ namespace Brareza.NS.StandardItems.Query
         {
             get
             {
-                return "Brareza.NS.UI";
+                return "Brareza";
             }
         }
 

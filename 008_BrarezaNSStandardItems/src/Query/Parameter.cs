@@ -447,7 +447,7 @@ namespace Brareza.NS.StandardItems.Query
 		/// Returns the assembly containing the edit control.
 		/// </summary>
 		public virtual string PresentationControlAssembly {
-			get { return "Brareza.NS.UI"; }
+			get { return "Brareza"; }
 		}
 
 		public virtual string EditControl {

@@ -105,7 +105,7 @@ namespace Brareza.NS.StandardItems.Query
 
         protected override string RenderingControlAssembly
         {
-            get { return "Brareza.NS.UI"; }
+            get { return "Brareza"; }
         }
 
         protected override string RenderingControlName

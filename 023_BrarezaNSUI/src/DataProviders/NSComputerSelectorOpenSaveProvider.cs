@@ -58,6 +58,6 @@ namespace Brareza.NS.UI.DataProviders
 
         }
 
-        private ResourceManager rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
+        private ResourceManager rm = new Brareza.NS.Utilities.BrarezaResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
     }
 }

@@ -21,7 +21,7 @@ namespace Brareza.NS.UI.DataProviders
 		/// <summary>
 		/// The resource manager is bound to the declaring type found through reflection.
 		/// </summary>
-		private ResourceManager _rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
+		private ResourceManager _rm = new Brareza.NS.Utilities.BrarezaResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
 
 		#region IOpenSaveProvider Members
 

@@ -29,7 +29,7 @@ namespace Brareza.NS.UI.DataProviders
 		/// <summary>
 		/// Resource manager for localized text
 		/// </summary>
-		private ResourceManager _rm = new ResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
+		private ResourceManager _rm = new Brareza.NS.Utilities.BrarezaResourceManager(MethodBase.GetCurrentMethod().ReflectedType);
 
 		public virtual Type ObjectDataType
 		{

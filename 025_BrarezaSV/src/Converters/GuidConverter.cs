@@ -15,7 +15,7 @@ namespace Brareza.SV.Converters
 		/// </summary>
 		public GuidConverter()
 		{
-			ResourceManager rmLocal = new ResourceManager(typeof (GuidConverter));
+			ResourceManager rmLocal = new Brareza.NS.Utilities.BrarezaResourceManager(typeof (GuidConverter));
 			m_errFailedToConvert = rmLocal.GetString (ERR_FailedToConvert);
 		}
 

@@ -213,7 +213,7 @@ namespace Brareza.NS.UI.Controls.ParamControls
 						// disabled rather than as a real choice.
 						if ( contents.Count == 1 )
 						{
-							ResourceManager rMgr = new ResourceManager( this.GetType() );
+							ResourceManager rMgr = new Brareza.NS.Utilities.BrarezaResourceManager( this.GetType() );
 							
 							object v = contents[ rMgr.GetString( "NoResults" ) ];
 							if( null != v )

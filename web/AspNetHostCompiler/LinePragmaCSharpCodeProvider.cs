@@ -1,4 +1,4 @@
-// Stand-in for the C# page compiler IIS's ASP.NET uses: Mono's TemplateControl.ParseControl generates "#line 0 """,
+// Part of the web host standing in for IIS (web/serve): Mono's TemplateControl.ParseControl generates "#line 0 """,
 // which mcs rejects (CS1576); such lines are compiled as "#line hidden". Named in a web.config's <compilers>.
 using System.CodeDom;
 using System.CodeDom.Compiler;
