@@ -82,6 +82,11 @@ namespace Brareza.Resource
 			}
 		}
 
+		public override void AddKey(ResourceKey key)
+		{
+			m_keys.Add(key);
+		}
+
 		/// <summary>
 		/// 1 when an agent manages the resource, otherwise 0.
 		/// </summary>

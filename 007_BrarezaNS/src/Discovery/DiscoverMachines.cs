@@ -2,14 +2,45 @@ using System;
 using System.ComponentModel;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
+using System.Net;
+using Brareza.NS.Exceptions;
+using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
+using Brareza.NS.ResourceManagement;
 using Brareza.NS.Utilities;
 
 namespace Brareza.NS.Discovery
 {
-	// Domain lookups used by computer and trustee discovery.
-	public static class DiscoverMachines
+	// Domain lookups used by computer and trustee discovery, and discovery of a computer into the database.
+	public class DiscoverMachines
 	{
+		// Resolves the computer by DNS and finds its computer resource by "name.domain", creating
+		// it (with "name.domain" and "fqdn" keys) when there is none.
+		public DiscoveredMachineInfo DiscoverComputerToDB(string machine, string source)
+		{
+			string fqdn = Dns.GetHostEntry(machine).HostName;
+			int dot = fqdn.IndexOf('.');
+			string name = dot > 0 ? fqdn.Substring(0, dot) : fqdn;
+			string domain = dot > 0 ? GetDomainFlatName(fqdn.Substring(dot + 1)) : Environment.UserDomainName;
+			ResourceKey nameKey = new ResourceKey("name.domain", (name + "." + domain).ToUpper());
+
+			ResourceManagement.Resource resource;
+			try
+			{
+				resource = ResourceManagement.Resource.GetResourceByKey(ResourceType.ComputerTypeGuid, nameKey);
+			}
+			catch (BrireRenItemNotFoundException)
+			{
+				resource = (ResourceManagement.Resource)Item.CreateInstance(ResourceManagement.Resource.GetResourceTypeClassGuid(ResourceType.ComputerTypeGuid));
+				resource.Name = name;
+				resource.AddKey(nameKey);
+				resource.AddKey(new ResourceKey("fqdn", fqdn.ToUpper()));
+				resource.Create(Configuration.Core.ProductGuid);
+			}
+			EventLog.ReportVerbose("Discovered computer '" + machine + "' (" + source + ") as resource " + resource.Guid.ToString("B") + ".", "DiscoverMachines");
+			return new DiscoveredMachineInfo(resource.Guid);
+		}
+
 		// The NetBIOS (flat) name of a domain given by DNS name; the name itself when it cannot be
 		// resolved (it may already be flat).
 		public static string GetDomainFlatName(string domain)

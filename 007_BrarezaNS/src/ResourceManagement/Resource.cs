@@ -33,5 +33,11 @@ namespace Brareza.NS.ResourceManagement
 				throw new BrireRenItemNotFoundException("No resource of type " + resourceTypeGuid.ToString("B") + " has the key " + key.Name + "=" + key.Value + ".");
 			return (Resource)GetItem((Guid)guid);
 		}
+
+		// Adds a key that identifies the resource; resources that keep keys store it when saved.
+		public virtual void AddKey(ResourceKey key)
+		{
+			throw new NotSupportedException(GetType().FullName + " keeps no resource keys.");
+		}
 	}
 }

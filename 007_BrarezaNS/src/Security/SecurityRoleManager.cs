@@ -29,5 +29,20 @@ namespace Brareza.NS.Security
 			}
 			return null;
 		}
+
+		// Saves every role again through the upgrading procedure, so roles of an earlier schema take the current form.
+		public static void UpgradeRoles()
+		{
+			List<Guid> roleGuids = DatabaseAbilities.ExecuteGuidList( "select [Guid] from SecurityRole", 16 );
+			if( roleGuids.Count == 0 )
+				return;
+			foreach( Role role in SecurityDataAccessLayer.Instance.spGetRoles( roleGuids ) )
+			{
+				Guid trusteeGuid = Guid.Empty;
+				if( role.Trustee != null && !Guid.TryParse( role.Trustee.Identity, out trusteeGuid ) )
+					SecurityDataAccessLayer.Instance.spGetTrusteeGuid( role.Trustee.Identity, out trusteeGuid );
+				SecurityDataAccessLayer.Instance.spSecurityRoleInsUpd4( role.Identifier, role.Name, role.Description, trusteeGuid );
+			}
+		}
 	}
 }

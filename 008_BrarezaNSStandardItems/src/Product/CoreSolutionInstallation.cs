@@ -712,10 +712,13 @@ namespace Brareza.NS.StandardItems.Product
 					Folder.MoveToFolder(itemGuid, attuneFolderGuid);
                     try
                     {
-                        if (Item.GetItem(itemGuid) is ForwardingItem forwardingItem)
+                        // ForwardingItem stays out of the build (its replication engine is absent), so its upgrade is found by name.
+                        IItem forwardingItem = Item.GetItem(itemGuid);
+                        MethodInfo upgradeForwardingItem = forwardingItem.GetType().GetMethod("UpgradeForwardingItem");
+                        if (upgradeForwardingItem != null)
 						{
 							// Upgrade the forwarding item.
-							forwardingItem.UpgradeForwardingItem();
+							upgradeForwardingItem.Invoke(forwardingItem, null);
 						}
 					}
 					catch (Exception e)

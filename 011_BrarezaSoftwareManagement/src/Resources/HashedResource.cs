@@ -24,7 +24,7 @@ namespace Brareza.SoftwareManagement.Resources
 		/// <summary>
 		/// Adds the key beside the keys held; throws when another resource of this type holds it.
 		/// </summary>
-		public void AddKey(ResourceKey key)
+		public override void AddKey(ResourceKey key)
 		{
 			ThrowIfKeyTaken(key);
 			Keys.Add(key);

@@ -108,7 +108,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
                     // Credentials are fetched again on every pass, and the remote query runs under
                     // them only inside the using block.
                     DiscoveryAccess defAccess = DiscoveryAccess.Create(UserName, UserPassword);
-                    using (defAccess.Enter(true))
+                    using (defAccess.Enter())
                     {
                         var remoteServiceStatus = RemoteServiceMgr.QueryServiceStatus(DestMachine, ClientPushUtils._AgentInstServiceName);
                         // A negative status is treated as the service having finished its work, so
