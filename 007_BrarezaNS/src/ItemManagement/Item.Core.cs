@@ -95,6 +95,7 @@ namespace Brareza.NS.ItemManagement
 				Folder.MoveToFolder(_guid, ParentFolderGuid);
 			SaveReferences();
 			OnSaveCommit();
+			InvalidateCachedItem(_guid);
 		}
 
 		public virtual void Delete()
@@ -291,8 +292,15 @@ namespace Brareza.NS.ItemManagement
 			return GetItem(itemGuid, ItemLoadFlags.Default);
 		}
 
+		/// <summary>
+		/// The cached instance where there is one (see CachedItems), else the item read from the database.
+		/// </summary>
 		public static IItem GetItem(Guid itemGuid, ItemLoadFlags flags)
 		{
+			bool useCache = (flags & (ItemLoadFlags.NoCache | ItemLoadFlags.Writeable)) == 0;
+			Item cached;
+			if (useCache && CachedItems.TryGetValue(itemGuid, out cached))
+				return cached;
 			Guid classGuid = Guid.Empty;
 			DatabaseAbilities.ExecuteContainer("select [ClassGuid] from [Item] where [Guid] = @guid", new object(),
 				(reader, o) => classGuid = reader.GetGuid(0), "@guid", itemGuid);
@@ -301,7 +309,7 @@ namespace Brareza.NS.ItemManagement
 			Item item = CreateInstance(classGuid);
 			item.ItemLoadFlags = flags;
 			item.Load(itemGuid);
-			return item;
+			return useCache && item.IsCacheable ? CachedItems.GetOrAdd(itemGuid, item) : item;
 		}
 
 		public static T GetItem<T>(Guid itemGuid) where T : class

@@ -58,13 +58,14 @@ namespace Brareza.NS.ItemManagement
 		}
 
 		/// <summary>
-		/// The item without reading the database where OnlyIfCached is set; this server keeps no item
-		/// cache, so such a peek finds nothing. Without the flag the item is loaded.
+		/// The item without reading the database where OnlyIfCached is set: the cached instance, else null.
+		/// Without the flag the item is loaded.
 		/// </summary>
 		public static T PeekGetItem<T>(Guid itemGuid, IEnumerable<Guid> permissions, ItemLoadFlags flags) where T : class
 		{
+			Item cached;
 			if ((flags & ItemLoadFlags.OnlyIfCached) != 0)
-				return null;
+				return CachedItems.TryGetValue(itemGuid, out cached) ? cached as T : null;
 			return GetItem<T>(itemGuid, permissions, flags);
 		}
 

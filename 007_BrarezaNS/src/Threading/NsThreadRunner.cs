@@ -132,7 +132,14 @@ namespace Brareza.NS.Threading
 		{
 			try
 			{
-				HandleStart();
+				try
+				{
+					HandleStart();
+				}
+				catch (Exception ex)
+				{
+					ReportFailure("start", ex);
+				}
 				int terminating;
 				WaitHandle[] waiters = BuildWaiters(out terminating);
 				var handles = new WaitHandle[waiters.Length + 1];
@@ -154,10 +161,7 @@ namespace Brareza.NS.Threading
 					}
 					catch (Exception ex)
 					{
-						if ((Options & EThreadRunnerOptions.ExceptionTracking) != 0)
-							EventLog.ReportException(Name + " failed a pass.", "NsThreadRunner", ex);
-						else
-							EventLog.ReportWarning(Name + " failed a pass: " + ex.Message, "NsThreadRunner");
+						ReportFailure("a pass", ex);
 					}
 					finally
 					{
@@ -170,6 +174,14 @@ namespace Brareza.NS.Threading
 				_running = false;
 				HandleExit();
 			}
+		}
+
+		private void ReportFailure(string step, Exception ex)
+		{
+			if ((Options & EThreadRunnerOptions.ExceptionTracking) != 0)
+				EventLog.ReportException(Name + " failed " + step + ".", "NsThreadRunner", ex);
+			else
+				EventLog.ReportWarning(Name + " failed " + step + ": " + ex.Message, "NsThreadRunner");
 		}
 
 		public void Dispose()
