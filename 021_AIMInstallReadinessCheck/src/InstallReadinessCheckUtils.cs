@@ -84,9 +84,8 @@ using System.Windows.Forms;
 
             try
             {
-                // OpenRemoteBaseKey with an empty machine name opens the local registry, using the
-                // default registry view of the running process.
-                using (var remoteKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+                // The local registry, in the default registry view of the running process.
+                using (var remoteKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
                 {
                     // A missing key returns false rather than throwing.
                     using (var subKey = remoteKey.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree))
@@ -122,7 +121,7 @@ using System.Windows.Forms;
             }
             catch (Exception)
             {
-                // OpenRemoteBaseKey failure
+                // OpenBaseKey failure
             }
 
             // Any exception caught by the outer handler, including the InvalidCastException

@@ -544,6 +544,7 @@ namespace Alvovio.Installation.Xml
                 writer.WriteStartElement("incompatibility");
                 writer.WriteAttributeString("productName", incompat.ProductName);
                 writer.WriteAttributeString("version", incompat.Version);
+                writer.WriteAttributeString("allVersions", incompat.AllVersions.ToString());
 
                 writer.WriteStartElement("productInstallGuid");
                 writer.WriteString(Utils.FormatGuid(incompat.ProductInstallGuid));

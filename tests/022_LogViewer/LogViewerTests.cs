@@ -10,6 +10,7 @@ using Brareza.Diagnostics.Logging;
 using Brareza.LogViewer.Constructs;
 using Brareza.LogViewer.Feeds;
 using Brareza.LogViewer.Interfaces;
+using Brareza.LogViewer.Settings;
 using Brareza.LogViewer.Transform;
 using Brareza.LogViewer.UI.Controls;
 using Brareza.LogViewer.UI.Forms;
@@ -193,6 +194,27 @@ namespace Brareza.Tests
                 Assert.False(reader.Load());
                 Assert.Equal(before, stream.Position);
             }
+        }
+
+        [Fact]
+        public void TheColorizationBoxOpensAndItsRulesReachTheView()
+        {
+            var set = new SettingsAccessHelper(SettingsAccessHelper.EmptyXml().DocumentElement);
+            set.ValueNode("/dialogs/ColorizeBox/values", true).InnerXml =
+                "<value active='True' col='4' f='False' fore='0000' b='True' back='FEECED'>w3wp</value>";
+
+            // As Options > Colorization settings... opens it, with the main form's extra path.
+            using (var box = new ColorizeBox("/dialogs/MainForm/highLines"))
+            {
+                box.Show();
+                box.LoadSettings(set, ELoadSaveMode.All);
+                box.SaveSettings(set, ELoadSaveMode.All);
+            }
+
+            var view = new ColorizeList(10);
+            view.LoadSettings(set, "/dialogs/MainForm/highLines");
+            Assert.Equal("w3wp", Assert.Single(view).Text);
+            Assert.True(view.IsColorized);
         }
     }
 }

@@ -81,5 +81,21 @@ namespace Brareza.Tests
             Assert.Equal(@"\\host\pkgs\sample.msi", repository.RepositoryPath);
             Assert.Equal(new DateTime(2000, 1, 1), product.UpdateDate);
         }
+
+        [Fact]
+        public void AnIncompatibilityWithOneVersionReloadsAsSaved()
+        {
+            int start = Listing.IndexOf("    <product "), end = Listing.IndexOf("</product>") + "</product>".Length;
+            string other = Listing.Substring(start, end - start).Replace("SampleProduct", "OtherProduct")
+                .Replace("{20000000-0000-0000-0000-000000000001}", "{20000000-0000-0000-0000-000000000002}");
+            string text = Listing.Insert(end, other).Insert(end - "</product>".Length,
+                "<incompatibilities><incompatibility allVersions=\"false\"><productInstallGuid>{20000000-0000-0000-0000-000000000002}</productInstallGuid></incompatibility></incompatibilities>");
+
+            ProductListing pl = PLManager.Load(WriteListing(text), ProcessorType.x86);
+            ProductListing saved = PLManager.Load(PLManager.Save(pl), ProcessorType.x86);
+
+            Product product = saved.Products[new Guid("{20000000-0000-0000-0000-000000000001}")];
+            Assert.False(product.Incompatibilities.Single().AllVersions);
+        }
     }
 }
