@@ -187,7 +187,7 @@ namespace Brareza.AssetContractCommon
         private void HideAddRemoveProgramDC()
         {
             // Hide Add / Rmv Programs data class
-            EditableResourceDataClass dcAddRemovePrograms = Item.GetItem(new Guid("8dfc7d01-d2c6-4b6a-9228-27f3b5ce28eb"), ItemLoadFlags.Writable | ItemLoadFlags.IgnoreSecurity | ItemLoadFlags.NoCache) as EditableResourceDataClass;
+            EditableResourceDataClass dcAddRemovePrograms = Item.GetItem(new Guid("8dfc7d01-d2c6-4b6a-9228-27f3b5ce28eb"), ItemLoadFlags.Writeable | ItemLoadFlags.IgnoreSecurity | ItemLoadFlags.NoCache) as EditableResourceDataClass;
 
             if (dcAddRemovePrograms != null)
             {

@@ -36,12 +36,12 @@ namespace Brareza.AssetContractCommon
 				{
 					// The first assignment adds a dependency reference; later ones replace the
 					// existing reference.
-					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.Dependency );
+					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.DependentChild );
 				}
 				else
 				{
 					References.Remove( summaries.GetFirst( RESOURCE_TYPE_SUMMARY ) );
-					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.Dependency );
+					References.Add( value, RESOURCE_TYPE_SUMMARY, ItemReferenceType.DependentChild );
 				}
 			}
 		}

@@ -174,7 +174,7 @@ namespace Brareza.Resource {
 						values.Add("productGuid", this.ProductGuid.ToString());
 
 						url = newResource.GetUrl(values);
-						resourceFolder.Items.Add(new ContextMenuItem(resourceGuid, string.Format(title, item.Name), url, ContextMenuItemTarget.Create, true));
+						resourceFolder.Items.Add(new ContextMenuItem(resourceGuid, string.Format(title, item.Name), url, ContextMenuItemTarget.ContentArea, true));
 					}
 					catch (Exception ex)
 					{

@@ -110,12 +110,12 @@ namespace Brareza.Resource
                 {
                     // Resource types that fail to load are skipped; the rest are saved, each with
                     // a reference to this key.
-                    ResourceTypeItem resourceType = Item.GetItem<ResourceTypeItem>( resourceTypeGuid, ItemLoadFlags.WriteLockIgnoreSecurity );
+                    ResourceTypeItem resourceType = Item.GetItem<ResourceTypeItem>( resourceTypeGuid, ItemLoadFlags.Writeable | ItemLoadFlags.IgnoreSecurity );
                     if( resourceType == null )
                         continue;
                     // The reference is added on each save; whether duplicates are kept depends on
                     // the References collection.
-                    resourceType.References.Add( new ItemReference( Guid, "resourcetypekey", ItemReferenceType.ParentLink ) );
+                    resourceType.References.Add( new ItemReference( Guid, "resourcetypekey", ItemReferenceType.RelatedChild ) );
                     resourceType.Save();
                 }
             }

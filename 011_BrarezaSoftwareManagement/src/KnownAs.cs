@@ -113,7 +113,7 @@ namespace Brareza.SoftwareManagement
 
                 // The cast throws if the item is not a ResourceItem. The catch below reports that
                 // case and returns without saving.
-                Resource.ResourceItem ri = (Resource.ResourceItem)Brareza.NS.ItemManagement.Item.GetItem(gResourceGuid, ItemLoadFlags.AllBaseLevelCompatible);
+                Resource.ResourceItem ri = (Resource.ResourceItem)Brareza.NS.ItemManagement.Item.GetItem(gResourceGuid, ItemLoadFlags.Default);
                 // now remove the key value . . . 
                 int index = -1;
                 int removeIndex = -1;

@@ -92,7 +92,7 @@ namespace Brareza.SoftwareManagement {
             }
         }
 
-        public SoftwareCatalogPackageAssignment(Guid package) : this(  Item.GetItem<PackageItem>(package, ItemLoadFlags.None) ) {}
+        public SoftwareCatalogPackageAssignment(Guid package) : this(  Item.GetItem<PackageItem>(package, ItemLoadFlags.Default) ) {}
 
         public PackageItem Set(PackageItem targetPackage, bool save = false) {
             if (targetPackage != null) {
@@ -109,7 +109,7 @@ namespace Brareza.SoftwareManagement {
         public PackageItem Set(Guid targetPackageGuid, bool save = false) {
             // Loads the package writable where possible so that the optional save can succeed. An
             // unknown GUID throws instead of returning null.
-            var item = Item.GetItem<PackageItem>(targetPackageGuid, ItemLoadFlags.WriteableIfPossible);
+            var item = Item.GetItem<PackageItem>(targetPackageGuid, ItemLoadFlags.Writeable);
             if (item == null) {
                 throw new BrireRenItemNotFoundException("Unable to locate the item associated with the specified GUID: " + targetPackageGuid);
             }

@@ -875,7 +875,7 @@ namespace Brareza.TaskManagement
 					References.Add(
 						token.Guid,
 						TaskTokenReferenceHint,
-						ItemReferenceType.Requirement);
+						ItemReferenceType.DependentChild);
 				}
 			}
 		}
@@ -895,7 +895,7 @@ namespace Brareza.TaskManagement
 				References.ClearReferences(TaskTypeItemReferenceHint);
 				if(TaskTypeItem.IsNotEmpty())
 				{
-					IItem typeItem = Item.GetItem(TaskTypeItem.SafeGuid(), ItemLoadFlags.MinLoadFlags);
+					IItem typeItem = Item.GetItem(TaskTypeItem.SafeGuid(), ItemLoadFlags.Default);
 					// A guid that does not load as an item is only logged at info level, and the
 					// reference is still added below.
 					if(typeItem == null)
@@ -915,7 +915,7 @@ namespace Brareza.TaskManagement
 							this.Guid,
 							this.ProductGuid));
 					}
-					References.Add(TaskTypeItem.SafeGuid(), TaskTypeItemReferenceHint, ItemReferenceType.Requirement);
+					References.Add(TaskTypeItem.SafeGuid(), TaskTypeItemReferenceHint, ItemReferenceType.DependentChild);
 				}
 				else
 				{

@@ -101,7 +101,7 @@ namespace Brareza.TaskManagement
             {
                 // Loads the display type item on every access. Compare cached results rather than
                 // reading this in tight loops.
-                BasePropertyDisplayType displayType = (BasePropertyDisplayType)Item.GetItem(m_displayTypeGuid, ItemLoadFlags.Version);
+                BasePropertyDisplayType displayType = (BasePropertyDisplayType)Item.GetItem(m_displayTypeGuid, ItemLoadFlags.Default);
                 return displayType.FrameworkType;
             }
         }
@@ -322,8 +322,8 @@ namespace Brareza.TaskManagement
             if (this.Type.IsSubclassOf(toInfo.Type))
                 return true;
 
-            BasePropertyDisplayType outputType = (BasePropertyDisplayType)Item.GetItem(this.DisplayTypeGuid, ItemLoadFlags.Version);
-            BasePropertyDisplayType toType = (BasePropertyDisplayType)Item.GetItem(toInfo.DisplayTypeGuid, ItemLoadFlags.Version);
+            BasePropertyDisplayType outputType = (BasePropertyDisplayType)Item.GetItem(this.DisplayTypeGuid, ItemLoadFlags.Default);
+            BasePropertyDisplayType toType = (BasePropertyDisplayType)Item.GetItem(toInfo.DisplayTypeGuid, ItemLoadFlags.Default);
             // A null CanConvertFrom on the target accepts every source type.
             if (toType.CanConvertFrom == null)
                 return true;

@@ -260,7 +260,7 @@ namespace Brareza.TaskManagement
 		{
 			// Reloading is refused only when the object is already loaded and ItemLoadFlags is not
 			// None.
-			if ( m_bIsLoaded && ( ItemLoadFlags != ItemLoadFlags.None ) )
+			if ( m_bIsLoaded && ( ItemLoadFlags != ItemLoadFlags.Default ) )
 				throw new Exception( "There is already a version loaded into this object. You cannot re-load into the same object." );
 
 			// Load the version specific information

@@ -107,7 +107,7 @@ namespace Brareza.TaskManagement.Web
                     if (results == true)
                     {
                         // Determine whether this results is a delay-loaded builtin or not.. if so don't allow edit.
-                        var delayLoadedTargets = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(targetGuid, true, ItemLoadFlags.SkipHistory, false, false);
+                        var delayLoadedTargets = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(targetGuid, true, ItemLoadFlags.Default, false, false);
 
                         if ((delayLoadedTargets != null) && (delayLoadedTargets.Count == 1) && ((delayLoadedTargets[0].ItemAttributes & ItemAttributes.BuiltIn) == ItemAttributes.BuiltIn))
                             results = false;

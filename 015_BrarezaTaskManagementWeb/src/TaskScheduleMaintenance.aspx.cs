@@ -226,7 +226,7 @@ namespace Brareza.TaskManagement.Web
             {
                 m_sc.OperatingMode = TaskScheduleControlMode.ModifyExisting;
                 m_sc.TaskSelectionMode = TaskScheduleControlSelectionMode.StaticTask;
-                m_sc.TaskSchedule = (TaskSchedule)Item.GetItem( ScheduleGuid.Guid , ItemLoadFlags.Uncached);
+                m_sc.TaskSchedule = (TaskSchedule)Item.GetItem( ScheduleGuid.Guid , ItemLoadFlags.NoCache);
             }
             else if (TaskItemGuid.IsNotEmpty())
             {

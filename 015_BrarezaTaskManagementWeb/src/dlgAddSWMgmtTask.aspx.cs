@@ -297,7 +297,7 @@ namespace Brareza.TaskManagement.Web {
 
                         Guid taskGuid = new Guid(Page.Request.QueryString["TaskGuid"]);
 
-                        if (Item.TryGetItem<IBaseTask>(taskGuid, ItemLoadFlags.OverrideSecurity, out m_task)) {
+                        if (Item.TryGetItem<IBaseTask>(taskGuid, ItemLoadFlags.IgnoreSecurity, out m_task)) {
 
                             Session["SWMgmtCurrentTask"] = m_task;
 

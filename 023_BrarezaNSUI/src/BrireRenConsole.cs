@@ -97,6 +97,7 @@ namespace Brareza.NS.UI
 					// must keep the @Guid parameter name for the value to apply.
 					cmd.CommandText = SecurityMonitor.GetSecurityEnhancedSqlQuery(
 						cmd.CommandText, "DefaultItemGuid", null);
+					SecurityMonitor.AddTrusteesParameter(cmd, null);
 					using (IDataReader reader = cmd.ExecuteReader())
 					{
 						// No row, or a row filtered away by the security wrapper, falls through to

@@ -60,7 +60,6 @@ namespace ComponentArt.Web.UI
         public event NeedGroupDataEventHandler NeedGroupData;
         public event GridItemEventHandler DeleteCommand;
         public event GridItemEventHandler UpdateCommand;
-        public event GridItemEventHandler InsertCommand;
         public event ItemCheckChangedEventHandler ItemCheckChanged;
         public event ItemContentCreatedEventHandler ItemContentCreated;
         public event ColumnReorderEventHandler ColumnReorder;
@@ -100,7 +99,6 @@ namespace ComponentArt.Web.UI
         public bool AutoAdjustPageSize { get; set; }
         public bool EditOnClickSelectedItem { get; set; }
         public bool FillContainer { get; set; }
-        public bool FilterableData { get; set; }
         public bool IsSelectable { get; set; }
         public bool KeyboardEnabled { get; set; }
         public bool LoadingPanelEnabled { get; set; }

@@ -90,7 +90,6 @@ namespace ComponentArt.Web.UI
         public string EditFieldCssClass { get; set; }
         public string SortAscendingImageUrl { get; set; }
         public string SortDescendingImageUrl { get; set; }
-        public string SortedHeadingCellCssClass { get; set; }
         public bool ShowTableHeading { get; set; }
         public bool ShowHeadingCells { get; set; } = true;
         public string ColumnDisplayOrder { get; set; }

@@ -15,7 +15,7 @@ namespace ComponentArt.Web.UI
     public enum GroupOrientation { Horizontal, Vertical }
     public enum ContextMenuType { None, Custom, ControlSpecific, Simple }
     public enum CalendarControlType { Calendar, Picker }
-    public enum DateTimeFormatType { Short, Long, Time, Custom }
+    public enum DateTimeFormatType { Short, Long, Time }
     public enum CalendarPopUpType { None, Manual, Auto }
     public enum SlideType { None, Linear, ExponentialAccelerate, ExponentialDecelerate, Random }
 
@@ -25,7 +25,6 @@ namespace ComponentArt.Web.UI
         public string LookId { get; set; }
         public string CssClass { get; set; }
         public string HoverCssClass { get; set; }
-        public string ActiveCssClass { get; set; }
         public string ExpandedCssClass { get; set; }
         public string ImageUrl { get; set; }
         public string HoverImageUrl { get; set; }
@@ -85,12 +84,10 @@ namespace ComponentArt.Web.UI
         public string ServerTemplateId { get; set; }
         public string ClientTemplateId { get; set; }
         public string LookId { get; set; }
-        public string SelectedLookId { get; set; }
         public string DisabledLookId { get; set; }
         public string ImageUrl { get; set; }
         public bool AutoPostBackOnSelect { get; set; }
         public ItemLook Look { get; set; } = new ItemLook();
-        public ItemLook HoverLook { get; set; } = new ItemLook();
         public ItemLook SelectedLook { get; set; } = new ItemLook();
         public ItemLook DisabledLook { get; set; } = new ItemLook();
 
@@ -205,7 +202,7 @@ namespace ComponentArt.Web.UI
         private ItemLook LookOf(NavigationNode node)
         {
             string id = !node.Enabled ? node.DisabledLookId ?? DefaultDisabledItemLookId
-                : IsSelected(node) ? node.SelectedLookId ?? DefaultSelectedItemLookId
+                : IsSelected(node) ? DefaultSelectedItemLookId
                 : null;
             ItemLook look = id == null ? null : itemLooks[id];
             return look ?? itemLooks[node.LookId ?? DefaultItemLookId ?? string.Empty] ?? node.Look;
@@ -272,7 +269,6 @@ namespace ComponentArt.Web.UI
         public MenuItem() { items = new MenuItemCollection(this); }
         public MenuItemCollection Items { get { return items; } }
         public MenuItem ParentItem { get { return parent as MenuItem; } }
-        public bool IsSeparator { get; set; }
         public InheritBool CausesValidation { get; set; }
         public string KeyboardShortcut { get; set; }
         public TextAlign TextAlign { get; set; }
@@ -312,12 +308,8 @@ namespace ComponentArt.Web.UI
         public bool ExpandOnClick { get; set; }
         public bool ScrollingEnabled { get; set; }
         public bool CausesValidation { get; set; }
-        public string ExpandSlide { get; set; }
-        public string CollapseSlide { get; set; }
         public int ExpandDuration { get; set; }
-        public int CollapseDuration { get; set; }
         public int ExpandDelay { get; set; }
-        public string SiteMapXmlFile { get; set; }
         internal override IList RootItems { get { return items; } }
         internal override bool IsSelected(NavigationNode node) { return node == SelectedItem; }
         internal override void OnItemSelected(NavigationNode node)
@@ -337,7 +329,6 @@ namespace ComponentArt.Web.UI
         public bool Checked { get; set; }
         public bool ShowCheckBox { get; set; }
         public bool Selectable { get; set; }
-        public bool EditingEnabled { get; set; }
         public bool DraggingEnabled { get; set; }
         public bool DroppingEnabled { get; set; }
         public bool IsMultipleSelected { get; set; }
@@ -345,7 +336,6 @@ namespace ComponentArt.Web.UI
         public int Indent { get; set; }
         public string ContentCallbackUrl { get; set; }
         public string ExpandedImageUrl { get; set; }
-        public string CheckedImageUrl { get; set; }
         public bool IsSelected { get { TreeView tree = Navigator as TreeView; return tree != null && tree.SelectedNode == this; } }
         internal override IList ChildItems { get { return nodes; } }
     }
@@ -399,7 +389,6 @@ namespace ComponentArt.Web.UI
         public bool DropChildEnabled { get; set; }
         public bool NodeEditingEnabled { get; set; }
         public bool MultipleSelectEnabled { get; set; }
-        public bool AutoPostBackOnNodeCheckChanged { get; set; }
         public bool AutoPostBackOnNodeMove { get; set; }
         public bool AutoPostBackOnNodeRename { get; set; }
         public int NodeIndent { get; set; }
@@ -491,7 +480,6 @@ namespace ComponentArt.Web.UI
         private readonly TabStripTabCollection tabs;
         public TabStripTab() { tabs = new TabStripTabCollection(this); }
         public TabStripTabCollection Tabs { get { return tabs; } }
-        public string PageViewId { get; set; }
         internal override IList ChildItems { get { return tabs; } }
     }
 
@@ -511,7 +499,6 @@ namespace ComponentArt.Web.UI
         public string MultiPageId { get; set; }
         public TabStripTab SelectedTab { get; set; }
         public ItemLook DefaultItemLook { get; set; } = new ItemLook();
-        public ItemLook DefaultSelectedItemLook { get; set; } = new ItemLook();
         public string DefaultGroupCssClass { get; set; }
         public Unit DefaultGroupTabSpacing { get; set; }
         public bool ScrollingEnabled { get; set; }
@@ -586,7 +573,6 @@ namespace ComponentArt.Web.UI
         public DateTimeFormatType PickerFormat { get; set; }
         public CalendarPopUpType PopUp { get; set; }
         public string PopUpExpandControlId { get; set; }
-        public string PickerCustomFormat { get; set; }
         public string PickerCssClass { get; set; }
         public string CalendarCssClass { get; set; }
         public string TitleCssClass { get; set; }
@@ -627,7 +613,6 @@ namespace ComponentArt.Web.UI
                 {
                     case DateTimeFormatType.Long: return "D";
                     case DateTimeFormatType.Time: return "t";
-                    case DateTimeFormatType.Custom: return string.IsNullOrEmpty(PickerCustomFormat) ? "G" : PickerCustomFormat;
                     default: return "d";
                 }
             }

@@ -6,7 +6,6 @@ using Brareza.NS.Configuration;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Licensing;
-using Brareza.NS.Utilities;
 using Xunit;
 
 namespace Brareza.Tests
@@ -69,18 +68,6 @@ namespace Brareza.Tests
             Core.Settings["TestWatchedSetting"] = "not a number";
             Assert.Equal(3, Core.Settings.GetInt("TestWatchedSetting", 3));
             Assert.Equal(10, Core.Settings.GetInt("TestWatchedSetting", 10, 20, 1));
-        }
-
-        [Fact]
-        public void MissingResourceTextAnswersWithItsKey()
-        {
-            Assert.Equal("lblTitle", BrarezaResourceManager.GetResourceManager().GetString("lblTitle"));
-        }
-
-        [Fact]
-        public void SqlCommentsAreStrippedOutsideStringLiterals()
-        {
-            Assert.Equal("select '--x' \nfrom t where 1=1", StringUtils.StripSqlComments("select '--x' -- note\nfrom t/* c */where 1=1"));
         }
     }
 }

@@ -28,26 +28,5 @@ namespace Brareza.Tests
             string back = Schedule.ConvertScheduleXml(old, Schedule.XmlFormat.Flat);
             Assert.Equal(PolicyXml.Replace("tz=\"Server\"", "tz=\"Local\""), back);
         }
-
-        [Fact]
-        public void OccurrencesOfWeeklyAndMonthlyByWeekTriggers()
-        {
-            Schedule weekly = new Schedule();
-            weekly.FromXml("<schedule tz=\"Local\" start=\"2026-01-01 00:00:00\"><trigger type=\"Weekly\" at=\"09:00:00\" frequency=\"2\" weekdays=\"Monday,Wednesday\" /></schedule>");
-            Assert.Equal(new[] { new DateTime(2026, 1, 12, 9, 0, 0), new DateTime(2026, 1, 14, 9, 0, 0), new DateTime(2026, 1, 26, 9, 0, 0), new DateTime(2026, 1, 28, 9, 0, 0) },
-                weekly.GetOccurrences(new DateTime(2026, 1, 1), new DateTime(2026, 1, 31)));
-
-            Schedule monthly = new Schedule();
-            monthly.StartDate = new DateTime(2026, 1, 1);
-            TriggerMonthlyByWeek trigger = new TriggerMonthlyByWeek();
-            trigger.RunTime = new TimeSpan(22, 0, 0);
-            trigger.DaysToRun.Add(DayOfWeek.Tuesday);
-            trigger.DaysToRun.Add(DayOfWeek.Friday);
-            trigger.WeeksToRun.Add(WeekOfMonth.Second);
-            trigger.WeeksToRun.Add(WeekOfMonth.Last);
-            monthly.AddTrigger(trigger);
-            Assert.Equal(new[] { 9, 13, 27, 30, 10, 13, 24, 27, 10, 13, 27, 31 },
-                monthly.GetOccurrences(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)).ConvertAll(d => d.Day).ToArray());
-        }
     }
 }

@@ -866,7 +866,7 @@ namespace Brareza.AssetContractCommon.Controls {
                 }
 
                 if (allowEntry) {
-                    IItem iItem = Item.GetItem(entry.ItemGuid, ItemLoadFlags.SecurityBypass);
+                    IItem iItem = Item.GetItem(entry.ItemGuid, ItemLoadFlags.IgnoreSecurity);
                     if(iItem != null && !itemsToReturn.ContainsKey(entry)) {
                         itemsToReturn.Add(entry, iItem);
                     }
@@ -883,7 +883,7 @@ namespace Brareza.AssetContractCommon.Controls {
                     IItem iItem = null;
                     if (entry.ItemGuid != Guid.Empty)
                     {
-                        iItem = Item.GetItem(entry.ItemGuid, ItemLoadFlags.SecurityBypass);
+                        iItem = Item.GetItem(entry.ItemGuid, ItemLoadFlags.IgnoreSecurity);
                     }
                     if (iItem != null) {
                         itemsToReturn.Add(entry,iItem);
@@ -1016,7 +1016,7 @@ namespace Brareza.AssetContractCommon.Controls {
                 statusPanel = statusPage.GetCommandButtonStatusControl();
             }
 
-            ItemCollection dataClasses = Item.GetItems(this.ResourceTypeItem.DataClasses, ItemLoadFlags.SecurityBypass);          
+            ItemCollection dataClasses = Item.GetItems(this.ResourceTypeItem.DataClasses, ItemLoadFlags.IgnoreSecurity);          
 
             // For an existing record each control takes its stored values, and bad stored values
             // only produce a warning so the rest of the form still loads. Only new records get
@@ -1345,7 +1345,7 @@ namespace Brareza.AssetContractCommon.Controls {
         public void GetDefaultsItem(string[] defaultItemID) {
             NameValueCollection nvc = new NameValueCollection(Page.Request.QueryString);
             if (defaultItemID != null && defaultItemID.Length > 0 && ResourceTypeGuid != Guid.Empty) {
-                IDefaultValues def = Item.GetItem(new Guid(defaultItemID[0]), ItemLoadFlags.DefaultDB) as IDefaultValues;
+                IDefaultValues def = Item.GetItem(new Guid(defaultItemID[0]), ItemLoadFlags.Default) as IDefaultValues;
                 if (def != null) {
                     nvc.Add(def.GetAllDefaults(ResourceTypeGuid));
                 }

@@ -50,9 +50,9 @@ namespace Brareza.AssetContractCommon.Controls
 
 			base.CreateChildControls ();
 			
-			// The settings item is loaded with BypassCache, so it is fetched fresh on every build.
+			// The settings item is loaded with NoCache, so it is fetched fresh on every build.
 			// If the item is missing or of another type, nothing is shown.
-			CMDBGlobalSettings setting = Item.GetItem(AssetConstants.AssetGlobalSettingsItemGuid, ItemLoadFlags.BypassCache) as CMDBGlobalSettings;
+			CMDBGlobalSettings setting = Item.GetItem(AssetConstants.AssetGlobalSettingsItemGuid, ItemLoadFlags.NoCache) as CMDBGlobalSettings;
 			if(setting != null)
 			{
 				if (setting.EnableAssociatedSecurity || setting.EnablePermissionSecurity )

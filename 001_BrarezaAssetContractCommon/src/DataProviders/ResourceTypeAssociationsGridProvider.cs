@@ -133,7 +133,7 @@ namespace Brareza.AssetContractCommon.DataProviders
 			{
 				assocTypes = ModifyEditFiltersPageDAL.Instance.CMDB_GetReverseAssociationsForResourceType(itemGuid);
 			}
-			IList<EditableResourceAssociationType> assoc = Item.GetItems<EditableResourceAssociationType>(assocTypes, ItemLoadFlags.Fast);
+			IList<EditableResourceAssociationType> assoc = Item.GetItems<EditableResourceAssociationType>(assocTypes, ItemLoadFlags.Shallow);
 
 			CMDBGlobalSettings globalSettings = CMDBGlobalSettings.GetReadOnlyInstance();
 

@@ -71,7 +71,7 @@ namespace Brareza.AssetContractCommon.DataProviders
             }
 
 			List<Guid> dataClasses = ModifyEditFiltersPageDAL.Instance.CMDB_GetDataClassesForResourceType(itemGuid);
-			IList<ResourceDataClass> dc = Item.GetItems<ResourceDataClass>(dataClasses, ItemLoadFlags.Fast);
+			IList<ResourceDataClass> dc = Item.GetItems<ResourceDataClass>(dataClasses, ItemLoadFlags.Shallow);
 
 
 			CMDBGlobalSettings globalSettings = CMDBGlobalSettings.GetReadOnlyInstance();

@@ -218,7 +218,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 		private List<EditFilter> GetSavedGlobalEditFilters()
 		{
 			//get it from store
-			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.None);
+			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.Default);
 			if (globals == null) return new List<EditFilter>();
 			globals.GlobalFilters.RemoveAll(f => f.AppliedResourceTypeGuid != Guid.Empty && !SecurityAssistant.CurrentUserHasReadAccess(f.AppliedResourceTypeGuid));
 			return globals.GlobalFilters;
@@ -281,7 +281,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 		{	
 			if (UserContext.GetContext().EffectivePrivileges.Contains(GeneralConstants.CreateGlobalViewsPrivilege))
 			{
-				GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.ForceLoad);
+				GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.NoCache);
 				if (globals != null)
 				{
 					globals.GlobalFilters = GetGlobalFilters();
@@ -311,7 +311,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 		/// <param name="editFilter">The filter to save. Existing filters will be updated, new ones will be inserted.</param>
 		private void SaveGlobalFilter(EditFilter editFilter)
 		{
-			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.ForceLoad);
+			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.NoCache);
 
 			//remove existing filter with current name if exists
 			removeFilterFromList(editFilter.Name, globals.GlobalFilters);
@@ -347,7 +347,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 		/// <param name="editFilterName">Name of the filter to delete.</param>
 		public void DeleteGlobalFilter(string editFilterName)
 		{
-			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.ForceLoad);
+			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.NoCache);
 
 			//remove existing filter from list
 			removeFilterFromList(editFilterName, globals.GlobalFilters);

@@ -40,7 +40,7 @@ namespace Brareza.AssetContractCommon.Settings
         {
             // Both accessors load the same item Guid and differ only in load flags; the read-only
             // one is for callers that will not save.
-            return Item.GetItem<CMDBGlobalSettings>(AssetConstants.ResourceItemsIgnoredforEditing, ItemLoadFlags.ReadOnly);
+            return Item.GetItem<CMDBGlobalSettings>(AssetConstants.ResourceItemsIgnoredforEditing, ItemLoadFlags.Default);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Brareza.AssetContractCommon.Settings
         /// <returns>The requested instance.</returns>
         public static CMDBGlobalSettings GetWritableInstance()
         {
-            return Item.GetItem<CMDBGlobalSettings>(AssetConstants.ResourceItemsIgnoredforEditing, ItemLoadFlags.WriteAccess);
+            return Item.GetItem<CMDBGlobalSettings>(AssetConstants.ResourceItemsIgnoredforEditing, ItemLoadFlags.Writeable);
         }
         #endregion
 

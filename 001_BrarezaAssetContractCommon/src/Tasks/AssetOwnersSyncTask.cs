@@ -134,7 +134,7 @@ namespace Brareza.AssetContractCommon.Tasks
                                     // If the item is not a ResourceItem, the as-cast gives null
                                     // and the next call fails, which aborts the run through the
                                     // catch.
-                                    Resource.ResourceItem resourceItem = Item.GetItem(GuidChildAsset, ItemLoadFlags.None) as Resource.ResourceItem;
+                                    Resource.ResourceItem resourceItem = Item.GetItem(GuidChildAsset, ItemLoadFlags.Default) as Resource.ResourceItem;
                                     PercentageOwnershipHelpers.SetOwners(resourceItem, gc, false);
                                     resourceItem.Save();
                                 } else

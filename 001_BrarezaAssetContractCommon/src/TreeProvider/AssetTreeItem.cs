@@ -117,7 +117,7 @@ namespace Brareza.AssetContractCommon.TreeProvider
                         string.Format("/Brareza/NS/Admin/Menu%20Items/DeleteItem.aspx?TargetGuid={0}{1}",
                         Brareza.Common.UIUtilities.EscapeForUrl(this.Guid.ToString("D")),
                         args.Contains("ParentGuid") ? "&ParentGuid=" + Brareza.Common.UIUtilities.EscapeForUrl(Convert.ToString(args["ParentGuid"])) : string.Empty),
-                        ContextMenuItemTarget.SelfPopupWindow, HasDeletePerm));
+                        ContextMenuItemTarget.ModalDialog, HasDeletePerm));
 
                 //add the "create new resource item action"
                 ItemActionCollection newItemActions = new ItemActionCollection();

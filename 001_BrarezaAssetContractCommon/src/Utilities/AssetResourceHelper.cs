@@ -64,7 +64,7 @@ namespace Brareza.AssetContractCommon.Utilities
                 string currentAuthenticationName = SecurityContextManager.GetAuthenticationNameFromContext();
                 Trustee currentTrustee = SecurityTrusteeManager.GetTrustee(currentAuthenticationName);
                 ItemPermissionAccess baseWritePermission = SecurityPermissionManager.GetPermission(SecurityPermissionConstant.Write);
-                ScopeSet scopeSetOrg = Item.GetItem(GeneralConstants.constUserCreatedResourcesOrgView, ItemLoadFlags.Writable | ItemLoadFlags.NoCache) as ScopeSet;
+                ScopeSet scopeSetOrg = Item.GetItem(GeneralConstants.constUserCreatedResourcesOrgView, ItemLoadFlags.Writeable | ItemLoadFlags.NoCache) as ScopeSet;
                 // scopeSetOrg is cast with as and used without a check, so a missing view item
                 // ends in a NullReferenceException, rethrown below.
                 foreach (ScopeCollection scopeCollection in scopeSetOrg.Children)
@@ -79,7 +79,7 @@ namespace Brareza.AssetContractCommon.Utilities
                         // used.
                         if (securityDescriptor.Owner.Identity == currentTrustee.Identity && currentTrusteeCanWrite)
                         {
-                            ScopeCollection trusteeScopeCollection = Item.GetItem(scopeCollection.Guid, ItemLoadFlags.Writable) as ScopeCollection;
+                            ScopeCollection trusteeScopeCollection = Item.GetItem(scopeCollection.Guid, ItemLoadFlags.Writeable) as ScopeCollection;
                             trusteeScopeCollection.Add(tempItem);
                             trusteeScopeCollection.Save();
                             added = true;
@@ -114,7 +114,7 @@ namespace Brareza.AssetContractCommon.Utilities
                             SecurityContextManager.SetContextData(); //set svcAccount ctx
 
                             //add privileges for this Trustee on the Console.ResourceView
-                            ScopeSet scopeSet = Item.GetItem(GeneralConstants.constUserCreatedResourcesOrgView, ItemLoadFlags.Writable | ItemLoadFlags.NoCache) as ScopeSet;
+                            ScopeSet scopeSet = Item.GetItem(GeneralConstants.constUserCreatedResourcesOrgView, ItemLoadFlags.Writeable | ItemLoadFlags.NoCache) as ScopeSet;
                             scopeSet.Add(trusteeScopeCollection, (IScopeCollection)null);
 
                             scopeSet.Save();

@@ -158,7 +158,7 @@ namespace Brareza.AssetContractCommon.Utilities
                 throw new InvalidResourceGuidException();
             // Only the target is loaded writable, and it must pass CanModify before any change is
             // made.
-            ResourceItem rItem = Item.GetItem(rGuid, ItemLoadFlags.WriteRequired) as ResourceItem;
+            ResourceItem rItem = Item.GetItem(rGuid, ItemLoadFlags.Writeable) as ResourceItem;
             if (rItem == null)
                 throw new InvalidResourceGuidException();
             if (!rItem.CanModify())

@@ -125,7 +125,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		{
 			// The item is loaded without a permission check, so the Write check below is the one
 			// that decides.
-			ResourceTypeItem item = Item.GetItem( resourceTypeGuid, ItemLoadFlags.SkipPermissionCheck ) as ResourceTypeItem;
+			ResourceTypeItem item = Item.GetItem( resourceTypeGuid, ItemLoadFlags.IgnoreSecurity ) as ResourceTypeItem;
 			return item != null && item.CheckPermission( SecurityPermissionConstant.Write );
 		}
 
@@ -360,7 +360,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			}
 			// Items are loaded without a permission check, because the filtering above already did
 			// it.
-			rtList = Item.GetItems<ResourceTypeItem>( allowedResourceTypes, ItemLoadFlags.SkipPermissionCheck );
+			rtList = Item.GetItems<ResourceTypeItem>( allowedResourceTypes, ItemLoadFlags.IgnoreSecurity );
 			return rtList;
 		}
 

@@ -3,15 +3,15 @@ using System.Xml;
 
 namespace Brareza.DotNetLib.Xml
 {
-	/// <summary>
-	/// A required XML attribute or element is missing.
-	/// </summary>
-	[Serializable]
-	public class XmlItemNotFoundException : XmlException
-	{
-		public XmlItemNotFoundException(string message)
-			: base(message)
-		{
-		}
-	}
+    /// <summary>
+    /// A required XML attribute or element is missing.
+    /// </summary>
+    [Serializable]
+    public class XmlItemNotFoundException : XmlException
+    {
+        public XmlItemNotFoundException(string message)
+            : base(message)
+        {
+        }
+    }
 }

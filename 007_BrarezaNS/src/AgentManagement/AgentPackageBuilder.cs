@@ -576,7 +576,7 @@ namespace Brareza.NS.AgentManagement
 																				((bHTTPsOrCEM) ? ConnectionProfile.ConnectionOptions.kHTTPs : ConnectionProfile.ConnectionOptions.kHTTP));
 
 					ConnectionProfile nsProfile = (ConnectionProfile)Item.GetItem(bCEM ? Configuration.Core.NSCommunicationProfileGuid : nsAgentSettings.NSConnectionProfile,
-																		  bCEM ? ItemLoadFlags.Modify | ItemLoadFlags.SuppressCloning | ItemLoadFlags.NoModelSubItems : ItemLoadFlags.Default);
+																		  bCEM ? ItemLoadFlags.Writeable | ItemLoadFlags.NoCache | ItemLoadFlags.Shallow : ItemLoadFlags.Default);
 
 					if (bCEM)
 					{

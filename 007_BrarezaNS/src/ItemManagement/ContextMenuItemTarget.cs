@@ -40,22 +40,9 @@ namespace Brareza.NS.ItemManagement
 		PostToSameFrame = 29,
 		Collection = 30,
 		Item = 31,
-		Create = ContentArea,
-
-		Main = ContentArea,
-		Container = ContentArea,
-		Window = NewWindow,
-		window = NewWindow,
-		Dialog = ModalDialog,
-		customwindowdialog = ModalDialog,
-		treenavigator = UseNavigateCtrl,
 		Blank = 32,
 		Link = 33,
 		TopFrame = 34,
-		SuppliedGuid = 35,
-		BlankWindow = Blank,
-		MainContent = ContentArea,
-		Host = ItemCallback,
-		SelfPopupWindow = ModalDialog
+		SuppliedGuid = 35
 	}
 }

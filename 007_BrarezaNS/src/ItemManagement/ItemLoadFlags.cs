@@ -49,90 +49,18 @@ namespace Brareza.NS.ItemManagement
 		/// </summary>
 		OnlyIfCached = 0x20,
 
-		None = Default,
-
 		NoCache = 0x40,
-
 		ConsiderIncomplete = 0x80,
-
 		Shallow = 0x100,
-
-		Save = 0x200,
-
-		ReadOnly = 0x400,
-
+		Trash = 0x200,
 		SuppressAutoDownload = 0x800,
-
 		NoGetWritePermissions = 0x1000,
-
-		All = 0x2000,
-
-		SuppressCloning = NoCache,
-
-		NoModelSubItems = Shallow,
-
-		Modify = Writeable,
-
-		Writable = Writeable,
-
-		WriteAccess = Writeable,
-
-		BypassSecurityManager = IgnoreSecurity,
-
-		SecurityBypass = IgnoreSecurity,
-
-		SkipSecurityCheck = IgnoreSecurity,
-
-		SkipPermissionCheck = IgnoreSecurity,
-
-		NonSecured = IgnoreSecurity,
-
-		Uncached = NoCache,
-
-		WriteRequired = Writeable,
-
-		WriteLock = Writeable,
-
-		ForceLoad = NoCache,
-
-		BypassCache = NoCache,
-
-		Skeleton = Shallow,
-
-		Fast = Shallow,
-
-		Deep = Default,
-
-		DefaultDB = Default,
-		AllBaseLevelCompatible = Default,
-		Base = Default,
-		MissingElementException = Default,
-		AutoReload = NoCache,
-		SkipCacheAfter = NoCache,
-		WriteableIfPossible = Writeable,
-		Trash = Default,
-		PeekNoDatabase = OnlyIfCached,
-		Shared = Default,
-		AutoDownload = Default,
 		Native = 0x4000,
-		WriteLockIgnoreSecurity = Writeable | IgnoreSecurity,
-		CacheIfLoad = Default,
-		Cached = Default,
-		BuildRelationalData = Default,
-
-		ByPassSecurity = IgnoreSecurity,
-		NoAuthorization = IgnoreSecurity,
-		Normal = Default,
-		SkipCache = NoCache,
-		Editable = Writeable,
-		Minimal = Shallow,
-		UseItemCache = Cached,
 		DataOnly = 0x8000,
 		DelayLoad = 0x10000,
 		Erase = 0x20000,
 		LoadInstallState = 0x40000,
 		LoadSecurity = 0x80000,
-		WithSecurity = LoadSecurity,
 		LoadWithReadOnlyConnection = 0x100000,
 		MustAlreadyExist = 0x200000,
 		Overwrite = 0x400000,
@@ -143,18 +71,6 @@ namespace Brareza.NS.ItemManagement
 		UpgradeLoad = 0x8000000,
 		WaitIfPending = 0x10000000,
 		WithReferences = 0x20000000,
-		Filters = 0x40000000,
-		OverrideSecurity = IgnoreSecurity,
-		SkipHistory = Default,
-		MinLoadFlags = Default,
-		IgnoreFlags = IgnoreAttributes | IgnoreSecurity,
-		Branch = Default,
-		Version = Default,
-		Edit = Writeable,
-		SkipResourceSecurityCheck = IgnoreSecurity,
-		Immutable = ReadOnly,
-		Header = Shallow,
-
-		LoadDepth = Deep
+		Filters = 0x40000000
 	}
 }

@@ -224,7 +224,7 @@ namespace Brareza.NS.ItemManagement
 
 		public void Add(Guid itemGuid, string hint)
 		{
-			Add(itemGuid, hint, ItemReferenceType.Default);
+			Add(itemGuid, hint, ItemReferenceType.RelatedChild);
 		}
 
 		[TargetedPatchingOptOut("Performance critical")]

@@ -54,11 +54,7 @@ namespace Brareza.NS.Licensing
 		protected Guid[] ReclaimAssetStatusGuids { get; private set; } = new Guid[0];
 		protected Guid[] ReclaimAssetStatus { get { return ReclaimAssetStatusGuids; } }
 
-		public ILicenseProvider LicenseProvider
-		{
-			get { return _licenseProvider; }
-			set { _licenseProvider = value ?? new DefaultLicenseProvider(); }
-		}
+		public ILicenseProvider LicenseProvider { get { return _licenseProvider; } }
 
 		ILicense ILicensingPolicy.License { get { return CurrentLicense; } }
 

@@ -24,11 +24,6 @@ namespace Brareza.NS.ResourceManagement
 			get { return _added; }
 		}
 
-		public ISet<Guid> RemovedAssocationTargets
-		{
-			get { return _removed; }
-		}
-
 		protected override void OnToXml(XmlTextWriter xmlBuilder)
 		{
 			base.OnToXml(xmlBuilder);

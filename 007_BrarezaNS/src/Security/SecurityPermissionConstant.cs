@@ -20,8 +20,6 @@ namespace Brareza.NS.Security
 		public static readonly Guid Write = new Guid( WriteGuid );
 		public static readonly Guid Delete = new Guid( DeleteGuid );
 		public static readonly Guid CreateChildren = new Guid( CreateChildrenGuid );
-		public static readonly Guid ApplyToCollections = new Guid( ApplyToCollectionsGuid );
-		public static readonly Guid ApplySoftwareDeliveryTasks = new Guid( ApplySoftwareDeliveryTasksGuid );
 		public static readonly Guid ReadPermissions = new Guid( ReadPermissionsGuid );
 		public static readonly Guid WritePermissions = new Guid( WritePermissionsGuid );
 		public static readonly Guid RunReport = new Guid( "562787c2-ad19-49a4-8fc3-0fb254cafc15" );

@@ -9,7 +9,6 @@ namespace Brareza.NS.Security
 	{
 		public const string CreateCollectionsGuid = "{fcff96bb-ef11-45e6-8ca4-c9b277f6ce76}";
 
-		public static readonly Guid CreateCollections = new Guid( CreateCollectionsGuid );
 		public static readonly Guid ViewSecurity = new Guid( "d413adfd-64c7-4873-a257-6fd903d9133c" );
 		public static readonly Guid ChangeSecurity = new Guid( "52b02e87-3c46-42f1-a89c-d3cad12fcd07" );
 		public static readonly Guid ReplicateNow = new Guid( "a433ac3c-a7d9-4736-b9d0-55ebb5ff61c2" );

@@ -73,7 +73,7 @@ namespace Brareza.NS.StandardItems.AgentManagement
         {
             // The data source item comes from the item cache, so repeated calls reuse one loaded
             // item; the cast fails if the guid names an item of another kind.
-            IDataSourceManagementItem pushableResourcesDSItem = (IDataSourceManagementItem)Item.GetItem(dataSourceItemGuid, ItemLoadFlags.UseItemCache);
+            IDataSourceManagementItem pushableResourcesDSItem = (IDataSourceManagementItem)Item.GetItem(dataSourceItemGuid, ItemLoadFlags.Default);
             pushableResourcesDSItem.DataSource.Run();
 
             // Only the first result table is returned; the data source must produce at least one

@@ -382,7 +382,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
 			References["PolicyAppliesToCollection"].Clear();
 			XmlNodeList theNodes = restoreXmlElement.SelectNodes("applyToCollections/collectionGuid");
 			foreach (XmlNode node in theNodes)
-				References.Add(new Guid(node.InnerText), "PolicyAppliesToCollection", ItemReferenceType.Dependency);
+				References.Add(new Guid(node.InnerText), "PolicyAppliesToCollection", ItemReferenceType.DependentChild);
 
 			ResourceTargets.Clear();
 			theNodes = restoreXmlElement.SelectNodes("resourceTargets/resourceTarget");
@@ -703,7 +703,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
 				// Assigning replaces all existing collection references; the value must enumerate
 				// as Guid or the cast throws.
 				foreach(Guid guid in (IEnumerable<Guid>)value)
-					this.References.Add(guid, "PolicyAppliesToCollection", ItemReferenceType.Dependency);
+					this.References.Add(guid, "PolicyAppliesToCollection", ItemReferenceType.DependentChild);
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace Brareza.NS.StandardItems.Collection
             set
             {
                 // References are stored with PredecessorOrOrdinal, so the set keeps its order.
-                References[FirstCollectionSetHint].FromGuidCollection(value, FirstCollectionSetHint, ItemReferenceType.PredecessorOrOrdinal);
+                References[FirstCollectionSetHint].FromGuidCollection(value, FirstCollectionSetHint, ItemReferenceType.RelatedChild);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Brareza.NS.StandardItems.Collection
             }
             set
             {
-                References[SecondCollectionSetHint].FromGuidCollection(value, SecondCollectionSetHint, ItemReferenceType.PredecessorOrOrdinal);
+                References[SecondCollectionSetHint].FromGuidCollection(value, SecondCollectionSetHint, ItemReferenceType.RelatedChild);
             }
         }
         #endregion

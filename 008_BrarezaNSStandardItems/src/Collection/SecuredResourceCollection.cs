@@ -43,7 +43,7 @@ namespace Brareza.NS.StandardItems.Collection
 			set
 			{
 				References.ClearReferences(SecuredCollectionHint);
-                References.Add(value, SecuredCollectionHint, ItemReferenceType.Inclusive);
+                References.Add(value, SecuredCollectionHint, ItemReferenceType.SingletonChild);
 			}
 
 		}

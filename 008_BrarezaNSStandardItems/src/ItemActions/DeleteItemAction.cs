@@ -39,7 +39,7 @@ namespace Brareza.NS.StandardItems.ItemActions
 
                 Guid[] itemGuidsArray = new Guid[1];
                 itemGuidsArray[0] = itemGuid;
-                iItemList = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(itemGuidsArray, true, ItemLoadFlags.None, true, false);
+                iItemList = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(itemGuidsArray, true, ItemLoadFlags.Default, true, false);
                 if (iItemList == null || iItemList.Count != 1)
                 {
                     return false;

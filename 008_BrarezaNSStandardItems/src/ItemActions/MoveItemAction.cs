@@ -41,7 +41,7 @@ namespace Brareza.NS.StandardItems.ItemActions
 		public override bool DoesItemActionApply(GuidCollection itemGuids)
 		{
 			// this item action applies to any item that is NOT system owned.
-			IList<DelayLoad.DelayLoadIItem<IItem>> itemList = DelayLoad.DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(itemGuids, true, ItemLoadFlags.None, true, false);
+			IList<DelayLoad.DelayLoadIItem<IItem>> itemList = DelayLoad.DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(itemGuids, true, ItemLoadFlags.Default, true, false);
 
 			// if we didn't retrieve all items, fail
 			if (itemList.Count != itemGuids.Count)

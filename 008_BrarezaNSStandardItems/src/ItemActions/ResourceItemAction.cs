@@ -25,7 +25,7 @@ namespace Brareza.NS.StandardItems.ItemActions
 		/// target resource type.
 		/// </summary>
 		public const string RESOURCE_ITEM_ACTION_HINT = "targetresourcetype";
-		public const ItemReferenceType RESOURCE_ITEM_ACTION_TYPE = ItemReferenceType.ResourceTypeItem;
+		public const ItemReferenceType RESOURCE_ITEM_ACTION_TYPE = ItemReferenceType.RelatedChild;
 
 		private ItemReferenceCollection m_References = null;
 

@@ -90,7 +90,7 @@ namespace Brareza.NS.StandardItems.ItemActions
             foreach (Guid itemGuid in itemGuids)
             {
                 // get the item
-                FixedAssetResource fixedAssetResource = Item.GetItem(itemGuid, ItemLoadFlags.Normal) as FixedAssetResource;
+                FixedAssetResource fixedAssetResource = Item.GetItem(itemGuid, ItemLoadFlags.Default) as FixedAssetResource;
 
                 if (fixedAssetResource == null)
                 {

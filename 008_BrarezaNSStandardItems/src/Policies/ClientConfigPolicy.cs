@@ -421,7 +421,7 @@ namespace Brareza.NS.StandardItems.Policies
 			{
 				target.Create(ProductGuid);
 				ResourceTargets.Add(target.Guid);
-				References.Add(target.Guid, PrivateResourceTargetHint, ItemReferenceType.Reference);
+				References.Add(target.Guid, PrivateResourceTargetHint, ItemReferenceType.RelatedChild);
 			}
 			else
 			{

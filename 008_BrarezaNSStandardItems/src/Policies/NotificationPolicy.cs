@@ -697,7 +697,7 @@ namespace Brareza.NS.StandardItems.Policies
 			filter.Save ();
 
 			this.References["NPMessageFilter"].Clear ();
-			this.References.Add(filterGuid, "NPMessageFilter", ItemReferenceType.StrongReference);
+			this.References.Add(filterGuid, "NPMessageFilter", ItemReferenceType.DependentChild);
 
 			return filterGuid;
 		}

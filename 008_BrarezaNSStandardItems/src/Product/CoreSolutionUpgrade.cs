@@ -202,7 +202,7 @@ namespace Brareza.NS.StandardItems.Product
                                 // reference is added, so the advertisement references exactly one
                                 // package.
                                 advertisement.References.ClearReferences("swdadvertisement uses swdpackage");
-                                advertisement.References.Add(newPackageGuid, "swdadvertisement uses swdpackage", ItemReferenceType.Owner);
+                                advertisement.References.Add(newPackageGuid, "swdadvertisement uses swdpackage", ItemReferenceType.RelatedChild);
                                 advertisement.Save();
                             }
                         }
@@ -241,7 +241,7 @@ namespace Brareza.NS.StandardItems.Product
             try
             {
                 // Hidden is OR-ed into the existing attributes, so the other flags are kept.
-                PackageItem package = Item.GetItem<PackageItem>(packageGuid, ItemLoadFlags.BypassSecurityManager);
+                PackageItem package = Item.GetItem<PackageItem>(packageGuid, ItemLoadFlags.IgnoreSecurity);
                 package.ItemAttributes |= ItemAttributes.Hidden;
                 package.Save();
             }
@@ -259,10 +259,10 @@ namespace Brareza.NS.StandardItems.Product
 			try
 			{
 				PackageItem srcPackage = Item.GetItem<PackageItem>(srcPackageGuid);
-				PackageItem dstPackage = Item.GetItem<PackageItem>(dstPackageGuid, ItemLoadFlags.BypassSecurityManager);
+				PackageItem dstPackage = Item.GetItem<PackageItem>(dstPackageGuid, ItemLoadFlags.IgnoreSecurity);
 
 				IList<ProgramItem> srcProgramList;
-				Item.TryGetItems<ProgramItem>(srcPackage.ProgramGuids, ItemLoadFlags.BypassSecurityManager, out srcProgramList);
+				Item.TryGetItems<ProgramItem>(srcPackage.ProgramGuids, ItemLoadFlags.IgnoreSecurity, out srcProgramList);
                 foreach (ProgramItem srcProgram in srcProgramList)
                 {
                     try
@@ -322,7 +322,7 @@ namespace Brareza.NS.StandardItems.Product
 			GuidCollection advertisementGuidCollection = DataAccessLayer<SWDSupportDAL>.Instance.spGetAdvertisementsUsingPackage(packageGuid);
 
 			IList<AdvertisementItem> advertisements;
-			Item.TryGetItems<AdvertisementItem>(advertisementGuidCollection, ItemLoadFlags.BypassSecurityManager, out advertisements);
+			Item.TryGetItems<AdvertisementItem>(advertisementGuidCollection, ItemLoadFlags.IgnoreSecurity, out advertisements);
 			return advertisements;
 		}
 
@@ -593,7 +593,7 @@ namespace Brareza.NS.StandardItems.Product
                 try
                 {
                     Brareza.NS.Scheduling.Schedule scheduleItem
-                        = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.Scheduling.Schedule>(scheduleGuid, ItemLoadFlags.BypassSecurityManager);
+                        = Brareza.NS.ItemManagement.Item.GetItem<Brareza.NS.Scheduling.Schedule>(scheduleGuid, ItemLoadFlags.IgnoreSecurity);
 
                     // only move the item if it doesn't already have a folder
                     if (scheduleItem.ParentFolderGuid == Guid.Empty)

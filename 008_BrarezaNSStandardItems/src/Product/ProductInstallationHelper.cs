@@ -351,7 +351,7 @@ namespace Brareza.NS.StandardItems.Product
                     // Disable Schedule if it is going to run again before this one finishes
                     if ( Item.ItemExists ( updateTaskGuid ) )
                     {
-                        taskItem = Item.GetItem<IItemScheduling> ( updateTaskGuid, ItemLoadFlags.Save | ItemLoadFlags.Erase );
+                        taskItem = Item.GetItem<IItemScheduling> ( updateTaskGuid, ItemLoadFlags.Writeable | ItemLoadFlags.Erase );
 
                         if ( taskItem != null )
                         {

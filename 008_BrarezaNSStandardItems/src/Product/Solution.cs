@@ -107,7 +107,7 @@ namespace Brareza.NS.StandardItems.Product
             try
             {
                 // The item is loaded as editable so that Save can persist the new MSI version.
-                Product localProduct = (Product)Item.GetItem(productGuid, ItemLoadFlags.Minimal | ItemLoadFlags.Editable);
+                Product localProduct = (Product)Item.GetItem(productGuid, ItemLoadFlags.Shallow | ItemLoadFlags.Writeable);
                 if (localProduct != null)
                 {
                     // The Windows Installer COM object is reached by late binding through its

@@ -79,7 +79,7 @@ namespace Brareza.NS.StandardItems.Reporting
 
                 var reportContextMenu = new ContextMenu(ResourceReportFolderContextMenuGuid, m_rm.GetString("Report"), true);
 
-                var reportTypes = ItemHelper.GetItemsByClass<DataSourceTypeItem>(ItemLoadFlags.WithSecurity);
+                var reportTypes = ItemHelper.GetItemsByClass<DataSourceTypeItem>(ItemLoadFlags.LoadSecurity);
                 // Entries appear in DisplayOrder; types with ShowInContextMenu false are left out.
                 foreach (DataSourceTypeItem reportType in reportTypes.OrderBy(dst => dst.DisplayOrder))
                 {
@@ -91,7 +91,7 @@ namespace Brareza.NS.StandardItems.Reporting
                     // Each link passes this folder's GUID as ItemGuid and the report class GUID as
                     // Create, with Edit=1.
                     string createLink = string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid, reportType.ReportClassGuid);
-                    var reportMenuItem = new ContextMenuItem(reportType.Guid, reportType.Name, createLink, ContextMenuItemTarget.Main, enable);
+                    var reportMenuItem = new ContextMenuItem(reportType.Guid, reportType.Name, createLink, ContextMenuItemTarget.ContentArea, enable);
 
                     reportContextMenu.Items.Add(reportMenuItem);
                 }
@@ -105,13 +105,13 @@ namespace Brareza.NS.StandardItems.Reporting
                     var reportClassGuidResource = new Guid("F6AA7255-469A-4764-806D-6B95BA62EC0B");
                     var reportClassGuidSql = new Guid("71207142-7E58-41af-85F8-9080DD4B6FFE");
 
-                    reportContextMenu.Items.Add(new ContextMenuItem(ComputerReportContextMenuItemGuid, m_rm.GetString("ComputerReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidComputer.ToString()), ContextMenuItemTarget.Main, enable));
-                    reportContextMenu.Items.Add(new ContextMenuItem(UserReportContextMenuItemGuid, m_rm.GetString("UserReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidUser.ToString()), ContextMenuItemTarget.Main, enable));
-                    reportContextMenu.Items.Add(new ContextMenuItem(ResourceReportContextMenuItemGuid, m_rm.GetString("ResourceReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidResource.ToString()), ContextMenuItemTarget.Main, enable));
+                    reportContextMenu.Items.Add(new ContextMenuItem(ComputerReportContextMenuItemGuid, m_rm.GetString("ComputerReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidComputer.ToString()), ContextMenuItemTarget.ContentArea, enable));
+                    reportContextMenu.Items.Add(new ContextMenuItem(UserReportContextMenuItemGuid, m_rm.GetString("UserReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidUser.ToString()), ContextMenuItemTarget.ContentArea, enable));
+                    reportContextMenu.Items.Add(new ContextMenuItem(ResourceReportContextMenuItemGuid, m_rm.GetString("ResourceReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidResource.ToString()), ContextMenuItemTarget.ContentArea, enable));
                     // The SQL report entry needs the direct SQL edit privilege as well.
                     if (CanEditSql)
                     {
-                        reportContextMenu.Items.Add(new ContextMenuItem(SqlReportContextMenuItemGuid, m_rm.GetString("SQLReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidSql.ToString()), ContextMenuItemTarget.Main, enable));
+                        reportContextMenu.Items.Add(new ContextMenuItem(SqlReportContextMenuItemGuid, m_rm.GetString("SQLReport"), string.Format("/Brareza/Reporting/ReportEdit.aspx?ItemGuid={0}&Create={1}&Edit=1", Guid.ToString(), reportClassGuidSql.ToString()), ContextMenuItemTarget.ContentArea, enable));
                     }
                 }
 

@@ -11,7 +11,6 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// </summary>
 		NoAction=1,
 		Restart=2,
-		Logoff=3,
-		None = NoAction
+		Logoff=3
 	}
 }

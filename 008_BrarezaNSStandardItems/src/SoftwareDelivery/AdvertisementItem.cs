@@ -604,7 +604,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 			base.OnImport(itemNode);
 			
 			References[DelegateMessagesToItemHintString].Clear();
-			References.Add (new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.Lookup);
+			References.Add (new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.RelatedChild);
 		}
 
 		[Obsolete("5_5 item xml is not supported. This function has been changed to throw an exception.")]
@@ -620,14 +620,14 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		protected override void OnCreate()
 		{
 			base.OnCreate();
-			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.Lookup);
+			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.RelatedChild);
 		}
 		protected override void OnSave(bool bExistingItem)
 		{
 			try
 			{
 				References[ProgramReferenceHint].Clear();
-				References[ProgramReferenceHint].Add(m_programGuid, ProgramReferenceHint, ItemReferenceType.Normal);
+				References[ProgramReferenceHint].Add(m_programGuid, ProgramReferenceHint, ItemReferenceType.RelatedChild);
 				
 				base.OnSave(bExistingItem);
 				

@@ -112,7 +112,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 			this.References.ClearReferences("policyappliestocollection");
 			foreach (XmlNode collectionNode in appliestoCollectionsNode.ChildNodes)
 			{
-				this.References.Add(new Guid(collectionNode.InnerText), "policyappliestocollection", ItemReferenceType.Standalone);
+				this.References.Add(new Guid(collectionNode.InnerText), "policyappliestocollection", ItemReferenceType.RelatedChild);
 			}
 		}
 	}

@@ -66,9 +66,9 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
             {
                 try
                 {
-                    // SkipCache makes each shadow be read fresh rather than from a cached copy
+                    // NoCache makes each shadow be read fresh rather than from a cached copy
                     // before it is changed and saved.
-                    var policy = Item.GetItem<AgentInstall>(shadowPolicyGuid, ItemLoadFlags.Redirected | ItemLoadFlags.SkipCache | ItemLoadFlags.WithReferences);
+                    var policy = Item.GetItem<AgentInstall>(shadowPolicyGuid, ItemLoadFlags.Redirected | ItemLoadFlags.NoCache | ItemLoadFlags.WithReferences);
 
                     if (null != policy)
                     {

@@ -13,15 +13,6 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// </summary>
 		SystemAccount=1,
 		LoggedInAccount=2,
-		SpecifiedAccount=3,
-		Local = SystemAccount,
-		LocalSystem = SystemAccount,
-		RunLocalSystem = SystemAccount,
-		UsingCurrentSecurityContext = SystemAccount,
-		LoggedOnUser = LoggedInAccount,
-		User = SpecifiedAccount,
-		RunAsUser = SpecifiedAccount,
-		UserExecutionContext = SpecifiedAccount,
-		SpecifyCredentials = SpecifiedAccount
+		SpecifiedAccount=3
 	}
 }

@@ -107,7 +107,7 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 
 		public void AddProgramGuid(Guid programGuid)
 		{
-			References[ProgramReferenceHint].Add(programGuid, ProgramReferenceHint, ItemReferenceType.Recurse);
+			References[ProgramReferenceHint].Add(programGuid, ProgramReferenceHint, ItemReferenceType.DependentChild);
 		}
 
 		public IProgram CreateProgram()

@@ -14,11 +14,9 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		None=1,
 		UserIsLoggedOn=2,
 		UserIsNotLoggedOn=3,
-		Both = None,
-		UserLoggedOn = UserIsLoggedOn,
-		OnlyWhenUserIsLoggedOn = UserIsLoggedOn,
-		User = UserIsLoggedOn,
-		UserRequired = None,
-		NewOrChanged = UserIsLoggedOn
+		/// <summary>
+		/// Run only when the software is new or has changed (the software delivery policies' default).
+		/// </summary>
+		NewOrChanged=4
 	}
 }

@@ -13,12 +13,6 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		Normal = 1,
 		Hidden = 2,
 		Minimized = 3,
-		Maximized = 4,
-		Hide = Hidden,
-		Minimize = Minimized,
-		Maximize = Maximized,
-		Show = Normal,
-		Mandatory = Normal,
-		Any = Normal
+		Maximized = 4
 	}
 }

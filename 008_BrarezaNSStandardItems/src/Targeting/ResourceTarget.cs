@@ -552,7 +552,7 @@ namespace Brareza.NS.StandardItems.Targeting
 			References.ClearReferences( "scopecollectionguidhint" );
 			References.ClearReferences( "resourcetargetfilter" );
 
-			References.Add( this.ScopeCollectionGuid, "scopecollectionguidhint", ItemReferenceType.HardReference );
+			References.Add( this.ScopeCollectionGuid, "scopecollectionguidhint", ItemReferenceType.DependentChild );
 			
 			foreach( TargetFilter filter in Filters )
 			{
@@ -561,7 +561,7 @@ namespace Brareza.NS.StandardItems.Targeting
 					ScopeCollectionTargetFilter scopeCollectionFilter = filter as ScopeCollectionTargetFilter;
 					if( scopeCollectionFilter.ScopeCollectionGuid != Guid.Empty )
 					{
-						References.Add( scopeCollectionFilter.ScopeCollectionGuid, "resourcetargetfilter", ItemReferenceType.HardReference );
+						References.Add( scopeCollectionFilter.ScopeCollectionGuid, "resourcetargetfilter", ItemReferenceType.DependentChild );
 					}
 				}
 				else if( filter is ResourceCollectionTargetFilter )
@@ -569,7 +569,7 @@ namespace Brareza.NS.StandardItems.Targeting
 					ResourceCollectionTargetFilter resourceCollectionFilter = filter as ResourceCollectionTargetFilter;
 					if( resourceCollectionFilter.ResourceCollectionGuid != Guid.Empty )
 					{
-						References.Add( resourceCollectionFilter.ResourceCollectionGuid, "resourcetargetfilter", ItemReferenceType.HardReference );
+						References.Add( resourceCollectionFilter.ResourceCollectionGuid, "resourcetargetfilter", ItemReferenceType.DependentChild );
 					}
 				}
 			}

@@ -876,7 +876,7 @@ namespace Brareza.NS.StandardItems.Targeting
                         ScopeCollection scopeCollection = null;
 
                         // Loaded uncached so the scope collection is evaluated from current data.
-                        if( !Item.TryGetItem< ScopeCollection >( filter.ScopeCollectionGuid, ItemLoadFlags.Uncached, out scopeCollection ) ) {
+                        if( !Item.TryGetItem< ScopeCollection >( filter.ScopeCollectionGuid, ItemLoadFlags.NoCache, out scopeCollection ) ) {
                             throw new Exceptions.BrireRenException( "Couldn't resolve target scope collection." );
                         }
 

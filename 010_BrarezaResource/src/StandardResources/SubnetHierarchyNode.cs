@@ -21,7 +21,7 @@ namespace Brareza.Resource.StandardResources {
 				if( item == null ) {
 					lock( syncObject ) {
 						if( item == null ) {
-							item = Brareza.NS.ItemManagement.Item.GetItem<SubnetResource>(this.ItemGuid, ItemLoadFlags.CacheIfLoad|ItemLoadFlags.NonSecured);
+							item = Brareza.NS.ItemManagement.Item.GetItem<SubnetResource>(this.ItemGuid, ItemLoadFlags.IgnoreSecurity);
 						}
 					}
 				}

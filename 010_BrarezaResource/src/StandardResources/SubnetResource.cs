@@ -336,7 +336,7 @@ namespace Brareza.Resource.StandardResources
 				if (affectedStuff)
 				{
 					//Forcing De-Associations for all but the first site.
-					IItem site			= Brareza.NS.ItemManagement.Item.GetItem(siteGuid, ItemLoadFlags.Cached | ItemLoadFlags.NonSecured | ItemLoadFlags.BuildRelationalData);
+					IItem site			= Brareza.NS.ItemManagement.Item.GetItem(siteGuid, ItemLoadFlags.IgnoreSecurity);
 					if (site != null)
 					{
 						// Removing and re-adding the subnet on the kept site, with a save after

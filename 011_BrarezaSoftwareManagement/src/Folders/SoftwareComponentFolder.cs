@@ -99,7 +99,7 @@ namespace Brareza.SoftwareManagement.Folders {
 							Constants.Guids.DetailedImportActionGuid,
 							m_resMgr.GetString("Detailed_Import"),
 							Constants.StringConstants.DetailedImport,
-							ContextMenuItemTarget.BlankWindow,
+							ContextMenuItemTarget.Blank,
 							true));
 					}
 				}

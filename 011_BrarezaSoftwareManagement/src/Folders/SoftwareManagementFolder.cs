@@ -68,7 +68,7 @@ namespace Brareza.SoftwareManagement.Folders
 					this.Guid,
 					args["TreeGuid"],
 					Constants.Folders.SoftwareProductFolderClass),
-					ContextMenuItemTarget.MainContent,
+					ContextMenuItemTarget.ContentArea,
 					true));
 		}//End Method - OnGetCurrentContextMenu(Hashtable args,ContextMenu contextMenu)
 

@@ -83,7 +83,7 @@ where qdUsage.PackageGuid =  @pkgGuid";
                         {
                             // MissingElementException makes a missing task throw here, and that is
                             // caught below for this row only.
-                            var item = Item.GetItem(qd, ItemLoadFlags.Base | ItemLoadFlags.MissingElementException | ItemLoadFlags.AutoReload) as Brareza.TaskManagement.BaseTask;
+                            var item = Item.GetItem(qd, ItemLoadFlags.NoCache) as Brareza.TaskManagement.BaseTask;
 
                             item.Save();
 

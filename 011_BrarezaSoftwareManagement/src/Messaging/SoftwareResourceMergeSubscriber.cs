@@ -127,7 +127,7 @@ update [KnownAsRegEx] set ResourceGuid = @newGuid where KnownAsType=@kaType and 
                 {
                     DeliverSoftwareEx task;
 
-                    if (!Item.TryGetItem(gTask, ItemLoadFlags.Base | ItemLoadFlags.MissingElementException | ItemLoadFlags.AutoReload, out task)) 
+                    if (!Item.TryGetItem(gTask, ItemLoadFlags.NoCache, out task)) 
                         continue;
                     // Tasks found only through the new component already point at it and are
                     // skipped.
@@ -174,7 +174,7 @@ update [KnownAsRegEx] set ResourceGuid = @newGuid where KnownAsType=@kaType and 
                     SWDTaskBasedPolicy mdPolicy;
 
                     // get SWD policy
-                    if (!Item.TryGetItem(gPolicy, ItemLoadFlags.Base | ItemLoadFlags.MissingElementException | ItemLoadFlags.AutoReload, out mdPolicy)) 
+                    if (!Item.TryGetItem(gPolicy, ItemLoadFlags.NoCache, out mdPolicy)) 
                         continue;
 
                     bool wasUpdated = false;

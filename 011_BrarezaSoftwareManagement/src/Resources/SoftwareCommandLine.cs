@@ -119,7 +119,7 @@ namespace Brareza.SoftwareManagement.Resources
                 }
                 // The locked reference to the program is re-added on every save, even when the
                 // program itself was not saved. This keeps the link in place.
-                References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.Locked);
+                References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.DependentChild);
 
                 // The package must reference the program with Recurse. That reference is loaded,
                 // extended and written back by the package's Guid.
@@ -128,7 +128,7 @@ namespace Brareza.SoftwareManagement.Resources
                     try
                     {
                         ItemReferenceCollection packageReferenceCollection = ItemReferenceHelper.Load(this.PackageGuid);
-                        packageReferenceCollection.Add(m_program.Guid, PackageItem.ProgramReferenceHint, ItemReferenceType.Recurse);
+                        packageReferenceCollection.Add(m_program.Guid, PackageItem.ProgramReferenceHint, ItemReferenceType.DependentChild);
                         ItemReferenceHelper.Save(this.PackageGuid, packageReferenceCollection);
                     }
                     catch (InvalidDatabaseContextException exIDC)
@@ -243,11 +243,11 @@ namespace Brareza.SoftwareManagement.Resources
                 // the next line throws.
                 m_program =
                   Item.GetItem<ProgramItem>(value,
-                  ItemLoadFlags.SkipCacheAfter);
+                  ItemLoadFlags.NoCache);
 
                 // Validate references for program item.
                 this.References[CommandLineReferenceHint].Clear();
-                this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.Locked);
+                this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.DependentChild);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Brareza.SoftwareManagement.Resources
 
             // Validate references for program item.
             this.References[CommandLineReferenceHint].Clear();
-            this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.Locked);
+            this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.DependentChild);
 
             base.OnCreate();
         }
@@ -405,7 +405,7 @@ namespace Brareza.SoftwareManagement.Resources
 
                     // Validate references for program item.
                     this.References[CommandLineReferenceHint].Clear();
-                    this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.Locked);
+                    this.References[CommandLineReferenceHint].Add(m_program.Guid, CommandLineReferenceHint, ItemReferenceType.DependentChild);
                 }
             }
 
@@ -425,7 +425,7 @@ namespace Brareza.SoftwareManagement.Resources
                 // NoCache.
                 if (CanModify())
                 {
-                    m_program = (ProgramItem)Item.GetItem(programGuid, ItemLoadFlags.SkipCacheAfter);
+                    m_program = (ProgramItem)Item.GetItem(programGuid, ItemLoadFlags.NoCache);
                 }
                 else
                 {
@@ -1250,7 +1250,7 @@ namespace Brareza.SoftwareManagement.Resources
             if (m_program == null ||
               !m_program.CanModify())
             {
-                m_program = Item.GetItem(ProgramGuid, ItemLoadFlags.SkipCacheAfter) as ProgramItem;
+                m_program = Item.GetItem(ProgramGuid, ItemLoadFlags.NoCache) as ProgramItem;
             }
 
             if (m_program != null &&

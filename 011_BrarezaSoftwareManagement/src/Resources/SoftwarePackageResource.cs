@@ -1028,7 +1028,7 @@ namespace Brareza.SoftwareManagement.Resources
             base.OnGetCurrentContextMenu(args, contextMenu);
 
             contextMenu.Items.Add(new ContextMenuItem(ContextMenuGuid_UpdateDistributionPoints, rm.GetString(SoftwarePackageResource.ContextMenuArgUpdateDistributionPoints),
-                ContextMenuArgUpdateDistributionPoints, ContextMenuItemTarget.Host, CanModify(), Guid.ToString()));
+                ContextMenuArgUpdateDistributionPoints, ContextMenuItemTarget.ItemCallback, CanModify(), Guid.ToString()));
         }
 
         public override string GetUrl(Hashtable args)

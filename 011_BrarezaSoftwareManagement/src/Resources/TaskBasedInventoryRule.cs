@@ -35,7 +35,7 @@ namespace Brareza.SoftwareManagement.Resources {
             // reference.
             private set {
                 References[TaskHint].Clear();
-                References[TaskHint].Add(value, TaskHint, ItemReferenceType.Unknown);
+                References[TaskHint].Add(value, TaskHint, ItemReferenceType.SingletonChild);
             }
         }
 

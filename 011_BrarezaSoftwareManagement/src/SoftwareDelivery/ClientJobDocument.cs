@@ -355,7 +355,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
         /// <summary>
         /// Does nothing for a null item. The execution context is always added. The user, domain
-        /// and password are added, as secure parameters, only for RunAsUser.
+        /// and password are added, as secure parameters, only for SpecifiedAccount.
         /// </summary>
         internal void AddExecutionContext(SoftwareDeliveryItem item)
         {
@@ -366,7 +366,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
             using (SWDTaskBasedPolicy.ClientConfigGenerationContext clientConfigGenerationContext = SWDTaskBasedPolicy.ClientConfigGenerationContext.GetContext())
             {
                 AddParameter("@executionContext", "System.String", item.ExecutionContext.ToString(), false);
-                if (item.ExecutionContext == ExecutionContext.RunAsUser)
+                if (item.ExecutionContext == ExecutionContext.SpecifiedAccount)
                 {
                     AddParameter("@userdomain", "System.String", item.UserDomain, true);
                     AddParameter("@username", "System.String", item.UserName, true);

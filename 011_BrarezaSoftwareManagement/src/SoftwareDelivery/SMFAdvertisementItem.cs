@@ -88,16 +88,16 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 
 		// ExecutionEnvironment attributes:
-		protected ExecutionContext m_eExecutionContext		= ExecutionContext.LocalSystem;
+		protected ExecutionContext m_eExecutionContext		= ExecutionContext.SystemAccount;
 		protected string			m_sUserDomain			= string.Empty;
 		protected string			m_sUserName				= string.Empty;
 		protected string			m_sUserPassword			= string.Empty;
 
 		// Execution attributes:
-		protected StartWindow m_eStartWindow				= StartWindow.Any;
+		protected StartWindow m_eStartWindow				= StartWindow.Normal;
 		protected ActionAfterRun m_eActionAfterRun			= ActionAfterRun.Restart;
 		protected int m_terminateAfter						= 360;
-		protected RunRestriction m_eRunRestriction			= RunRestriction.UserLoggedOn;
+		protected RunRestriction m_eRunRestriction			= RunRestriction.UserIsLoggedOn;
 		protected bool m_bRunOnceForEachLoggedOnUser		= false;
 		protected bool m_bForceLogoffRestart				= false;
 		protected int m_maxLogoffRestartDeferal				= 60;
@@ -544,7 +544,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		}
 
 		/// <summary>
-		/// The credential's domain; applicable to the UserExecutionContext only.
+		/// The credential's domain; applicable to the SpecifiedAccount context only.
 		/// </summary>
 		public string UserDomain
 		{
@@ -559,7 +559,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		}
 
 		/// <summary>
-		/// The credential's username; applicable to the UserExecutionContext only.
+		/// The credential's username; applicable to the SpecifiedAccount context only.
 		/// </summary>
 		public string UserName
 		{
@@ -574,7 +574,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		}
 
 		/// <summary>
-		/// The credential's password; applicable to the UserExecutionContext only.
+		/// The credential's password; applicable to the SpecifiedAccount context only.
 		/// </summary>
 		public string UserPassword
 		{
@@ -586,7 +586,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		/// Determines the day and time range that the program should execute.
 		/// </summary>
 		/// <remarks>
-		/// <para>Clear the start window by setting StartWindow to StartWindow.Any.</para>
+		/// <para>Clear the start window by setting StartWindow to StartWindow.Normal.</para>
 		/// </remarks>
 		public StartWindow StartWindow
 		{
@@ -1122,7 +1122,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				xmlBuilder.WriteAttributeString("ExecutionContext", ProgramEnumUtils.GetExecutionContextString(ExecutionContext));
 				// Logon credentials are sent only for the user context. For other contexts these
 				// attributes are left out entirely.
-				if(ExecutionContext == ExecutionContext.UserExecutionContext)
+				if(ExecutionContext == ExecutionContext.SpecifiedAccount)
 				{
 					SecureXmlTextWriter.WriteAttributeStringSecure(xmlBuilder, "LogonName", UserName, true);
 					SecureXmlTextWriter.WriteAttributeStringSecure(xmlBuilder, "LogonDomain", UserDomain, true);
@@ -1395,7 +1395,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			// Remove existing relation - if any.
 			References[DelegateMessagesToItemHintString].Clear();
 			// Target collection relation to "All Users".
-			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString,ItemReferenceType.Delegability);
+			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString,ItemReferenceType.RelatedChild);
 
 			if(EventLog.IsVerbose)
 				EventLog.ReportVerbose("SMFAdvertisementItem " + Guid.ToString() + " OnImport");
@@ -1417,7 +1417,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		{
 			base.OnCreate();
 
-			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.Delegability);
+			References.Add(new Guid("7BF5378B-6306-4fea-91F9-59F4488CD60F"), DelegateMessagesToItemHintString, ItemReferenceType.RelatedChild);
 		}
 
 		/// <summary>
@@ -1433,7 +1433,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				References[ProgramReferenceHint].Clear();
 				if ( System.Guid.Empty != m_programGuid ) 
 				{
-					References[ProgramReferenceHint].Add(m_programGuid, ProgramReferenceHint, ItemReferenceType.ItemReference);
+					References[ProgramReferenceHint].Add(m_programGuid, ProgramReferenceHint, ItemReferenceType.RelatedChild);
 				}
 
 				base.OnSave(bExistingItem);

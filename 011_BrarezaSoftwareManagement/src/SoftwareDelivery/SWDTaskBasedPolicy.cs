@@ -712,7 +712,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
                                 if (!isTraceMode && bQueueOnly)
                                 {
                                     // Generate software delivery item
-                                    if (!(Item.GetItem(deliveryItem.Guid, ItemLoadFlags.ReadOnly) is SoftwareDeliveryItem))
+                                    if (!(Item.GetItem(deliveryItem.Guid, ItemLoadFlags.Default) is SoftwareDeliveryItem))
                                     {
                                         // The delivery item is created only if no
                                         // SoftwareDeliveryItem with its guid exists yet.
@@ -721,13 +721,13 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
                                     References[DeliveryItemReferenceHint].Add(deliveryItem.Guid,
                                                                               DeliveryItemReferenceHint,
-                                                                              ItemReferenceType.Dependent);
+                                                                              ItemReferenceType.DependentChild);
 
                                     // Add the download array to the policy stuff
                                     if (deliveryItem.PackageGuid != Guid.Empty)
                                         References[PackageServerAssignmentHint].Add(deliveryItem.PackageGuid,
                                                                                     PackageServerAssignmentHint,
-                                                                                    ItemReferenceType.External);
+                                                                                    ItemReferenceType.RelatedChild);
                                 }
 
                                 if (isTraceMode)
@@ -1071,12 +1071,12 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		            else if (taskDeliveryItem != null && ctx != null) // it is  task delivery item
 		            {
 		                ctx.TasksManager.AddRegisteredTask(taskDeliveryItem.ExecutionTriggerGuid,
-		                                                    taskDeliveryItem.ItemGuid, ItemReferenceType.External);
+		                                                    taskDeliveryItem.ItemGuid, ItemReferenceType.RelatedChild);
 		                if (taskDeliveryItem.Prerequisite != null && taskDeliveryItem.PrerequisiteTask != null)
 		                {
 		                    ctx.TasksManager.AddRegisteredTask(taskDeliveryItem.PrerequisiteTriggerGuid,
 		                                                        taskDeliveryItem.PrerequisiteTaskGuid,
-		                                                        ItemReferenceType.Dependent);
+		                                                        ItemReferenceType.DependentChild);
 		                }
 
 		                // The delivery task is re-saved before the job references it, so its
@@ -1123,7 +1123,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 		private static void ResaveDeliveryTaskIfNeeded(Guid taskGuid)
 		{
-			var baseTask = Item.GetItem<BaseTask>(taskGuid, ItemLoadFlags.ReadOnly);
+			var baseTask = Item.GetItem<BaseTask>(taskGuid, ItemLoadFlags.Default);
 			var deliveryTask = baseTask as IDeliverSoftwareTask;
 			if(deliveryTask == null) return;
 
@@ -1531,7 +1531,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 	            TaskBasedInventoryRule inventoryRule = inventoryRuleCheck.RuleGuid == Guid.Empty
 	                                                       ? null
 	                                                       : Item.GetItem(inventoryRuleCheck.RuleGuid,
-	                                                                      ItemLoadFlags.ReadOnly) as
+	                                                                      ItemLoadFlags.Default) as
 	                                                         TaskBasedInventoryRule;
 
 	            ctx.TasksManager.AddInventoryRuleCheckData(triggerGuid, inventoryRule == null
@@ -1675,7 +1675,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				task.SaveOrCreateItem(true);
 
 			// Add it to the references
-			ctx.TasksManager.AddRegisteredTask(deliveryItem.DownloadTriggerGuid, task.Guid, ItemReferenceType.Dependent);
+			ctx.TasksManager.AddRegisteredTask(deliveryItem.DownloadTriggerGuid, task.Guid, ItemReferenceType.DependentChild);
 		}
 
 		private void CreateDefaultPolicyOptionsTask( ClientConfigGenerationContext ctx)
@@ -1714,7 +1714,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				}
 
 			// Add it to the references
-			ctx.TasksManager.AddRegisteredTask(m_gSetupPolicyOptionsTrigger, task.Guid, ItemReferenceType.Dependent);
+			ctx.TasksManager.AddRegisteredTask(m_gSetupPolicyOptionsTrigger, task.Guid, ItemReferenceType.DependentChild);
 		}
 
 		private void CreateSoftwareExecutionTask( ClientConfigGenerationContext ctx, SoftwareDeliveryItem deliveryItem, bool useDetection)
@@ -1752,13 +1752,13 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				task.SaveOrCreateItem(true);
 
 			// Add it to the references
-			ctx.TasksManager.AddRegisteredTask(deliveryItem.ExecutionTriggerGuid, task.Guid, ItemReferenceType.Dependent);
+			ctx.TasksManager.AddRegisteredTask(deliveryItem.ExecutionTriggerGuid, task.Guid, ItemReferenceType.DependentChild);
 		}
          
 		private bool CreateVirtualizationTask(ClientConfigGenerationContext ctx)
 		{
 			// Register the detection task of the virtualization agent if the agent component is available
-			SoftwareComponentResource virtualizationAgent = Item.GetItem(VirtualizationAgentGuid, ItemLoadFlags.ReadOnly) as SoftwareComponentResource;
+			SoftwareComponentResource virtualizationAgent = Item.GetItem(VirtualizationAgentGuid, ItemLoadFlags.Default) as SoftwareComponentResource;
 			if (virtualizationAgent != null)
 			{
 				if (!ctx.TasksManager.IsTaskRegistered(m_gSVSDetectionTriggerGuid))
@@ -1766,7 +1766,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 					InventoryRuleCheck detectionCheck = virtualizationAgent.DetectionTask;
 					// The detection task is registered once per pass; on later calls only true is
 					// returned.
-					ctx.TasksManager.AddRegisteredTask(m_gSVSDetectionTriggerGuid, detectionCheck.Guid, ItemReferenceType.Dependent);
+					ctx.TasksManager.AddRegisteredTask(m_gSVSDetectionTriggerGuid, detectionCheck.Guid, ItemReferenceType.DependentChild);
 				}
 				return true;
 			}
@@ -2022,7 +2022,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				};
 				wolTask.Create(ProductGuid);
 				wolTask.MoveToFolder(new Guid("{e64816bb-0193-4176-9820-177ef1e219e6}"));
-				References[hint].Add(wolTask.Guid, hint, ItemReferenceType.Child);
+				References[hint].Add(wolTask.Guid, hint, ItemReferenceType.SingletonChild);
 			}
 			else if (References[hint].Count > 0)
 			{
@@ -2624,7 +2624,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 			foreach(var refLooP in References)
 			{
-				if(refLooP.ReferenceType == ItemReferenceType.Dependent)
+				if(refLooP.ReferenceType == ItemReferenceType.DependentChild)
 					if(refLooP.Hint.ToLower() == ourRegisetedTaskHit || 
 					   refLooP.Hint == ServerTaskBasedPolicy.PolicyUsesTaskHint ||
 					   refLooP.Hint.ToLower() == ourDeliveryItHint)
@@ -2678,7 +2678,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			{
 				if (!deliveryItem.Include) continue;
 
-				References[ComponentReferenceHint].Add(deliveryItem.ItemGuid, ComponentReferenceHint, ItemReferenceType.External);
+				References[ComponentReferenceHint].Add(deliveryItem.ItemGuid, ComponentReferenceHint, ItemReferenceType.RelatedChild);
 
 				// Superseding components get only a component reference; their packages, command
 				// lines and children are not referenced.
@@ -2690,10 +2690,10 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				if (bUsesOverRides)
 				{
 					if (deliveryItem.PackageGuid != Guid.Empty)
-						References[PackageReferenceHint].Add(deliveryItem.PackageGuid, PackageReferenceHint, ItemReferenceType.External);
+						References[PackageReferenceHint].Add(deliveryItem.PackageGuid, PackageReferenceHint, ItemReferenceType.RelatedChild);
 
 					if (deliveryItem.CommandLineGuid != Guid.Empty)
-						References[CommandLineReferenceHint].Add(deliveryItem.CommandLineGuid, CommandLineReferenceHint, ItemReferenceType.External);
+						References[CommandLineReferenceHint].Add(deliveryItem.CommandLineGuid, CommandLineReferenceHint, ItemReferenceType.RelatedChild);
 				}
 
 				//Get references for Dependencies
@@ -2965,7 +2965,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			public RegisteredTasksManager(SWDTaskBasedPolicy pol)
 			{
 				_policy = pol;
-				_readOnly = (_policy.ItemLoadFlags & ItemLoadFlags.WriteAccess) == 0;
+				_readOnly = (_policy.ItemLoadFlags & ItemLoadFlags.Writeable) == 0;
 				InitRegisteredTasks();
 			}
 
@@ -3021,7 +3021,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 			public void AddInventoryRuleCheckData(Guid triggerGuid, Guid taskGuid, TaskBasedInventoryRule tbr)
 			{
-				AddRegisteredTask(triggerGuid, taskGuid, ItemReferenceType.External);
+				AddRegisteredTask(triggerGuid, taskGuid, ItemReferenceType.RelatedChild);
 				UpdateTaskBasedRuleCache(triggerGuid, tbr);
 			}
 
@@ -3055,7 +3055,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 					return null;
 
 				Guid taskGuid = _existingRegisteredTasks[triggerGuid].TaskVersionGuid.Guid;
-				return Item.GetItem<T>(taskGuid, ItemLoadFlags.ReadOnly);
+				return Item.GetItem<T>(taskGuid, ItemLoadFlags.Default);
 			}
 
 			public T GetTaskByTriggerWriteable<T>(Guid triggerGuid) where T : OnlineClientTask

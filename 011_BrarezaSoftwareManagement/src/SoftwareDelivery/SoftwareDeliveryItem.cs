@@ -68,14 +68,14 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 		public SoftwareDeliveryItem()
 		{
 			// These are the defaults for a new item. Each instance gets its own trigger GUIDs.
-			ExecutionContext = ExecutionContext.Local;
+			ExecutionContext = ExecutionContext.SystemAccount;
 			m_applicabilityTriggerGuid = Guid.NewGuid();
 			m_detectionTriggerGuid = Guid.NewGuid();
 			m_downloadTriggerGuid = Guid.NewGuid();
 			FailIfNotApplicable = true;
 			RunInteractive = true;
 			CleanupPackageAfter = -1;
-			StartWindow = StartWindow.Mandatory;
+			StartWindow = StartWindow.Normal;
 			UseClientDefaults = true;
 			DoNotInstallIfSuperceded = true;
 			PackageDestinationOnClient = string.Empty;
@@ -86,7 +86,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 			NotifyBeforeExecutionMessage = string.Empty;
 
-			ActionAfterRun = ActionAfterRun.None;
+			ActionAfterRun = ActionAfterRun.NoAction;
 			LogoffRestartMessage = string.Empty;
 			MaximumLogoffRestartDeferral = 60;
 
@@ -1153,7 +1153,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			}
 			xmlBuilder.WriteElementString("maxExecutionDeferral", MaximumExecutionDeferral.ToString());
 			xmlBuilder.WriteElementString("executionContext", ExecutionContext.ToString());
-			if (ExecutionContext == ExecutionContext.User)
+			if (ExecutionContext == ExecutionContext.SpecifiedAccount)
 			{
 				xmlBuilder.WriteElementString("userdomain", UserDomain);
 				xmlBuilder.WriteElementString("username", UserName);
@@ -1177,7 +1177,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			xmlBuilder.WriteAttributeString("action", ActionAfterRun.ToString());
 			// The notify, delay, force and deferral attributes are written only when an action
 			// follows the run.
-			if (ActionAfterRun != ActionAfterRun.None)
+			if (ActionAfterRun != ActionAfterRun.NoAction)
 			{
 				xmlBuilder.WriteAttributeString("notifyUser", NotifyUserAboutAction.ToString());
 				xmlBuilder.WriteAttributeString("performAfter", PerformActionAfter.ToString());
@@ -1280,7 +1280,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			// Every new item gets an unmanaged reference to the event capture item.
 			References.Add(SoftwareManagement.Constants.Guids.SwdEventCaptureItemGuid,
 						   ClientConfigMessagingHandlerPolicy.DelegateMessagesToItemHintString,
-						   ItemReferenceType.Unmanaged);
+						   ItemReferenceType.RelatedChild);
 		}
 
 		protected override void OnDelete()
@@ -1304,11 +1304,11 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 		protected override void OnToXml(XmlTextWriter xmlBuilder)
 		{
-            // A Local execution context always forces RunRestriction to Both before writing.
+            // A SystemAccount execution context always forces RunRestriction to None before writing.
             // OnFromXml applies the same rule after reading, so the two stay consistent.
-            if (this.ExecutionContext == ExecutionContext.Local)
+            if (this.ExecutionContext == ExecutionContext.SystemAccount)
             {
-                this.RunRestriction = RunRestriction.Both;
+                this.RunRestriction = RunRestriction.None;
             }
 			try
 			{
@@ -1424,29 +1424,29 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 
 					this.ExecutionContext = Helpers.ParseEnum(
 						XmlUtils.GetXmlNodeText(element, "executionContext",
-							                    ExecutionContext.Local.ToString()),
-						true, ExecutionContext.Local);
+							                    ExecutionContext.SystemAccount.ToString()),
+						true, ExecutionContext.SystemAccount);
 						
 					UserDomain = XmlUtils.GetXmlNodeText(element, "userdomain");
 					UserName = XmlUtils.GetXmlNodeText(element, "username");
 					UserPassword = Helpers.StrongAgentDecrypt(XmlUtils.GetXmlNodeText(element, "userpassword"));
 
-                    if (ExecutionContext == ExecutionContext.Local)
+                    if (ExecutionContext == ExecutionContext.SystemAccount)
                     {
-                        this.RunRestriction = RunRestriction.Both;
+                        this.RunRestriction = RunRestriction.None;
                     }
 
 					this.StartWindow = Helpers.ParseEnum(
 						XmlUtils.GetXmlNodeText(element, "startWindow",
-							                    StartWindow.Mandatory.ToString()),
-						true, StartWindow.Mandatory);
+							                    StartWindow.Normal.ToString()),
+						true, StartWindow.Normal);
 
 					RunInteractive = StringUtils.IsTrueText(XmlUtils.GetXmlNodeText(element, "runInteractive", "true"));
 					RunOnceForEachLoggedOnUser = StringUtils.IsTrueText(XmlUtils.GetXmlNodeText(element, "runForEachUser", "false"));
 					ActionAfterRun = Helpers.ParseEnum(
 						XmlUtils.GetXmlNodeText(element, "actionAfterRun/@action",
-											    ActionAfterRun.None.ToString()),
-						true, ActionAfterRun.None);
+											    ActionAfterRun.NoAction.ToString()),
+						true, ActionAfterRun.NoAction);
 					ForceLogoffRestart = StringUtils.IsTrueText(XmlUtils.GetXmlNodeText(element, "actionAfterRun/@force", "false"));
 					// A missing maxDeferral reads as 0, not the constructor's 60. An item loaded
 					// from XML without the attribute therefore allows no deferral unless
@@ -1462,7 +1462,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 					// true.
 					NotifyUserAboutAction = LogoffRestartDeferralAllowed || PerformActionAfter != 0 || StringUtils.IsTrueText(XmlUtils.GetXmlNodeText(element, "actionAfterRun/@notifyUser", "false"));
 					LogoffRestartMessage = XmlUtils.GetXmlNodeText(element, "actionAfterRun/@message");
-					RunRestriction = Helpers.ParseEnum(XmlUtils.GetXmlNodeText(element, "runRestriction", RunRestriction.UserLoggedOn.ToString()), true, RunRestriction.UserLoggedOn);
+					RunRestriction = Helpers.ParseEnum(XmlUtils.GetXmlNodeText(element, "runRestriction", RunRestriction.UserIsLoggedOn.ToString()), true, RunRestriction.UserIsLoggedOn);
 					// Missing or unparsable values fall back to 360, the same as the constructor.
 					// The constructor's comment reads this as 6 hours.
 					DownloadTimeout = Helpers.ParseInt(XmlUtils.GetXmlNodeText(element, "downloadTimeout", "360"), 360);

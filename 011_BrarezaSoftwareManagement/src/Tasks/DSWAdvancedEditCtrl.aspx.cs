@@ -363,10 +363,10 @@ document.getElementById('" + m_listScriptWindow.ClientID + @"').disabled = !chk;
 			// rather than what was posted.
 			switch (m_task.AdvancedOptions.RunRestriction)
 			{
-				case RunRestriction.User:
+				case RunRestriction.UserIsLoggedOn:
 					m_listLogonOptions.SelectedIndex = 0;
 					break;
-				case RunRestriction.UserRequired:
+				case RunRestriction.None:
 					m_listLogonOptions.SelectedIndex = 1;
 					break;
 				default:
@@ -488,9 +488,9 @@ document.getElementById('" + m_listScriptWindow.ClientID + @"').disabled = !chk;
 
 			// The three radio buttons share the "security" group, so at most one of them is
 			// checked. If the ExecutionContext is some other value, none of them is.
-			m_radioLocalSystem.Checked = (advOptions.ExecutionContext == ExecutionContext.RunLocalSystem);
-			m_radioLoggedOnUser.Checked = (advOptions.ExecutionContext == ExecutionContext.LoggedOnUser);
-			m_radioSpecifyUsername.Checked = (advOptions.ExecutionContext == ExecutionContext.SpecifyCredentials);
+			m_radioLocalSystem.Checked = (advOptions.ExecutionContext == ExecutionContext.SystemAccount);
+			m_radioLoggedOnUser.Checked = (advOptions.ExecutionContext == ExecutionContext.LoggedInAccount);
+			m_radioSpecifyUsername.Checked = (advOptions.ExecutionContext == ExecutionContext.SpecifiedAccount);
 
 			m_textUsername.Text = advOptions.UserName;
 			m_textDomain.Text = advOptions.UserDomain;
@@ -506,17 +506,17 @@ document.getElementById('" + m_listScriptWindow.ClientID + @"').disabled = !chk;
 				m_textConfirm.Password = "{password}_";
 			}
 
-			// Reverse of the StartWindow switch in SaveTaskValues. Any value that is not Hide,
-			// Minimize or Maximize shows as "shownormal".
+			// Reverse of the StartWindow switch in SaveTaskValues. Any value that is not Hidden,
+			// Minimized or Maximized shows as "shownormal".
 			switch( advOptions.StartWindow )
 			{
-				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Hide:
+				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Hidden:
 					m_listScriptWindow.SelectedIndex = 1;
 					break;
-				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Minimize:
+				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Minimized:
 					m_listScriptWindow.SelectedIndex = 2;
 					break;
-				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Maximize:
+				case Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Maximized:
 					m_listScriptWindow.SelectedIndex = 3;
 					break;
 				default:
@@ -555,26 +555,26 @@ document.getElementById('" + m_listScriptWindow.ClientID + @"').disabled = !chk;
 			ISWDAdvancedOptions advOptions = m_task.AdvancedOptions;
 			advOptions.RunInteractive = m_cbIsInteractive.Checked;
 
-			// Indexes follow the item order added in BuildUserRunSection: 0 is User, 1 is
-			// UserRequired, and any other value, including -1 for no selection, is None.
+			// Indexes follow the item order added in BuildUserRunSection: 0 is UserIsLoggedOn, 1 is
+			// None, and any other value, including -1 for no selection, is UserIsNotLoggedOn.
 			// Reordering those items changes what is saved.
 			int logonOption = m_listLogonOptions.SelectedIndex;
 			switch ( logonOption )
 			{
 			case 0:
-				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.User;
+				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserIsLoggedOn;
 				break;
 			case 1:
-				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserRequired;
+				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.None;
 				break;
 			default:
-				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.None;
+				advOptions.RunRestriction = Brareza.NS.StandardItems.SoftwareDelivery.RunRestriction.UserIsNotLoggedOn;
 				break;
 			}
 
 			if (m_radioSpecifyUsername.Checked)
 			{
-				advOptions.ExecutionContext = ExecutionContext.SpecifyCredentials;
+				advOptions.ExecutionContext = ExecutionContext.SpecifiedAccount;
 				advOptions.UserName = m_textUsername.Text;
 				advOptions.UserDomain = m_textDomain.Text;
 				// "{password}_" is the placeholder that ResetControl puts in both password boxes
@@ -594,24 +594,24 @@ document.getElementById('" + m_listScriptWindow.ClientID + @"').disabled = !chk;
 				advOptions.UserDomain = string.Empty;
 				// Only two radios remain here, so anything other than logged-on user is saved as
 				// local system, including the case where no radio is checked.
-				advOptions.ExecutionContext = m_radioLoggedOnUser.Checked ? ExecutionContext.LoggedOnUser : ExecutionContext.RunLocalSystem;
+				advOptions.ExecutionContext = m_radioLoggedOnUser.Checked ? ExecutionContext.LoggedInAccount : ExecutionContext.SystemAccount;
 			}
 
 			// Indexes match the order of items in m_listScriptWindow: shownormal, hide, minimize,
-			// maximize. Any other index, including -1, is saved as Show.
+			// maximize. Any other index, including -1, is saved as Normal.
 			switch( m_listScriptWindow.SelectedIndex )
 			{
 				case 1:
-					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Hide;
+					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Hidden;
 					break;
 				case 2:
-					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Minimize;
+					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Minimized;
 					break;
 				case 3:
-					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Maximize;
+					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Maximized;
 					break;
 				default:
-					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Show;
+					advOptions.StartWindow = Brareza.NS.StandardItems.SoftwareDelivery.StartWindow.Normal;
 					break;
 			}
 

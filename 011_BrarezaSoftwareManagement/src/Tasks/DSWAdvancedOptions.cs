@@ -58,8 +58,8 @@ namespace Brareza.SoftwareManagement.Tasks
             UserDomain = string.Empty;
             UserName = string.Empty;
             UserPassword = string.Empty;
-            RunRestriction = RunRestriction.OnlyWhenUserIsLoggedOn;
-            ExecutionContext = ExecutionContext.UsingCurrentSecurityContext;
+            RunRestriction = RunRestriction.UserIsLoggedOn;
+            ExecutionContext = ExecutionContext.SystemAccount;
             RunInteractive = true;
             StartWindow = StartWindow.Normal;
             // Minutes; 360 is 6 hours.
@@ -145,13 +145,13 @@ namespace Brareza.SoftwareManagement.Tasks
             xeTemp = (XmlElement)node.SelectSingleNode("DeliverSoftware");
 
             // Unparsable or missing values fall back to the same defaults as the constructor.
-            RunRestriction = Helpers.ParseEnum<RunRestriction>(xeTemp.GetAttribute("ProgramCanRun"), true, RunRestriction.OnlyWhenUserIsLoggedOn);
+            RunRestriction = Helpers.ParseEnum<RunRestriction>(xeTemp.GetAttribute("ProgramCanRun"), true, RunRestriction.UserIsLoggedOn);
             // A missing attribute gives false here, even though the constructor default is true.
             RunInteractive = StringUtils.IsTrueText(xeTemp.GetAttribute("IsInteractive"));
             StartWindow = Helpers.ParseEnum<StartWindow>(xeTemp.GetAttribute("StartingWindow"), true, StartWindow.Normal);
             TerminateTaskAfter = Helpers.ParseInt(xeTemp.GetAttribute("TerminateAfter"), 360);
             m_nCleanupAfter = Helpers.ParseInt(xeTemp.GetAttribute("CleanupAfter"), 10080);
-            ExecutionContext = Helpers.ParseEnum<ExecutionContext>(xeTemp.GetAttribute("ExecutionContext"), true, ExecutionContext.UsingCurrentSecurityContext);
+            ExecutionContext = Helpers.ParseEnum<ExecutionContext>(xeTemp.GetAttribute("ExecutionContext"), true, ExecutionContext.SystemAccount);
 
             // Populate the login information needed for impersonating
             if (xeTemp.HasAttribute("User"))

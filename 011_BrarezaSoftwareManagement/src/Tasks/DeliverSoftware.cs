@@ -266,20 +266,20 @@ namespace Brareza.SoftwareManagement.Tasks
             References[PackageReferenceHint].Clear();
             if (Guid.Empty != PackageGuid)
             {
-                References.Add(new ItemReference(PackageGuid, PackageReferenceHint, ItemReferenceType.Default));
+                References.Add(new ItemReference(PackageGuid, PackageReferenceHint, ItemReferenceType.RelatedChild));
             }
 
             References[ProgramReferenceHint].Clear();
             if (Guid.Empty != ProgramGuid)
             {
-                References.Add(new ItemReference(ProgramGuid, ProgramReferenceHint, ItemReferenceType.Default));
+                References.Add(new ItemReference(ProgramGuid, ProgramReferenceHint, ItemReferenceType.RelatedChild));
             }
 
             // The message-delegation reference is always replaced by one weak reference to the
             // event capture item, so saving twice never produces a duplicate.
             References[ClientConfigMessagingHandlerPolicy.DelegateMessagesToItemHintString].Clear();
 
-            References.Add(Guids.SwdEventCaptureItemGuid, ClientConfigMessagingHandlerPolicy.DelegateMessagesToItemHintString, ItemReferenceType.Weak);
+            References.Add(Guids.SwdEventCaptureItemGuid, ClientConfigMessagingHandlerPolicy.DelegateMessagesToItemHintString, ItemReferenceType.RelatedChild);
 
             // The base save runs after References has been rebuilt, so it sees the current set.
             base.OnSave(bExistingItem);
@@ -309,7 +309,7 @@ namespace Brareza.SoftwareManagement.Tasks
         		// The package item is loaded (cached, shared, auto-downloaded) only for the
         		// non-hashing form; when it cannot be found, an empty InternalVersion is written
         		// rather than failing.
-        		SoftwarePackageResource sw = Item.GetItem<SoftwarePackageResource>(PackageGuid, ItemLoadFlags.Cached | ItemLoadFlags.Shared | ItemLoadFlags.AutoDownload);
+        		SoftwarePackageResource sw = Item.GetItem<SoftwarePackageResource>(PackageGuid, ItemLoadFlags.Default);
         		wr.WriteAttributeString("InternalVersion",sw != null? sw.InternalVersion : "");
         	}
             wr.WriteAttributeString("ProgramGuid", ProgramGuid.ToString("B"));

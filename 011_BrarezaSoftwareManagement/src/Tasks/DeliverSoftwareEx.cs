@@ -170,7 +170,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 			{
 				var oldDSTaskGuid = this.References.GetFirst( DSTaskReferenceHint ).ChildItemGuid;
 
-				if (oldDSTaskGuid != Guid.Empty && Item.TryGetItem<DeliverSoftware>( oldDSTaskGuid, ItemLoadFlags.All, out var loadedTask ))
+				if (oldDSTaskGuid != Guid.Empty && Item.TryGetItem<DeliverSoftware>( oldDSTaskGuid, ItemLoadFlags.WriteableIgnoreAll, out var loadedTask ))
 				{
 					_deliverTask = loadedTask;
 					return;
@@ -180,7 +180,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 			_deliverTask.ItemAttributes = ItemAttributes.Hidden;			
 			// Any stale reference is replaced so exactly one wrapped task is referenced.
 			this.References[DSTaskReferenceHint].Clear();
-			this.References[DSTaskReferenceHint].Add( _deliverTask.Guid, DSTaskReferenceHint, ItemReferenceType.Strong );
+			this.References[DSTaskReferenceHint].Add( _deliverTask.Guid, DSTaskReferenceHint, ItemReferenceType.DependentChild );
 		}
 
 		public sealed override RemoteExecClientTaskAdvancedProperties RemoteAdvancedProperties
@@ -203,7 +203,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 			try
 			{
 				var configurationItem = Item.PeekGetItem<DeliverSoftwareExConfig>(
-					Guids.DeliveryConfigurationGuid, null, ItemLoadFlags.PeekNoDatabase);
+					Guids.DeliveryConfigurationGuid, null, ItemLoadFlags.OnlyIfCached);
 				if (configurationItem != null)
 				{
 					killTaskAfterMaxMinutes = configurationItem.KillTaskAfterMaxMinutes;
@@ -264,7 +264,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 			Guid deliverTaskGuid = new Guid( XmlUtils.GetXmlNodeText( itemNode, "deliverTaskGuid", Guid.Empty.ToString( ) ) );
 			if (deliverTaskGuid != Guid.Empty )
 			{
-				if (Item.TryGetItem<DeliverSoftware>( deliverTaskGuid, ItemLoadFlags.All, out var loadedTask ))
+				if (Item.TryGetItem<DeliverSoftware>( deliverTaskGuid, ItemLoadFlags.WriteableIgnoreAll, out var loadedTask ))
 				{
 					_deliverTask = loadedTask;
 				}
@@ -333,7 +333,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 					_deliverTask.PackageGuid = SoftwareDeliveryItem.PackageGuid;
 					// A package that cannot be peeked without the database keeps the previous
 					// PackageName.
-					if (Item.TryGetItem<SoftwarePackageResource>( SoftwareDeliveryItem.PackageGuid, ItemLoadFlags.PeekNoDatabase, out var packageResource ))
+					if (Item.TryGetItem<SoftwarePackageResource>( SoftwareDeliveryItem.PackageGuid, ItemLoadFlags.OnlyIfCached, out var packageResource ))
 					{
 						_deliverTask.PackageName = packageResource.Name;
 					}
@@ -469,7 +469,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 					{
 						// Weak, unlike the strong reference to the wrapped task, which this task
 						// owns.
-						this.References[ComponentReferenceHint].Add( SoftwareDeliveryItem.ItemGuid, ComponentReferenceHint, ItemReferenceType.Weak );
+						this.References[ComponentReferenceHint].Add( SoftwareDeliveryItem.ItemGuid, ComponentReferenceHint, ItemReferenceType.RelatedChild );
 					}
 					if (SoftwareDeliveryItem.PackageGuid != Guid.Empty)
 					{

@@ -369,7 +369,7 @@ namespace Brareza.SoftwareManagement.Tasks
 						{
 							EventLog.ReportInfo("Found problematic package, saving it: " + problematicID, LogCategory); // we intentionally use Info as we want mark it more explicitly
 							IItem problematicPackage;
-							if (Item.TryGetItem(problematicID, ItemLoadFlags.ConsiderIncomplete | ItemLoadFlags.Save | ItemLoadFlags.NoGetWritePermissions, out problematicPackage))
+							if (Item.TryGetItem(problematicID, ItemLoadFlags.ConsiderIncomplete | ItemLoadFlags.Writeable | ItemLoadFlags.NoGetWritePermissions, out problematicPackage))
 							{
 								problematicPackage.Save();
 							}
@@ -425,14 +425,14 @@ namespace Brareza.SoftwareManagement.Tasks
 							// sequentionally save resources to reduce number of save operations
 							if(swComponent == null)
 							{
-								swComponent = Item.GetItem<SoftwareComponentResource>(platform.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Save|ItemLoadFlags.NoGetWritePermissions);
+								swComponent = Item.GetItem<SoftwareComponentResource>(platform.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Writeable|ItemLoadFlags.NoGetWritePermissions);
 							}
 							else if(swComponent.Guid != platform.Component)
 							{
 								// The previous component is saved only when the Guid changes,
 								// which depends on the list being sorted.
 								swComponent.Save();
-								swComponent = Item.GetItem<SoftwareComponentResource>(platform.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Save|ItemLoadFlags.NoGetWritePermissions);
+								swComponent = Item.GetItem<SoftwareComponentResource>(platform.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Writeable|ItemLoadFlags.NoGetWritePermissions);
 							}
 
 							// If GetItem returned null, this component's platforms are skipped,
@@ -619,12 +619,12 @@ namespace Brareza.SoftwareManagement.Tasks
 					sc.Save();
 				}
 				sc = Item.GetItem<SoftwareComponentResource>(
-					entry.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Save|ItemLoadFlags.NoGetWritePermissions );
+					entry.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Writeable|ItemLoadFlags.NoGetWritePermissions );
 			}
 			else if ( sc == null )
 			{
 				sc = Item.GetItem<SoftwareComponentResource>(
-					entry.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Save|ItemLoadFlags.NoGetWritePermissions );
+					entry.Component, ItemLoadFlags.ConsiderIncomplete|ItemLoadFlags.Writeable|ItemLoadFlags.NoGetWritePermissions );
 			}
 
 			return true;
@@ -762,7 +762,7 @@ namespace Brareza.SoftwareManagement.Tasks
 								ds.SoftwareDeliverTaskGuid != Guid.Empty)
 							{
 								// generate reference
-								collection.Add(ds.SoftwareDeliverTaskGuid, DeliverSoftwareEx.DSTaskReferenceHint, ItemReferenceType.Normal);
+								collection.Add(ds.SoftwareDeliverTaskGuid, DeliverSoftwareEx.DSTaskReferenceHint, ItemReferenceType.RelatedChild);
 								ItemReferenceHelper.Save(guid, collection);
 
 								nUpdated++;
@@ -911,9 +911,9 @@ namespace Brareza.SoftwareManagement.Tasks
 					{
 						try
 						{
-							// The Save load flag together with NoGetWritePermissions loads the
+							// The Writeable load flag together with NoGetWritePermissions loads the
 							// item for a save without a write-permission check.
-							IItem itemToSave = Item.GetItem(guid, ItemLoadFlags.ConsiderIncomplete | ItemLoadFlags.Save | ItemLoadFlags.NoGetWritePermissions);
+							IItem itemToSave = Item.GetItem(guid, ItemLoadFlags.ConsiderIncomplete | ItemLoadFlags.Writeable | ItemLoadFlags.NoGetWritePermissions);
 							itemToSave.Save();
 							nSaved++;
 						}

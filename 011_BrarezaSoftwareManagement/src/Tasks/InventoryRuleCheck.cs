@@ -88,7 +88,7 @@ namespace Brareza.SoftwareManagement.Tasks
 		internal static InventoryRuleCheck CreateOrUpdateTaskPrerequisiteTask(Guid taskGuid, Guid ruleGuid, bool expectedValue, string name)
 		{
 			// Create a new task or update an existing one
-			InventoryRuleCheck irc = Item.GetItem<InventoryRuleCheck>(taskGuid, ItemLoadFlags.All);
+			InventoryRuleCheck irc = Item.GetItem<InventoryRuleCheck>(taskGuid, ItemLoadFlags.WriteableIgnoreAll);
 			if (irc == null)
 			{
 				irc = (InventoryRuleCheck)Item.CreateInstance(typeof(InventoryRuleCheck).GUID, taskGuid);
@@ -116,7 +116,7 @@ namespace Brareza.SoftwareManagement.Tasks
 			// The task GUID comes from the resource, so each resource has at most one detection
 			// task and one applicability task.
 			Guid taskGuid = bDetection ? res.IsInstalledTaskGuid : res.ApplicabilityTaskGuid;
-			InventoryRuleCheck irc = Item.GetItem<InventoryRuleCheck>(taskGuid, ItemLoadFlags.All);
+			InventoryRuleCheck irc = Item.GetItem<InventoryRuleCheck>(taskGuid, ItemLoadFlags.WriteableIgnoreAll);
 			if (irc == null)
 			{
 				irc = (InventoryRuleCheck)Item.CreateInstance(typeof(InventoryRuleCheck).GUID, taskGuid);

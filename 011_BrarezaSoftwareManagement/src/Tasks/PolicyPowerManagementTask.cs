@@ -129,7 +129,7 @@ namespace Brareza.SoftwareManagement.Tasks
             }
         }
 
-        internal WakeOnLan GetWolTask(CodeProfiler cp, bool createIfNotExists = true, ItemLoadFlags lf = ItemLoadFlags.All)
+        internal WakeOnLan GetWolTask(CodeProfiler cp, bool createIfNotExists = true, ItemLoadFlags lf = ItemLoadFlags.WriteableIgnoreAll)
         {
             WakeOnLan wolTask = null;
 
@@ -183,7 +183,7 @@ namespace Brareza.SoftwareManagement.Tasks
             wolTask.MoveToFolder(ParentFolderGuid); //ParentFolderGuid of PolicyPowerManagementTask is ALSO ParentFolderGuid of WOL task
             // The reference is saved along with this task so later calls find the task instead of
             // creating another.
-            this.References[WakeOnLanTaskReferenceHint].Add(wolTask.Guid, WakeOnLanTaskReferenceHint, ItemReferenceType.Link);
+            this.References[WakeOnLanTaskReferenceHint].Add(wolTask.Guid, WakeOnLanTaskReferenceHint, ItemReferenceType.DependentChild);
             this.Save();
             return wolTask;
         }

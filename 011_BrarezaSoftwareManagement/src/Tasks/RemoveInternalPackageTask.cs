@@ -108,7 +108,7 @@ namespace Brareza.SoftwareManagement.Tasks
             GuidCollection collection = DataAccessLayer<SoftwareManagementFrameworkDAL>.Instance.spGetWrongConfiguredPackageResources();
             if (null != collection && collection.Count > 0)
             {
-                System.Collections.Generic.IList<SoftwarePackageResource> resources = Item.GetItems<SoftwarePackageResource>(collection, ItemLoadFlags.All);
+                System.Collections.Generic.IList<SoftwarePackageResource> resources = Item.GetItems<SoftwarePackageResource>(collection, ItemLoadFlags.WriteableIgnoreAll);
                 foreach (SoftwarePackageResource resource in resources)
                 {
                     // Returns false so the package cleanup pass is skipped after a stop.

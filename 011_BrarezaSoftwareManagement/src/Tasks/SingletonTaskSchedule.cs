@@ -55,7 +55,7 @@ namespace Brareza.SoftwareManagement.Tasks
                 {
                     // createIfNotExists is false, so checking for a running task never creates a
                     // wake-on-LAN task.
-                    WakeOnLan wntTask = ppmTask.GetWolTask(cp, false, ItemLoadFlags.None);
+                    WakeOnLan wntTask = ppmTask.GetWolTask(cp, false, ItemLoadFlags.Default);
                     if (wntTask != null)
                     {
                         if (AnotherInstanceOfTaskIsRunning(wntTask))

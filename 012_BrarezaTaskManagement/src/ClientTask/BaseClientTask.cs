@@ -322,7 +322,7 @@ namespace Brareza.TaskManagement.ClientTask
 			// directly, with no item load; only unknown guids are loaded and expanded.
 			if ( !allDevices.ContainsKey( next ) )
 			{
-				IItem item = Item.GetItem<IItem>( next, null, ItemLoadFlags.Uncached );
+				IItem item = Item.GetItem<IItem>( next, null, ItemLoadFlags.NoCache );
 				if ( item == null )
 				{
 					if ( EventLog.IsVerbose )
@@ -1690,7 +1690,7 @@ namespace Brareza.TaskManagement.ClientTask
 
 					using ( var profileOp = EventLog.MeasureOperation( EventLog.SEVERITY_PROFILE, "Processing unassigned devices", LogCategory, "UpdateSiteAssignmentsForUnmanagedDevices", currentUnManagedList.Count ) )
 					{
-						var controller = Item.GetItem<TaskServiceController>( TaskServiceController.TaskServiceGuid, null, ItemLoadFlags.Uncached );
+						var controller = Item.GetItem<TaskServiceController>( TaskServiceController.TaskServiceGuid, null, ItemLoadFlags.NoCache );
 						Dictionary<Guid,Guid> updates = null;
 						foreach ( UnmanagedComputerRow row in currentUnManagedList )
 						{

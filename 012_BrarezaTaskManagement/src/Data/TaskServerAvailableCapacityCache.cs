@@ -310,7 +310,7 @@ namespace Brareza.TaskManagement.Data
                 // and 200 give 200.
                 result = configurationGuids
                             .Select(guid => Item.GetItem<TaskServiceConfigurationPolicy>(guid,
-                        ItemLoadFlags.ReadOnly))
+                        ItemLoadFlags.Default))
                             .Where(policy => policy != null && policy.Enabled)
                             .Max(policy => policy.Config.MaxComputers);
             }

@@ -792,7 +792,7 @@ namespace Brareza.TaskManagement.Data
 						// The resource security check is skipped while loading, because read
 						// permission on the schedule is demanded just below. If the demand fails,
 						// the row is kept but has no status, icon or link.
-						TaskSchedule taskSchedule = (TaskSchedule)Item.GetItem(new Guid(dr["TaskInstanceGuid"].ToString()), ItemLoadFlags.SkipResourceSecurityCheck);
+						TaskSchedule taskSchedule = (TaskSchedule)Item.GetItem(new Guid(dr["TaskInstanceGuid"].ToString()), ItemLoadFlags.IgnoreSecurity);
 
 						// Now check permissions on the instance
 						if (SecurityCache.Demand(taskSchedule.Guid, SecurityPermissionConstant.Read))

@@ -223,7 +223,7 @@ namespace Brareza.TaskManagement.Jobs
 					EventLog.ReportException(EventLog.SEVERITY_WARNING, "Failed to get the task: guid=" + node.TaskVersionGuid, ex);
 					taskGuid = node.TaskVersionGuid.Guid;
 				}
-				job.References.Add(taskGuid, JobUsesTaskReferenceHint, ItemReferenceType.External);
+				job.References.Add(taskGuid, JobUsesTaskReferenceHint, ItemReferenceType.RelatedChild);
 			}
 		}
 

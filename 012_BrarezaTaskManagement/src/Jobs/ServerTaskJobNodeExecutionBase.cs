@@ -63,7 +63,7 @@ namespace Brareza.TaskManagement.Jobs
 
 			if ( nodeTask.InputParameters.ContainsKey( paramName ) )
 			{
-				BasePropertyDisplayType displayType = (BasePropertyDisplayType)NS.ItemManagement.Item.GetItem( nodeTask.InputParameters[paramName].DisplayTypeGuid, NS.ItemManagement.ItemLoadFlags.Branch );
+				BasePropertyDisplayType displayType = (BasePropertyDisplayType)NS.ItemManagement.Item.GetItem( nodeTask.InputParameters[paramName].DisplayTypeGuid, NS.ItemManagement.ItemLoadFlags.Default );
 				// Converts only when the runtime type differs from the display type's framework
 				// type. Matching values are passed as they are.
 				if ( output.GetType() != displayType.FrameworkType )

@@ -702,7 +702,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
         protected string m_scheduleXml = string.Empty;
         protected TaskVersionGuid m_taskVersionGuid = TaskVersionGuid.EmptyTask;
         protected ParameterValueCollection m_inputParameters;
-        protected ItemReferenceType m_referenceType = ItemReferenceType.External;
+        protected ItemReferenceType m_referenceType = ItemReferenceType.RelatedChild;
 
         //Constructors
         public TaskAndInputParametersEntry()

@@ -567,7 +567,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
 					EventLog.ReportException( EventLog.SEVERITY_WARNING, msg, ex );
 
 					// the task is no longer here, add it in using its version guid - we have to resort to using GUIDs because the version item base no longer exists
-					this.References.Add( entry.TaskVersionGuid.Guid, ServerTaskBasedPolicy.PolicyUsesTaskHint, ItemReferenceType.External );
+					this.References.Add( entry.TaskVersionGuid.Guid, ServerTaskBasedPolicy.PolicyUsesTaskHint, ItemReferenceType.RelatedChild );
 				}
 			}
 

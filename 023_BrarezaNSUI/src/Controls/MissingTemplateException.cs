@@ -10,18 +10,10 @@ namespace Brareza.NS.UI.Controls
 	[Serializable]
 	public class MissingTemplateException : BrireRenException
 	{
-		private readonly string m_templateName;
-
 		public MissingTemplateException(string message, string templateName) : base(message)
 		{
-			m_templateName = templateName;
 		}
 
 		protected MissingTemplateException(SerializationInfo info, StreamingContext context) : base(info, context) { }
-
-		public string TemplateName
-		{
-			get { return m_templateName; }
-		}
 	}
 }

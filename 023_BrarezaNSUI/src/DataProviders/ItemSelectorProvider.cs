@@ -132,7 +132,7 @@ namespace Brareza.NS.UI.DataProviders
 		itemTable.Columns.Add(sortOrder);
 		
 		// get the specified folder
-		Folder folder = Item.GetItem<Folder>( currentGroup, ItemLoadFlags.NonSecured );
+		Folder folder = Item.GetItem<Folder>( currentGroup, ItemLoadFlags.IgnoreSecurity );
 
 		// construct from children
 		if (folder != null)
@@ -160,7 +160,7 @@ namespace Brareza.NS.UI.DataProviders
 
 			// convert list to DelayLoadIItem objects.
 			IList<DelayLoadIItem<Item>> items2 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Item>(
-				items, true, Brareza.NS.ItemManagement.ItemLoadFlags.None, true, true );
+				items, true, Brareza.NS.ItemManagement.ItemLoadFlags.Default, true, true );
 
 			// for every child that's hidden, DNI.
 			foreach (DelayLoadIItem<Item> item in items2)

@@ -55,7 +55,7 @@ namespace Brareza.NS.UI.DataProviders
             if( itemGuid != Guid.Empty )
             {
                 // The item is loaded writeable only for updates, and reads use no flags.
-                return (Brareza.NS.ItemManagement.Item)Brareza.NS.ItemManagement.Item.GetItem( itemGuid, writable ? ItemLoadFlags.Writeable : ItemLoadFlags.None );
+                return (Brareza.NS.ItemManagement.Item)Brareza.NS.ItemManagement.Item.GetItem( itemGuid, writable ? ItemLoadFlags.Writeable : ItemLoadFlags.Default );
             }
             else
             {

@@ -180,7 +180,7 @@ namespace Brareza.NS.UI.DataProviders
 			{
 			    IList<DelayLoadIItem<IItem>> items = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<IItem>(
 			                                                              _nodesList.Keys,
-			                                                              true, ItemLoadFlags.None, true, false );
+			                                                              true, ItemLoadFlags.Default, true, false );
 						
 				foreach( DelayLoadIItem<IItem> item in items )
 				{

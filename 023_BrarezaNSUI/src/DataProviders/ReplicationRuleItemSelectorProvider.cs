@@ -48,7 +48,7 @@ namespace Brareza.NS.UI.DataProviders
 				// Keep only the items the current user can read
 				Brareza.Common.Collections.Generic.ISet<Guid> targets = SecurityCache.Demand(descendents, new Set<Guid>(new Guid[] { SecurityPermissionConstant.Read }));
 
-				IList<DelayLoadIItem<Item>> delayLoadItems = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Item>(targets, true, ItemLoadFlags.None, false);
+				IList<DelayLoadIItem<Item>> delayLoadItems = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Item>(targets, true, ItemLoadFlags.Default, false);
 
 				Dictionary<Guid, bool> folderAttributes = new Dictionary<Guid, bool>();
 

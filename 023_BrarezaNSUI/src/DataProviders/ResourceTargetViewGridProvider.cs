@@ -264,7 +264,7 @@ namespace Brareza.NS.UI.DataProviders
 			// Resort the items because when they are constant - we need to re-sort them
             bool forceFullLoad = true;
             bool dontUseExtensionMode = true;
-            IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( resourceAfterTrustFilter.Keys, forceFullLoad, ItemLoadFlags.None, dontUseExtensionMode, true);
+            IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( resourceAfterTrustFilter.Keys, forceFullLoad, ItemLoadFlags.Default, dontUseExtensionMode, true);
 			// When items are constant - they are wrapped in a sorted list. We cannot sort such a list - so we convert it to normal one
 			List<DelayLoadIItem<Resource>> sortedItems = sortedItems1 as List<DelayLoadIItem<Resource>>;
 
@@ -351,7 +351,7 @@ namespace Brareza.NS.UI.DataProviders
 				{
 					bool forceFullLoad = true;
                     bool dontUseExtensionMode = true;
-                    IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( negAndAndGuids, forceFullLoad, ItemLoadFlags.None, dontUseExtensionMode, true);
+                    IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( negAndAndGuids, forceFullLoad, ItemLoadFlags.Default, dontUseExtensionMode, true);
 					// When items are constant - they are wrapped in a sorted list. We cannot sort such a list - so we convert it to normal one
 					List<DelayLoadIItem<Resource>> sortedItems = sortedItems1 as List<DelayLoadIItem<Resource>>;
 
@@ -571,7 +571,7 @@ namespace Brareza.NS.UI.DataProviders
                 {
 					bool forceFullLoad = true;
                     bool dontUseExtensionMode = true;
-                    IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( negAndAndGuids, forceFullLoad, ItemLoadFlags.None, dontUseExtensionMode, true);
+                    IList<DelayLoadIItem<Resource>> sortedItems1 = DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>( negAndAndGuids, forceFullLoad, ItemLoadFlags.Default, dontUseExtensionMode, true);
 					// When items are constant - they are wrapped in a sorted list. We cannot sort such a list - so we convert it to normal one
 					List<DelayLoadIItem<Resource>> sortedItems = sortedItems1 as List<DelayLoadIItem<Resource>>;
 

@@ -85,7 +85,7 @@ namespace Brareza.NS.UI.DataProviders
 				else
 				{
 					Guid itemGuid = new Guid(valAttr.Value);
-					item = (BaseOpenSaveItem) NS.ItemManagement.Item.GetItem<T>(itemGuid, ItemLoadFlags.Cached);
+					item = (BaseOpenSaveItem) NS.ItemManagement.Item.GetItem<T>(itemGuid, ItemLoadFlags.Default);
 					newItem = false;
 				}
 				

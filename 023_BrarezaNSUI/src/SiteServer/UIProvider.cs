@@ -72,11 +72,11 @@ namespace Brareza.NS.UI.SiteServer
         /// <param name="server">Server Guid.</param>
         /// <param name="overrideStatusText">Receives the new status text if required.</param>
         /// <returns>
-        /// The status of the service on the server: in progress while no active service is found, otherwise healthy.
+        /// The status of the service on the server: NotInstalled while no active service is found, otherwise OK.
         /// </returns>
         public virtual SiteServiceStatus GetBasicStatisticsStatus(Guid server, ref string overrideStatusText)
         {
-            // With no controller the status defaults to healthy rather than in progress.
+            // With no controller the status defaults to OK rather than NotInstalled.
             if (SiteServiceController == null)
                return SiteServiceStatus.OK;
 
@@ -88,7 +88,7 @@ namespace Brareza.NS.UI.SiteServer
             Brareza.Common.Collections.Generic.ISet<Guid> services = SiteServiceController.CheckSiteServicesActive(serviceList);
 
             // An empty result means the service is not active on this server yet, which is
-            // reported as in progress.
+            // reported as NotInstalled.
             bool statisticsAvailable = services.Count != 0;
 
             if (!statisticsAvailable)

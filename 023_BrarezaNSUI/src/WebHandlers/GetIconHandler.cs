@@ -121,7 +121,7 @@ namespace Brareza.NS.UI.WebHandlers
             try
             {
                 IItemPresentation ip;
-                if (!Item.TryGetItem<IItemPresentation>(guid, ItemLoadFlags.None, out ip))
+                if (!Item.TryGetItem<IItemPresentation>(guid, ItemLoadFlags.Default, out ip))
                     return false;
                 if (ip == null)
                     return false;

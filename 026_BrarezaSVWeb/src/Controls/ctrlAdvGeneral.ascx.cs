@@ -559,7 +559,7 @@ namespace Brareza.SV.Web.Controls
 			advItem.AppliesToCollections.Clear();
 			foreach( Guid guid in collectionPicker.SelectedCollections )
 			{
-				advItem.AppliesToCollections.Add( guid, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.Strong );
+				advItem.AppliesToCollections.Add( guid, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.DependentChild );
 			}
 			
 			// Run Options

@@ -504,7 +504,7 @@ namespace Brareza.SV.Web.ManageSV
 					    Program.CommandLine = "SVSCMD.exe " + arrSVItemGuid[i]+" \"Deactivate\" -Force";
 				    }                            
 				    Program.Save();
-				    SVPackage.References.Add(Program.Guid,"packagecontainsprogram", ItemReferenceType.Child);
+				    SVPackage.References.Add(Program.Guid,"packagecontainsprogram", ItemReferenceType.RelatedChild);
 				    SVPackage.ProgramGuids.Add( Program.Guid );
 				    // The program must be saved first so that its Guid can be referenced from the
 				    // package before the package is saved.
@@ -519,7 +519,7 @@ namespace Brareza.SV.Web.ManageSV
 				    // Every selected row gets its own hidden collection holding just that one
 				    // computer, so the task reaches only the computer named in that row.
 				    Guid guidCollection=GetCollectionForResource(new Guid(arrResourceGuid[i].Trim()),Task.Name);
-                    Task.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.Reference);
+                    Task.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.RelatedChild);
 				    Task.ProgramGuid = Program.Guid;
                     Task.Enabled = true;
                     // The "hh" pattern gives a 12-hour clock with no AM/PM marker, so 14:30 is

@@ -427,7 +427,7 @@ namespace Brareza.SV.Web.ManageSV
 
                     // The package must list the program before it is saved so the reference is
                     // stored with it.
-                    pkg.References.Add(pi.Guid, "packagecontainsprogram", ItemReferenceType.Weak);
+                    pkg.References.Add(pi.Guid, "packagecontainsprogram", ItemReferenceType.RelatedChild);
                     pkg.ProgramGuids.Add(pi.Guid);
 
                     // The package is saved only if Create marked it as created.
@@ -444,7 +444,7 @@ namespace Brareza.SV.Web.ManageSV
                     // Each task gets its own new collection holding only this computer, named
                     // after the task, so every apply adds one collection per layer row.
                     Guid guidCollection = GetCollectionForResource(new Guid(ResourceGuid.Trim()), t.Name);
-                    t.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.Auto);
+                    t.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.RelatedChild);
                     t.ProgramGuid = pi.Guid;
                     t.Enabled = true;
                     // The begin date is the server's local time in 12-hour format with no AM/PM

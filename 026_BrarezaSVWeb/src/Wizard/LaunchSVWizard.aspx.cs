@@ -897,7 +897,7 @@ namespace Brareza.SV.Web.Wizard
                 guidResCollection = CreateNewResourceCollection(item.Guid);
                 item.Clone();
                 item.AppliesToCollections.Clear();
-                item.AppliesToCollections.Add(guidResCollection,AdvertisementItem.CollectionReferenceHint,ItemReferenceType.Normal);
+                item.AppliesToCollections.Add(guidResCollection,AdvertisementItem.CollectionReferenceHint,ItemReferenceType.RelatedChild);
                 item.References.Add(new ItemReference(guidResCollection,AdvertisementItem.CollectionReferenceHint));
                 NAME_FORMAT = this.resMgrSVWizard.GetString("SWDRerunTaskName_Format");
                 item.Name = ReturnNextRerunSVTaskName(name,item.Guid);
@@ -948,7 +948,7 @@ namespace Brareza.SV.Web.Wizard
                     foreach(DataRow dRow in dtResource.Rows)
                     {
                         collection.IncludeResources.Add((Guid)dRow["Guid"]);
-                        ItemReference reference = new ItemReference((Guid)dRow["Guid"],"collectionforresource",ItemReferenceType.Normal);
+                        ItemReference reference = new ItemReference((Guid)dRow["Guid"],"collectionforresource",ItemReferenceType.RelatedChild);
                         collection.References.Add(reference);
                     }
                     collection.Create(Brareza.SV.Constants.Guids.Product);

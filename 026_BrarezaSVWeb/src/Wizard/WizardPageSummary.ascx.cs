@@ -989,7 +989,7 @@ namespace Brareza.SV.Web.Wizard
 					otmpPrgItem.Save();
 					// The package is saved after each program, so its references and program list
 					// grow one program at a time.
-					curPackageItem.References.Add(otmpPrgItem.Guid,"packagecontainsprogram", ItemReferenceType.Hard);
+					curPackageItem.References.Add(otmpPrgItem.Guid,"packagecontainsprogram", ItemReferenceType.DependentChild);
 					curPackageItem.ProgramGuids.Add(otmpPrgItem.Guid);
 					curPackageItem.Save();
 					// Set on every pass to the remapped selected id. After the loop it names the
@@ -1034,7 +1034,7 @@ namespace Brareza.SV.Web.Wizard
 			tmpAdvItem.AppliesToCollections.Clear();
 			foreach(Guid xGUID in CollectionSchedulePage.SourceCollectionGUID)
 			{
-				tmpAdvItem.AppliesToCollections.Add(xGUID, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.Soft);
+				tmpAdvItem.AppliesToCollections.Add(xGUID, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.RelatedChild);
 			}
 					
 			//update the ManagementItem references, this will tell us how many tasks are targeting a collection.
@@ -1156,7 +1156,7 @@ namespace Brareza.SV.Web.Wizard
 				tmpAdvItem.AppliesToCollections.Clear();
 				foreach(Guid xGUID in CollectionSchedulePage.SourceCollectionGUID)
 				{
-					tmpAdvItem.AppliesToCollections.Add(xGUID, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.Soft);
+					tmpAdvItem.AppliesToCollections.Add(xGUID, AdvertisementItem.CollectionReferenceHint, ItemReferenceType.RelatedChild);
 				}
 				
 				//update the ManagementItem references, this will tell us how many tasks are targeting a collection.

@@ -31,7 +31,7 @@ namespace Brareza.AssetContractCommon.Frameworks.Command
         {
             // Only a skeleton of the item is loaded; a missing guid or a non-Item result makes the
             // command a silent no-op.
-            Item targetItem = Item.GetItem(m_ItemGuid, ItemLoadFlags.Skeleton) as Item;
+            Item targetItem = Item.GetItem(m_ItemGuid, ItemLoadFlags.Shallow) as Item;
 
             if (targetItem == null) { return; }            
    

@@ -61,7 +61,7 @@ namespace Brareza.AssetContractCommon.Frameworks.Command
 		public void Execute()
 		{
 			// get the specified Item
-            Item item = Item.GetItem(m_ItemGuid, ItemLoadFlags.Deep | ItemLoadFlags.WriteLock) as Item;
+            Item item = Item.GetItem(m_ItemGuid, ItemLoadFlags.Writeable) as Item;
 			if (item == null)
 			{
 				return;

@@ -136,7 +136,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                         {
                             GuidCollection AccessReq = new GuidCollection();
                             AccessReq.Add(SecurityPermissionConstant.Write);
-                            EditCollection = Item.GetItem(EditGuid, AccessReq, ItemLoadFlags.None) as NSDataSrcBasedWithExplicitResourceCollection;
+                            EditCollection = Item.GetItem(EditGuid, AccessReq, ItemLoadFlags.Default) as NSDataSrcBasedWithExplicitResourceCollection;
                         }
                         catch (BrireRenUnauthorizedAccessException ex)
                         {

@@ -28,12 +28,6 @@ namespace Brareza.DotNetLib.UI.WebControls
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty), DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-        public SectionLayoutSection MiddleSection
-        {
-            get { return m_middle; }
-        }
-
-        [PersistenceMode(PersistenceMode.InnerProperty), DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public SectionLayoutSection BottomSection
         {
             get { return m_bottom; }

@@ -68,7 +68,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 
                     if (foundRef == false)
                     {
-                        ItemReference r = new ItemReference(resourceTypeScopeCollection, ResourceTypeScopeCollectionHint, ItemReferenceType.Automatic);
+                        ItemReference r = new ItemReference(resourceTypeScopeCollection, ResourceTypeScopeCollectionHint, ItemReferenceType.RelatedChild);
                         resourceType.References.Add(r);
 
                         // The item is only saved if it already exists; an item not yet created
@@ -121,7 +121,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                         ItemHelper.ImportItemSecurity(rtcol, resourceType.ScopeCollectionSecurityNode);
 
 
-                    ItemReference r = new ItemReference(rtcol.Guid, ResourceTypeScopeCollectionHint, ItemReferenceType.Automatic);
+                    ItemReference r = new ItemReference(rtcol.Guid, ResourceTypeScopeCollectionHint, ItemReferenceType.RelatedChild);
                     resourceType.References.Add(r);
 
                     if (resourceType.IsCreated)
@@ -165,7 +165,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
         }
         private void RecursivelyRemoveItemAttributes(Guid iScopeCollectionGuid)
         {
-            IScopeCollection asc = Item.GetItem<IScopeCollection>(iScopeCollectionGuid, ItemLoadFlags.WriteAccess);
+            IScopeCollection asc = Item.GetItem<IScopeCollection>(iScopeCollectionGuid, ItemLoadFlags.Writeable);
 
             // The collection is loaded with write access, and the cleared attributes are saved
             // before its children are visited.

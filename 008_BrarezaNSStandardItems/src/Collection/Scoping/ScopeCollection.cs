@@ -1427,7 +1427,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 						bool assignAllowed = CheckPermission( SecurityPermissionConstant.CreateChildren );
 						// The entry is shown but disabled unless the user may create children, may
 						// modify this group and the browser is fully supported.
-						cm.Items.Add( new ContextMenuItem( ScopeCreateContextMenuGuid, arm.GetString( "newScope" ), String.Format( "/Brareza/NS/Admin/Collections/ResourceViews/NewResourceGroup.aspx?ScopeSetGuid={0}&ParentScopeCollectionGuid={1}", m_scopeSet.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.treenavigator, ( assignAllowed && canModifyThis ) ? fullSupport : false ) );
+						cm.Items.Add( new ContextMenuItem( ScopeCreateContextMenuGuid, arm.GetString( "newScope" ), String.Format( "/Brareza/NS/Admin/Collections/ResourceViews/NewResourceGroup.aspx?ScopeSetGuid={0}&ParentScopeCollectionGuid={1}", m_scopeSet.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.UseNavigateCtrl, ( assignAllowed && canModifyThis ) ? fullSupport : false ) );
 					}
 				}
 			}
@@ -1449,7 +1449,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				bool canAssign = CanAssignResources();
 				if( canAssign )
 				{
-					ContextMenuItem assignTask = new ContextMenuItem( AssignResoucesContextMenuGuid, arm.GetString( "assignResources" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Collections/ResourceViews/EditGroup.aspx?ScopeSetGuid={0}&ItemGuid={1}&ResourceType=Resource\", \"\", \"740x510\", null )", m_scopeSet.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.customwindowdialog, canModifyThis ? fullSupport : false );
+					ContextMenuItem assignTask = new ContextMenuItem( AssignResoucesContextMenuGuid, arm.GetString( "assignResources" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Collections/ResourceViews/EditGroup.aspx?ScopeSetGuid={0}&ItemGuid={1}&ResourceType=Resource\", \"\", \"740x510\", null )", m_scopeSet.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.ModalDialog, canModifyThis ? fullSupport : false );
 					contextMenu.Insert( Folder.FolderPropertiesContextMenuGuid, assignTask, true );
 				}
 
@@ -1465,13 +1465,13 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 					contextMenu.Insert( Folder.FolderPropertiesContextMenuGuid, manageSecurity, true );
 
 					// Add modal dialogs to the newly created CM
-					ContextMenuItem manageTask = new ContextMenuItem( ManageContextMenuGuid, arm.GetString( "manage" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Manage\", \"\", \"720x550\", null )", this.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.customwindowdialog, canChangeSecurity ? fullSupport : false );
+					ContextMenuItem manageTask = new ContextMenuItem( ManageContextMenuGuid, arm.GetString( "manage" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Manage\", \"\", \"720x550\", null )", this.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.ModalDialog, canChangeSecurity ? fullSupport : false );
 					manageSecurity.Items.Add( manageTask );
 
-					ContextMenuItem readTask = new ContextMenuItem( ReadContextMenuGuid, arm.GetString( "read" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Read\", \"\", \"720x550\", null )", this.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.customwindowdialog, canChangeSecurity ? fullSupport : false );
+					ContextMenuItem readTask = new ContextMenuItem( ReadContextMenuGuid, arm.GetString( "read" ), String.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Read\", \"\", \"720x550\", null )", this.Guid.ToString( "D" ), this.Guid.ToString( "D" ) ), ContextMenuItemTarget.ModalDialog, canChangeSecurity ? fullSupport : false );
 					manageSecurity.Items.Add( readTask );
 
-					ContextMenuItem roleSecMgr = new ContextMenuItem( CustomContextMenuGuid, arm.GetString( "custom" ), String.Format( "/Brareza/NS/RoleSecMgr/RoleSecManager.aspx?ItemGuid={0}&srmview=allitem", Escaping.Escape( this.Guid.ToString(), EscapeFor.UriQuery ) ), ContextMenuItemTarget.window, canChangeSecurity ? fullSupport : false );
+					ContextMenuItem roleSecMgr = new ContextMenuItem( CustomContextMenuGuid, arm.GetString( "custom" ), String.Format( "/Brareza/NS/RoleSecMgr/RoleSecManager.aspx?ItemGuid={0}&srmview=allitem", Escaping.Escape( this.Guid.ToString(), EscapeFor.UriQuery ) ), ContextMenuItemTarget.NewWindow, canChangeSecurity ? fullSupport : false );
 					manageSecurity.Items.Add( roleSecMgr );
 				}
 

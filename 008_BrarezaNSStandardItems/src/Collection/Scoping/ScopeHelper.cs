@@ -498,7 +498,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				IList<Guid> filteredResources = GetInheritedMembershipUnscoped(scopeCollectionGuid);
 				if (filteredResources != null)
 				{
-					return new ReadOnlyList<DelayLoadIItem<Resource>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>(filteredResources, true, ItemLoadFlags.None, true, true));
+					return new ReadOnlyList<DelayLoadIItem<Resource>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>(filteredResources, true, ItemLoadFlags.Default, true, true));
 				}
 
 				return new ReadOnlyList<DelayLoadIItem<Resource>>(new List<DelayLoadIItem<Resource>>(), true);
@@ -538,7 +538,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				List<Guid> filteredResources = DataAccessLayer<ScopingDataAccessLayer>.Instance.spGetTrusteeScopeCollectionMembers(scopeCollectionGuid, trusteeMembership);
 				if (filteredResources != null)
 				{
-					return new ReadOnlyList<DelayLoadIItem<Resource>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>(filteredResources, true, ItemLoadFlags.None, true, true));
+					return new ReadOnlyList<DelayLoadIItem<Resource>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<Resource>(filteredResources, true, ItemLoadFlags.Default, true, true));
 				}
 
 				return new ReadOnlyList<DelayLoadIItem<Resource>>(new List<DelayLoadIItem<Resource>>(), true);
@@ -619,7 +619,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 
 				if (filteredResources != null)
 				{
-					return new ReadOnlyList<DelayLoadIItem<T>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<T>(filteredResources, true, ItemLoadFlags.None, true, true));
+					return new ReadOnlyList<DelayLoadIItem<T>>(DelayLoadItemHelper.GetDelayLoadIItemsByGuid<T>(filteredResources, true, ItemLoadFlags.Default, true, true));
 				}
 
 				return new ReadOnlyList<DelayLoadIItem<T>>(new List<DelayLoadIItem<T>>(), true);

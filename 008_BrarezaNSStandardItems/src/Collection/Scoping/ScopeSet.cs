@@ -1224,7 +1224,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				string.Format( "/Brareza/NS/Admin/Menu%20Items/CloneItem.aspx?TargetGuid={0}&TargetName={1}",
 					Escaping.Escape( this.Guid.ToString( "D" ), EscapeFor.XmlAttribute ),
 					Escaping.Escape( this.Name, EscapeFor.XmlAttribute ) ),
-				ContextMenuItemTarget.Window,
+				ContextMenuItemTarget.NewWindow,
 				clonable && fullSupportBrowser);
 
 			// The clone item is placed after the open-in-new-window entry, and the separator then
@@ -1261,7 +1261,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 							new ContextMenuItem( ScopeCollection.ScopeCreateContextMenuGuid,
 							resourceManager.GetString( "newScope" ),
 							createScopeCollectionCommand,
-							ContextMenuItemTarget.Dialog,
+							ContextMenuItemTarget.ModalDialog,
 							createChildrenPermission && writePermission && fullSupportBrowser );
 
 						pfMenu.Items.Add( menu );
@@ -1304,7 +1304,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 						new ContextMenuItem( ManageContextMenuGuid,
 						resourceManager.GetString( "manage" ),
 						string.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Manage\", \"\", \"720x550\", null )", Guid.ToString( "D" ), Guid.ToString( "D" ) ),
-						ContextMenuItemTarget.Container,
+						ContextMenuItemTarget.ContentArea,
 						changeSecurity && fullSupportBrowser );
 
 					mainMenu.Items.Add( menu );
@@ -1313,7 +1313,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 						new ContextMenuItem( ReadContextMenuGuid,
 						resourceManager.GetString( "read" ),
 						string.Format( "top.windowManager.openDialog( \"/Brareza/NS/Admin/Security/ManageItem.aspx?ItemGuid={0}&Action=Read\", \"\", \"720x550\", null )", Guid.ToString( "D" ), Guid.ToString( "D" ) ),
-						ContextMenuItemTarget.Container,
+						ContextMenuItemTarget.ContentArea,
 						changeSecurity && fullSupportBrowser );
 
 					mainMenu.Items.Add( menu2 );
@@ -1569,11 +1569,11 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 
 			foreach ( ItemReference reference in references )
 			{
-				if ( reference.ReferenceType == ItemReferenceType.Child )
+				if ( reference.ReferenceType == ItemReferenceType.RelatedChild )
 				{
 					// Collections are loaded shallow and without authorization checks, so every
 					// child reference can be cloned regardless of the current user.
-					ScopeCollection collection = Item.GetItem( reference.ChildItemGuid, ItemLoadFlags.NoAuthorization | ItemLoadFlags.Shallow ) as ScopeCollection;
+					ScopeCollection collection = Item.GetItem( reference.ChildItemGuid, ItemLoadFlags.IgnoreSecurity | ItemLoadFlags.Shallow ) as ScopeCollection;
 					if ( collection != null )
 					{
 						// Hidden collections are skipped, and so is their whole subtree.

@@ -169,7 +169,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 
                 ItemReference reference = new ItemReference(value,
                                                             ScopeCollectionResourceTypeHint,
-                                                            ItemReferenceType.Standard);
+                                                            ItemReferenceType.RelatedChild);
                 References.Add(reference);
 
                 // m_baseGuid is set along with the reference, so Name and Description switch to

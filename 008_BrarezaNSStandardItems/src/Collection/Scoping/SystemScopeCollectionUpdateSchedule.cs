@@ -74,7 +74,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 		{
 			systemScopeCollections = new List<SystemScopeCollection>();
 			ManagementItem.TryGetItems<SystemScopeCollection>(scopeGuids, 
-				ItemLoadFlags.LoadDepth | ItemLoadFlags.LoadInstallState | ItemLoadFlags.LoadSecurity, out systemScopeCollections);
+				ItemLoadFlags.LoadInstallState | ItemLoadFlags.LoadSecurity, out systemScopeCollections);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Brareza.NS.StandardItems.NSMessaging.Subscribers
 		/// </summary>
 		public override void OnNSMessage(INSMessage message)
 		{
-			SWDSupport.ManageDistributionPoints(Item.GetItem(m_guidPackage, ItemLoadFlags.Cached | ItemLoadFlags.ByPassSecurity) as PackageItem);
+			SWDSupport.ManageDistributionPoints(Item.GetItem(m_guidPackage, ItemLoadFlags.IgnoreSecurity) as PackageItem);
 		}
 	}
 }

@@ -303,7 +303,7 @@ namespace Brareza.NS.StandardItems.SiteServer.Report
                         // even when the source is serialized more than once.
                         mi.References.ClearReferences("related datasource");
 
-                        mi.References.Add(allPackageServersQuery, "related datasource", ItemReferenceType.Base);
+                        mi.References.Add(allPackageServersQuery, "related datasource", ItemReferenceType.RelatedChild);
                     }
                 }
 

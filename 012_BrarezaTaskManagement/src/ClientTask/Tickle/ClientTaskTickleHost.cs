@@ -209,13 +209,13 @@ namespace Brareza.TaskManagement.ClientTask.Tickle {
       private void Subscribe() {
         Unsubscribe();
         _taskManagementConfig.TickleServiceConfiguration.OnLoadSettingsChanged += OnLoadSettingsChanged;
-        _revocationMsgSubscriber = Item.GetItem<ClientTaskTickleHost>(RevocationMsgSubscriberGuid, null, ItemLoadFlags.IgnoreFlags);
+        _revocationMsgSubscriber = Item.GetItem<ClientTaskTickleHost>(RevocationMsgSubscriberGuid, null, ItemLoadFlags.IgnoreAttributes | ItemLoadFlags.IgnoreSecurity);
         if (_revocationMsgSubscriber != null)
           _revocationMsgSubscriber.MessageReceived += AgentTrustStateChangedToRevokedOrLegacy;
         else
           EventLog.ReportError("Unable to load Revocation Message Subscriber item: " + RevocationMsgSubscriberGuid);
 
-        _trustMsgSubscriber = Item.GetItem<ClientTaskTickleHost>(TrustMsgSubscriberGuid, null, ItemLoadFlags.IgnoreFlags);
+        _trustMsgSubscriber = Item.GetItem<ClientTaskTickleHost>(TrustMsgSubscriberGuid, null, ItemLoadFlags.IgnoreAttributes | ItemLoadFlags.IgnoreSecurity);
         if (_trustMsgSubscriber != null)
           _trustMsgSubscriber.MessageReceived += AgentTrustStateChangedToTrusted;
         else

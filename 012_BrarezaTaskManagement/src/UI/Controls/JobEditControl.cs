@@ -213,7 +213,7 @@ namespace Brareza.TaskManagement.UI.Controls
             }
 
             //Immutable
-            BrarezaTaskType taskType = (BrarezaTaskType) Item.GetItem( task.TaskTypeItem.Guid, ItemLoadFlags.Immutable );
+            BrarezaTaskType taskType = (BrarezaTaskType) Item.GetItem( task.TaskTypeItem.Guid, ItemLoadFlags.Default );
             if ( taskType == null )
             {
                 throw new Exception( "Unable to load item " + task.TaskTypeItem );

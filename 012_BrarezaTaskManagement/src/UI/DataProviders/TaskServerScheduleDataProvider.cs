@@ -35,7 +35,7 @@ namespace Brareza.TaskManagement.UI.DataProviders
             {
                 ItemCollection items = ItemHelper.GetItemsByClass(
                     SharedScheduleClassGuid.Guid, 
-                    ItemLoadFlags.Header);
+                    ItemLoadFlags.Shallow);
 
                 foreach (IItem item in items)
                 {

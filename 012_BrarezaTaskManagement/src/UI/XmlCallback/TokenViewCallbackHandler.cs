@@ -154,7 +154,7 @@ namespace Brareza.TaskManagement.UI.XmlCallback
                 {
                     // Need to do security check first, load is for edit.
                     var item = (SimpleToken)Item.GetItem(
-                        new Guid( TokenGuid ), ItemLoadFlags.Edit );
+                        new Guid( TokenGuid ), ItemLoadFlags.Writeable );
 
                     // Only check for name conflicts if the token name is to be altered.
                     if( baseTokenName != item.BaseTokenName && BaseToken.FindToken( baseTokenName ) != null )

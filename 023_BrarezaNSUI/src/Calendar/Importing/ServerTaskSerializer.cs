@@ -208,8 +208,8 @@ namespace Brareza.NS.UI.Calendar.Importing
 					return null;
 				}
 
-				// Times are fixed UTC and the item is a base item with an empty, read-only
-				// extra-guid list.
+				// Times are UTC and the item is an event with an empty, read-only extra-guid
+				// list.
 				scheduleInput = new ScheduleInfoInput( item, this.GetType(), ScheduleTimeContext.UTC, ScheduledItemType.Event, new ReadOnlyGuidCollection( new GuidCollection() ) );
 			}
 			// Null when scheduling is disabled, so disabled tasks never reach the calendar.

@@ -207,7 +207,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
                 btnUpdate.Visible = false;
             }
             // The update link stays hidden without write permission or when the report is
-            // AlwaysUpToDate.
+            // NoModify.
             if (!CanUpdatePivotView())
                 btnUpdate.Visible = false;
             base.OnPreRender(e);
@@ -229,7 +229,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
         {
             Item item = (Item)DataSource;
             bool isSecuritySetting = false;
-            // Editing is allowed only when the AlwaysUpToDate attribute is not set.
+            // Editing is allowed only when the NoModify attribute is not set.
             if ((item.ItemAttributes & ItemAttributes.NoModify) != ItemAttributes.NoModify)
                 isSecuritySetting = true;
             return SecurityCache.Demand(item.Guid, SecurityPermissionConstant.Write) && isSecuritySetting;

@@ -13,17 +13,10 @@ namespace Brareza.NS.Exceptions
 			E_REPORT_CACHE_TIMEOUT,
 		}
 
-		private E_CACHE_TYPE m_cacheType = E_CACHE_TYPE.BRIREREN_CACHE_GENERAL;
-
 		public BrireRenCacheTimeOutException() : base() { }
 
-		public BrireRenCacheTimeOutException(E_CACHE_TYPE cacheType, string message) : base(message) { m_cacheType = cacheType; }
+		public BrireRenCacheTimeOutException(E_CACHE_TYPE cacheType, string message) : base(message) { }
 
 		protected BrireRenCacheTimeOutException(SerializationInfo info, StreamingContext context) : base(info, context) { }
-
-		public E_CACHE_TYPE CacheType
-		{
-			get { return m_cacheType; }
-		}
 	}
 }

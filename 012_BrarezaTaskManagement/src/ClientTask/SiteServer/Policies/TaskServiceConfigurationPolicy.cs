@@ -158,7 +158,7 @@ namespace Brareza.TaskManagement.ClientTask.SiteServer.Policies
 			foreach (Guid guid in guids)
 			{
 				TaskServiceConfigurationPolicy policy = readOnly
-					? Item.GetItem<TaskServiceConfigurationPolicy>(guid, ItemLoadFlags.ReadOnly)
+					? Item.GetItem<TaskServiceConfigurationPolicy>(guid, ItemLoadFlags.Default)
 					: Item.GetItem<TaskServiceConfigurationPolicy>(guid);
 				if (policy != null && (!enabledOnly || policy.Enabled))
 				{
