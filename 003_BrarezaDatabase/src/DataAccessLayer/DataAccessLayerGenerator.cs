@@ -51,6 +51,8 @@ namespace Brareza.Database.DataAccessLayer
 			public bool HasEmptyDelimiterAttribute = false;
 			public string EmptyDelimiter = null;
 			public MethodInfo RecordFactory = null;
+			public DataProcessorAttribute DataProcessor = null;
+			public bool IsMultiResultContainer = false;
 
 			private ProcInfo()
 			{			
@@ -300,6 +302,9 @@ namespace Brareza.Database.DataAccessLayer
 
 				rval.MethodName = mi.Name;
 				rval.UseParameterForStoredProcName = false;
+
+				rval.DataProcessor = (DataProcessorAttribute)Attribute.GetCustomAttribute(mi, typeof(DataProcessorAttribute), false);
+				rval.IsMultiResultContainer = mi.ReturnParameter.IsDefined(typeof(MultiResultContainerAttribute), false);
 
 				// With UseFirstParameterAsProcedureName the first string argument is the procedure
 				// name at run time and is never sent as a procedure parameter.
@@ -703,7 +708,9 @@ namespace Brareza.Database.DataAccessLayer
 				{
 					using (CodeProfiler.StartProfiling("DataAccessLayer", "LoadExistingAssembly"))
 					{
-						shadowAssembly = Assembly.LoadFile(filename);
+						// Loaded from its bytes: Mono shares an assembly loaded from a path between the
+						// application domains of a process, bound to the first domain's Brareza.
+						shadowAssembly = Assembly.Load(File.ReadAllBytes(filename));
 					}
 				}
 
@@ -783,7 +790,7 @@ namespace Brareza.Database.DataAccessLayer
 				// referenced, since the generated code imports Brareza.Common.
 				foreach ( Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
 				{
-					if ( a.Location.EndsWith("brareza.common.dll", StringComparison.OrdinalIgnoreCase) )
+					if ( !a.IsDynamic && a.Location.EndsWith("brareza.common.dll", StringComparison.OrdinalIgnoreCase) )
 					{
 						cp.ReferencedAssemblies.Add( a.Location );
 						break;
@@ -798,6 +805,7 @@ namespace Brareza.Database.DataAccessLayer
 				}
 
 				cp.ReferencedAssemblies.Add("System.dll");
+				cp.ReferencedAssemblies.Add("System.Core.dll");
 				cp.ReferencedAssemblies.Add("System.Data.dll");
 				cp.ReferencedAssemblies.Add("System.Xml.dll");
 
@@ -967,6 +975,9 @@ namespace Brareza.Database.DataAccessLayer
 		private void ImplementMethod(CSCodeGenenrator codeGen, ProcInfo pi)
         {
             string returnTypeName = GetTypeName(pi.ReturnType);
+            // An interface result such as IEnumerable<T> is built as a List<T>.
+            string rvalTypeName = pi.ReturnType.IsInterface && pi.ReturnType.IsGenericType
+                ? GetTypeName(typeof(List<>).MakeGenericType(pi.ReturnType.GetGenericArguments())) : returnTypeName;
             bool hasInt32ReturnValue = pi.ReturnType == typeof(int);
             // hasReturnValue means a result must be read from a reader. Int32 is left out because
             // it comes from the return value, scalar or row count, and any by-ref parameter forces
@@ -981,7 +992,7 @@ namespace Brareza.Database.DataAccessLayer
 
             if (pi.ReturnType != typeof(void))
             {
-                codeGen.DeclareVar(returnTypeName, "rval");
+                codeGen.DeclareVar(rvalTypeName, "rval");
 
                 if (!pi.ReturnType.IsValueType)
                 {
@@ -1205,6 +1216,21 @@ namespace Brareza.Database.DataAccessLayer
 						}
 						codeGen.EndIf();
                     }
+					else if (pi.IsMultiResultContainer)
+					{
+						// Each ResultContainer list field takes column 0 of one result set, in field order.
+						codeGen.AssignVar("rval", "new " + returnTypeName + "()");
+						foreach (FieldInfo fi in pi.ReturnType.GetFields())
+						{
+							if (!fi.IsDefined(typeof(ResultContainerAttribute), false)) continue;
+							Type elementType = fi.FieldType.GetGenericArguments()[0];
+							codeGen.AssignVar("rval." + fi.Name, "new " + GetTypeName(fi.FieldType) + "()");
+							codeGen.StartWhile("reader.Read()");
+							codeGen.CallMethod("rval." + fi.Name + ".Add", "", "", "(" + GetTypeName(elementType) + ")reader." + ReaderGetMethodName(elementType) + "(0)");
+							codeGen.EndWhile();
+							codeGen.CallMethod("reader.NextResult");
+						}
+					}
 					else if (!pi.ReturnType.IsGenericType)
 					{
 						//this is NOT a generic enumarable
@@ -1242,13 +1268,21 @@ namespace Brareza.Database.DataAccessLayer
 					}
                     else
                     {
-                        codeGen.AssignVar("rval", "new " + returnTypeName + " ()");
+                        codeGen.AssignVar("rval", "new " + rvalTypeName + " ()");
                         codeGen.StartWhile("reader.Read()");
 
                         string objectTypeName = GetTypeName(pi.ReturnType.GetGenericArguments()[0]);
                         Type objectType = pi.ReturnType.GetGenericArguments()[0];
 
-                        if (RecordFactory != null)
+                        bool readByProcessor = pi.DataProcessor != null && (pi.DataProcessor.Read || pi.DataProcessor.FullRead);
+                        if (readByProcessor)
+                        {
+                            // The processor reads each row: Read returns the element to add, FullRead adds it itself.
+                            string read = GetTypeName(pi.DataProcessor.StaticProcessor) + ".Read";
+                            if (pi.DataProcessor.Read) codeGen.CallMethod("rval.Add", "", "", read + "(rval, reader)");
+                            else codeGen.CallMethod(read, "", "", "rval", "reader");
+                        }
+                        else if (RecordFactory != null)
                         {
                             // generate code that calls a special static record factory
                             this.GenerateRecordFactoryFieldAssignments(codeGen, RecordFactory, objectTypeName + " o");
@@ -1266,7 +1300,8 @@ namespace Brareza.Database.DataAccessLayer
                         }
 
 
-                        codeGen.CallMethod("rval.Add", "", "", "o");
+                        if (!readByProcessor)
+                            codeGen.CallMethod("rval.Add", "", "", "o");
                         codeGen.EndWhile();
                     }
 
@@ -2098,6 +2133,7 @@ namespace Brareza.Database.DataAccessLayer
 						m_readerGetMethodName[typeof(double)] = "GetDouble";
 						m_readerGetMethodName[typeof(Int16)] = "GetInt16";
 						m_readerGetMethodName[typeof(byte)] = "GetByte";
+						m_readerGetMethodName[typeof(decimal)] = "GetDecimal";
 						m_readerGetMethodName[typeof(byte[])] = "GetValue";
 						m_readerGetMethodName[typeof(Nullable<long>)] = "GetInt64";
 						m_readerGetMethodName[typeof(Nullable<int>)] = "GetInt32";

@@ -12,6 +12,10 @@ namespace Brareza.NS.Utilities
 	/// </summary>
 	public static class StringManager2
 	{
+		/// <summary>Strings read ahead by CacheStrings on this thread, by base guid, reference and culture.</summary>
+		[ThreadStatic]
+		private static Dictionary<string, string> s_cachedStrings;
+
 		public static string GetString(Guid baseGuid, string stringRef)
 		{
 			return GetString(baseGuid, stringRef, CultureInfo.CurrentUICulture);
@@ -23,8 +27,35 @@ namespace Brareza.NS.Utilities
 		public static string GetString(Guid baseGuid, string stringRef, CultureInfo culture)
 		{
 			string value;
+			string key = CacheKey(baseGuid, stringRef, culture);
+			if (s_cachedStrings != null && s_cachedStrings.TryGetValue(key, out value))
+			{
+				s_cachedStrings.Remove(key);
+				return value;
+			}
 			DataAccessLayer<StringManagerDAL>.Instance.spGetLocalisedString((culture ?? CultureInfo.CurrentUICulture).Name, stringRef, baseGuid, out value);
 			return value;
+		}
+
+		/// <summary>
+		/// Reads the strings of the lookups in one call; the GetString calls on this thread that follow take each of them once.
+		/// </summary>
+		public static void CacheStrings(List<BrarezaString> lookups)
+		{
+			List<BrarezaString> found = GetStrings(lookups);
+			var cached = new Dictionary<string, string>();
+			foreach (BrarezaString lookup in lookups)
+			{
+				BrarezaString str = found.FirstOrDefault(f => f.BaseGuid == lookup.BaseGuid && f.StringRef == lookup.StringRef);
+				if (str != null)
+					cached[CacheKey(lookup.BaseGuid, lookup.StringRef, lookup.CultureInfo)] = str.String;
+			}
+			s_cachedStrings = cached;
+		}
+
+		private static string CacheKey(Guid baseGuid, string stringRef, CultureInfo culture)
+		{
+			return baseGuid.ToString() + "|" + stringRef + "|" + (culture ?? CultureInfo.CurrentUICulture).Name;
 		}
 
 		public static void SetString(Guid baseGuid, string stringRef, string value)

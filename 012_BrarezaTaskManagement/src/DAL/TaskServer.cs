@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Brareza.Database.DataAccessLayer.Attributes;
+using Brareza.Database.DataAccessLayer.Batching;
 using Brareza.NS.DataAccessLayer;
+using Brareza.NS.Security.DataAccessLayer;
 
 #pragma warning disable 1591
 
@@ -14,6 +16,7 @@ namespace Brareza.TaskManagement.DAL
         /// Task server guid to name, of the task servers registered with that NS.
         /// </summary>
         [ProcedureName("tmGetAllRegisteredTaskServersMap")]
+        [DataProcessor(StaticProcessor = typeof(SimpleGuidDictionaryProcessor), FullRead = true)]
         public abstract Dictionary<Guid, string> GetAllRegisteredTaskServersMap(Guid NSResourceGuid);
 
         [ProcedureName("tmCheckClientActiveJobs")]
@@ -29,7 +32,9 @@ namespace Brareza.TaskManagement.DAL
         public abstract void OnBeforeMerge(Guid ToResourceGuid, Guid FromResourceGuid);
 
         [ProcedureName("tmGetUnmergedMerges")]
-        public abstract TmResourceMerges GetUnmergedMerges();
+        public abstract DataTable GetUnmergedMergesTable();
+
+        public TmResourceMerges GetUnmergedMerges() { return new TmResourceMerges { Merges = GetUnmergedMergesTable() }; }
 
         [ProcedureName("tmMergeResources")]
         public abstract void MergeResources(long Id);
@@ -38,13 +43,19 @@ namespace Brareza.TaskManagement.DAL
         public abstract void MarkMerged(long Id);
 
         [ProcedureName("tmGetMerges")]
-        public abstract TmResourceMerges GetMerges(Guid TaskServerGuid);
+        public abstract DataTable GetMergesTable(Guid TaskServerGuid);
+
+        public TmResourceMerges GetMerges(Guid TaskServerGuid) { return new TmResourceMerges { Merges = GetMergesTable(TaskServerGuid) }; }
 
         [ProcedureName("tmGetMergesByTime")]
-        public abstract TmResourceMerges GetMergesByTime(Guid TaskServerGuid, DateTime MinTime);
+        public abstract DataTable GetMergesByTimeTable(Guid TaskServerGuid, DateTime MinTime);
+
+        public TmResourceMerges GetMergesByTime(Guid TaskServerGuid, DateTime MinTime) { return new TmResourceMerges { Merges = GetMergesByTimeTable(TaskServerGuid, MinTime) }; }
 
         [ProcedureName("tmGetMergesById")]
-        public abstract TmResourceMerges GetMergesById(Guid TaskServerGuid, long MinId);
+        public abstract DataTable GetMergesByIdTable(Guid TaskServerGuid, long MinId);
+
+        public TmResourceMerges GetMergesById(Guid TaskServerGuid, long MinId) { return new TmResourceMerges { Merges = GetMergesByIdTable(TaskServerGuid, MinId) }; }
 
         [ProcedureName("tmGetProceduresInWhiteList")]
         public abstract List<string> GetProceduresInWhiteList();
@@ -94,6 +105,7 @@ namespace Brareza.TaskManagement.DAL
 
         [ProcedureName("tmGetClientNames")]
         [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [DataProcessor(StaticProcessor = typeof(SimpleGuidDictionaryProcessor), FullRead = true)]
         public abstract Dictionary<Guid, string> GetClientNames(ICollection<Guid> ResourceGuids);
 
         [ProcedureName("tmGetLatestTaskVersions")]

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Brareza.Database.DataAccessLayer.Attributes;
 
 namespace Brareza.TaskManagement.DAL
 {
@@ -9,7 +8,6 @@ namespace Brareza.TaskManagement.DAL
     /// </summary>
     public class TmResourceMerges
     {
-        [ResultContainer]
         public DataTable Merges;
 
         public int Count

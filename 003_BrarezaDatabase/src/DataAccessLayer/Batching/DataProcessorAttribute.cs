@@ -17,7 +17,7 @@ namespace Brareza.Database.DataAccessLayer.Batching
 		// Each row is read by the processor's Read(result, reader).
 		public bool Read { get; set; }
 
-		// The processor reads the whole result set at once.
+		// The processor's Read(result, reader) adds each row to the result itself.
 		public bool FullRead { get; set; }
 
 		// Each RowType row is added to the result through its Add method.

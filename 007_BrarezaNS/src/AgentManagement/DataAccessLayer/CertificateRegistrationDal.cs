@@ -25,7 +25,7 @@ namespace Brareza.NS.AgentManagement.DataAccessLayer
 		public abstract CertificateRegistrationRow spCertificateRegistrationGet(Guid Guid, string Scope);
 
 		public abstract void spCertificateRegistrationSave(Guid Guid, Guid ResourceGuid, Guid ParentGuid, string Scope, string Thumbprint,
-			string SerialNumber, string SubjectDN, string Issuer, DateTime ExpirationDate, byte[] CertificateData);
+			string SerialNumber, string SubjectDN, string Issuer, DateTime ExpirationDate, [VarBinary] byte[] CertificateData);
 
 		[ReturnValue(ReturnValueType.Scalar)]
 		public abstract Guid spCertificateRegistrationGetParentPackage(Guid Guid);

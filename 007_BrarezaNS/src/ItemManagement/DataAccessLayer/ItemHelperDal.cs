@@ -268,19 +268,19 @@ namespace Brareza.NS.ItemManagement.DataAccessLayer
         public abstract List<Guid> spFilterHierarchyManagedItems( List<Guid> itemGuids );
 
         /// <summary>
-        /// Internal variant of spFilterHierarchyManagedItems that takes any ICollection. It returns
+        /// Variant of spFilterHierarchyManagedItems that takes any ICollection. It returns
         /// the subset of the given Guids that are hierarchy managed, not a per-item flag.
         /// </summary>
         [ProcedureName( "spFilterHierarchyManagedItems" )]
         [CallingConventionByDelimitedList( int.MaxValue, ResultCountRatio = 1 )]
-        internal abstract List<Guid> spIsHierarchyManagedItems( ICollection<Guid> itemGuids );
+        public abstract List<Guid> spIsHierarchyManagedItems( ICollection<Guid> itemGuids );
 
         /// <summary>
         /// Same as the list form above, but the result is a Set for membership tests.
         /// </summary>
         [CallingConventionByDelimitedList( int.MaxValue, ResultCountRatio = 1 )]
         [ProcedureName( "spFilterHierarchyManagedItems" )]
-        internal abstract Set<Guid> spIsHierarchyManagedItemsSet( ICollection<Guid> itemGuids );
+        public abstract Set<Guid> spIsHierarchyManagedItemsSet( ICollection<Guid> itemGuids );
         /// <summary>
         /// The list is built with the constructor argument "16".
         /// </summary>

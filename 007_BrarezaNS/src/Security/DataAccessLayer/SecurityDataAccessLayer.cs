@@ -28,7 +28,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 		//
 		/////////////////////////////////////////////////////////////////
 
-		internal abstract void Security_spCreateSecurityDescriptor2(Guid EntityGuid, string Owner, Guid ParentGuid, Guid ClassGuid, bool Inheriting);
+		public abstract void Security_spCreateSecurityDescriptor2(Guid EntityGuid, string Owner, Guid ParentGuid, Guid ClassGuid, bool Inheriting);
 
 		#endregion Step 1 Must to implement abstract methods.
 
@@ -44,38 +44,38 @@ namespace Brareza.NS.Security.DataAccessLayer
 		/// <param name="FlPermission">Flags selecting which objects the permissions will apply to.</param>
 		/// <param name="PermissionGuids">The Permission of each ACE.</param>
 		[CallingConventionByDelimitedList]
-		internal abstract void Security_spSetSecurityDescriptor(Guid EntityGuid, string Owner, SecurityDescriptorFlag FlUpdate, SecurityHierarchyFlag FlPermission, ICollection<Guid> TrusteeGuids, ICollection<Guid> PermissionGuids);
+		public abstract void Security_spSetSecurityDescriptor(Guid EntityGuid, string Owner, SecurityDescriptorFlag FlUpdate, SecurityHierarchyFlag FlPermission, ICollection<Guid> TrusteeGuids, ICollection<Guid> PermissionGuids);
 
 		/// <summary>
 		/// Deletes a Security Entity. if the Entity does not exist then nothing happens.
 		/// </summary>
 		/// <param name="EntityGuid">The unique Entity to be deleted.</param>
-		internal abstract void Security_spDeleteEntity(Guid EntityGuid);
+		public abstract void Security_spDeleteEntity(Guid EntityGuid);
 
 		/// <summary>
 		/// Checks if the Entity has any children.
 		/// </summary>
 		/// <param name="EntityGuid">The Entiy to check.</param>
-		internal abstract bool Security_spHasChildren(Guid EntityGuid);
+		public abstract bool Security_spHasChildren(Guid EntityGuid);
 
 		/// <summary>
 		/// Determine if a Security Entity has a Security Descriptor
 		/// </summary>
 		/// <param name="EntityGuid">The Entiy to check.</param>
 		/// <returns>"1" or "0" with the result.</returns>
-		internal abstract bool Security_spSecurityEntityExists(Guid EntityGuid);
+		public abstract bool Security_spSecurityEntityExists(Guid EntityGuid);
 
 		/// <summary>
 		/// Gets the Parent Entity of a Security Entity
 		/// </summary>
 		/// <param name="EntityGuid">The Entity to check.</param>
-		internal abstract Guid Security_spGetSecurityEntityParent(Guid EntityGuid);
+		public abstract Guid Security_spGetSecurityEntityParent(Guid EntityGuid);
 
 		/// <summary>
 		/// Gets the Security Type of a Security Entity
 		/// </summary>
 		/// <param name="EntityGuid">The Entity to check.</param>
-		internal abstract Guid Security_spGetSecurityEntityType(Guid EntityGuid);
+		public abstract Guid Security_spGetSecurityEntityType(Guid EntityGuid);
 
 		#endregion Step 2 Create implementation methods
 
@@ -605,7 +605,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 		/// </summary>
 		[ProcedureName("spGetRoles")]
 		[CallingConventionByDelimitedList(ResultCountRatio = 1)]
-		internal abstract List<SecurityRoleRow> spGetRoleRows(ICollection<Guid> lstRoleGuids);
+		public abstract List<SecurityRoleRow> spGetRoleRows(ICollection<Guid> lstRoleGuids);
 
 		/// <summary>
 		/// Each row is built by RoleListProcessor.Read, so this inherits that method's non-null
@@ -614,7 +614,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 		[DataProcessor(StaticProcessor = typeof(RoleListProcessor), Read = true)]
 		[ProcedureName("spGetRoles")]
 		[CallingConventionByDelimitedList(ResultCountRatio = 1)]
-		internal abstract List<Role> spGetRoles(ICollection<Guid> lstRoleGuids);
+		public abstract List<Role> spGetRoles(ICollection<Guid> lstRoleGuids);
 
 		/// <summary>
 		/// Returns one trustee identity per role row, in the order the procedure returns the rows.
@@ -622,13 +622,13 @@ namespace Brareza.NS.Security.DataAccessLayer
 		[CallingConventionByDelimitedList(ResultCountRatio = 1)]
 		[DataProcessor(StaticProcessor = typeof(RoleTrusteeIdentitiesListProcessor), Read = true)]
 		[ProcedureName("spGetRoles")]
-		internal abstract List<string> spGetRoleTrusteeIdentities(ICollection<Guid> lstRoleGuids);
+		public abstract List<string> spGetRoleTrusteeIdentities(ICollection<Guid> lstRoleGuids);
 
 		/// <summary>
 		/// The trustees are passed as a single preformatted string, not a collection, so the caller
 		/// owns its delimiting.
 		/// </summary>
-		internal abstract bool spDemandPrivilege(Guid guidPrivilege, string TrusteeList);
+		public abstract bool spDemandPrivilege(Guid guidPrivilege, string TrusteeList);
 
 		/// <summary>
 		/// Filters out managed readonly roles from the array of roles
@@ -662,7 +662,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 	/// Row readers for spGetSecurityGuidsForItemGuidsIntoDictionary and similar calls. Each call
 	/// handles one row and adds it to the caller's dictionary.
 	/// </summary>
-	internal static class SimpleGuidDictionaryProcessor
+	public static class SimpleGuidDictionaryProcessor
 	{
 		public static void Read(IDictionary<Guid, Guid> re, IDataReader reader)
 		{
@@ -703,7 +703,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 	/// <summary>
 	/// Turns one spGetRoles row into a Role.
 	/// </summary>
-	internal static class RoleListProcessor
+	public static class RoleListProcessor
 	{
 		public static Role Read(List<Role> rval, IDataReader reader)
 		{
@@ -721,7 +721,7 @@ namespace Brareza.NS.Security.DataAccessLayer
 	/// <summary>
 	/// Takes only the trustee identity column from spGetRoles rows.
 	/// </summary>
-	internal static class RoleTrusteeIdentitiesListProcessor
+	public static class RoleTrusteeIdentitiesListProcessor
 	{
 		public static string Read(List<string> rval, IDataReader reader)
 		{

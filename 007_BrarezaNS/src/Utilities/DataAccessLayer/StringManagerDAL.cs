@@ -45,7 +45,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		[Attributes.RetryOnDeadlock]
 		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0, IsForcedReplace = true)]
 		[Attributes.ProcedureName(nameof(spGetLocalisedStrings))]
-		internal abstract List<BrarezaString> spLookupLocalisedStrings([Batching.DataProcessor(
+		public abstract List<BrarezaString> spLookupLocalisedStrings([Batching.DataProcessor(
 			 StaticProcessor = typeof(BrarezaString), 
 			 EnclosedFieldNames = nameof(DalStringSet.BaseGuids) + "," + nameof(DalStringSet.StringRefs) + "," + nameof(DalStringSet.Cultures),
 			 FullParameterGlue = true, Append = true)] ICollection<IBrarezaStringLookup> Strings);
