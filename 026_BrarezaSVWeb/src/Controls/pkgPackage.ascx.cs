@@ -295,7 +295,7 @@ namespace Brareza.SV.Web.Controls
                     // and Substring(-1) throws.
                     CharAtEndofString = m_packageItem.Location.Trim().Substring(m_packageItem.Location.Trim().Length - 1);
 
-                    // For CMAPI, PackageLocation is set further down from Location alone, with the
+                    // For a Url source, PackageLocation is set further down from Location alone, with the
                     // file name appended to PackageDirectory instead.
                     if (m_packageItem.SourceType != SourceType.Url)
                     {

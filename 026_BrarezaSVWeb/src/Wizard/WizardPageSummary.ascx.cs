@@ -58,7 +58,7 @@ namespace Brareza.SV.Web.Wizard
 		private wizSoftwarePortal m_pageSoftwarePortal = null;
 
 		/// <summary>
-		/// Page scope, so the flag outlives the other controls' state; it is set only once
+		/// Server scope, so the flag outlives the other controls' state; it is set only once
 		/// finishing has written every item.
 		/// </summary>
 		[PersistAttribute(Scope.Server)]
