@@ -107,7 +107,13 @@ namespace Brareza.Diagnostics.Utility
     /// <summary> Guid attribute, or Guid.Empty when missing or not a guid. </summary>
     public static Guid GetAttrGuid ( XmlNode oNode, string sName )
     {
-      return GuidOps.Str2Guid ( GetAttr ( oNode, sName ), Guid.Empty );
+      return GetAttrGuid ( oNode, sName, Guid.Empty );
+    }
+
+    /// <summary> Guid attribute, or the default when missing or not a guid. </summary>
+    public static Guid GetAttrGuid ( XmlNode oNode, string sName, Guid gDefault )
+    {
+      return GuidOps.Str2Guid ( GetAttr ( oNode, sName ), gDefault );
     }
 
     /// <summary> Text of the named child element, or the default when there is none. </summary>

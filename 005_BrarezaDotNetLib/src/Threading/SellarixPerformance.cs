@@ -18,7 +18,7 @@ namespace Brareza.DotNetLib.Threading
         /// The type is resolved by name at run time, so this library carries no compile-time
         /// reference to it; when it cannot be loaded, a local event and flag are used instead.
         /// </summary>
-        private const string ProfilingPerformanceType = "Brareza.Profiling.Threading.ProfilingPerformance, Brareza.Profiling, Version=7.5.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f";
+        private const string ProfilingPerformanceType = "Brareza.Profiling.Threading.ProfilingPerformance, Brareza";
         private static readonly System.Collections.Generic.List<ShutdownAction> ShutdownSubscribers = new System.Collections.Generic.List<ShutdownAction>(4);
         public static readonly ManualResetEvent ShutdownEvent;
         private static volatile bool _shuttingDown;

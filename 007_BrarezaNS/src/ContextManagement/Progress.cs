@@ -33,7 +33,7 @@ namespace Brareza.NS.ContextManagement
 			_statusMessage = statusMessage ?? string.Empty;
 		}
 
-		public string Name { get; private set; }
+		public string Name { get; internal set; }
 
 		public int PercentCompleted
 		{

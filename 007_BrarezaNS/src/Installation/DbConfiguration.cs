@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
+using Brareza.NS.Configuration;
 using Microsoft.Win32;
 
 namespace Brareza.NS.Installation
@@ -54,6 +56,78 @@ namespace Brareza.NS.Installation
 					Brareza.NS.Logging.EventLog.ReportWarning("Uninstalling product '" + productName + "' could not delete item " + itemGuid.ToString("B"), ex);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Points the server at the database <paramref name="dbname"/> on <paramref name="server"/>: connects as the
+		/// account given (a Windows account "DOMAIN\user", or none, with integrated security, another name as a SQL
+		/// login), creates the database when it is missing and <paramref name="createDatabase"/> is set, then keeps
+		/// the account for the server's connections and stores the DSN with the timeout (seconds).
+		/// </summary>
+		internal static void SetupDatabase(string user, string password, string server, string dbname, int timeout, bool createDatabase)
+		{
+			using (var connection = new SqlConnection(ConnectionStringOf(user, password, server, "master", timeout)))
+			using (var command = new SqlCommand(
+				"IF DB_ID(@name) IS NULL\r\n" +
+				"	IF @create = 0 RAISERROR(N'The database %s does not exist.', 16, 1, @name)\r\n" +
+				"	ELSE BEGIN DECLARE @sql nvarchar(300) = N'CREATE DATABASE ' + QUOTENAME(@name); EXEC (@sql) END", connection))
+			{
+				connection.Open();
+				command.CommandTimeout = timeout;
+				command.Parameters.Add("@name", SqlDbType.NVarChar, 128).Value = dbname;
+				command.Parameters.Add("@create", SqlDbType.Bit).Value = createDatabase;
+				command.ExecuteNonQuery();
+			}
+			bool integrated = IsIntegrated(user);
+			UserName = integrated ? null : user;
+			Password = integrated ? null : password;
+			Registry.SetValue(RegistryKey, DsnValueName, "Server=" + server + ";Database=" + dbname + ";Connect Timeout=" + timeout);
+			AppIdentityChangedMessage.RaiseIdentityChangeNotification(AppIdentityChangedMessage.IdentityType.kDatabaseIdentity, user, password);
+		}
+
+		/// <summary>
+		/// Gives the reporting account read access to the database <paramref name="dbname"/> on <paramref name="server"/>:
+		/// the installing account connects with integrated security and adds the account's login (a Windows login, or a
+		/// SQL login with the password) when there is none, its database user, and puts that user in db_datareader.
+		/// </summary>
+		internal static void ConfigureReportingDatabase(string user, string password, string server, string dbname)
+		{
+			using (var connection = new SqlConnection(ConnectionStringOf(null, null, server, dbname, ConnectTimeout)))
+			using (var command = new SqlCommand(
+				"IF SUSER_SID(@user) IS NULL\r\n" +
+				"	IF @windows = 1 EXEC sp_grantlogin @user ELSE EXEC sp_addlogin @user, @password\r\n" +
+				"DECLARE @member sysname = (SELECT name FROM sys.database_principals WHERE sid = SUSER_SID(@user))\r\n" +
+				"IF @member IS NULL\r\n" +
+				"BEGIN\r\n" +
+				"	EXEC sp_grantdbaccess @user\r\n" +
+				"	SET @member = @user\r\n" +
+				"END\r\n" +
+				"EXEC sp_addrolemember N'db_datareader', @member", connection))
+			{
+				connection.Open();
+				command.Parameters.Add("@user", SqlDbType.NVarChar, 128).Value = user;
+				command.Parameters.Add("@password", SqlDbType.NVarChar, 128).Value = (object)password ?? DBNull.Value;
+				command.Parameters.Add("@windows", SqlDbType.Bit).Value = IsIntegrated(user);
+				command.ExecuteNonQuery();
+			}
+		}
+
+		private static bool IsIntegrated(string user)
+		{
+			return string.IsNullOrEmpty(user) || user.IndexOf('\\') >= 0;
+		}
+
+		private static string ConnectionStringOf(string user, string password, string server, string catalog, int timeout)
+		{
+			var builder = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = catalog, ConnectTimeout = timeout };
+			if (IsIntegrated(user))
+				builder.IntegratedSecurity = true;
+			else
+			{
+				builder.UserID = user;
+				builder.Password = password;
+			}
+			return builder.ConnectionString;
 		}
 
 		public static string ConnectionString

@@ -50,6 +50,16 @@ namespace Brareza.NS.Security
 			SetContextData( WindowsIdentity.GetCurrent(), test );
 		}
 
+		/// <summary>
+		/// Sets the context to the thread's identity when the thread has none yet (hosts that call
+		/// the server's classes from outside a request or task).
+		/// </summary>
+		public static void EnsureContextData( bool test )
+		{
+			if ( IsRawContextDataEmpty() )
+				SetContextData( test );
+		}
+
 		public static void SetContextData( WindowsIdentity user )
 		{
 			SetContextData( user, false );

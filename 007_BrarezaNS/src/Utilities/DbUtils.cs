@@ -47,6 +47,21 @@ namespace Brareza.NS.Utilities
 				connection.Dispose();
 		}
 
+		/// <summary>
+		/// True when the product database opens and holds the server's schema (its Item table).
+		/// </summary>
+		public static bool IsNSDatabaseReady()
+		{
+			try
+			{
+				return TableExists("Item");
+			}
+			catch (SqlException)
+			{
+				return false;
+			}
+		}
+
 		public static bool TableExists(string tableName)
 		{
 			return ObjectExists(tableName, "U");

@@ -23,9 +23,9 @@ namespace Brareza.TaskManagement.ClientTask
         {
             get
             {
-                // A full assembly-qualified name; the version and key token must match the
-                // deployed assembly or the job node type cannot be loaded.
-                return "Brareza.TaskManagement.ClientTask.Jobs.ClientTaskJobNode, Brareza.TaskManagement, Version=7.0.1000.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223";
+                // Type and assembly name, resolved at run time: the assembly must be the one the
+                // job node type is built into or it cannot be loaded.
+                return "Brareza.TaskManagement.ClientTask.Jobs.ClientTaskJobNode, Brareza";
             }
         }
     }

@@ -26,10 +26,9 @@ namespace Brareza.TaskManagement.TaskTypes
 		{
 			get
 			{
-				// Assembly-qualified type name resolved at run time; the version and public key
-				// token must match the deployed assembly exactly or the job node type cannot be
-				// loaded.
-				return "Brareza.TaskManagement.Jobs.ServerTaskJobNode, Brareza.TaskManagement, Version=7.0.1000.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223";
+				// Type and assembly name resolved at run time; the assembly must be the one the
+				// job node type is built into or it cannot be loaded.
+				return "Brareza.TaskManagement.Jobs.ServerTaskJobNode, Brareza";
 			}
 		}
 	}

@@ -12,9 +12,9 @@ namespace Brareza.TaskManagement.Jobs.Conditions
 
         public override string JobNodeType
         {
-            // The node type is a fully qualified assembly name, so it must change with the
-            // assembly version or key.
-            get { return "Brareza.TaskManagement.Jobs.Conditions.ServerTaskConditionNode, Brareza.TaskManagement, Version=7.0.1000.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223"; }
+            // The node type names its assembly, so it must change with the assembly it is
+            // built into.
+            get { return "Brareza.TaskManagement.Jobs.Conditions.ServerTaskConditionNode, Brareza"; }
         }
 
         #endregion

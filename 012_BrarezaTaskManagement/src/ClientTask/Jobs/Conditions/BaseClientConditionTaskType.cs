@@ -15,8 +15,8 @@ namespace Brareza.TaskManagement.ClientTask.Jobs.Conditions
         public override string JobNodeType
         {
             // Every condition derived from this type uses ClientTaskConditionNode in the job tree;
-            // the name is resolved by its fully qualified form.
-            get { return "Brareza.TaskManagement.ClientTask.Jobs.Conditions.ClientTaskConditionNode, Brareza.TaskManagement, Version=7.0.1000.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223"; }
+            // the name is resolved with the assembly it is built into.
+            get { return "Brareza.TaskManagement.ClientTask.Jobs.Conditions.ClientTaskConditionNode, Brareza"; }
         }
     }
 }

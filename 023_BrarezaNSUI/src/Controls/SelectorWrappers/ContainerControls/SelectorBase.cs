@@ -592,7 +592,7 @@ if (window.addEventListener) {{
       helpControl.ID = "helpControl";
       helpControl.ProductID = "D0E33520-C160-11D2-8612-00104B74A9DF";
       helpControl.PageID = selectorControl.GetType().Name; // Use name of control
-      helpControl.DataProviderType = "Brareza.Console.WebControls.HelpProvider,Brareza.Console.WebControls, Version=7.1.0.0, Culture=neutral, PublicKeyToken=d516cb311cfb6e4f";
+      helpControl.DataProviderType = "Brareza.WebControls.DataProviders.SimpleHelpProvider, Brareza";
       helpControl.ShowButton = false;
 
       containerControl.Controls.Add(helpControl);

@@ -70,7 +70,7 @@ namespace Alvovio.Installation.PlatformInterface
         }
 
         // File layout: salt, IV, then the AES cipher text under a key derived from the password and salt.
-        private static byte[] Encrypt(byte[] data, string password)
+        internal static byte[] Encrypt(byte[] data, string password)
         {
             byte[] salt = new byte[SaltLength];
             using (var rng = RandomNumberGenerator.Create())
@@ -87,7 +87,7 @@ namespace Alvovio.Installation.PlatformInterface
             }
         }
 
-        private static byte[] Decrypt(byte[] data, string password)
+        internal static byte[] Decrypt(byte[] data, string password)
         {
             byte[] salt = new byte[SaltLength];
             Array.Copy(data, salt, SaltLength);
