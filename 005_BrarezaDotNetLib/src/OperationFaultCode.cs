@@ -31,14 +31,7 @@ namespace Brareza.DotNetLib
         InvalidOperation = 19,
         ObjectNotFound = 20,
         TaskNotSupported = 21,
-        BadProtocol = 22,
-        LackOfFreeMemory = FailedLowMemory,
-        ServerBusy = FailedActivitiesPaused,
-        ServiceUnreachable = FailedServerIsUnreachable,
-        UnknownFault = UnspecifiedFatalException,
-        AgentAccessDenied = FailedNotAllowedEndpoint,
-        Authorization = FailedNotAllowedServer,
-        NotFound = ObjectNotFound
+        BadProtocol = 22
     }
 
     /// <summary>
@@ -53,9 +46,6 @@ namespace Brareza.DotNetLib
         Informational = 1,
         Trace = 2,
         Warning = 3,
-        Error = 4,
-        None = NoLog,
-        Info = Informational,
-        SellarixLogWarning = Warning
+        Error = 4
     }
 }

@@ -220,12 +220,12 @@ namespace Brareza.Resource
 			{
 				try
 				{
-                    ResourceReplicationMode replicationMode = ResourceReplicationMode.Default;
+                    ResourceReplicationMode replicationMode = ResourceReplicationMode.DataForwarding;
                     string strMode = String.Empty;
 
 					Guid dataClassGuid = XmlUtils.GetXmlNodeGuid(node, "@dataClassGuid");
                     // No complaint if there is no replication mode specified.
-                    strMode = XmlUtils.GetXmlNodeText(node, "@replicationMode", ResourceReplicationMode.Default.ToString());
+                    strMode = XmlUtils.GetXmlNodeText(node, "@replicationMode", ResourceReplicationMode.DataForwarding.ToString());
                     replicationMode = (ResourceReplicationMode)Enum.Parse(typeof(ResourceReplicationMode), strMode, true);
 
                     // Duplicate dataClass nodes are ignored; the first mode seen for a Guid wins.
@@ -652,7 +652,7 @@ namespace Brareza.Resource
                     {
                         // A data class with no recorded mode is stored as Default rather than
                         // being left out.
-                        sqlReplicationModeParam.Value = (int)ResourceReplicationMode.Default;
+                        sqlReplicationModeParam.Value = (int)ResourceReplicationMode.DataForwarding;
                     }
 
                     cmdDataClassInsert2.ExecuteNonQuery();
@@ -960,11 +960,11 @@ namespace Brareza.Resource
                     {
                         Guid guid = reader.GetGuid(0);
                         
-                        ResourceReplicationMode mode = ResourceReplicationMode.Default;
+                        ResourceReplicationMode mode = ResourceReplicationMode.DataForwarding;
                         // A NULL mode reads as Default. An integer outside the enum parses without
                         // error to an undefined value.
                         if(reader.IsDBNull(1))
-                            mode = ResourceReplicationMode.Default;
+                            mode = ResourceReplicationMode.DataForwarding;
                         else
                             mode = (ResourceReplicationMode)Enum.Parse(typeof(ResourceReplicationMode), reader.GetInt32(1).ToString(), true);
 
@@ -1441,7 +1441,7 @@ namespace Brareza.Resource
 						// turned into a schema error. An unknown replicationMode throws
 						// ArgumentException, which the caller logs as a warning.
 						dataClassGuidString = updateNode.Attributes["guid"].Value;
-                        repModeStr = XmlUtils.GetXmlNodeText(updateNode, "@replicationMode", ResourceReplicationMode.Default.ToString());
+                        repModeStr = XmlUtils.GetXmlNodeText(updateNode, "@replicationMode", ResourceReplicationMode.DataForwarding.ToString());
                         replicationMode = (ResourceReplicationMode)Enum.Parse(typeof(ResourceReplicationMode), repModeStr, true);
 					}
 					catch(NullReferenceException exception)

@@ -1,7 +1,7 @@
 namespace Brareza.TaskManagement.Common
 {
 	/// <summary>
-	/// Stored as int in InstanceStatus. The Completed*/Successful names of other generations stand for the same values.
+	/// Stored as int in InstanceStatus.
 	/// </summary>
 	public enum TaskInstanceStatus
 	{
@@ -17,13 +17,8 @@ namespace Brareza.TaskManagement.Common
 		Replicating,
 		Replicated,
 		WaitingForReplication,
-		CompletedSuccess = Completed,
-		CompletedFailed = Failed,
-		CompletedSuccessReplicated = Replicated,
-		CompletedFailedReplicated = WaitingForReplication + 1,
-		Successful = Completed,
-		Succeeded = Completed,
-		NotYetRun = CompletedFailedReplicated + 1,
+		CompletedFailedReplicated,
+		NotYetRun,
 		Timedout,
 		ClientCompleted,
 		ServerCompleted,

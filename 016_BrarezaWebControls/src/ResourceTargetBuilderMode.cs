@@ -13,11 +13,7 @@ namespace Brareza.WebControls
         Computers,
         Aggregate,
         UserBasedAggregation,
-        ComputerBasedAggregation,
-        Computer = Computers,
-        RequestTargetService = All,
-        SelectComputerService = Computers,
-        SelectUserService = Users
+        ComputerBasedAggregation
     }
 
 

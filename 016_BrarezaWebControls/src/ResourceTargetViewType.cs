@@ -9,11 +9,7 @@ namespace Brareza.WebControls
         Resources,
         Computers,
         Targets,
-        Users,
-        ResourceTarget = Targets,
-        Computer = Computers,
-        User = Users,
-        ResourceTargets = Targets
+        Users
     }
 
 

@@ -50,9 +50,9 @@ namespace Brareza.AssetContractCommon.Controls
 		private GuidCollection	m_requiredPermissions;
 
 		/// <summary>
-		/// HideOnEmpty.Yes is the default passed to the dialog as the hiddenonempty query value.
+		/// HideOnEmpty.Always is the default passed to the dialog as the hiddenonempty query value.
 		/// </summary>
-		private Brareza.NS.Tree.HideOnEmpty m_hideOnEmpty = HideOnEmpty.Yes;  //by default we hid y default
+		private Brareza.NS.Tree.HideOnEmpty m_hideOnEmpty = HideOnEmpty.Always;  //by default we hid y default
 		private string			m_classguid = string.Empty;
 		private string			m_storedprocname = "spConstructFolderTree";
 		private string			m_sqlquery = string.Empty;

@@ -50,15 +50,10 @@ namespace Brareza.NS.ItemTaskManagement
 		/// Task execution has not started.
 		/// </summary>
 		NeverStarted = 0,
-		// No status: an empty filter for GetItemTaskGuids.
-		None = NeverStarted,
 		/// <summary>
 		/// Task is in the process of starting.
 		/// </summary>
 		StartPending = 1,
-		// A task waiting in the queue to start.
-		Waiting = StartPending,
-		Queued = StartPending,
 		/// <summary>
 		/// Task is running on the server.
 		/// </summary>

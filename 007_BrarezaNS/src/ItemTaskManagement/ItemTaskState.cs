@@ -302,7 +302,7 @@ namespace Brareza.NS.ItemTaskManagement
 		public static GuidCollection GetItemTaskGuids(ItemTaskStatus states)
 		{
 
-			if (states == ItemTaskStatus.None)
+			if (states == ItemTaskStatus.NeverStarted)
 			{
 				return new GuidCollection();
 			}

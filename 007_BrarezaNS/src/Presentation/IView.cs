@@ -13,7 +13,6 @@ namespace Brareza.NS.Presentation
 		None = 0,
 		Downlevel = 1,
 		Full = 2,
-		Supported = Full,
 	}
 	/// <summary>
 	/// A view is the part of report rendering which controls what 

@@ -8,10 +8,6 @@ namespace Brareza.NS.ResourceManagement
         None,
         Update,
         Replace,
-        Delete,
-        Add = Update,
-        Inserted = Update,
-        Removed = Delete,
-        Override = Replace
+        Delete
     }
 }

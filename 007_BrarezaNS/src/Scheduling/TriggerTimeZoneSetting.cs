@@ -10,7 +10,6 @@ namespace Brareza.NS.Scheduling
 		/// </summary>
 		Undefined = 0,
 		UTC,
-		Utc = UTC,
 		Agent,
 		Server
 	}

@@ -34,8 +34,6 @@ namespace Brareza.NS.Security
 		/// </summary>
 		Allow = 0,
 		Deny = 1,
-		AccessAllowed = Allow,
-		AccessDenied = Deny,
 		Audit = 2,
 		Alarm = 3
 	}

@@ -10,12 +10,6 @@ namespace Brareza.NS.Targeting
 		/// </summary>
 		Union = 0,
 		Intersect = 1,
-		Except = 2,
-
-		Add = Union,
-		Difference = Except,
-		Include = Union,
-		LimitTo = Intersect,
-		List = Intersect
+		Except = 2
 	}
 }

@@ -18,9 +18,7 @@ namespace Brareza.NS.Tree
 		/// <summary>
 		/// Hide node if the tree or tree fragment does not contain any nodes.
 		/// </summary>
-		Never = 2,
-		Yes = Always,
-		AllItems = Always
+		Never = 2
 	}
 	#endregion
 	

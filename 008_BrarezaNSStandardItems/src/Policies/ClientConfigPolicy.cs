@@ -412,7 +412,7 @@ namespace Brareza.NS.StandardItems.Policies
 			bool first = true;
 			foreach (ItemReference item in AppliesToCollections)
 			{
-				ResourceCollectionTargetFilter targetFilter = new ResourceCollectionTargetFilter(first ? ResourceTargetOperation.Union : ResourceTargetOperation.Difference, item.ChildItemGuid, Guid.NewGuid());
+				ResourceCollectionTargetFilter targetFilter = new ResourceCollectionTargetFilter(first ? ResourceTargetOperation.Union : ResourceTargetOperation.Except, item.ChildItemGuid, Guid.NewGuid());
 				target.Filters.Add(targetFilter);
 				first = false;
 			}

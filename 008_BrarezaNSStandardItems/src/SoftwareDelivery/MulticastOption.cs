@@ -15,7 +15,6 @@ namespace Brareza.NS.StandardItems.SoftwareDelivery
 		/// <summary>Disable multicast</summary>
 		Disable=2,
 		/// <summary>The default: use the multicast setting from the destination client</summary>
-		Default,
-		Unicast = Disable
+		Default
 	}
 }

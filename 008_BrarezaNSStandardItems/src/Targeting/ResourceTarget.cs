@@ -49,7 +49,7 @@ namespace Brareza.NS.StandardItems.Targeting
 		{
 			private Guid _guid = Guid.Empty;
 			private TargetFilterType _type = TargetFilterType.ScopeCollection;
-			private ResourceTargetOperation _operation = ResourceTargetOperation.Add;
+			private ResourceTargetOperation _operation = ResourceTargetOperation.Union;
 			private Guid _resourceGuid = Guid.Empty;
 			
 			public FilterContainer(Guid guid, TargetFilterType type,

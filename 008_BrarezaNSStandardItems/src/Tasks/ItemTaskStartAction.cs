@@ -79,7 +79,7 @@ namespace Brareza.NS.StandardItems.Tasks
 
             // Only running or queued tasks block a start; items with no task state can always be
             // started.
-            if (itstate != null && (itstate.Status == ItemTaskStatus.Running || itstate.Status == ItemTaskStatus.Queued))
+            if (itstate != null && (itstate.Status == ItemTaskStatus.Running || itstate.Status == ItemTaskStatus.StartPending))
             {
                 return false;
             }

@@ -48,7 +48,7 @@ namespace Brareza.NS.StandardItems.Tasks
             ItemTaskState state = ItemTaskManager.GetItemTaskState(itemGuid);
             // Only tasks that are waiting or running can be stopped; an unknown task (null state)
             // never can.
-            if (state != null && (state.Status == ItemTaskStatus.Waiting ||
+            if (state != null && (state.Status == ItemTaskStatus.StartPending ||
                 state.Status == ItemTaskStatus.Running)) {
                 return IsItemActionPermitted(itemGuid);
             } else {

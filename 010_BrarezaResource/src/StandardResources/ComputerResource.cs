@@ -100,8 +100,8 @@ namespace Brareza.Resource.StandardResources
 				using (SqlCommand cmdTabGuids = (SqlCommand)dbContext.CreateCommand())
 				{
 					// Shown only when the client browser reports a support level other than
-					// Supported.
-					hideDefaultEventsAndInventory = args.Contains("BrowserSupportLevel") && ((BrowserSupportLevel)args["BrowserSupportLevel"] != BrowserSupportLevel.Supported);
+					// Full.
+					hideDefaultEventsAndInventory = args.Contains("BrowserSupportLevel") && ((BrowserSupportLevel)args["BrowserSupportLevel"] != BrowserSupportLevel.Full);
 
 					// Computers with a System Type get the tabs set up for that type; all others
 					// get the Win32 tab set, in ordinal order.

@@ -34,7 +34,7 @@ namespace Brareza.SoftwareManagement.Messaging
                                         {
                                             var data = new NS.ResourceManagement.ResourceAssociationData(Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, 
                                                                         grp.Key, 
-                                                                        NS.ResourceManagement.ResourceAssociationOperationType.Add);
+                                                                        NS.ResourceManagement.ResourceAssociationOperationType.Update);
                                             data.ChildResourceGuids.AddRange(grp.Select(componentGuid => componentGuid.ComponentGuid));
                                             return data;
                                         })

@@ -94,7 +94,7 @@ namespace Brareza.SoftwareManagement.SDK
                         var association = new ResourceAssociationData(
                             Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid,
                             grp.Key,
-                            ResourceAssociationOperationType.Override);
+                            ResourceAssociationOperationType.Replace);
                         association.ChildResourceGuids.AddRange(grp.Select(component => component.ComponentGuid));
                         return association;
                     }
@@ -116,7 +116,7 @@ namespace Brareza.SoftwareManagement.SDK
 
             // Add only appends the new components and leaves the product's other children in
             // place.
-            ResourceAssociationData productComponentAssociation = new ResourceAssociationData(Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, productGuid, ResourceAssociationOperationType.Add);
+            ResourceAssociationData productComponentAssociation = new ResourceAssociationData(Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, productGuid, ResourceAssociationOperationType.Update);
             productComponentAssociation.ChildResourceGuids.AddRange(deltaAssociationsAdded.Select(a => a.ComponentGuid));
 
             NsLinqExtensions.UpdateResourceAssociations(

@@ -87,7 +87,7 @@ namespace Brareza.SoftwareManagement.Schedules
                         {
                             // One insert request per product, listing all of its newly chosen
                             // components.
-                            var associationData = new Brareza.NS.ResourceManagement.ResourceAssociationData(Brareza.SoftwareManagement.Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, grp.Key, NS.ResourceManagement.ResourceAssociationOperationType.Inserted);
+                            var associationData = new Brareza.NS.ResourceManagement.ResourceAssociationData(Brareza.SoftwareManagement.Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, grp.Key, NS.ResourceManagement.ResourceAssociationOperationType.Update);
                             associationData.ChildResourceGuids.AddRange(grp.Select(component => component.ComponentGuid));
                             return associationData;
                         })
@@ -100,7 +100,7 @@ namespace Brareza.SoftwareManagement.Schedules
                         {
                             // Current associations not kept for their component are sent as
                             // removals, again grouped per product.
-                            var associationData = new Brareza.NS.ResourceManagement.ResourceAssociationData(Brareza.SoftwareManagement.Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, grp.Key, NS.ResourceManagement.ResourceAssociationOperationType.Removed);
+                            var associationData = new Brareza.NS.ResourceManagement.ResourceAssociationData(Brareza.SoftwareManagement.Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid, grp.Key, NS.ResourceManagement.ResourceAssociationOperationType.Delete);
                             associationData.ChildResourceGuids.AddRange(grp.Select(component => component.ComponentGuid));
                             return associationData;
                         })

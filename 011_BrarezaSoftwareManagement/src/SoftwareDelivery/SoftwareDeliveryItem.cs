@@ -1397,8 +1397,8 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 													SWDTaskBasedPolicy.ExecuteSpeedOptions.Never.ToString()),
 							true, SWDTaskBasedPolicy.ExecuteSpeedOptions.Never);
 						this.MulticastDownload = Helpers.ParseEnum(
-							XmlUtils.GetXmlNodeText(element, "multicast", MulticastOption.Unicast.ToString()),
-							true, MulticastOption.Unicast);
+							XmlUtils.GetXmlNodeText(element, "multicast", MulticastOption.Disable.ToString()),
+							true, MulticastOption.Disable);
 					}
 
 					var destinationNode = element.SelectSingleNode("destination") as XmlElement;

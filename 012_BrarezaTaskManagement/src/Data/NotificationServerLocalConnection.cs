@@ -177,20 +177,20 @@ namespace Brareza.TaskManagement.Data
 					// The version must be exactly "Major.Minor". "8" and "8.5.1" are rejected.
 					// Because empty entries are removed, "8..5" still splits into two parts.
 					if (versionParts.Length != 2) {
-						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.SellarixLogWarning }, "Invalid paramenter 'version' value '" + version + "'.");
+						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.Warning }, "Invalid paramenter 'version' value '" + version + "'.");
 					}
 
 					int reportedMajor, reportedMinor;
 					// Any non-numeric part, for example "8.x", is reported as a protocol fault
 					// rather than an unhandled format error.
 					try { reportedMajor = int.Parse(versionParts[0]); reportedMinor = int.Parse(versionParts[1]); } catch (Exception) {
-						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.SellarixLogWarning }, "Invalid paramenter 'version' value '" + version + "'.");
+						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.Warning }, "Invalid paramenter 'version' value '" + version + "'.");
 					}
 
 					Version tmVersion;
 					try { tmVersion = TmVersion; } catch (Exception exc) {
 						//Should never happen, Task Management service would not start with broken version parameter in the settings
-						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.SellarixLogWarning }, "Configuration of Task Management is corrputed, cannot determine version." + exc.ToString());
+						throw new FaultException<OperationFaultDetails>(new OperationFaultDetails() { Code = OperationFaultCode.BadProtocol, LogLevel = OperationFaultLogLevel.Warning }, "Configuration of Task Management is corrputed, cannot determine version." + exc.ToString());
 					}
 
 					// Major and minor must match this server exactly, while the build only has to
@@ -208,7 +208,7 @@ namespace Brareza.TaskManagement.Data
 					// An empty guid means the computer is not known as a site server of the task
 					// service type. Registration stops before any record is written.
 					if (Guid.Empty == siteServerGuid) {
-						OperationFaultDetails details = new OperationFaultDetails() { Code = OperationFaultCode.NotFound, LogLevel = OperationFaultLogLevel.SellarixLogWarning };
+						OperationFaultDetails details = new OperationFaultDetails() { Code = OperationFaultCode.ObjectNotFound, LogLevel = OperationFaultLogLevel.Warning };
 
 						throw new FaultException<OperationFaultDetails>(details, string.Format("Computer {0} trying to register as a task server (version: {1}.{2}) on NS {3} is not registered as a site server on NS. It may be temporary situation until collections update on the NS is performed. Please make sure that this computer is registered on NS as site server. In case of disaster recovery scenario, run 'NS.Restore Task Servers' Windows Schedule.", resourceGuid, version, build, Core.NSResourceGuid));
 					}

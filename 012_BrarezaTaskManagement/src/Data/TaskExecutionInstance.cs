@@ -1194,7 +1194,7 @@ namespace Brareza.TaskManagement.Data
 		{
 			// Status is set before the database call because CompleteTaskInstance reads
 			// InstanceStatus and EndTime.
-			m_instanceStatus = success ? TaskInstanceStatus.Successful : TaskInstanceStatus.Failed;
+			m_instanceStatus = success ? TaskInstanceStatus.Completed : TaskInstanceStatus.Failed;
 
 			// Default End Time to Start Time
 			m_endTime = DateTime.Now;
@@ -1579,7 +1579,7 @@ namespace Brareza.TaskManagement.Data
 			{
 				switch (InstanceStatus)
 				{
-					case TaskInstanceStatus.Successful: return "/Brareza/TaskManagement/images/task-success.gif";
+					case TaskInstanceStatus.Completed: return "/Brareza/TaskManagement/images/task-success.gif";
 					case TaskInstanceStatus.Failed: return "/Brareza/TaskManagement/images/task-failure.gif";
 					case TaskInstanceStatus.Running: return "/Brareza/TaskManagement/images/task-running.gif";
 					case TaskInstanceStatus.StopRequested: return "/Brareza/TaskManagement/images/16x16/stop.gif";
@@ -1658,7 +1658,7 @@ namespace Brareza.TaskManagement.Data
 			switch (status)
 			{
 				case TaskInstanceStatus.Running: strStatus = _rm.GetString("running"); break;
-				case TaskInstanceStatus.Successful: strStatus = _rm.GetString("completed"); break;
+				case TaskInstanceStatus.Completed: strStatus = _rm.GetString("completed"); break;
 				case TaskInstanceStatus.Failed: strStatus = _rm.GetString("failed"); break;
 				case TaskInstanceStatus.StopRequested: strStatus = _rm.GetString("stoprequested"); break;
 				case TaskInstanceStatus.Replicated: strStatus = Resources.GetString("replicated"); break;

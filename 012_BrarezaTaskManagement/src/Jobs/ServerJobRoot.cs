@@ -98,7 +98,7 @@ namespace Brareza.TaskManagement.Jobs
                 RootToolTip,
                 JobNodeGuid,
                 JobNodeGuid.EmptyNode,
-                DisplayNodeDragDrop.Target,
+                DisplayNodeDragDrop.Destination,
                 string.Empty,
                 string.Empty);
 
@@ -113,7 +113,7 @@ namespace Brareza.TaskManagement.Jobs
                 JobStopToolTip,
                 JobNodeGuid.EmptyNode,
                 JobNodeGuid.EmptyNode,
-                DisplayNodeDragDrop.Target,
+                DisplayNodeDragDrop.Destination,
                 string.Empty,
                 string.Empty);
 

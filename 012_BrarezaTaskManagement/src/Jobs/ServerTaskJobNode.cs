@@ -121,7 +121,7 @@ namespace Brareza.TaskManagement.Jobs
                     Task.Description,
                     JobNodeGuid,
                     JobNodeGuid.EmptyNode,
-                    DisplayNodeDragDrop.SourceAndTarget,
+                    DisplayNodeDragDrop.SourceAndDestination,
                     EditUrl,
                     EditWindowXml,
                     TaskVersionGuid)
@@ -131,7 +131,7 @@ namespace Brareza.TaskManagement.Jobs
                     string.Empty,
                     JobNodeGuid,
                     JobNodeGuid.EmptyNode,
-                    DisplayNodeDragDrop.SourceAndTarget,
+                    DisplayNodeDragDrop.SourceAndDestination,
                     string.Empty,
                     string.Empty,
                     TaskVersionGuid);

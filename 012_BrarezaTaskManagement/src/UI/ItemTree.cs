@@ -207,7 +207,7 @@ namespace Brareza.TaskManagement.UI
 			TreeBuilder builder= TreeBuilder.GetBuilder(treeGuid.Guid, new System.Collections.Hashtable());
 			if(removeEmptyFolders)
 			{
-				builder.HideOnEmptyMode = HideOnEmpty.AllItems;
+				builder.HideOnEmptyMode = HideOnEmpty.Always;
 			}
 
 

@@ -717,7 +717,7 @@ namespace Brareza.TaskManagement.UI
             if (cs.Triggers.Length > 0)
             {
                 nextRunTime = cs.Triggers[0].InEffectFrom;
-                if (cs.Triggers[0].TimeZoneSetting == TriggerTimeZoneSetting.Utc)
+                if (cs.Triggers[0].TimeZoneSetting == TriggerTimeZoneSetting.UTC)
                 {
                     nextRunTime = nextRunTime.ToLocalTime();
                 }

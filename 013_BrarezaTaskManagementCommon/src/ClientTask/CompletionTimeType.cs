@@ -1,13 +1,11 @@
 namespace Brareza.TaskManagement.Common.ClientTask
 {
 	/// <summary>
-	/// Unit of a completion time; stored by name, in either spelling.
+	/// Unit of a completion time; stored by name.
 	/// </summary>
 	public enum CompletionTimeType
 	{
 		Minutes,
-		Hours,
-		minute = Minutes,
-		hour = Hours
+		Hours
 	}
 }

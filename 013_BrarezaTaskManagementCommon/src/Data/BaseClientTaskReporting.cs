@@ -160,7 +160,7 @@ namespace Brareza.TaskManagement.Common.Data {
         }
 
         /// <summary>
-        /// Throws a FaultException with code LackOfFreeMemory so the sender sees a typed fault it
+        /// Throws a FaultException with code FailedLowMemory so the sender sees a typed fault it
         /// can retry later, rather than a plain service error.
         /// </summary>
         private void CheckProcessingMemory() {
@@ -172,7 +172,7 @@ namespace Brareza.TaskManagement.Common.Data {
                 "Status processing memory limit reached: " + memInfo + ", rejecting client status now.");
 
             OperationFaultDetails faultDetails = new OperationFaultDetails();
-            faultDetails.Code = OperationFaultCode.LackOfFreeMemory;
+            faultDetails.Code = OperationFaultCode.FailedLowMemory;
             throw new FaultException<OperationFaultDetails>(faultDetails, "The DataLoder process has reached memory usage limit: " + memInfo);
         }
         protected virtual void OnStart(string configPath) {

@@ -1,8 +1,7 @@
 namespace Brareza.TaskManagement.Common.Jobs
 {
 	/// <summary>
-	/// Comparison of a condition line; stored by name. The second names of a pair stand for the same
-	/// operators.
+	/// Comparison of a condition line; stored by name.
 	/// </summary>
 	public enum ConditionOperator
 	{
@@ -11,11 +10,6 @@ namespace Brareza.TaskManagement.Common.Jobs
 		Contains,
 		NotContain,
 		GreaterThan,
-		SmallerThan,
-		Equal = Equals,
-		DoesNotEqual = NotEqual,
-		NotContains = NotContain,
-		DoesNotContain = NotContain,
-		LessThan = SmallerThan
+		SmallerThan
 	}
 }

@@ -1,16 +1,13 @@
 namespace Brareza.TaskManagement.Common.Jobs
 {
 	/// <summary>
-	/// Whether a job tree node can be dragged, dropped on, or both; Target is the other name of
-	/// Destination.
+	/// Whether a job tree node can be dragged, dropped on, or both.
 	/// </summary>
 	public enum DisplayNodeDragDrop
 	{
 		None = 0,
 		Source = 1,
 		Destination = 2,
-		SourceAndDestination = Source | Destination,
-		Target = Destination,
-		SourceAndTarget = SourceAndDestination
+		SourceAndDestination = Source | Destination
 	}
 }

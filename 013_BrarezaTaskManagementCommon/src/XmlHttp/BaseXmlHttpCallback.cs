@@ -197,7 +197,7 @@ namespace Brareza.TaskManagement.Common.XmlHttp {
 					// The fault's own log level decides the severity; None suppresses logging
 					// entirely.
 					switch( fe.Detail.LogLevel ) {
-						case OperationFaultLogLevel.None:
+						case OperationFaultLogLevel.NoLog:
 							return;
 						case OperationFaultLogLevel.Error:
 							SellarixLog.ReportError( GetFaultExceptionMessage( fe ) );
@@ -205,7 +205,7 @@ namespace Brareza.TaskManagement.Common.XmlHttp {
 						case OperationFaultLogLevel.Warning:
 							SellarixLog.ReportWarning( GetFaultExceptionMessage( fe ) );
 							break;
-						case OperationFaultLogLevel.Info:
+						case OperationFaultLogLevel.Informational:
 							SellarixLog.ReportInformational( GetFaultExceptionMessage( fe ) );
 							break;
 						default:

@@ -8,7 +8,6 @@ namespace Brareza.LogViewer.Interfaces{
 		/// </summary>
 		All				= 0x0000001F,
 		None			= 0x00000000,
-		Disabled		= None,
 
 		Errors			= 0x00000001,
 		Warnings		= 0x00000002,

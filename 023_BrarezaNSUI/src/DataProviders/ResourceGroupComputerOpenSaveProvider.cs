@@ -67,7 +67,7 @@ namespace Brareza.NS.UI.DataProviders
                 if (!hasComputerCollection)
                 {
                     ResourceCollectionTargetFilter collectionFilter = new ResourceCollectionTargetFilter(
-                        ResourceTargetOperation.Add,
+                        ResourceTargetOperation.Union,
 						new Guid("{EB3A1A12-E1C7-4431-B060-F0333E4E488C}"),   // -- CollectionComponentIndependent.cs - Computer Collection (designated by ColectionGuid above) is under CollectionServer Guid
                         ResourceGroupOpenSaveProvider.ReservedComputerFilterGuid);
                     resourceTarget.Filters.Add( collectionFilter );

@@ -70,7 +70,7 @@ namespace Brareza.NS.UI.DataProviders
 					ResourceCollectionTargetFilter filter =
 						new ResourceCollectionTargetFilter
 						(
-						ResourceTargetOperation.Include,
+						ResourceTargetOperation.Union,
 						new Guid( "5EC44715-9924-4b1d-BD46-10777D3FB274" ),
 						ReservedUserFilterGuid
 						);

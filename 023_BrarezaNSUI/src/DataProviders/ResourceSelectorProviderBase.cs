@@ -321,7 +321,7 @@ namespace Brareza.NS.UI.DataProviders
 					// collection rather than being empty.
 					if (rguids.Count > 0)
 					{
-						rfilter = new ResourceTargetFilter(ResourceTargetOperation.Add, rguids);
+						rfilter = new ResourceTargetFilter(ResourceTargetOperation.Union, rguids);
 					}
 					else
 					{

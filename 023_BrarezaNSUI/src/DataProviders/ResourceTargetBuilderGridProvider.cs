@@ -152,7 +152,7 @@ namespace Brareza.NS.UI.DataProviders
 
 		/// <summary>
 		/// Reads each &lt;filter&gt; element: "type" selects the filter kind (matched
-		/// case-insensitively), and "operation" defaults to Include. An unparsable operation makes
+		/// case-insensitively), and "operation" defaults to Union. An unparsable operation makes
 		/// Enum.Parse throw out of the whole method. Unknown or missing types are skipped.
 		/// </summary>
 		protected internal virtual void ProcessFilterXml(IResourceTarget target)
@@ -175,7 +175,7 @@ namespace Brareza.NS.UI.DataProviders
 						}
 
 						//get filter operation
-						ResourceTargetOperation operation = ResourceTargetOperation.Add;
+						ResourceTargetOperation operation = ResourceTargetOperation.Union;
 						attribute = filter.Attributes["operation"];
 						if (attribute != null)
 						{

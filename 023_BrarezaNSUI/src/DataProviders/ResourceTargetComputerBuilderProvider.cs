@@ -7,7 +7,7 @@ namespace Brareza.NS.UI.DataProviders
 		#region Constructors
 
 		/// <summary>
-		/// Limits targets to computers: a default scope collection plus a LimitTo post-filter made
+		/// Limits targets to computers: a default scope collection plus an Intersect post-filter made
 		/// of two fixed collection GUIDs.
 		/// </summary>
 		public ResourceTargetComputerBuilderProvider() : base()
@@ -15,10 +15,10 @@ namespace Brareza.NS.UI.DataProviders
 			DefaultScopeCollectionGuid = new Guid("91c68fcb-1822-E793-b59c-2684E99A64CD");
 			PostFilters.Add( new ResourceTargetBuilderPostFilter.ResourceCollectionPostFilter(
 				new Guid("eb3a1a12-e1c7-4431-b060-f0333e4e488c"),
-				Targeting.ResourceTargetOperation.LimitTo,
+				Targeting.ResourceTargetOperation.Intersect,
 				new Guid("EDB9C0CF-1EE9-4ba2-BC47-5BDF23AD5B05") )
 							 );
-			Mode = WebControls.ResourceTargetBuilderMode.Computer;
+			Mode = WebControls.ResourceTargetBuilderMode.Computers;
 		}
 
 		/// <summary>
@@ -29,10 +29,10 @@ namespace Brareza.NS.UI.DataProviders
 			DefaultScopeCollectionGuid = new Guid("91c68fcb-1822-E793-b59c-2684E99A64CD");
 			PostFilters.Add( new ResourceTargetBuilderPostFilter.ResourceCollectionPostFilter(
 				new Guid("eb3a1a12-e1c7-4431-b060-f0333e4e488c"),
-				Targeting.ResourceTargetOperation.LimitTo,
+				Targeting.ResourceTargetOperation.Intersect,
 				new Guid("EDB9C0CF-1EE9-4ba2-BC47-5BDF23AD5B05") )
 				);
-			Mode = WebControls.ResourceTargetBuilderMode.Computer;
+			Mode = WebControls.ResourceTargetBuilderMode.Computers;
 		}
 
 		#endregion

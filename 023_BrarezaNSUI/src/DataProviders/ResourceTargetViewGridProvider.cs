@@ -43,7 +43,7 @@ namespace Brareza.NS.UI.DataProviders
         protected static readonly Guid ReservedUserFilterGuid = new Guid("25BB095F-9C12-460f-AC6D-C34E33EBB344");
         
         /// <summary>
-		/// The ResourceTargetViewType is initialized with "ResourceTargets".
+		/// The ResourceTargetViewType is initialized with "Targets".
 		/// </summary>
 		public ResourceTargetViewGridProvider() {}
 
@@ -51,7 +51,7 @@ namespace Brareza.NS.UI.DataProviders
 
 		#region Constants and fields
 
-		protected ResourceTargetViewType m_viewType = ResourceTargetViewType.ResourceTargets;
+		protected ResourceTargetViewType m_viewType = ResourceTargetViewType.Targets;
 
 		protected bool m_editable = true;
 
@@ -153,7 +153,7 @@ namespace Brareza.NS.UI.DataProviders
                 {
                 case ResourceTargetViewType.AppliedBy: table = GetAppliedByTable(); break;
                 case ResourceTargetViewType.Resources: table = GetResourcesTable(); break;
-                case ResourceTargetViewType.ResourceTargets: table = GetResourceTargetsTable( targets ); break;
+                case ResourceTargetViewType.Targets: table = GetResourceTargetsTable( targets ); break;
                 case ResourceTargetViewType.Computers: table = GetTypeSpecificTable(ResourceTargetViewType.Computers); break;
                 case ResourceTargetViewType.Users: table = GetTypeSpecificTable(ResourceTargetViewType.Users); break;
                 default: throw new InvalidOperationException( "Unknown ViewType: " + ViewType);
@@ -550,7 +550,7 @@ namespace Brareza.NS.UI.DataProviders
                 case ResourceTargetViewType.Users:
                     resourcesPerResourceTargetAndResourceType = ResourceTargetHelper.GetTargetsMembersScopedWithType(ResourceTargets, string.Join(",", SecurityTrusteeManager.GetCurrentUserMemberships()), ResourceType.UserTypeGuid);
                     break;
-                case ResourceTargetViewType.ResourceTargets:
+                case ResourceTargetViewType.Targets:
                 default:
                     resourcesPerResourceTargetAndResourceType = ResourceTargetHelper.GetTargetsMembersScopedWithType(ResourceTargets, string.Join(",", SecurityTrusteeManager.GetCurrentUserMemberships()));
                     break;

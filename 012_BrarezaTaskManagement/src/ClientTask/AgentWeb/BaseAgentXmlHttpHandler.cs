@@ -15,7 +15,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
     {
         internal override void HandleRequestParams()
         {
-            // The pause check comes first, so a paused server reports ServerBusy even to unknown
+            // The pause check comes first, so a paused server reports FailedActivitiesPaused even to unknown
             // agents.
             base.HandleRequestParams();
 
@@ -39,7 +39,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                     throw new FaultException<OperationFaultDetails>(
                         new OperationFaultDetails
                             {
-                                Code = OperationFaultCode.AgentAccessDenied,
+                                Code = OperationFaultCode.FailedNotAllowedEndpoint,
                                 LogLevel = OperationFaultLogLevel.Error,
                             },
                         "Called by not allowed endpoint '" + resourceGuid + "'.");
@@ -62,7 +62,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                         throw new FaultException<OperationFaultDetails>(
                             new OperationFaultDetails
                                 {
-                                    Code = OperationFaultCode.AgentAccessDenied,
+                                    Code = OperationFaultCode.FailedNotAllowedEndpoint,
                             },
                         "Called by not allowed endpoint '" + resourceGuid + "'. The Legacy Agent Communication Mode is off. Please upgrade Alvovio Management Agent or turn Legacy Agent Communication Mode on.");
                     }

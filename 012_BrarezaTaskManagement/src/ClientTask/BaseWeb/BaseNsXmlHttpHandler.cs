@@ -34,14 +34,14 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
 
         internal override void HandleRequestParams()
         {
-            // Runs before any request parameter is read, so a paused server answers ServerBusy
+            // Runs before any request parameter is read, so a paused server answers FailedActivitiesPaused
             // without touching the database.
             if (HasNsActivitiesPaused)
             {
                 throw new FaultException<OperationFaultDetails>(
                     new OperationFaultDetails
                         {
-                            Code = OperationFaultCode.ServerBusy,
+                            Code = OperationFaultCode.FailedActivitiesPaused,
                         },
                     "Activities are paused.");
             }

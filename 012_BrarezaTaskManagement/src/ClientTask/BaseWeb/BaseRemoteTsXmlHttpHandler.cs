@@ -38,7 +38,7 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
             if(Request.Params["clientTaskServerGuid"] == null)
             {
                 throw new FaultException<OperationFaultDetails>(
-                    new OperationFaultDetails { Code = OperationFaultCode.Authorization },
+                    new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer },
                     "Called without server guid. Please upgrade legacy Task Server.");
             }
             if(clientTaskServerGuid == Guid.Empty)
@@ -55,7 +55,7 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
                 // Iffy servers are refused outright.
                 case AgentDataProtection.AgentTrustState.Iffy:
                     throw new FaultException<OperationFaultDetails>(
-                        new OperationFaultDetails { Code = OperationFaultCode.Authorization, LogLevel = OperationFaultLogLevel.Warning },
+                        new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer, LogLevel = OperationFaultLogLevel.Warning },
                         "Called by not allowed Task Server '" + clientTaskServerGuid + "'.");
                 // Trusted servers are also refused: unknown endpoints get one fault, managed
                 // computers get the legacy-server fault.
@@ -63,11 +63,11 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
                     if(!ComputerResource.IsManagedComputerResource(clientTaskServerGuid))
                     {
                         throw new FaultException<OperationFaultDetails>(
-                            new OperationFaultDetails { Code = OperationFaultCode.Authorization, LogLevel = OperationFaultLogLevel.Warning },
+                            new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer, LogLevel = OperationFaultLogLevel.Warning },
                             "Called by unknown endpoint '" + clientTaskServerGuid + "'.");
                     }
                     throw new FaultException<OperationFaultDetails>(
-                        new OperationFaultDetails { Code = OperationFaultCode.Authorization },
+                        new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer },
                         "Called by legacy Task Server '" + clientTaskServerGuid + "'. Please upgrage Task Server.");
                 // Only trust states other than Iffy and Trusted reach this point and are accepted.
                 default:

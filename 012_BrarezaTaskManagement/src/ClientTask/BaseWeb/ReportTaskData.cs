@@ -75,14 +75,14 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
 			catch (EndpointNotFoundException e)
 			{
 				WarnDataLoaderUnreached(e);
-				// The caller gets the ServiceUnreachable code, while the log is throttled by
+				// The caller gets the FailedServerIsUnreachable code, while the log is throttled by
 				// WarnDataLoaderUnreached.
-				throw new FaultException<OperationFaultDetails>(new OperationFaultDetails {Code = OperationFaultCode.ServiceUnreachable}, "Client Task Data Loader is unreachable.");
+				throw new FaultException<OperationFaultDetails>(new OperationFaultDetails {Code = OperationFaultCode.FailedServerIsUnreachable}, "Client Task Data Loader is unreachable.");
 			}
 			catch (Exception e)
 			{
 				SellarixLog.ReportException(e, "Failed report task data.");
-				throw new FaultException<OperationFaultDetails>(new OperationFaultDetails {Code = OperationFaultCode.UnknownFault});
+				throw new FaultException<OperationFaultDetails>(new OperationFaultDetails {Code = OperationFaultCode.UnspecifiedFatalException});
 			}
 		}
 

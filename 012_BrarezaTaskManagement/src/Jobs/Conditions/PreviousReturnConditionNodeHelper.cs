@@ -128,13 +128,13 @@ namespace Brareza.TaskManagement.Jobs.Conditions
         }
 
         /// <summary>
-        /// Any operator not listed, including LessThan, falls through to the "lessthan" text.
+        /// Any operator not listed, including SmallerThan, falls through to the "lessthan" text.
         /// </summary>
         private string GetConditionOperatorText(ConditionOperator op)
         {
             switch (op)
             {
-                case ConditionOperator.Equal:
+                case ConditionOperator.Equals:
                     {
                         return _rm.GetString("equals");
                     }
@@ -146,7 +146,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
                     {
                         return _rm.GetString("contains");
                     }
-                case ConditionOperator.NotContains:
+                case ConditionOperator.NotContain:
                     {
                         return _rm.GetString("notcontain");
                     }

@@ -64,7 +64,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
                     _rm.GetString("iftip"),
                     JobNodeGuid,
                     Condition.JobNodeGuid,
-                    DisplayNodeDragDrop.SourceAndTarget,
+                    DisplayNodeDragDrop.SourceAndDestination,
                     editUrl,
                     editXmlWindow);
                 node.SubNodes.Add(ifNode);
@@ -81,7 +81,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
                     _rm.GetString("elsetip"),
                     ElseGroup.JobNodeGuid,
                     JobNodeGuid.EmptyNode,
-                    DisplayNodeDragDrop.Target,
+                    DisplayNodeDragDrop.Destination,
                     string.Empty,
                     string.Empty);
                 node.SubNodes.Add(elseNode);

@@ -6,7 +6,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
 	public class ServerPreviousReturnValueTaskInstance : Brareza.TaskManagement.ServerTasks.ServerTaskExecutionInstance
 	{
 		/// <summary>
-		/// For condition instances, Failed shows as "condition false" and Succeeded as "condition
+		/// For condition instances, Failed shows as "condition false" and Completed as "condition
 		/// true". All other states keep the base progress text.
 		/// </summary>
 		public override string Progress
@@ -17,7 +17,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
 				{
 					case Common.TaskInstanceStatus.Failed:
 						return Resources.GetString("conditionFalse");
-					case Common.TaskInstanceStatus.Succeeded:
+					case Common.TaskInstanceStatus.Completed:
 						return Resources.GetString("conditionTrue");
 					default:
 						return base.Progress;

@@ -99,7 +99,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies.Data
         private static void SetStatus(DataRow dr, ICollection<TaskInstanceStatus> runs)
         {
             int total = runs.Count;
-            int succeeded = runs.Count(s => s == TaskInstanceStatus.Successful);
+            int succeeded = runs.Count(s => s == TaskInstanceStatus.Completed);
             int failed = runs.Count(s => s == TaskInstanceStatus.Failed);
             int replicated = runs.Count(s => s == TaskInstanceStatus.Replicated || s == TaskInstanceStatus.WaitingForReplication);
             int other = total - succeeded - failed - replicated;

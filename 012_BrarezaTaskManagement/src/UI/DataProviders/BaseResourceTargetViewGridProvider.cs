@@ -81,13 +81,13 @@ namespace Brareza.TaskManagement.UI.DataProviders
                 case ResourceTargetViewType.AppliedBy:
                     table = GetAppliedByTable();
                     break;
-                case ResourceTargetViewType.ResourceTarget:
+                case ResourceTargetViewType.Targets:
                     table = GetResourceTargetsTable();
                     break;
-                case ResourceTargetViewType.Computer:
+                case ResourceTargetViewType.Computers:
                     table = GetResourcesTable();
                     break;
-                case ResourceTargetViewType.User:
+                case ResourceTargetViewType.Users:
                     table = GetResourcesTable();
                     break;
                 default:

@@ -22,7 +22,7 @@ namespace Brareza.TaskManagement.UI.DataProviders
 
             // add the post filter so that *only* computer collections appear
             var postFilter = new ResourceTargetBuilderPostFilter.ResourceCollectionPostFilter( 
-                new Guid( "9b73f78b-4c75-45f4-a7e5-f01cba6c09f7" ), ResourceTargetOperation.List, new Guid( "d5b24dce-0b17-474d-b949-a7815da3d3f0" ) );
+                new Guid( "9b73f78b-4c75-45f4-a7e5-f01cba6c09f7" ), ResourceTargetOperation.Intersect, new Guid( "d5b24dce-0b17-474d-b949-a7815da3d3f0" ) );
             PostFilters.Add( postFilter );
         }
 

@@ -243,7 +243,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
 			string css;
 			switch (TaskInstance.InstanceStatus)
 			{
-				case TaskInstanceStatus.Successful:
+				case TaskInstanceStatus.Completed:
 					css = "color: green;";
 					break;
 				case TaskInstanceStatus.ServerCompleted:

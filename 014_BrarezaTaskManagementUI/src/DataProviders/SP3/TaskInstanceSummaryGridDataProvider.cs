@@ -298,12 +298,12 @@ namespace Brareza.TaskManagement.UI.DataProviders.SP3
             TaskInstanceStatus status = (TaskInstanceStatus)Convert.ToInt32( dr[ "InstanceStatus" ] );
             switch ( status )
             {
-                case TaskInstanceStatus.CompletedSuccess:
+                case TaskInstanceStatus.Completed:
                 {
                     statusIcon = "/Brareza/TaskManagement/images/task-success.gif";
                     break;
                 }
-                case TaskInstanceStatus.CompletedFailed:
+                case TaskInstanceStatus.Failed:
                 {
                     statusIcon = "/Brareza/TaskManagement/images/task-failure.gif";
                     break;
@@ -323,7 +323,7 @@ namespace Brareza.TaskManagement.UI.DataProviders.SP3
                     statusIcon = "/Brareza/TaskManagement/images/16x16/stop.gif";
                     break;
                 }
-                case TaskInstanceStatus.CompletedSuccessReplicated:
+                case TaskInstanceStatus.Replicated:
                 {
                     statusIcon = "/Brareza/TaskManagement/images/hierarchymanagement20.gif";
                     break;
@@ -374,16 +374,16 @@ namespace Brareza.TaskManagement.UI.DataProviders.SP3
                     case TaskInstanceStatus.Running:
                         statusText = m_textExecuted;
                         break;
-                    case TaskInstanceStatus.CompletedSuccess:
+                    case TaskInstanceStatus.Completed:
                         statusText = m_textCompleted;
                         break;
-                    case TaskInstanceStatus.CompletedFailed:
+                    case TaskInstanceStatus.Failed:
                         statusText = m_textFailed;
                         break;
                     case TaskInstanceStatus.StopRequested:
                         statusText = m_textStopRequested;
                         break;
-                    case TaskInstanceStatus.CompletedSuccessReplicated:
+                    case TaskInstanceStatus.Replicated:
                         statusText = m_textReplicated;
                         break;
                     case TaskInstanceStatus.CompletedFailedReplicated:

@@ -504,7 +504,7 @@ namespace Brareza.LogViewer.UI.Forms
             {
                 // Turning notification off also clears the active-notification flag. Turning it on
                 // does not set that flag.
-                NotifyPriorities = btnNotifyActive.Checked ? PriorityFilter.All : PriorityFilter.Disabled;
+                NotifyPriorities = btnNotifyActive.Checked ? PriorityFilter.All : PriorityFilter.None;
                 if (!btnNotifyActive.Checked)
                     NotifyPriorityActive = false;
             }

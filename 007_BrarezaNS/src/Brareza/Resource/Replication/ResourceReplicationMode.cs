@@ -9,7 +9,6 @@ namespace Brareza.Resource.Replication
 		/// DataForwarding is 0 and so is the default mode.
 		/// </summary>
 		DataForwarding,		// Default
-		ItemReplication,		// Switched for Releases and SQL components.
-		Default = DataForwarding
+		ItemReplication		// Switched for Releases and SQL components.
 	}
 }

@@ -75,13 +75,13 @@ namespace Brareza.TaskManagement.ClientTask.UI.ParamControls
 				m_textMinTime.Text = value.MinimumTime.ToString();
 				// The index follows the item order in EnsureDropDownValues: 0 is hour, anything
 				// else selects minute.
-				m_dropTimeType.SelectedIndex = (value.MinimumTimeType == CompletionTimeType.hour) == true ? 0 : 1;
+				m_dropTimeType.SelectedIndex = (value.MinimumTimeType == CompletionTimeType.Hours) == true ? 0 : 1;
 				m_textFailTime.Text = value.MaximumTime.ToString();
-				m_dropFailTimeType.SelectedIndex = (value.MaximumTimeType == CompletionTimeType.hour) == true ? 0 : 1;
+				m_dropFailTimeType.SelectedIndex = (value.MaximumTimeType == CompletionTimeType.Hours) == true ? 0 : 1;
 				m_textComputers.Text = value.CompleteRequired.ToString();
 				// Index 0 is percent and 1 is computers, matching the order the items are added in
 				// CreateChildControls.
-				m_dropComputersOrPercent.SelectedIndex = (value.CompleteRequiredType == CompletionNumberType.percent) == true ? 0 : 1;
+				m_dropComputersOrPercent.SelectedIndex = (value.CompleteRequiredType == CompletionNumberType.Percent) == true ? 0 : 1;
 			}
 		}
 		#endregion
@@ -221,8 +221,8 @@ namespace Brareza.TaskManagement.ClientTask.UI.ParamControls
 			//Clear out the items in the drop down lists
 			m_dropComputersOrPercent.Items.Clear();
 			//Add items to the drop down lists
-			m_dropComputersOrPercent.Items.Add(new ListItem(_rm.GetString("percent"), CompletionNumberType.percent.ToString()));	
-			m_dropComputersOrPercent.Items.Add(new ListItem(_rm.GetString("computers"), CompletionNumberType.computers.ToString()));
+			m_dropComputersOrPercent.Items.Add(new ListItem(_rm.GetString("percent"), CompletionNumberType.Percent.ToString()));	
+			m_dropComputersOrPercent.Items.Add(new ListItem(_rm.GetString("computers"), CompletionNumberType.Number.ToString()));
 		}
 
 		/// <summary>
@@ -234,13 +234,13 @@ namespace Brareza.TaskManagement.ClientTask.UI.ParamControls
 			//any drop down values that if empty need to be filled.
 			if (m_dropTimeType.Items.Count == 0)
 			{
-				m_dropTimeType.Items.Add(new ListItem(_rm.GetString("hours"), CompletionTimeType.hour.ToString()));	
-				m_dropTimeType.Items.Add(new ListItem(_rm.GetString("minutes"), CompletionTimeType.minute.ToString()));
+				m_dropTimeType.Items.Add(new ListItem(_rm.GetString("hours"), CompletionTimeType.Hours.ToString()));	
+				m_dropTimeType.Items.Add(new ListItem(_rm.GetString("minutes"), CompletionTimeType.Minutes.ToString()));
 			}
 			if (m_dropFailTimeType.Items.Count == 0)
 			{
-				m_dropFailTimeType.Items.Add(new ListItem(_rm.GetString("hours"), CompletionTimeType.hour.ToString()));	
-				m_dropFailTimeType.Items.Add(new ListItem(_rm.GetString("minutes"), CompletionTimeType.minute.ToString()));
+				m_dropFailTimeType.Items.Add(new ListItem(_rm.GetString("hours"), CompletionTimeType.Hours.ToString()));	
+				m_dropFailTimeType.Items.Add(new ListItem(_rm.GetString("minutes"), CompletionTimeType.Minutes.ToString()));
 			}
 		}
 		#endregion

@@ -122,7 +122,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies.UI.Controls
             this.m_scheduleControl.ShowModifierCheckboxes = true;
             this.m_scheduleControl.ShowScheduledTimeMenuOption = true;
             this.m_scheduleControl.ShowScheduleWindowMenuOption = true;
-            this.m_scheduleControl.TimeZoneSetting = TimeZoneSetting.AgentCurrentTime;
+            this.m_scheduleControl.TimeZoneSetting = TimeZoneSetting.Local;
 
             this.m_taskInputControl.ID = "m_taskInputControl";
             this.Controls.Add(this.m_taskInputControl);

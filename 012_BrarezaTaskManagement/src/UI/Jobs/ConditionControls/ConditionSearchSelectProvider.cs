@@ -48,11 +48,11 @@ namespace Brareza.TaskManagement.UI.Jobs.ConditionControls
             else
             {
                 list.Add(new SearchSelectItem(_rm.GetString("equals"), ConditionOperator.Equals.ToString()));
-                list.Add(new SearchSelectItem(_rm.GetString("notEqual"), ConditionOperator.DoesNotEqual.ToString()));
+                list.Add(new SearchSelectItem(_rm.GetString("notEqual"), ConditionOperator.NotEqual.ToString()));
                 list.Add(new SearchSelectItem(_rm.GetString("contains"), ConditionOperator.Contains.ToString()));
-                list.Add(new SearchSelectItem(_rm.GetString("notContain"), ConditionOperator.DoesNotContain.ToString()));
+                list.Add(new SearchSelectItem(_rm.GetString("notContain"), ConditionOperator.NotContain.ToString()));
                 list.Add(new SearchSelectItem(_rm.GetString("greaterThan"), ConditionOperator.GreaterThan.ToString()));
-                list.Add(new SearchSelectItem(_rm.GetString("lessThan"), ConditionOperator.LessThan.ToString()));
+                list.Add(new SearchSelectItem(_rm.GetString("lessThan"), ConditionOperator.SmallerThan.ToString()));
             }
             return list;
         }
@@ -71,15 +71,15 @@ namespace Brareza.TaskManagement.UI.Jobs.ConditionControls
             {
                 case ConditionOperator.Equals:
                     return new SearchSelectItem(_rm.GetString("equals"), value);
-                case ConditionOperator.DoesNotEqual:
+                case ConditionOperator.NotEqual:
                     return new SearchSelectItem(_rm.GetString("notEqual"), value);
                 case ConditionOperator.Contains:
                     return new SearchSelectItem(_rm.GetString("contains"), value);
-                case ConditionOperator.DoesNotContain:
+                case ConditionOperator.NotContain:
                     return new SearchSelectItem(_rm.GetString("notContain"), value);
                 case ConditionOperator.GreaterThan:
                     return new SearchSelectItem(_rm.GetString("greaterThan"), value);
-                case ConditionOperator.LessThan:
+                case ConditionOperator.SmallerThan:
                     return new SearchSelectItem(_rm.GetString("lessThan"), value);
                 default:
                     return new SearchSelectItem(value, value);

@@ -55,21 +55,21 @@ namespace Brareza.NS.UI.Controls.SelectorWrappers.ContainerControls
                 }
                 else
                 {
-                    this.RTBC.Mode = ResourceTargetBuilderMode.RequestTargetService;
+                    this.RTBC.Mode = ResourceTargetBuilderMode.All;
                 }
 
-                if (RTBC.Mode == ResourceTargetBuilderMode.SelectComputerService)
+                if (RTBC.Mode == ResourceTargetBuilderMode.Computers)
                 {
                     this.RTBC.DataProvider = new ResourceTargetComputerBuilderProvider();
                     RTBC.SelectorUrl = VirtualControlHandler.GetVirtualWindowPath(Page, typeof(ComputerSelector).GUID);
                 }
-                else if (RTBC.Mode == ResourceTargetBuilderMode.SelectUserService)
+                else if (RTBC.Mode == ResourceTargetBuilderMode.Users)
                 {
                 	this.RTBC.DataProvider = new ResourceTargetUserBuilderProvider();
                     RTBC.SelectorUrl = VirtualControlHandler.GetVirtualWindowPath(Page, typeof(UserSelector).GUID);
                 }
-                else if (RTBC.Mode != ResourceTargetBuilderMode.SelectUserService
-                          && RTBC.Mode != ResourceTargetBuilderMode.SelectComputerService)
+                else if (RTBC.Mode != ResourceTargetBuilderMode.Users
+                          && RTBC.Mode != ResourceTargetBuilderMode.Computers)
                 {
                     this.RTBC.DataProvider = new ResourceTargetBuilderProvider();
                     RTBC.SelectorUrl = VirtualControlHandler.GetVirtualWindowPath(Page, typeof(ResourceSelector).GUID);
