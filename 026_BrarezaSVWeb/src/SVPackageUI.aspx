@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.SVPackageUI" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.SVPackageUI" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="cuic" Namespace="Brareza.Common.UI.Controls" Assembly="Brareza" %>
 <html>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.dlgUserPicker" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.dlgUserPicker" AutoEventWireup="false" %>
 <html>
 <body>
 <form runat="server">

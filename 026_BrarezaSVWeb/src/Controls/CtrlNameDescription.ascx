@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlNameDescription" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlNameDescription" AutoEventWireup="false" %>
 <asp:Panel id="pnlControls" runat="server" />
 <asp:Label id="lblName" runat="server" />
 <asp:TextBox id="txtName" runat="server" />

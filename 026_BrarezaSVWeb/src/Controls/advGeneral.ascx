@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.advGeneral" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.advGeneral" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="sv" TagName="ctrlRunOptions" Src="~/Controls/ctrlRunOptions.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlTaskRemovalAvailability" Src="~/Controls/ctrlTaskRemovalAvailability.ascx" %>

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlAfterRunOptions" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlAfterRunOptions" AutoEventWireup="false" %>
 <asp:Label id="lblForceQuit" runat="server" />
 <asp:Label id="lblAfterRunning" runat="server" />
 <asp:Label id="lblMinutes3" runat="server" />

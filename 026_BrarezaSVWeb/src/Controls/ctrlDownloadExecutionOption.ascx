@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlDownloadExecutionOption" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlDownloadExecutionOption" AutoEventWireup="false" %>
 <asp:Label id="lblDownloadOptions" runat="server" />
 <asp:Label id="lblDownloadWarning" runat="server" />
 <asp:RadioButton id="rdUseDefaults" runat="server" />

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlPackageServer" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlPackageServer" AutoEventWireup="false" %>
 <asp:Label id="lblPackageServers" runat="server" />
 <asp:RadioButton id="rdAllPackageServers" runat="server" />
 <asp:RadioButton id="rdSelectedPackageServers" runat="server" />

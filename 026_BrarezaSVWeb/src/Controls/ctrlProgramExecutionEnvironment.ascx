@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlProgramExecutionEnvironment" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlProgramExecutionEnvironment" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <asp:Label id="lblRunWithRights" runat="server" />
 <asp:DropDownList id="ddRunWithRights" runat="server" />

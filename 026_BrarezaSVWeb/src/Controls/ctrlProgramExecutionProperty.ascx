@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlProgramExecutionProperty" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlProgramExecutionProperty" AutoEventWireup="false" %>
 <asp:TextBox id="tbCommandLine" runat="server" />
 <asp:Panel id="pnlAdvWiz" runat="server" />
 <asp:Panel id="pnlAdvWiz1" runat="server" />

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlRunOptions" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlRunOptions" AutoEventWireup="false" %>
 <asp:RadioButton id="rdManual" runat="server" />
 <asp:RadioButton id="rdScheduled" runat="server" />
 <asp:Label id="lblpnlManualSubTitle1" runat="server" />

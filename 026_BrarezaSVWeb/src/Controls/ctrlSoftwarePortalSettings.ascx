@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlSoftwarePortalSettings" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlSoftwarePortalSettings" AutoEventWireup="false" %>
 <asp:Label id="lblInstallSoftware" runat="server" />
 <asp:DataGrid id="dgInstallSoftware" runat="server" />
 <asp:DataGrid id="dgInstallOnApproval" runat="server" />

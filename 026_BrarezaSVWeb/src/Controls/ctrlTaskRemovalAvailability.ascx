@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlTaskRemovalAvailability" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlTaskRemovalAvailability" AutoEventWireup="false" %>
 <%@ Register TagPrefix="cui" Namespace="Brareza.Common.UI" Assembly="Brareza" %>
 <asp:Label id="lblRemoveTitle" runat="server" />
 <asp:CheckBox id="cbRemove" runat="server" />

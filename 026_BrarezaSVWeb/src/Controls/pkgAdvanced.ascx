@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgAdvanced" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgAdvanced" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlPackageServer" Src="~/Controls/ctrlPackageServer.ascx" %>
 <asp:CheckBox id="cbEnablePackageStatus" runat="server" />

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgPackage" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgPackage" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlPackageSourceLocationPurgingOption" Src="~/Controls/pkgSourceLocationPurgingOption.ascx" %>
 <table><tr id="trDistribution2" runat="server"></tr></table>

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgPrograms" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.pkgPrograms" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlProgramExecutionProperty" Src="~/Controls/ctrlProgramExecutionProperty.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlProgramExecutionEnvironment" Src="~/Controls/ctrlProgramExecutionEnvironment.ascx" %>

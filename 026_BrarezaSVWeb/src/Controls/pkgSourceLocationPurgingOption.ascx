@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlPackageSourceLocationPurgingOption" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Controls.ctrlPackageSourceLocationPurgingOption" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <input type="hidden" id="hidPkgValue" runat="server" />
 <input type="hidden" id="tbServerHostName" runat="server" />

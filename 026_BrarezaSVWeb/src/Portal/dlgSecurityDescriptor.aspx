@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Portal.dlgSecurityDescriptor" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Portal.dlgSecurityDescriptor" AutoEventWireup="false" %>
 <html>
 <body>
 <form runat="server">

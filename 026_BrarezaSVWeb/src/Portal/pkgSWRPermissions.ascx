@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Portal.pkgSWRPermissions" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Portal.pkgSWRPermissions" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <iframe id="frameGrid" runat="server"></iframe>
 <asp:Image id="imgPage" runat="server" />

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.LaunchSVWizard" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.LaunchSVWizard" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="nsview" Namespace="Brareza.NS.UI.Controls.ViewControls" Assembly="Brareza" %>
 <html>

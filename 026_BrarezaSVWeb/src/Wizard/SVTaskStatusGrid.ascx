@@ -1,4 +1,4 @@
-<%@ Control Language="C#" Inherits="Brareza.SV.Web.Wizard.SVTaskStatusGrid" %>
+<%@ Control Language="C#" Inherits="Brareza.SV.Web.Wizard.SVTaskStatusGrid" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <input type="hidden" id="tbGridID" runat="server" />
 <nsui:NavigationCtrl id="NavigationCtrl1" runat="server" />

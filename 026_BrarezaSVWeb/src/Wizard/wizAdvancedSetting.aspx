@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizAdvancedSetting" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizAdvancedSetting" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlDownloadExecutionOption" Src="~/Controls/ctrlDownloadExecutionOption.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
 <html>

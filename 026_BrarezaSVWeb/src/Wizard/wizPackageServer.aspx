@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizPackageServer" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizPackageServer" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlPackageServer" Src="~/Controls/ctrlPackageServer.ascx" %>
 <html>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVCollectionSchedule1" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVCollectionSchedule1" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="sv" TagName="ctrlRunOptions" Src="~/Controls/ctrlRunOptions.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlTaskRemovalAvailability" Src="~/Controls/ctrlTaskRemovalAvailability.ascx" %>

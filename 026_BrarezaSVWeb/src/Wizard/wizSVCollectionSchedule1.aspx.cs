@@ -674,7 +674,7 @@ namespace Brareza.SV.Web.Wizard
 		protected System.Web.UI.HtmlControls.HtmlInputHidden tbHdnFromDate;
 		protected System.Web.UI.HtmlControls.HtmlInputHidden tbHdnToDate;
 
-		[Persist(Scope.Server)] public GuidCollection SourceCollectionGUID;
+		[Persist(Scope.Server)] public GuidCollection SourceCollectionGUID = new GuidCollection();
 		[Persist(Scope.Server)] public bool m_boolScheduledManual;
 		[Persist(Scope.Server)] public bool m_boolRunSchedule;
 		[Persist(Scope.Server)] public bool m_boolAllowIndependantExecution;

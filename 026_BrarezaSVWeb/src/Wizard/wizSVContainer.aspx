@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVContainer" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVContainer" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <html>
 <body>

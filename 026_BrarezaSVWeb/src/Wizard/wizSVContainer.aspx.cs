@@ -149,8 +149,8 @@ namespace Brareza.SV.Web.Wizard
 		}
 
 		/// <summary>
-		/// NewConfiguration unless the query string says otherwise; EditConfiguration adds the
-		/// server, advanced and portal steps.
+		/// Simple unless the query string says otherwise; Advanced adds the server, advanced and
+		/// portal steps.
 		/// </summary>
 		private Brareza.NS.UI.Controls.WizardMode	m_wizMode					= Brareza.NS.UI.Controls.WizardMode.Simple;
 		[ CommandLineArgument( typeof(WizardModeConverter) ) ]
@@ -204,7 +204,7 @@ namespace Brareza.SV.Web.Wizard
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			// The mode is copied before the pages are added, because the edit-only steps are
+			// The mode is copied before the pages are added, because the advanced-only steps are
 			// chosen by webWizard.WizardMode.
 			webWizard.WizardMode = this.SVWizardMode;
 			Page.RegisterClientScriptBlock("WillLoadFirst", "<script language='javascript'>window.document.title='" + resMgrSVWizard.GetString("SVWizard") + "';</script>");
@@ -215,12 +215,12 @@ namespace Brareza.SV.Web.Wizard
 			try
 			{
 				// Page order here is the step order; Summary is always added last, after the three
-				// edit-only steps when they are present.
+				// advanced-only steps when they are present.
 				webWizard.WizardPages.Add("wizSVPackage.aspx?ConsoleGuid=00000000-0000-0000-0000-000000000000&TabGuid=00000000-0000-0000-0000-000000000000", "Package");
 				webWizard.WizardPages.Add("wizSVProgram.aspx", "Program");
 				webWizard.WizardPages.Add("wizSVCollectionSchedule1.aspx", "CollectionSchedule");
 				
-				if(webWizard.WizardMode == Brareza.NS.UI.Controls.WizardMode.Edit)
+				if(webWizard.WizardMode == Brareza.NS.UI.Controls.WizardMode.Advanced)
 				{
 					webWizard.WizardPages.Add("wizPackageServer.aspx", "PackageServer");
 					webWizard.WizardPages.Add("wizAdvancedSetting.aspx", "AdvanceSetting");

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVPackage" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVPackage" AutoEventWireup="false" %>
 <%@ Register TagPrefix="nsui" Namespace="Brareza.NS.UI.Controls" Assembly="Brareza" %>
 <%@ Register TagPrefix="sv" TagName="ctrlPackageSourceLocationPurgingOption" Src="~/Controls/pkgSourceLocationPurgingOption.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlProgramExecutionProperty" Src="~/Controls/ctrlProgramExecutionProperty.ascx" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVPackageDetails" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVPackageDetails" AutoEventWireup="false" %>
 <html>
 <body>
 <form runat="server">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVProgram" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVProgram" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlAfterRunOptions" Src="~/Controls/ctrlAfterRunOptions.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlProgramExecutionEnvironment" Src="~/Controls/ctrlProgramExecutionEnvironment.ascx" %>
 <%@ Register TagPrefix="sv" TagName="ctrlProgramExecutionProperty" Src="~/Controls/ctrlProgramExecutionProperty.ascx" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVSummary" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSVSummary" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlNameDescription" Src="~/Controls/CtrlNameDescription.ascx" %>
 <html>
 <body>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSoftwarePortal" %>
+<%@ Page Language="C#" Inherits="Brareza.SV.Web.Wizard.wizSoftwarePortal" AutoEventWireup="false" %>
 <%@ Register TagPrefix="sv" TagName="ctrlSoftwarePortalSettings" Src="~/Controls/ctrlSoftwarePortalSettings.ascx" %>
 <html>
 <body>

@@ -16,8 +16,8 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 		
 		public PersistAttribute(params Type[] BackingStoreTypes)
 		{
-			// Copy the types argument to the members storage
-			m_StoreTypes.AddRange(BackingStoreTypes);
+			// Copy the types argument to the members storage; a plain [Persist] keeps the value on the server
+			m_StoreTypes.AddRange(BackingStoreTypes.Length > 0 ? BackingStoreTypes : new Type[] { typeof(SessionStore) });
 		}
 
 		public PersistAttribute(Scope Where)
