@@ -1,11 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using Brareza.DotNetLib.Collections;
 using Brareza.NS.Serialization;
 using Brareza.TaskManagement.ClientTask;
+using Brareza.TaskManagement.ClientTask.Data;
 using Brareza.TaskManagement.Common;
+using Brareza.TaskManagement.Common.ClientTask.Events;
 using Brareza.TaskManagement.Common.Jobs;
 using Brareza.TaskManagement.Jobs;
 using Brareza.TaskManagement.Jobs.Conditions;
@@ -100,6 +104,42 @@ namespace Brareza.Tests
 			{
 				BaseToken.ClearTokenCache();
 			}
+		}
+
+		// A status report to the DataLoader: the status events the product writes, in a status element of the
+		// StatusEvent schema's namespace, pass the schema and are queued; a status element of anything else is dropped.
+		[Fact]
+		public void ReportedStatusIsCheckedAgainstTheSchemaAndQueued()
+		{
+			var task = new TaskInstanceGuid(Guid.NewGuid());
+			var resource = new BrarezaResourceGuid(Guid.NewGuid());
+			var version = new TaskVersionGuid(Guid.NewGuid());
+			var node = new JobNodeGuid(Guid.NewGuid());
+			var output = new SerializedParameterCollection { { "exitCode", new ParamInfo("System.Int32", "0") } };
+			var text = new StringWriter();
+			var wr = new XmlTextWriter(text);
+			wr.WriteStartElement("status", "urn:statusEvt-schema");
+			new BrarezaServerClientTaskStartedEvent(task, resource, version, task, node, resource).ToXml(wr);
+			new ClientTaskSentIntermediateEvent(task, resource).ToXml(wr);
+			new BrarezaServerClientTaskCompletedEvent(task, task, resource, output).ToXml(wr);
+			new BrarezaServerClientTaskRunEvent(task, task, node, DateTime.Now, version, resource, output, resource).ToXml(wr);
+			wr.WriteEndElement();
+
+			var reporting = new StatusReporting();
+			reporting.Report(text.ToString());
+			reporting.Report("<status xmlns=\"urn:statusEvt-schema\"><job/></status>");
+			Assert.Equal(new[] { text.ToString() }, reporting.Queued);
+		}
+
+		/// <summary>Posts to the reporting's "ReportStatusXml" request and shows its queue.</summary>
+		private sealed class StatusReporting : LocalClientTaskReporting
+		{
+			public void Report(string statusXml)
+			{
+				OnReportStatusXml(new Hashtable { { "statusCollection", statusXml } }, out Hashtable answer);
+			}
+
+			public IEnumerable<string> Queued => StatusList.Select(e => e.StatusXml);
 		}
 	}
 }
