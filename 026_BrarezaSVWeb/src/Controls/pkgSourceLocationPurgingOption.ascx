@@ -25,3 +25,25 @@
 <input type="hidden" id="hidPackageGuid" runat="server" />
 <input type="hidden" id="hidPackageSettings" runat="server" />
 <input type="hidden" id="hidAccessKey" runat="server" />
+<script language="javascript">
+// Source drop-down (RegisterClientScript): Empty, Local, Unc, Url by index, as PopulatePackageSource adds
+// them. The location applies to every source but Empty, the directory to Url alone; the selected index
+// goes to hidPackageSource.
+function UpdatePackageUI()
+{
+	var ddPDM = document.getElementById("<%= ddPDM.ClientID %>");
+	document.getElementById("<%= hidPackageSource.ClientID %>").value = ddPDM.selectedIndex;
+	if (ddPDM.disabled)
+		return;
+	document.getElementById("<%= tbPackageLocation.ClientID %>").disabled = ddPDM.selectedIndex == 0;
+	document.getElementById("<%= tbPackageDirectory.ClientID %>").disabled = ddPDM.selectedIndex != 3;
+}
+
+// Package directory changed: hidPkgValue is "false" while it holds a character no path may hold, which
+// Validate reports as an invalid directory path.
+function ValidatePkgDir()
+{
+	var sDir = document.getElementById("<%= tbPackageDirectory.ClientID %>").value;
+	document.getElementById("<%= hidPkgValue.ClientID %>").value = /[<>"|?*]/.test(sDir) ? "false" : "true";
+}
+</script>

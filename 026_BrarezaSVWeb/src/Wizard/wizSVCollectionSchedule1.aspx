@@ -28,5 +28,26 @@
 <sv:ctrlTaskRemovalAvailability id="ctrlTaskRemovalAvailability" runat="server" />
 <asp:Label id="lblNameMandatory" runat="server" />
 </form>
+<script language="javascript">
+// Both controls of this step call UpdateUI(): ctrlRunOptions from cbSchedule and cbWarnBeforeRunningSched,
+// ctrlTaskRemovalAvailability from cbValidFrom. The schedule link follows cbSchedule, the maximum deferral
+// cbWarnBeforeRunningSched (as updateUI sets them on the server), the validity dates cbValidFrom.
+function UpdateUI()
+{
+	var lnkSchedule = document.getElementById("ctrlRunOptions_lnkSchedule");
+	if (document.getElementById("ctrlRunOptions_cbSchedule").checked)
+		lnkSchedule.removeAttribute("disabled");
+	else
+		lnkSchedule.setAttribute("disabled", "disabled");
+	var sDisplay = document.getElementById("ctrlRunOptions_cbWarnBeforeRunningSched").checked ? "inline" : "none";
+	document.getElementById("ctrlRunOptions_lblMaximumDeferral").style.display = sDisplay;
+	document.getElementById("ctrlRunOptions_lblMinutes").style.display = sDisplay;
+	document.getElementById("ctrlRunOptions_tbMaximumDeferral").style.display = sDisplay;
+	var bValid = document.getElementById("ctrlTaskRemovalAvailability_cbValidFrom").checked;
+	document.getElementById("ctrlTaskRemovalAvailability_ctrlStartDate").disabled = !bValid;
+	document.getElementById("ctrlTaskRemovalAvailability_ddUntil").disabled = !bValid;
+	setXon();
+}
+</script>
 </body>
 </html>

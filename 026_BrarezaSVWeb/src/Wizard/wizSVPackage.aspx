@@ -6,8 +6,8 @@
 <body>
 <form runat="server">
 <asp:Label id="lblBeginText" runat="server" />
-<asp:RadioButton id="rdoPkgExisting" runat="server" />
-<asp:RadioButton id="rdoPkgNew" runat="server" />
+<asp:RadioButton id="rdoPkgExisting" GroupName="Package" runat="server" />
+<asp:RadioButton id="rdoPkgNew" GroupName="Package" runat="server" />
 <asp:Label id="lblExistingPackageTitle" runat="server" />
 <nsui:TreeViewCtrl3 id="SVPackageTree" runat="server" />
 <input type="hidden" id="tbHidden" runat="server" />
@@ -25,7 +25,7 @@
 <asp:DropDownList id="ddPrograms" runat="server" />
 <asp:Label id="lblProgramName1" runat="server" />
 <sv:ctrlPackageSourceLocationPurgingOption id="ctrlPackageSourceLocationPurgingOption" runat="server" />
-<sv:ctrlProgramExecutionProperty id="ctrlProgramExecutionProperty" runat="server" />
+<sv:ctrlProgramExecutionProperty id="ctrlProgramExecutionProperty" wizPage="Pkg" runat="server" />
 </form>
 </body>
 </html>

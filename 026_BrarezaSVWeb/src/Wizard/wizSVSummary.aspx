@@ -18,5 +18,21 @@
 <asp:TextBox id="tbProgramName" runat="server" />
 <sv:ctrlNameDescription id="ctrlNameDesc" runat="server" />
 </form>
+<script language="javascript">
+// The task's enabled check box: its caption reads the enabled or the disabled text, first and second of
+// tbHidden's ";"-ended entries (Page_Init). Returns true, so the click goes on.
+function cbEnabled_onclick()
+{
+	var cbEnabled = document.getElementById("cbEnabled");
+	var aCaptions = document.getElementById("tbHidden").value.split(";");
+	var aLabels = document.getElementsByTagName("label");
+	for (var i = 0; i < aLabels.length; i++)
+	{
+		if (aLabels[i].htmlFor == "cbEnabled")
+			aLabels[i].innerHTML = cbEnabled.checked ? aCaptions[0] : aCaptions[1];
+	}
+	return true;
+}
+</script>
 </body>
 </html>
