@@ -66,7 +66,8 @@ namespace Brareza.NS.Installation
 		/// </summary>
 		internal static void SetupDatabase(string user, string password, string server, string dbname, int timeout, bool createDatabase)
 		{
-			using (var connection = new SqlConnection(ConnectionStringOf(user, password, server, "master", timeout)))
+			bool integrated = IsIntegrated(user);
+			using (var connection = new SqlConnection(ConnectionStringOf(server, "master", timeout, user, integrated ? null : password)))
 			using (var command = new SqlCommand(
 				"IF DB_ID(@name) IS NULL\r\n" +
 				"	IF @create = 0 RAISERROR(N'The database %s does not exist.', 16, 1, @name)\r\n" +
@@ -78,7 +79,6 @@ namespace Brareza.NS.Installation
 				command.Parameters.Add("@create", SqlDbType.Bit).Value = createDatabase;
 				command.ExecuteNonQuery();
 			}
-			bool integrated = IsIntegrated(user);
 			UserName = integrated ? null : user;
 			Password = integrated ? null : password;
 			Registry.SetValue(RegistryKey, DsnValueName, "Server=" + server + ";Database=" + dbname + ";Connect Timeout=" + timeout);
@@ -92,7 +92,7 @@ namespace Brareza.NS.Installation
 		/// </summary>
 		internal static void ConfigureReportingDatabase(string user, string password, string server, string dbname)
 		{
-			using (var connection = new SqlConnection(ConnectionStringOf(null, null, server, dbname, ConnectTimeout)))
+			using (var connection = new SqlConnection(ConnectionStringOf(server, dbname, ConnectTimeout, null, null)))
 			using (var command = new SqlCommand(
 				"IF SUSER_SID(@user) IS NULL\r\n" +
 				"	IF @windows = 1 EXEC sp_grantlogin @user ELSE EXEC sp_addlogin @user, @password\r\n" +
@@ -117,14 +117,17 @@ namespace Brareza.NS.Installation
 			return string.IsNullOrEmpty(user) || user.IndexOf('\\') >= 0;
 		}
 
-		private static string ConnectionStringOf(string user, string password, string server, string catalog, int timeout)
+		/// <summary>
+		/// The connection string for the catalog on the server; a null password means integrated security.
+		/// </summary>
+		private static string ConnectionStringOf(string server, string catalog, int timeout, string user, string password)
 		{
 			var builder = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = catalog, ConnectTimeout = timeout };
-			if (IsIntegrated(user))
+			if (password == null)
 				builder.IntegratedSecurity = true;
 			else
 			{
-				builder.UserID = user;
+				builder.UserID = user ?? string.Empty;
 				builder.Password = password;
 			}
 			return builder.ConnectionString;
@@ -132,23 +135,7 @@ namespace Brareza.NS.Installation
 
 		public static string ConnectionString
 		{
-			get
-			{
-				var builder = new SqlConnectionStringBuilder
-				{
-					DataSource = Server,
-					InitialCatalog = Catalog,
-					ConnectTimeout = ConnectTimeout
-				};
-				if (Password == null)
-					builder.IntegratedSecurity = true;
-				else
-				{
-					builder.UserID = UserName ?? string.Empty;
-					builder.Password = Password;
-				}
-				return builder.ConnectionString;
-			}
+			get { return ConnectionStringOf(Server, Catalog, ConnectTimeout, UserName, Password); }
 		}
 
 		/// <summary>

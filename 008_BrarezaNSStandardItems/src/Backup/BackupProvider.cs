@@ -11,9 +11,15 @@ namespace Brareza.NS.StandardItems.Backup
 	/// </summary>
 	internal abstract class BackupProvider
 	{
-		public abstract Guid Guid { get; }
+		protected BackupProvider(Guid guid, string name)
+		{
+			Guid = guid;
+			Name = name;
+		}
 
-		public abstract string Name { get; }
+		public Guid Guid { get; }
+
+		public string Name { get; }
 
 		/// <summary>
 		/// The pieces of content the provider backs up, with their guids and names.

@@ -11,17 +11,11 @@ namespace Brareza.NS.StandardItems.Backup
 	/// </summary>
 	internal class CoreSettingsBackupProvider : BackupProvider
 	{
-		private static readonly Guid ProviderGuid = new Guid("6dcdfd52-fbd5-4348-a938-99d86cfc3001");
 		private static readonly Guid CoreSettingsGuid = new Guid("b9355949-f3c1-428b-817a-74550741d991");
 
-		public override Guid Guid
+		public CoreSettingsBackupProvider()
+			: base(new Guid("6dcdfd52-fbd5-4348-a938-99d86cfc3001"), "Core settings")
 		{
-			get { return ProviderGuid; }
-		}
-
-		public override string Name
-		{
-			get { return "Core settings"; }
 		}
 
 		public override IList<KeyValuePair<Guid, string>> Content

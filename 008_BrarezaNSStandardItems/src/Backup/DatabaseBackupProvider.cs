@@ -13,17 +13,11 @@ namespace Brareza.NS.StandardItems.Backup
 	/// </summary>
 	internal class DatabaseBackupProvider : BackupProvider
 	{
-		private static readonly Guid ProviderGuid = new Guid("5a8ba5c0-fd59-45ca-a71d-1696c1357c10");
 		private static readonly Guid DatabaseGuid = new Guid("f5d576ff-54fe-450d-a1d6-f0a96fea30df");
 
-		public override Guid Guid
+		public DatabaseBackupProvider()
+			: base(new Guid("5a8ba5c0-fd59-45ca-a71d-1696c1357c10"), "Database")
 		{
-			get { return ProviderGuid; }
-		}
-
-		public override string Name
-		{
-			get { return "Database"; }
 		}
 
 		public override IList<KeyValuePair<Guid, string>> Content

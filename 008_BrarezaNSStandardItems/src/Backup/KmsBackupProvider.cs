@@ -9,17 +9,11 @@ namespace Brareza.NS.StandardItems.Backup
 	/// </summary>
 	internal class KmsBackupProvider : BackupProvider
 	{
-		private static readonly Guid ProviderGuid = new Guid("eca2d955-f979-4d80-aafa-eedeea76c612");
 		private static readonly Guid KeysGuid = new Guid("464c201c-b30c-40d5-a821-feb68c8655fe");
 
-		public override Guid Guid
+		public KmsBackupProvider()
+			: base(new Guid("eca2d955-f979-4d80-aafa-eedeea76c612"), "Key management service")
 		{
-			get { return ProviderGuid; }
-		}
-
-		public override string Name
-		{
-			get { return "Key management service"; }
 		}
 
 		public override IList<KeyValuePair<Guid, string>> Content
