@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Security.Principal;
 using System.Web;
-using System.Web.SessionState;
 using Brareza.TaskManagement.Web;
 using Xunit;
 
@@ -24,14 +22,8 @@ namespace Brareza.Tests
 
         private static string Run(System.Web.UI.Page page, string file, string query, out HttpContext context)
         {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            StringWriter output = new StringWriter();
-            context = new HttpContext(new HttpRequest("", "http://127.0.0.1/Brareza/TaskManagement/" + file, query), new HttpResponse(output));
-            context.User = new GenericPrincipal(new GenericIdentity("tester"), new string[0]);
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            HttpContext.Current = context;
+            StringWriter output = TestWebContext.Start("http://127.0.0.1/Brareza/TaskManagement/" + file, query);
+            context = HttpContext.Current;
             try
             {
                 page.ProcessRequest(context);

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Security.Principal;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -39,20 +38,6 @@ namespace Brareza.Tests
             return sw.ToString();
         }
 
-        private static StringWriter NewContext()
-        {
-            // The application ASP.NET reads its configuration for: the test folder at "/".
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            StringWriter output = new StringWriter();
-            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(output));
-            context.User = new GenericPrincipal(new GenericIdentity("tester"), new string[0]);
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            HttpContext.Current = context;
-            return output;
-        }
-
         [Fact]
         public void SecureLabelEscapesItsTextButKeepsUnderlines()
         {
@@ -66,7 +51,7 @@ namespace Brareza.Tests
         [Fact]
         public void GridControlRendersTheRowsOfItsProvider()
         {
-            StringWriter output = NewContext();
+            StringWriter output = TestWebContext.Start("http://127.0.0.1/", "");
             try
             {
                 DataTable table = new DataTable("Items");
@@ -127,7 +112,7 @@ namespace Brareza.Tests
         [Fact]
         public void SimpleGridCallbackHandlerAnswersWithTheSortedRowsOfTheSessionProvider()
         {
-            NewContext();
+            TestWebContext.Start("http://127.0.0.1/", "");
             StringWriter output = new StringWriter();
             HttpContext context = new HttpContext(new PostRequest("<gridOptions><options maxRows=\"50\" sortColumn=\"Name\" sortAscending=\"Ascending\" filter=\"\" groupBy=\"-1\" sessionId=\"s1\">"
                 + "<columns><column name=\"Name\" dataColumn=\"Name\" template=\"\" width=\"100\" visible=\"True\" render=\"True\" allowGroup=\"False\" /></columns>"

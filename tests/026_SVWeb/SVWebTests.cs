@@ -1,8 +1,5 @@
 using System;
-using System.IO;
-using System.Security.Principal;
 using System.Web;
-using System.Web.SessionState;
 using Brareza.SV.Web.Wizard;
 using Xunit;
 
@@ -34,19 +31,12 @@ namespace Brareza.Tests
         [Fact]
         public void PackageStepBeforeTheScheduleStepLeavesFinishOffAndHandsItsChoiceToTheLaterSteps()
         {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             PackageStep step = new PackageStep();
             step.InstanceGuid = Guid.NewGuid();
-            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/Brareza/SV/Wizard/wizSVPackage.aspx",
-                "InstanceGuid=" + step.InstanceGuid.ToString("B")), new HttpResponse(new StringWriter()));
-            context.User = new GenericPrincipal(new GenericIdentity("tester"), new string[0]);
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            HttpContext.Current = context;
+            TestWebContext.Start("http://127.0.0.1/Brareza/SV/Wizard/wizSVPackage.aspx", "InstanceGuid=" + step.InstanceGuid.ToString("B"));
             try
             {
-                step.ProcessRequest(context);
+                step.ProcessRequest(HttpContext.Current);
             }
             finally
             {
