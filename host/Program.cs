@@ -1,10 +1,17 @@
 // Stands in for the server's object host service (a Windows service, not in this project), as web/serve
 // stands in for IIS: it creates the hosted objects its configuration lists, starts each with its configPath,
 // and stops them when it is ended (Enter, the end of its input or Ctrl+C). The WCF endpoints the objects open are in App.config.
+// It also publishes the Core's hosted objects of CoreHostedObjects.config over .NET remoting (the channel is in App.config).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Lifetime;
 using System.Threading;
+using System.Xml;
 using Brareza.DotNetLib.Configuration;
+using Brareza.NS;
+using Brareza.NS.Installation;
 using Brareza.TaskManagement.Common.Configuration;
 
 namespace ObjectHost
@@ -18,6 +25,7 @@ namespace ObjectHost
 			List<object> hosted = Start(args.Length > 0 ? new SellarixHostConfiguration(args[0]) : new SellarixHostConfiguration());
 			if (hosted.Count == 0)
 				return 1;
+			Publish();
 			Console.WriteLine("Enter, the end of input or Ctrl+C stops them");
 			new Thread(() => { Console.ReadLine(); exit.Set(); }) { IsBackground = true }.Start();
 			exit.WaitOne();
@@ -43,6 +51,30 @@ namespace ObjectHost
 			if (hosted.Count == 0)
 				Console.WriteLine("no hosted objects in " + config.ConfigFilePath);
 			return hosted;
+		}
+
+		/// <summary>
+		/// Creates each object of CoreHostedObjects.config (in the server's config folder) and publishes it on the remoting
+		/// channel of App.config (TCP 4010) under the address BrireRenActivator gives its alias: the entry's uri, else
+		/// "hostedObjects name/class name". A sponsor keeps each one published while the host runs.
+		/// </summary>
+		static void Publish()
+		{
+			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
+			var doc = new XmlDocument();
+			doc.Load(Path.Combine(InstallationHelper.ConfigPath, "CoreHostedObjects.config"));
+			var sponsor = new ClientSponsor();
+			foreach (XmlElement elem in doc.SelectNodes("//hostedObjects/hostedObject"))
+			{
+				string qualifiedName = elem.GetAttribute("qualifiedName");
+				string uri = elem.GetAttribute("uri");
+				if (uri.Length == 0)
+					uri = ((XmlElement)elem.ParentNode).GetAttribute("name") + "/" + qualifiedName.Substring(qualifiedName.LastIndexOf('.') + 1);
+				var obj = (MarshalByRefObject)Activator.CreateInstance(typeof(BrireRenActivator).Assembly.GetType(qualifiedName, true), true);
+				RemotingServices.Marshal(obj, uri);
+				sponsor.Register(obj);
+				Console.WriteLine("published " + qualifiedName + " at " + uri);
+			}
 		}
 
 		/// <summary>

@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Brareza.Common;
+using Brareza.NS.Discovery;
+using Brareza.NS.Exceptions;
+using Brareza.NS.Installation;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
@@ -89,6 +94,19 @@ namespace Brareza.Tests
             foreach (TargetFilter filter in new TargetFilter[] { new ResourceTargetFilter(ResourceTargetOperation.Union, Guid.NewGuid()),
                 new ScopeCollectionTargetFilter(ResourceTargetOperation.Union), new ResourceCollectionTargetFilter(ResourceTargetOperation.Union) })
                 Assert.IsType(filter.GetType(), TargetFilter.Create(filter.Type, Guid.NewGuid()));
+        }
+
+        // Culling the agent push list reads the listed computers' push data through its generated
+        // data-access layer; without a server it ends in the database's own fault.
+        [Fact]
+        public void DiscoveredMachineCullReadsPushDataFromTheDatabase()
+        {
+            Registry.SetValue(DbConfiguration.RegistryKey, DbConfiguration.DsnValueName, "Server=127.0.0.1,1;Database=Brareza;Connect Timeout=1");
+            var machine = new EnteredMachineData { MachineGuid = Guid.NewGuid() };
+            var item = new DiscoveredMachinePushItem { BrarezaAgentMachineList = new Hashtable { { machine.MachineGuid.ToString("B").ToUpper(), machine } } };
+
+            var ex = Assert.Throws<DatabaseNotReadyException>(() => item.CullBrarezaAgentMachineList());
+            Assert.IsType<SqlException>(ex.InnerException);
         }
     }
 }

@@ -25,12 +25,14 @@ namespace Brareza.Tests
             Assert.IsType<SqlException>(ex.InnerException);
         }
 
-        // The core settings go into a backup group of the repository under a password, the group is
-        // listed only for that password, and a restore writes the file back.
+        // The core settings go into a backup group of the repository under a password, a later backup
+        // of the KMS keys into the same group keeps them listed there, the group is listed only for
+        // that password, and a restore writes the file back.
         [Fact]
         public void CoreSettingsBackupIsRestoredThroughTheProxy()
         {
             var coreSettingsProvider = new Guid("6dcdfd52-fbd5-4348-a938-99d86cfc3001");
+            var kmsProvider = new Guid("eca2d955-f979-4d80-aafa-eedeea76c612");
             string folder = Path.Combine(Path.GetTempPath(), "brareza-backup-" + Guid.NewGuid().ToString("N"));
             string settings = Path.Combine(folder, "CoreSettings.config");
             string repository = Path.Combine(folder, "repository");
@@ -43,11 +45,13 @@ namespace Brareza.Tests
                 var proxy = new global::ReflectionProxy.ReflectionProxy();
                 Guid group = Guid.NewGuid();
                 Assert.Equal("Completed", WaitFor(proxy, proxy.PeformNSDataBackup(repository, "secret", group, new List<Guid> { coreSettingsProvider }, new List<Guid>())));
+                Assert.Equal("Completed", WaitFor(proxy, proxy.PeformNSDataBackup(repository, "secret", group, new List<Guid> { kmsProvider }, new List<Guid>())));
                 File.WriteAllText(settings, "<customSettings />");
 
                 var groups = new XmlDocument();
                 groups.LoadXml(proxy.GetNSDataToRestore(repository, "secret"));
                 Assert.Equal(group.ToString(), groups.SelectSingleNode("backupGroups/backupGroup/@groupId").Value);
+                Assert.Equal(2, groups.SelectNodes("backupGroups/backupGroup/providers/provider").Count);
                 Assert.Empty(new XmlDocument { InnerXml = proxy.GetNSDataToRestore(repository, "other") }.SelectNodes("backupGroups/backupGroup"));
 
                 Assert.Equal("Completed", WaitFor(proxy, proxy.PeformNSDataRecovery(repository, "secret", new List<Guid> { coreSettingsProvider }, new List<Guid>())));

@@ -13,7 +13,8 @@ namespace Brareza.NS.PowerManagement
 {
 	// One power management run: resolves the targets (computers, or the members of collections)
 	// and carries out the commands on them on its own thread, reporting each status change.
-	public class PowerManagerThreadWorker
+	// A MarshalByRefObject, as the hosted PowerManager is reached, and its runs handed back, through remoting.
+	public class PowerManagerThreadWorker : MarshalByRefObject
 	{
 		public enum Status
 		{

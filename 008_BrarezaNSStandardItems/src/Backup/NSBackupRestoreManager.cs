@@ -83,7 +83,10 @@ namespace Brareza.NS.StandardItems.Backup
 		private static Guid BackupData(string repository, SecureString password, Guid groupGuid, List<Guid> providers, List<Guid> content)
 		{
 			string secret = ToString(password);
-			var group = new ProvidersGroupDescription { GroupGuid = groupGuid == Guid.Empty ? Guid.NewGuid() : groupGuid, CreationTime = DateTime.Now };
+			// A backup into an existing group keeps the pieces that group already holds in its description.
+			var group = ReadGroups(repository, secret).FirstOrDefault(g => groupGuid != Guid.Empty && g.GroupGuid == groupGuid)
+				?? new ProvidersGroupDescription { GroupGuid = groupGuid == Guid.Empty ? Guid.NewGuid() : groupGuid };
+			group.CreationTime = DateTime.Now;
 			string folder = Path.Combine(repository, group.GroupGuid.ToString());
 			var pieces = new List<KeyValuePair<BackupProvider, Guid>>();
 			foreach (BackupProvider provider in Selected(providers))
@@ -100,6 +103,7 @@ namespace Brareza.NS.StandardItems.Backup
 						ProviderDataDescription description = group.ProviderDataDescriptions.FirstOrDefault(d => d.ProviderGuid == piece.Key.Guid);
 						if (description == null)
 							group.ProviderDataDescriptions.Add(description = piece.Key.Describe(new Guid[0]));
+						description.Content.RemoveAll(c => c.Key == piece.Value);
 						description.Content.AddRange(piece.Key.Content.Where(c => c.Key == piece.Value));
 					});
 				}

@@ -51,7 +51,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
         }
     }
 
-	internal static class AgentPushData
+	public static class AgentPushData
     {
         #region fields
 
@@ -446,7 +446,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
         /// Hashtable keyed by upper-cased braced Guid or entered name; mutating members throw while
         /// read-only and most mark the table changed.
         /// </summary>
-        internal sealed class PushDataHashtable<T> : Hashtable, ICollection<T> where T : AgentPushDataWindowsRow
+        public sealed class PushDataHashtable<T> : Hashtable, ICollection<T> where T : AgentPushDataWindowsRow
         {
             private bool _changed;
             /// <summary>
@@ -620,7 +620,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
         #endregion methods
     }
 
-    internal abstract class AgentPushDataWindowsDal : DataAccessLayer<AgentPushDataWindowsDal>
+    public abstract class AgentPushDataWindowsDal : DataAccessLayer<AgentPushDataWindowsDal>
     {
         #region spAgentPushDataLoad
 
@@ -718,7 +718,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
 
         [ProcedureName("spAgentPushDataGet")]
         [return: DataProcessor(Add = true, RowType = typeof(EnteredMachineData))]
-        internal abstract AgentPushData.PushDataHashtable<EnteredMachineData> spAgentPushDataGetLegacy(string systemType);
+        public abstract AgentPushData.PushDataHashtable<EnteredMachineData> spAgentPushDataGetLegacy(string systemType);
 
         #region Deduplication
         [ProcedureName("spAgentPushDataAddWithDeduplication")]
