@@ -1,5 +1,12 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
 using System.Web;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Brareza.NS.UI.Controls;
+using Brareza.SV.Web.Controls;
 using Brareza.SV.Web.Wizard;
 using Xunit;
 
@@ -7,13 +14,33 @@ namespace Brareza.Tests
 {
     public class SVWebTests
     {
-        // The markup's controls are absent here (its AutoEventWireup is false too): the step skips
-        // Init and, on Load, runs what the wizard does with its state on each request (the PageSave
-        // handler, then the persister), and a later step reading it back as the Summary and
+        // The markup's controls are absent here (its AutoEventWireup is false too): the step makes the
+        // ones the new-package path uses and skips Init. On Load it runs what the wizard does on a run's
+        // first request (the PageSave handler, then Page_Load), then, as on the post of a new location,
+        // the PreRender handler, saves its state and lets a later step read it back as the Summary and
         // CollectionSchedule steps do.
         private class PackageStep : wizSVPackage
         {
             public wizSVPackage SeenByLaterStep = new wizSVPackage();
+            private readonly string m_archive;
+
+            public PackageStep(string archive)
+            {
+                m_archive = archive;
+                rdoPkgExisting = new RadioButton();
+                rdoPkgNew = new RadioButton();
+                SVPackageTree = new TreeViewCtrl3();
+                ddPrograms = new DropDownList();
+                tbPackageGuid = new HtmlInputHidden();
+                tbProgramGuid = new HtmlInputHidden();
+                tbHdnPackageLocation = new HtmlInputHidden();
+                ctrlPackageSourceLocationPurgingOption = new SourceControl();
+                ctrlProgramExecutionProperty = new ProgramControl();
+            }
+
+            public string ShownProgram { get { return tbProgramGuid.Value; } }
+
+            public TextBox CommandLine { get { return (TextBox)ctrlProgramExecutionProperty.FindControl("tbCommandLine"); } }
 
             protected override bool SupportAutoEvents { get { return false; } }
 
@@ -22,16 +49,59 @@ namespace Brareza.Tests
             protected override void OnLoad(EventArgs e)
             {
                 SavePage();
+                Handle("Page_Load");
                 m_bPkgExisting = false;
+                m_strPackageLocation = ctrlPackageSourceLocationPurgingOption.PackageLocation = m_archive;
+                ctrlPackageSourceLocationPurgingOption.IsPackageLocationChange = true;
+                Handle("Page_PreRender");
                 SavePage("Package", this);
                 LoadPage("Package", SeenByLaterStep);
+            }
+
+            private void Handle(string handler)
+            {
+                typeof(wizSVPackage).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, new object[] { this, EventArgs.Empty });
+            }
+        }
+
+        private class SourceControl : ctrlPackageSourceLocationPurgingOption
+        {
+            public SourceControl()
+            {
+                ddPDM = new DropDownList { ID = "ddPDM" };
+                Controls.Add(ddPDM);
+                ddRemoveTime = new DropDownList();
+                tbPackageLocation = new TextBox();
+                tbPackageDirectory = new TextBox();
+                hidPackageSource = new HtmlInputHidden();
+                lblDlRemoveTime = new Label();
+            }
+        }
+
+        private class ProgramControl : ctrlProgramExecutionProperty
+        {
+            public ProgramControl()
+            {
+                tbCommandLine = new TextBox { ID = "tbCommandLine" };
+                Controls.Add(tbCommandLine);
+                tbEstDiskSpace = new TextBox();
+                tbEstRunTime = new HtmlInputText();
+                tbTerminateAfter = new HtmlInputText();
+                lblCommandLine = new Label();
             }
         }
 
         [Fact]
-        public void PackageStepBeforeTheScheduleStepLeavesFinishOffAndHandsItsChoiceToTheLaterSteps()
+        public void PackageStepMakesANewPackageFromALayerArchiveAndHandsItToTheLaterStepsWithFinishOff()
         {
-            PackageStep step = new PackageStep();
+            Guid layerGuid = Guid.NewGuid();
+            string archive = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsa");
+            using (ZipArchive zip = new ZipArchive(File.Create(archive), ZipArchiveMode.Create))
+            {
+                WriteEntry(zip, "main.layer", "Notepad Plus\r\n" + layerGuid + "\r\n0\r\n");
+                WriteEntry(zip, "peer.layer", "Notepad Plus peer\r\n" + Guid.NewGuid() + "\r\n1\r\n");
+            }
+            PackageStep step = new PackageStep(archive);
             step.InstanceGuid = Guid.NewGuid();
             TestWebContext.Start("http://127.0.0.1/Brareza/SV/Wizard/wizSVPackage.aspx", "InstanceGuid=" + step.InstanceGuid.ToString("B"));
             try
@@ -41,11 +111,27 @@ namespace Brareza.Tests
             finally
             {
                 HttpContext.Current = null;
+                File.Delete(archive);
             }
 
             // No collection was chosen yet (the CollectionSchedule step was never shown).
             Assert.False(step.WizardFinish.Enabled);
-            Assert.False(step.SeenByLaterStep.m_bPkgExisting);
+            wizSVPackage later = step.SeenByLaterStep;
+            Assert.False(later.m_bPkgExisting);
+            Assert.NotNull(later.m_AdvItem);
+            // The package takes the layer's name; a layer of type 0 gets the fifteen programs, the
+            // last made one shown, its command line naming the layer and the package's cache folder.
+            Assert.Equal("Notepad Plus", later.m_PackageItem.Name);
+            Assert.Equal(15, later.m_editedPrograms.Count);
+            Assert.Equal(later.m_editedPrograms[new Guid(later.m_ProgramGuids[14])].Guid, new Guid(step.ShownProgram));
+            Assert.Contains(layerGuid + " IMPORT -PATH \"$Brareza_Agent_Cache_Path$\\" + later.m_PackageItem.Guid.ToString("B") + "\\Cache\\" + Path.GetFileName(archive) + "\"", step.CommandLine.Text);
+            Assert.True(step.CommandLine.Enabled);
+        }
+
+        private static void WriteEntry(ZipArchive zip, string name, string text)
+        {
+            using (StreamWriter writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                writer.Write(text);
         }
     }
 }

@@ -67,9 +67,10 @@ namespace Brareza.NS.ItemManagement
 			return item;
 		}
 
+		// An uncreated instance of T itself: the type is known, so the Class table is not read.
 		public static T CreateInstance<T>() where T : Item
 		{
-			return (T)CreateInstance(typeof(T).GUID);
+			return (T)Activator.CreateInstance(typeof(T), true);
 		}
 
 		public static IList<T> GetItems<T>(IEnumerable<Guid> itemGuids) where T : class

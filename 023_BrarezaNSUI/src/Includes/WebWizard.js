@@ -70,7 +70,7 @@ function webWizard_OnButton(sButton)
 	{
 		webWizard_Close(sOKRedirectURL);
 	}
-	else
+	else if (oState != null)	// with no step state (an error page) the wizard stays where it is
 	{
 		var iPage = sButton == "Next" ? iActivePageIndex + 1 : sButton == "Back" ? iActivePageIndex - 1 : webWizard_SummaryPageIndex();
 		for (var i = 0; oPage.sNextActivePage && i < aWizardPages.length; i++)

@@ -2,7 +2,14 @@
 <asp:Label id="lblPackageServers" runat="server" />
 <asp:RadioButton id="rdAllPackageServers" GroupName="PackageServers" runat="server" />
 <asp:RadioButton id="rdSelectedPackageServers" GroupName="PackageServers" runat="server" />
-<asp:DataGrid id="pkgServerGrid" runat="server" />
+<asp:DataGrid id="pkgServerGrid" runat="server">
+<Columns>
+<asp:TemplateColumn><ItemTemplate> <asp:CheckBox id="cbPackageServer" runat="server" /></ItemTemplate></asp:TemplateColumn>
+<asp:BoundColumn DataField="Name" />
+<asp:TemplateColumn />
+<asp:BoundColumn DataField="Guid" Visible="false" />
+</Columns>
+</asp:DataGrid>
 <asp:Label id="lblPackageDestination" runat="server" />
 <asp:TextBox id="tbPackageDestination" runat="server" />
 <div id="divPackageServer" runat="server"></div>

@@ -22,7 +22,7 @@
 <asp:Label id="lblRequiredField" runat="server" />
 <input type="hidden" id="tbProgramGuid" runat="server" />
 <asp:Label id="lblNewProgramTitle" runat="server" />
-<asp:DropDownList id="ddPrograms" runat="server" />
+<asp:DropDownList id="ddPrograms" AutoPostBack="true" runat="server" />
 <asp:Label id="lblProgramName1" runat="server" />
 <sv:ctrlPackageSourceLocationPurgingOption id="ctrlPackageSourceLocationPurgingOption" runat="server" />
 <sv:ctrlProgramExecutionProperty id="ctrlProgramExecutionProperty" wizPage="Pkg" runat="server" />

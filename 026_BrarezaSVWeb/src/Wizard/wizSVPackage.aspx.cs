@@ -145,7 +145,7 @@ namespace Brareza.SV.Web.Wizard
         /// Program GUID's
         /// </summary>
         [Persist]
-	    public string[] m_ProgramGuids = null;
+	    public string[] m_ProgramGuids = new string[15];
 
         [Persist]
         public String m_strPackageRemove = "10080";
@@ -258,17 +258,32 @@ namespace Brareza.SV.Web.Wizard
 		}
         private void Page_Load(object sender, System.EventArgs e)
         {
-            HaveWritePermission = true;
             if (m_editedPrograms == null)
             {
                 m_editedPrograms = new Brareza.NS.StandardItems.SoftwareDelivery.ProgramItemCollection();
+            }
+            // A wizard run starts with the new package and task it builds; the package takes its
+            // guid now, as its programs' command lines name it.
+            if (m_PackageItem == null)
+            {
+                m_PackageItem = Item.CreateInstance<SVPackage>(Guid.NewGuid());
+                m_AdvItem = Item.CreateInstance<SVTask>();
             }
             if (!IsPostBack)
             {
                 rdoPkgExisting.Checked = m_bPkgExisting;
                 rdoPkgNew.Checked = !m_bPkgExisting;
+                // Coming back to this step shows the source, location and program chosen before.
+                ctrlPackageSourceLocationPurgingOption.PackageSourceLocation = m_iPackageSource.ToString();
+                ctrlPackageSourceLocationPurgingOption.PackageLocation = m_strPackageLocation;
+                ctrlPackageSourceLocationPurgingOption.PackageDirectory = m_strPackageDirectory;
+                ctrlPackageSourceLocationPurgingOption.PackageRemove = m_strPackageRemove;
                 UpdateTree(Brareza.SV.Constants.Guids.PackageTreeGuid);
                 FillProgramsForPackage();
+                if (ddPrograms.SelectedIndex >= 0)
+                {
+                    LoadProgram(new Guid(ddPrograms.SelectedValue), string.Empty);
+                }
             }
             UpdateUI();
         }
@@ -276,6 +291,8 @@ namespace Brareza.SV.Web.Wizard
         // Hooked to the PageSave persistence event: keeps what the page's controls hold in the persisted fields the later steps read.
         public void SavePage()
         {
+            // Set here, as this runs before Page_Load on each request.
+            HaveWritePermission = true;
             InitializeButtonProperties();
             if (IsPostBack)
             {
@@ -284,6 +301,12 @@ namespace Brareza.SV.Web.Wizard
                 {
                     m_gSelectedPackageGuid = new Guid(tbPackageGuid.Value);
                 }
+                // The program shown on the screen, whose values are posted (LoadProgram keeps it here).
+                if (tbProgramGuid.Value != string.Empty)
+                {
+                    m_gProgramGuid = new Guid(tbProgramGuid.Value);
+                }
+                m_iPackageSource = int.Parse(ctrlPackageSourceLocationPurgingOption.PackageSourceLocation);
                 m_strPackageLocation = ctrlPackageSourceLocationPurgingOption.PackageLocation;
                 m_strPackageDirectory = ctrlPackageSourceLocationPurgingOption.PackageDirectory;
                 m_strPackageRemove = ctrlPackageSourceLocationPurgingOption.PackageRemove;
@@ -298,6 +321,12 @@ namespace Brareza.SV.Web.Wizard
         private void Page_PreRender(object sender, System.EventArgs e)
         {
             tbHdnPackageLocation.Value = ctrlPackageSourceLocationPurgingOption.PackageLocationClientID;
+
+            // A new location names the package from its layer and gives it its programs.
+            if (ctrlPackageSourceLocationPurgingOption.IsPackageLocationChange)
+            {
+                CreatePrograms();
+            }
 
             //Localizing FS 2.0 widget strings.
             ctrlProgramExecutionProperty.CommandLineLabelText = wizSVPackageResMgr.GetString("lblCommandLine");
@@ -891,7 +920,7 @@ namespace Brareza.SV.Web.Wizard
                 if(ddCol.SelectedIndex == 0)
                 {
                     m_editedPrograms.Clear();
-                    progItem = Item.CreateInstance(typeof(ProgramItemEx).GUID) as ProgramItemEx;
+                    progItem = Item.CreateInstance<ProgramItemEx>(Guid.NewGuid());
 					
                     progItem.PackageGuid = m_PackageItem.Guid;
                     progItem.Name = ctrlProgramExecutionProperty.CommandLine;
@@ -1139,7 +1168,7 @@ namespace Brareza.SV.Web.Wizard
                             Array.Reverse(arrSettings);
                             foreach (string Programname in arrSettings)
                             {
-                                progItem = (ProgramItemEx)Item.CreateInstance(typeof(ProgramItemEx).GUID);
+                                progItem = Item.CreateInstance<ProgramItemEx>(Guid.NewGuid());
 								progItem.PackageGuid = m_PackageItem.Guid;
                                 progItem.Name = Programname;
                                 progItem.Description = "";
