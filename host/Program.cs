@@ -55,8 +55,7 @@ namespace ObjectHost
 
 		/// <summary>
 		/// Creates each object of CoreHostedObjects.config (in the server's config folder) and publishes it on the remoting
-		/// channel of App.config (TCP 4010) under the address BrireRenActivator gives its alias: the entry's uri, else
-		/// "hostedObjects name/class name". A sponsor keeps each one published while the host runs.
+		/// channel of App.config (TCP 4010) under the address BrireRenActivator gives its alias. A sponsor keeps each one published while the host runs.
 		/// </summary>
 		static void Publish()
 		{
@@ -67,9 +66,7 @@ namespace ObjectHost
 			foreach (XmlElement elem in doc.SelectNodes("//hostedObjects/hostedObject"))
 			{
 				string qualifiedName = elem.GetAttribute("qualifiedName");
-				string uri = elem.GetAttribute("uri");
-				if (uri.Length == 0)
-					uri = ((XmlElement)elem.ParentNode).GetAttribute("name") + "/" + qualifiedName.Substring(qualifiedName.LastIndexOf('.') + 1);
+				string uri = BrireRenActivator.HostedObjectUri(elem);
 				var obj = (MarshalByRefObject)Activator.CreateInstance(typeof(BrireRenActivator).Assembly.GetType(qualifiedName, true), true);
 				RemotingServices.Marshal(obj, uri);
 				sponsor.Register(obj);

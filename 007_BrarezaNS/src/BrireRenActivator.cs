@@ -99,19 +99,8 @@ namespace Brareza.NS
                 if (elem == null)
                   throw new BrireRenException(string.Format("Unable to locate the remoteUri with a alias of \"{0}\" in the config file", uriAlias));
 
-                uri = elem.GetAttribute("uri");
-                if (string.IsNullOrEmpty(uri))
-                {
-                  string qualifiedName = elem.GetAttribute("qualifiedName");
-                  // Uses the text after the last dot; with no dot the whole name is kept. A
-                  // missing qualifiedName gives an empty name.
-                  string name = qualifiedName.Substring(qualifiedName.LastIndexOf('.') + 1);
-
-                  // For example, parent name "Core" and qualifiedName "A.B.Item" give "Core/Item".
-                  uri = ((XmlElement)elem.ParentNode).GetAttribute("name") + "/" + name;
-                }
                 // Hosted objects are always addressed on the local machine over TCP port 4010.
-                uri = "tcp://localhost:4010/" + uri;
+                uri = "tcp://localhost:4010/" + HostedObjectUri(elem);
               }
 
               lock (UriCache)
@@ -126,6 +115,26 @@ namespace Brareza.NS
           // Creates a proxy only; nothing contacts the server until the proxy is first used.
           return Activator.GetObject(remotedType, uri);
         }
+      }
+
+      /// <summary>
+      /// The object's address on the hosted objects' channel (what the object host publishes it under): the
+      /// hostedObject entry's uri, else its hostedObjects name and class name.
+      /// </summary>
+      public static string HostedObjectUri(XmlElement elem)
+      {
+        string uri = elem.GetAttribute("uri");
+        if (string.IsNullOrEmpty(uri))
+        {
+          string qualifiedName = elem.GetAttribute("qualifiedName");
+          // Uses the text after the last dot; with no dot the whole name is kept. A
+          // missing qualifiedName gives an empty name.
+          string name = qualifiedName.Substring(qualifiedName.LastIndexOf('.') + 1);
+
+          // For example, parent name "Core" and qualifiedName "A.B.Item" give "Core/Item".
+          uri = ((XmlElement)elem.ParentNode).GetAttribute("name") + "/" + name;
+        }
+        return uri;
       }
     }
 }

@@ -84,7 +84,7 @@ namespace Brareza.NS.StandardItems.Backup
 		{
 			string secret = ToString(password);
 			// A backup into an existing group keeps the pieces that group already holds in its description.
-			var group = ReadGroups(repository, secret).FirstOrDefault(g => groupGuid != Guid.Empty && g.GroupGuid == groupGuid)
+			var group = (groupGuid == Guid.Empty ? null : ReadGroup(Path.Combine(repository, groupGuid.ToString()), secret).FirstOrDefault(g => g.GroupGuid == groupGuid))
 				?? new ProvidersGroupDescription { GroupGuid = groupGuid == Guid.Empty ? Guid.NewGuid() : groupGuid };
 			group.CreationTime = DateTime.Now;
 			string folder = Path.Combine(repository, group.GroupGuid.ToString());
@@ -200,23 +200,27 @@ namespace Brareza.NS.StandardItems.Backup
 		{
 			var groups = new List<ProvidersGroupDescription>();
 			foreach (string folder in Directory.Exists(repository) ? Directory.GetDirectories(repository) : new string[0])
-			{
-				string file = Path.Combine(folder, GroupFile);
-				if (!File.Exists(file))
-					continue;
-				var doc = new XmlDocument();
-				try
-				{
-					doc.LoadXml(Encoding.UTF8.GetString(KmsHelper.Decrypt(File.ReadAllBytes(file), password)));
-				}
-				catch (Exception ex) when (ex is CryptographicException || ex is XmlException)
-				{
-					EventLog.ReportVerbose("The backup in " + folder + " does not open with the password given.", LogCategory);
-					continue;
-				}
-				groups.AddRange(SerializationHelper.FromXMLProvidersContent(doc));
-			}
+				groups.AddRange(ReadGroup(folder, password));
 			return groups.OrderByDescending(g => g.CreationTime).ToList();
+		}
+
+		// The description in a group's folder; none where the folder holds none or it does not open with the password.
+		private static IEnumerable<ProvidersGroupDescription> ReadGroup(string folder, string password)
+		{
+			string file = Path.Combine(folder, GroupFile);
+			if (!File.Exists(file))
+				return new ProvidersGroupDescription[0];
+			var doc = new XmlDocument();
+			try
+			{
+				doc.LoadXml(Encoding.UTF8.GetString(KmsHelper.Decrypt(File.ReadAllBytes(file), password)));
+			}
+			catch (Exception ex) when (ex is CryptographicException || ex is XmlException)
+			{
+				EventLog.ReportVerbose("The backup in " + folder + " does not open with the password given.", LogCategory);
+				return new ProvidersGroupDescription[0];
+			}
+			return SerializationHelper.FromXMLProvidersContent(doc);
 		}
 
 		/// <summary>
