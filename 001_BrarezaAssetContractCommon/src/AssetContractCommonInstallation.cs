@@ -238,12 +238,13 @@ namespace Brareza.AssetContractCommon
                     }
                     // The item is loaded again and deleted only if it still maps to Inv_Asset_Tag,
                     // so a data class of the same Guid on another table is left alone.
-                    ResourceDataClass dc1 = Item.GetItem(agAssetTag) as ResourceDataClass;
+                    ResourceDataClass dc1 = Item.GetItem(agAssetTag, ItemLoadFlags.Writeable) as ResourceDataClass;
                     if (dc1 != null && dc1.DataTableName == "Inv_Asset_Tag")
                     {
                         // Clears the item attributes before the delete, since attributes such as
                         // BuiltIn can block deleting the item.
                         dc1.ItemAttributes = ItemAttributes.None;
+                        dc1.Save();
                         dc1 = null;
                         Item.DeleteItem(agAssetTag);
                         EventLog.ReportVerbose("Removed Asset Tag Data Class from AssetContractCommon.");
@@ -272,7 +273,7 @@ begin
 		SELECT Bak.* FROM ResourceTypeDataClass_TempBackup Bak, ResourceType RT
 			where Bak.ResourceTypeGuid = RT.Guid and not exists(select * from ResourceTypeDataClass where ResourceTypeGuid = RT.Guid and ResourceDataClassGuid = Bak.ResourceDataClassGuid)
 
-	drop table ResourceTypeDataClass_TempBackup
+	if @@error = 0 drop table ResourceTypeDataClass_TempBackup
 end
 
 --Backup the references between user defined resource types to their associations
@@ -282,7 +283,7 @@ begin
 		select Bak.* from ResourceAssociationType_TempBackup Bak
 			where not exists(select * from ResourceAssociationType where Guid = Bak.Guid)
 	
-	drop table ResourceAssociationType_TempBackup
+	if @@error = 0 drop table ResourceAssociationType_TempBackup
 end
 ";
             // Errors are only logged; a failed restore leaves the backup tables in place so it can
