@@ -216,7 +216,10 @@ namespace Brareza.AssetContractCommon
 				values = Request.QueryString.GetValues("itemGuid");
 				foreach(string value in values)
 				{
-					ret.Add( new Guid(value) );
+					foreach(string part in value.Split(new Char[]{','}))
+					{
+						ret.Add( new Guid(part) );
+					}
 				}
 			}
 
