@@ -65,8 +65,8 @@ namespace Brareza.AssetContractCommon.Controls
 				newMain.Attributes.Append(newAccessKey);
 
 				// The caption becomes the button's inner markup with the access key letter
-				// underlined; this is parsed as XML, so the caption must be valid XML text.
-				newMain.InnerXml = string.Format("{0}<u>{1}</u>{2}", before, accesskey, after);
+				// underlined; this is parsed as XML, so the caption text is escaped first.
+				newMain.InnerXml = string.Format("{0}<u>{1}</u>{2}", System.Security.SecurityElement.Escape(before), accesskey, System.Security.SecurityElement.Escape(after));
 				writer.Write(newMain.OuterXml);
 				return;
 			}
