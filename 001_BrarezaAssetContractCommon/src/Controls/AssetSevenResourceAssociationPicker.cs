@@ -223,9 +223,9 @@ namespace Brareza.AssetContractCommon.Controls
 
                     // try to read default based on a guid key
                     string key = m_assocType.Guid.ToString().ToLower();
-                    // GetValues splits a comma-delimited entry into separate values, which is how
-                    // several defaults are given for one key.
-                    string[] items = value.GetValues(key);
+                    // Get joins all values for the key with commas; splitting the result gives the
+                    // separate values, which is how several defaults are given for one key.
+                    string[] items = (value.Get(key) == null) ? null : value.Get(key).Split(',');
                     if ((items != null) && (items.Length > 0))
                     {
                         for (int idx = 0; idx < items.Length; idx++)
@@ -240,7 +240,7 @@ namespace Brareza.AssetContractCommon.Controls
                     {
                         // try to read default based on a name key
                         key = m_assocType.Name.ToLower();
-                        items = value.GetValues(key);
+                        items = (value.Get(key) == null) ? null : value.Get(key).Split(',');
                         if ((items != null) && (items.Length > 0))
                         {
                             for (int idx = 0; idx < items.Length; idx++)
