@@ -71,7 +71,7 @@ namespace Brareza.AssetContractCommon.Controls {
 		}
 
 		// BrowserViewStateData is the object publically exposed to mess around with
-		public string this[string Key] { get { return _oDataTable[Key].ToString(); }  set { _oDataTable[Key] = value; } }
+		public string this[string Key] { get { return _oDataTable[Key]; }  set { _oDataTable[Key] = value; } }
 
 		// Size of data set
 		public int Count
