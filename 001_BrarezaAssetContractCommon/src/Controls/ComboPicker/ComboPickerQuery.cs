@@ -175,6 +175,9 @@ namespace Brareza.AssetContractCommon.Controls.ComboPicker
 					{
 						// Kill the thread that was getting us the old data
 						this.StopOldThread();
+						// StopOldThread cleared the flag to end the old Fetch, so set it again
+						// for this fetch.
+						m_ContinueGettingData = true;
 						// Kill the old reader to get rid of the data
 						this.DisposeReader();
 						// fetch the data to the reader so that we refilter on the server.
@@ -196,9 +199,15 @@ namespace Brareza.AssetContractCommon.Controls.ComboPicker
 				// longer fetching.
 				m_OldThread = null;
 			}
+			catch (ThreadAbortException)
+			{
+				// Aborted by a newer call or by Dispose, which owns the cleanup of the shared
+				// objects, so the task is not torn down here.
+				throw;
+			}
 			catch
 			{
-				// Any failure tears down the whole task through Stop, then rethrows the original
+				// Any other failure tears down the whole task through Stop, then rethrows the original
 				// exception. Cleanup errors are swallowed so they cannot replace it.
 				try
 				{
