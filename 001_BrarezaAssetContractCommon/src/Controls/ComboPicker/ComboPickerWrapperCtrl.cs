@@ -222,7 +222,7 @@ function GetComboPickerSelected()
 		protected override object SaveControlState()
 		{
 			// The slot order here must match LoadControlState.
-			return new object[] { base.SaveControlState(), ResourceTypeGuids, AllowMultipleSelect, Width };
+			return new object[] { base.SaveControlState(), ResourceTypeGuids, AllowMultipleSelect, Width, m_SelectedResourceTypeGuid };
 		}
 
 		/// <summary>
@@ -238,6 +238,7 @@ function GetComboPickerSelected()
 			ResourceTypeGuids = (GuidCollection) stateArray[1];
 			AllowMultipleSelect = (bool) stateArray[2];
 			Width = (Unit) stateArray[3];
+			m_SelectedResourceTypeGuid = (Guid) stateArray[4];
 		}
 
 		/// <summary>
