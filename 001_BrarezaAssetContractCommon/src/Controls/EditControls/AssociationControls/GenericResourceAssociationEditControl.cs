@@ -278,7 +278,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls.AssociationControls
 					// ignored. If neither key is present, nothing is set.
 					GuidCollection associationGuids = new GuidCollection();
 					string keyName = m_associationType.Guid.ToString().ToLower();
-					string[] guidStrings = value.GetValues(keyName);
+					string[] guidStrings = (value.Get(keyName) == null) ? null : value.Get(keyName).Split(',');
 					if ((guidStrings != null) && (guidStrings.Length > 0))
 					{
 						for (int i = 0; i < guidStrings.Length; i++)
@@ -293,7 +293,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls.AssociationControls
 					}
 
 					keyName = m_associationType.Name.ToLower();
-					guidStrings = value.GetValues(keyName);
+					guidStrings = (value.Get(keyName) == null) ? null : value.Get(keyName).Split(',');
 					if ((guidStrings != null) && (guidStrings.Length > 0))
 					{
 						for (int i = 0; i < guidStrings.Length; i++)
@@ -389,8 +389,8 @@ namespace Brareza.AssetContractCommon.Controls.EditControls.AssociationControls
 			{
 				// The cast assumes every reverse association type is an
 				// EditableResourceAssociationType; any other type throws InvalidCastException
-				// here. This text is not HTML-encoded, unlike the forward name.
-				oLabelMain.Text = ((EditableResourceAssociationType) m_associationType).ReverseDisplayName;
+				// here. This text is HTML-encoded, like the forward name.
+				oLabelMain.Text = this.Page.Server.HtmlEncode(((EditableResourceAssociationType) m_associationType).ReverseDisplayName);
 			}
 			else
 			{
