@@ -155,6 +155,8 @@ namespace Brareza.AssetContractCommon.Controls.EditControls.AttributeControls
 				for (int i = 0; i < 5; i++)
 				{
 					Control candidateParent = parentControl.Parent;
+					if (candidateParent == null)
+						break;
 					if (candidateParent is Panel)
 					{
 						parentID = candidateParent.ClientID;
