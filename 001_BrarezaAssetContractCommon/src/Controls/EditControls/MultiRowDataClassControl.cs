@@ -328,7 +328,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
 				// Set the shared Instance variable to point to this value
 				m_dataClassItem = value;
 				// If the value we are getting from the standard is also an editable item, then cast it to one
-				m_EditableDataClassItem = (EditableResourceDataClass)m_dataClassItem;
+				m_EditableDataClassItem = m_dataClassItem as EditableResourceDataClass;
 			}
 		}
 
@@ -545,12 +545,11 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
 			{
 				for ( int i = 0; i < maxCount; ++i )
 				{
-					// The array has one entry per attribute, in attribute order, and DataRow.Add
-					// maps them by position. This assumes the first columns of the new table are
-					// the attributes in that same order. Display columns are placed right after
-					// their key column, so they can take values meant for later attributes.
+					// The array has one entry per attribute, in attribute order. Each value is
+					// written to the row by column name, so display columns do not shift them.
 					string[] rowValues = new string[m_dataClassItem.Attributes.Count];
 					int colIndex = 0;
+					DataRow newRow = m_dataTable.NewRow();
 
 					foreach ( DataClassAttribute att in m_dataClassItem.Attributes )
 					{
@@ -561,11 +560,15 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
 						{
 							rowValues[colIndex] = getDefaultValueForKey( att.columnName, m_defaultValues, i );
 						}
+						if ( rowValues[colIndex] != null && m_dataTable.Columns.Contains( att.columnName ) )
+						{
+							newRow[att.columnName] = rowValues[colIndex];
+						}
 
 						colIndex++;
 					}
 
-					m_dataTable.Rows.Add( rowValues );
+					m_dataTable.Rows.Add( newRow );
 				}
 			}
 		}
