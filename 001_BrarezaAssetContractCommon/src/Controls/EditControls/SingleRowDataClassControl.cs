@@ -111,9 +111,10 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
                             val = val.ToString().Trim();
                         }
                     } catch (FormatException){
-						// The old row value stays for a column whose control threw; val stays null
-						// and becomes DBNull below, so this column may still be blanked.
+						// The old row value stays for a column whose control threw; the column is
+						// skipped, so it is left untouched.
 						sErrMsg += "\'" + dataClassPres.GetDataClassColumnPresentation(colName).LocalisedDisplayName + "\', ";
+						continue;
 					}
 				} else {
 					throw new System.ArgumentNullException(ResMgr.GetString("errmsg_unknowntype"));
