@@ -158,7 +158,7 @@ namespace Brareza.AssetContractCommon.Controls
 			{
 				// The query string is rebuilt from scratch on each render rather than appended, so
 				// repeated postbacks do not grow it.
-				m_urlrequestquery = string.Format("sqlquery={0}&singleselected={1}",m_sqlquery, m_singleselect.ToString());
+				m_urlrequestquery = string.Format("sqlquery={0}&singleselected={1}",System.Web.HttpUtility.UrlEncode(m_sqlquery), m_singleselect.ToString());
 			}
 			else
 			{
@@ -730,7 +730,7 @@ namespace Brareza.AssetContractCommon.Controls
 					if(i < m_maxinlist)
 					{
 						sb.Append(sep);
-						sb.Append(name);
+						sb.Append(System.Web.HttpUtility.HtmlEncode(name));
 						sep = ", ";
 						i++;
 					}
