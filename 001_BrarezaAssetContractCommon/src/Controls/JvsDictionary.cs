@@ -56,12 +56,12 @@ namespace Brareza.AssetContractCommon.Controls
 					string setValueCalls = String.Empty;
 					foreach( DictionaryEntry entry in m_Dictionary )
 					{
-						// Keys and values are HTML-encoded, not JavaScript-escaped, before they
+						// Keys and values are JavaScript-escaped before they
 						// are placed in double-quoted script strings.
 						setValueCalls += String.Format( "{0}.SetValue(\"{1}\", \"{2}\");\r\n",
 							m_JvsVariableName,
-							HttpUtility.HtmlEncode(entry.Key.ToString()),
-							HttpUtility.HtmlEncode(entry.Value.ToString()) );
+							HttpUtility.JavaScriptStringEncode(entry.Key.ToString()),
+							HttpUtility.JavaScriptStringEncode(entry.Value.ToString()) );
 					}
 
 					if( setValueCalls != String.Empty )
