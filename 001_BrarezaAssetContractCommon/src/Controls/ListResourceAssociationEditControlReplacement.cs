@@ -101,7 +101,8 @@ namespace Brareza.AssetContractCommon.Controls
                             // gets its display name; the lookup relies on that list having been
                             // populated at this point in the life cycle.
                             ListItem item = ListControl.Items.FindByValue(guid.ToString());
-                            m_RaListBox.Items.Add(new ListItem(item.Text, item.Value));
+                            if (item != null)
+                                m_RaListBox.Items.Add(new ListItem(item.Text, item.Value));
                         }
                         catch (FormatException)
                         {
@@ -125,13 +126,13 @@ namespace Brareza.AssetContractCommon.Controls
             {
                 toggleReadonlyControlVisiblity(true);
                 // Populate the resource name in the association list label
-                if (AssociationsList.Count > 0)
+                if (m_associationsList.Count > 0)
                 {
                     // In read-only mode only the first association's name is shown; with two or
                     // more, "..." is appended to signal that there are more.
-                    m_lblAssocName.Text = Item.GetName(AssociationsList[0]);
+                    m_lblAssocName.Text = Item.GetName(m_associationsList[0]);
                 }
-                if (AssociationsList.Count > 1)
+                if (m_associationsList.Count > 1)
                 {
                     m_lblAssocName.Text += "...";
                 }
@@ -172,7 +173,8 @@ namespace Brareza.AssetContractCommon.Controls
                         // Get the item from the list.
                         ListItem currentRaSelectionItem = ListControl.Items.FindByValue(g.ToString());
                         // Add it to the selection box.
-                        m_RaListBox.Items.Add(currentRaSelectionItem);
+                        if (currentRaSelectionItem != null)
+                            m_RaListBox.Items.Add(currentRaSelectionItem);
                         // Add it to the hidden list that keeps track post back.
                         m_RaHiddenList.Value += g.ToString() + ";";
                     }
@@ -547,7 +549,7 @@ namespace Brareza.AssetContractCommon.Controls
                     // its lowercased name. The first key that has values wins, and if neither has
                     // values the list is left unchanged.
                     string key = m_associationType.Guid.ToString().ToLower();
-                    string[] values = value.GetValues(key);
+                    string[] values = (value.Get(key) == null) ? null : value.Get(key).Split(',');
 
                     if (values != null && values.Length > 0)
                     {
@@ -563,7 +565,7 @@ namespace Brareza.AssetContractCommon.Controls
                     }
 
                     key = m_associationType.Name.ToLower();
-                    values = value.GetValues(key);
+                    values = (value.Get(key) == null) ? null : value.Get(key).Split(',');
 
                     if (values != null && values.Length > 0)
                     {
