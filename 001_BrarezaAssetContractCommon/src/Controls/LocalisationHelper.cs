@@ -18,8 +18,8 @@ namespace Brareza.AssetContractCommon.Controls
             // grouping to ".".
             if (retval.TwoLetterISOLanguageName == "sv" && retval.NumberFormat.NumberDecimalSeparator == ".")
             {
-                // This changes the thread's own CultureInfo, and that throws if the instance is
-                // read-only.
+                // A copy is changed, since the thread's own CultureInfo is usually read-only.
+                retval = (CultureInfo)retval.Clone();
                 retval.NumberFormat.NumberGroupSeparator = " ";
                 retval.NumberFormat.NumberDecimalSeparator = ",";
                 retval.NumberFormat.CurrencyGroupSeparator = ".";
@@ -78,10 +78,13 @@ namespace Brareza.AssetContractCommon.Controls
                     case "int":
                     case "smallint":
                     case "tinyint":
-                    case "lbigint":
-                        // Every integer type, including the "lbigint" case, parses as int, so
-                        // values outside the Int32 range throw OverflowException.
+                        // These integer types parse as int, so values outside the Int32 range
+                        // throw OverflowException.
                         retval = int.Parse(val.ToString(), intNumStyle, cultureInfo.NumberFormat);
+                        break;
+
+                    case "bigint":
+                        retval = long.Parse(val.ToString(), intNumStyle, cultureInfo.NumberFormat);
                         break;
 
                     default:
@@ -103,7 +106,7 @@ namespace Brareza.AssetContractCommon.Controls
         {
             string retval = string.Empty;
 
-            CultureInfo cultureInfo = GetCorrectedCurrentUICulture();
+            CultureInfo cultureInfo = (CultureInfo)GetCorrectedCurrentUICulture().Clone();
             // The currency symbol is blanked, so "C" formatting gives only separators and sign.
             // For example, 1234.5 gives "1.234,50" under corrected Swedish.
             cultureInfo.NumberFormat.CurrencySymbol = String.Empty;
