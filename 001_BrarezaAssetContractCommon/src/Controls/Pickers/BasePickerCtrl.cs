@@ -509,9 +509,10 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
                     {
                         foreach ( Guid guid in m_selected )
                         {
-                            // Any failure while looking up a name is wrapped, so a missing item
-                            // stops the render.
-                            resources.Add( Item.GetName( guid ) );
+                            // An item that cannot be resolved is listed under a localized
+                            // placeholder name instead of stopping the render.
+                            Item resItem;
+                            resources.Add( Item.TryGetItem<Item>( guid, out resItem ) ? resItem.Name : resMgr.GetString( "text_nonreadable" ) );
                             if ( resources.Count >= m_maxinlist )
                             {
                                 break;
@@ -535,7 +536,7 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
                         else
                         {
                             newDisplay.Append( sep );
-                            newDisplay.Append( name );
+                            newDisplay.Append( System.Web.HttpUtility.HtmlEncode( name ) );
                             sep = ", ";
                             iResNum++;
                         }
