@@ -262,7 +262,7 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 					// comma and space are trimmed.
 					if (i < MAX_DISPLAYED_ITEM_NUMBER) // truncate number of displayed items
 					{
-						selectedItemNamesLinkText += m_Selector.SelectedItems.Rows[i]["Name"];
+						selectedItemNamesLinkText += System.Web.HttpUtility.HtmlEncode(Convert.ToString(m_Selector.SelectedItems.Rows[i]["Name"]));
 						selectedItemNamesLinkText += ", ";
 					}
 				}
@@ -305,7 +305,7 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 					lnkPicker.ClientID, 
 					hdSelected.ClientID,
 					hdDirty.ClientID,
-					NoItemSelectedLinkText, 
+					NoItemSelectedLinkText.Replace("\\", "\\\\").Replace("'", "\\'"), 
 					ClientSideOnChangeFunction,
 					imbDel.ClientID);
 				Page.ClientScript.RegisterClientScriptBlock( GetType(), ClientID + "_PickerJS", clientSideJScript, true);
@@ -489,7 +489,6 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
             {{
                 var hdSelected = document.getElementById('{3}');
 
-                hdSelected.value = '';
 				{0}_WindowClose();
             }}
         ";
