@@ -172,6 +172,11 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 					imbView.Style.Remove("display");
 					imbView.Style.Add("display", "inline");
 				}
+				else
+				{
+					imbView.Style.Remove("display");
+					imbView.Style.Add("display", "none");
+				}
 			}
 			else
 			{
