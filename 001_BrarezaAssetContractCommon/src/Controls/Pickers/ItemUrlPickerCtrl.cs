@@ -150,6 +150,12 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 			}
 		}
 
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			Page.RegisterRequiresControlState(this);
+		}
+
 		/// <summary>
 		/// On postback the selection is rebuilt from the comma-separated GUIDs the client script
 		/// wrote into the hidden field. Entries that do not parse as a Guid are skipped silently,
@@ -363,7 +369,7 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 					// workarool to fix item display issue in hard reset scenario
 					// so itemnames will show only the display name
 
-					itemnames.AppendFormat("{0}",Brareza.NS.ItemManagement.Item.GetName(m_selectedItems[i])); 
+					itemnames.AppendFormat("{0}",System.Web.HttpUtility.HtmlEncode(Brareza.NS.ItemManagement.Item.GetName(m_selectedItems[i]))); 
 					delimiter = ", ";
 				}
 
