@@ -121,6 +121,10 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 		{
 			try 
 			{
+				EnsureChildControls();
+				if(SelectedResourcesGuids == null)
+					SelectedResourcesGuids = new GuidCollection();
+
 				// The page's javascript handles this control's event by opening an independant popup window.
 				// To do this the javascript requires an XML document which we have to create here.
 				DialogInputParamsXml.Text = "";
