@@ -108,10 +108,13 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
 
         protected override void OnLoad(EventArgs e)
         {
-            // Reads SelectedValue straight after repopulating, so with no resource types the new
-            // Guid of an empty string throws.
+            // Keeps the posted selection across repopulating; with no resource types the stored
+            // selection is left unset.
+            string previousSelection = ddlResourceType.SelectedValue;
             PopulateResourceTypeSelection();
-            SelectedResourceTypeGuid = new Guid(ddlResourceType.SelectedValue);
+            ddlResourceType.SelectedIndex = RestoreSelectedItem(ddlResourceType, previousSelection);
+            if (ddlResourceType.Items.Count > 0)
+                SelectedResourceTypeGuid = new Guid(ddlResourceType.SelectedValue);
             ReportGuids.Clear();
             ReportGuids.AddRange(GetReports());
             //correction for when no reports are found
@@ -201,7 +204,8 @@ namespace Brareza.AssetContractCommon.Controls.Pickers
             SetReportToSelected();
             // Re-read after the restore above, so the stored override and the dropdown agree
             // before the parameters are set.
-            SelectedResourceTypeGuid = new Guid(ddlResourceType.SelectedValue);
+            if (ddlResourceType.Items.Count > 0)
+                SelectedResourceTypeGuid = new Guid(ddlResourceType.SelectedValue);
             SetReportParameter("Resource Type", SelectedResourceTypeGuid);
             SetReportParameter("BaseResourceTypeGuid", SelectedResourceTypeGuid);
             SetOrAddReportParameter();
