@@ -166,27 +166,26 @@ namespace Brareza.AssetContractCommon.Controls
                 urlArgStr = urlArgStr + "&level=" + this.m_ReportLevel.ToString();
             }
 
-            if (m_ReportType == ReportType.NS6Report && this.m_DrillDown == true)
-                urlArgStr = urlArgStr + "&isDrilldown=true";
 
 
             HRef = this.GetReportLink(ReportGuid, urlArgStr);
+            if (m_ReportType == ReportType.NS6Report)
+                HRef = GetNS6ReportLink(ReportGuid, m_DrillDown, urlArgStr);
 
             base.Render(output);
         }
 
         /// <summary>
         /// Reading DrillDown and ReportLevel throws unless this control's type is NS6Report, so
-        /// cloning a control resolved as NS7 throws. The new control starts as NS6Report, so its
-        /// setters accept the copied values.
+        /// the clone copies their fields directly and works for a control resolved as NS7.
         /// </summary>
         public override object Clone()
         {
             ReportLinkCtrl ctrl = new ReportLinkCtrl();
             ctrl = (ReportLinkCtrl)base.Clone(ctrl);
-            ctrl.DrillDown = DrillDown;
+            ctrl.m_DrillDown = m_DrillDown;
             ctrl.ReportGuid = ReportGuid;
-            ctrl.ReportLevel = ReportLevel;
+            ctrl.m_ReportLevel = m_ReportLevel;
             ctrl.URLArgString = URLArgString;
             return ctrl;
         }
@@ -276,9 +275,8 @@ namespace Brareza.AssetContractCommon.Controls
             switch (m_ReportType)
             {
                 case ReportType.NS6Report:
-                    // The NS6 link always gets isdrilldown=False here, so a drill-down render
-                    // yields both "isdrilldown=False" and the later "&isDrilldown=true" in one
-                    // query string.
+                    // The NS6 link always gets isdrilldown=False here; Render builds its own
+                    // link with the control's drill-down flag.
                     return GetNS6ReportLink(reportGuid, false, otherOptions);
                 case ReportType.NS7Report:
                     return GetNS7ReportLink(reportGuid, otherOptions);
