@@ -36,9 +36,12 @@ namespace Brareza.AssetContractCommon.Controls.ReportParameterControls
 			// Children must exist before DataBind fills the dropdown and checkboxes.
 			EnsureChildControls();
 			base.OnLoad (e);
-			// Binding runs on every load; the child controls have view state disabled, so their
-			// state comes from the Target each time.
-			DataBind();
+			// Binding runs on the first load only; on postback the posted values are kept so
+			// that they can be written back to the Target.
+			if( Page == null || !Page.IsPostBack )
+			{
+				DataBind();
+			}
 		}
 		
 
@@ -70,9 +73,8 @@ namespace Brareza.AssetContractCommon.Controls.ReportParameterControls
 			R1C1.ID = "R1C2";
 
 			m_ddlResourceType.ID = "ddlResType";
-			// The list is rebuilt on every DataBind, so keeping it in view state would only
-			// duplicate data.
-			m_ddlResourceType.EnableViewState = false;
+			// The list is kept in view state so the posted selection can be matched on postback.
+			m_ddlResourceType.EnableViewState = true;
 
 			R1C1.Controls.Add( m_ddlResourceType );
 
