@@ -250,7 +250,7 @@ namespace Brareza.AssetContractCommon.Controls.ReportParameterControls
 					{
 						// Reads this.Value, which may come from the hidden field rather than
 						// oDBValue once m_Initialised is set.
-						m_hlSelector.Text = Item.GetName((Guid)this.Value);
+						m_hlSelector.Text = System.Web.HttpUtility.HtmlEncode(Item.GetName((Guid)this.Value));
 						m_hlReset.Visible = true;
 					}
 					else
@@ -448,7 +448,7 @@ function {0}_Reset()
 				strPValue = strPValue.ToLower();
 				m_hfTargetValue.Value = strPValue;
 				m_hlSelector.Text = ((Guid)value) == Guid.Empty ? 
-					ResMgr.GetString("txt_SelectAValue") : Item.GetName((Guid)value);
+					ResMgr.GetString("txt_SelectAValue") : System.Web.HttpUtility.HtmlEncode(Item.GetName((Guid)value));
 			}
 		}
 		#endregion
@@ -477,7 +477,7 @@ function {0}_Reset()
 						if(Value is Guid)
 						{
 							sLabel = ((Guid)Value) == Guid.Empty ?
-								ResMgr.GetString("txt_SelectAValue") : Item.GetName((Guid)Value);
+								ResMgr.GetString("txt_SelectAValue") : System.Web.HttpUtility.HtmlEncode(Item.GetName((Guid)Value));
 						}
 
 						if(this.ValueProviderStyle.ShowInSummary)
@@ -509,8 +509,8 @@ function {0}_Reset()
 		/// </summary>
 		public override void OnChange()
 		{
-			// Takes the raw hidden field string; the setter then casts it to Guid.
-			this.Value = this.m_hfTargetValue.Value;
+			// Deserializes the hidden field string so the setter receives the typed value.
+			this.Value = this.Parameter.ParameterType.DeSerializeObjectFromString(this.m_hfTargetValue.Value);
 		}
 		
 		/// <summary>
