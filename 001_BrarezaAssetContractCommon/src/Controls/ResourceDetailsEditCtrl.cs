@@ -623,7 +623,7 @@ namespace Brareza.AssetContractCommon.Controls {
                                     var associatedItemName = associatedItem.Name;
                                     ResourceAssociationsCollection ra = associatedItem.Data.ParentResourceAssociations;
 
-                                    if (ra != null) {
+                                    if (ra != null && ra[resourceAssociationType.Guid] != null) {
                                         var associatedAssocChildGuids = ra[resourceAssociationType.Guid].Resources;
 
                                         if (associatedAssocChildGuids != null && associatedAssocChildGuids.Count > 0) {
