@@ -198,10 +198,10 @@ namespace Brareza.AssetContractCommon.EditFilters
                     rv.Type = (DataType)Enum.Parse(typeof(DataType), node.SelectSingleNode("type").InnerText);
                     rv.Name = node.SelectSingleNode("name").InnerText;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // The inner exception is discarded; the caller sees only this generic message.
-                    throw new BrireRenException("bad in FromXml");
+                    // The caller sees this generic message, with the cause kept as the inner exception.
+                    throw new BadXmlDefinition("bad in FromXml", ex);
                 }
                 return rv;
             }
