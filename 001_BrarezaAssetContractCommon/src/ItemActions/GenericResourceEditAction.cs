@@ -164,8 +164,8 @@ namespace Brareza.AssetContractCommon.ItemActions
                     xmlBuilder.WriteStartElement("defaultSelection");
                     xmlBuilder.WriteAttributeString("itemDetailsGuid", itemDetailsGuid);
                     xmlBuilder.WriteAttributeString("itemFieldIdentifier", itemFieldIdentifierAndValue[constItemFieldIdentifierIndex]);
-                    // WriteString escapes the value, but reading it back uses InnerXml, so markup
-                    // characters come back escaped.
+                    // WriteString escapes the value, and reading it back uses InnerText, so markup
+                    // characters come back unescaped.
                     xmlBuilder.WriteString(itemFieldIdentifierAndValue[constItemFieldValueIndex]);
                     xmlBuilder.WriteEndElement();
                 }
@@ -226,8 +226,8 @@ namespace Brareza.AssetContractCommon.ItemActions
                 string childXmlValue = defaultNode.InnerXml;
                 string value = defaultNode.InnerText;
                 // A repeated itemDetailsGuid throws ArgumentException from Hashtable.Add. The
-                // stored value is InnerXml, matching how GetDefaultValuesString is read.
-                m_defaultSelections.Add(itemDetailsGuid, new string[] { itemFieldIdentifier, childXmlValue });
+                // stored value is InnerText, matching how OnToXml writes it.
+                m_defaultSelections.Add(itemDetailsGuid, new string[] { itemFieldIdentifier, value });
             }
         }
 
