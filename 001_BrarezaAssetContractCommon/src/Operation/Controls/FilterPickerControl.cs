@@ -31,6 +31,7 @@ namespace Brareza.AssetContractCommon.Operation.Controls
 		private string m_onChangeScriptEventHandler = string.Empty;
 		private GenericItemPicker<ResourceSelectorWrapper> filterPicker;
 		private BrarezaResourceManager m_resMgr = null;
+		private bool m_clientChangesRaised = false;
 
 		private string m_linkText;
 		private string m_linkToolTip;
@@ -409,10 +410,11 @@ namespace Brareza.AssetContractCommon.Operation.Controls
 			// make sure controls are made.
 			EnsureChildControls();
 
-			// Raised on every postback while a handler is attached, whether or not the selection
-			// changed; Load and PreRender can both raise it in one request.
-			if (Page != null && Page.IsPostBack && (m_SelectedCollectionsChanged != null))
+			// Raised once per postback while a handler is attached, whether or not the selection
+			// changed.
+			if (!m_clientChangesRaised && Page != null && Page.IsPostBack && (m_SelectedCollectionsChanged != null))
 			{         
+                m_clientChangesRaised = true;
                 // raise the event with empty event args, as there is no event source data in this control when it is a selector wrapper
                 m_SelectedCollectionsChanged(this, System.EventArgs.Empty);
 			}
