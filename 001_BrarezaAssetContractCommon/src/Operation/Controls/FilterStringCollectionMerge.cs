@@ -179,9 +179,9 @@ namespace Brareza.AssetContractCommon.Operation.Controls
 			base.OnPreRender (e);
 
 
-			// The script block is registered once per page under a fixed key, so with several
-			// instances only the first instance's ID gets a function.
-			this.Page.ClientScript.RegisterClientScriptBlock(typeof( FilterStringCollectionMerge ), "FilterStringCollectionMerge_Script",
+			// The script block is registered under a key that includes the ID, so each
+			// instance gets its own function.
+			this.Page.ClientScript.RegisterClientScriptBlock(typeof( FilterStringCollectionMerge ), "FilterStringCollectionMerge_Script_" + this.ID,
 				string.Format(
 				@"<script language='javascript'>
 
