@@ -51,16 +51,20 @@ namespace Brareza.AssetContractCommon.Operation.Controls
                     Dictionary<Guid, string> typeKeys = new Dictionary<Guid, string>();
                     RetrieveMergeKeysForResourceType(resourceType, typeKeys);
 
-                    // Items are rebuilt on every fill, so the selection is restored by position;
-                    // this relies on the key list coming back in the same order.
-                    int ddlCurrIndex = ddlKeyType.SelectedIndex;
+                    // Items are rebuilt on every fill, so the selection is restored by value;
+                    // a key no longer in the list leaves the default selection.
+                    string ddlCurrValue = ddlKeyType.SelectedValue;
                     ddlKeyType.Items.Clear();
                     foreach (KeyValuePair<Guid, string> pair in typeKeys)
                     {
                         ddlKeyType.Items.Add(new ListItem(pair.Value.ToString(), pair.Key.ToString()));
                     }
                     //set index back
-                    ddlKeyType.SelectedIndex = ddlCurrIndex;
+                    ListItem currItem = ddlKeyType.Items.FindByValue(ddlCurrValue);
+                    if (currItem != null)
+                    {
+                        ddlKeyType.SelectedIndex = ddlKeyType.Items.IndexOf(currItem);
+                    }
                 }
             }
         }
@@ -159,7 +163,7 @@ namespace Brareza.AssetContractCommon.Operation.Controls
             FillMergeKeyListForSelectedResourceType();
 
             // Attach some script code for dirty processing
-            this.Page.ClientScript.RegisterClientScriptBlock(typeof(MergeKeyDDown), "ParameterPickerFilter_Script",
+            this.Page.ClientScript.RegisterClientScriptBlock(typeof(MergeKeyDDown), "ParameterPickerFilter_Script_" + ID,
                 string.Format
                     (@"<script language='javascript'>
 
@@ -181,8 +185,8 @@ namespace Brareza.AssetContractCommon.Operation.Controls
             get
             {
                 EnsureChildControls();
-                // Throws when nothing is selected, because an empty value is not a valid GUID.
-                return new Guid(ddlKeyType.SelectedValue);
+                // Returns an empty GUID when nothing is selected.
+                return string.IsNullOrEmpty(ddlKeyType.SelectedValue) ? Guid.Empty : new Guid(ddlKeyType.SelectedValue);
             }
             set
             {
