@@ -173,9 +173,9 @@ namespace Brareza.AssetContractCommon.Operation.DisplayType
 
 			if (child != null)
 			{
-				// Each comma-separated entry must be a valid Guid; an empty element gives one
-				// empty entry and the Guid constructor throws.
-				string[] resTypes = child.InnerText.Split(',');
+				// Each comma-separated entry must be a valid Guid; empty entries, such as those
+				// from an empty element, are skipped.
+				string[] resTypes = child.InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 				foreach (string resType in resTypes)
 				{
 					ResourceTypes.Add(new Guid(resType));
