@@ -70,6 +70,7 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 {                    
                     try
                     {
+                        int assetErrorsBefore = assetCountError;
                         // The new state association is set on every item before the matching
                         // accounting fields are written. This happens whichever state is chosen.
                         Brareza.AssetContractCommon.Utilities.GeneralHelpers.SetResourceAssociationsVolatile(AssetConstants.constFixedAssetStateAssociationItemGuid, ResItem, new GuidCollection(AssetStateGuid), true, true);
@@ -116,14 +117,12 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                             assetCountError += RemoveAssociationByType(ResItem, AssetConstants.constFixedAssetUserAssocTypeGuid);
                         }
 
-                        // assetCountError is not reset per asset, so a removal failure on any
-                        // asset stops the whole loop. That asset and every asset after it are left
-                        // unsaved, and an earlier exception counted in the catch also triggers
-                        // this exit.
-                        if (assetCountError != 0)
+                        // A removal failure on this asset leaves it unsaved, and the loop goes on
+                        // to the next asset.
+                        if (assetCountError != assetErrorsBefore)
                         {
                             String.Format(resMgr.DSRESULTCOUNTMSG4, assetCountError);
-                            break;
+                            continue;
                         }
                         // Save runs only after every requested association removal has reported
                         // zero failures.
