@@ -78,13 +78,13 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                             {
                                 failed++;
                                 // An invalid resource item stops the whole run at once. Users
-                                // already saved stay saved, and no summary messages are added.
+                                // already saved stay saved, and the summary messages are still added.
                                 if (ex is InvalidResourceItem)
                                 {
                                     sbErrorDetails.Append(resMgr.GetString("InvalidResourceItemStr"));
                                     EventLog.ReportError(ex.ToString(), "Assign User to department");
                                     retval = false;
-                                    return retval;
+                                    break;
                                 }
                                 // Other per-user errors are collected, and the loop continues with
                                 // the next user.
