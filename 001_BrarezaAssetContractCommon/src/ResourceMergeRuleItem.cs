@@ -205,7 +205,7 @@ namespace Brareza.AssetContractCommon
 				join vResourceHierarchy vrh
 				on (_ResourceGuid = vrh.Guid)
 				where BaseResourceTypeGuid = '{4}'
-				{8}
+				{9}
 
 				--example #tmpResourcesToMerge
 				--guid, 'Monito1',	Monitor
