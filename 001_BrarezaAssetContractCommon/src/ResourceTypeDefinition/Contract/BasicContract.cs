@@ -165,8 +165,11 @@ namespace Brareza.AssetContractCommon.ResourceTypeDefinition.Contract
 				} 
 				else 
 				{
-					m_ContractInformation=m_ContractInformation.Table.NewRow();
-					m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					if (!this.InformationOK())
+					{
+						m_ContractInformation=this.Data.Tables["Inv_Standard_Contract_Information"].NewRow();
+						m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					}
 					m_ContractInformation["Approved"] = value;
 				}
 			}
@@ -262,8 +265,11 @@ namespace Brareza.AssetContractCommon.ResourceTypeDefinition.Contract
 				} 
 				else 
 				{
-					m_ContractInformation=m_ContractInformation.Table.NewRow();
-					m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					if (!this.InformationOK())
+					{
+						m_ContractInformation=this.Data.Tables["Inv_Standard_Contract_Information"].NewRow();
+						m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					}
 					m_ContractInformation["Start Date"] = value;
 				}
 			}
@@ -289,8 +295,11 @@ namespace Brareza.AssetContractCommon.ResourceTypeDefinition.Contract
 				}
 				else 
 				{
-					m_ContractInformation=m_ContractInformation.Table.NewRow();
-					m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					if (!this.InformationOK())
+					{
+						m_ContractInformation=this.Data.Tables["Inv_Standard_Contract_Information"].NewRow();
+						m_ContractInformation.Table.Rows.Add(m_ContractInformation);
+					}
 					m_ContractInformation["End Date"] = value;
 				}
 			}
