@@ -125,6 +125,7 @@ namespace Brareza.AssetContractCommon
 					ResourceTypeDefaults resourceTypeDefaults = (ResourceTypeDefaults)m_ResourceTypeDefaults[ currentResourceTypeGuid ];
 					//dataclass defaults.
 					Guid previousGuid = System.Guid.Empty;
+					Hashtable keysAddedForType = new Hashtable();
 					foreach( DataClassDefaults dataClassDefaults in resourceTypeDefaults.DataClassDefaultsCollection )
 					{
 						Guid dataClassGuid = dataClassDefaults.DataClassGuid;
@@ -137,13 +138,14 @@ namespace Brareza.AssetContractCommon
 								// Keys take the form "<dataClassGuid>.<columnName>".
 								string key = string.Format( "{0}.{1}", dataClassGuid, columnName );
 								string val = dataClassDefaults.Defaults[ columnName ];
-								if( ( allDefaults[ key ] != null ) && ( dataClassGuid == previousGuid ) )
+								if( ( allDefaults[ key ] != null ) && ( dataClassGuid == previousGuid ) && keysAddedForType.Contains( key ) )
 								{
 									allDefaults.Add( key, val );
 								}
 								else if( allDefaults[ key ] == null )
 								{
 									allDefaults.Add( key, val );
+									keysAddedForType[ key ] = true;
 									previousGuid = dataClassGuid;	
 								}
 							}
