@@ -142,7 +142,7 @@ namespace Brareza.AssetContractCommon.Settings
         /// <summary>
         /// The m_filter strings
         /// </summary>
-        private static StringCollection m_FilterStringsCollection = new StringCollection();
+        private StringCollection m_FilterStringsCollection = new StringCollection();
 
         #endregion
 		
