@@ -190,15 +190,15 @@ namespace Brareza.AssetContractCommon.Settings
 
                             if (exceptionCount > 0)
                             {
-                                // These keys are used as raw format strings and never looked up
-                                // through ResMgr. Example: 10 distinct users out of 40 rows
+                                // These keys are looked up through ResMgr in the task's UI locale.
+                                // Example: 10 distinct users out of 40 rows
                                 // reports 25 percent.
-                                ProgressContext.ReportProgress(string.Format("status_message_with_errors", mergedResources.Count, totalCount, exceptionCount),
+                                ProgressContext.ReportProgress(string.Format(ResMgr.GetString("status_message_with_errors", cultureInfo), mergedResources.Count, totalCount, exceptionCount),
                                     (mergedResources.Count * 100) / totalCount);
                             }
                             else
                             {
-                                ProgressContext.ReportProgress(string.Format("status_message_successful", mergedResources.Count, totalCount),
+                                ProgressContext.ReportProgress(string.Format(ResMgr.GetString("status_message_successful", cultureInfo), mergedResources.Count, totalCount),
                                     (mergedResources.Count * 100) / totalCount);
                             }
                         }
