@@ -77,9 +77,8 @@ namespace Brareza.AssetContractCommon.Settings
                         if (pinfo.GetCustomAttributes(typeof(XmlPersistAttribute), true).Length > 0)
                         {
                             newKeyName = pinfo.Name;
-                            // A null property value throws here; every persisted property must
-                            // hold a value.
-                            newValue = pinfo.GetValue(this, null).ToString();
+                            // A null property value is saved as an empty string.
+                            newValue = Convert.ToString(pinfo.GetValue(this, null));
                             // Despite its name, rowExist is true when no row matches, and then a
                             // new row is added.
                             bool rowExist = true;
