@@ -29,7 +29,7 @@ namespace Brareza.AssetContractCommon.Settings
 					if (nodeList != null)
 					{
 						XmlNode node = nodeList[0];
-						string data = node != null ? node.InnerXml : null;
+						string data = node != null ? node.InnerText : null;
 
 						if (data != null)
 						{
@@ -58,7 +58,7 @@ namespace Brareza.AssetContractCommon.Settings
 				if(info.GetCustomAttributes(typeof(XmlPersistAttribute),true).Length > 0)
 				{
 					// Write the property to xml.
-					xmlBuilder.WriteElementString(info.Name,info.GetValue(oPersist,null).ToString());
+					xmlBuilder.WriteElementString(info.Name,Convert.ToString(info.GetValue(oPersist,null)));
 				}
 			}
 		}
