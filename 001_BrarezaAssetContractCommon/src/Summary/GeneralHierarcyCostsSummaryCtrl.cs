@@ -195,7 +195,7 @@ namespace Brareza.AssetContractCommon.Summary
 			m_ddlAssetType.Attributes.Add("onchange", sOnChange);
 			if (!Page.ClientScript.IsClientScriptBlockRegistered(this.GetType(), "GeneralHierarcyCostsSummaryCtrl_EventHandler"))
 			{
-				Page.ClientScript.RegisterStartupScript(this.GetType(), "GeneralHierarcyCostsSummaryCtrl_EventHandler", "<script src='/Brareza/AssetContractCommon/Include/DataClassValidationHelpers.js' type='text/javascript'>");
+				Page.ClientScript.RegisterStartupScript(this.GetType(), "GeneralHierarcyCostsSummaryCtrl_EventHandler", "<script src='/Brareza/AssetContractCommon/Include/DataClassValidationHelpers.js' type='text/javascript'></script>");
 			}
 			
 			tdAssetTypes.Controls.Add( m_ddlAssetType );
