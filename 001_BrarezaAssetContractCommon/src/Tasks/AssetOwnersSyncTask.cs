@@ -163,13 +163,12 @@ namespace Brareza.AssetContractCommon.Tasks
 
         /// <summary>
         /// This is a plain comma split with no quoting support: a field containing a comma shifts
-        /// every later column. Lines are split on '\n' only, so a trailing '\r' stays on the last
-        /// cell of each line.
+        /// every later column. Lines are split on '\r' and '\n', and empty lines are dropped.
         /// </summary>
         public static DataTable csvToDataTable(string data, bool isRowOneHeader)
         {
             DataTable dt = new DataTable();
-            string[] lines = data.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = data.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (lines.Length == 0)
                 return dt;
