@@ -89,7 +89,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		/// </summary>
 		public static string EncodeJavaString(string s)
 		{
-			return s.Replace(@"\",@"\\").Replace("'",@"\'").Replace("\"",@"\""");
+			return s.Replace(@"\",@"\\").Replace("'",@"\'").Replace("\"",@"\""").Replace("\r",@"\r").Replace("\n",@"\n");
 		}
 
 		/// <summary>
