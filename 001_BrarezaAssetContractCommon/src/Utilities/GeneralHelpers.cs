@@ -578,10 +578,10 @@ namespace Brareza.AssetContractCommon.Utilities
             // treat as failure.
             try
             {
-                // Neither the URL nor the name is HTML-encoded before being placed in the markup.
+                // The name is HTML-encoded before being placed in the markup; the URL is not.
                 itemLink = string.Format("<a href=\"{0}\">{1}</a>",
                     GetResourceManagerUrl(itemGuid),
-                    string.IsNullOrEmpty(displayName) ? Item.GetName(itemGuid) : displayName
+                    HttpUtility.HtmlEncode(string.IsNullOrEmpty(displayName) ? Item.GetName(itemGuid) : displayName)
                     );
             }
             catch (BrireRenException ex)
@@ -707,7 +707,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			{
                 itemLink = string.Format("<a href=\"{0}\">{1}</a>",
                     GetEditCreateResourceUrl(itemGuid),
-                    string.IsNullOrEmpty(displayName) ? Item.GetName(itemGuid) : displayName
+                    HttpUtility.HtmlEncode(string.IsNullOrEmpty(displayName) ? Item.GetName(itemGuid) : displayName)
                     );
 			}
 			catch (BrireRenException ex)
