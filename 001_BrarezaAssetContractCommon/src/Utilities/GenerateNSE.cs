@@ -388,9 +388,9 @@ namespace Brareza.AssetContractCommon.Utilities
 
 				xmlBuilder.WriteAttributeString("resourceRef", resourceRef );
 
-				// A table with exactly two columns gets an end-row with no start-row, and the
-				// writer rejects it. A table with no rows throws on Rows[0].
-				if(dataTable.Columns.Count >= 2)
+				// A table with two or fewer columns writes no row element.
+				// A table with no rows throws on Rows[0].
+				if(dataTable.Columns.Count > 2)
 				{
 					for(int i = 2 ; i < dataTable.Columns.Count ; i++)
 					{
