@@ -23,7 +23,12 @@ namespace Brareza.AssetContractCommon.Utilities
                 decimal upperPercentEnd = new decimal(100.01);
 
                 //Compute percentage value
-                decimal percentComputed = System.Convert.ToDecimal(dataTable.Compute("sum([Ownership Percentage])", "[Ownership Percentage] is not null"));
+                object sumValue = dataTable.Compute("sum([Ownership Percentage])", "[Ownership Percentage] is not null");
+                if (sumValue == DBNull.Value)
+                {
+                    return false;
+                }
+                decimal percentComputed = System.Convert.ToDecimal(sumValue);
                 
                 //Determine if it is within range
                 if (percentComputed <= lowerPercentEnd || percentComputed >= upperPercentEnd)
