@@ -168,6 +168,8 @@ namespace Brareza.AssetContractCommon.Utilities
     {
       foreach (DataRow dr in dataTable.Rows)
       {
+        if (dr.RowState == DataRowState.Deleted)
+          continue;
         // Each row's key column must hold a parseable guid. A DBNull value makes the Guid
         // constructor throw.
         ResourceItem childItem = (ResourceItem)Item.GetItem(new Guid(dr[childAssociationGuidColumnName].ToString()), ItemLoadFlags.Default);
@@ -194,7 +196,7 @@ namespace Brareza.AssetContractCommon.Utilities
       // Process each tuple of olwner guid and percentage that has been passed in...
       foreach (Guid ownerGuid in ownershipPercentage.Keys)
       {
-        if (rItem != null)
+        if (rItem != null && dataTable.Columns["_ResourceGuid"] != null)
           dataRow["_ResourceGuid"] = rItem.Guid;
         dataRow["Owner"] = ownerGuid;
         Decimal percentage = 0;
@@ -304,6 +306,8 @@ namespace Brareza.AssetContractCommon.Utilities
       userFixedAssetParents = GeneralHelpers.GetResourceAssociations(AssetConstants.constFixedAssetFixedAssetAssocTypeGuid,
                                                                    oAsset.Guid, false);
       // Get parents
+      if (userFixedAssetParents == null)
+        userFixedAssetParents = new GuidCollection();
       if ((userFixedAssets != null) && (userFixedAssets.Count > 0))
         foreach (Guid childFixedAssetGuid in userFixedAssets)
           userFixedAssetParents.Add(childFixedAssetGuid);
