@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
+using System.Text.RegularExpressions;
 
 using Brareza.NS.StandardItems;
 using Brareza.Common;
@@ -220,7 +221,7 @@ namespace Brareza.AssetContractCommon.Utilities
         {
             SqlCommand cmd;
             string sqlString = @"
-				create table {0} (ResourceAssociationTypeGuid uniqueidentifier, ParentResourceGuid uniqueidentifier, ChidResourceGuid uniqueidentifier, CreatedDate datetime)
+				create table {0} (ResourceAssociationTypeGuid uniqueidentifier, ParentResourceGuid uniqueidentifier, ChildResourceGuid uniqueidentifier, CreatedDate datetime)
 				insert into {0} exec spResourceAssociationHistory @snapShotTime
 				";
             sqlString = string.Format(sqlString, GetAssociationHistoryTableName());
@@ -236,7 +237,7 @@ namespace Brareza.AssetContractCommon.Utilities
         /// <returns></returns>
         public static string ReplaceAssociationTable(string query)
         {
-            return query.Replace("ResourceAssociation", GetAssociationHistoryTableName());
+            return Regex.Replace(query, @"\bResourceAssociation\b", GetAssociationHistoryTableName());
         }
         
         private static string GetAssociationHistoryTableName()
@@ -320,8 +321,7 @@ namespace Brareza.AssetContractCommon.Utilities
 				// figure out what the sql functions which can provide these tables will be called
 
 				historyQuery = query;
-				// Each table name found anywhere in the query text is replaced, including where it
-				// appears inside a longer name.
+				// Each table name found in the query text as a whole word is replaced.
 				Hashtable dataClassTables = GetInventoryTables();
 
 				foreach( DictionaryEntry de in dataClassTables)
@@ -330,11 +330,12 @@ namespace Brareza.AssetContractCommon.Utilities
 					string tableName = (string)de.Value;
 
 					string functionName = string.Format("{0}({1})", GetHistoryFunctionName(tableName), DateParam);
-					if ( historyQuery.IndexOf(tableName) != -1 )
+					string tablePattern = @"\b" + Regex.Escape(tableName) + @"\b";
+					if ( Regex.IsMatch(historyQuery, tablePattern) )
 					{
-						// Plain text replace: a short table name that is part of a longer one
-						// alters that longer name too.
-						historyQuery= historyQuery.Replace(tableName, functionName);
+						// Whole word replace: a short table name that is part of a longer one
+						// leaves that longer name alone.
+						historyQuery= Regex.Replace(historyQuery, tablePattern, functionName);
 						replacedTables.Add(dataClassGuid);
 					}
 				}
