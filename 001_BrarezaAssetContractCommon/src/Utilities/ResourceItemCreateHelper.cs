@@ -390,7 +390,7 @@ namespace Brareza.AssetContractCommon.Utilities
 
 					// For a single-valued association that is already set, no overwrite means the
 					// rest of this type's resources are skipped.
-					IResourceAssociations ra = resourceAssociations[guid];
+					IResourceAssociations ra = resourceAssociations[associationTypeGuid];
 					// when it exists and has already a value stop with this association type.
 					if ( ra != null && art.MaximumCardinality == 1 && 
 						 ra.SingletonResource != Guid.Empty && !bOverwriteExisting ) 
