@@ -16,14 +16,15 @@ namespace Brareza.AssetContractCommon.Utilities {
         
         /// <summary>
         /// This null check runs outside the lock, so two threads calling at the same moment may
-        /// each create a document.
+        /// each create a document; only the first one stored is used.
         /// </summary>
         private static void InitSharedXmlDoc()
         {
             if (m_sharedXmlDoc == null)
             {
-                m_sharedXmlDoc = new XmlDocument();
-                m_sharedXmlDoc.LoadXml("<root></root>");   //  A shared element created to reside in the shared XmlDocument
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<root></root>");   //  A shared element created to reside in the shared XmlDocument
+                Interlocked.CompareExchange(ref m_sharedXmlDoc, doc, null);
             }
         }
 
