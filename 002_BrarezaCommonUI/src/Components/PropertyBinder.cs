@@ -145,7 +145,7 @@ namespace Brareza.Common.UI.Components {
             object val = sourceProperty.GetValue(sourceObject);
 
             // Are we directly assignable?
-            if (targetProperty.PropertyType == sourceProperty.PropertyType) {
+            if (targetProperty.PropertyType.IsAssignableFrom(sourceProperty.PropertyType)) {
                 targetProperty.SetValue(targetObject, val);
                 return;
             }
