@@ -152,7 +152,7 @@ namespace Brareza.Common.UI.Components {
                 // Resources that are not strings are skipped.
                 string value = entry.Value as string;
                 if (value != null) {
-                    key = key.ToLower();
+                    key = key.ToLower(CultureInfo.InvariantCulture);
                     if (FilterResource(ref key)) {
                         dictionary.Add(key, value);
                     }
@@ -168,7 +168,7 @@ namespace Brareza.Common.UI.Components {
                 string key = entry.Key as string;
                 string value = entry.Value as string;
                 if (value != null) {
-                    key = key.ToLower();
+                    key = key.ToLower(CultureInfo.InvariantCulture);
                     if (FilterResource(ref key) && !existingDictionary.ContainsKey(key)) {
                         existingDictionary.Add(key, value);
                     }
