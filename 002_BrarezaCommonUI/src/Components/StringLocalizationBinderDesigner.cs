@@ -336,7 +336,7 @@ namespace Brareza.Common.UI.Components
                             // Raising ComponentChanged on LocalizationBindings marks the document
                             // dirty so the new bindings get serialized. It also comes back through
                             // changeService_ComponentChanged.
-                            changeService.OnComponentChanged(this.Component, TypeDescriptor.GetProperties(this.Component)["LocalizationBindings"], null, null);
+                            changeService.OnComponentChanged(this.Component, TypeDescriptor.GetProperties(this.Component)["LocalizationBindings"], null, stringLocalizationBinder.LocalizationBindings);
                         }
                     }
                 }
@@ -389,7 +389,7 @@ namespace Brareza.Common.UI.Components
                     case "LocalizationBindings":
                         // Every binding is re-applied whenever the bindings property changes, so
                         // controls show the resource text straight after an edit.
-                        UpdateControlsFromBindings((LocalizationBinding[])args.NewValue);
+                        UpdateControlsFromBindings((LocalizationBindingCollection)args.NewValue);
                         break;
                 }
             }
@@ -449,7 +449,7 @@ namespace Brareza.Common.UI.Components
         /// Each lookup step is by name. A missing service, key, component or property skips that
         /// binding silently.
         /// </summary>
-        private void UpdateControlsFromBindings(LocalizationBinding[] bindings) 
+        private void UpdateControlsFromBindings(LocalizationBindingCollection bindings) 
         {
             IDesignerHost host = (IDesignerHost)this.GetService(typeof(IDesignerHost));
             IContainer cont = host.RootComponent.Site.Container;
