@@ -44,6 +44,7 @@ namespace Brareza.Common.UI.Components
 					
 					setRootComponentStatement.Parameters.Add(new CodeThisReferenceExpression());
 					methodStatementCollection.Add(setRootComponentStatement);
+					return methodStatementCollection;
 				}
 				else 
 				{
