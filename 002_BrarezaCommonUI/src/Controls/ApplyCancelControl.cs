@@ -132,7 +132,8 @@ namespace Brareza.Common.UI.Controls {
                     case ApplyCancelType.Close:
                         // When switching to close, we store out the apply state, so we can restore
                         // it later
-                        hiddenApply = buttons.Buttons[0];
+                        if (hiddenApply == null)
+                            hiddenApply = buttons.Buttons[0];
                         // Removing the first button leaves Cancel at index 0, which then becomes
                         // Close.
                         buttons.Buttons.RemoveAt(0);
