@@ -444,6 +444,7 @@ namespace Brareza.Common.UI.Controls
 
 				foreach(Button btn in m_Buttons)
 				{
+					wrkFont = FontStyle.Regular;
 					System.Drawing.Font myForFont;
 					if(btn.Font.Underline) {wrkFont = wrkFont | FontStyle.Underline;}
 					if(btn.Font.Bold) {wrkFont = wrkFont | FontStyle.Bold;}
@@ -463,14 +464,14 @@ namespace Brareza.Common.UI.Controls
 					if(btn.Font.Size.GetHashCode() !=0)
 					{
 						FontUnit fntUnit 	  = btn.Font.Size;
-						unitsize = new Unit(Convert.ToDouble(fntUnit.GetHashCode()), xtype);
+						unitsize = new Unit(fntUnit.Type == FontSize.AsUnit ? fntUnit.Unit.Value : unitsize.Value, xtype);
 
 						FontUnit fntUnit3 	  = btn.Font.Size;
-						if(fntUnit3.GetHashCode() == 8)
+						if(fntUnit3.Type != FontSize.AsUnit && fntUnit3.GetHashCode() == 8)
 						{unitsize = new Unit(Convert.ToDouble(20), xtype);}
 
 						FontUnit fntUnit4 	  = btn.Font.Size;
-						if(fntUnit4.GetHashCode() == 12)
+						if(fntUnit4.Type != FontSize.AsUnit && fntUnit4.GetHashCode() == 12)
 						{unitsize = new Unit(Convert.ToDouble(28), xtype);}
 					}					
 					fontsize =(float) unitsize.Value;						
@@ -491,6 +492,9 @@ namespace Brareza.Common.UI.Controls
 					format.SetMeasurableCharacterRanges (characterRanges);
 					stringRegions = graphics.MeasureCharacterRanges(btn.Text, myForFont, layoutRect, format);
 					layoutRect = stringRegions[0].GetBounds(graphics);
+					foreach (System.Drawing.Region rgn in stringRegions) rgn.Dispose();
+					myForFont.Dispose();
+					format.Dispose();
 					/*This is a hack to make up for the difference in diameter between the left 
 					 *end and right end of the dynamically rendered button text.
 					 */
@@ -505,10 +509,16 @@ namespace Brareza.Common.UI.Controls
 					}
 					else
 						actualWidth = Unit.Parse(((int)(layoutRect.Width - 2)).ToString());
+					if(actualWidth.Value < minButtonWidth.Value)
+						actualWidth = minButtonWidth;
+					else if(actualWidth.Value > maxButtonWidth.Value)
+						actualWidth = maxButtonWidth;
 					// Keeps the widest caption. With no buttons the result stays 0.
 					if(a.Value < actualWidth.Value)
 						a = actualWidth;							
 				}
+				graphics.Dispose();
+				bitmap.Dispose();
 				//In the Final Decision of the width radeering, set all of them the same size
 				foreach(Button btn in m_Buttons)
 				{
