@@ -640,8 +640,8 @@ namespace Brareza.Common.UI.Controls
 		public string GetClientSideButtonID( PanelButton button )
 		{
 			// Example: a panel with ClientID "panel1" and button ID "okButton" gives
-			// "panel1:okButton".
-			return string.Format( "{0}:{1}", ClientID, button.ID );
+			// "panel1_okButton".
+			return string.Format( "{0}{1}{2}", ClientID, ClientIDSeparator, button.ID );
 		}
 
 		private Table CreateLayoutTable( out TableRow buttonRow )
