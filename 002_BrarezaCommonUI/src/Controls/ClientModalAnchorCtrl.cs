@@ -44,8 +44,8 @@ namespace Brareza.Common.UI.Controls
 			// clicking the link runs it without navigating away.
 			string onClickString = base.GetOnClickString();
 
-			// AnchorText is written into the markup exactly as given.
-			output.Write(string.Format("<a href=\"javascript:{0}\" >{1}</a>",onClickString,this.AnchorText));
+			// AnchorText is HTML-encoded before it is written into the markup.
+			output.Write(string.Format("<a href=\"javascript:{0}\" >{1}</a>",onClickString,System.Web.HttpUtility.HtmlEncode(this.AnchorText)));
 
 			// The base markup is rendered after the anchor, so the modal control's own output
 			// follows the link.
