@@ -15,7 +15,7 @@ namespace Brareza.Common.UI.Controls
 	/// ClientModalCtrl for providing a simple interface to the ShowModalDailog() client side function.
 	/// </summary>
 	[Guid("548C462B-2515-4c78-9770-CDCD25A471F2")]
-	public class ClientModalCtrl : WebControl
+	public class ClientModalCtrl : WebControl, INamingContainer
 	{
 		/// <summary>
 		/// Specifies the page URL that will be opened in the modal dialog.
@@ -54,8 +54,10 @@ namespace Brareza.Common.UI.Controls
             string script =
                 @"
 						<script language=""javascript"">
-							function OpenModal(url)
+							function OpenModal(url, paramsId, returnId)
 							{{
+								if (!paramsId) paramsId = ""{0}"";
+								if (!returnId) returnId = ""{1}"";
 								if (url=="""") 
 								{{
 									alert(""OpenModal missing target"");
@@ -66,12 +68,12 @@ namespace Brareza.Common.UI.Controls
 
 									var sTask; 
 									var sParams;
-									sParams = document.getElementById(""{0}"").value;
+									sParams = document.getElementById(paramsId).value;
 
 									sTask = showModalDialog(url, sParams, 
 												""dialogHeight:555px;dialogWidth:500px;resizable:no;scroll:no;help:no;"");
 
-									document.getElementById(""{1}"").value = sTask;
+									document.getElementById(returnId).value = sTask;
 
 									if (typeof ModalOnClick == ""function"") ModalOnClick(url, sTask);
 								}}
@@ -109,7 +111,7 @@ namespace Brareza.Common.UI.Controls
         public virtual string GetOnClickString()
         {
             this.EnsureChildControls();
-            return String.Format("OpenModal('{0}');", this.ModalUrl);
+            return String.Format("OpenModal('{0}', '{1}', '{2}');", this.ModalUrl, parameters.ClientID, returnValue.ClientID);
         }
 	}
 }
