@@ -109,17 +109,36 @@ namespace Brareza.Common.UI.Controls
 
 		protected override void OnPreRender(EventArgs e)
 		{
-            // update the hidden field
-            string currData = RenderStringsTable ();
             // The script block is registered once per page, keyed by type and name, even with
             // several instances.
             RenderScriptBlock ();
-            // Every instance registers under the same field name, so the strings of all instances
-            // share one hidden field.
-            Page.ClientScript.RegisterHiddenField (ResourceHiddenFieldName, currData);
+            // Every instance merges its strings into one page-wide table, which is registered once
+            // under the shared field name after all instances have pre-rendered.
+            Hashtable pageStrings = (Hashtable)Page.Items["ResourceCtrl_PageStrings"];
+            if (pageStrings == null)
+            {
+                pageStrings = new Hashtable(10);
+                Page.Items["ResourceCtrl_PageStrings"] = pageStrings;
+                Page.PreRenderComplete += new EventHandler(RegisterPageStrings);
+            }
+            foreach (DictionaryEntry entry in m_StringsTable)
+            {
+                if (!pageStrings.Contains(entry.Key))
+                    pageStrings.Add(entry.Key, entry.Value);
+            }
 
             base.OnPreRender (e);
 		}
+
+        private void RegisterPageStrings(object sender, EventArgs e)
+        {
+            // update the hidden field
+            Hashtable ownStrings = m_StringsTable;
+            m_StringsTable = (Hashtable)Page.Items["ResourceCtrl_PageStrings"];
+            string currData = RenderStringsTable ();
+            m_StringsTable = ownStrings;
+            Page.ClientScript.RegisterHiddenField (ResourceHiddenFieldName, currData);
+        }
 
 	    /// <summary>
 	    /// Only the children are rendered, so no outer tag or WebControl attributes reach the page.
