@@ -168,9 +168,9 @@ namespace Brareza.Common.UI.Controls
 			if (button == null)
 				throw new ArgumentNullException("button");
 
-			// The message is placed inside single quotes within a double-quoted string, so either
-			// quote character in it would break the script.
-			string script = string.Format("javascript:window.setTimeout(\"alert('{0}')\", {1});", message, timeout);
+			// The message is placed inside single quotes within a double-quoted string, so it is
+			// escaped once for each of the two string literals.
+			string script = string.Format("javascript:window.setTimeout(\"alert('{0}')\", {1});", HttpUtility.JavaScriptStringEncode(HttpUtility.JavaScriptStringEncode(message)), timeout);
 			button.Attributes["onclick"] += script;
 		}
 
