@@ -165,7 +165,7 @@ namespace Brareza.Common.UI.Controls
 			//newline
 			writer.WriteLine();
 
-			writer.WriteEndTag( "div" );
+			writer.RenderEndTag();
 			writer.WriteLine();
 		}
 		private		ResourceManagerEx ResourceMgr
