@@ -316,7 +316,7 @@ namespace Brareza.Common.UI.Controls
 			// Add the changed values to a string variable
 			m_clientCtrlState = string.Format(
 					"Text={0},LineThickness={1},LineColor={2},DisableCssClass={3},DisableLineColor={4}",
-					this.Text,
+					Uri.EscapeDataString(this.Text),
 					this.LineThickness.ToString(),
 					this.LineColor.ToArgb().ToString(),	// Use the ToArgb() to get a unique value
 					this.DisableCssClass.ToString().ToLower(),
@@ -389,7 +389,7 @@ namespace Brareza.Common.UI.Controls
                 arrayOfProperties = this.oXml.value.split(',');
 
                 this.clientId = clientId
-                this.text = GetProperty('Text', arrayOfProperties);
+                this.text = decodeURIComponent(GetProperty('Text', arrayOfProperties));
                 this.lineThickness = GetProperty('LineThickness', arrayOfProperties);
                 this.disableCssClass = GetProperty('DisableCssClass', arrayOfProperties);
                 this.disableLineColor = GetProperty('DisableLineColor', arrayOfProperties);
@@ -402,7 +402,7 @@ namespace Brareza.Common.UI.Controls
             {
                 document.getElementById(this.clientId + '_Text').innerHTML = s;
                 this.text = s;
-                this.oXml.value = this.oXml.value + 'Text=' + s;
+                this.oXml.value = this.oXml.value + ',Text=' + encodeURIComponent(s);
             }
             SectionHeadingCtrl.prototype.GetText = function()
             {
@@ -411,9 +411,9 @@ namespace Brareza.Common.UI.Controls
             // Get/Set LineThickness methods
             SectionHeadingCtrl.prototype.SetLineThickness = function(thickness)
             {
-                document.getElementById(this.clientId + '_HR').height = thickness;
+                document.getElementById(this.clientId + '_HR').style.height = thickness + 'px';
                 this.lineThickness = thickness;
-                this.oXml.value = this.oXml.value + 'LineThickness=' + thickness;
+                this.oXml.value = this.oXml.value + ',LineThickness=' + thickness;
             }
             SectionHeadingCtrl.prototype.GetLineThickness = function()
             {
@@ -423,7 +423,7 @@ namespace Brareza.Common.UI.Controls
             SectionHeadingCtrl.prototype.SetDisableCssClass = function(disable)
             {
                 this.disableCssClass = disable;
-                this.oXml.value = this.oXml.value + 'DisableCssClass=' + disable;
+                this.oXml.value = this.oXml.value + ',DisableCssClass=' + disable;
             }
             SectionHeadingCtrl.prototype.GetDisableCssClass = function()
             {
@@ -433,7 +433,7 @@ namespace Brareza.Common.UI.Controls
             SectionHeadingCtrl.prototype.SetDisableLineColor = function(disable)
             {
                 this.disableLineColor = disable;
-                this.oXml.value = this.oXml.value + 'DisableLineColor=' + disable;
+                this.oXml.value = this.oXml.value + ',DisableLineColor=' + disable;
             }
             SectionHeadingCtrl.prototype.GetDisableLineColor = function()
             {
@@ -526,16 +526,17 @@ namespace Brareza.Common.UI.Controls
 				m_clientCtrlState = xmlString;
 
 				string myStateProperty = string.Empty;
-				myStateProperty = GetPropertyValueFromCtrlStateString("Text");
+				myStateProperty = Uri.UnescapeDataString(GetPropertyValueFromCtrlStateString("Text"));
 				if (!string.IsNullOrEmpty(myStateProperty))
 				{
 					Text = myStateProperty;
 					changed = true;
 				}
 				myStateProperty = GetPropertyValueFromCtrlStateString("LineThickness");
-				if (!string.IsNullOrEmpty(myStateProperty))
+				int myThickness;
+				if (!string.IsNullOrEmpty(myStateProperty) && int.TryParse(myStateProperty, out myThickness) && myThickness > 0)
 				{
-					LineThickness = Convert.ToInt32(myStateProperty);
+					LineThickness = myThickness;
 					changed = true;
 				}
 				myStateProperty = GetPropertyValueFromCtrlStateString("LineColor");
