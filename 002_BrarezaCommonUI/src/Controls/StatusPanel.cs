@@ -205,6 +205,8 @@ namespace Brareza.Common.UI.Controls
 
             // update the properties of the panel's child controls
             _panelTable.Visible = true;
+            _panelTable.Width = this.Width;
+            _panelTable.Height = this.Height;
             // The icon and cell classes chosen here are also copied onto each message item below,
             // so this switch must run first.
             switch (_panelType)
@@ -260,6 +262,7 @@ namespace Brareza.Common.UI.Controls
                 xmlWriter.WriteEndElement();
 
                 LiteralControl messagesControl = new LiteralControl(stringWriter.GetStringBuilder().ToString());
+                _statusTextCell.Controls.Clear();
                 _statusTextCell.Controls.Add(messagesControl);
             }
         }
@@ -276,8 +279,8 @@ namespace Brareza.Common.UI.Controls
             // instantiate new panel, set placement and initial height/width, add to child controls
             _panelTable = new Table();
             _panelTable.BorderStyle = BorderStyle.None;
-            // Width and Height are copied once, when the children are built. Later changes to the
-            // panel's size do not reach this table.
+            // Width and Height are copied when the children are built and again on each update,
+            // so later changes to the panel's size reach this table.
             _panelTable.Width = this.Width;
             _panelTable.Height = this.Height;
 
