@@ -850,7 +850,7 @@ namespace Brareza.Common.UI.Controls
         protected override void LoadViewState(object savedState)
         {
             object[] state = (object[])savedState;
-            base.LoadControlState(state[0]);
+            base.LoadViewState(state[0]);
 
             for (int i = 1; i < state.Length; i++)
             {
