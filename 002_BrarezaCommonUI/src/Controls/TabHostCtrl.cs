@@ -229,7 +229,7 @@ namespace Brareza.Common.UI.Controls
 			catch(Exception err)
 			{
 				// The exception is matched by type name; this is the only type handled, and any
-				// other exception is ignored, leaving the header incomplete.
+				// other exception is rethrown.
 				if ( "BrireRenCacheTimeOutException" == err.GetType().Name )
 				{
 					ResourceManagerEx res = new ResourceManagerEx( MethodBase.GetCurrentMethod().ReflectedType );
@@ -249,6 +249,8 @@ namespace Brareza.Common.UI.Controls
 						res.GetString( "ReloadConsoleDueToCacheTimeout" ) ) );
 					Context.Response.Flush();
 				}
+				else
+					throw;
 			}
 		}
 		public void AddControl(string sTabName, string sVirtualPath)
@@ -293,9 +295,9 @@ namespace Brareza.Common.UI.Controls
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append( "<script language=\"javascript\">\n" );
 			stringBuilder.Append( "function GetTabsData(){\n" );
-			// Double quotes are escaped so the XML fits in a JavaScript string literal;
-			// backslashes and newlines are not escaped.
-			stringBuilder.AppendFormat( "return \"{0}\";\n", stringWriter.ToString().Replace("\"", "\\\"") );
+			// Backslashes, double quotes and line breaks are escaped so the XML fits in a
+			// JavaScript string literal.
+			stringBuilder.AppendFormat( "return \"{0}\";\n", stringWriter.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") );
 			stringBuilder.Append( "}\n" );
 			stringBuilder.Append( "</script>\n" );
 
