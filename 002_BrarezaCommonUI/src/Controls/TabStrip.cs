@@ -531,13 +531,14 @@ namespace Brareza.Common.UI.Controls
 
 		public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
 		{
-			if (postDataKey == this.ID)
+			if (postDataKey == this.UniqueID)
 			{
 				string eventTarget = postCollection[EventTargetKey];
+				string tabPrefix = UniqueID.Substring(0, UniqueID.LastIndexOf(IdSeparator) + 1) + TabLinkButtonPrefix;
 				
-				if ((eventTarget != null) && (eventTarget.StartsWith(TabLinkButtonPrefix)))
+				if ((eventTarget != null) && (eventTarget.StartsWith(tabPrefix)))
 				{
-					string tabName = eventTarget.Substring(TabLinkButtonPrefix.Length);
+					string tabName = eventTarget.Substring(tabPrefix.Length);
 					if (SelectedTab != tabName)
 					{
 						SelectedTab = tabName;
