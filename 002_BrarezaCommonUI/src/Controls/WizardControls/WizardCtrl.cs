@@ -588,6 +588,10 @@ namespace Brareza.Common.UI.Controls.WizardControls
 
         private void m_btnFinish_Click(object sender, System.EventArgs e)
         {
+            if (!this.Page.IsValid)
+            {
+                return;
+            }
             OnWizardFinish(e);
             // Watch out - this is done to close the popup window upon successful completion 
             this.Page.ClientScript.RegisterStartupScript(typeof(WizardCtrl), "CloseDialog", "<script language=\"javascript\">window.close();</script>");
