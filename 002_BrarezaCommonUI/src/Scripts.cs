@@ -75,7 +75,10 @@ namespace Brareza.Common.UI
 						// A closing brace is kept single only when a digit precedes it, as in
 						// "{0}"; "x }" becomes "x }}".
 						if (i == length - 1)
-							sb.Append('}');
+						{
+							if (i == 0 || !Char.IsDigit(sb[i - 1]))
+								sb.Append('}');
+						}
 						else if (!Char.IsDigit(sb[i - 1]))
 						{
 							// i is moved past the inserted brace so the same brace is not examined
