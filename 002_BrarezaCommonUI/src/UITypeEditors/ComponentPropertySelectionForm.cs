@@ -470,11 +470,12 @@ namespace Brareza.Common.UI.UITypeEditors
 
 			bindingNode.ComponentName = binding.ComponentName;
 			bindingNode.PropertyName = binding.PropertyName;
+			// The check state follows the binding, so a binding with a null provider leaves its
+			// node unchecked. Assigning Checked raises AfterCheck, which resets the provider, so
+			// the binding's provider and key are stored after it.
+			bindingNode.Checked = (binding.ServiceProviderName != null);
 			bindingNode.ServiceProviderName = binding.ServiceProviderName;
 			bindingNode.LocalizationKey = binding.LocalizationKey;
-			// The check state follows the binding, so a binding with a null provider leaves its
-			// node unchecked. Assigning Checked raises AfterCheck.
-			bindingNode.Checked = (bindingNode.ServiceProviderName != null);
 		}
 
 		private void BuildComponentAndPropertyTree()
