@@ -413,7 +413,7 @@ namespace Brareza.Common.UI.UITypeEditors
                 if (node.PropertyName != null)
                 {
                     Control rootControl = _rootDesigner.Component as Control;                    
-                    Control component = (Control) rootControl.FindControl(node.ComponentName);
+                    Control component = rootControl.FindControl(node.ComponentName) ?? FindControlRecursive(rootControl, node.ComponentName);
                     PropertyDescriptor property = TypeDescriptor.GetProperties(component)[node.PropertyName];
                     string value = null;
                     try
@@ -492,12 +492,12 @@ namespace Brareza.Common.UI.UITypeEditors
             }
             bindingNode.ComponentName = binding.ComponentName;
             bindingNode.PropertyName = binding.PropertyName;
+            // Checked follows whether a provider name is set, so a binding with a null provider
+            // comes back unchecked and is left out of Bindings. Assigning Checked raises
+            // AfterCheck, which resets the provider, so the provider and key are stored after it.
+            bindingNode.Checked = (binding.ServiceProviderName != null);
             bindingNode.ServiceProviderName = binding.ServiceProviderName;
             bindingNode.LocalizationKey = binding.LocalizationKey;
-            // Checked follows whether a provider name is set. It is assigned after the provider
-            // name, so a binding with a null provider comes back unchecked and is left out of
-            // Bindings.
-            bindingNode.Checked = (bindingNode.ServiceProviderName != null);
         }
 
         /// <summary>
@@ -593,6 +593,26 @@ namespace Brareza.Common.UI.UITypeEditors
                 throw new InvalidOperationException("Root component is not a System.Web.UI.Control");
             }		
             return rootControl;
+        }
+
+        /// <summary>
+        /// Searches the control tree below parent for a control with the given ID.
+        /// </summary>
+        private static Control FindControlRecursive(Control parent, string id)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child.ID == id)
+                {
+                    return child;
+                }
+                Control found = FindControlRecursive(child, id);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         //
