@@ -84,7 +84,7 @@ namespace Brareza.Common.UI.UITypeEditors
 				// copy of the assembly; the edit is handed to an instance created from that copy.
 				if ( t.AssemblyQualifiedName == typeof(LocalizationBinding[]).AssemblyQualifiedName )
 				{
-					Type realType = t.Assembly.GetType(typeof(LocalizationBinding[]).FullName, false);
+					Type realType = t.Assembly.GetType(typeof(LocalizationBindingEditor).FullName, false);
 					UITypeEditor editor = (UITypeEditor)Activator.CreateInstance(realType);
 					return editor.EditValue(context, provider, value);
 				}
