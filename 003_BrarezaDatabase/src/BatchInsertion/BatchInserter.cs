@@ -125,7 +125,7 @@ namespace Brareza.Database.BatchInsertion
 				}
 
 				//create the table
-				command += string.Format("CREATE TABLE [{0}] ( [{1}] {2} {3} )", tmp, escapedColName, type, isOnlyColumn ? "PRIMARY KEY" : "");
+				command += string.Format("CREATE TABLE [{0}] ( [{1}] {2} {3} )", tmp, escapedColName, type, isOnlyColumn && type != "nvarchar(max)" ? "PRIMARY KEY" : "");
 				IDbCommand cmd = context.CreateCommand(command);
 				cmd.CommandType = CommandType.Text;
 				cmd.ExecuteNonQuery();
@@ -195,7 +195,10 @@ namespace Brareza.Database.BatchInsertion
 				foreach (T o in values)
 				{
 					T tempObj = o;
-					sqlCommand.AppendFormat("INSERT INTO [{1}] ( [{2}] ) VALUES ( '{0}' )\r\n", Escaping.Escape(tempObj.ToString(), EscapeFor.SqlString), tmp, escapedColName);
+					string literal = tempObj is DateTime
+						? ((DateTime)(object)tempObj).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)
+						: Convert.ToString(tempObj, CultureInfo.InvariantCulture);
+					sqlCommand.AppendFormat("INSERT INTO [{1}] ( [{2}] ) VALUES ( '{0}' )\r\n", Escaping.Escape(literal, EscapeFor.SqlString), tmp, escapedColName);
 					if (i % 50 == 0)
 					{
 						cmd.CommandText = sqlCommand.ToString();
