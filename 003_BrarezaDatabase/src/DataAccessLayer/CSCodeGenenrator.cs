@@ -168,7 +168,7 @@ namespace Brareza.Database.DataAccessLayer
 				methodStr.Append("private ");
 			}
 
-			if ((attribs & MemberAttributes.Abstract) == MemberAttributes.Abstract)
+			if ((attribs & MemberAttributes.ScopeMask) == MemberAttributes.Abstract)
 			{
 				methodStr.Append("abstract ");
 				isAbstract = true;
