@@ -1527,9 +1527,8 @@ namespace Brareza.Database.DataAccessLayer
 			codeGen.AssignVar("int i", "0");
 
 			// One StringBuilder per field of the element type, numbered from 1, each becoming one
-			// delimited string argument. A primitive element has no fields, yet it is appended to
-			// sb1 below.
-			for (int fieldIndex = 1; fieldIndex <= pi.ListParam.EnclosedType.GetFields().Length; ++fieldIndex)
+			// delimited string argument. A primitive element uses sb1 alone.
+			for (int fieldIndex = 1; fieldIndex <= GetDelimitedFieldCount(pi.ListParam.EnclosedType); ++fieldIndex)
 			{
 				codeGen.AssignVar("StringBuilder sb" + fieldIndex, "new StringBuilder()");
 			}
@@ -1544,7 +1543,7 @@ namespace Brareza.Database.DataAccessLayer
 
 			codeGen.StartIf("!isFirst");
 
-			for (int fieldIndex = 1; fieldIndex <= pi.ListParam.EnclosedType.GetFields().Length; ++fieldIndex)
+			for (int fieldIndex = 1; fieldIndex <= GetDelimitedFieldCount(pi.ListParam.EnclosedType); ++fieldIndex)
 			{
 				codeGen.CallMethod("sb" + fieldIndex + ".Append", "", "", "delimiter");
 			}
@@ -1594,7 +1593,7 @@ namespace Brareza.Database.DataAccessLayer
 				codeGen.OutputLine(pi.MethodName + "__Flattened(" + GetDelimitedParams(pi) + ");");
 			}
 			
-			for (int fieldIndex = 1; fieldIndex <= pi.ListParam.EnclosedType.GetFields().Length; ++fieldIndex)
+			for (int fieldIndex = 1; fieldIndex <= GetDelimitedFieldCount(pi.ListParam.EnclosedType); ++fieldIndex)
 			{
 				codeGen.AssignVar("sb" + fieldIndex , "new StringBuilder()");
 			}
@@ -1647,6 +1646,11 @@ namespace Brareza.Database.DataAccessLayer
 			return this.m_readerGetMethodName.ContainsKey(type);
 		}		
 
+		private int GetDelimitedFieldCount(System.Type type)
+		{
+			return IsKnownPrimitiveType(type) ? 1 : type.GetFields().Length;
+		}
+
 		private string GetDelimitedParams(ProcInfo pi)
 		{
 			int fieldIndex = 1;
@@ -1660,7 +1664,7 @@ namespace Brareza.Database.DataAccessLayer
 				// GetFlattenedByDelimitedListProcDef.
 				if (pi.ListParam == param)
 				{
-					for (int j = 0; j < param.EnclosedType.GetFields().Length; j++)
+					for (int j = 0; j < GetDelimitedFieldCount(param.EnclosedType); j++)
                     {
                         if (!first) sb.Append(",");
 
@@ -1802,6 +1806,7 @@ namespace Brareza.Database.DataAccessLayer
 				}
 				else
 				{
+					rval = true;
 					sb.Append(param.Name);
 				}
 
