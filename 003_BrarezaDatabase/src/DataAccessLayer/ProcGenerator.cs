@@ -19,11 +19,18 @@ namespace Brareza.Database.DataAccessLayer
 			Regex r = new Regex(sPattern);
 			System.Collections.Generic.Dictionary<string, string> pnames = new Dictionary<string, string>();
 
+			// Names declared as local variables in the body are not parameters.
+			foreach (Match d in Regex.Matches(sql, @"\bdeclare\s+(@[^\s^\)^,]+)", RegexOptions.IgnoreCase))
+			{
+				pnames[d.Groups[1].Value] = "";
+			}
+
 			foreach (Match m in r.Matches(sql))
 			{
 				// Each name is listed only once, on its first appearance, even if the SQL uses it
 				// several times. Matching is case-sensitive.
-				if (!(pnames.ContainsKey(m.Value)))
+				// System functions such as @@rowcount are not parameters.
+				if (!m.Value.StartsWith("@@") && !(pnames.ContainsKey(m.Value)))
 				{
 					pnames[m.Value] = "";
 					// Every parameter found is typed as string. There is nothing in the SQL text
