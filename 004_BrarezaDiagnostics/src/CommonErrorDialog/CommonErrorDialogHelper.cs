@@ -149,13 +149,13 @@ namespace Brareza.Diagnostics.CommonErrorDialog
 			const string tempCedBaseUrl = @"http://entced.example/entt";
 			string cedBaseUrl = GetCedBaseUrlFromConfig() ?? tempCedBaseUrl;
 
-			// The module value is Base64, whose '+', '/' and '=' are not checked or encoded here,
-			// unlike the other arguments.
+			// The module value may hold '+', '/', '=' or other reserved characters, so it is
+			// URL-encoded here, unlike the other arguments.
 			return new Uri(cedBaseUrl
 				+ "?product=" + product
 				+ "&version=" + version
 				+ "&language=" + Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName
-				+ "&module=" + errorString
+				+ "&module=" + HttpUtility.UrlEncode(errorString)
 				+ "&error=" + GenerateErrorCode(errorString)
 				+ "&build=" + build
 			);
