@@ -41,8 +41,9 @@ namespace Brareza.Diagnostics.Support
                 try
                 {
                     string settingsPath = GetCoreSettingsPath();
-                    coreSettings = new XmlDocument();
-                    coreSettings.Load(settingsPath);
+                    XmlDocument cs = new XmlDocument();
+                    cs.Load(settingsPath);
+                    coreSettings = cs;
                 }
                 catch { }
             }
@@ -428,7 +429,7 @@ namespace Brareza.Diagnostics.Support
                         try
                         {
                             pinBin = GCHandle.Alloc(userBin, GCHandleType.Pinned);
-                            user = Marshal.PtrToStringBSTR(pinBin.AddrOfPinnedObject());
+                            user = Marshal.PtrToStringUni(pinBin.AddrOfPinnedObject(), userBin.Length / 2);
                             user = user.TrimEnd(new char[] { '\0' });
                         }
                         finally
@@ -446,7 +447,7 @@ namespace Brareza.Diagnostics.Support
                         try
                         {
                             pinBin = GCHandle.Alloc(passwordBin, GCHandleType.Pinned);
-                            password = Marshal.PtrToStringBSTR(pinBin.AddrOfPinnedObject());
+                            password = Marshal.PtrToStringUni(pinBin.AddrOfPinnedObject(), passwordBin.Length / 2);
                             password = password.TrimEnd(new char[] { '\0' });
                         }
                         finally
