@@ -4,6 +4,7 @@ namespace Brareza.Diagnostics.Support {
 	using System.Data;
 	using System.Data.SqlClient;
 	using System.Data.SqlTypes;
+	using System.Globalization;
 	using System.Text;
 
 	/// <summary>
@@ -220,6 +221,7 @@ namespace Brareza.Diagnostics.Support {
 					if (parameter.Direction == ParameterDirection.InputOutput) {
 						builder.Append("SET ");
 						builder.Append(parameter.ParameterName);
+						builder.Append("__auto");
 						builder.Append("=");
 						AppendEscapedValue(builder, parameter);
 						builder.Append(";");
@@ -271,7 +273,7 @@ namespace Brareza.Diagnostics.Support {
                             AppendEscapedValue(builder, parameter);
                         }
 
-                        if (i < command.Parameters.Count - 1) {
+                        if (HasLaterArgument(command, i)) {
                             builder.Append(", ");
                         }
                     }
@@ -279,6 +281,21 @@ namespace Brareza.Diagnostics.Support {
 			}
 
 			return builder.ToString();
+		}
+		/// <summary>
+		/// Determines whether a parameter after the given index appears in the argument list.
+		/// </summary>
+		/// <param name="command">The SqlCommand.</param>
+		/// <param name="index">The index of the current parameter.</param>
+		/// <returns>True if a later parameter is not a return value.</returns>
+		private static bool HasLaterArgument(SqlCommand command, int index) {
+			for (int j = index + 1; j < command.Parameters.Count; j++) {
+				if (command.Parameters[j].Direction != ParameterDirection.ReturnValue) {
+					return true;
+				}
+			}
+
+			return false;
 		}
 		/// <summary>
 		/// Substitutes parameter values for instances of the parameters in the text.
@@ -513,7 +530,7 @@ namespace Brareza.Diagnostics.Support {
 					case SqlDbType.BigInt: {
                         try {
                             // Numeric values are inlined without quotes.
-                            AppendEscapedString(builder, Convert.ToString(parameter.Value));
+                            AppendEscapedString(builder, Convert.ToString(parameter.Value, CultureInfo.InvariantCulture));
                         } catch (Exception ex) {
                             throw new Exception("Failed to format command text.", ex);
                         }
