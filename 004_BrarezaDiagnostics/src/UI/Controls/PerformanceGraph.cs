@@ -334,7 +334,16 @@ namespace Brareza.Diagnostics.UI.Controls
 			this.OnGatherChartInfo(e);
 
 			AddPointDelegate apd = this.addPointDelegate;
-			this.BeginInvoke(apd, new object[] { e.Value, e.GraphColor, e.MinValue, e.MaxValue });
+			if (!this.IsHandleCreated || this.IsDisposed)
+				return;
+			try
+			{
+				this.BeginInvoke(apd, new object[] { e.Value, e.GraphColor, e.MinValue, e.MaxValue });
+			}
+			catch (InvalidOperationException)
+			{
+				// The handle was destroyed after the check above; the point is dropped.
+			}
 
 		}
 		#endregion
