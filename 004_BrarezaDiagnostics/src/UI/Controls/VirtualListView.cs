@@ -57,6 +57,9 @@ namespace Brareza.Diagnostics.UI.Controls
 		[DllImport( "User32.dll", CharSet=CharSet.Auto )]
 		extern static IntPtr SendMessage(HandleRef windowHandle,int message,int wParam,int lParam);
 
+		[DllImport( "User32.dll", CharSet=CharSet.Auto )]
+		extern static IntPtr SendMessage(HandleRef windowHandle,int message,int wParam,IntPtr lParam);
+
 		#endregion
 
 		#region Constants
@@ -195,8 +198,8 @@ namespace Brareza.Diagnostics.UI.Controls
 
 				// Created disarmed; ScheduleRecache arms it for a single shot.
 				_timer = new System.Threading.Timer(new TimerCallback(this.CacheCallback), null, Timeout.Infinite, Timeout.Infinite);
-				// Background thread so it never keeps the process alive; it runs for the lifetime
-				// of the collection.
+				// Background thread so it never keeps the process alive; it runs until the owner
+				// is disposed.
 				_cacheThread = new Thread(new ThreadStart(this.CacheLoop));
 				_cacheThread.IsBackground = true;
 				_cacheThread.Start();
@@ -494,7 +497,8 @@ namespace Brareza.Diagnostics.UI.Controls
 								if (_cachedItems[i] == null)
 								{
 									blockStart = i;
-									state = 1;
+									blockEnd = i;
+									state = (i == actualToIndex ? 3 : 1);
 								}
 								break;
 							case 1:
@@ -552,7 +556,7 @@ namespace Brareza.Diagnostics.UI.Controls
 
 			private void CacheLoop()
 			{
-				while (true)
+				while (!_owner.IsDisposed)
 				{
 					try
 					{
@@ -560,12 +564,17 @@ namespace Brareza.Diagnostics.UI.Controls
 						{
 							// Several signals before a wake collapse into a single CacheAsync
 							// pass.
-							while (!_signalled)
+							while (!_signalled && !_owner.IsDisposed)
 							{
 								Monitor.Wait(this);
 							}
 
 							_signalled = false;
+						}
+
+						if (_owner.IsDisposed)
+						{
+							break;
 						}
 
 						CacheAsync();
@@ -575,6 +584,8 @@ namespace Brareza.Diagnostics.UI.Controls
 						Thread.Sleep(0);
 					}
 				}
+
+				_timer.Dispose();
 			}
 		}
 
@@ -586,7 +597,7 @@ namespace Brareza.Diagnostics.UI.Controls
 		/// Layouts mirror the native common controls notification structures; field order must not
 		/// change.
 		/// </summary>
-		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto, Pack=1 )]
+		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto )]
 		private struct LVItem
 		{
 			public uint		Mask;
@@ -597,13 +608,13 @@ namespace Brareza.Diagnostics.UI.Controls
 			public IntPtr	Text;
 			public int		TextMax;
 			public int		ImageIndex;
-			public int		LParam;
+			public IntPtr	LParam;
 			public int		Indent;
 			public int		GroupID;
 			public uint		ColumnCount;
 			public IntPtr		ColumnIndices;
 		}
-		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto, Pack=1 )]
+		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto )]
 		private struct NMHdr
 		{
 			public IntPtr	WindowHandleFrom;
@@ -611,7 +622,7 @@ namespace Brareza.Diagnostics.UI.Controls
 			public uint		Code;
 		}
 
-		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto, Pack=1 )]
+		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto )]
 		private struct NmlvCacheHint
 		{
 			public NMHdr	NMHdr;
@@ -619,7 +630,7 @@ namespace Brareza.Diagnostics.UI.Controls
 			public int		ToIndex;
 		}
 
-		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto, Pack=1 )]
+		[StructLayout( LayoutKind.Sequential, CharSet=CharSet.Auto )]
 		private struct NmlvDispInfo
 		{
 			public NMHdr	NMHdr;
@@ -660,7 +671,15 @@ namespace Brareza.Diagnostics.UI.Controls
 
 		protected override void Dispose( bool disposing )
 		{
+			CachingListViewItemCollection items = this.Items as CachingListViewItemCollection;
 			base.Dispose( disposing );
+			if (items != null)
+			{
+				lock (items)
+				{
+					Monitor.PulseAll(items);
+				}
+			}
 		}
 
 		protected override void DestroyHandle()
@@ -1153,7 +1172,7 @@ namespace Brareza.Diagnostics.UI.Controls
 				// SendMessage.
 				lvItem = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LVItem)));
 				Marshal.StructureToPtr(item, lvItem, false);
-				SendMessage(LvmSetItemState, index, (int)lvItem);
+				SendMessage(new HandleRef(this, Handle), LvmSetItemState, index, lvItem);
 			}
 			finally
 			{
