@@ -50,6 +50,7 @@ namespace Brareza.Diagnostics.UI.Controls
 
             private InvalidateRowSetDelegate invalidateRowSetDelegate;
             private volatile bool signalled = false;
+            private volatile bool stopped = false;
             private System.Threading.Timer timer = null;
             private Thread resyncThread;
             #endregion
@@ -62,6 +63,7 @@ namespace Brareza.Diagnostics.UI.Controls
                 // The timer is created disabled (due time -1) and only armed by ScheduleResync
                 // when ResyncDelay is positive.
                 this.timer = new System.Threading.Timer(new TimerCallback(this.ResyncCallback), null, -1, -1);
+                parent.Disposed += new EventHandler(this.ParentDisposed);
 
                 this.invalidateRowSetDelegate = new InvalidateRowSetDelegate(this.InvalidateRowSet);
 
@@ -334,7 +336,7 @@ namespace Brareza.Diagnostics.UI.Controls
                         this.ResyncWindow();
                     else if (this.parent.resyncDelay == 0)
                         this.ResyncCallback(null);
-                    else
+                    else if (!this.stopped)
                         this.timer.Change(parent.resyncDelay, -1);
                 }
             }
@@ -576,6 +578,16 @@ namespace Brareza.Diagnostics.UI.Controls
                 }
             }
 
+            private void ParentDisposed(object sender, EventArgs e)
+            {
+                lock (this)
+                {
+                    this.stopped = true;
+                    this.timer.Dispose();
+                    Monitor.PulseAll(this);
+                }
+            }
+
             private void ResyncCallback(object state)
             {
                 lock (this)
@@ -597,9 +609,13 @@ namespace Brareza.Diagnostics.UI.Controls
                         {
                             // The loop guards against spurious wakeups and against a pulse raised
                             // before Wait was entered, since signalled stays set until consumed.
-                            while (!this.signalled)
+                            while (!this.signalled && !this.stopped)
                             {
                                 Monitor.Wait(this);
+                            }
+                            if (this.stopped)
+                            {
+                                return;
                             }
                             this.signalled = false;
                         }
@@ -1015,9 +1031,9 @@ namespace Brareza.Diagnostics.UI.Controls
 
                     // Reserves the exact size of the filled header below: five
                     // "Version/StartHTML/EndHTML/StartFragment/EndFragment" lines with 8-digit
-                    // offsets come to 97 ASCII bytes, so the header can be written over this space
+                    // offsets come to 92 ASCII bytes, so the header can be written over this space
                     // afterwards without shifting the HTML.
-                    byte[] headerSpace = new byte[97];
+                    byte[] headerSpace = new byte[92];
                     stream.Write (headerSpace, 0, headerSpace.Length);
 
                     this.ExportHTML (new HTMLExport (mode, string.Empty, string.Empty, stream), selectRange);
@@ -1036,7 +1052,7 @@ namespace Brareza.Diagnostics.UI.Controls
 
                     // The offsets are zero-padded to 8 digits so the header length never depends
                     // on the values; a shorter or longer header would no longer match the reserved
-                    // 97 bytes and every offset would be wrong.
+                    // 92 bytes and every offset would be wrong.
                     string startHtmlString = startHtml.ToString ("00000000");
                     string endHtmlString = endHtml.ToString ("00000000");
                     string startFragmentString = startFragment.ToString ("00000000");
@@ -1047,7 +1063,7 @@ namespace Brareza.Diagnostics.UI.Controls
                     headerSpace = Encoding.ASCII.GetBytes (headerFilled);
 
                     // Rewinds and overwrites the reserved zero bytes with the real header; the
-                    // HTML after offset 97 is left in place.
+                    // HTML after offset 92 is left in place.
                     stream.Seek (0, SeekOrigin.Begin);
 
                     stream.Write (headerSpace, 0, headerSpace.Length);
@@ -1129,9 +1145,9 @@ namespace Brareza.Diagnostics.UI.Controls
                     {
                         writer.Write(",");
                     }
-                    ICellVirtual cell = this.GetCell(row, col);
+                    ICellVirtual cell = this.GetCellInternal(row, col);
                     Position pos = new Position(row, col);
-                    object val = cell.GetValue(pos);
+                    object val = cell != null ? cell.GetValue(pos) : null;
                     if (val != null)
                     {
                         writer.Write("\"");
@@ -1165,7 +1181,7 @@ namespace Brareza.Diagnostics.UI.Controls
                 html.WriteStartElement("tr");
                 for (int col = range.Start.Column; col < range.Start.Column + range.ColumnsCount; ++col)
                 {
-                    ICellVirtual cell = this.GetCell(row, col);
+                    ICellVirtual cell = this.GetCellInternal(row, col);
                     Position pos = new Position(row, col);
 
                     this.ExportHTMLCell(pos, cell, export, html);
