@@ -213,7 +213,7 @@ namespace Brareza.Diagnostics.UI.Forms
 					newForm = null;
 					newCommandHandler = null;
 
-					if (newForm2 != null)
+					if (newForm2 != null && trapUnhandledExceptions)
 					{
 						try
 						{
@@ -270,9 +270,9 @@ namespace Brareza.Diagnostics.UI.Forms
 
 		private static void ShowAsyncInternal()
 		{
-			newForm = new DebugConsole(newCommandHandler);
+			DebugConsole form = new DebugConsole(newCommandHandler);
 
-			ApplicationContext context = new ApplicationContext(newForm);
+			ApplicationContext context = new ApplicationContext(form);
 
 			Application.Run(context);
 		}
