@@ -32,6 +32,7 @@ namespace Brareza.DotNetLib
         private readonly StringBuilder _messageBuilder;
         private readonly Queue<String> _messageQueue;
         private readonly ManualResetEvent _eofEvent = new ManualResetEvent(false);
+        private bool _pendingCarriageReturn;
 
         private volatile bool _disposed;
         private bool IsDisposed { get { return _disposed; } }
@@ -134,6 +135,11 @@ namespace Brareza.DotNetLib
             if (length <= 0) { return; }
 
             int index = 0, lastIndex = 0;
+            if (_pendingCarriageReturn && _messageBuilder[0] == CharNextLine)
+            {
+                index = lastIndex = 1;
+            }
+            _pendingCarriageReturn = false;
             for (; index < length; index++)
             {
                 char c = _messageBuilder[index];
@@ -147,6 +153,10 @@ namespace Brareza.DotNetLib
                     {
                         lastIndex++;
                         index++;
+                    }
+                    else if (c == CharCarriageReturn && lastIndex == length)
+                    {
+                        _pendingCarriageReturn = true;
                     }
                 }
             }
