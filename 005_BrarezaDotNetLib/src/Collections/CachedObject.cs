@@ -49,6 +49,7 @@ namespace Brareza.DotNetLib.Collections
 					// We are back in business, the object was cleanedup but
 					// it's still in memory
 					m_linkedObject = liveObj;
+					m_cleanedUp = false;
 					retObj = liveObj;
 					// Clearing the weak target now that the strong reference holds the object
 					// again.
@@ -56,18 +57,22 @@ namespace Brareza.DotNetLib.Collections
 				}
 				else
 				{
-					GC.SuppressFinalize(m_weakRef);
 					m_weakRef = null;
 					m_cleanedUp = false;
 					// Neither reference holds the object, so it is rebuilt from the key.
-					retObj =  m_recoveryDelegate(key);
+					try
+					{
+						retObj =  m_recoveryDelegate(key);
 
-					// A permanent entry keeps no strong reference to a rebuilt object, so it is
-					// held only weakly and may be rebuilt again.
-					if (!m_permanent) 
-						m_linkedObject = retObj;
-
-					m_weakRef = new WeakReference(retObj);
+						// A permanent entry keeps no strong reference to a rebuilt object, so it is
+						// held only weakly and may be rebuilt again.
+						if (!m_permanent) 
+							m_linkedObject = retObj;
+					}
+					finally
+					{
+						m_weakRef = new WeakReference(retObj);
+					}
 				}
 			}
 
