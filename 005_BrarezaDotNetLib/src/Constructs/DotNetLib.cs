@@ -35,7 +35,7 @@ namespace Brareza.DotNetLib.Constructs
 				// Once built, a failure also sets _bound, so the default value is kept and the
 				// builder is never retried.
 				if (!_bound)
-					return _value = Build();
+					return Build();
 
 				return _value;
 			}
@@ -59,7 +59,19 @@ namespace Brareza.DotNetLib.Constructs
 				{
 					// Builder takes precedence over the GetValue override; subclasses leave
 					// Builder null.
-					return _bound ? _value : Builder != null ? Builder() : GetValue();
+					if (!_bound)
+					{
+						try
+						{
+							_value = Builder != null ? Builder() : GetValue();
+						}
+						finally
+						{
+							_bound = true;
+						}
+					}
+
+					return _value;
 				}
 			}
 			catch (Exception ex)
@@ -158,7 +170,7 @@ namespace Brareza.DotNetLib.Constructs
 
 	internal class SellarixReflectedMethodInfo : SellarixReflectedMember<MethodInfo>
 	{
-		public SellarixReflectedMethodInfo(string type, string name, params Type[] arguments) : base(type, name, arguments)
+		public SellarixReflectedMethodInfo(string type, string name, params Type[] arguments) : base(() => Type.GetType(type), name, arguments)
 		{
 		}
 
