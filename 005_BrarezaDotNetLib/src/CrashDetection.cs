@@ -409,7 +409,7 @@ namespace Brareza.DotNetLib
                         row.AddField(file); // crash file
                         row.AddField(source); // crash source process
                         row.AddField(dumpFile); // crash dump file location
-                        row.AddField(duration.Seconds); // runtime in seconds
+                        row.AddField((int)duration.TotalSeconds); // runtime in seconds
                         row.AddField(processName); // process crashing
 
                         string xml = nse.Xml;
@@ -485,7 +485,7 @@ namespace Brareza.DotNetLib
             CreateCrashDump();
             try
             {
-                EventLog.WriteEntry(Process.GetCurrentProcess().ProcessName, e.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(Process.GetCurrentProcess().ProcessName, e.ExceptionObject.ToString(), EventLogEntryType.Error);
             }
             catch
             {
@@ -610,7 +610,7 @@ namespace Brareza.DotNetLib
                         // Fallback folder, used only if the shell folder lookup below fails.
                         folderName = @"c:\_AgentCrashDumps";
 
-                        StringBuilder programDataPath = new StringBuilder();
+                        StringBuilder programDataPath = new StringBuilder(260/*MAX_PATH*/);
                         Version OSVersion = System.Environment.OSVersion.Version;
                         // Windows major version 6 and later use the common application data
                         // folder; older versions use the common documents folder.
