@@ -67,8 +67,8 @@ namespace Brareza.DotNetLib.Data
 			{
 				SqlParameter param = cmd.Parameters.Add((string)NameTypeValueParams[x], (SqlDbType)NameTypeValueParams[x + 1]);
 				param.Value = NameTypeValueParams[x + 2];
-				// A null value is sent as DBNull so SQL receives NULL. SetupCommand does not do
-				// this conversion.
+				// A null value is sent as DBNull so SQL receives NULL. SetupCommand does the same
+				// conversion.
 				if (param.Value == null)
 				{
 					param.IsNullable = true;
@@ -93,7 +93,7 @@ namespace Brareza.DotNetLib.Data
 			for (int x = 0; x < NameTypeValueParams.Length; x += 3)
 			{
 				SqlParameter param = cmd.Parameters.Add((string)NameTypeValueParams[x], (SqlDbType)NameTypeValueParams[x + 1]);
-				param.Value = NameTypeValueParams[x + 2];
+				param.Value = NameTypeValueParams[x + 2] ?? System.DBNull.Value;
 			}
 		}
 
