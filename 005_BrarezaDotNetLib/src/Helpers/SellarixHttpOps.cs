@@ -82,7 +82,7 @@ namespace Brareza.DotNetLib.Helpers
                     // The response and reader are disposed before the result returns, so the
                     // action must read everything it needs inside.
                     using (var response = request.GetResponse())
-                    using (var reader = new XmlTextReader(new System.IO.StreamReader(response.GetResponseStream())))
+                    using (var reader = new XmlTextReader(new System.IO.StreamReader(response.GetResponseStream(), enc)))
                     {
                         // A null resolver stops external DTDs and entities from being fetched
                         // while parsing the response.
