@@ -220,7 +220,7 @@ namespace Brareza.DotNetLib.Logging
 		public static void Log( SellarixLogLevel level, string formatText, params object[] formatObjs )
 		{
 			// Formats only when arguments are given, so braces in plain text are left as they are.
-			LogImpl( level, formatObjs.Length > 0 ? string.Format( formatText, formatObjs ) : formatText );
+			LogImpl( level, formatObjs != null && formatObjs.Length > 0 ? string.Format( formatText, formatObjs ) : formatText );
 		}
 
 		[Obsolete( "This method is obsoleted in 7.5 and will be removed in a future release. Use ReportException, ReportError, ReportWarning, ReportInformational, ReportTrace, ReportVerbose instead." )]
@@ -235,7 +235,7 @@ namespace Brareza.DotNetLib.Logging
 			IBrarezaLog log = LogObject;
 
 			// The log level is translated to severity bits before the check.
-			if( log.IsSeverityCompliance( log.TranslateLogLevel(level )) )
+			if( log != null && log.IsSeverityCompliance( log.TranslateLogLevel(level )) )
 			{
 				MethodBase caller = GetCallerMethod( typeof( SellarixLog ) );
 				log.Log( level, SellarixPerformance.ModuleName, MethodName( caller ), message );
@@ -271,7 +271,7 @@ namespace Brareza.DotNetLib.Logging
 
 			// The check comes before SourceName, so the stack walk runs only for messages that
 			// will be logged.
-			if( log.IsSeverityCompliance( severity ) )
+			if( log != null && log.IsSeverityCompliance( severity ) )
 				log.ReportException( severity, SellarixPerformance.ModuleName, SourceName( source ),
 				                     handledException,
 				                     message,
@@ -291,7 +291,7 @@ namespace Brareza.DotNetLib.Logging
 		{
 			IBrarezaLog log = LogObject;
 
-			if( log.IsSeverityCompliance( SeverityError ) )
+			if( log != null && log.IsSeverityCompliance( SeverityError ) )
 				log.ReportError( SellarixPerformance.ModuleName, SourceName( source ),
 				                 message,
 				                 arguments );
@@ -310,7 +310,7 @@ namespace Brareza.DotNetLib.Logging
 		{
 			IBrarezaLog log = LogObject;
 
-			if( log.IsSeverityCompliance( SeverityWarning ) )
+			if( log != null && log.IsSeverityCompliance( SeverityWarning ) )
 				log.ReportWarning( SellarixPerformance.ModuleName, SourceName( source ),
 				                   message,
 				                   arguments );
@@ -367,7 +367,7 @@ namespace Brareza.DotNetLib.Logging
 		{
 			IBrarezaLog log = LogObject;
 
-			if( log.IsSeverityCompliance( SeverityInformation ) )
+			if( log != null && log.IsSeverityCompliance( SeverityInformation ) )
 				log.ReportInformational( SellarixPerformance.ModuleName, SourceName( source ),
 				                         message,
 				                         arguments );
@@ -386,7 +386,7 @@ namespace Brareza.DotNetLib.Logging
 		{
 			IBrarezaLog log = LogObject;
 
-			if( log.IsSeverityCompliance( SeverityTrace ) )
+			if( log != null && log.IsSeverityCompliance( SeverityTrace ) )
 				log.ReportTrace( SellarixPerformance.ModuleName, SourceName( source ), message,
 				                 arguments );
 		}
@@ -404,7 +404,7 @@ namespace Brareza.DotNetLib.Logging
 		{
 			IBrarezaLog log = LogObject;
 
-			if( log.IsSeverityCompliance( SeverityProfile ) )
+			if( log != null && log.IsSeverityCompliance( SeverityProfile ) )
 				log.ReportProfile( SellarixPerformance.ModuleName, SourceName( source ), message,
 				                   arguments );
 		}
