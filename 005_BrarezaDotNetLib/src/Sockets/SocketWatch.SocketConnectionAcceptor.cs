@@ -172,12 +172,13 @@ namespace Brareza.DotNetLib.Sockets
               // overhead is minimal
               m_listenSocket.DisableInheritance( LogCategory );
 
-              // The check runs after the connection has been accepted. A rejected client is only
-              // logged and counted, and it is not passed to m_notify.
+              // The check runs after the connection has been accepted. A rejected client is
+              // logged, counted and closed, and it is not passed to m_notify.
               if ( m_localOnly && !IsLocal( conn.RemoteEndPoint ) )
               {
                 SellarixLog.ReportWarningWithSource( LogCategory, "Rejected connection from " + conn.RemoteEndPoint + " to: remote connections are not allowed for " + m_bindAddress + m_listenSocket + ( LogHelper.SocketWatchThread > 2 ? ( ";" + " socket id=" + conn.GetHashCode() ) : "" ) );
                 Interlocked.Increment( ref _connectionsRejected );
+                conn.Close();
               }
               else
               {
