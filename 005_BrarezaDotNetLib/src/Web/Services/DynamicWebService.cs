@@ -304,16 +304,29 @@ namespace Brareza.DotNetLib.Web.Services
             if (null != timeoutPropInfo)
                 timeoutPropInfo.Invoke(obj, new object[] { Timeout });
 
-            // Overload lookup uses the runtime types of the arguments, so a null argument throws
-            // here, and a derived type that the method does not list exactly finds no match.
-            Type[] parameterTypes = parameters.Select(p => p.GetType()).ToArray();
+            // Overload lookup first uses the runtime types of the arguments; when an argument is
+            // null or no overload is found, each parameter is checked against its argument.
+            Type[] parameterTypes = parameters.Select(p => p == null ? null : p.GetType()).ToArray();
 
-            // Returns null if no overload matches, which makes the next line throw
-            // NullReferenceException.
-            MethodInfo mi = obj.GetType().GetMethod(functionName, parameterTypes);
+            MethodInfo mi = parameterTypes.Contains(null) ? null : obj.GetType().GetMethod(functionName, parameterTypes);
+            if (mi == null)
+                mi = obj.GetType().GetMethods().FirstOrDefault(m => m.Name == functionName && ArgumentsMatch(m.GetParameters(), parameters));
 
             // Exceptions from the web method arrive wrapped in TargetInvocationException.
             return mi.Invoke(obj, parameters);
+        }
+
+        private static bool ArgumentsMatch(ParameterInfo[] infos, object[] args)
+        {
+            if (infos.Length != args.Length)
+                return false;
+            for (int i = 0; i < infos.Length; i++)
+            {
+                Type pt = infos[i].ParameterType;
+                if (args[i] == null ? (pt.IsValueType && Nullable.GetUnderlyingType(pt) == null) : !pt.IsInstanceOfType(args[i]))
+                    return false;
+            }
+            return true;
         }
     }
 }
