@@ -103,6 +103,9 @@ namespace Brareza.NS.AgentManagement
             PackageGuid = queueItem.PackageGuid;
             ResourceGuid = queueItem.ResourceGuid;
             Scope = queueItem.Scope;
+            ComputerName = queueItem.ComputerName;
+            IPAddress = queueItem.IPAddress;
+            CompanyName = queueItem.CompanyName;
             RequestState = queueItem.RequestState;
         }
 
