@@ -89,7 +89,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
                             // this system type (or with no type) is deleted; otherwise only rows
                             // matching the new entries by Guid and/or InputName are deleted, so
                             // the rest stay in place.
-                            int count = DeletePushData(ctx, transaction, full ? null : dt, systemType);
+                            int count = full || dt != null ? DeletePushData(ctx, transaction, full ? null : dt, systemType) : 0;
                             if (count > 0 && EventLog.IsProfile)
                             {
                                 EventLog.ReportProfile("(" + systemType + ") SMA push data table cleaned: " + count + " rows deleted.", LogCategory);
@@ -159,15 +159,15 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
                     continue;
                 }
                 sb.Append("delete from AgentPushData where ");
-                // When both Guid and name are present they are joined with "and", so an old row
-                // with the same name but a different Guid survives.
+                // When a Guid is present it is the only condition, so an old row with the same
+                // name but a different Guid survives.
                 if (guid != Guid.Empty)
                 {
                     sb.Append("[Guid]='");
                     sb.Append(guid);
                     sb.Append("'");
                 }
-                if (!String.IsNullOrEmpty(name))
+                if (guid == Guid.Empty && !String.IsNullOrEmpty(name))
                 {
                     if (guid != Guid.Empty)
                     {
