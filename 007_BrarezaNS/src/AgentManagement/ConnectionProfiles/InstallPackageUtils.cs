@@ -250,7 +250,7 @@ namespace Brareza.NS.AgentManagement.ConnectionProfiles
           if (string.IsNullOrEmpty(sServerUrl))
             sServerUrl = sDefaultValue;
 
-          sInstallPath = XmlUtils.GetXmlNodeText(node, "//settings/path", sDefaultValue);
+          sInstallPath = XmlUtils.GetXmlNodeText(node, "//settings/@path", sDefaultValue);
 
           // This path is relative to the root element, unlike the "//" searches above, so the
           // gateways are found only when nsconnectionProfile is a direct child of the root.
