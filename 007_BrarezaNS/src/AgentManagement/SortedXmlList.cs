@@ -67,9 +67,10 @@ namespace Brareza.NS.AgentManagement
 
 		public override XmlNode Item(int index)
 		{
-			// Indexing reads the source back to front and does not use the depth-sorted indexes,
-			// so Item can differ from enumeration order.
-			return _source.Item(Count - (index + 1));
+			// Indexing uses the depth-sorted indexes, so Item matches enumeration order.
+			if (index < 0 || index >= _lstIndexes.Count)
+				return null;
+			return _source.Item(_lstIndexes[index].Index);
 		}
 
 		public override IEnumerator GetEnumerator()
