@@ -145,7 +145,7 @@ namespace Brareza.NS.Configuration
             // kApplicationIdentity rather than failing.
             _messageIdentityType =
                 Enum.TryParse(
-                    XmlHelper.GetAttr( msgNode, "type", IdentityType.kApplicationIdentity.ToString() ),
+                    XmlUtils.GetXmlNodeText( msgNode, "type" ),
                     out parsedType )
                     ? parsedType
                     : IdentityType.kApplicationIdentity;
