@@ -244,9 +244,6 @@ namespace Brareza.NS.Configuration
 				lock( _changeHandlers )
 				{
 					_changeHandlers.Add( value );
-					// Adding a handler clears the cached value, so Value returns null until the
-					// next NotifyChange.
-					_value = null;
 				}
 			}
 			remove
