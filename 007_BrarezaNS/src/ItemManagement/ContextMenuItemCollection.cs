@@ -209,18 +209,26 @@ namespace Brareza.NS.ItemManagement
                 }
             }
 
+            foreach (IContextMenuBase cmb in other._list)
+            {
+                if (!this._list.Contains(cmb))
+                {
+                    return false;
+                }
+            }
+
             return true;
         }
 
         /// <summary>
-        /// XOR does not depend on order, which matches Equals. Equal pairs cancel, so [A, A] hashes
-        /// to 0.
+        /// XOR does not depend on order, which matches Equals. Each distinct entry is counted once,
+        /// so [A, A] hashes like [A].
         /// </summary>
         public override int GetHashCode()
         {
             int hashCode = 0;
 
-            foreach (IContextMenuBase cmb in this._list)
+            foreach (IContextMenuBase cmb in this._list.Distinct())
             {
                 hashCode ^= cmb.GetHashCode();
             }
