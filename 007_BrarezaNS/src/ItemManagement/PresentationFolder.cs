@@ -362,6 +362,8 @@ namespace Brareza.NS.ItemManagement
                 {
                     // Create a new item callback
                     Guid classGuid = new Guid(parts[1]);
+                    if (!CanCreateChildren() || !CanUserCreateChildItem(classGuid))
+                        return Guid.Empty;
                     IItem item = Item.CreateInstance(classGuid);
                     // A localized "creatableclass" string for the class takes precedence over the
                     // name that was carried in the callback.
@@ -493,6 +495,7 @@ namespace Brareza.NS.ItemManagement
                             {
                                 // A bad node, for example an unparsable guid or ordinal, is logged
                                 // and skipped while the remaining nodes are still applied.
+                                bool parsed = false;
                                 try
                                 {
                                     Guid folderGuid = new Guid(XmlUtils.GetXmlNodeText(node, "@folderGuid", Guid.Empty.ToString()));
@@ -504,12 +507,15 @@ namespace Brareza.NS.ItemManagement
                                     // Ordinal defaults to 100, matching the default in
                                     // CreatableItemClass.
                                     int ordinal = int.Parse(XmlUtils.GetXmlNodeText(node, "@ordinal", "100"));
+                                    parsed = true;
 
                                     DataAccessLayer<ItemDataAccessLayer>.Instance.spItemClassUserCreatableInsUpd(
                                         folderGuid, creatableItemClassGuid, productGuid, privilegeClassGuid, true, target, data, nameRef, ordinal);
                                 }
                                 catch (Exception inner)
                                 {
+                                    if (parsed)
+                                        throw;
                                     EventLog.ReportError("Failed to configure an user creatable item class. Exception:" + inner);
                                 }
                             }
@@ -517,6 +523,7 @@ namespace Brareza.NS.ItemManagement
                         catch (Exception ex)
                         {
                             EventLog.ReportError("Failed to configure the user creatable item classes. Exception:" + ex);
+                            throw;
                         }
                     }, "Configuring creatable classes", LogCategory);
             }
