@@ -185,7 +185,7 @@ namespace Brareza.NS.ItemTaskManagement
 			{
 				m_exception = null;
 			}
-			m_startTime = reader.GetDateTime(7);
+			m_startTime = (reader.IsDBNull(7) ? DateTime.MinValue : reader.GetDateTime(7));
 			m_endTime = (reader.IsDBNull(8) ? DateTime.MinValue : reader.GetDateTime(8));
 			OwnerTrustee = (reader.IsDBNull(9) ? Guid.Empty : reader.GetGuid(9));
 		}
