@@ -344,6 +344,8 @@ namespace Brareza.NS.ResourceManagement.Database
 				}
 				else
 					CommitBatchRetrying();
+
+				_sqlStatements.Clear();
 			}
 			finally
 			{
