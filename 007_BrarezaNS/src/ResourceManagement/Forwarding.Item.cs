@@ -421,7 +421,7 @@ namespace Brareza.NS.ResourceManagement
 
 					try
 					{
-						proxy.Url = forwardServer.WebAddress + ITEM_WEB_SERVICE_URL;
+						proxy.Url = forwardServer.WebAddress + (forwardServer.WebAddress.EndsWith("/") ? "" : "/") + ITEM_WEB_SERVICE_URL;
 
 						if (replicationRule != null)
 						{
@@ -677,7 +677,7 @@ namespace Brareza.NS.ResourceManagement
 						//don't throw if we can't remove, but log or message
 						try
 						{
-							proxy.Url = forwardServer.WebAddress + ITEM_WEB_SERVICE_URL;
+							proxy.Url = forwardServer.WebAddress + (forwardServer.WebAddress.EndsWith("/") ? "" : "/") + ITEM_WEB_SERVICE_URL;
 							proxy.DeleteItem(replicationRule.Guid);
 							proxy.DeleteItem(dataReplicationRule.Guid);
 						}
