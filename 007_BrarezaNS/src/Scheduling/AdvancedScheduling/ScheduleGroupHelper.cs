@@ -182,9 +182,8 @@ namespace Brareza.NS.Scheduling.AdvancedScheduling
                                         continue;
                                     }
 
-                                    // The group's own guid is passed as the identifier, not the
-                                    // caller's identifier.
-                                    ICollection<Guid> regroup = scheduleGroup.OnSchedule(group.Key.ToString(), group.Value);
+                                    // The caller's identifier is passed on to the group.
+                                    ICollection<Guid> regroup = scheduleGroup.OnSchedule(identifier, group.Value);
 
                                     if (pg != null)
                                     {
