@@ -22,7 +22,10 @@ namespace Brareza.NS.Scoping
 		/// </summary>
 		public static void Invalidate()
 		{
-			m_cache.Clear();
+			lock ( m_syncRoot )
+			{
+				m_cache.Clear();
+			}
 		}
 
 		/// <summary>
@@ -31,7 +34,10 @@ namespace Brareza.NS.Scoping
 		/// <param name="trusteeGuid">Item Guid</param>
 		public static void Invalidate( Guid trusteeGuid )
 		{
-			m_cache.Remove( trusteeGuid );
+			lock ( m_syncRoot )
+			{
+				m_cache.Remove( trusteeGuid );
+			}
 		}
 
 		/// <summary>
