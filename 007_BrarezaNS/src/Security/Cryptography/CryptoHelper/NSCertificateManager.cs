@@ -377,7 +377,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                     // in the key-exchange slot.
                     fRet = CAPI.CryptSignAndEncodeCertificate(hProviderContext, CAPI.AT_KEYEXCHANGE,
                                                               CAPI.X509_ASN_ENCODING, CAPI.X509_CERT_CRL_TO_BE_SIGNED, ref crlInfo,
-                                                              ref masterCertInfo.SignatureAlgorithm, IntPtr.Zero, buffer,
+                                                              ref crlInfo.SignatureAlgorithm, IntPtr.Zero, buffer,
                                                               ref blobSize);
                     if (!fRet)
                     {
@@ -1723,7 +1723,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                     // ConvertToX509Certificate made its own persisted copy of the key.
                     CAPI.CryptReleaseContext(hProviderContext, 0);
                     // ReSharper disable once TooManyArguments
-                    CAPI.CryptAcquireContextW(out hProviderContext, containerName, null, CAPI.PROV_RSA_FULL, CAPI.CRYPT_DELETEKEYSET);
+                    CAPI.CryptAcquireContextW(out hProviderContext, containerName, null, CAPI.PROV_RSA_FULL, CAPI.CRYPT_DELETEKEYSET | CAPI.CRYPT_MACHINE_KEYSET);
                 }
 
                 Dispose();
