@@ -39,10 +39,9 @@ namespace Brareza.NS.Security
         }
 
         /// <summary>
-        /// This event is static, so a Finish or Stop on any one export releases the wait of every
-        /// export running in this process.
+        /// This event belongs to one export, so a Finish or Stop releases the wait of that export only.
         /// </summary>
-        private static readonly ManualResetEvent ShutdownProvidersEvent = new ManualResetEvent(false);
+        private readonly ManualResetEvent ShutdownProvidersEvent = new ManualResetEvent(false);
         private string _taskId = string.Empty;
         private readonly Queue<List<string>> _pageRecords = new Queue<List<string>>();
         private AsyncTaskState _state = AsyncTaskState.Stopped;
@@ -426,7 +425,8 @@ namespace Brareza.NS.Security
                                     try
                                     {
                                         var sam = FirstResult(re, SearchProperties.SamAccountName);
-                                        var sidBytes = FirstResult(re, SearchProperties.ObjectSid);
+                                        var sidAttr = re.Attributes[SearchProperties.ObjectSid];
+                                        var sidBytes = null != sidAttr && 0 < sidAttr.Count ? sidAttr.GetValues(typeof(byte[]))[0] : null;
 
                                         var path = FirstResult(re, SearchProperties.ADsPath);
                                         string dc = "";
@@ -509,6 +509,12 @@ namespace Brareza.NS.Security
                         catch (Exception e)
                         {
                             EventLog.ReportException("Failure in " + SourceName, e);
+
+                            lock (this)
+                            {
+                                _bDoneFetch = true;
+                                _percentComplete = 100;
+                            }
                         }
 
                         if (EventLog.IsProfile)
@@ -774,7 +780,8 @@ namespace Brareza.NS.Security
         /// </summary>
         public static void Finish(string taskId)
         {
-            ShutdownProvidersEvent.Set();
+            var sdp = TaskManager.GetTaskObject(taskId) as SecurityDirectoryLDAPProvider;
+            if (sdp != null) sdp.ShutdownProvidersEvent.Set();
             TaskManager.Stop(taskId);
         }
 
@@ -874,7 +881,7 @@ namespace Brareza.NS.Security
         public bool IsStoppable { get { return true; } }
 
         /// <summary>
-        /// Only releases the wait on the shared event. The state field is not changed here.
+        /// Only releases the wait on its own event. The state field is not changed here.
         /// </summary>
         public void Stop()
         {
