@@ -124,7 +124,7 @@ namespace Brareza.NS.Security
 								var childProperteis = childEntry.Properties;
 								// Entries without objectSid are still exported, with an empty SID
 								// part.
-								if (childProperteis["objectSid"] != null)
+								if (childProperteis["objectSid"].Value != null)
 								{
 									var objectSid = childProperteis["objectSid"].Value;
 									var sid = (Byte[])objectSid;
@@ -277,9 +277,9 @@ namespace Brareza.NS.Security
 		/// </summary>
 		public static void Finish(string taskId)
 		{
-			// The event is static and is never reset here, so once it is set, later exports in
-			// this process no longer block.
-			ShutdownProvidersEvent.Set();
+			// The event belongs to this task only, so other exports in this process keep waiting.
+			var sdp = TaskManager.GetTaskObject(taskId) as SecurityDirectoryWinNTProvider;
+			if (sdp != null) sdp.ShutdownProvidersEvent.Set();
 			TaskManager.Stop(taskId);
 		}
 
@@ -436,6 +436,6 @@ namespace Brareza.NS.Security
 
 		#endregion
 
-		private static readonly ManualResetEvent ShutdownProvidersEvent = new ManualResetEvent(false);
+		private readonly ManualResetEvent ShutdownProvidersEvent = new ManualResetEvent(false);
 	}
 }
