@@ -631,13 +631,16 @@ namespace Brareza.NS.Security
 
                     // Specify that it is a sql text based command.
                     cmd.CommandType = CommandType.Text;
-                    // No cache is invalidated here, even though the summary says the group's
-                    // permissions are removed as well.
+                    // The permissions cache is invalidated after the delete, since the summary says
+                    // the group's permissions are removed as well.
                     cmd.CommandText = "EXEC [dbo].[Security_spDelPermissionDisplayGroup] @Guid, @ProductGuid";
 
                     // Execute the check.
                     cmd.ExecuteNonQuery();
                 }
+
+                // Invalidate the current cache.
+                SecurityPermissionsCache.Invalidate();
 			}
 			catch(Exception ex)
 			{
