@@ -65,6 +65,9 @@ namespace Brareza.NS.Security.UserGroupManagement
 				listGroups.Add( rs.Properties[ "Name" ][ 0 ].ToString() );
 			}
 
+			colGroups.Dispose();
+			searcher.Dispose();
+
 			return listGroups;
 		}
 
@@ -167,9 +170,9 @@ namespace Brareza.NS.Security.UserGroupManagement
 			
 			if (securityGroup != null)
 			{
-				// Removal is done through the root's children, so a group found deeper in the tree
-				// under another container may not be its child.
-				_deRoot.Children.Remove(securityGroup.DirectoryEntry);
+				// Removal is done through the group's own parent, so a group found deeper in the tree
+				// under another container is removed from that container.
+				securityGroup.DirectoryEntry.Parent.Children.Remove(securityGroup.DirectoryEntry);
 			}
 
 		}
