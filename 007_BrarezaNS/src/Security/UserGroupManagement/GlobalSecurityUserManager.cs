@@ -57,6 +57,9 @@ namespace Brareza.NS.Security.UserGroupManagement
 				listUsers.Add( rs.Properties[ "Name" ][ 0 ].ToString() );
 			}
 
+			colUsers.Dispose();
+			searcher.Dispose();
+
 			return listUsers;
 		}
 
@@ -179,7 +182,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 			
 			if (securityUser != null)
 			{
-				_deRoot.Children.Remove( securityUser.DirectoryEntry );
+				securityUser.DirectoryEntry.Parent.Children.Remove( securityUser.DirectoryEntry );
 			}
 		}
 	}
