@@ -134,9 +134,9 @@ namespace Brareza.NS.Threading
         public NSThreadPool(string name, int minWorkerThreads, int minWorkerThreadsPerCpu, int maxWorkerThreads, int maxWorkerThreadsPerCpu, int idleTimeout, int maxQueueSize, LocalThreadPoolWorkerCallback workerStartCallback, LocalThreadPoolWorkerCallback workerStopCallback, bool impersonateService, bool createDatabaseContext)
             : base(name, minWorkerThreads, minWorkerThreadsPerCpu, maxWorkerThreads, maxWorkerThreadsPerCpu, idleTimeout, maxQueueSize, workerStartCallback, workerStopCallback, false, false)
         {
-            // Any exception thrown while the settings are read or the pool is set up is caught and
-            // only traced, so a caller always gets an object back and cannot tell from the
-            // constructor whether setup finished. The base constructor is called with its last two
+            // Any exception thrown while the settings are read or the pool is set up is traced and
+            // then rethrown, so a caller never gets back a pool whose setup did not finish. The
+            // base constructor is called with its last two
             // flags false, and Initialise is then run here after the two flags below are stored.
             try
             {
@@ -155,6 +155,7 @@ namespace Brareza.NS.Threading
             catch (Exception ex)
             {
                 Trace.WriteLine("NSThreadPool error: " + ex.Message + "\n" + ex.StackTrace);
+                throw;
             }
         }
 
