@@ -106,7 +106,7 @@ namespace Brareza.NS.Tree.Filters
             xmlBuilder.WriteStartElement("itemClasses");
             xmlBuilder.WriteAttributeString("includeInheritedClasses", _includeInheritedClasses.ToString());
 
-            foreach (Guid guid in _itemClasses)
+            foreach (Guid guid in _itemClasses ?? Enumerable.Empty<Guid>())
             {
                 // <itemClass guid="{...}>
                 xmlBuilder.WriteStartElement("itemClass");
