@@ -206,7 +206,7 @@ namespace Brareza.NS.Utilities {
         public static string SearchCulture {
             [MethodImpl(MethodImplOptions.AggressiveInlining), TargetedPatchingOptOut("Performance critical")]
             get {
-                return GetFirst(CultureInfo.CurrentCulture, ECultureChain.Localization, String.Empty);
+                return GetFirst(CultureInfo.CurrentCulture, ECultureChain.Search, String.Empty);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Brareza.NS.Utilities {
         public static CultureInfo SearchCultureInfo {
             [MethodImpl(MethodImplOptions.AggressiveInlining), TargetedPatchingOptOut("Performance critical")]
             get {
-                return GetFirstInfo(CultureInfo.CurrentCulture, ECultureChain.Localization);
+                return GetFirstInfo(CultureInfo.CurrentCulture, ECultureChain.Search);
             }
         }
 
@@ -256,7 +256,7 @@ namespace Brareza.NS.Utilities {
 
             CultureInfo localized = null;
             for (CultureInfo neutral = ci; neutral != null; neutral = neutral.Parent) {
-                if (String.Compare(ci.Name, "en", StringComparison.OrdinalIgnoreCase) == 0) {
+                if (String.Compare(neutral.Name, "en", StringComparison.OrdinalIgnoreCase) == 0) {
                     isEnglish = true;
                 }
 
