@@ -89,9 +89,10 @@ namespace Brareza.NS.Utilities {
 				{
 					response.Buffer = true;
 					response.TrySkipIisCustomErrors = true;
-					// A non-empty body always goes out as text/xml, overriding the ContentType set
+					// A non-empty body goes out as text/xml unless a ContentType was set
 					// above.
-					response.ContentType = "text/xml";
+					if( ContentType == null )
+						response.ContentType = "text/xml";
 					response.BinaryWrite( Encoding.UTF8.GetBytes( body ) );
 				}
 			}
