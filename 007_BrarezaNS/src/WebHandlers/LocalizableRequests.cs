@@ -59,11 +59,12 @@ namespace Brareza.NS.WebHandlers
 		private sealed class FallbackLocalizationContext : IDisposable
 		{
 			private readonly CultureInfo _ci;
+			private readonly CultureInfo _uiCi;
 			public FallbackLocalizationContext()
 			{
-				// Only CurrentCulture is saved, so on dispose the UI culture is reset to that
-				// value rather than to its own earlier value.
+				// Both cultures are saved, so on dispose each is restored to its own earlier value.
 				_ci = Thread.CurrentThread.CurrentCulture;
+				_uiCi = Thread.CurrentThread.CurrentUICulture;
 				CultureInfo fb = FallbackCulture;
 				Thread.CurrentThread.CurrentCulture = fb;
 				Thread.CurrentThread.CurrentUICulture = fb;
@@ -72,7 +73,7 @@ namespace Brareza.NS.WebHandlers
 			public void Dispose()
 			{
 				Thread.CurrentThread.CurrentCulture = _ci;
-				Thread.CurrentThread.CurrentUICulture = _ci;
+				Thread.CurrentThread.CurrentUICulture = _uiCi;
 			}
 
 			public override string ToString()
