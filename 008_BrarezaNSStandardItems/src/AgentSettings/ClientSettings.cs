@@ -1152,7 +1152,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
                         // "02:00:00".
                         int until = Convert.ToInt32(obj[2]) / 60 + dt.Hour;
                         // Allow for the next day.
-                        if (until > 24) until = until - 24;
+                        if (until >= 24) until = until - 24;
                         if (until < 10)
                             xWriter.WriteAttributeString("until", "0000-00-00 0" + until.ToString() + ":00:00");
                         else
