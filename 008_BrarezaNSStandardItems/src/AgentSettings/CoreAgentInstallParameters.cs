@@ -96,16 +96,17 @@ namespace Brareza.NS.StandardItems.AgentSettings
 					{
 						arrList.Add("-diagnostics");
 					}
+					string strExtraParameters = ExtraParameters;
 					if (Force32bitInstall)
 					{
-						ExtraParameters += " /platform=x86 ";          
+						strExtraParameters += " /platform=x86 ";          
 					}
 					// "-e" passes all extra parameters as one argument, including any platform
 					// switch appended just above.
-					if (ExtraParameters != string.Empty )
+					if (strExtraParameters != string.Empty )
 					{
 						arrList.Add("-e");
-						arrList.Add(ExtraParameters);
+						arrList.Add(strExtraParameters);
 					}
 				}
                 // Credentials are added for both install and uninstall.
