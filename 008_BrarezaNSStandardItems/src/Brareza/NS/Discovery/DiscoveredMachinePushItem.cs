@@ -711,17 +711,17 @@ namespace Brareza.NS.Discovery
 		private void SaveResourceTargets()
 		{
 			List<Guid> targets = new List<Guid>();
-			try
+			foreach (Guid resourceGuid in ResourceTargets.Keys)
 			{
-				foreach (Guid resourceGuid in ResourceTargets.Keys)
+				try
 				{
 					TargetPolicyCache.InvalidateTarget(resourceGuid);
-					targets.Add(resourceGuid);
 				}
-			}
-			catch (Exception ex)
-			{
-				EventLog.ReportInfo("Failed to invalidate collection policy cache for item: " + m_itemGuid.ToString() + " : " + ex.Message);
+				catch (Exception ex)
+				{
+					EventLog.ReportInfo("Failed to invalidate collection policy cache for item: " + m_itemGuid.ToString() + " : " + ex.Message);
+				}
+				targets.Add(resourceGuid);
 			}
 
 			if (targets.Count > 0)
