@@ -148,11 +148,12 @@ namespace Brareza.NS.StandardItems.Collection
             GuidCollection SecondCollectionSet = this.SecondCollectionSet;
             // Every member collection is updated first, so the aggregate is rebuilt from current
             // data. One that changed now, or was updated after this aggregate, triggers the
-            // rebuild. A Guid that does not resolve to an IResourceCollection makes ru null and
-            // throws.
+            // rebuild. A Guid that does not resolve to an IResourceCollection is skipped.
             foreach (Guid g in FirstCollectionSet)
             {
                 IResourceCollection ru = Item.GetItem(g) as IResourceCollection;
+                if (ru == null)
+                    continue;
                 if (ru.UpdateMembership(collectionUpdateMessage))
                     bUpdateAggregate = true;
                 if (ru.LastUpdatedMembership > LastUpdatedMembership)
@@ -161,6 +162,8 @@ namespace Brareza.NS.StandardItems.Collection
             foreach (Guid g in SecondCollectionSet)
             {
                 IResourceCollection ru = Item.GetItem(g) as IResourceCollection;
+                if (ru == null)
+                    continue;
                 if (ru.UpdateMembership(collectionUpdateMessage))
                     bUpdateAggregate = true;
                 if (ru.LastUpdatedMembership > LastUpdatedMembership)
