@@ -168,7 +168,7 @@ namespace Brareza.NS.StandardItems.Collection
 						tableAliases.Add(table,alias);
 
 						// Doubling ']' keeps a table name inside its bracketed identifier.
-						sql += " JOIN [" + table.Replace("]", "]]") + "] " + alias + " ON " + "Wrksta.WrkstaId=" + alias + ".WrkstaId";
+						sql += " JOIN [" + table.Replace("]", "]]") + "] " + alias + " ON " + "w.ResourceId=" + alias + ".WrkstaId";
 					}
 				}
 
