@@ -313,13 +313,13 @@ namespace Brareza.NS.StandardItems.Collection
                         }
                         catch (Exception ex)
                         {
-                            // When retries run out on a deadlock, the error is only logged and the
-                            // method goes on to report a duration and return true, even though
-                            // membership was not refreshed.
+                            // When retries run out on a deadlock, the error is logged and the
+                            // exception is thrown again, since membership was not refreshed.
                             if (dc.IdentifyException(ex) == DatabaseExceptionType.Deadlock)
                             {
                                 EventLog.ReportError(string.Format(@"Membership update for the collection '{0}' has been chosen as the deadlock victim. 
                                           Too many retries. Adjust the CoreSettings.config file if you wish to extend the number of retries.", this.Guid));
+                                throw;
                             }
                             else
                             {
