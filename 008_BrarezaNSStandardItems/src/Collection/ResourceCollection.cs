@@ -419,9 +419,8 @@ namespace Brareza.NS.StandardItems.Collection
         {
             XmlDocument xd = new XmlDocument();
             xd.LoadXml(xmlString);
-            // Only the first child of the document is parsed, so an XML declaration before the
-            // root element would be passed instead of the root.
-            OnFromXml(xd.FirstChild);
+            // The root element is parsed, so an XML declaration before it is skipped.
+            OnFromXml(xd.DocumentElement);
         }
 
 
