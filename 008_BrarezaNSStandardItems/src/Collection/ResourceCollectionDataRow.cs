@@ -129,8 +129,8 @@ namespace Brareza.NS.StandardItems.Collection
 		public void UpdateOrInsert(Guid collectionGuid)
 		{		
 
-			// Insert writes NULL for both dates whatever this object holds, so a first save of a
-			// new collection never records them.
+			// Insert writes both dates from this object, so a first save of a new collection
+			// records them.
 			String updateString = 
 				"if exists (select * from Collection where Guid=@collectionGuid) \n" +
 				"\t\tupdate Collection\n" + 
@@ -141,7 +141,7 @@ namespace Brareza.NS.StandardItems.Collection
 				" else \n" +
 				"\t\tinsert into Collection ( Guid, LegacySolutionGroupGuid, LastUpdated, LastUpdateEventDate, CreatedDate, ModifiedDate ) " +
 				"\t\tvalues ( @collectionGuid, @legacySolutionGroupGuid, " + 
-				"null, null, GETDATE(), GETDATE()); \n";	
+				"@lastUpdated, @lastUpdateEventDate, GETDATE(), GETDATE()); \n";	
 				
 
 			using (DatabaseContext dbContext = DatabaseContext.GetContext())
