@@ -233,7 +233,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 		internal void InvalidateDirectMembers()
 		{
 			// The next read reloads from the database; pending tracker changes are kept, and
-			// UpdateScopeMembershipTable creates an empty list if none was reloaded.
+			// UpdateScopeMembershipTable reloads the list if none was reloaded.
 			m_directMembers = null;
 		}
 		#endregion
@@ -331,7 +331,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 				List<Guid> rsTypes = null;
 
 				// validate the resource item against the allowed resource item types in this scope collection
-				if( m_resourceTypeGuids != null )
+				if( m_resourceTypeGuids != null && m_resourceTypeGuids.Count > 0 )
 				{
 					StringBuilder resTypeGuidStr = new StringBuilder();
 					lock( m_resourceTypeGuids )
@@ -564,17 +564,16 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 						// Ensure our collections are loaded
 						lock( _syncLock )
 						{
-							// Lists not loaded yet are created empty so pending changes can be
-							// applied; a later read will not reload them, as they are no longer
-							// null.
+							// Lists not loaded yet are loaded from the database so pending
+							// changes are applied on top of the stored members.
 							if( m_members == null )
 							{
-								m_members = new DelayLoadCollection<IResource>();
+								LoadMembers();
 							}
 
 							if( m_directMembers == null )
 							{
-								m_directMembers = new DelayLoadCollection<IResource>();
+								LoadDirectMembers();
 							}
 						}
 
