@@ -837,9 +837,9 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 					else
 					{
 						// When only the key is cached there is no parent to unlink, so the guid is
-						// dropped from the cache and queued for deletion; m_children is left as it
-						// is.
+						// dropped from the cache and the root list and queued for deletion.
 						ScopeCollectionCache.Remove( scope );
+						m_children.Remove( scope );
 					}
 					m_changeTracker.Remove( scope );
 					if ( ScopeCollectionRemoved != null )
@@ -920,7 +920,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 					}
 
 					//check to see if the new parent is a child of the scope...that would be a major issue
-					IScopeCollection tp = newParentScope.Parent;
+					IScopeCollection tp = newParentScope;
 					while ( tp != null )
 					{
 						if ( tp.Guid == scope.Guid )
