@@ -25,6 +25,8 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                {
                    collectionGuid = scopeCollectionInst.ScopeSet.Guid;
                }
+               lock (m_lock)
+               {
                // Add the collection guid to m_subscribers dictionary.
                if (!m_subscribers.ContainsKey(collectionGuid))
                {
@@ -54,6 +56,7 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                // Delegate addition makes a new combined delegate, so lists already read by Raise
                // stay as they were.
                m_subscribers[collectionGuid] = m_subscribers[collectionGuid] + value;
+               }
             }
             remove
             {
@@ -68,9 +71,12 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                     collectionGuid = scopeCollectionInst.ScopeSet.Guid;
                 }
 
-                if (m_subscribers.ContainsKey(collectionGuid))
+                lock (m_lock)
                 {
-                    m_subscribers[collectionGuid] = m_subscribers[collectionGuid] - value;
+                    if (m_subscribers.ContainsKey(collectionGuid))
+                    {
+                        m_subscribers[collectionGuid] = m_subscribers[collectionGuid] - value;
+                    }
                 }
             }
         }
@@ -82,9 +88,10 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
                 // Get the currentList and see if scope.ScopeSet guid is corresponding to any 
                 // key in m_subscribers dictionary. If no then get the empty guid and see if it 
                 // exists in the m_subscribers dictionary.
-                if(m_subscribers.ContainsKey(scope.ScopeSet.Guid))
+                ScopeChangeEvent scopedHandlers = GetHandlers(scope.ScopeSet.Guid);
+                if(scopedHandlers != null)
                 {
-                    Delegate currentList=m_subscribers[scope.ScopeSet.Guid];
+                    Delegate currentList=scopedHandlers;
                     if(currentList!=null)
                     {
                         var currentDelegate = (ScopeChangeEvent)currentList;
@@ -114,9 +121,10 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 
                 // Guid.Empty handlers are always called, including the calling scope if it sits in
                 // that bucket.
-                if (m_subscribers.ContainsKey(Guid.Empty))
+                ScopeChangeEvent allHandlers = GetHandlers(Guid.Empty);
+                if (allHandlers != null)
                 {
-                    Delegate currentList = m_subscribers[Guid.Empty];
+                    Delegate currentList = allHandlers;
                     if (currentList != null)
                     {
                         var currentDelegate = (ScopeChangeEvent)currentList;
@@ -128,6 +136,18 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
             }
         }
 
+        private static ScopeChangeEvent GetHandlers(Guid key)
+        {
+            lock (m_lock)
+            {
+                ScopeChangeEvent handlers;
+                m_subscribers.TryGetValue(key, out handlers);
+                return handlers;
+            }
+        }
+
         private static Dictionary<Guid, ScopeChangeEvent> m_subscribers = new Dictionary<Guid, ScopeChangeEvent>();
+
+        private static readonly object m_lock = new object();
     }
 }
