@@ -457,7 +457,10 @@ namespace Brareza.NS.StandardItems.ItemActions
 			this.m_requiredPermissions = new GuidCollection();
 			// Permissions always end up non-null here, even if empty, so CheckPermissions can read
 			// Count.
-			foreach(XmlNode permissionNode in itemNode.SelectNodes("requiredPermissions/permission"))
+			XmlNodeList permissionNodes = itemNode.SelectNodes("requiredPermissions/permission");
+			if (permissionNodes.Count == 0)
+				permissionNodes = itemNode.SelectNodes("RequiredPermissions/Permission");
+			foreach(XmlNode permissionNode in permissionNodes)
 			{
 				Guid guid = new Guid(permissionNode.Attributes["guid"].Value);
 				m_requiredPermissions.Add(guid);
