@@ -71,9 +71,9 @@ namespace Brareza.NS.StandardItems.ItemActions
 			// ok, we should have all the wanted security guids, so do one big lookup
 			ISet<Guid> permissionsGranted = SecurityCache.Demand(securityGuids, permissionsNeeded);
 
-			// The granted count is compared with the item count, not with the number of distinct
+			// The granted count is compared with the number of distinct
 			// security Guids.
-			if (permissionsGranted.Count != itemGuids.Count) // lacking permission
+			if (permissionsGranted.Count != securityGuids.Count) // lacking permission
 			{
 				return false;
 			}
