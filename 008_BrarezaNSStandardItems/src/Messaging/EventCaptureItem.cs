@@ -122,9 +122,9 @@ namespace Brareza.NS.StandardItems.Messaging
 						if (dc == null)
 						{
 							EventLog.ReportWarning( "Cannot load\tevents for missing event class!\t" + classGuid );
-							// A missing data class stops processing of all remaining mappings, not
-							// just this one.
-							break;
+							// A missing data class skips this mapping, and the remaining mappings
+							// are still processed.
+							continue;
 						}						
 						
 						if( !String.IsNullOrEmpty( testString ) )
