@@ -399,14 +399,14 @@ namespace Brareza.NS.StandardItems.Messaging
 							// get the "schema_error..." item attribute of resources. We need to
 							// call LoadResourceAssociations first to get that information, before
 							// calling LoadResources
-							if (resourceImporter != null)
+							if (resourceImporter == null)
 							{
-								// Replaces the earlier importer only when one already exists. If
-								// none exists, the resources element found here is not loaded.
+								// Creates an importer only when none exists yet; otherwise the
+								// resources are loaded into the existing one.
 								resourceImporter = new ResourceImporter();
-								resourceImporter.LoadResources(nseFileReader);
-								CheckSecurityResources(resourceImporter);
 							}
+							resourceImporter.LoadResources(nseFileReader);
+							CheckSecurityResources(resourceImporter);
 
 							break;
 						default:
