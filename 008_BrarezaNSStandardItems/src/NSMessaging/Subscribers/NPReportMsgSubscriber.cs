@@ -392,7 +392,8 @@ namespace Brareza.NS.StandardItems.NSMessaging.Subscribers
                         UriBuilder url = new UriBuilder(uri.Scheme, 
                                                           uri.Host, 
                                                           uri.Port,
-                                                          string.Format("/Brareza/NS/Admin/Reports/report_summary.aspx?Guid={0}&SavedGuid={1}", report.Guid.ToString(), savedReportGuid.ToString()));
+                                                          "/Brareza/NS/Admin/Reports/report_summary.aspx",
+                                                          string.Format("?Guid={0}&SavedGuid={1}", report.Guid.ToString(), savedReportGuid.ToString()));
                                                          
                         // The link points at the summary page for this run and names both the
                         // report and the saved result.
@@ -400,7 +401,7 @@ namespace Brareza.NS.StandardItems.NSMessaging.Subscribers
 
                         //----------------------------------------------------------------------
 
-                        bool useTextReportLink = Utilities.StringUtils.IsTrueText(Core.Settings["UseTextReportLink"].ToString());
+                        bool useTextReportLink = Core.Settings["UseTextReportLink"] != null && Utilities.StringUtils.IsTrueText(Core.Settings["UseTextReportLink"].ToString());
 
                         // Compose the body of the email notification
                         string body = string.Format(NPStringsResMgr.GetString("htmlReportPolicyActionEmailTemplate"),
