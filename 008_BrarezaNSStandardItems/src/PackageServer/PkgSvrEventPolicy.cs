@@ -190,10 +190,12 @@ namespace Brareza.NS.StandardItems.PackageServer
 					{
 						GuidCollection psGuids = (GuidCollection) codebaseInfo.Value;
 						Guid pkgGuid = (Guid) codebaseInfo.Key;
-						// The package guid is passed where a computer guid is expected, so the
-						// lookup result depends on how SiteServiceRelationCache resolves that key.
-						Guid psrvGuid = SiteServiceRelationCache.GetSiteServiceByComputerByType(pkgGuid, Item.GetItem<SiteServiceController>(PsController.PackageServiceGuid));
-						PackageCodebaseCache.InvalidatePackageServicePackages(psrvGuid, psGuids);
+						// Each package server's site service drops its cached codebases for this package.
+						foreach (Guid serverGuid in psGuids)
+						{
+							Guid psrvGuid = SiteServiceRelationCache.GetSiteServiceByComputerByType(serverGuid, Item.GetItem<SiteServiceController>(PsController.PackageServiceGuid));
+							PackageCodebaseCache.InvalidatePackageServicePackage(psrvGuid, pkgGuid);
+						}
 					}
 				}
 			}
@@ -283,7 +285,7 @@ namespace Brareza.NS.StandardItems.PackageServer
                     }
 
 					bool isManaged = false;
-					int packageSize = 0;
+					long packageSize = 0;
 					node = messageStatusNode.SelectSingleNode(".//IsManaged");
 					// A missing or unparsable IsManaged counts as unmanaged, and size is then not
 					// read. A managed package must carry a size node; otherwise the message is
@@ -295,9 +297,8 @@ namespace Brareza.NS.StandardItems.PackageServer
 							node = messageStatusNode.SelectSingleNode(".//size");
 							if ( node == null )
 								throw new BrireRenException("Failed to get the size node for a package which is marked manage in the PkgSvrStatusEvent.");
-							// int.Parse throws on a non-numeric size or one above Int32.MaxValue.
-							// The summary path uses long.Parse instead.
-							packageSize = int.Parse(node.InnerText);
+							// long.Parse throws on a non-numeric size, as on the summary path.
+							packageSize = long.Parse(node.InnerText);
 						}
 					}
 
