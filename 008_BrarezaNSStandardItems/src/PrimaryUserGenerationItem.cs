@@ -179,6 +179,7 @@ namespace Brareza.NS.StandardItems
 
 					if ( BrireRenRowCount > 0 )
 					{
+						int loadedCount = 0;
 						using ( DataClassImporter dci = new DataClassImporter() )
 						{
 							for (int i=0; i < BrireRenRowCount; i++)
@@ -194,6 +195,7 @@ namespace Brareza.NS.StandardItems
 									"PrimaryUserGenerationItem", string.Format("Processing Primary User Inventory for resource guid - {0}", guidList[i].ToString()) );
 
 								dci.LoadInventory( (Guid) guidList[i], strTemp );
+								loadedCount++;
 								t = DateTime.Now - lastStartAction;
 								nextRunTime = t.TotalSeconds;
 							}
@@ -202,14 +204,15 @@ namespace Brareza.NS.StandardItems
 						// Set the server generated flags
 						System.Text.StringBuilder strQuery = new System.Text.StringBuilder();
 						strQuery.Append("Update Inv_BrireRen_AC_Primary_User set [Server Generated]=1 where _ResourceGuid in (");
-						for (int i=0; i < guidList.Count; i++)
+						for (int i=0; i < loadedCount; i++)
 						{
 							Guid TheGuid = (Guid) guidList[i];
-							if (i == guidList.Count - 1)
+							if (i == loadedCount - 1)
 								strQuery.AppendFormat("'{0}')", TheGuid.ToString());
 							else
 								strQuery.AppendFormat("'{0}',", TheGuid.ToString());
 						}
+						if ( loadedCount > 0 )
 						using ( SqlCommand commandPrimaryUser = (SqlCommand)dbContext.CreateCommand( strQuery.ToString() ) )
 						{
 							commandPrimaryUser.ExecuteNonQuery();
