@@ -371,15 +371,19 @@ namespace Brareza.NS.StandardItems.Product
 
                     //Run Schedule
                     ScheduleService schedService = new ScheduleService ();
-                    // If ProcessSchedule throws, the re-enable step is skipped and the task stays
-                    // disabled.
-                    schedService.ProcessSchedule ( siteServer_NSPackageRefreshScheduleGuid );
-
-                    // If it had been enabled before, re-enable it now.
-                    if ( changedSchedule && taskItem != null )
+                    // If ProcessSchedule throws, the re-enable step still runs.
+                    try
                     {
-                        taskItem.ScheduleEnabled = true;
-                        taskItem.Save ();
+                        schedService.ProcessSchedule ( siteServer_NSPackageRefreshScheduleGuid );
+                    }
+                    finally
+                    {
+                        // If it had been enabled before, re-enable it now.
+                        if ( changedSchedule && taskItem != null )
+                        {
+                            taskItem.ScheduleEnabled = true;
+                            taskItem.Save ();
+                        }
                     }
                 }
             }
