@@ -726,7 +726,8 @@ namespace Brareza.NS.StandardItems.Product
 						m_supportsReplication = reader.IsDBNull( 0 ) ? false : reader.GetBoolean( 0 );
 						m_supportsHierarchy = reader.IsDBNull( 1 ) ? false : reader.GetBoolean( 1 );
                         // The stored integer is mapped back to the enum through its text form.
-                        m_productHierarchyCompatibility = (ProductHierarchyCompatibility)Enum.Parse(typeof(ProductHierarchyCompatibility), reader.GetInt32(2).ToString(), true);
+                        if (!reader.IsDBNull(2))
+                            m_productHierarchyCompatibility = (ProductHierarchyCompatibility)Enum.Parse(typeof(ProductHierarchyCompatibility), reader.GetInt32(2).ToString(), true);
 						if(!reader.IsDBNull(3))
 						{
 							m_productHierarchyIncompatibleVersions = reader.GetString(3);
