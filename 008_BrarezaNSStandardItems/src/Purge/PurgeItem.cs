@@ -683,10 +683,11 @@ namespace Brareza.NS.StandardItems.Purge
             PurgeEntryCollection pec = m_purgeData;
             
             //Computer purge setting (7.6+), block
-            m_EnablePurgeComputers = Convert.ToBoolean(restoreXmlElement.SelectSingleNode("purgeComputers/enabled").InnerText);
-            m_PurgeComputersPurgeType = (ComputerPurgeType)(Enum.Parse(typeof(ComputerPurgeType),restoreXmlElement.SelectSingleNode("purgeComputers/purgeType").InnerText,true));
-            m_PurgeComputersDuration = Convert.ToInt32(restoreXmlElement.SelectSingleNode("purgeComputers/duration").InnerText);
-            m_PurgeComputersDurationUnit = (TimeUnit)(Enum.Parse(typeof(TimeUnit), restoreXmlElement.SelectSingleNode("purgeComputers/unit").InnerText,true));
+            XmlNode _n;
+            if ((_n = restoreXmlElement.SelectSingleNode("purgeComputers/enabled")) != null) m_EnablePurgeComputers = Convert.ToBoolean(_n.InnerText);
+            if ((_n = restoreXmlElement.SelectSingleNode("purgeComputers/purgeType")) != null) m_PurgeComputersPurgeType = (ComputerPurgeType)(Enum.Parse(typeof(ComputerPurgeType),_n.InnerText,true));
+            if ((_n = restoreXmlElement.SelectSingleNode("purgeComputers/duration")) != null) m_PurgeComputersDuration = Convert.ToInt32(_n.InnerText);
+            if ((_n = restoreXmlElement.SelectSingleNode("purgeComputers/unit")) != null) m_PurgeComputersDurationUnit = (TimeUnit)(Enum.Parse(typeof(TimeUnit), _n.InnerText,true));
 
 			//Clear out any previous data.
 			PurgeData = new PurgeEntryCollection();
