@@ -413,19 +413,18 @@ namespace Brareza.NS.StandardItems.Query
 					this.Height = Convert.ToInt32(xn.InnerText);
 
 				xn = xmlNode.SelectSingleNode("graph/chart/orientation/rotation_X");
-				// Rotations and scale are read as integers though stored as floats; a saved value
-				// such as "12.5" makes this throw and the load fail.
+				// Rotations and scale are read as floats, matching how they are stored.
 				if (xn != null)
-					this.RotationX = Convert.ToInt32(xn.InnerText);
+					this.RotationX = Convert.ToSingle(xn.InnerText);
 				xn = xmlNode.SelectSingleNode("graph/chart/orientation/rotation_Y");
 				if (xn != null)
-					this.RotationY = Convert.ToInt32(xn.InnerText);
+					this.RotationY = Convert.ToSingle(xn.InnerText);
 				xn = xmlNode.SelectSingleNode("graph/chart/orientation/rotation_Z");
 				if (xn != null)
-					this.RotationZ = Convert.ToInt32(xn.InnerText);
+					this.RotationZ = Convert.ToSingle(xn.InnerText);
 				xn = xmlNode.SelectSingleNode("graph/chart/orientation/scale");
 				if (xn != null)
-					this.Scale = Convert.ToInt32(xn.InnerText);
+					this.Scale = Convert.ToSingle(xn.InnerText);
 
 				xn = xmlNode.SelectSingleNode("graph/chart/color/colorStyle");
 				if (xn != null)
@@ -530,8 +529,7 @@ namespace Brareza.NS.StandardItems.Query
 			xw.WriteElementString("height",this.Height.ToString());
 			xw.WriteEndElement();
 			xw.WriteStartElement("orientation");
-			// Floats are written with the current culture, so a decimal comma can appear and would
-			// also fail the integer read.
+			// Floats are written with the current culture, so a decimal comma can appear.
 			xw.WriteElementString("rotation_X",this.RotationX.ToString());
 			xw.WriteElementString("rotation_Y",this.RotationY.ToString());
 			xw.WriteElementString("rotation_Z",this.RotationZ.ToString());
