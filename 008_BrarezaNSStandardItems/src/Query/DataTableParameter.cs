@@ -91,6 +91,7 @@ namespace Brareza.NS.StandardItems.Query
 			m_isSubstituted = true;
 			this.Prompt = false;
 			this.PromptValue = "";
+			myDataTableType = TableType.LegacyFallback;
 			this.UpdateQuery();
 		}
 
