@@ -176,7 +176,7 @@ namespace Brareza.NS.StandardItems.Query
 							// is a param that should be passed through regardless of
 							// the type of record.
 							if ( !( this.Parameters[ name ] is ConstParameter ) )
-								this.Parameters[ name ].Value = value;
+								this.Parameters[ name ].Value = Escaping.Escape( value, EscapeFor.HttpQueryStringTransport );
 						}
 						else
 						{
