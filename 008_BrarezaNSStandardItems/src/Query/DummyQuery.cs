@@ -60,7 +60,7 @@ namespace Brareza.NS.StandardItems.Query
 
 		public override void RunQuery(System.Data.DataSet ds)
 		{
-			ds = result;
+			ds.Merge( result );
 		}
 
 		public override void FillSchema(out DataSet ds)
