@@ -81,7 +81,7 @@ namespace Brareza.NS.StandardItems.Query
 			get
 			{
 				string tableName = m_table == null ? string.Empty : QuoteIdentifier(m_table);
-				string fieldName = m_table == null ? string.Empty : QuoteIdentifier(m_field);
+				string fieldName = m_field == null ? string.Empty : QuoteIdentifier(m_field);
 				string operatorString = m_operator == null ? string.Empty : m_operator;
 				string valueString = m_value == null ? string.Empty : m_value;
 
