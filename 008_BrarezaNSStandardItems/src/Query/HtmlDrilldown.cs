@@ -108,15 +108,14 @@ namespace Brareza.NS.StandardItems.Query
 		{
 			// Getting Name always goes through localization and caching.
 			get { return this.GetDrillDownName( true ); }
-			// The setter does not reset cacheName, so a later get can still return the earlier
-			// cached name.
-			set { base.Name = value; }
+			// The setter resets cacheName, so a later get builds the name again.
+			set { base.Name = value; this.cacheName = null; }
 		}
 		#endregion
 
 		private string GetDrillDownName( bool bLocalizeName )
 		{
-			// Once a name is cached, it is returned for the lifetime of the instance.
+			// Once a name is cached, it is returned until Name is set again.
 			if ( this.cacheName != null )
 			{
 				return this.cacheName;
