@@ -61,7 +61,7 @@ namespace Brareza.NS.StandardItems.Query
 		static public bool Is_KnownDrilldown(Drilldown drilldown)
 		{
 			if(drilldown is RegisteredDrilldown.ReferenceDrilldown)
-				return knownRegistered.Contains(drilldown.Name);
+				return knownRegistered.Contains(((RegisteredDrilldown.ReferenceDrilldown)drilldown).ReferenceName);
 			else
 				return IsKnownDrilldown(drilldown.Target);
 		}
