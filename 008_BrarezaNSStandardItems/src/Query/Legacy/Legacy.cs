@@ -307,7 +307,7 @@ namespace Brareza.NS.StandardItems.Query.Legacy
 					// create the straight parameter then restore the control fields and wrap with whatever dropControl type was specified.
 					TextParameter tempP = new TextParameter( name, prompt, val );
 					tokenParam = tempP;
-					switch ( validation != null ? validation.ToLower() : null )
+					switch ( validation != null ? validation.ToLower() : "" )
 					{
 						case "":
 						case "undefined":
@@ -566,7 +566,7 @@ namespace Brareza.NS.StandardItems.Query.Legacy
 				// includes any -- this is not a valid string:
 				// "/spud/OneClick/custom.asp?browse.asp?itemtype=folder&id=hello_world"
 				// We only parse the first string, *after* the first question mark.
-				if ( url != null && url.Text.Length != 0 )
+				if ( url != null && !string.IsNullOrEmpty( url.Text ) )
 				{
 					string[] urlSplit = url.Text.Split( new char[] { '?' }, 2 );
 					if ( urlSplit.Length == 0 )
