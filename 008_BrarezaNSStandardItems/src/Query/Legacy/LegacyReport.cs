@@ -174,9 +174,9 @@ namespace Brareza.NS.StandardItems.Query.Legacy
                     // Skip the key plus one separator character: "GraphTitle" is 10 characters, so
                     // 11 lands on the first value character.
                     i += 11;
-                    // Reads up to a line feed, (char)10, and has no length check, so a value on
-                    // the last line without a trailing newline runs past the end and throws.
-                    while (cdataTemp[i] != (char)10)
+                    // Reads up to a line feed, (char)10, or the end of the text, so a value on
+                    // the last line needs no trailing newline.
+                    while (i < cdataTemp.Length && cdataTemp[i] != (char)10)
                     {
                         returnValue += cdataTemp[i];
                         i++;
@@ -208,7 +208,7 @@ namespace Brareza.NS.StandardItems.Query.Legacy
                 {
                     // "BottomTitle" is 11 characters plus one separator.
                     i += 12;
-                    while (cdataTemp[i] != '\n')
+                    while (i < cdataTemp.Length && cdataTemp[i] != '\n')
                     {
                         returnValue += cdataTemp[i];
                         i++;
@@ -240,7 +240,7 @@ namespace Brareza.NS.StandardItems.Query.Legacy
                 {
                     // "LeftTitle" is 9 characters plus one separator.
                     i += 10;
-                    while (cdataTemp[i] != '\n')
+                    while (i < cdataTemp.Length && cdataTemp[i] != '\n')
                     {
                         returnValue += cdataTemp[i];
                         i++;
@@ -272,8 +272,8 @@ namespace Brareza.NS.StandardItems.Query.Legacy
                 else
                 {
                     i += 11;
-                    // This is the only getter that stops at the end of the text, so a right title
-                    // on the last line needs no trailing newline.
+                    // The loop stops at the end of the text, so a right title on the last line
+                    // needs no trailing newline.
                     while (i < cdataTemp.Length && cdataTemp[i] != '\n')
                     {
                         returnValue += cdataTemp[i];
@@ -308,7 +308,7 @@ namespace Brareza.NS.StandardItems.Query.Legacy
                 else
                 {
                     i += 10;
-                    while (cdataTemp[i] != '\n')
+                    while (i < cdataTemp.Length && cdataTemp[i] != '\n')
                     {
                         returnValue += cdataTemp[i];
                         i++;
