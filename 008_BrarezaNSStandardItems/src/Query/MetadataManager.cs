@@ -34,6 +34,15 @@ namespace Brareza.NS.StandardItems.Query
 			return name == null ? null : name.Replace("]", "]]");
 		}
 
+		/// <summary>
+		/// Builds the grouping key of a row from its server name, database id and object id.
+		/// </summary>
+		private static string ObjectKey(DataRow row)
+		{
+			string server = row["ServerName"] == DBNull.Value ? string.Empty : "[" + EscapeIdentifier(row["ServerName"].ToString()) + "]";
+			return server + "." + Convert.ToString(row["DatabaseId"], CultureInfo.InvariantCulture) + "." + Convert.ToString(row["ObjectId"], CultureInfo.InvariantCulture);
+		}
+
 		#region MetaObject methods
 
 		/// <summary>
@@ -763,36 +772,34 @@ namespace Brareza.NS.StandardItems.Query
                             {
                                 if (row["ServerName"] == DBNull.Value)
                                 {
-                                    // The key is the sum of three hash codes, not the triple
-                                    // itself, so two different server/database/object triples that
-                                    // sum to the same int land in one group and build a single
-                                    // merged meta object.
-                                    if (table.ContainsKey(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                    // The key joins server, database id and object id into one
+                                    // string, so each distinct triple lands in its own group.
+                                    if (table.ContainsKey(ObjectKey(row)))
                                     {
-                                        ((DataTable)table[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                     else
                                     {
                                         // Each group gets an empty clone of the source table so
                                         // ImportRow keeps the column schema; every later row for
                                         // the same object is appended to that clone.
-                                        table.Add(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                        ((DataTable)table[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        table.Add(ObjectKey(row), dt.Clone());
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                 }
                                 else
                                 {
-                                    // A linked-server object is keyed by the server name's hash, a
-                                    // local one by the empty string's hash; the empty-string
-                                    // branch keeps DBNull from being hashed as a server name.
-                                    if (table.ContainsKey(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                    // A linked-server object is keyed by its bracketed server
+                                    // name, a local one by an empty server part; ObjectKey
+                                    // keeps DBNull from being taken as a server name.
+                                    if (table.ContainsKey(ObjectKey(row)))
                                     {
-                                        ((DataTable)table[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                     else
                                     {
-                                        table.Add(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                        ((DataTable)table[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        table.Add(ObjectKey(row), dt.Clone());
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                 }
 
@@ -850,7 +857,7 @@ namespace Brareza.NS.StandardItems.Query
                 {
 
                     // Every row is given a NULL ServerName, so only local objects are returned and
-                    // all keys below use the empty-string hash.
+                    // all keys below have an empty server part.
                     sql = "SELECT " +
                           "MetaObject.SysDbId AS DatabaseId, " +
                           "T1.name AS DatabaseName, " +
@@ -898,28 +905,27 @@ namespace Brareza.NS.StandardItems.Query
                         {
                             if (row["ServerName"] == DBNull.Value)
                             {
-                                // Same summed-hash grouping as GetAll, with the same chance of two
-                                // objects colliding into one group.
-                                if (metaObjects.ContainsKey(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                // Same grouping by server, database id and object id as GetAll.
+                                if (metaObjects.ContainsKey(ObjectKey(row)))
                                 {
-                                    ((DataTable)metaObjects[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
                                 }
                                 else
                                 {
-                                    metaObjects.Add(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                    ((DataTable)metaObjects[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                    metaObjects.Add(ObjectKey(row), dt.Clone());
+                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
                                 }
                             }
                             else
                             {
-                                if (metaObjects.ContainsKey(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                if (metaObjects.ContainsKey(ObjectKey(row)))
                                 {
-                                    ((DataTable)metaObjects[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
                                 }
                                 else
                                 {
-                                    metaObjects.Add(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                    ((DataTable)metaObjects[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                    metaObjects.Add(ObjectKey(row), dt.Clone());
+                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
                                 }
                             }
                         }
@@ -1120,26 +1126,26 @@ namespace Brareza.NS.StandardItems.Query
                             {
                                 if (row["ServerName"] == DBNull.Value)
                                 {
-                                    if (table.ContainsKey(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                    if (table.ContainsKey(ObjectKey(row)))
                                     {
-                                        ((DataTable)table[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                     else
                                     {
-                                        table.Add(string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                        ((DataTable)table[string.Empty.GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        table.Add(ObjectKey(row), dt.Clone());
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                 }
                                 else
                                 {
-                                    if (table.ContainsKey(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()))
+                                    if (table.ContainsKey(ObjectKey(row)))
                                     {
-                                        ((DataTable)table[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                     else
                                     {
-                                        table.Add(row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode(), dt.Clone());
-                                        ((DataTable)table[row["ServerName"].GetHashCode() + row["DatabaseId"].GetHashCode() + row["ObjectId"].GetHashCode()]).ImportRow(row);
+                                        table.Add(ObjectKey(row), dt.Clone());
+                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
                                     }
                                 }
 
