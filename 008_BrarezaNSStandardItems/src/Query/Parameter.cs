@@ -283,7 +283,6 @@ namespace Brareza.NS.StandardItems.Query
                     areRecursingDependencies = false;
                 }
 
-                m_value = val;
 				return val;
 			}
 			set
