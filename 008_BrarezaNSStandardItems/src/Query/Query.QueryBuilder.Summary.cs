@@ -107,6 +107,7 @@ namespace Brareza.NS.StandardItems.Query
 				string tables = "";
 				bool firstJoin = true;
 				bool match = false;
+				bool prevMatch = false;
 				int i = 0;
 				MetaObject mo1 = null;
 				MetaObject mo2 = null;
@@ -169,6 +170,7 @@ namespace Brareza.NS.StandardItems.Query
 					// are possible.
 					for(i=0;i<this.oNewList.Count-1;i++)
 					{
+						prevMatch = match;
 						match = false;
 						try
 						{
@@ -213,7 +215,8 @@ namespace Brareza.NS.StandardItems.Query
 							}
 							if(!match)
 							{
-								myNonMatches.Add(mo1.DisplayName);
+								if(!prevMatch)
+									myNonMatches.Add(mo1.DisplayName);
 								// The last table is listed separately only when the final pair
 								// fails to join; otherwise it is already part of the join text.
 								if(i==this.oNewList.Count-2)
