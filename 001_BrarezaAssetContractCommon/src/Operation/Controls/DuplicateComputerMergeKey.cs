@@ -168,10 +168,10 @@ namespace Brareza.AssetContractCommon.Operation.Controls
 		{
 			base.OnPreRender (e);
 
-			// The script is keyed by a fixed name and built with ID instead of ClientID, so only
-			// the first instance on a page registers its function.
+			// The script is keyed by the ID and built with ID instead of ClientID, so each
+			// instance on a page registers its own function.
 			this.Page.ClientScript.RegisterClientScriptBlock(typeof(DuplicateComputerMergeKey), 
-				"ParameterPickerFilter_Script", 
+				"ParameterPickerFilter_Script_" + this.ID, 
 				String.Format(@"<script language='javascript'>
 
 								function {0}_ProcessDirty( )
