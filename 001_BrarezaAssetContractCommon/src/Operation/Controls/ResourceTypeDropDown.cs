@@ -115,7 +115,7 @@ namespace Brareza.AssetContractCommon.Operation.Controls
             RetrieveResourceTypes();
 
             // this is for detecting detect dirty at the client side
-            this.Page.ClientScript.RegisterClientScriptBlock(typeof(Brareza.AssetContractCommon.Operation.Controls.ResourceTypeDropDown), "ParameterPickerFilter_Script",
+            this.Page.ClientScript.RegisterClientScriptBlock(typeof(Brareza.AssetContractCommon.Operation.Controls.ResourceTypeDropDown), "ParameterPickerFilter_Script_" + this.ID,
                 string.Format(@"<script language='javascript'>
 
 								function {0}_ProcessDirty( )
