@@ -58,9 +58,9 @@ namespace Brareza.Tests
 		public void AssetOwnerCsvIsSplitOnNewlinesAndCommasOnly()
 		{
 			DataTable table = AssetOwnersSyncTask.csvToDataTable("_rowId,_childAssetGuid\r\n1,a\r\n\n2,b", true);
-			Assert.Equal(new[] { "_rowId", "_childAssetGuid\r" }, new[] { table.Columns[0].ColumnName, table.Columns[1].ColumnName });
+			Assert.Equal(new[] { "_rowId", "_childAssetGuid" }, new[] { table.Columns[0].ColumnName, table.Columns[1].ColumnName });
 			Assert.Equal(2, table.Rows.Count);
-			Assert.Equal("a\r", table.Rows[0][1]);
+			Assert.Equal("a", table.Rows[0][1]);
 			Assert.Equal("b", table.Rows[1][1]);
 
 			Assert.Equal("col2", AssetOwnersSyncTask.csvToDataTable("x,y", false).Columns[1].ColumnName);
@@ -78,6 +78,47 @@ namespace Brareza.Tests
 			item.ResourceTypeGuid = second;
 			Assert.Equal(second, item.ResourceTypeGuid);
 			Assert.Equal(1, item.References["resourcetypesummary"].Count);
+		}
+
+		[Fact]
+		public void EditFilterSkipsABadEntryWhenAskedToIgnoreBadEntries()
+		{
+			string xml = "<editFilter name='f'><entry><guid>not-a-guid</guid><type>DataClass</type><name>bad</name></entry>"
+				+ "<entry><guid>" + Guid.NewGuid() + "</guid><type>DataClass</type><name>good</name></entry></editFilter>";
+			var filter = new Brareza.AssetContractCommon.EditFilters.EditFilter(xml, true);
+			Assert.Equal("good", Assert.Single(filter).Name);
+		}
+
+		[Fact]
+		public void OwnershipWithOnlyNullPercentagesIsNotComplete()
+		{
+			var table = new DataTable();
+			table.Columns.Add("Ownership Percentage", typeof(decimal));
+			table.Rows.Add(DBNull.Value);
+			Assert.False(Brareza.AssetContractCommon.Utilities.OwnershipHelper.IsOwnershipPercentageComplete(table));
+		}
+
+		public class PersistedSettings
+		{
+			[Brareza.AssetContractCommon.Settings.XmlPersist] public string Unset { get; set; }
+			[Brareza.AssetContractCommon.Settings.XmlPersist] public string Text { get; set; }
+		}
+
+		[Fact]
+		public void PersistedSettingsRoundTripANullAndMarkupCharacters()
+		{
+			var writer = new System.IO.StringWriter();
+			var xml = new XmlTextWriter(writer);
+			xml.WriteStartElement("item");
+			Brareza.AssetContractCommon.Settings.XmlPersistAttribute.Write(new PersistedSettings { Text = "a & <b>" }, xml);
+			xml.WriteEndElement();
+
+			var doc = new XmlDocument();
+			doc.LoadXml(writer.ToString());
+			var read = new PersistedSettings();
+			Brareza.AssetContractCommon.Settings.XmlPersistAttribute.Read(read, doc.DocumentElement);
+			Assert.Equal("", read.Unset);
+			Assert.Equal("a & <b>", read.Text);
 		}
 
 		private sealed class OwnersSync : AssetOwnersSyncTask
