@@ -241,7 +241,7 @@ namespace Brareza.AssetContractCommon.Controls
 					string sQuery = m_assocType.Guid.ToString().ToLower();
 					// Passing a null collection throws NullReferenceException here, which is not
 					// caught below.
-					string[] sDefaults = value.GetValues(sQuery);
+					string[] sDefaults = (value.Get(sQuery) == null) ? null : value.Get(sQuery).Split(',');
 					if (sDefaults != null)
 					{
 						if (sDefaults.Length > 0)
@@ -258,7 +258,7 @@ namespace Brareza.AssetContractCommon.Controls
 					}
 
 					sQuery = m_assocType.Name.ToLower();
-					sDefaults = value.GetValues(sQuery);
+					sDefaults = (value.Get(sQuery) == null) ? null : value.Get(sQuery).Split(',');
 
 					if (sDefaults != null)
 					{
