@@ -158,7 +158,7 @@ namespace Brareza.NS.UI.Controls
 			// construct the URL request string.
 			if (this.m_sqlquery != String.Empty)
 			{
-				this.m_urlrequestquery = String.Format("sqlquery={0}&singleselected={1}", this.m_sqlquery, this.m_singleselect.ToString());
+				this.m_urlrequestquery = String.Format("sqlquery={0}&singleselected={1}", System.Web.HttpUtility.UrlEncode(this.m_sqlquery), this.m_singleselect.ToString());
 			}
 			else
 			{
@@ -906,7 +906,7 @@ namespace Brareza.NS.UI.Controls
 					if (currIdx < m_maxinlist)
 					{
 						strout.Append(comma);
-						strout.Append(name);
+						strout.Append(System.Web.HttpUtility.HtmlEncode(name));
 						comma = ", ";
 						currIdx++;
 					}
