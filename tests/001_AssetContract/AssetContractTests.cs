@@ -1,6 +1,11 @@
 using System;
 using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Web.UI;
 using System.Xml;
+using Brareza.AssetContractCommon.Controls;
 using Brareza.AssetContractCommon.Operation;
 using Brareza.AssetContractCommon.Tasks;
 using Brareza.DotNetLib.Collections;
@@ -138,6 +143,36 @@ namespace Brareza.Tests
 			Assert.True(new OwnersSync().Run(csv));
 			Assert.True(new OwnersSync().Run("_rowId,_other\n1,x"));
 			Assert.Throws<Brareza.NS.Exceptions.BrireRenException>(() => new OwnersSync().Run("_rowId,_childAssetGuid\n1,not-a-guid"));
+		}
+
+		[Fact]
+		public void BigintAttributeTextParsesAsANumber()
+		{
+			Assert.Equal(5000000000L, LocalisationHelper.ParseAttribValue("5000000000", "bigint"));
+		}
+
+		[Fact]
+		public void AttributeValueFormatsUnderAReadOnlyUICulture()
+		{
+			CultureInfo previous = Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
+				Assert.Equal("42", LocalisationHelper.GenerateAttributeValue(42, "int"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentUICulture = previous;
+			}
+		}
+
+		[Fact]
+		public void AccessKeyButtonRendersACaptionHoldingAnAmpersand()
+		{
+			var button = new AccessKeyButton { ID = "save", Text = "Sa_v_e & Close" };
+			var text = new StringWriter();
+			button.RenderControl(new HtmlTextWriter(text));
+			Assert.Contains("Sa<u>v</u>e &amp; Close</button>", text.ToString());
 		}
 	}
 }
