@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -6,6 +8,7 @@ using System.Xml;
 using Brareza.Diagnostics.AutoUpdate;
 using Brareza.Diagnostics.IO;
 using Brareza.Diagnostics.Logging;
+using Brareza.Diagnostics.Support;
 using Xunit;
 
 namespace Brareza.Tests
@@ -128,6 +131,20 @@ namespace Brareza.Tests
                         Directory.Delete(folder, true);
                 }
             }
+        }
+
+        [Fact]
+        public void ProcedureTextPassesTheInputOutputValueAndEndsBeforeATrailingReturnValue()
+        {
+            SqlCommand command = new SqlCommand("Proc");
+            command.CommandType = CommandType.StoredProcedure;
+            command.Parameters.Add("@a", SqlDbType.Int).Value = 5;
+            command.Parameters["@a"].Direction = ParameterDirection.InputOutput;
+            command.Parameters.Add("@rv", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
+
+            string nl = Environment.NewLine;
+            Assert.Equal("DECLARE @a__auto AS int;" + nl + "SET @a__auto=5;" + nl + "DECLARE @rv AS int;" + nl
+                + "EXECUTE @rv=Proc @a=@a__auto OUTPUT", SqlServerSupport.GetCommandText(command));
         }
     }
 }

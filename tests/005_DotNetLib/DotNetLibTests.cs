@@ -1,9 +1,15 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Xml;
+using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
+using Brareza.DotNetLib.Data;
 using Brareza.DotNetLib.Threading;
 using Xunit;
 
@@ -71,6 +77,30 @@ namespace Brareza.Tests
 			ParamInfo stored = values.ToSerializedParameterCollection()["text"];
 			Assert.Equal("System.String", stored.ParamType);
 			Assert.Equal(" a <b> & c ", stored.ParamValue);
+		}
+
+		[Fact]
+		public void LineReaderTakesACrLfSplitBetweenReadsAsOneBreak()
+		{
+			// The smallest buffer is 128 bytes, so the first read ends on the CR and the LF starts the next.
+			var lines = new List<string>();
+			var data = new MemoryStream(Encoding.ASCII.GetBytes(new string('a', 127) + "\r\nb"));
+			using (var reader = new AsyncStreamLineReader(data, 128, Encoding.ASCII, line => lines.Add(line)))
+			{
+				reader.BeginRead();
+				reader.WaitUtilEOF();
+			}
+			Assert.Equal(new[] { new string('a', 127), "b" }, lines);
+		}
+
+		[Fact]
+		public void TextCommandSendsANullValueAsDbNull()
+		{
+			using (var cmd = new SqlCommand())
+			{
+				DbHelper.SetupCommand(cmd, "SELECT @Name", new object[] { "@Name", SqlDbType.NVarChar, null });
+				Assert.Equal(DBNull.Value, cmd.Parameters["@Name"].Value);
+			}
 		}
 	}
 }
