@@ -6,6 +6,7 @@ using Brareza.NS.Configuration;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Licensing;
+using Brareza.NS.Utilities;
 using Xunit;
 
 namespace Brareza.Tests
@@ -68,6 +69,21 @@ namespace Brareza.Tests
             Core.Settings["TestWatchedSetting"] = "not a number";
             Assert.Equal(3, Core.Settings.GetInt("TestWatchedSetting", 3));
             Assert.Equal(10, Core.Settings.GetInt("TestWatchedSetting", 10, 20, 1));
+        }
+
+        [Fact]
+        public void SettingWatcherKeepsItsValueWhenAHandlerSubscribes()
+        {
+            Core.Settings["TestKeptSetting"] = 7;
+            ConfigurationSettingWatcher watcher = Core.Settings.Watcher("TestKeptSetting");
+            watcher.OnChanged += (s, e) => { };
+            Assert.Equal(7, watcher.Value);
+        }
+
+        [Fact]
+        public void EnglishRegionLocalizationChainEndsInTheInvariantCulture()
+        {
+            Assert.Equal(new[] { "en", "" }, CultureChain.Get("en-US", ECultureChain.Localization));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Brareza.NS.Configuration;
 using Brareza.NS.Messaging;
 using Brareza.NS.Scheduling;
 using Xunit;
@@ -44,6 +45,15 @@ namespace Brareza.Tests
 
             Assert.Equal(NSMessagePriority.High, copy.Priority);
             Assert.Equal("a<b", copy.Note);
+        }
+
+        [Fact]
+        public void IdentityChangedMessageKeepsItsIdentityTypeThroughXml()
+        {
+            var message = new AppIdentityChangedMessage(AppIdentityChangedMessage.IdentityType.kDatabaseIdentity);
+            var copy = new AppIdentityChangedMessage { Xml = message.Xml };
+
+            Assert.Equal(AppIdentityChangedMessage.IdentityType.kDatabaseIdentity, copy.ChangedIdentityType);
         }
     }
 }
