@@ -620,7 +620,8 @@ namespace Brareza.NS.StandardItems.Query
 
 								if( !bJoined )
 								{
-									this.m_UnjoinedTables.Add( oCurrent.DisplayName );
+									if( !m_JoinedTables.Contains( oCurrent ) )
+										this.m_UnjoinedTables.Add( oCurrent.DisplayName );
 									if( counter == this.m_MetaObjects.Count - 2 )
 										this.m_UnjoinedTables.Add( oNext.DisplayName );
 								}
