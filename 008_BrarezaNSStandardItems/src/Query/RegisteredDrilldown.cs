@@ -375,6 +375,7 @@ namespace Brareza.NS.StandardItems.Query
 				set
 				{
 					base.Name = value;
+					cacheName = null;
 				}
 			}
 
