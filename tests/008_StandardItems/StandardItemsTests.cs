@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
@@ -11,6 +12,7 @@ using Brareza.NS.Installation;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;
 using Brareza.NS.StandardItems.NSMessaging.Subscribers;
+using Brareza.NS.StandardItems.Query;
 using Brareza.NS.StandardItems.Targeting;
 using Brareza.NS.Targeting;
 using Microsoft.Win32;
@@ -107,6 +109,42 @@ namespace Brareza.Tests
 
             var ex = Assert.Throws<DatabaseNotReadyException>(() => item.CullBrarezaAgentMachineList());
             Assert.IsType<SqlException>(ex.InnerException);
+        }
+
+        // A chart view saved with a non-integer rotation loads again.
+        [Fact]
+        public void ChartViewReloadsANonIntegerRotation()
+        {
+            var sw = new StringWriter();
+            using (var xw = new System.Xml.XmlTextWriter(sw))
+                new ChartView { RotationX = 12.5f }.ToXml(xw);
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(sw.ToString());
+            Assert.Equal(12.5f, new ChartView(doc.DocumentElement).RotationX);
+        }
+
+        // A dummy report's query hands its rows to the dataset it is run into.
+        [Fact]
+        public void DummyQueryFillsTheDataSetItRunsInto()
+        {
+            var table = new DataTable("Result");
+            table.Columns.Add("Name");
+            table.Rows.Add("pc1");
+            var ds = new DataSet();
+            new DummyQuery(table).RunQuery(ds);
+            Assert.Equal("pc1", ds.Tables["Result"].Rows[0]["Name"]);
+        }
+
+        // A parameter that refers to another shows that one's current value on every read.
+        [Fact]
+        public void ParameterValueFollowsTheParameterItRefersTo()
+        {
+            var level = new TextParameter("level", "", "1");
+            var title = new TextParameter("title", "", "Level %level%");
+            title.UpdateParameterDependencies(level);
+            Assert.Equal("Level 1", title.Value);
+            level.Value = "2";
+            Assert.Equal("Level 2", title.Value);
         }
     }
 }
