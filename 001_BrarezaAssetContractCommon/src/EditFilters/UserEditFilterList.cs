@@ -69,7 +69,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xmlString);
-			return FromXml(doc.FirstChild);
+			return FromXml(doc.DocumentElement);
 		}
 
 		/// <summary>Constructs a UserEditFilterList from a UserEditFilterList node.</summary>
