@@ -249,9 +249,7 @@ namespace Brareza.NS.StandardItems.Query
 			doc.XmlResolver = null;
 			doc.LoadXml(xml);
 
-			// FirstChild is used as the builder node, so the string must start with that element
-			// and no declaration or comment.
-			FromBuilderXml(doc.FirstChild);
+			FromBuilderXml(doc.DocumentElement);
 		}
 		public void FromBuilderXml(XmlNode builderNode)
 		{
