@@ -250,9 +250,7 @@ namespace Brareza.NS.StandardItems.Query
 			System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
 			xmlDoc.LoadXml(xmlString);
 
-			// FirstChild is taken as the query node, so a leading XML declaration or comment would
-			// be passed in instead of the query element.
-			this.FromXml(xmlDoc.FirstChild);
+			this.FromXml(xmlDoc.DocumentElement);
 		}
 
 		public virtual void FromXml(System.Xml.XmlNode xml)
