@@ -41,9 +41,8 @@ namespace Brareza.NS.StandardItems.Query
 				// A null resolver means no external entities or DTDs are fetched while loading.
 				doc.XmlResolver = null;
 				doc.LoadXml(xml);
-				// FirstChild is the first node of the document; the overload below then looks for
-				// a simpleReport element under it.
-				FromXml(doc.FirstChild);
+				// The overload below looks for a simpleReport element under the root element.
+				FromXml(doc.DocumentElement);
 			}
 			catch (Exception e)
 			{
