@@ -769,7 +769,7 @@ namespace Brareza.NS.StandardItems.Query
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 			doc.LoadXml(xmlString);
-			OnFromXml(doc.FirstChild);
+			OnFromXml(doc.DocumentElement);
 		}
 
         protected override void OnFromXml(XmlNode node)
