@@ -100,7 +100,7 @@ namespace Brareza.NS.StandardItems.Query
 			xmlDoc.XmlResolver = null;
 			xmlDoc.LoadXml(xmlString);
 
-			this.FromXml(xmlDoc.FirstChild);
+			this.FromXml(xmlDoc.DocumentElement);
 		}
 
 		/// <summary>
