@@ -207,7 +207,7 @@ namespace Brareza.NS.StandardItems.Collection
 			public void UpdateOrInsert(Guid collectionGuid)
 			{
 				// Updating keeps CreatedDate and sets ModifiedDate; a first insert stores both
-				// timestamps as null, whatever this object holds.
+				// timestamps from this object.
 				string sql=
 					"if exists (select * from Collection where Guid=@collectionGuid) \n" +
 					"		update Collection\n" +
@@ -215,7 +215,7 @@ namespace Brareza.NS.StandardItems.Collection
 					"		WHERE Guid=@collectionGuid \n" +
 					" else \n" +
 					"		insert into Collection ( Guid, LegacySolutionGroupGuid, LastUpdated, LastUpdateEventDate, CreatedDate, ModifiedDate ) "+
-					"		values ( @collectionGuid, @legacySolutionGroupGuid, null, null, GETDATE(), GETDATE()); \n";
+					"		values ( @collectionGuid, @legacySolutionGroupGuid, @lastUpdated, @lastUpdateEventDate, GETDATE(), GETDATE()); \n";
 
 				using (DatabaseContext context = DatabaseContext.GetContext())
 				{
