@@ -436,17 +436,17 @@ namespace Brareza.NS.StandardItems.Policies
 		private void SaveResourceTargets()
 		{
 			List<Guid> targets = new List<Guid>();
-			try
+			foreach (Guid t in ResourceTargets.Keys)
 			{
-				foreach (Guid t in ResourceTargets.Keys)
+				try
 				{
 					TargetPolicyCache.InvalidateTarget(t);
-
-					targets.Add(t);
+				} catch(Exception e)
+				{
+					EventLog.ReportInfo("Failed to invalidate collection policy cache for item: "+ this.m_itemGuid.ToString() +" : "+ e.Message);
 				}
-			} catch(Exception e)
-			{
-				EventLog.ReportInfo("Failed to invalidate collection policy cache for item: "+ this.m_itemGuid.ToString() +" : "+ e.Message);
+
+				targets.Add(t);
 			}
 
 			ScopeConsumerHelper.UpdateAppliedResourceTargets(m_itemGuid, targets);
