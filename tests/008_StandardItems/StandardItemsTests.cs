@@ -146,5 +146,37 @@ namespace Brareza.Tests
             level.Value = "2";
             Assert.Equal("Level 2", title.Value);
         }
+
+        // Reading the agent install parameters twice with a forced 32-bit install gives the same
+        // extra-parameter argument and leaves the stored extra parameters as they were.
+        [Fact]
+        public void AgentInstallParametersAddThePlatformSwitchOncePerRead()
+        {
+            Brareza.NS.Security.Cryptography.SymmetricKeyManager.GetKey("NS.AgentSettings", Brareza.NS.Security.Cryptography.SymmetricKeyTemplate.Default).Dispose();
+            var parameters = new Brareza.NS.StandardItems.AgentSettings.CoreAgentInstallParameters { ExtraParameters = "-silent", Force32bitInstall = true };
+            ArrayList first = parameters.ParameterArray;
+            ArrayList second = parameters.ParameterArray;
+
+            Assert.Equal("-silent /platform=x86 ", first[first.IndexOf("-e") + 1]);
+            Assert.Equal(first[first.IndexOf("-e") + 1], second[second.IndexOf("-e") + 1]);
+            Assert.Equal("-silent", parameters.ExtraParameters);
+        }
+
+        private class LoadedItemAction : Brareza.NS.StandardItems.ItemActions.GenericItemAction
+        {
+            public LoadedItemAction(string xml) { var doc = new System.Xml.XmlDocument(); doc.LoadXml(xml); OnFromXml(doc.DocumentElement); }
+            public bool Check(Guid item) { return CheckPermissions(new GuidCollection { item }); }
+        }
+
+        // Permissions listed with the Pascal-case element names are required like camel-case
+        // ones, so checking an item goes to the database instead of granting it outright.
+        [Fact]
+        public void ItemActionKeepsPascalCasePermissions()
+        {
+            Registry.SetValue(DbConfiguration.RegistryKey, DbConfiguration.DsnValueName, "Server=127.0.0.1,1;Database=Brareza;Connect Timeout=1");
+            var action = new LoadedItemAction("<item><RequiredPermissions><Permission guid=\"" + Guid.NewGuid().ToString("B") + "\"/></RequiredPermissions></item>");
+
+            Assert.Throws<DatabaseNotReadyException>(() => action.Check(Guid.NewGuid()));
+        }
     }
 }
