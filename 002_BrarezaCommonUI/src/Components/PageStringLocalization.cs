@@ -111,7 +111,7 @@ namespace Brareza.Common.UI.Components
 			// Site must be set here, because the component's site name forms the key prefix. For
 			// example, a site named "Title" gives the prefix "title.ls.".
 			m_Prefix = this.Site.Name + StringResourceSuffix;
-			m_Prefix = m_Prefix.ToLower();
+			m_Prefix = m_Prefix.ToLower(CultureInfo.InvariantCulture);
 
 			// The overloads taking a Type load resources through ResourceManager(type), which is
 			// based on that type's manifest resources. The culture argument is not used in this
@@ -125,7 +125,7 @@ namespace Brareza.Common.UI.Components
 				throw new ArgumentNullException("resourceManager");
 
 			m_Prefix = this.Site.Name + StringResourceSuffix;
-			m_Prefix = m_Prefix.ToLower();
+			m_Prefix = m_Prefix.ToLower(CultureInfo.InvariantCulture);
 
 			m_resourceManager = resourceManager;
 		}
@@ -136,7 +136,7 @@ namespace Brareza.Common.UI.Components
 				throw new ArgumentNullException("designTimeResources");
 
 			m_Prefix = this.Site.Name + StringResourceSuffix;
-			m_Prefix = m_Prefix.ToLower();
+			m_Prefix = m_Prefix.ToLower(CultureInfo.InvariantCulture);
 
 			StringDictionary localizedResources = new StringDictionary();
 
