@@ -258,7 +258,7 @@ namespace Brareza.NS.UI.Controls
 			writer.Write(labelText);
 			writer.RenderEndTag();
 			writer.WriteLine();
-			writer.WriteEndTag("div");
+			writer.RenderEndTag();
 			writer.WriteLine();
 			writer.WriteLine("<!-- End of PolicyEnabledCtrl -->");
 		}
