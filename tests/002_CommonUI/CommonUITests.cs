@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Brareza.Common.UI;
@@ -72,6 +74,71 @@ namespace Brareza.Tests
             box.Text = "5";
             box.MinimumValue = 20;
             Assert.Throws<InvalidOperationException>(() => box.IsValid);
+        }
+
+        private class StatefulStatusPanel : StatusPanelControl
+        {
+            public object Save()
+            {
+                TrackViewState();
+                Width = Unit.Pixel(250);
+                return SaveViewState();
+            }
+
+            public void Load(object state)
+            {
+                LoadViewState(state);
+            }
+        }
+
+        private class NamingBox : Control, INamingContainer
+        {
+        }
+
+        [Fact]
+        public void StatusPanelControlRestoresItsSizeAfterPostBack()
+        {
+            object state = new StatefulStatusPanel().Save();
+            StatefulStatusPanel restored = new StatefulStatusPanel();
+            restored.Load(state);
+            Assert.Equal(Unit.Pixel(250), restored.Width);
+        }
+
+        [Fact]
+        public void StatusPanelShowsEachMessageOnceAfterTypeIsSet()
+        {
+            StatusPanel panel = new StatusPanel();
+            panel.Messages.Add("Disk full");
+            panel.Type = PanelType.Error;
+            StringWriter sw = new StringWriter();
+            panel.RenderControl(new HtmlTextWriter(sw));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(sw.ToString(), "Disk full"));
+        }
+
+        [Fact]
+        public void TabStripInsideNamingContainerSelectsTheClickedTab()
+        {
+            Page page = new Page();
+            NamingBox box = new NamingBox { ID = "box" };
+            TabStrip strip = new TabStrip { ID = "tabs" };
+            page.Controls.Add(box);
+            box.Controls.Add(strip);
+            NameValueCollection post = new NameValueCollection();
+            post["__EVENTTARGET"] = "box$__TAB__:General";
+
+            Assert.True(strip.LoadPostData(strip.UniqueID, post));
+            Assert.Equal("General", strip.SelectedTab);
+        }
+
+        [Fact]
+        public void TwoModalControlsOnAPageEachUseTheirOwnFields()
+        {
+            Page page = new Page();
+            ClientModalCtrl first = new ClientModalCtrl { ID = "first", ModalUrl = "a.aspx" };
+            ClientModalCtrl second = new ClientModalCtrl { ID = "second", ModalUrl = "a.aspx" };
+            page.Controls.Add(first);
+            page.Controls.Add(second);
+            Assert.NotEqual(first.GetOnClickString(), second.GetOnClickString());
         }
     }
 }
