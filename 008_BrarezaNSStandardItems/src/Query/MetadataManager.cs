@@ -35,7 +35,30 @@ namespace Brareza.NS.StandardItems.Query
 		}
 
 		/// <summary>
-		/// Builds the grouping key of a row from its server name, database id and object id.
+		/// Groups the rows of every table of the data set by object (ObjectKey): each group is an
+		/// empty clone of its source table, so ImportRow keeps the column schema, holding every
+		/// row of that object.
+		/// </summary>
+		private static void GroupRowsByObject(DataSet ds, Hashtable groups)
+		{
+			foreach (DataTable dt in ds.Tables)
+			{
+				foreach (DataRow row in dt.Rows)
+				{
+					string key = ObjectKey(row);
+					if (!groups.ContainsKey(key))
+					{
+						groups.Add(key, dt.Clone());
+					}
+					((DataTable)groups[key]).ImportRow(row);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Builds the grouping key of a row from its server name, database id and object id: a
+		/// linked-server object's key starts with its bracketed server name, a local one's with an
+		/// empty server part, so each distinct triple has its own key.
 		/// </summary>
 		private static string ObjectKey(DataRow row)
 		{
@@ -766,45 +789,7 @@ namespace Brareza.NS.StandardItems.Query
                         table = new Hashtable();
 
                         //this is where we combine the various rows together into a set of meta objects
-                        foreach (DataTable dt in ds.Tables)
-                        {
-                            foreach (DataRow row in dt.Rows)
-                            {
-                                if (row["ServerName"] == DBNull.Value)
-                                {
-                                    // The key joins server, database id and object id into one
-                                    // string, so each distinct triple lands in its own group.
-                                    if (table.ContainsKey(ObjectKey(row)))
-                                    {
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                    else
-                                    {
-                                        // Each group gets an empty clone of the source table so
-                                        // ImportRow keeps the column schema; every later row for
-                                        // the same object is appended to that clone.
-                                        table.Add(ObjectKey(row), dt.Clone());
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                }
-                                else
-                                {
-                                    // A linked-server object is keyed by its bracketed server
-                                    // name, a local one by an empty server part; ObjectKey
-                                    // keeps DBNull from being taken as a server name.
-                                    if (table.ContainsKey(ObjectKey(row)))
-                                    {
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                    else
-                                    {
-                                        table.Add(ObjectKey(row), dt.Clone());
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                }
-
-                            }
-                        }
+                        GroupRowsByObject(ds, table);
 
                         //now we cycle through the consolidated rows creating a workable meta object out of them
                         foreach (DictionaryEntry row in table)
@@ -899,37 +884,7 @@ namespace Brareza.NS.StandardItems.Query
                     metaObjects = new Hashtable();
 
                     //this is where we combine the various rows together into a set of meta objects
-                    foreach (DataTable dt in ds.Tables)
-                    {
-                        foreach (DataRow row in dt.Rows)
-                        {
-                            if (row["ServerName"] == DBNull.Value)
-                            {
-                                // Same grouping by server, database id and object id as GetAll.
-                                if (metaObjects.ContainsKey(ObjectKey(row)))
-                                {
-                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
-                                }
-                                else
-                                {
-                                    metaObjects.Add(ObjectKey(row), dt.Clone());
-                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
-                                }
-                            }
-                            else
-                            {
-                                if (metaObjects.ContainsKey(ObjectKey(row)))
-                                {
-                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
-                                }
-                                else
-                                {
-                                    metaObjects.Add(ObjectKey(row), dt.Clone());
-                                    ((DataTable)metaObjects[ObjectKey(row)]).ImportRow(row);
-                                }
-                            }
-                        }
-                    }
+                    GroupRowsByObject(ds, metaObjects);
 
                     //now we cycle through the consolidated rows creating a workable meta object out of them
                     foreach (DictionaryEntry row in metaObjects)
@@ -1120,37 +1075,7 @@ namespace Brareza.NS.StandardItems.Query
                         table = new Hashtable();
 
                         //this is where we combine the various rows together into a set of meta objects
-                        foreach (DataTable dt in ds.Tables)
-                        {
-                            foreach (DataRow row in dt.Rows)
-                            {
-                                if (row["ServerName"] == DBNull.Value)
-                                {
-                                    if (table.ContainsKey(ObjectKey(row)))
-                                    {
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                    else
-                                    {
-                                        table.Add(ObjectKey(row), dt.Clone());
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                }
-                                else
-                                {
-                                    if (table.ContainsKey(ObjectKey(row)))
-                                    {
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                    else
-                                    {
-                                        table.Add(ObjectKey(row), dt.Clone());
-                                        ((DataTable)table[ObjectKey(row)]).ImportRow(row);
-                                    }
-                                }
-
-                            }
-                        }
+                        GroupRowsByObject(ds, table);
 
 
                         //now we cycle through the consolidated rows creating a workable meta object out of them
