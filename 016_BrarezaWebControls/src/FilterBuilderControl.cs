@@ -303,7 +303,7 @@ namespace Brareza.WebControls
 			//load up the filter xml if it exists
 			if(this.FilterXmlString != String.Empty)
 			{
-				this.ScriptManager.ClientObjects.ModifyClientObject("filterXml", "stringToXml(\"" + this.FilterXmlString.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + "\")");
+				this.ScriptManager.ClientObjects.ModifyClientObject("filterXml", "stringToXml(\"" + HttpUtility.JavaScriptStringEncode(this.FilterXmlString) + "\")");
 			}
 			else
 			{

@@ -295,9 +295,8 @@ namespace Brareza.Common.UI.Controls
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append( "<script language=\"javascript\">\n" );
 			stringBuilder.Append( "function GetTabsData(){\n" );
-			// Backslashes, double quotes and line breaks are escaped so the XML fits in a
-			// JavaScript string literal.
-			stringBuilder.AppendFormat( "return \"{0}\";\n", stringWriter.ToString().Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") );
+			// The XML is encoded for a JavaScript string literal, so it fits in one.
+			stringBuilder.AppendFormat( "return \"{0}\";\n", HttpUtility.JavaScriptStringEncode( stringWriter.ToString() ) );
 			stringBuilder.Append( "}\n" );
 			stringBuilder.Append( "</script>\n" );
 
