@@ -170,7 +170,7 @@ namespace Brareza.DotNetLib.Constructs
 
 	internal class SellarixReflectedMethodInfo : SellarixReflectedMember<MethodInfo>
 	{
-		public SellarixReflectedMethodInfo(string type, string name, params Type[] arguments) : base(() => Type.GetType(type), name, arguments)
+		public SellarixReflectedMethodInfo(string type, string name, params Type[] arguments) : base(type, name, arguments)
 		{
 		}
 
