@@ -501,7 +501,7 @@ namespace Brareza.NS.StandardItems.Query
 
 
 					oDoc = new XmlDocument();
-					if(!System.String.IsNullOrEmpty( m_AdditionalFieldsLink.DialogData ))
+					if( m_AdditionalFieldsLink != null && !System.String.IsNullOrEmpty( m_AdditionalFieldsLink.DialogData ))
 					{
 						oDoc.LoadXml( m_AdditionalFieldsLink.DialogData );
 						oNodes = oDoc.SelectNodes( "fields/field" );
@@ -621,9 +621,9 @@ namespace Brareza.NS.StandardItems.Query
 								if( !bJoined )
 								{
 									if( !m_JoinedTables.Contains( oCurrent ) )
-										this.m_UnjoinedTables.Add( oCurrent.DisplayName );
+										this.m_UnjoinedTables.Add( "[" + oCurrent.DisplayName + "]" );
 									if( counter == this.m_MetaObjects.Count - 2 )
-										this.m_UnjoinedTables.Add( oNext.DisplayName );
+										this.m_UnjoinedTables.Add( "[" + oNext.DisplayName + "]" );
 								}
 							}
 							catch
@@ -674,6 +674,9 @@ namespace Brareza.NS.StandardItems.Query
 
 					bool bFirst = true;
 					string sTemp = "";
+
+					if( m_ConditionsLink == null )
+						return sReturn;
 
 					foreach( object[] temp in m_ConditionsLink.InternalStorage )
 					{
