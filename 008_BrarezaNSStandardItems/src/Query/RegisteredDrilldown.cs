@@ -380,12 +380,12 @@ namespace Brareza.NS.StandardItems.Query
 			}
 
 			/// <summary>
-			/// The first result is cached whatever the flag, so a later call with the other flag
-			/// returns the same string.
+			/// Only the localized result is cached; an unlocalized request is always worked out
+			/// afresh.
 			/// </summary>
 			public string GetDrillDownName( bool bLocalizeName )
 			{
-				if ( this.cacheName != null )
+				if ( bLocalizeName && this.cacheName != null )
 					return cacheName;
 
 				string name;
@@ -463,7 +463,8 @@ namespace Brareza.NS.StandardItems.Query
 						name = base.Name;
 					}
 				}
-				cacheName = name;
+				if ( bLocalizeName )
+					cacheName = name;
 				return name;
 			}
 
@@ -504,15 +505,14 @@ namespace Brareza.NS.StandardItems.Query
 				}
 				set
 				{
-					// The extra text is appended with no separator here, unlike the "&" used when
-					// resolving.
+					// The extra text is appended with the same "&" separator used when resolving.
 					if ( m_AdditionalParameterString == null )
 					{
 						this.referencedDrilldown.ParameterString = value;
 					}
 					else
 					{
-						this.referencedDrilldown.ParameterString = value + this.m_AdditionalParameterString;
+						this.referencedDrilldown.ParameterString = value + "&" + this.m_AdditionalParameterString;
 					}
 				}
 			}
