@@ -146,6 +146,7 @@ namespace Brareza.NS.StandardItems.Query
 			// the active query's SQL errors. m_lastSet is replaced below anyway.
 			LastResults = null;
 			LastErrors = null;
+			m_lastErrorMessage = null;
 			QueryBase.DelayedQuery delayed = null;
 			int numRowsTotal = 0;
 			string errorMessage = string.Empty;
@@ -182,7 +183,7 @@ namespace Brareza.NS.StandardItems.Query
 
 				    if (null != m_lastSet.Tables)
 				    {
-					    if (m_lastSet.Tables.Count > 0)
+					    if (m_lastSet.Tables.Count > 0 && LastResults != null)
 					    {
 						    // Counts only the table chosen by m_dataTableIndex, not the rows
 						    // across every table in the set.
@@ -320,8 +321,8 @@ namespace Brareza.NS.StandardItems.Query
 		{
 			get
 			{
-				// An explicit message takes priority over the SQL error list. It stays set until
-				// another failure or a load replaces it.
+				// An explicit message takes priority over the SQL error list. It is cleared when a
+				// run starts and set again by a failure or a load.
 				if ( null != m_lastErrorMessage )
 					return m_lastErrorMessage;
 				else if (LastErrors != null)
@@ -372,7 +373,7 @@ namespace Brareza.NS.StandardItems.Query
 		{
 			get
 			{
-				return (m_lastSet != null && (LastResults.Rows.Count < 1));
+				return (m_lastSet != null && LastResults != null && (LastResults.Rows.Count < 1));
 			}
 		}
 
@@ -604,7 +605,16 @@ namespace Brareza.NS.StandardItems.Query
 				{
 					m_dataTableIndex = int.Parse(dataSetTableIndexNode.InnerText);
 				}
-				// Replaces the whole result set with the loaded one.
+				// Replaces the whole result set with the loaded one. The saved table is moved to
+				// the selected index, after empty tables, so that LastResults returns it.
+				if (tableData.Tables.Count == 1 && m_dataTableIndex > 0)
+				{
+					DataTable savedTable = tableData.Tables[0];
+					tableData.Tables.Remove(savedTable);
+					for (int i = 0; i < m_dataTableIndex; i++)
+						tableData.Tables.Add(new DataTable(savedTable.TableName + "_" + i));
+					tableData.Tables.Add(savedTable);
+				}
 				m_lastSet = tableData;
 			}
 		}
@@ -1422,7 +1432,7 @@ namespace Brareza.NS.StandardItems.Query
 
 				//log event
 				DataClassRow data = new DataClassRow();
-				data.AddColumn(new DataClassColumn("StartTime",			m_startTime.ToString("yyyy-MM-dd HH\\:mm\\:ss") ));
+				data.AddColumn(new DataClassColumn("StartTime",			m_startTime.ToString("yyyy-MM-dd HH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture) ));
 				data.AddColumn(new DataClassColumn("ItemGuid",			m_itemGuid.ToString("B") ));
 				data.AddColumn(new DataClassColumn("ItemName",			m_itemName ));
 				// Convert.ToInt32 rounds to the nearest whole number, with halves going to even.
