@@ -26,6 +26,9 @@ namespace Brareza.NS.StandardItems.Query
         {
             ds = new DataSet();
 
+            // run any parameter queries before trying to resolve the query string.
+            this.Parameters.RunQueries();
+
             if(this.Parameters.IsFilled && this.Parameters.IsValid)
             {
                 using(DatabaseContext dc = DatabaseContext.GetContext())
