@@ -91,6 +91,7 @@ namespace Brareza.NS.StandardItems
 								        XmlNodeList sqlParams = query.SelectNodes("sqlParameters" + 
 									        "/sqlParameter");
 
+								        command.Parameters.Clear();
 								        foreach (XmlNode sqlParamNode in sqlParams)
 								        {
 									        string paramName = string.Empty;
