@@ -523,9 +523,9 @@ namespace Brareza.NS.StandardItems.SiteServer.PackageServer
                             continue;
                         string url = dr.GetString(0);
                         string snapshot;
-                        // Nullness is checked on column 2 but the value is read from column 1;
-                        // when column 2 is null the caller's nsSnapshot is used.
-                        if (dr.IsDBNull(2))
+                        // The snapshot is read from column 1; when it is null the caller's
+                        // nsSnapshot is used.
+                        if (dr.IsDBNull(1))
                             snapshot = nsSnapshot;
                         else
                             snapshot = dr.GetString(1);
