@@ -613,15 +613,16 @@ namespace Brareza.NS.StandardItems.SiteServer.PackageServer
             if (otherPackageServersInNSSite)
             {
                 Guid currentOwner;
-                if (packageRedirects.RequestAllowed(packageGuid, packageServerId, out currentOwner))
+                lock (packageRedirects)
                 {
-                    packageRedirects.TrackRequest(packageGuid, packageServerId);
+                    if (packageRedirects.RequestAllowed(packageGuid, packageServerId, out currentOwner))
+                    {
+                        packageRedirects.TrackRequest(packageGuid, packageServerId);
+                        return;
+                    }
                 }
-                else
-                {
-                    EventLog.ReportVerbose(string.Format("A Request from the specified site is already being processed. Package: {0} PackageServer: {1} Current requestor: {2}", packageGuid, packageServerId, currentOwner));
-                    throw new NSComException("A Request from the specified site is already being processed.", ErrorCode.NFYSVR_E_BUSY);
-                }
+                EventLog.ReportVerbose(string.Format("A Request from the specified site is already being processed. Package: {0} PackageServer: {1} Current requestor: {2}", packageGuid, packageServerId, currentOwner));
+                throw new NSComException("A Request from the specified site is already being processed.", ErrorCode.NFYSVR_E_BUSY);
             }
         }
 
