@@ -268,14 +268,15 @@ namespace Brareza.NS.StandardItems.SiteServer.Report
 
                 if (this.Parameters != null && this.Parameters.Contains(this.siteParam))
                 {
-                    // A null parameter value would throw here; the exception is wrapped as a
-                    // DataSourceRunException.
-                    siteGuid = new Guid(this.GetCurrentParameterValue(this.siteParam).ToString());
+                    // A null parameter value means no site filter, so all subnets are listed.
+                    object siteValue = this.GetCurrentParameterValue(this.siteParam);
+                    siteGuid = siteValue == null ? Guid.Empty : new Guid(siteValue.ToString());
                 }
                 
                 if (this.Parameters != null && this.Parameters.Contains(this.includeEncompassedSubnetsParam))
                 {
-                    includeEncompassedSubnets = Convert.ToBoolean(this.GetCurrentParameterValue(this.includeEncompassedSubnetsParam).ToString());
+                    object includeValue = this.GetCurrentParameterValue(this.includeEncompassedSubnetsParam);
+                    includeEncompassedSubnets = includeValue != null && Convert.ToBoolean(includeValue.ToString());
                 }
                 
                 dataTable.Columns.Add("Subnet Guid", typeof(Guid));
