@@ -127,8 +127,7 @@ namespace Brareza.NS.StandardItems.Targeting
 		{
 			// Filled with resource guids only; the Resource objects are loaded later, on demand.
 			DelayLoadCollection<Resource> resources = new DelayLoadCollection<Resource>();
-			// Any data access failure is swallowed and yields an empty list, so a broken lookup
-			// filters out everything rather than throwing.
+			// Any data access failure is passed on to the caller rather than yielding an empty list.
 			try
 			{
 				List<CollectionMembershipRow> collectionMembership
@@ -145,6 +144,7 @@ namespace Brareza.NS.StandardItems.Targeting
 			}
 			catch
 			{
+				throw;
 			}
 			return new ResourceList(resources);
 		}
