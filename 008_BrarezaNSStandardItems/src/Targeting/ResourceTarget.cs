@@ -164,9 +164,9 @@ namespace Brareza.NS.StandardItems.Targeting
 					// current scope stays as it is.
 					if( bScopeCollection )
 					{
-						// Dirty is set only when the GUID actually changes, so re-assigning the
+						// Dirty is set only when the selected scope actually changes, so re-assigning the
 						// same scope keeps any cached evaluation.
-						if( m_scopeCollection == null || m_scopeCollection.Guid != value )
+						if( !m_scopeCollectionInUse || m_scopeCollection == null || m_scopeCollection.Guid != value )
 						{
 							Dirty = true;
 							m_scopeCollection = new DelayLoadIScopeCollection( value, ItemLoadFlags.DelayLoad );
@@ -175,7 +175,7 @@ namespace Brareza.NS.StandardItems.Targeting
 					}
 					else if( bScopeSet )
 					{
-						if( m_scopeSet == null || m_scopeSet.Guid != value )
+						if( m_scopeCollectionInUse || m_scopeSet == null || m_scopeSet.Guid != value )
 						{
 							Dirty = true;
 							m_scopeSet = new DelayLoadIScopeSet( value, ItemLoadFlags.DelayLoad );
