@@ -142,10 +142,10 @@ namespace Brareza.NS.StandardItems.Targeting
                         // types is always treated as a collection.
                         if (guids.Contains(typeof(ScopeCollection).GUID))
                         {
-                            // Assigning the same guid again leaves Dirty and the loaded holder
+                            // Assigning the scope in use again leaves Dirty and the loaded holder
                             // untouched; a different guid replaces the holder and marks the filter
                             // dirty.
-                            if (m_scopeCollection == null || m_scopeCollection.Guid != value)
+                            if (!m_scopeCollectionInUse || m_scopeCollection == null || m_scopeCollection.Guid != value)
                             {
                                 Dirty = true;
                                 // Loading is delayed and shallow, so the item is not read here;
@@ -156,7 +156,7 @@ namespace Brareza.NS.StandardItems.Targeting
                         }
                         else if (guids.Contains(typeof(ScopeSet).GUID))
                         {
-                            if (m_scopeSet == null || m_scopeSet.Guid != value)
+                            if (m_scopeCollectionInUse || m_scopeSet == null || m_scopeSet.Guid != value)
                             {
                                 Dirty = true;
                                 m_scopeSet = new DelayLoadIScopeSet(value, ItemLoadFlags.Shallow);
