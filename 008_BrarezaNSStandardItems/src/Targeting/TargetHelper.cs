@@ -581,7 +581,7 @@ namespace Brareza.NS.StandardItems.Targeting
                 }
 
                 // A failure in the filter-collection intersection is logged and swallowed. In that
-                // case the unfiltered union of target members is returned.
+                // case an empty list is returned.
                 try {
 
                         // Perform intersection with Filter Collections
@@ -609,6 +609,7 @@ namespace Brareza.NS.StandardItems.Targeting
                 }
                 catch( Exception e ) {
                     EventLog.ReportException( "Failed to perform the filter collection guid intersection", e );
+                    return new Collection.Scoping.ResourceList( new DelayLoadCollection<Resource>() );
                 }
 
                 return new Collection.Scoping.ResourceList( new DelayLoadCollection<Resource>( targetMembersGuids ) );
