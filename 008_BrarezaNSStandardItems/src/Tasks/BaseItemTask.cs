@@ -58,9 +58,10 @@ namespace Brareza.NS.StandardItems.Tasks
 
         public void Stop()
         {
-			// Stop only sets a flag; subclasses must poll IsStopRequested in OnExecuteTask, and
-			// OnStop is never called here.
+			// Stop sets a flag and then calls OnStop; subclasses must poll IsStopRequested in
+			// OnExecuteTask.
 			m_bStopRequested = true;
+			OnStop();
         }
 
         protected virtual object OnExecuteTask(Hashtable taskArgs)
