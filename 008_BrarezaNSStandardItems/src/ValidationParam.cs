@@ -54,7 +54,7 @@ namespace Brareza.NS.StandardItems
             else
                 newParam.name = string.Empty;
 
-            attributeNode = paramNode.Attributes.GetNamedItem("coreSettingType");
+            attributeNode = paramNode.Attributes.GetNamedItem("coreSettingName") ?? paramNode.Attributes.GetNamedItem("coreSettingType");
             if (attributeNode != null)
                 newParam.coreSettingName = attributeNode.Value;
             else
