@@ -125,9 +125,8 @@ namespace Brareza.Profiling.SQLProfiling
             // constructor on read.
             writer.Write(data.operationID.ToString());
             writer.Write(data.duration);
-            // BinaryWriter throws on a null string, so an event with a null error condition cannot
-            // be written.
-            writer.Write(data.errorCondition);
+            // BinaryWriter throws on a null string, so a null error condition is written as empty.
+            writer.Write(data.errorCondition ?? string.Empty);
         }
         
         /// <summary>
@@ -161,9 +160,9 @@ namespace Brareza.Profiling.SQLProfiling
         /// <returns>bool</returns>
         public override bool ContainsSubstring(string substring)
         {
-            // Ordinal-insensitive rules do not apply; IndexOf uses the current culture and fails
-            // with a null error condition.
-            if (this.errorCondition.IndexOf(substring) > -1)
+            // Ordinal-insensitive rules do not apply; IndexOf uses the current culture. A null
+            // error condition contains nothing.
+            if (this.errorCondition != null && this.errorCondition.IndexOf(substring) > -1)
                 return true;
             return false;
         }
