@@ -295,6 +295,7 @@ namespace Brareza.Profiling.Support
                         }
                         catch
                         {
+                            lastRegistryAccess = DateTime.UtcNow;
                             Write(LogSeverity.ProfilerEnhanced, "Failed to get Profiler registry settings.");
                             enhancedProfilerLogging = false;
                             profilerSelfProfiling = false;
@@ -528,8 +529,8 @@ namespace Brareza.Profiling.Support
 
 
 
-            // Set only when WaitOne returns true; the finally releases the mutex only in that
-            // case.
+            // Set when WaitOne returns true or the mutex is taken over after being abandoned; the
+            // finally releases the mutex only in those cases.
             bool mutexGotOwnership = false;
             try
             {
@@ -549,6 +550,7 @@ namespace Brareza.Profiling.Support
                 {
                     //this exception occurs when the mutex was acquired by a thread 
                     //that was not released appropriately via Mutex.ReleaseMutex before the thread exited 
+                    mutexGotOwnership = true;
                 }
 
 
@@ -634,8 +636,10 @@ namespace Brareza.Profiling.Support
                                 }
                                 catch (IOException)
                                 {
-                                    // A move that fails with an IOException also moves on to the
-                                    // next number.
+                                    // A move that fails with an IOException moves on to the next
+                                    // number only if that name was taken; otherwise rotation stops.
+                                    if (!File.Exists(Path.Combine(logFolder, LogSupport.logFileName.Replace(".", renumber.ToString(CultureInfo.InvariantCulture) + "."))))
+                                        break;
                                     ++renumber;
                                 }
                             }
