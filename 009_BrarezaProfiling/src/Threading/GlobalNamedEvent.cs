@@ -42,6 +42,7 @@ namespace Brareza.Profiling.Threading
 			securityAttributes.SecurityDescriptor = securityDescriptor;
 
 			eventHandle = CreateEvent(securityAttributes, manualReset, initialState, eventName);
+			bool alreadyExists = Marshal.GetLastWin32Error() == 183; // ERROR_ALREADY_EXISTS
 
 			if(eventHandle == IntPtr.Zero)
 			{
@@ -50,10 +51,13 @@ namespace Brareza.Profiling.Threading
 
 			this.SafeWaitHandle = new SafeWaitHandle(eventHandle, true);
 
-			if(initialState)
-				this.Set();
-			else
-				this.Reset();
+			if(!alreadyExists)
+			{
+				if(initialState)
+					this.Set();
+				else
+					this.Reset();
+			}
 
 			
 		}
