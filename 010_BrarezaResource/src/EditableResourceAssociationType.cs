@@ -173,8 +173,13 @@ namespace Brareza.Resource
 			// loading.
 			if (node != null) AllowSelfAssociation = Boolean.Parse(node.InnerText);
 
+			node = itemNode.SelectSingleNode(GeneralConstants.ResourceAssociationReverseDisplayNameXMLTag);
+			string reverseName = (node != null) ? node.InnerText : null;
+
 			// The derived fields are read before the base class loads the rest of the item.
 			base.OnFromXml(itemNode);
+
+			if (reverseName != null) ReverseDisplayName = reverseName;
 		}
 
 		/// <summary>
