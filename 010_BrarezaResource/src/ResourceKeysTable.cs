@@ -193,7 +193,7 @@ namespace Brareza.Resource
 
             xmlBuilder.WriteStartElement( "resourceKeys" );
 
-            foreach( DataRow row in Rows )
+            foreach( DataRow row in Select() )
             {
                 xmlBuilder.WriteStartElement( "resourceKey" );
                 xmlBuilder.WriteAttributeString( "name", row[ "KeyName" ].ToString() );
@@ -214,9 +214,9 @@ namespace Brareza.Resource
             if( m_resourceGuid == Guid.Empty )
                 throw new BrireRenResourceNotFoundException();
             
-            // Row.Delete on an Added row removes it from the collection during this loop, so a
-            // table holding unsaved new rows can throw here.
-            foreach( DataRow row in this.Rows )
+            // Row.Delete on an Added row removes it from the collection, so the loop runs over a
+            // snapshot of the current rows.
+            foreach( DataRow row in this.Select() )
             {
                 row.Delete();
             }
