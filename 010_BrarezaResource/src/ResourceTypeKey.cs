@@ -106,6 +106,15 @@ namespace Brareza.Resource
             // is the resourceTypeKey item.
             if( ResourceTypes != null )
             {
+                // References from an earlier save are cleared first, so types no longer listed are
+                // not restored by OnLoad.
+                using( DatabaseContext databaseContext = DatabaseContext.GetContext() )
+                {
+                    SqlCommand command = (SqlCommand) databaseContext.CreateCommand( "DELETE FROM ItemReference WHERE ChildItemGuid = @childItemGuid AND Hint = 'resourcetypekey'" );
+                    command.Parameters.AddWithValue( "@childItemGuid", this.Guid );
+                    command.ExecuteNonQuery();
+                }
+
                 foreach( Guid resourceTypeGuid in ResourceTypes )
                 {
                     // Resource types that fail to load are skipped; the rest are saved, each with
