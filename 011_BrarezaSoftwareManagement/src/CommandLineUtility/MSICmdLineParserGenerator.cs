@@ -40,7 +40,7 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
         internal const string SW_QUIET = "QUIET";
         internal const string SW_PASSIVE = "PASSIVE";
         internal const string SW_FORCERESTART = "FORCERESTART";
-        internal const string SW_PROMTRESTART = "PROMTRESTART";
+        internal const string SW_PROMTRESTART = "PROMPTRESTART";
         internal const string SW_NORESTART = "NORESTART";
 
 
@@ -744,7 +744,7 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
             }
 
             // Mode is set only after all switches exist, because the first main switch in the list
-            // decides it.
+            // with a concrete mode decides it.
             ProcessSwitches(returnMSI);
 
             return returnMSI;
@@ -754,9 +754,9 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
         {
             foreach (var sw in msiCmdLine.m_mainSwitches)
             {
-                // Only the first main switch sets the mode; later main switches never change it
-                // once it is set.
-                if (msiCmdLine.m_mode == InstallMode.NotSet)
+                // Only the first main switch with a concrete mode sets the mode; later main
+                // switches never change it once it is set.
+                if ((msiCmdLine.m_mode == InstallMode.NotSet || msiCmdLine.m_mode == InstallMode.Any) && sw.SituableMode != InstallMode.NotSet)
                 {
                     msiCmdLine.m_mode = sw.SituableMode;
                     // We need to check transforms for an installation through advertisement. 
@@ -764,7 +764,7 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
                     {
                         // Transforms given with /t under advertise go into the same list as
                         // TRANSFORMS= properties, so both kinds come out as one TRANSFORMS= value.
-                        msiCmdLine.TransformsPropertyParsing(((MSISwitchAdverts)sw).GetTransforms());
+                        msiCmdLine.TransformsPropertyParsing(((MSISwitchAdverts)sw).GetTransforms() ?? "");
                     }
                 }
             }
