@@ -194,6 +194,11 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
 				svsCmdLine.LayerGuid = Guid.Empty;
 			}
 
+			if(iIndex >= fullCmdUpper.Length)
+			{
+				return;
+			}
+
 			string cmd = string.Empty;
 			if(fullCmdUpper[iIndex] == '"')
 			{
@@ -301,8 +306,8 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
 		private static bool IsForceSet(string cmd)
 		{
 			var bForce = false;
-			// Matches anywhere in the line, including inside a path. "-F" already covers "-FORCE".
-			if(cmd.Contains("-F") || cmd.Contains("-FORCE"))
+			// Matches after a space anywhere in the line, including inside a path. " -F" already covers " -FORCE".
+			if(cmd.Contains(" -F") || cmd.Contains(" -FORCE"))
 			{
 				bForce = true;
 			}
@@ -373,8 +378,8 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
 		private static bool IsActivateSet(string cmd)
 		{
 			var bActivate = false;
-			// " A" matches any word that starts with A after a space, not only the bare token.
-			if(cmd.Contains(" ACTIVATE") || cmd.Contains(" A") || cmd.Contains(" \"A\"") || cmd.Contains(" \"ACTIVATE\""))
+			// " A" matches only as a bare token, followed by a space or the end of the line.
+			if(cmd.Contains(" ACTIVATE") || cmd.Contains(" A ") || cmd.EndsWith(" A", StringComparison.Ordinal) || cmd.Contains(" \"A\"") || cmd.Contains(" \"ACTIVATE\""))
 			{
 					bActivate =  true;
 			}
@@ -403,7 +408,7 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
 					}
 					else
 					{
-						if(cmd[i+3] == ' ')  // If there is another space after the " D", it is a Deactivate
+						if(cmd[i+2] == ' ')  // If there is another space after the " D", it is a Deactivate
 						{
 							bDeactivate = true;
 						}
