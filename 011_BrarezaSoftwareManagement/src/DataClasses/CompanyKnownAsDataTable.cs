@@ -34,7 +34,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 
 		protected CompanyKnownAsDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			this.InitClass();
+			this.InitVars();
 		}
 		
 		[System.ComponentModel.Browsable(false)]
@@ -86,8 +86,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 		public CompanyKnownAsRow AddKnownAsEntry(string Name)
 		{
 			CompanyKnownAsRow rowCompanyKnownAsRow = ((CompanyKnownAsRow)(this.NewRow()));
-            // This method nulls the id before adding the row, unlike the row constructor.
-            rowCompanyKnownAsRow["_id"] = System.DBNull.Value;
+            // _id keeps the auto-increment value assigned by NewRow.
 			rowCompanyKnownAsRow["_ResourceGuid"] = System.Guid.Empty;
 			rowCompanyKnownAsRow["Name"] = Name;
 			this.Rows.Add(rowCompanyKnownAsRow);
@@ -215,7 +214,8 @@ namespace Brareza.SoftwareManagement.DataClasses
 			this.tableCompanyKnownAs = ((CompanyKnownAsDataTable)(this.Table));
             // New rows start with an empty GUID to satisfy the non-null constraint until the
             // owning resource is assigned.
-            this[tableCompanyKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableCompanyKnownAs._ResourceGuidColumn))
+                this[tableCompanyKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
 		}
 
 		[System.CLSCompliant(false)]
