@@ -37,7 +37,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 
 		protected ErrorCodeDetailsDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			this.InitClass();
+			this.InitVars();
 		}
 		
 		[System.ComponentModel.Browsable(false)]
