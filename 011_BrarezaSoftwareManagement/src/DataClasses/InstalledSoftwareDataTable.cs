@@ -42,12 +42,12 @@ namespace Brareza.SoftwareManagement.DataClasses {
   }
   
   /// <summary>
-  /// Deserialization constructor. The columns are added again here, after the base has restored its
+  /// Deserialization constructor. The column fields are rebound here, after the base has restored its
   /// own state.
   /// </summary>
   protected InstalledSoftwareDataTable(SerializationInfo info, StreamingContext context) : 
    base(info, context) {
-   this.InitClass();
+   this.InitVars();
   }
   
   [Browsable(false)]
@@ -263,7 +263,9 @@ namespace Brareza.SoftwareManagement.DataClasses {
   internal InstalledSoftwareRow(DataRowBuilder rb) : 
    base(rb) {
    this.tableInstalledSoftware = ((InstalledSoftwareDataTable)(this.Table));
-   this[this.tableInstalledSoftware._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+   if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableInstalledSoftware._ResourceGuidColumn)) {
+    this[this.tableInstalledSoftware._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+   }
   }
   
   [CLSCompliant(false)]
