@@ -67,12 +67,13 @@ namespace Brareza.SoftwareManagement.DataClasses
 		}
 
 		/// <summary>
-		/// Deserialization constructor; the columns are rebuilt after the base state is restored.
+		/// Deserialization constructor; the column fields are rebound after the base has restored the
+		/// columns.
 		/// </summary>
 		protected MSIProductsDataTable(SerializationInfo info, StreamingContext context) :
 			base(info, context)
 		{
-			this.InitClass();
+			this.InitVars();
 		}
 
 		#endregion
@@ -342,7 +343,8 @@ namespace Brareza.SoftwareManagement.DataClasses
 			base(rb)
 		{
 			this.tableMSIProducts = ((MSIProductsDataTable)(this.Table));
-            this[this.tableMSIProducts._ResourceGuidColumn.ColumnName] = Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableMSIProducts._ResourceGuidColumn))
+                this[this.tableMSIProducts._ResourceGuidColumn.ColumnName] = Guid.Empty;
 		}
 
 		#region Properties
@@ -398,14 +400,20 @@ namespace Brareza.SoftwareManagement.DataClasses
 		}
 
 		/// <summary>
-		/// The column allows DBNull, but this getter has no null check and throws
-		/// InvalidCastException on a null upgrade code.
+		/// Throws StrongTypingException on DBNull; check IsMsiUpgradeCodeNull first.
 		/// </summary>
 		public System.Guid MsiUpgradeCode
 		{
 			get
 			{
-				return ((System.Guid)(this[this.tableMSIProducts.MsiUpgradeCodeColumn]));
+				try
+				{
+					return ((System.Guid)(this[this.tableMSIProducts.MsiUpgradeCodeColumn]));
+				}
+				catch (System.InvalidCastException e)
+				{
+					throw new StrongTypingException("Cannot get value because it is DBNull.", e);
+				}
 			}
 			set
 			{
@@ -493,6 +501,14 @@ namespace Brareza.SoftwareManagement.DataClasses
 		public void SetInstallDateNull()
 		{
 			this[this.tableMSIProducts.InstallDateColumn] = System.Convert.DBNull;
+		}
+
+		/// <summary>
+		/// Check this before reading MsiUpgradeCode, which throws on a null value.
+		/// </summary>
+		public bool IsMsiUpgradeCodeNull()
+		{
+			return this.IsNull(this.tableMSIProducts.MsiUpgradeCodeColumn);
 		}
 
 		#endregion
