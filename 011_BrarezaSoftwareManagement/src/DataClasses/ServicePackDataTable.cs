@@ -39,12 +39,12 @@ namespace Brareza.SoftwareManagement.DataClasses
 		}
 
 		/// <summary>
-		/// Deserialization path; columns are rebuilt here, so the column fields are set before any
-		/// row is read.
+		/// Deserialization path; the base restores the columns, and the column fields are bound to
+		/// them here.
 		/// </summary>
 		protected ServicePackDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			InitClass();
+			InitVars();
 		}
 
 		/// <summary>
@@ -268,7 +268,8 @@ namespace Brareza.SoftwareManagement.DataClasses
 			tableServicePack = (ServicePackDataTable)Table;
 			// Every new row starts with an empty resource Guid so the non-null rule on
 			// _ResourceGuid holds before the caller sets it.
-			this[tableServicePack._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+			if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableServicePack._ResourceGuidColumn))
+				this[tableServicePack._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
 		}
 
 		/// <summary>
