@@ -43,7 +43,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 
 		protected SoftwareComponentDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			InitClass();
+			InitVars();
 		}
 
 		[Browsable(false)]
@@ -294,7 +294,8 @@ namespace Brareza.SoftwareManagement.DataClasses
 			tableSoftwareComponent = (SoftwareComponentDataTable)Table;
 			// Seeds an empty resource Guid so the non-null rule on _ResourceGuid holds before the
 			// caller sets the real owner.
-			this[tableSoftwareComponent._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+			if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableSoftwareComponent._ResourceGuidColumn))
+				this[tableSoftwareComponent._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
 		}
 
 		/// <summary>
