@@ -36,7 +36,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 
 		protected SoftwareComponentKnownAsDataTable(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			InitClass();
+			InitVars();
 		}
 
 		[Browsable(false)]
@@ -100,9 +100,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 		public SoftwareComponentKnownAsRow AddKnownAsEntry(string Name)
 		{
 			SoftwareComponentKnownAsRow rowSoftwareComponentKnownAsRow = (SoftwareComponentKnownAsRow)(this.NewRow());
-			// DBNull is accepted for _id because this table allows null ids, unlike the other
-			// tables.
-			rowSoftwareComponentKnownAsRow["_id"] = System.DBNull.Value;
+			// _id keeps the auto-increment value assigned by NewRow.
 			rowSoftwareComponentKnownAsRow["_ResourceGuid"] = System.Guid.Empty;
 			rowSoftwareComponentKnownAsRow["Name"] = Name;
 			this.Rows.Add(rowSoftwareComponentKnownAsRow);
@@ -149,7 +147,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 			columnName = new DataColumn("Name", typeof(string), null, System.Data.MappingType.Element);
 			base.Columns.Add(columnName);
 			column_id.AutoIncrement = true;
-			// Unlike the other tables, _id may be null here, which AddKnownAsEntry relies on.
+			// Unlike the other tables, _id may be null here.
 			column_id.AllowDBNull = true;
 			column_id.ReadOnly = true;
 			// Name has no length limit and may be null; the Name getter maps null to an empty
@@ -229,9 +227,10 @@ namespace Brareza.SoftwareManagement.DataClasses
 		{
 			// The table field must be set before any typed accessor reads a column.
 			tableSoftwareComponentKnownAs = (SoftwareComponentKnownAsDataTable)Table;
-			// Seeds an empty resource Guid so the non-null rule on _ResourceGuid holds from
-			// creation.
-			this[tableSoftwareComponentKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+			// Seeds an empty resource Guid, when none is set, so the non-null rule on
+			// _ResourceGuid holds from creation.
+			if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableSoftwareComponentKnownAs._ResourceGuidColumn))
+				this[tableSoftwareComponentKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
 		}
 
 		/// <summary>
