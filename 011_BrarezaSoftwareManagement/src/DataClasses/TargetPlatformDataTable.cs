@@ -49,7 +49,7 @@ namespace Brareza.SoftwareManagement.DataClasses {
 
         protected TargetPlatformDataTable(SerializationInfo info, StreamingContext context) : 
                 base(info, context) {
-            this.InitClass();
+            this.InitVars();
         }
 
         /// <summary>
@@ -243,9 +243,11 @@ namespace Brareza.SoftwareManagement.DataClasses {
         internal TargetPlatformRow(DataRowBuilder rb) : 
                 base(rb) {
             this.tableTargetPlatform = ((TargetPlatformDataTable)(this.Table));
-            // Fills the non-null _ResourceGuid column at creation, so a new row passes the
-            // AllowDBNull check before its owner is known.
-            this[this.tableTargetPlatform._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            // Fills the non-null _ResourceGuid column at creation when it holds no value, so a new
+            // row passes the AllowDBNull check before its owner is known.
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableTargetPlatform._ResourceGuidColumn)) {
+                this[this.tableTargetPlatform._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            }
         }
         
         [CLSCompliant(false)]
