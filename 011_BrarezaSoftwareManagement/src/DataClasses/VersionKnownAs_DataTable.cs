@@ -46,7 +46,7 @@ namespace Brareza.SoftwareManagement.DataClasses {
 
         protected VersionKnownAsDataTable(SerializationInfo info, StreamingContext context) : 
                 base(info, context) {
-            this.InitClass();
+            this.InitVars();
         }
 
         /// <summary>
@@ -230,7 +230,9 @@ namespace Brareza.SoftwareManagement.DataClasses {
             this.tableVersionKnownAs = ((VersionKnownAsDataTable)(this.Table));
             // Fills the non-null _ResourceGuid column so a new row is valid before its owner is
             // set.
-            this[this.tableVersionKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableVersionKnownAs._ResourceGuidColumn)) {
+                this[this.tableVersionKnownAs._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            }
         }
         
         [CLSCompliant(false)]
