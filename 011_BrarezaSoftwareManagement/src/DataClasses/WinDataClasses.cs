@@ -91,13 +91,13 @@ namespace Brareza.SoftwareManagement.DataClasses
         }
 
         /// <summary>
-        /// Deserialization rebuilds the columns through InitClass as well, so serialized and
-        /// freshly built tables share one schema.
+        /// Deserialization restores the columns in the base constructor and rebinds them through
+        /// InitVars, so serialized and freshly built tables share one schema.
         /// </summary>
         protected SoftwareExecutionDataTable(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            InitClass();
+            InitVars();
         }
 
         [Browsable(false)]
@@ -300,7 +300,8 @@ namespace Brareza.SoftwareManagement.DataClasses
             : base(rb)
         {
             tableSoftwareExecution = (SoftwareExecutionDataTable)Table;
-            this[tableSoftwareExecution._ResourceGuidColumn.ColumnName] = Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableSoftwareExecution._ResourceGuidColumn))
+                this[tableSoftwareExecution._ResourceGuidColumn.ColumnName] = Guid.Empty;
         }
 
         [CLSCompliant(false)]
