@@ -29,7 +29,8 @@ namespace Brareza.SoftwareManagement.DataClasses
             this.tableErrorCode = ((ErrorCodeDetailsDataTable)(this.Table));
             // _ResourceGuid does not allow DBNull, so every new row starts with Guid.Empty there.
             // Without it, adding a freshly created row to the table would fail on that column.
-            this[this.tableErrorCode._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableErrorCode._ResourceGuidColumn))
+                this[this.tableErrorCode._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
         }
         
         [System.CLSCompliant(false)]
@@ -298,13 +299,13 @@ namespace Brareza.SoftwareManagement.DataClasses
         }
 
         /// <summary>
-        /// Each constructor, including the one used for deserialization, runs InitClass so that the
-        /// column fields are always set.
+        /// The deserialization constructor runs InitVars to bind the column fields to the restored
+        /// columns; the other constructors run InitClass.
         /// </summary>
         protected FileDetailsDataTable(SerializationInfo info, StreamingContext context) : 
                 base(info, context)
         {
-            this.InitClass();
+            this.InitVars();
         }
         
         [Browsable(false)]
@@ -542,7 +543,8 @@ namespace Brareza.SoftwareManagement.DataClasses
             this.tableFileDetails = ((FileDetailsDataTable)(this.Table));
             // _ResourceGuid does not allow DBNull, so every new row starts with Guid.Empty there.
             // Without it, adding a freshly created row to the table would fail on that column.
-            this[this.tableFileDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableFileDetails._ResourceGuidColumn))
+                this[this.tableFileDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
         }
         
         [System.CLSCompliant(false)]
@@ -777,13 +779,13 @@ namespace Brareza.SoftwareManagement.DataClasses
         }
 
         /// <summary>
-        /// Each constructor, including the one used for deserialization, runs InitClass so that the
-        /// column fields are always set.
+        /// The deserialization constructor runs InitVars to bind the column fields to the restored
+        /// columns; the other constructors run InitClass.
         /// </summary>
         protected InstalledFileDetailsDataTable(SerializationInfo info, StreamingContext context) : 
                 base(info, context)
         {
-            this.InitClass();
+            this.InitVars();
         }
         
         [Browsable(false)]
@@ -1058,7 +1060,8 @@ namespace Brareza.SoftwareManagement.DataClasses
             this.tableInstalledFileDetails = ((InstalledFileDetailsDataTable)(this.Table));
             // _ResourceGuid does not allow DBNull, so every new row starts with Guid.Empty there.
             // Without it, adding a freshly created row to the table would fail on that column.
-            this[this.tableInstalledFileDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableInstalledFileDetails._ResourceGuidColumn))
+                this[this.tableInstalledFileDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
         }
         
         [System.CLSCompliant(false)]
