@@ -89,7 +89,7 @@ namespace Brareza.SoftwareManagement.Folders {
 				for (int i = 0; i < contextMenu.Items.Count; i++)
 				{
 					if (contextMenu.Items[i] != null && contextMenu.Items[i].Guid == snapshotImportContextMenu)
-						contextMenu.Items.Remove(contextMenu.Items[i].Guid);
+						contextMenu.Items.Remove(contextMenu.Items[i--].Guid);
 					else if (contextMenu.Items[i] != null && contextMenu.Items[i].Guid == importContextMenu)
 					{
 						contextMenu.Items.Remove(contextMenu.Items[i].Guid);
