@@ -62,9 +62,8 @@ namespace Brareza.SoftwareManagement
         }
 
         /// <summary>
-        /// Opens the package read-only and returns the concatenated group checksums. Only the
-        /// directory and component maps are cleared between calls. The self-registration map keeps
-        /// entries from earlier packages, which can change later fingerprints.
+        /// Opens the package read-only and returns the concatenated group checksums. The directory,
+        /// component and self-registration maps are cleared between calls.
         /// </summary>
         public string GetMsiFingerprint(string sMsiPath)
         {
@@ -73,6 +72,7 @@ namespace Brareza.SoftwareManagement
             {
                 m_msDirectoryPath.Clear();
                 m_msComponentDirectory.Clear();                
+                m_msSelfReg.Clear();
                 GenerateHash(msiDatabase);
                 sFingerprint = m_csCompleteMSIHash;
             }
@@ -323,6 +323,10 @@ namespace Brareza.SoftwareManagement
 
         private void GetSelfRegFiles(Microsoft.Deployment.WindowsInstaller.Database msiDatabase)
         {
+            if (!msiDatabase.Tables.Contains("SelfReg"))
+            {
+                return;
+            }
             using (View view = msiDatabase.OpenView("SELECT `File_`,`Cost` from SelfReg"))
             {
                 foreach (Record record in view)
@@ -347,6 +351,10 @@ namespace Brareza.SoftwareManagement
         /// </summary>
         private void GetFontFiles(Microsoft.Deployment.WindowsInstaller.Database msiDatabase)
         {
+            if (!msiDatabase.Tables.Contains("Font"))
+            {
+                return;
+            }
             using (View view = msiDatabase.OpenView("SELECT `File_`,`FontTitle` from Font"))
             {
                 foreach (Record record in view)
@@ -399,6 +407,10 @@ namespace Brareza.SoftwareManagement
             if (iDirOverride > 0)
             {
                 iDirCount = iDirOverride;
+            }
+            if (!msiDatabase.Tables.Contains(sQuery.Substring(sQuery.LastIndexOf(" from ") + 6)))
+            {
+                return dwRetVal;
             }
             using (View view = msiDatabase.OpenView(sQuery))
             {

@@ -22,6 +22,11 @@ namespace Microsoft.Deployment.WindowsInstaller
 			get { throw InstallerException.NoMsi( "SummaryInfo" ); }
 		}
 
+		public TableCollection Tables
+		{
+			get { throw InstallerException.NoMsi( "Tables" ); }
+		}
+
 		public View OpenView( string sql )
 		{
 			throw InstallerException.NoMsi( sql );
