@@ -222,10 +222,10 @@ namespace Brareza.SoftwareManagement.Resources
 
 								// Get Section names
 								uint sectionCIBufferSize = 32767;
-								IntPtr sectionCIPointer = Marshal.AllocCoTaskMem((int)sectionCIBufferSize);
+								IntPtr sectionCIPointer = Marshal.AllocCoTaskMem((int)sectionCIBufferSize * sizeof(char));
 								// The return value counts characters without the final terminator;
-								// 32767 characters fit in the buffer, since it is allocated in
-								// bytes.
+								// 32767 characters fit in the buffer, since it is allocated at
+								// two bytes per character.
 								uint sectionCIBufferContents = ISExeInstallationFileResource.GetPrivateProfileSectionNamesW(sectionCIPointer, sectionCIBufferSize, tempFile);
 
 								if (sectionCIBufferContents > 0)
@@ -254,7 +254,7 @@ namespace Brareza.SoftwareManagement.Resources
 							{
 								// Get Section names
 								uint sectionCIBufferSize = 32767;
-								IntPtr sectionCIPointer = Marshal.AllocCoTaskMem((int)sectionCIBufferSize);
+								IntPtr sectionCIPointer = Marshal.AllocCoTaskMem((int)sectionCIBufferSize * sizeof(char));
 								uint sectionCIBufferContents = ISExeInstallationFileResource.GetPrivateProfileSectionNamesW(sectionCIPointer, sectionCIBufferSize, tempFile);
 
 								if (sectionCIBufferContents > 0)
