@@ -59,14 +59,14 @@ namespace Brareza.SoftwareManagement.Resources
         /// </summary>
         public override Version Version
         {
-            // Looks up an installed product by Description; when that fails, a warning is logged
+            // Looks up an installed product by MsiProductCode; when that fails, a warning is logged
             // and null is returned rather than throwing, so callers must handle a null Version.
             get
             {
                 Version versionReturn = null;
                 try
                 {
-                    ProductInstallation productInstall = new ProductInstallation(this.Description);
+                    ProductInstallation productInstall = new ProductInstallation(this.MsiProductCode.ToString("B").ToUpperInvariant());
                     versionReturn = productInstall.ProductVersion;
                 }
                 catch (Exception ex)
