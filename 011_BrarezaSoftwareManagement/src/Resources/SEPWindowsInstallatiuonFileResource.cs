@@ -18,10 +18,11 @@ namespace Brareza.SoftwareManagement.Resources {
         private static readonly byte[] _7zipSignature = {0x37, 0x7A, 0xBC, 0xAF, 0x27, 0x1C};
         private static string _zipArchiveName = "sep.zip";
         /// <summary>
-        /// Static, so the version read by GetComponentDetails is shared by every instance and is
+        /// Per instance, so the version read by GetComponentDetails belongs to this resource and is
         /// what GeneratePrograms later tests.
         /// </summary>
-        private static string _version;
+        [NonSerialized]
+        private string _version;
         private BrarezaResourceManager rm = new BrarezaResourceManager(typeof(SEPWindowsInstallatiuonFileResource));
         private PackageType _packageType;
 
