@@ -70,7 +70,7 @@ namespace Brareza.SoftwareManagement.SDK
                 drSoftwareProductFilters.AddResource(filter.ProductGuid, false);
                 SoftwareProductFilterHelper
                     .ToFilterList(filter)
-                    .Aggregate(0, (idx, filterString) =>
+                    .Aggregate(1, (idx, filterString) =>
                     {
                         drSoftwareProductFilters.SetColumn(string.Format("c{0}", idx), filterString);
                         return idx + 1;
