@@ -197,6 +197,9 @@ namespace Brareza.SoftwareManagement.SearchEngine
 						CodeProfiler.Attach(prof, "SoftwareResourceType", GetType());
 					}
 					
+					m_lstParsedSearchEntries.Clear();
+					m_lstGeneratedWhereConditions.Clear();
+					m_nvcParameters.Clear();
 					//Load Defaults
 					if (EventLog.IsVerbose)
 					{
@@ -444,10 +447,10 @@ namespace Brareza.SoftwareManagement.SearchEngine
 		
 		
 		/// <summary>
-		/// Turns entries into one bracketed boolean chain. Entry 0 opens a group. Level 0 closes
-		/// the current group and opens a new one joined by its condition. Level 1 joins inside the
-		/// current group. For example, A, then B (level 1, AND), then C (level 0, OR) renders as
-		/// "(A AND(B ) OR ( (C", and GetSearchQuery closes it with " ))".
+		/// Turns entries into one bracketed boolean chain. The first entry that renders opens a
+		/// group. Level 0 closes the current group and opens a new one joined by its condition.
+		/// Level 1 joins inside the current group. For example, A, then B (level 1, AND), then C
+		/// (level 0, OR) renders as "(A AND(B ) OR ( (C", and GetSearchQuery closes it with " ))".
 		/// </summary>
 		private void PrepareWhereList()
 		{
@@ -472,10 +475,10 @@ namespace Brareza.SoftwareManagement.SearchEngine
 				}
 				
 				//Fix the condition expression
-				if (i == 0)
+				if (m_lstGeneratedWhereConditions.Count == 0)
 				{
 					// NOT on the first entry negates the whole opening group.
-					if (tmpSearchEntry.Condition == "NOT")
+					if (string.Equals(tmpSearchEntry.Condition, "NOT", StringComparison.OrdinalIgnoreCase))
 						renderText = " NOT (" + renderText;
 					else
 						renderText = " (" + renderText;
@@ -484,14 +487,17 @@ namespace Brareza.SoftwareManagement.SearchEngine
 				{
 					string strCondition = GetConditionOperator(tmpSearchEntry.Condition);
 					// NOT on its own cannot join two groups, so it becomes AND NOT.
-					if (strCondition != "NOT")
+					if (!string.Equals(strCondition, "NOT", StringComparison.OrdinalIgnoreCase))
 						renderText = " ) " + strCondition + " ( " + renderText;
 					else
 						renderText = " ) AND " + strCondition + " ( " + renderText;
 				}
 				else if (tmpSearchEntry.Level == 1)
 				{
-					renderText = GetConditionOperator(tmpSearchEntry.Condition) + renderText;
+					string strCondition = GetConditionOperator(tmpSearchEntry.Condition);
+					if (string.Equals(strCondition, "NOT", StringComparison.OrdinalIgnoreCase))
+						strCondition = " AND " + strCondition;
+					renderText = strCondition + renderText;
 				}
 
 
@@ -850,7 +856,7 @@ namespace Brareza.SoftwareManagement.SearchEngine
 				string tableName = oDBField.DatabaseFieldName.Substring(0, oDBField.DatabaseFieldName.IndexOf(".", StringComparison.Ordinal));
 				string tableAlias = tableName.Trim(new char[]{'[',']'});
 				if( MainTable.DatabaseTableName.ToLower() == tableName.ToLower() ||
-				   MainTable.AliasName.ToLower() == tableAlias.ToLower()
+				   (MainTable.AliasName != null && MainTable.AliasName.ToLower() == tableAlias.ToLower())
 				  )
 				{
 					isTableNameCorrect = true;
@@ -861,7 +867,7 @@ namespace Brareza.SoftwareManagement.SearchEngine
 					{
 						DBTable tmp = m_lstFromTables[i];
 						if(tmp.DatabaseTableName.ToLower() == tableName.ToLower() ||
-						   tmp.AliasName.ToLower() == tableName.ToLower() )
+						   (tmp.AliasName != null && tmp.AliasName.ToLower() == tableName.ToLower()) )
 						{
 							isTableNameCorrect = true;
 							break;
