@@ -59,7 +59,7 @@ namespace Brareza.SoftwareManagement.SearchEngine
             // [Given Name]
             newField.DatabaseFieldName = "[user].[Given Name]";
             newField.DisplayName = "Given Name";
-            newField.FieldDataType = FieldType.Date;
+            newField.FieldDataType = FieldType.String;
       
             SearchFields.Add(newField);
 
