@@ -104,7 +104,7 @@ namespace Brareza.SoftwareManagement.SearchEngine
             field.FieldDataType = FieldType.String;            
             SearchFields.Add( field );
 
-            field.DatabaseFieldName = "sc.SoftwareProductName";
+            field.DatabaseFieldName = "prod.SoftwareProductName";
             field.DisplayName = "SoftwareProductName";
             field.FieldDataType = FieldType.String;            
             SearchFields.Add( field );
