@@ -573,10 +573,12 @@ DROP TABLE #SWSearch";
                 // thisResourceGuid always hold the same column.
                 var selectGuid = "ra.ChildResourceGuid";
                 var thisResourceGuid = "ra.ChildResourceGuid";
+                var relatedResourceGuid = "ra.ParentResourceGuid";
                 if (associationTypeResource == AssociationTypeResource.IsChild)
                 {
                     selectGuid = "ra.ParentResourceGuid";
                     thisResourceGuid = "ra.ParentResourceGuid";
+                    relatedResourceGuid = "ra.ChildResourceGuid";
                 }
                 if (associationTypeResource != AssociationTypeResource.IsBoth)
                 {
@@ -591,13 +593,13 @@ DROP TABLE #SWSearch";
                                         );
                     }
                     // The value filter is applied through ri, which is joined on
-                    // ParentResourceGuid whichever direction was chosen. The Guid and Name
+                    // the end of the association opposite the component. The Guid and Name
                     // conditions are ORed, so a match on either one keeps the row.
                     return string.Format(@" sc.Guid IN (SELECT {0} FROM ResourceAssociation ra 
                                                     LEFT OUTER JOIN vSoftwareComponentSearch it ON {1} = it.Guid
-                                                    LEFT OUTER JOIN vResourceItem ri ON ra.ParentResourceGuid = ri.Guid
+                                                    LEFT OUTER JOIN vResourceItem ri ON {5} = ri.Guid
                                                     WHERE ra.ResourceAssociationTypeGuid = '{2}' AND ({3} OR {4}))",
-                                                    selectGuid, thisResourceGuid, AssociationTypeGuid.ToString(), whereByComponentGuid, whereByComponentName);
+                                                    selectGuid, thisResourceGuid, AssociationTypeGuid.ToString(), whereByComponentGuid, whereByComponentName, relatedResourceGuid);
                 }
 
                 // if association type is "is both"
@@ -614,12 +616,12 @@ DROP TABLE #SWSearch";
                                             "WHERE rc.ResourceAssociationTypeGuid = '{1}' ))", firstPartCondition, AssociationTypeGuid.ToString());
                 }
 
-                // Here each side joins ri to its own end of the association. Only the name
-                // condition is applied on each side.
+                // Here each side joins ri to the other end of the association. The Guid and
+                // Name conditions are ORed on each side.
                 firstPartCondition = string.Format(" sc.Guid IN (SELECT ra.ParentResourceGuid FROM ResourceAssociation ra LEFT OUTER JOIN vSoftwareComponentSearch it ON ra.ParentResourceGuid = it.Guid " +
-                                          "LEFT OUTER JOIN vResourceItem ri ON ra.ParentResourceGuid = ri.Guid WHERE ra.ResourceAssociationTypeGuid = '{0}' AND ({1}))", AssociationTypeGuid.ToString(), whereByComponentName);
-                return string.Format("({0} OR sc.Guid IN (SELECT rc.ChildResourceGuid FROM ResourceAssociation rc LEFT OUTER JOIN vSoftwareComponentSearch it ON rc.ChildResourceGuid = it.Guid " + "LEFT OUTER JOIN vResourceItem ri ON rc.ChildResourceGuid = ri.Guid WHERE rc.ResourceAssociationTypeGuid = '{1}' AND ({2}) ))",
-                                 firstPartCondition, AssociationTypeGuid.ToString(), whereByComponentName);
+                                          "LEFT OUTER JOIN vResourceItem ri ON ra.ChildResourceGuid = ri.Guid WHERE ra.ResourceAssociationTypeGuid = '{0}' AND ({1} OR {2}))", AssociationTypeGuid.ToString(), whereByComponentGuid, whereByComponentName);
+                return string.Format("({0} OR sc.Guid IN (SELECT rc.ChildResourceGuid FROM ResourceAssociation rc LEFT OUTER JOIN vSoftwareComponentSearch it ON rc.ChildResourceGuid = it.Guid " + "LEFT OUTER JOIN vResourceItem ri ON rc.ParentResourceGuid = ri.Guid WHERE rc.ResourceAssociationTypeGuid = '{1}' AND ({2} OR {3}) ))",
+                                 firstPartCondition, AssociationTypeGuid.ToString(), whereByComponentGuid, whereByComponentName);
             }
             else if (field.FieldDataType == FieldType.Custom)
             {
