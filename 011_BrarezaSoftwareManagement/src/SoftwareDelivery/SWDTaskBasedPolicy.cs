@@ -2190,7 +2190,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 				string noPendingRebootModifier = "<modifier type=\"NoPendingReboot\" />";
 				// Only the exact self-closing form written below is removed; any other spelling of
 				// the modifier stays in the schedule sent to the older agent.
-				if (schedule.Contains("NoPendingReboot"))
+				if (schedule != null && schedule.Contains("NoPendingReboot"))
 					return schedule.Replace(noPendingRebootModifier, "");
 
 				return schedule;
