@@ -251,7 +251,7 @@ namespace Brareza.SoftwareManagement.SoftwareDelivery
 			get
 			{
 				return MinimumSpeedToStartDownloads != SWDTaskBasedPolicy.DownloadSpeedOptions.Never &&
-					MinimumSpeedForServerExecution != SWDTaskBasedPolicy.ExecuteSpeedOptions.Never;
+					MinimumSpeedForServerExecution == SWDTaskBasedPolicy.ExecuteSpeedOptions.Never;
 			}
 			set
 			{
