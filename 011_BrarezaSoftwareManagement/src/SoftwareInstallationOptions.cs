@@ -140,9 +140,9 @@ namespace Brareza.SoftwareManagement
             {
                 if (!sio.ContainsKey(key))
                     return false;
-                // The != here compares references between objects, so two equal strings held in
-                // separate instances count as different.
-                if (this[key] != sio[key])
+                // object.Equals compares values, so two equal strings held in separate instances
+                // count as equal.
+                if (!object.Equals(this[key], sio[key]))
                     return false;
             }
             return true;
