@@ -534,6 +534,7 @@ namespace Brareza.SoftwareManagement.Tasks {
 			}
 
 			base.OnSave(bExistingItem);
+			_stateHash = CalculateTaskStateHash( );
 			// After saving, the last save hash follows the current state hash, so ResaveRequired
 			// reflects edits made since then.
 			_previousSaveHash = _stateHash;
