@@ -42,8 +42,8 @@ namespace Brareza.SoftwareManagement.Utilities
 
             ResourceDataTable table = res.Data.Tables[tableName];
 
-            // Rows marked deleted still count, so a table holding only deleted rows reports true.
-            return (table != null) && (table.Rows.Count > 0);
+            // Rows marked deleted are not counted, so a table holding only deleted rows reports false.
+            return (table != null) && table.Rows.Cast<DataRow>().Any(dr => dr.RowState != DataRowState.Deleted);
         }
 
 
