@@ -643,7 +643,7 @@ namespace Brareza.SoftwareManagement.Utilities
             if (excludedAss != null)
             {
                 // /item/resourceData/parentResourceAssociations
-                var parentAssoc = itemNode.SelectSingleNode("item/resourceData/parentResourceAssociations");
+                var parentAssoc = itemNode.SelectSingleNode("resourceData/parentResourceAssociations");
                 var assocsNode = parentAssoc == null ? null : parentAssoc.SelectNodes("resourceAssociations");
 
                 if (assocsNode == null || assocsNode.Count <= 0)
