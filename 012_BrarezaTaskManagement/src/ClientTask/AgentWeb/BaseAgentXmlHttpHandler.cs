@@ -29,8 +29,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                 }, "Called without 'resourceGuid' parameter or with invalid.");
             }
 
-            // Any trust state not handled by a case below falls through and the request is let
-            // through.
+            // An untrusted request gets the checks below; any other trust state is let through.
             AgentDataProtection.AgentTrustState agentTrustState = AgentDataProtection.GetAgentTrustState(resourceGuid);
 
             switch (agentTrustState)
@@ -43,8 +42,8 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                                 LogLevel = OperationFaultLogLevel.Error,
                             },
                         "Called by not allowed endpoint '" + resourceGuid + "'.");
-                case AgentDataProtection.AgentTrustState.TrustedRequest:
-                    // A trusted request is still rejected when the guid is not a managed computer.
+                case AgentDataProtection.AgentTrustState.Untrusted:
+                    // An untrusted request is rejected when the guid is not a managed computer.
                     if (!ComputerResource.IsManagedComputerResource(resourceGuid))
                     {
                         throw new FaultException<OperationFaultDetails>(
