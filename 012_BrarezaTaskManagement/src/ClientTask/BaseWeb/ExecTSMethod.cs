@@ -346,7 +346,8 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
             var serializer = new XmlSerializer(typeof(List<Guid>));
             // Every element after "groups" is read as a separate guid list until the end of the
             // input, and null groups are skipped.
-            while (xmlReader.Read())
+            var hasNode = xmlReader.Read();
+            while (hasNode)
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
@@ -356,6 +357,8 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
                         activeSendRequestGroups.Add(requestGroup);
                     }
                 }
+                else
+                    hasNode = xmlReader.Read();
             }
             NsConnection.DeleteTaskInstanceRequestsByGroups(activeSendRequestGroups);
         }
