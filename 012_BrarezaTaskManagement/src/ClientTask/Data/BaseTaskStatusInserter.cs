@@ -125,7 +125,9 @@ namespace Brareza.TaskManagement.ClientTask.Data
                             // The inserters report through StatusListInsertedDelegate before
                             // Commit below runs, so listeners are told about rows that are still
                             // uncommitted.
-                            if (InsertEventCollection(eventsPerTransaction, type, out insertedEventBlockPerTransaction) > 0)
+                            int insertedBlockCount = InsertEventCollection(eventsPerTransaction, type, out insertedEventBlockPerTransaction);
+                            ctx.Commit();
+                            if (insertedBlockCount > 0)
                             {
                                 if (insertedEvents == null)
                                 {
@@ -133,8 +135,6 @@ namespace Brareza.TaskManagement.ClientTask.Data
                                 }
                                 insertedEvents.AddRange(insertedEventBlockPerTransaction);
                             }
-
-                            ctx.Commit();
                         }
                         catch (Exception ex)
                         {
@@ -312,7 +312,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                     cachedBuilderResources.Append(typedEvent.ResourceGuid.Guid.ToString());
                     // Times use a fixed pattern with milliseconds, for example 2000-01-02
                     // 03:04:05.678.
-                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                     cachedBuilderTaskServerResources.Append(typedEvent.TaskServerResourceGuid.Guid.ToString());
                 };
                 ProcessInvalidEvents(invalidGuidCollection, started, typeof(BrarezaServerClientTaskStartedEvent), cp);
@@ -388,7 +388,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                         cachedBuilderTypes.Append(DelimiterHex1);
                     }
                     cachedBuilderEvents.Append(typedEvent.TaskInstanceGuid.Guid.ToString());
-                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                     // Stores the concrete class name, for example of a subclass of
                     // ClientTaskIntermediateEvent, and not the declared type.
                     cachedBuilderTypes.Append(typedEvent.GetType().Name);
@@ -488,8 +488,8 @@ namespace Brareza.TaskManagement.ClientTask.Data
                     cachedBuilderTaskVersions.Append(typedEvent.TaskVersionGuid.Guid.ToString());
                     cachedBuilderParents.Append(typedEvent.ParentTaskInstanceGuid.Guid.ToString());
                     cachedBuilderResources.Append(typedEvent.ResourceGuid.Guid.ToString());
-                    cachedBuilderStartTimes.Append(typedEvent.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    cachedBuilderEventTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    cachedBuilderStartTimes.Append(typedEvent.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
+                    cachedBuilderEventTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                     cachedBuilderResultCodes.Append(returnValue.ToString(CultureInfo.InvariantCulture));
                     cachedBuilderProcessStatus.Append(processStatus.ToString(CultureInfo.InvariantCulture));
                     cachedBuilderTaskServerResources.Append(typedEvent.TaskServerResourceGuid.Guid.ToString());
@@ -589,7 +589,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                     Int32 processStatus = success ? 2 : 3;
 
                     cachedBuilderEvents.Append(typedEvent.TaskInstanceGuid.Guid.ToString());
-                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    cachedBuilderTimes.Append(typedEvent.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                     cachedBuilderResultCodes.Append(returnValue.ToString(CultureInfo.InvariantCulture));
                     cachedBuilderProcessStatus.Append(processStatus.ToString(CultureInfo.InvariantCulture));
                     if (paramsExceptReturnValueAndSuccess != null)
