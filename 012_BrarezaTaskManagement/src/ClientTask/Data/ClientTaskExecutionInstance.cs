@@ -1025,7 +1025,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
                     IsServerTypeTask());
             }
             else
-                base.InsertStopRequest(ctx);
+                base.InsertKillRequest(ctx);
         }
 
         protected override void OnComplete(DatabaseContext ctx, int returnCode, bool success)
