@@ -400,6 +400,26 @@ namespace Brareza.TaskManagement.ClientTask.Data
 			return li != null && li.Count > 0;
 		}
 
+		private IDisposable OpenContextOrRequeue(params List<BrarezaServerStatusEvent>[] lists)
+		{
+			try
+			{
+				return AdminDatabaseContext.GetContext();
+			}
+			catch
+			{
+				// The taken block goes back through the retry list so it is queued again.
+				foreach (List<BrarezaServerStatusEvent> li in lists)
+				{
+					if (li != null)
+					{
+						_listRetryEvents.AddRange(li);
+					}
+				}
+				throw;
+			}
+		}
+
 		/// <summary>
 		/// Returns the number of events taken from the queues, not the number inserted. Inserted
 		/// counts come back through the out parameters, and the processed lists are set only when
@@ -435,7 +455,7 @@ namespace Brareza.TaskManagement.ClientTask.Data
 					int insertedIntermediate = 0;
 					int insertedRun = 0;
 					int insertedCompleted = 0;
-					using (AdminDatabaseContext.GetContext())
+					using (OpenContextOrRequeue(listStarted, listIntermediate, listRun, listCompleted))
 					{
 						stringBuilder?.Append("Processed events block: total=" + total);
 						if (IsNotEmpty(listStarted))
