@@ -423,7 +423,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs
 						}
 					}
 				}
-				else
+				else if (!inputParameters.ContainsKey(String.Format("{0}.{1}", taskNode.JobNodeGuid, parameterKey)))
 				{
 					if (baseParams.ContainsKey(parameterKey))
 					{
