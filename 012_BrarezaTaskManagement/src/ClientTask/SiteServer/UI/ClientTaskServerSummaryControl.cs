@@ -217,13 +217,13 @@ namespace Brareza.TaskManagement.ClientTask.SiteServer.UI
 				{
 					// Build up the status control.
 					string version = dr["Version"].ToString();
-					int build = Convert.ToInt32(dr["Build"]);
+					int build = dr.IsNull("Build") ? 0 : Convert.ToInt32(dr["Build"]);
 
 					// For an incompatible version, the failure icon and upgrade text replace the
 					// status text, and BuildStatusText is skipped.
 					if (!IsCompatibleServerVersion(version, build))
 					{
-						m_status.Text = string.Format( parentString, string.Format(Resources.GetString("buildConflict"), version, build), "<br>",
+						m_status.Text = string.Format( parentString, string.Format(Resources.GetString("buildConflict"), Escaping.Escape(version, EscapeFor.Html), build), "<br>",
 							Resources.GetString("upgrade"));
 					}
 					else
