@@ -58,12 +58,12 @@ namespace Brareza.TaskManagement.ClientTask.SiteServer.UI
 			// 'ViewComputerUrl', so this column name must match the one in the registered script
 			// and the one the provider fills in.
 			Options.AddColumn( string.Empty, "ViewComputerUrl", "{ViewComputerUrl}", 5, false, true, false );
-			// Sorts on the real DateTime value while displaying the preformatted
-			// LastRegisteredText, so rows order by time rather than by string.
-			Options.AddColumn( _rm.GetString( "lastRegistered" ), "LastRegistered", string.Empty, "{LastRegisteredText}", 160, false, false, false );
+			Options.AddColumn( _rm.GetString( "lastRegistered" ), "LastRegisteredText", string.Empty, 160, false, false, false );
 			Options.AddColumn( _rm.GetString( "name" ), "Name", iconAndText, 140, true, false, false );
 			Options.AddColumn( _rm.GetString( "status" ), "Status", string.Empty, 120, false, false, true );
-			Options.AddColumn( _rm.GetString( "lastRegistered" ), "LastRegisteredText", string.Empty, 160, true, false, false );
+			// Sorts on the real DateTime value while displaying the preformatted
+			// LastRegisteredText, so rows order by time rather than by string.
+			Options.AddColumn( _rm.GetString( "lastRegistered" ), "LastRegistered", "<span class=\"AGridText\"><nobr>{LastRegisteredText}</nobr></span>", "{LastRegisteredText}", 160, true, false, false );
 			Options.AddColumn( _rm.GetString( "smaVersion" ), "Version", string.Empty, 100, true, false, true );
 			Options.AddColumn( _rm.GetString( "tasksRun" ), "TaskInstances", string.Empty, 80, true, false, true );
 			Options.AddColumn( _rm.GetString( "ipAddress" ), "IPAddress", string.Empty, 120, true, false, false );
