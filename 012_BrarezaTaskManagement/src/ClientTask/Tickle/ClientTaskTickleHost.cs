@@ -489,8 +489,11 @@ namespace Brareza.TaskManagement.ClientTask.Tickle {
           lock (_pendingConnections)
             pending = _pendingConnections.Remove(session.SessionGuid);
           if (pending) return;
-          lock (_establishedConnections)
-            _establishedConnections.Remove(session.SessionGuid);
+          lock (_establishedConnections) {
+            MessagingSocketSession current;
+            if (_establishedConnections.TryGetValue(session.SessionGuid, out current) && current == session)
+              _establishedConnections.Remove(session.SessionGuid);
+          }
         } catch (Exception exc) {
           EventLog.ReportException(
               "Unable to process session close message.",
@@ -587,8 +590,13 @@ namespace Brareza.TaskManagement.ClientTask.Tickle {
 
         lock (_pendingConnections)
           _pendingConnections.Remove(session.SessionGuid);
-        lock (_establishedConnections)
-          _establishedConnections.Remove(endpoint);
+        lock (_establishedConnections) {
+          MessagingSocketSession previous;
+          if (_establishedConnections.TryGetValue(endpoint, out previous) && previous != session)
+            RemoveConnectionFromPool(endpoint);
+          else
+            _establishedConnections.Remove(endpoint);
+        }
         var status = AgentDataProtection.GetAgentTrustState(endpoint);
 
         EventLog.ReportInfo("Got register request from server " +
