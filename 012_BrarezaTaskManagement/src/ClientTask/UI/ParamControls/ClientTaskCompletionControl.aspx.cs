@@ -327,9 +327,9 @@ namespace Brareza.TaskManagement.ClientTask.UI.ParamControls
 			}
 
 			// Brings both times into one scale before comparing; for example 2 hours against 90
-			// minutes becomes 120 against 5400.
-			tempMin = 1 == m_dropTimeType.SelectedIndex ? tempMin * 60 : tempMin;
-			tempFail = 1 == m_dropFailTimeType.SelectedIndex ? tempFail * 60 : tempFail;
+			// minutes becomes 120 against 90.
+			tempMin = 0 == m_dropTimeType.SelectedIndex ? tempMin * 60 : tempMin;
+			tempFail = 0 == m_dropFailTimeType.SelectedIndex ? tempFail * 60 : tempFail;
 
 			// The fail time may equal the minimum time but may not be shorter.
 			if (tempFail < tempMin)
