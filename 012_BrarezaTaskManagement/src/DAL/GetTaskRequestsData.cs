@@ -117,7 +117,7 @@ namespace Brareza.TaskManagement.DAL
 			{
 				res = big;
 			}
-			else if( small <= big )
+			else if( big < 0 || small <= big )
 			{
 				res = small;
 			}
@@ -145,7 +145,7 @@ namespace Brareza.TaskManagement.DAL
             if( null != node2 )
             {
                 XmlSerializer mySerializer = new XmlSerializer(typeof (List<Guid>));
-                return (List<Guid>) mySerializer.Deserialize( new StringReader( node2.InnerXml ) );
+                return (List<Guid>) mySerializer.Deserialize( new StringReader( node2.OuterXml ) );
             }
 
             string input = node.InnerText;
