@@ -187,9 +187,9 @@ namespace Brareza.TaskManagement.Data
 
 				var s = PercentSucceeded + PercentReplicated;
 
-				// Ties count as success: 40% succeeded plus 10% replicated against 50% failed
-				// gives the success icon.
-				if (s >= PercentFailed)
+				// Ties with something finished count as success: 40% succeeded plus 10% replicated
+				// against 50% failed gives the success icon.
+				if (s >= PercentFailed && (s > 0 || CountTotal <= 0))
 				{
 					StatusIconPath = PathIconTaskSuccess;
 				}
