@@ -131,16 +131,17 @@ namespace Brareza.TaskManagement.Data
                     var baseTaskToRun = (IBaseTask)VersionItem.GetVersion(taskversionGuid);
                     // For this task type every input is reset to its declared default through
                     // mergeInput, overriding both the stored inputs and any caller values for
-                    // those keys. mergeInput must be non-null here, since it is written to before
-                    // the null check below.
+                    // those keys. When mergeInput is null the defaults are written straight into
+                    // the stored inputs.
                     if (baseTaskToRun != null && baseTaskToRun.TaskTypeItem.Equals(UpdateCollectionTaskTypeItemGuid))
                     {
+                        var defaultsTarget = mergeInput ?? inputParameters;
                         foreach (var param in baseTaskToRun.InputParameters)
                         {
-                            if (mergeInput.ContainsKey(param.Key))
-                                mergeInput[param.Key] = param.Value.DefaultValue;
+                            if (defaultsTarget.ContainsKey(param.Key))
+                                defaultsTarget[param.Key] = param.Value.DefaultValue;
                             else
-                                mergeInput.Add(param.Key, param.Value.DefaultValue);
+                                defaultsTarget.Add(param.Key, param.Value.DefaultValue);
                         }
                     }
 
