@@ -64,9 +64,8 @@ namespace Brareza.TaskManagement.Jobs.Conditions
 
         public override string GetDescription(JobConditionDescriptionType type, BaseJobRoot root)
         {
-            // The helper is taken from this.Root while the description is built from the given
-            // root. The two can differ.
-            return GetNodeHelper(Root).GetDescription(type, root, this.TaskVersionGuid, this.JobNodeGuid);
+            // The helper and the description are both taken from the given root.
+            return GetNodeHelper(root).GetDescription(type, root, this.TaskVersionGuid, this.JobNodeGuid);
         }
 
         /// <summary>
