@@ -143,8 +143,8 @@ namespace Brareza.TaskManagement.Jobs
 				if ( propName.IndexOf( '.' ) != -1 )
 				{
 					string[] splitName = propName.Split( new char[] { '.' } );
-					if ( splitName[0].Length == 36 && splitName[0].IndexOf( '.' ) != -1 && (BrarezaGuid)JobNodeGuid == new JobNodeGuid( splitName[0] ) )
-						input.Add( splitName[1], instance.InputParameterValues[propName] );
+					if ( splitName[0].Length == 36 && splitName[0].IndexOf( '-' ) != -1 && (BrarezaGuid)JobNodeGuid == new JobNodeGuid( splitName[0] ) )
+						input[splitName[1]] = instance.InputParameterValues[propName];
 				}
 				else if ( ips.ContainsKey( propName ) )
 				{
