@@ -166,7 +166,7 @@ namespace Brareza.TaskManagement.ServerTasks
 			// instance exists in this process.
 			if (m_parentTaskInstanceGuid != Guid.Empty && ServerTaskManager.Instance != null)
 			{
-				ServerTaskManager.Instance.AddTaskInstanceRequest(new TaskInstanceRequest(m_taskInstanceGuid, TaskInstanceOperation.Update, false));
+				ServerTaskManager.Instance.AddTaskInstanceRequest(new TaskInstanceRequest(new TaskInstanceGuid(m_parentTaskInstanceGuid), TaskInstanceOperation.Update, false));
 			}
 		}
 
