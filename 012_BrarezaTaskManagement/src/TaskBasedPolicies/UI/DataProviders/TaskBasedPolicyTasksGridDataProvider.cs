@@ -71,6 +71,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies.UI.DataProviders
 					{
 						du += "&TaskInstanceGuid=%KeyGuid%";
 					}
+					dr["DrilldownUrl"] = du;
 					
 					Guid guid = new Guid(dr["ResourceGuid"].ToString());
 					dr["InstanceName"] = Item.GetName(guid);
