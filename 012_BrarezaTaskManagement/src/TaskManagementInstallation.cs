@@ -336,6 +336,7 @@ namespace Brareza.TaskManagement
                 {
                     directoryEntry.RefreshCache();
                     directoryEntry.Properties[ "HttpExpires" ].Value = "D, 0x1e13380";
+                    directoryEntry.CommitChanges();
                 }
             }
             catch( Exception ex )
