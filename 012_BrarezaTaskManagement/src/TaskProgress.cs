@@ -109,9 +109,9 @@ namespace Brareza.TaskManagement
 
 					cmd.Parameters.Add("@taskInstanceGuid", System.Data.SqlDbType.UniqueIdentifier).Value = TaskInstanceGuid;
 					cmd.Parameters.Add("@percentageCompleted", System.Data.SqlDbType.Int).Value = PercentCompleted;
-					// A null StatusMessage is passed as a CLR null rather than DBNull.Value, so
-					// the command does not send a value for the parameter.
-					cmd.Parameters.Add("@statusMessage", System.Data.SqlDbType.NVarChar).Value = StatusMessage;
+					// A null StatusMessage is passed as DBNull.Value, so the command always
+					// sends a value for the parameter.
+					cmd.Parameters.Add("@statusMessage", System.Data.SqlDbType.NVarChar).Value = (object)StatusMessage ?? DBNull.Value;
 					
 					cmd.ExecuteNonQuery();
 				} 
