@@ -127,7 +127,7 @@ namespace Brareza.TaskManagement.Tokens
             {
                 if (index >= fullArray.Length)
                     throw new Exception("A format specifier in the token name had an index greater than the total number of format specifiers");   
-                fullArray[index] = valueDictionary[index];
+                fullArray[index] = valueDictionary[index].Replace("'", "''");
             }
 		    // The statement's own {n} slots receive the captured text. A slot that was never
 		    // filled stays null, and string.Format renders null as an empty string.
