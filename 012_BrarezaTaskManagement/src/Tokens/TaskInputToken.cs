@@ -76,9 +76,9 @@ namespace Brareza.TaskManagement.Tokens
             }
             if (splitValues.Length > 3)
             {
-                // The emptiness check runs on the untrimmed text. A field holding only spaces
-                // passes it, then new Guid("") throws a FormatException.
-                if (!String.IsNullOrEmpty(splitValues[3]))
+                // The emptiness check runs on the trimmed text, so a field holding only spaces
+                // leaves the guid empty.
+                if (!String.IsNullOrEmpty(splitValues[3].Trim()))
                     localizedStringGuid = new Guid(splitValues[3].Trim());
             }
 
