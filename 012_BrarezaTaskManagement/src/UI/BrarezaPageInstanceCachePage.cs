@@ -208,7 +208,7 @@ namespace Brareza.TaskManagement.UI
         {
             // The return URL is Base64 of its UTF-8 bytes so its own query string survives inside
             // this one.
-            var targetUrl = $"SessionTimeout.aspx?sessionTimeoutUrl=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(this.GetCurrentURLWithoutPageInstance()));
+            var targetUrl = $"SessionTimeout.aspx?sessionTimeoutUrl=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(this.GetCurrentURLWithoutPageInstance())));
             this.Response.Redirect(targetUrl);
         }
 
