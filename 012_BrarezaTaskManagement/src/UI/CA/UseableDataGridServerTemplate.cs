@@ -53,8 +53,8 @@ namespace Brareza.TaskManagement.UI.CA
 			// renders as-is.
 			for (int i = 0; i < m_dataItemList.Count; i++)
 			{
-				// A field whose value is null throws NullReferenceException here.
-				args[i] = HttpUtility.HtmlEncode(myTemplateContainer.DataItem[m_dataItemList[i]].ToString());
+				// A field whose value is null renders as an empty string.
+				args[i] = HttpUtility.HtmlEncode(System.Convert.ToString(myTemplateContainer.DataItem[m_dataItemList[i]]));
 			}
 
 			Literal lit = new Literal();
