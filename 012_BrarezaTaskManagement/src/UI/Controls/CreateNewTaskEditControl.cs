@@ -400,7 +400,9 @@ namespace Brareza.TaskManagement.UI.Controls
 						int counter = 0;
 						int pos = 0;
 						int index = 0;
-						System.Collections.IEnumerator enumerator = m_panelTaskControls.Controls.GetEnumerator();
+						Control[] snapshot = new Control[ m_panelTaskControls.Controls.Count ];
+						m_panelTaskControls.Controls.CopyTo( snapshot, 0 );
+						System.Collections.IEnumerator enumerator = snapshot.GetEnumerator();
 						while(enumerator.MoveNext())
 						{
 							try
