@@ -60,7 +60,7 @@ namespace Brareza.TaskManagement.UI.Controls
 			writer.WriteLine("</td>");
 			writer.WriteLine("<td style='width:100%;vertical-align:top;'><table style='border-width:0px;border-collapse:collapse;width:100%;'>");
 			writer.WriteLine("<tr>");
-			writer.WriteLine("<td><div id='m_pageTitle_pagetitle' style='cursor:arrow;border-width:0px;background-color:transparent;height:18px;overflow:hidden;font-size:14px;width:70%;' class='{1}'><span>{0}</span></div><input name='m_pageTitle$pagetitleInput' type='text' value='{0}' maxlength='250' id='m_pageTitle_pagetitleInput' class='DialogHeaderConfig' onfocus='select();' style='width:70%;display:none;' /></td>", Text, this.m_titleCssClass);
+			writer.WriteLine("<td><div id='m_pageTitle_pagetitle' style='cursor:arrow;border-width:0px;background-color:transparent;height:18px;overflow:hidden;font-size:14px;width:70%;' class='{1}'><span>{0}</span></div><input name='m_pageTitle$pagetitleInput' type='text' value='{0}' maxlength='250' id='m_pageTitle_pagetitleInput' class='DialogHeaderConfig' onfocus='select();' style='width:70%;display:none;' /></td>", (System.Web.HttpUtility.HtmlEncode(Text) ?? string.Empty).Replace("'", "&#39;"), this.m_titleCssClass);
 			writer.WriteLine("</tr>");
 			writer.WriteLine("</table>");
 			writer.WriteLine("<table style='border-width:0px;border-collapse:collapse;width:100%;height:4px;' height='4'>");
@@ -70,7 +70,7 @@ namespace Brareza.TaskManagement.UI.Controls
 			writer.WriteLine("</table>");
 			writer.WriteLine("<table style='border-width:0px;border-collapse:collapse;width:100%;'>");
 			writer.WriteLine("<tr>");
-			writer.WriteLine("<td><div id='m_pageTitle_pageDescription' style='cursor:arrow;overflow:hidden;height:12px;border-width:0px;background-color:transparent;width:70%;' class='DialogHeaderDescriptionConfig'><span>{0}</span></div><input name='m_pageTitle$pageDescriptionInput' type='text' value='{0}' maxlength='1000' id='m_pageTitle_pageDescriptionInput' class='DialogHeaderDescriptionConfig' onfocus='select();' style='width:70%;display:none;' /></td>", DescriptionText);
+			writer.WriteLine("<td><div id='m_pageTitle_pageDescription' style='cursor:arrow;overflow:hidden;height:12px;border-width:0px;background-color:transparent;width:70%;' class='DialogHeaderDescriptionConfig'><span>{0}</span></div><input name='m_pageTitle$pageDescriptionInput' type='text' value='{0}' maxlength='1000' id='m_pageTitle_pageDescriptionInput' class='DialogHeaderDescriptionConfig' onfocus='select();' style='width:70%;display:none;' /></td>", (System.Web.HttpUtility.HtmlEncode(DescriptionText) ?? string.Empty).Replace("'", "&#39;"));
 			writer.WriteLine("</tr>");
 			writer.WriteLine("</table>");
 			writer.WriteLine("</td>");
