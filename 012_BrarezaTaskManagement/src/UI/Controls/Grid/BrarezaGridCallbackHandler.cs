@@ -336,7 +336,7 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 						if( column.Visible )
 						{
 							// just compare the string representation of the field with the filter string
-							int index = rowView.Row[ column.DataColumn ].ToString().ToLower().IndexOf( filterString );
+							int index = HttpUtility.HtmlDecode( rowView.Row[ column.DataColumn ].ToString() ).ToLower().IndexOf( filterString );
 
 							if( 0 <= index )
 							{
@@ -602,8 +602,8 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 					}
 				}
 
-				// Get grouping/sorting column context
-				string template = options.Columns[ dataColumn ].GroupByTemplate;
+				// Get grouping/sorting column context; the template's own text is encoded like the cells
+				string template = HttpUtility.HtmlEncode( options.Columns[ dataColumn ].GroupByTemplate );
 				if( String.IsNullOrEmpty( template ) )
 				{
 					template = string.Format( this.DefaultGroupByTemplate, dataColumn );
@@ -648,7 +648,7 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 				List<DataRow> thisPage = new List<DataRow>();
 
 				// Copy rows for this page
-				for( int index = 0; index < maxRows && rowNumber < rows.Count; index++ )
+				for( int index = 0; ( 0 >= maxRows || index < maxRows ) && rowNumber < rows.Count; index++ )
 				{
 					thisPage.Add( rows[ rowNumber++ ] );
 				}
