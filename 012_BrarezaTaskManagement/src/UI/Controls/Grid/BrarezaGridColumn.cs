@@ -221,8 +221,9 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 
             if (!String.IsNullOrWhiteSpace(encodedTemplate))
             {
-                // The group-by template is not sanitized here; a null from decoding becomes empty,
-                // so the default template applies.
+                // The group-by template is plain text, so it is not sanitized as markup here but
+                // encoded where it is used; a null from decoding becomes empty, so the default
+                // template applies.
                 m_groupByTemplate = DecodeTemplate(encodedTemplate) ?? string.Empty;
             }
         }
