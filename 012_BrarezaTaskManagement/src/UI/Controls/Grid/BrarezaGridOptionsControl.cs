@@ -162,6 +162,7 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 		{
 			// clear the bottom panel
 			m_panelBottom.Controls.Clear();
+			m_checks.Clear();
 
 			// create the table that will contain the checkboxes
 			Table table = new Table();
@@ -251,9 +252,9 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 			}
 
 			// select the max rows item we want to set
-			for( int i = m_dropMax.Items.Count - 2; i >= 0 ; --i )
+			for( int i = m_dropMax.Items.Count - 1; i >= 0 ; --i )
 			{
-				if( int.Parse( m_dropMax.Items[ i ].Value ) < m_options.MaxRows )
+				if( int.Parse( m_dropMax.Items[ i ].Value ) <= m_options.MaxRows )
 				{
 					m_dropMax.SelectedIndex = i;
 					break;
