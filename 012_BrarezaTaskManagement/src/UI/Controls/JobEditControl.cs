@@ -438,11 +438,16 @@ namespace Brareza.TaskManagement.UI.Controls
         /// <summary>
         /// Walks every task node, including the nodes of nested jobs, and throws
         /// InvalidJobException when a referenced task is missing or not installed. Nested jobs are
-        /// reached by recursion, so a job that contains itself would never end.
+        /// reached by recursion, and each job is checked only once, so a job that contains itself ends.
         /// </summary>
         private void CheckJobNodes( IBaseJob job )
         {
-            if ( job != null && job.Root != null )
+            CheckJobNodes( job, new HashSet<Guid>() );
+        }
+
+        private void CheckJobNodes( IBaseJob job, HashSet<Guid> visitedJobs )
+        {
+            if ( job != null && job.Root != null && visitedJobs.Add( job.Guid ) )
             {
                 foreach ( IBaseJobNode node in job.Root.GetAllNodes() )
                 {
@@ -466,7 +471,7 @@ namespace Brareza.TaskManagement.UI.Controls
                         IItem taskItem = Item.GetItem( taskNode.TaskVersionGuid.Guid );
                         if ( taskItem is IBaseJob )
                         {
-                            CheckJobNodes( taskItem as IBaseJob );
+                            CheckJobNodes( taskItem as IBaseJob, visitedJobs );
                         }
                     }
                 }
