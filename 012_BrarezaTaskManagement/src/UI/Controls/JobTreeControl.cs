@@ -163,7 +163,7 @@ namespace Brareza.TaskManagement.UI.Controls
                 {
                     SelectedNodeGuid = dialogReturnValue.SelectedNodeGuid;
 
-                    if (m_onConditionAdded != null && dialogReturnValue.JobRootNode.FindNode(dialogReturnValue.SelectedNodeGuid) is IBaseIfThenElseJobNode)
+                    if (m_onConditionAdded != null && JobRootNode.FindNode(dialogReturnValue.SelectedNodeGuid) is IBaseIfThenElseJobNode)
                     {
                         m_onConditionAdded(this, null);
                     }
