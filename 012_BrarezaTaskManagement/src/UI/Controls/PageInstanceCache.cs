@@ -100,7 +100,7 @@ namespace Brareza.TaskManagement.UI.Controls
 					else
 					{
 						// We are using session instead of instance
-						if( ! Page.IsPostBack && ! Page.IsCallback )
+						if( ! Page.IsPostBack && ! IsCallback )
 						{
 							HttpContext.Current.Session[ ClientID ] = new Dictionary<string,object>();
 						}
@@ -126,8 +126,8 @@ namespace Brareza.TaskManagement.UI.Controls
 		}
 
 		/// <summary>
-		/// Drops the whole dictionary but leaves m_pageInstanceCache, so a later Cache read on this
-		/// same instance still returns the old dictionary.
+		/// Drops the whole dictionary and resets m_pageInstanceCache, so a later Cache read on this
+		/// same instance starts a new dictionary.
 		/// </summary>
 		public void Clear()
 		{
@@ -146,6 +146,8 @@ namespace Brareza.TaskManagement.UI.Controls
 				// We are using session instead of instance so remove the value only from Session
 				HttpContext.Current.Session[ ClientID ] = null;
 			}
+
+			m_pageInstanceCache = null;
 		}
 	}
 }
