@@ -38,7 +38,7 @@ namespace Brareza.TaskManagement.UI.Controls
             get
             {
                 EnsureChildControls();
-                return m_visible;
+                return base.Visible;
             }
             set
             {
