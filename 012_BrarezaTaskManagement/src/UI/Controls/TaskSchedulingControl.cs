@@ -100,7 +100,7 @@ namespace Brareza.TaskManagement.UI.Controls
             // Restores the alert, defer and maintenance-window choices from the cached
             // "@"-prefixed input values. bool.Parse and int.Parse throw if a stored value is not
             // in the expected text form.
-            if(CachedTaskInputParameters != null)
+            if(!Page.IsPostBack && CachedTaskInputParameters != null)
             {
                 if(CachedTaskInputParameters.ContainsKey("@AlertUser"))
                 {
@@ -323,7 +323,9 @@ namespace Brareza.TaskManagement.UI.Controls
                 // values are just cached until InternalSetTask runs.
                 if(null != CachedTask)
                 {
+                    m_preferCachedInput = true;
                     InitializeTaskInputParameterControl();
+                    m_preferCachedInput = false;
                 }
             }
         }
@@ -452,6 +454,7 @@ namespace Brareza.TaskManagement.UI.Controls
         protected TaskScheduleControlMode m_mode = TaskScheduleControlMode.CreateNew;
 
         protected PageInstanceCache m_cache = new PageInstanceCache();
+        private bool m_preferCachedInput = false;
         private const string LogCategory = "TaskSchedulingControl";
         private const string _CachedTaskInputParametersKey = "m_input";
         private const string _CachedTaskKey = "m_task";
@@ -499,9 +502,10 @@ namespace Brareza.TaskManagement.UI.Controls
         {
             EnsureChildControls();
 
-            // Values already in the control are preferred over the cached ones, so a task change
-            // keeps what the user typed. An empty collection is used when neither exists.
-            ParameterValueCollection input = m_taskInputControl.GetParameterValues(false) ?? CachedTaskInputParameters ?? new ParameterValueCollection();
+            // Values already in the control are preferred over the cached ones, unless new input
+            // values were just set, so a task change keeps what the user typed. An empty collection
+            // is used when neither exists.
+            ParameterValueCollection input = (m_preferCachedInput ? null : m_taskInputControl.GetParameterValues(false)) ?? CachedTaskInputParameters ?? new ParameterValueCollection();
             if(null != CachedPreAssignedResources)
             {
                 input[InputParamConstants.ResourcesParameterName] = CachedPreAssignedResources;
