@@ -125,7 +125,7 @@ namespace Brareza.TaskManagement.UI.Controls
 			{
 				// The query string is carried over with "PageInstance" renamed to "no", and the
 				// version guid is appended on the client after "versionGuid=".
-				Page.ClientScript.RegisterClientScriptBlock( GetType(), "pageScript", 
+				Page.ClientScript.RegisterClientScriptBlock( GetType(), "pageScript" + ClientID, 
 					String.Format( _rm.GetString( "VersionsGrid_nonlocalized" ),
 					ClientID, Grid.ClientSideGridObject, 
 					HttpUtility.JavaScriptStringEncode( "TaskVersionView.aspx?" + Page.Request.QueryString.ToString().Replace( "PageInstance", "no" ) + "&History=1&versionGuid=" ) ) );
