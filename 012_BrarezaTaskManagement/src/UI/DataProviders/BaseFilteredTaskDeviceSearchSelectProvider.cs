@@ -105,11 +105,11 @@ namespace Brareza.TaskManagement.UI.DataProviders
 
                 // use the cache
                 var intersectCount = CollectionMembershipCache.IntersectAll(taskDeviceGuids, this.m_filters);
-                // A non-positive intersect count returns the items unfiltered, not an empty list.
+                // A non-positive intersect count returns an empty list.
                 if (intersectCount <= 0)
                 {
-                    // no intersections: unfiltered return
-                    return items;
+                    // no intersections: nothing to return
+                    return new List<TaskTargetDeviceEntry>();
                 }
                 if (taskDeviceGuids.Count <= 0)
                 {
