@@ -116,8 +116,8 @@ namespace Brareza.TaskManagement.UI.DataProviders
                         container.Add( new ComputerSearchSelectEntry(
                             reader.GetGuid( 0 ),
                             reader.GetString( 1 ),
-                            reader.GetString( 2 ),
-                            reader.GetString( 3 ) ) );
+                            reader.IsDBNull( 2 ) ? null : reader.GetString( 2 ),
+                            reader.IsDBNull( 3 ) ? null : reader.GetString( 3 ) ) );
                     },
                     "@Trustees", SecurityTrusteeManager.GetMembershipList( false ) );
 
