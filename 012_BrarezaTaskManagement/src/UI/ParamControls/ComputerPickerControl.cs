@@ -221,8 +221,8 @@ namespace Brareza.TaskManagement.UI.ParamControls
 			m_computerSelector.ID = "m_computerSelector";
 			m_computerSelector.Width = Unit.Pixel(900);
 			m_computerSelector.DataProviderType = typeof(FilteredTaskDeviceSelectorProvider);
-			// The selector is limited to devices the task's filters allow, using the task version
-			// GUID known when child controls are built.
+			// The selector is limited to devices the task's filters allow; the state is set again
+			// on load, once InitializeParameterEdit has supplied the task version GUID.
 			m_computerSelector.DataProviderStateString = FilteredTaskDeviceSelectorProvider.GetStateString(this.m_taskVersionGuid.Guid);
 			// The open/save URL names the provider type and assembly so saved targets use the same
 			// filtered provider; both are URL-escaped.
@@ -306,6 +306,7 @@ namespace Brareza.TaskManagement.UI.ParamControls
 			m_labelQuickAdd.Text = Resources.GetString("quickAdd");
 			m_searchDropDown.DataProvider = this.CachedSearchSelectProvider;
 			m_searchDropDown.EnableDelayedListPopulation = true;
+			m_computerSelector.DataProviderStateString = FilteredTaskDeviceSelectorProvider.GetStateString(this.m_taskVersionGuid.Guid);
 		}
 
 		protected override void OnPreRender(EventArgs e)
