@@ -65,8 +65,8 @@ namespace Brareza.TaskManagement.UI.ParamControls
             if (1 == m_dropSpecifyType.SelectedIndex)
             {
                 PreviousTaskOutputParameterValue outputVal = GetPrevOutputValue();
-                // A null here means the task-output drop-down had no selected value, so the
-                // mapping cannot be built.
+                // A null here means the task-output drop-down had no selected output (or only the
+                // placeholder), so the mapping cannot be built.
                 if (null == outputVal)
                     throw new ParameterValidationException(_rm.GetString("cannotuseprev"));
                 return outputVal;
@@ -136,7 +136,7 @@ namespace Brareza.TaskManagement.UI.ParamControls
             TaskOutputDisplayCollection    coll)
         {
             string selected = m_dropTaskOutputs.SelectedValue;
-            int selectedIdx = m_dropTaskOutputs.SelectedIndex;
+            int selectedIdx = -1;
             bool changed = false;
 
             // First pass removes items that no longer appear in coll. i only advances when an item
@@ -316,11 +316,12 @@ namespace Brareza.TaskManagement.UI.ParamControls
         {
             PreviousTaskOutputParameterValue val = null;
             // The value is expected in the form "JobNodeGuid.PropertyName". Text without a '.'
-            // makes vals[1] throw.
+            // yields no value.
             if(null != m_dropTaskOutputs.SelectedValue)
             {
                 string[] vals = m_dropTaskOutputs.SelectedValue.Split(new char[]{'.'});
-                val = new PreviousTaskOutputParameterValue(new JobNodeGuid(vals[0]), vals[1]);
+                if(vals.Length > 1)
+                    val = new PreviousTaskOutputParameterValue(new JobNodeGuid(vals[0]), vals[1]);
             }
             return val;
         }
