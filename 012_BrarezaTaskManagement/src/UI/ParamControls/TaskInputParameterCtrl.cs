@@ -128,6 +128,7 @@ namespace Brareza.TaskManagement.UI.ParamControls
 			m_paramterNameFilter = parameterNameFilter;
 			if (m_paramControl != null)
 				Controls.Remove(m_paramControl);
+			m_paramControl = null;
 
 			if (taskVersionGuid.IsNotEmpty())
 			{
