@@ -122,11 +122,12 @@ namespace Brareza.TaskManagement.UI.ParamControls
 				doc.LoadXml(strMemo);
 				XmlNode root = doc.FirstChild;
 				FormatXmlOutput(sb, root, 0);
-				// If the XML does not parse, the raw text is kept and shown as it is.
+				// If the XML does not parse, the raw text is kept and shown as escaped text.
 				strMemo = sb.ToString();
 			}
 			catch(XmlException)
 			{
+				strMemo = EscapeLine(strMemo);
 			}
 			// discard the first lines if they are break lines
 			for( ; strMemo.StartsWith("<br>"); strMemo = strMemo.Substring(4) ) {}
