@@ -141,7 +141,12 @@ namespace Brareza.TaskManagement.UI
 						rangeStart = rangeStart.AddSeconds(m_repetition.Seconds);
 						return rangeStart;
 					}
-					return rangeStart.AddDays(m_interval);
+					DateTime next = rangeStart.AddDays(m_interval);
+					while (m_interval > 0 && next < DateTime.Now)
+					{
+						next = next.AddDays(m_interval);
+					}
+					return next;
 				}
 			}
 			if (m_triggerType == ScheduleType.Weekly && m_daysOfWeek.Count == 1)
@@ -248,7 +253,7 @@ namespace Brareza.TaskManagement.UI
 				// A day matches only if it falls at or after today's position within the fixed
 				// week and within that week's length. A day equal to today is taken only if that
 				// time is not already past.
-				if (GetFirstOccurrenceOfDayInWeek(day, rangeStart.Month, rangeStart.Year, GetCurrentWeek(rangeStart)) >= GetNumberDayOfWeek(rangeStart) && day <= GetNumDaysInWeek(rangeStart))
+				if (GetFirstOccurrenceOfDayInWeek(day, rangeStart.Month, rangeStart.Year, GetCurrentWeek(rangeStart)) >= GetNumberDayOfWeek(rangeStart) && GetFirstOccurrenceOfDayInWeek(day, rangeStart.Month, rangeStart.Year, GetCurrentWeek(rangeStart)) < GetNumDaysInWeek(rangeStart))
 				{
 					if (day != GetDayOfWeek(rangeStart) || !(rangeStart.AddDays(day-GetDayOfWeek(rangeStart)) < DateTime.Now))
 					{
