@@ -44,7 +44,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
 			base.OnLoad (e);
 			// Registered once per page under a fixed key, so many status bars share one copy of
 			// the script.
-			Page.ClientScript.RegisterClientScriptBlock(typeof(StatusBarControl), "tmOnStatusBarOver", "function tmOnStatusBarOver(t) { if(t.title == null || t.title =='') t.title = t.innerText; }");
+			Page.ClientScript.RegisterClientScriptBlock(typeof(StatusBarControl), "tmOnStatusBarOver", "function tmOnStatusBarOver(t) { if(t.title == null || t.title =='') t.title = t.innerText; }", true);
 		}
 	}
 }
