@@ -110,7 +110,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
             // The dirty and clean handlers call {ClientID}_EnableButtons and
             // {ClientID}_DisableButtons. Render writes those functions only when neither History
             // nor TaskViewReadOnly is in the query string.
-            if (ShowApplyCancel && UserCanModify && !m_isHistory)
+            if (ShowApplyCancel && UserCanModify && !m_isHistory && !ViewReadOnly)
             {
                 string script = string.Format(
                 @"
