@@ -449,7 +449,7 @@ namespace Brareza.TaskManagement.UI.TaskControls
 				// the argument order requires changing the resource text too.
 				Page.ClientScript.RegisterClientScriptBlock(
 					typeof(TaskInstanceGridControl), 
-					"mainScript",
+					"mainScript" + ClientID,
 					String.Format(_rm.GetString("pagescript_nonlocalized"),
 					ClientID, 
 					m_gridAndToolbar.Grid.ClientSideGridObject,
