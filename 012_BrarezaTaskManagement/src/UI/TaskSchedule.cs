@@ -765,9 +765,8 @@ namespace Brareza.TaskManagement.UI
 		{
 			get
 			{
-				// AssignedTask is dereferenced without a null check, so this getter expects a
-				// loadable task.
-				if (!AssignedTask.ContainsInputParameterKey(InputParamConstants.ResourcesParameterName))
+				// With no loadable task there are no targets.
+				if (AssignedTask == null || !AssignedTask.ContainsInputParameterKey(InputParamConstants.ResourcesParameterName))
 				{
 					return new ResourceTargetList();
 				}
