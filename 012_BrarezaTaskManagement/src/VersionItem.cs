@@ -358,7 +358,8 @@ namespace Brareza.TaskManagement
 			// When versioning is disabled on this thread and a version already exists, the current
 			// version row is overwritten in place instead of adding a new one. With no prior
 			// version, a fresh GUID is generated as for a normal insert.
-			if ( VersionItem.IsVersioningDisabled && !m_versionGuid.IsEmpty() )
+			bool updateInPlace = VersionItem.IsVersioningDisabled && !m_versionGuid.IsEmpty();
+			if ( updateInPlace )
 			{
 				versionGuid = m_versionGuid;
 			}
@@ -376,7 +377,7 @@ namespace Brareza.TaskManagement
 						cmd.CommandType = CommandType.StoredProcedure;
 						// The update procedure does not get @ItemGuid (see below), so the version
 						// GUID alone identifies the row to overwrite.
-						cmd.CommandText = IsVersioningDisabled ? "spUpdateItemVersionData" : "spInsertItemVersionData";
+						cmd.CommandText = updateInPlace ? "spUpdateItemVersionData" : "spInsertItemVersionData";
 	
 						string modifiedBy = SecurityContextManager.GetAuthenticationNameFromContext();
 	
@@ -407,7 +408,7 @@ namespace Brareza.TaskManagement
 						}
 						#endregion
 	
-						if ( !IsVersioningDisabled )
+						if ( !updateInPlace )
 						{
 							cmd.Parameters.Add( "@ItemGuid", SqlDbType.UniqueIdentifier ).Value = this.Guid;
 						}
