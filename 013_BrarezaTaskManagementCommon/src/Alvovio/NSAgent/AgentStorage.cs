@@ -761,7 +761,7 @@ namespace Alvovio.NSAgent
 		/// <returns>Returns secure string value.</returns>
 		public SecureString ReadItemStr(string pwszItemPath, UInt32 flags)
 		{
-			byte[] rawData = ReadItem(pwszItemPath, flags);
+			byte[] rawData = ReadItem(pwszItemPath, flags) ?? new byte[0];
 			SecureString ss = new SecureString();
 
 			// The item is read as UTF-16 text; an odd trailing byte is not a full char.
