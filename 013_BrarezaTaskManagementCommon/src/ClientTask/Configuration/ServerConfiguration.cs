@@ -37,7 +37,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Configuration
 		}
 
 		/// <summary>
-		/// There is no setter; this section is only replaced inside OnLoadXml.
+		/// There is no setter; OnLoadXml reloads this section in place.
 		/// </summary>
 		public TaskExecutionEngineConfiguration TaskExecutionEngineConfiguration
 		{
@@ -87,8 +87,8 @@ namespace Brareza.TaskManagement.Common.ClientTask.Configuration
 		/// </summary>
 		public BrarezaResourceGuid ResourceGuid
 		{
-			// Forwards to the client task server section. Because OnLoadXml replaces that section,
-			// a value set here before a load is lost.
+			// Forwards to the client task server section. Because OnLoadXml reloads that section,
+			// a value set here before a load may be overwritten.
 			get
 			{
 				return m_clientTaskServerConfiguration.ResourceGuid;
@@ -147,15 +147,18 @@ namespace Brareza.TaskManagement.Common.ClientTask.Configuration
 		/// <param name="node"></param>
 		protected override void OnLoadXml(XmlNode node)
 		{
-			// Each section gets a fresh object before loading, so values from an earlier load
-			// cannot carry over into this one.
-			m_clientTaskServerConfiguration = new ClientTaskServerConfiguration();
+			// The existing section objects are reused, so listeners subscribed to their change
+			// notifications stay attached across reloads.
+			if (m_clientTaskServerConfiguration == null)
+				m_clientTaskServerConfiguration = new ClientTaskServerConfiguration();
 			m_clientTaskServerConfiguration.FromXml(node);
 
-			m_taskExecutionEngineConfiguration = new TaskExecutionEngineConfiguration();
+			if (m_taskExecutionEngineConfiguration == null)
+				m_taskExecutionEngineConfiguration = new TaskExecutionEngineConfiguration();
 			m_taskExecutionEngineConfiguration.FromXml(node);
 
-			m_remoteClientTaskManagerConfiguration = new RemoteClientTaskManagerConfiguration();
+			if (m_remoteClientTaskManagerConfiguration == null)
+				m_remoteClientTaskManagerConfiguration = new RemoteClientTaskManagerConfiguration();
 			m_remoteClientTaskManagerConfiguration.FromXml(node);
 
 			// The platformInfo element and its maxRetriesToSetPlatform attribute are read on every
@@ -168,7 +171,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Configuration
 			// is re-read through a new text reader. That reader's first element is
 			// "platformManager", the tag FromXml expects.
 			XmlTextReader xr = new XmlTextReader(new StringReader(nodePlatformManager.OuterXml));
-			// Unlike the other sections, the existing provider collection object is reused here
+			// As with the other sections, the existing provider collection object is reused here
 			// rather than recreated before loading.
 			m_platformProviders.FromXml(xr, "platformManager");
 		}
