@@ -125,7 +125,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Data
 			// ToXml writes them.
 			XmlTextReaderHelper.MoveToExpectedNode(r, nodeName);
 			XmlTextReaderHelper.MoveToExpectedNode(r, "text");
-			m_command = r.ReadInnerXml();
+			m_command = r.ReadElementString();
 
 			XmlTextReaderHelper.MoveToExpectedNode(r, "commandType");
 			// Parsing ignores case. An unknown name makes Enum.Parse throw.
