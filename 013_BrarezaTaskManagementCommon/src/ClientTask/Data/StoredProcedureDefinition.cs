@@ -62,12 +62,15 @@ namespace Brareza.TaskManagement.Common.ClientTask.Data
 				// FromXml looks them up by these keys, so order is kept across a round trip.
 				int i = 0;
 				ParameterValueCollection parms = new ParameterValueCollection();
-				// If no parameters were given, params holds an empty array, which writes an empty
+				// If no parameters were given, nothing is added, which writes an empty
 				// params element.
-				foreach( object param in m_paramTypeValue )
+				if( m_paramTypeValue != null )
 				{
-					parms.Add( i.ToString(), param );
-					i++;
+					foreach( object param in m_paramTypeValue )
+					{
+						parms.Add( i.ToString(), param );
+						i++;
+					}
 				}
 
 				parms.ToXml( wr, "params" );
@@ -82,7 +85,7 @@ namespace Brareza.TaskManagement.Common.ClientTask.Data
 			// Element order matters: nodeName, then text, then params, matching ToXml.
 			XmlTextReaderHelper.MoveToExpectedNode( r, nodeName );
 			XmlTextReaderHelper.MoveToExpectedNode( r, "text" );
-			m_command = r.ReadInnerXml();
+			m_command = r.ReadElementString();
 			ParameterValueCollection pvc = ParameterValueCollection.FromXml( r, "params" );
 			// Assumes the keys are exactly 0 to Count-1 as ToXml writes them. Any other keys will
 			// not line up with the array positions.
