@@ -73,11 +73,19 @@ namespace Brareza.TaskManagement.Common.ClientTask.Platforms
 			// An empty element has no providers to read.
 			if (!r.IsEmptyElement)
 			{
-				XmlNodeSetReader reader = new XmlNodeSetReader( r );
-				while( reader.Next() )
+				XmlNodeSetReader outer = new XmlNodeSetReader( r );
+				while( outer.Next() )
 				{
-					ProviderBaseInformation p = new ProviderBaseInformation( r, "provider" );
-					this.Add( p );
+					XmlTextReaderHelper.MoveToExpectedNode( r, "providers" );
+					if (!r.IsEmptyElement)
+					{
+						XmlNodeSetReader reader = new XmlNodeSetReader( r );
+						while( reader.Next() )
+						{
+							ProviderBaseInformation p = new ProviderBaseInformation( r, "provider" );
+							this.Add( p );
+						}
+					}
 				}
 			}
 		}
