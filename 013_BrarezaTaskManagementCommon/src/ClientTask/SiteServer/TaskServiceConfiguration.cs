@@ -656,9 +656,9 @@ namespace Brareza.TaskManagement.Common.ClientTask.SiteServer
             if ((exportOptions & ExportOptions.Base) != 0)
             {
                 XmlNode taskDownloadNode = XmlNodeHelper.SelectSingleNode("taskDownload", configNode);
-                // The field is set directly, so the 10-second floor of TaskUpdateIntervalMSec is
-                // skipped, and the fallback of 10 ms is stored as it is.
-                m_nTaskUpdateIntervalMSec = XmlNodeHelper.GetAttrInt(taskDownloadNode, "taskUpdateIntervalMSec", 10);
+                // Set through TaskUpdateIntervalMSec so its 10-second floor applies; a missing
+                // attribute falls back to the 3-minute default.
+                TaskUpdateIntervalMSec = XmlNodeHelper.GetAttrInt(taskDownloadNode, "taskUpdateIntervalMSec", 1000*60*3);
             }
 
             if ((exportOptions & ExportOptions.Advanced) != 0)
