@@ -335,9 +335,10 @@ namespace Brareza.TaskManagement.Common.Data
 
         protected virtual void OnLoadParentTaskInstanceGuid(DataRow dr)
         {
-            // When the column is present it must hold text that Guid can parse. An empty string
-            // throws FormatException.
-            m_parentTaskInstanceGuid = new Guid(dr["ParentTaskInstanceGuid"].ToString());
+            // When the column is present it must hold a database null, which yields Guid.Empty, or
+            // text that Guid can parse. An empty string throws FormatException.
+            object parentValue = dr["ParentTaskInstanceGuid"];
+            m_parentTaskInstanceGuid = DBNull.Value == parentValue ? Guid.Empty : new Guid(parentValue.ToString());
         }
 
         #endregion OnLoadParentTaskInstanceGuid
