@@ -137,7 +137,8 @@ namespace Brareza.TaskManagement.Common.Execution.Engine
                 IBaseTaskExecutionInstance instance = LoadTaskInstance(taskInstanceGuid);
 
                 m_instances[taskInstanceGuid] = new BaseTaskInstanceCacheEntry(instance);
-                TraceLoadedTaskInstance(instance);
+                if (instance != null)
+                    TraceLoadedTaskInstance(instance);
 
                 return instance;
             }
