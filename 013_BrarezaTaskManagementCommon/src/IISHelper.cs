@@ -735,7 +735,7 @@ namespace Brareza.TaskManagement.Common
                 {
                     string constPath = "IIS://LocalHost/W3SVC/";
                     startIndexSite = constPath.Length;
-                    endIndexSite = WebSite.IndexOf("/root/", StringComparison.InvariantCultureIgnoreCase) - startIndexSite;
+                    endIndexSite = WebSite.IndexOf("/root", startIndexSite, StringComparison.InvariantCultureIgnoreCase) - startIndexSite;
                     int siteId = Int32.Parse(WebSite.Substring(startIndexSite, endIndexSite));
 
                     //Now find the site with the correct id
