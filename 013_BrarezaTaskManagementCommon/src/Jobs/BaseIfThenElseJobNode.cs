@@ -156,12 +156,12 @@ namespace Brareza.TaskManagement.Common.Jobs
 			}
 			set
 			{
-                // The setter does not replace a group; it passes the same index on to that group's
-                // own indexer.
+                // The setter replaces the then group at index 0 and the else group at any other
+                // index.
                 if (index == 0)
-                    ThenGroup[index] = value;
+                    ThenGroup = (IBaseJobNodeContainer)value;
 				else
-                    ElseGroup[index] = value;
+                    ElseGroup = (IBaseJobNodeContainer)value;
 			}
 		}
 
