@@ -291,8 +291,8 @@ namespace Brareza.TaskManagement.Common.Jobs
                 XmlNodeSetReader reader = new XmlNodeSetReader(r);
                 while (reader.Next())
                 {
-                    // Empty child elements are skipped and never loaded as nodes.
-                    if (!r.IsEmptyElement)
+                    // Every child element, empty or not, is loaded as a node.
+                    if (r.NodeType == XmlNodeType.Element)
                     {
                         // Load is called with this group's LoadTypeAttribute to build each child.
                         IBaseJobNode jobNode = Load(r, this.LoadTypeAttribute);
