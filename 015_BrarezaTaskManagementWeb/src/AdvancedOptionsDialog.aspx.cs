@@ -169,7 +169,8 @@ namespace Brareza.TaskManagement.Web
 
 				// On the first request the inner control is reset; m_taskAdvanced is created only
 				// when the task has advanced properties.
-				this.m_taskAdvanced.ResetControl();
+				if ( this.m_taskAdvanced != null )
+					this.m_taskAdvanced.ResetControl();
 			}
 		}
 		#endregion
