@@ -126,9 +126,9 @@ namespace Brareza.TaskManagement.Web.Callback
 			}
 			catch( Exception e )
 			{
-				// On failure the response is a failure element carrying the exception text, and
+				// On failure the response is a failure element carrying a general message, and
 				// the error is logged.
-				writer.Write("<response result=\"failure\"><![CDATA[{0}]]></response>",e.ToString());
+				writer.Write("<response result=\"failure\"><![CDATA[{0}]]></response>","Error rendering control");
 				EventLog.ReportException("Error rendering control", e );
 			}
 		}
