@@ -364,7 +364,7 @@ namespace Brareza.TaskManagement.Web
 
 		protected void BuildEnablePolicyMenu()
 		{
-			if( UserCanModify )
+			if( UserCanModify && !m_policySection.MenuItemControls.OfType<Control>().Any( c => c.ID == "SelectedOn" ) )
 			{
 				CreatePolicyMenuItems();
 			}	
