@@ -258,7 +258,7 @@ namespace Brareza.TaskManagement.Web
         protected void CancelButton_Click(object sender, EventArgs e)
         {
             ItemVersionCache.Clear();
-            m_cachedTask = (IBaseTask) VersionItem.GetVersion( this.ItemGuid );
+            LoadTaskAndCache();
             InitializeControls();
 
             m_statusPanel.RemoveAllMessages();
