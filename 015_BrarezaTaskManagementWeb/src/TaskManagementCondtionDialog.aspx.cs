@@ -312,12 +312,15 @@ namespace Brareza.TaskManagement.Web
                     }
                     else
                     {
-                        objectTaskVersionGuid = new TaskVersionGuid(taskVersionGuid);
+                        // An edited condition keeps the node's key; the stored version of a
+                        // condition created in this edit session is still empty.
+                        objectTaskVersionGuid = this.ConditionNode.Condition.TaskVersionGuid;
                     }
 
 					this.ConditionNode.Condition.TaskVersionGuid = objectTaskVersionGuid;
                     // The entry is keyed by the node's key, but the stored version is the
-                    // carried-over one, which is Guid.Empty for new conditions.
+                    // carried-over one, which is Guid.Empty for new conditions; saving the job
+                    // creates their condition tasks.
                     jobDoc.Conditions[objectTaskVersionGuid.Guid] = new JobCondition(taskVersionGuid, classGuid, this.ConditionNode.JobNodeGuid.Guid, conditionList );
 
 					AddJobScriptActionReturnValue returnValue = new AddJobScriptActionReturnValue(ConditionNode.JobNodeGuid, jobDoc, CreateNew);
