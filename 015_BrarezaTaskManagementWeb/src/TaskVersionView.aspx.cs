@@ -359,6 +359,7 @@ namespace Brareza.TaskManagement.Web
                 }
 
                 string message = !(Task is IBaseJob) ? Resources.GetString("taskUsedByItem") : Resources.GetString("jobUsedByItem");
+                m_statusPanel.AddMessage(String.Format(message, builder.ToString()), StatusType.Warning);
             }
         }
         #endregion Page Event Handlers
