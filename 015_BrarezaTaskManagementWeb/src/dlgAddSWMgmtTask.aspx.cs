@@ -439,13 +439,17 @@ namespace Brareza.TaskManagement.Web {
 
             // pass the page name and the product id to the help control.
 
-            ctrlHelp.PageID = string.Format("{{{0}}}", SWMgmtTaskType.Guid);
+            if (SWMgmtTaskType != null) {
 
-            ctrlHelp.ProductID = SWMgmtTaskType.ProductGuid.ToString();
+                ctrlHelp.PageID = string.Format("{{{0}}}", SWMgmtTaskType.Guid);
+
+                ctrlHelp.ProductID = SWMgmtTaskType.ProductGuid.ToString();
 
 
 
-            imgTask.Src = SWMgmtTaskType.LargeIconUrl;
+                imgTask.Src = SWMgmtTaskType.LargeIconUrl;
+
+            }
 
         }
 
