@@ -36,12 +36,16 @@ namespace Brareza.WebControls
 		private SpacingModes _SpacingMode;
 		private IList<ExpandableSectionControl> sections = new List<ExpandableSectionControl>();
 		private IList<bool> sectionsExpanded = new List<bool>();
+		private static readonly System.Random idRandom = new System.Random();
 		
 		public AccordionControl()
 		{
-			// The ID is five digits taken from a random number; Next() can return a number under
-			// five digits, and then Substring throws.
-			this.ID = "ac" + new System.Random().Next().ToString().Substring(0,5);
+			// The ID is five digits taken from a random number shared by all instances,
+			// padded with leading zeros.
+			lock (idRandom)
+			{
+				this.ID = "ac" + idRandom.Next(100000).ToString("D5");
+			}
 			this.EnableScriptManager = true;
 		}
 
