@@ -202,13 +202,12 @@ namespace Brareza.WebControls
                                             mb.AppendLine(this.ClientID + ".ServerProp_" + pi.Name + " = '" + HttpUtility.JavaScriptStringEncode(pi.GetValue(this, null).ToString()) + "';");
                                         }
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
-                                        // Here a failing getter leaves its name and exception text
-                                        // inside a script comment instead of being hidden.
+                                        // Here a failing getter leaves its name inside a script
+                                        // comment instead of being hidden.
                                         mb.AppendLine("/*");
                                         mb.AppendLine(pi.Name);
-                                        mb.AppendLine(ex.ToString());
                                         mb.AppendLine(" */");
                                     }
                                 }
