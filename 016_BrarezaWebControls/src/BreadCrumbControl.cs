@@ -370,8 +370,8 @@ namespace Brareza.WebControls
 				// Create Right cell
 				HtmlTableCell rightCell = new HtmlTableCell();
 				rightCell.Style.Add(HtmlTextWriterStyle.Padding, "1px");
-				// One right-aligned cell is added per right-side control, but the controls
-				// themselves are not placed in those cells.
+				// One right-aligned cell is added per right-side control, and each control is
+				// placed in its cell.
 				if (RightControlCollection.Count > 0)
 				{
 					HtmlTable rightControlTable = new HtmlTable();
@@ -385,6 +385,7 @@ namespace Brareza.WebControls
 						rightControlCell.Style.Add(HtmlTextWriterStyle.Padding, "1px");
 						rightControlCell.Style.Add(HtmlTextWriterStyle.TextAlign, "right");
 						rightControlCell.Style.Add(HtmlTextWriterStyle.WhiteSpace, "nowrap");
+						rightControlCell.Controls.Add(control);
 						rightControlRow.Cells.Add(rightControlCell);
 					}
 					rightControlTable.Rows.Add(rightControlRow);
@@ -421,10 +422,10 @@ namespace Brareza.WebControls
 			string callbackData = "<items>";
 			foreach (IBreadCrumbNode breadcrumb in breadcrumbs)
 			{
-				// Item text escapes angle brackets and swaps double quotes for a marker so it
-				// cannot close the value or text attribute early; the client side must reverse the
-				// marker.
-				callbackData += string.Format("<item value=\"{0}\" text=\"{1}\" />", breadcrumb.Value, breadcrumb.Text.Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "~!~!~!~!~!"));
+				// The value is XML-escaped. Item text escapes ampersands and angle brackets and
+				// swaps double quotes for a marker so it cannot close the text attribute early;
+				// the client side must reverse the marker.
+				callbackData += string.Format("<item value=\"{0}\" text=\"{1}\" />", System.Security.SecurityElement.Escape(breadcrumb.Value), breadcrumb.Text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "~!~!~!~!~!"));
 			}
 			callbackData += "</items>";
 			// All angle brackets in the payload are replaced with text tokens before writing, e.g.
