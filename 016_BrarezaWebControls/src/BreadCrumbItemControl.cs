@@ -371,12 +371,15 @@ namespace Brareza.WebControls
 			HtmlTable mainTable = new HtmlTable();
 			mainTable.Style.Add("border", "0px solid black");
 			mainTable.Style.Add(HtmlTextWriterStyle.BorderCollapse, "collapse");
-			mainTable.Attributes.Add("class", CssClass);
+			mainTable.Attributes.Add("class", (!Enabled && CssClassDisabled != string.Empty) ? CssClassDisabled : CssClass);
 			
 			// Hover swaps the whole class attribute to CssClassHover, and mouse-out restores
 			// CssClass. Any other class put on the table would be lost after the first hover.
-			mainTable.Attributes.Add("onmouseover", "this.className = '" + CssClassHover + "';");
-			mainTable.Attributes.Add("onmouseout", "this.className = '" + CssClass + "';");
+			if (Enabled || CssClassDisabled == string.Empty)
+			{
+				mainTable.Attributes.Add("onmouseover", "this.className = '" + CssClassHover + "';");
+				mainTable.Attributes.Add("onmouseout", "this.className = '" + CssClass + "';");
+			}
 			mainTable.Style.Add(HtmlTextWriterStyle.Height, "16px");
 
 			HtmlTableRow row = new HtmlTableRow();
