@@ -618,14 +618,10 @@ namespace Brareza.WebControls
 		/// </summary>
 		public event EventHandler Click
 		{
-			// Only the first handler added is kept; later handlers are ignored while one is
-			// attached.
+			// Every handler added is kept and invoked in order.
 			add
 			{
-				if (_Click == null)
-				{
-					_Click += value;
-				}
+				_Click += value;
 			}
 			remove
 			{
