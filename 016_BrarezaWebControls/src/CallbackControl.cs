@@ -102,7 +102,7 @@ namespace Brareza.WebControls
 
 			CallbackControlPermissibleAttribute[] callbackControlPermissibleAttributes = (CallbackControlPermissibleAttribute[])methodInfo.GetCustomAttributes( typeof( CallbackControlPermissibleAttribute ), true );
 
-			if ( callbackControlPermissibleAttributes.Length == 0 )
+			if ( callbackControlPermissibleAttributes.Length == 0 || !callbackControlPermissibleAttributes[ 0 ].Permissible )
             {
 				e.Output.Write("<script type='text/javascript'>alert(\"CallbackControl: The method specified by the callback control does not have the CallbackControlPermissible attribute set.\");</script>");
 			} // If
