@@ -162,9 +162,8 @@ namespace Brareza.WebControls
 		[Description("Gets/Sets the selected items.")]
 		public DataTable SelectedItems
 		{
-			// The getter returns picklistDataTable whether or not UsePicklist is set. The setter
-			// writes only the session entry and _SelectedItems, so a value that is set is not what
-			// a later get returns.
+			// In picklist mode the getter returns picklistDataTable, otherwise it returns
+			// _SelectedItems. The setter writes the session entry and _SelectedItems.
 			get
 			{
 				using(CodeProfiler.StartProfiling(this.GetType().FullName, "GetSelectedItems"))
@@ -175,7 +174,7 @@ namespace Brareza.WebControls
 					}
 					else
 					{
-						return picklistDataTable;
+						return _SelectedItems;
 					}
 				}
 			}
