@@ -46,8 +46,8 @@ namespace Brareza.WebControls
 		System.Resources.ResourceManager rm = new ResourceManager(MethodInfo.GetCurrentMethod().ReflectedType);
 
 		/// <summary>
-		/// Both boxes take numeric input only, which the int.Parse calls in the SelectedDate getter
-		/// depend on.
+		/// Both boxes take numeric input only, which the int.TryParse calls in the SelectedDate getter
+		/// expect.
 		/// </summary>
 		FilteredTextBoxControl txtHour = new FilteredTextBoxControl(InputFormat.Numeric);
 		FilteredTextBoxControl txtMinute = new FilteredTextBoxControl(InputFormat.Numeric);
@@ -652,10 +652,13 @@ namespace Brareza.WebControls
 				}
 				DateTime dateSelect = this.Picker.SelectedDate;
 				// The year, month and day come from Picker, not DatePicker. The hour and minute
-				// come from the text boxes. int.Parse throws on text that is not a number. The
-				// DateTime constructor throws unless the hour is 0–23 and the minute is 0–59, so
-				// an hour of "24" makes this getter throw.
-				DateTime returnDate = new DateTime(dateSelect.Year, Picker.SelectedDate.Month, Picker.SelectedDate.Day, int.Parse(this.txtHour.Text), int.Parse(this.txtMinute.Text), 0);
+				// come from the text boxes. Text that is not a number counts as 0. The hour and
+				// minute are added to the date, so an hour of "24" gives 00:00 on the next day.
+				int hour;
+				int minute;
+				int.TryParse(this.txtHour.Text, out hour);
+				int.TryParse(this.txtMinute.Text, out minute);
+				DateTime returnDate = new DateTime(dateSelect.Year, Picker.SelectedDate.Month, Picker.SelectedDate.Day, 0, 0, 0).AddHours(hour).AddMinutes(minute);
 
 				return returnDate;
 			}
