@@ -387,6 +387,7 @@ namespace Brareza.WebControls
                 // Enum.Parse here is case-sensitive, so the client must send the exact member name
                 // ("Local", "Server" or "UTC"). Any other value throws.
                 this.TimeZoneSetting = (TimeZoneSetting)Enum.Parse(typeof(TimeZoneSetting), paramSplit[2]);
+                InputXml.XmlResolver = null;
                 InputXml.LoadXml(paramSplit[3]);
                 // Rows are rebuilt from the posted XML before ChangesSaved fires, so handlers that
                 // read ToXml or MaintenanceWindows see the saved state.
@@ -547,6 +548,7 @@ namespace Brareza.WebControls
                             // TimeZoneSetting and InputXml reflect the client's edits when the
                             // page is posted back. The code assumes a <schedule> element with a
                             // "tz" attribute and throws if either is missing.
+                            InputXml.XmlResolver = null;
                             InputXml.LoadXml(val);
                             tz = InputXml.GetElementsByTagName("schedule")[0].Attributes["tz"].Value;
                             if (tz == string.Empty)
@@ -851,9 +853,9 @@ namespace Brareza.WebControls
 
                 if (((XmlElement)InputXml.GetElementsByTagName("schedule")[0]).HasAttribute("end"))
                 {
-                    // Unlike the start date, the end value is parsed as-is, so a "Z" or an offset
-                    // there is kept and may shift the parsed date.
-                    EndDate = DateTime.Parse(InputXml.GetElementsByTagName("schedule")[0].Attributes["end"].Value);
+                    // The end value is cleaned the same way as the start date before parsing.
+                    string scheduleEndString = InputXml.GetElementsByTagName("schedule")[0].Attributes["end"].Value.Trim().Replace("Z", "");
+                    EndDate = DateTime.Parse(TimeZoneRemoval.Replace(scheduleEndString, ""));
                     EnableEndDate = true;
                 }
                 else
