@@ -166,6 +166,8 @@ namespace Brareza.WebControls
 
         private string _CssClassHeader;
 
+        private string _CssClassHeaderCollapsed;
+
         /// <summary>
         /// Gets or sets the CSS Class of the header DIV when the section is expanded.
         /// </summary>
@@ -198,12 +200,12 @@ namespace Brareza.WebControls
         {
             get
             {
-                if (_CssClassHeader != null)
-                    return this._CssClassHeader;
+                if (_CssClassHeaderCollapsed != null)
+                    return this._CssClassHeaderCollapsed;
 
                 return "ExpandableHeaderC";
             }
-            set { this._CssClassHeader = value; }
+            set { this._CssClassHeaderCollapsed = value; }
         }
 
         private string _CssClassContent;
@@ -636,7 +638,7 @@ namespace Brareza.WebControls
                     this.ScriptManager.ClientObjects.ModifyClientObject("staticHeight", "true");
                     // Example: a 50% height with a grandparent 500px tall gives round(500 * 0.5 -
                     // 40) = 210px; below 0 it is clamped to 0 next.
-                    this.ScriptManager.ClientObjects.ModifyClientObject("tempContentHeight", "(Math.round(#thisObj.contentDiv.parentNode.parentNode.offsetHeight * " + (this.ContentHeight.Value / 100).ToString() + " - 40))");
+                    this.ScriptManager.ClientObjects.ModifyClientObject("tempContentHeight", "(Math.round(#thisObj.contentDiv.parentNode.parentNode.offsetHeight * " + (this.ContentHeight.Value / 100).ToString(System.Globalization.CultureInfo.InvariantCulture) + " - 40))");
                     this.ScriptManager.ClientObjects.ExecuteScript("if(#thisObj.tempContentHeight < 0) #thisObj.tempContentHeight = 0");
                     this.ScriptManager.ClientObjects.ExecuteScript("#thisObj.contentHeight = #thisObj.tempContentHeight + 'px'");
                     this.ScriptManager.ClientObjects.ExecuteScript("#thisObj.contentDiv.style.height = #thisObj.contentHeight");
