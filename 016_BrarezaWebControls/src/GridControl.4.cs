@@ -595,7 +595,7 @@ namespace Brareza.WebControls
                     }
                     // Each menu item toggles its column by the displayed text, which is the header
                     // text or, without one, the data field.
-                    columnMenuItem.ClientSideCommand = ClientID + ".toggleColumnVisibility('" + columnMenuItem.Text + "');";
+                    columnMenuItem.ClientSideCommand = ClientID + ".toggleColumnVisibility('" + HttpUtility.JavaScriptStringEncode(columnMenuItem.Text) + "');";
                     // all items get added to the 'parent' sub menu
                     columnMenu.Items[0].Items.Add(columnMenuItem);
                 }
@@ -1012,7 +1012,7 @@ namespace Brareza.WebControls
         private void OnSort(Object sender, GridSortCommandEventArgs args)
         {
             // Only a sort expression ending in ASC or DESC, with a non-empty column, is saved to
-            // session. The direction is saved as the text "ASC" or "DESC".
+            // session. The direction is saved as a SortDirection value.
             Grid.Sort = args.SortExpression;
             // store the column and sort order for later retrieval
             int index = args.SortExpression.LastIndexOf(" ");
@@ -1025,13 +1025,17 @@ namespace Brareza.WebControls
                     if (column.Length > 0)
                     {
                         Context.Session[getSortSessionKeyName() + "_Column"] = column;
-                        Context.Session[getSortSessionKeyName() + "_Direction"] = tmpSort;
+                        Context.Session[getSortSessionKeyName() + "_Direction"] = (tmpSort == "ASC" ? System.Web.UI.WebControls.SortDirection.Ascending : System.Web.UI.WebControls.SortDirection.Descending);
                         SortBy = column;
                         SortOrder = (tmpSort == "ASC" ? System.Web.UI.WebControls.SortDirection.Ascending : System.Web.UI.WebControls.SortDirection.Descending);
                     }
                 }
             }
-            ((System.Data.DataSet)GetDataSource()).Tables[0].DefaultView.Sort = args.SortExpression;
+            System.Data.DataSet sortDataSet = (System.Data.DataSet)GetDataSource();
+            if (sortDataSet != null)
+            {
+                sortDataSet.Tables[0].DefaultView.Sort = args.SortExpression;
+            }
         }
 
         /// <summary>
@@ -1068,11 +1072,12 @@ namespace Brareza.WebControls
                     // NEW rowcounter stuff
 
                     ManualPagingRecordCount = newDataSet.Tables[0].Rows.Count;
-                    // An offset past the end moves back one page from the end. For example, with
-                    // 100 rows, offset 120 and page size 10, the offset becomes 90.
-                    if (Grid.RecordOffset > newDataSet.Tables[0].Rows.Count)
+                    // An offset at or past the end moves back one page from the end, but not below
+                    // zero. For example, with 100 rows, offset 120 and page size 10, the offset
+                    // becomes 90.
+                    if (Grid.RecordOffset >= newDataSet.Tables[0].Rows.Count)
                     {
-                        Grid.RecordOffset = newDataSet.Tables[0].Rows.Count - Grid.PageSize;
+                        Grid.RecordOffset = Math.Max(0, newDataSet.Tables[0].Rows.Count - Grid.PageSize);
                     }
                     // should look like this:
                     // ____________oooooo______
