@@ -513,9 +513,9 @@ namespace Brareza.WebControls
 				{
 					try
 					{
-						// An unboxing cast: this succeeds only when the stored value is a bool.
-						// Any other type makes the whole method return empty.
-						if ((bool)gi[oColumn.CAGridColumn.DataField] == true)
+						// Only a stored bool value of true counts; a value of any other type
+						// leaves that row unchecked.
+						if (gi[oColumn.CAGridColumn.DataField] is bool && (bool)gi[oColumn.CAGridColumn.DataField] == true)
 						{
 							outList.Add(gi);
 						}
