@@ -321,6 +321,10 @@ namespace Brareza.WebControls
             else
                 whereClause = e.Where.ToSqlString();
 
+            //apply any user filter so the groups match the group data
+            if (Grid.Filter.Length > 0)
+                whereClause = whereClause.Length > 0 ? whereClause + " AND (" + Grid.Filter + ")" : Grid.Filter;
+
             //get list of groups in recordset
             ArrayList allGroups = GetDistinctGroups(e.GroupColumn, whereClause, e.GroupColumn + " " + e.GroupDirection);
 
@@ -541,9 +545,8 @@ namespace Brareza.WebControls
 
                     // The range runs from whichever boundary key comes first to the other one,
                     // both ends included, and skipped keys are left out. When the start and end
-                    // keys are the same, the loop collects every key from that row to the end of
-                    // the list, since the second match never happens. When only one boundary is
-                    // found, selection also runs to the end of the list.
+                    // keys are the same, only that row is selected. When only one boundary is
+                    // found, selection runs to the end of the list.
                     for (int i = 0; i < gridDataKeys.Count; i++)
                     {
                         if (gridDataKeys[i].ToString().Equals(startingDataKeyValue))
@@ -551,7 +554,7 @@ namespace Brareza.WebControls
                             if (!dataKeyValuesToSkip.Contains(gridDataKeys[i].ToString()))
                                 selectedKeys.Add(gridDataKeys[i]);
 
-                            if (selectKeys)
+                            if (selectKeys || startingDataKeyValue == endingDataKeyValue)
                                 break;
 
                             selectKeys = true;
