@@ -22,17 +22,15 @@ namespace Brareza.WebControls
 		#region Properties
 
 		/// <summary>
-		/// Each read wraps the grid column in a new object, so two reads are never the same
+		/// Each read returns the list's wrapper for the grid column, so two reads are the same
 		/// reference.
 		/// </summary>
 		public GridControlColumn this[int index] 
 		{
 			get 
 			{
-				GridControlColumn returnedValue = new GridControlColumn();
-				returnedValue.CAGridColumn = grid.Levels[0].Columns[index];
-				
-				return returnedValue;
+				SynchronizeColumns();
+				return (GridControlColumn)List[index];
 			}
 			set 
 			{
@@ -50,10 +48,7 @@ namespace Brareza.WebControls
 				int index = IndexOf(obj);
 				if (index >= 0)
 				{
-					GridControlColumn returnedValue = new GridControlColumn();
-					returnedValue.CAGridColumn = grid.Levels[0].Columns[index];
-				
-					return returnedValue;
+					return this[index];
 				}
 				return null;
 			}
