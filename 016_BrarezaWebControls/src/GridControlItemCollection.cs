@@ -203,6 +203,17 @@ namespace Brareza.WebControls
             Items.Clear();
             base.OnClear();
         }
+
+        /// <summary>
+        /// Enumerates the items of the wrapped grid item collection.
+        /// </summary>
+        public new IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                yield return Items[i];
+            }
+        }
         #endregion
     }
 }
