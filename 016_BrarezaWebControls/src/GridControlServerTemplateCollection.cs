@@ -80,5 +80,21 @@ namespace Brareza.WebControls
         {
             grid.ServerTemplates.RemoveAt(index);
         }
+
+        /// <summary>
+        /// Enumerates the grid's server templates.
+        /// </summary>
+        public new IEnumerator GetEnumerator()
+        {
+            return grid.ServerTemplates.GetEnumerator();
+        }
+
+        /// <summary>
+        /// Clears the grid's server templates when the collection is cleared.
+        /// </summary>
+        protected override void OnClear()
+        {
+            grid.ServerTemplates.Clear();
+        }
     }
 }
