@@ -739,6 +739,7 @@ namespace Brareza.WebControls
                 if (EnableStartEndCell)
                 {
                     Controls.Add(StartDateControl);
+                    Controls.Add(EndDateControl);
                 }
                 // These fixed IDs keep the posted field names the same from one request to the
                 // next, so the date values are found again on postback.
@@ -1381,7 +1382,7 @@ namespace Brareza.WebControls
                 MainFirstCell.Style.Add(HtmlTextWriterStyle.Width, "60%");
                 // This adds extra right padding when the user agent contains "msie" at any
                 // position after the first character.
-                if (Page.Request.UserAgent.IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) > 0)
+                if ((Page.Request.UserAgent ?? string.Empty).IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) > 0)
                 {
                     MainFirstCell.Style.Add(HtmlTextWriterStyle.PaddingRight, "10px");
                 }
@@ -1421,7 +1422,7 @@ namespace Brareza.WebControls
                 string RepeatCellTableDisabled;
                 if (ReadOnly)
                 {
-                    RepeatCellTableDisabled = "disable";
+                    RepeatCellTableDisabled = "disabled";
                 }
                 else
                 {
