@@ -499,17 +499,17 @@ namespace Brareza.WebControls
 						// past this test and throws when the item is read.
 						if (this.menu.MenuItems.Count > _defaultIndex)
 						{
-							// The item text and value are placed inside double-quoted JavaScript
-							// strings as they are, with no escaping.
-							ScriptManager.ClientEvents.Add(this.cell1, "click", this.ClientSideOnMenuButtonClick + "(\"" + this.menu.MenuItems[_defaultIndex].Text + "\", \"" + this.menu.MenuItems[_defaultIndex].Value + "\");");
+							// The item text and value are escaped before they are placed inside
+							// double-quoted JavaScript strings.
+							ScriptManager.ClientEvents.Add(this.cell1, "click", this.ClientSideOnMenuButtonClick + "(\"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Text) + "\", \"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Value) + "\");");
 						}
 						this.ScriptManager.ClientObjects.AddControl("imageCell", this.cell1, Brareza.WebControls.ScriptManager.ClientObject.ServerControlType.HtmlElement);
 					}
 
 					if (this.menu.MenuItems.Count > _defaultIndex)
 					{
-						ScriptManager.ClientEvents.Add(cell2, "click", this.ClientSideOnMenuButtonClick + "(\"" + this.menu.MenuItems[_defaultIndex].Text + "\", \"" + this.menu.MenuItems[_defaultIndex].Value + "\");");
-						ScriptManager.ClientEvents.Add(cell2, "keypress", "if (getKeyCode(e) == 32) " + this.ClientSideOnMenuButtonClick + "(\"" + this.menu.MenuItems[_defaultIndex].Text + "\", \"" + this.menu.MenuItems[_defaultIndex].Value + "\")");
+						ScriptManager.ClientEvents.Add(cell2, "click", this.ClientSideOnMenuButtonClick + "(\"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Text) + "\", \"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Value) + "\");");
+						ScriptManager.ClientEvents.Add(cell2, "keypress", "if (getKeyCode(e) == 32) " + this.ClientSideOnMenuButtonClick + "(\"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Text) + "\", \"" + HttpUtility.JavaScriptStringEncode(this.menu.MenuItems[_defaultIndex].Value) + "\")");
 
 					}
 				}
