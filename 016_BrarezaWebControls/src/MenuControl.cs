@@ -1127,8 +1127,8 @@ namespace Brareza.WebControls
 			// adding to them.
 			script.AppendLine(this.ClientID+".clear();");
 
-			// An empty result hides the menu instead of showing an empty group.
-			if(_MenuItems.Count>0)
+			// An empty or missing result hides the menu instead of showing an empty group.
+			if(_MenuItems!=null && _MenuItems.Count>0)
 			{
 				foreach(MenuItemControl newMenuItem in _MenuItems)
 				{
