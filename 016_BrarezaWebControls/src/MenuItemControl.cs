@@ -780,7 +780,7 @@ namespace Brareza.WebControls
                 int n = _ClientSideOnClick.IndexOf("(");
                 if (n == -1)
                 {
-                    caMenuItem.ClientSideCommand = _ClientSideOnClick + "(\"" + Value + "\")";
+                    caMenuItem.ClientSideCommand = _ClientSideOnClick + "(\"" + HttpUtility.JavaScriptStringEncode(Value) + "\")";
                 }
                 else
                 {
@@ -797,7 +797,7 @@ namespace Brareza.WebControls
         public override void RenderBeginTag(HtmlTextWriter writer)
         {
             // The wrapper's own outer tag is hidden so only the inner menu item is visible.
-            Style.Add(HtmlTextWriterStyle.Display, "none");
+            base.Style.Add(HtmlTextWriterStyle.Display, "none");
             // The ID is suffixed only while the begin tag is written, so the wrapper tag's id
             // differs from the inner item's. Every "_dom" is then removed from the ID, including
             // any the ID already held, which would change it.
