@@ -550,9 +550,9 @@ namespace Brareza.WebControls
 					StringWriter sw = new StringWriter();
 					XmlTextWriter xw = new XmlTextWriter(sw);
 					doc.WriteTo(xw);
-					// The XML is written with angle brackets escaped, so the callback output
+					// The XML is written with ampersands and angle brackets escaped, so the callback output
 					// carries it as text and not as markup.
-					e.Output.Write(sw.ToString().Replace("<", "&lt;").Replace(">", "&gt;"));
+					e.Output.Write(sw.ToString().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
 					break;
 				case "save":
 					doc = new XmlDocument();
