@@ -155,18 +155,18 @@ namespace Brareza.WebControls
 						((IPersonalization)ctrl).LoadUserSettings(strCurrentItem);
 					}
 				}
-
-				//Recursion Implemented here
-				if(!(ctrl is Page))
-				{
-					foreach(Control c in ctrl.Controls)
-					{
-						FindControl(c);
-					}
-				}
 			}
 			catch(Exception)
 			{
+			}
+
+			//Recursion Implemented here
+			if(!(ctrl is Page))
+			{
+				foreach(Control c in ctrl.Controls)
+				{
+					FindControl(c);
+				}
 			}
 
 		}
@@ -231,8 +231,8 @@ namespace Brareza.WebControls
 							method += "()";
 
 						// The key and the method are placed inside single-quoted JavaScript
-						// strings without escaping.
-						personalizableItems += string.Format("\n\t\t\t\t\t personaDict.Add('{0}', '{1}');", item.Key, method);
+						// strings, with backslashes and single quotes escaped.
+						personalizableItems += string.Format("\n\t\t\t\t\t personaDict.Add('{0}', '{1}');", EscapeJsString(item.Key.ToString()), EscapeJsString(method));
 					}
 				}
 			}
@@ -251,6 +251,11 @@ namespace Brareza.WebControls
 
 			writer.Write(script);
 		}
+		private static string EscapeJsString(string value)
+		{
+			return value.Replace("\\", "\\\\").Replace("'", "\\'");
+		}
+
 		/// <summary>
 		/// Return a combination of control id and naming contrainmer
 		/// </summary>
