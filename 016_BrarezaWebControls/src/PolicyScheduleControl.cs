@@ -984,7 +984,7 @@ namespace Brareza.WebControls
 
                     // Client resource to enforce a hard window height so IE 6 parameter bug does not exist.
                     // Fix Bug #2963, confusion with the window height calculation.
-                    if (Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1) 
+                    if ((Page.Request.UserAgent ?? String.Empty).ToLower().IndexOf("msie 6.0") == -1) 
                     {
                         controlWindow.EnableFixedSizingAfterLoad = false;     
                     } 
@@ -1405,7 +1405,7 @@ namespace Brareza.WebControls
 
             // Client resource to enforce a hard window height so IE 6 parameter bug does not exist.
             // Fix Bug #2963, confusion with the window height calculation.
-            if (Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1) 
+            if ((Page.Request.UserAgent ?? String.Empty).ToLower().IndexOf("msie 6.0") == -1) 
             {
                 innerWindow.EnableFixedSizingAfterLoad = false;     
             } 
