@@ -924,11 +924,11 @@ namespace Brareza.WebControls
 			childXml = "<queryBuilderControl>";
 
 			childXml += "<initialRuleLabelText>";
-			childXml += this._InitialRuleLabelText;
+			childXml += XmlEscape(this._InitialRuleLabelText);
 			childXml += "</initialRuleLabelText>\r\n";
 
 			childXml += "<initialRuleType>";
-			childXml += this._InitialRuleType;
+			childXml += XmlEscape(this._InitialRuleType);
 			childXml += "</initialRuleType>\r\n";
 
 			childXml += "<enableGrouping>";
@@ -940,11 +940,11 @@ namespace Brareza.WebControls
 			childXml += "</allowRootNodeDeletion>";
 
 			childXml += "<groupLabelText>";
-			childXml += this._GroupLabelText.ToString();
+			childXml += XmlEscape(this._GroupLabelText.ToString());
 			childXml += "</groupLabelText>\r\n";
 
 			childXml += "<topDisplayText>";
-			childXml += this._TopDisplayText;
+			childXml += XmlEscape(this._TopDisplayText);
 			childXml += "</topDisplayText>\r\n";
 
 			childXml += "<readOnly>";
@@ -976,7 +976,7 @@ namespace Brareza.WebControls
 			childXml += "<actionMenu>\r\n";
 
 			childXml += "\t<actionMenuText>";
-			childXml += this._ActionMenuText;
+			childXml += XmlEscape(this._ActionMenuText);
 			childXml += "</actionMenuText>\r\n";
 
 			childXml += "\t<numberOfSearchSelectControls>";
@@ -984,7 +984,7 @@ namespace Brareza.WebControls
 			childXml += "</numberOfSearchSelectControls>\r\n";
 
 			childXml += "\t<ruleLabelText>";
-			childXml += this._ActionRuleLabelText.ToString();
+			childXml += XmlEscape(this._ActionRuleLabelText.ToString());
 			childXml += "</ruleLabelText>\r\n";
 			
 			childXml += "</actionMenu>\r\n";
@@ -993,17 +993,17 @@ namespace Brareza.WebControls
 			childXml += "<conditionMenu>\r\n";
 
 			childXml += "\t<conditionMenuText>";
-			childXml += this._ConditionMenuText;
+			childXml += XmlEscape(this._ConditionMenuText);
 			childXml += "</conditionMenuText>\r\n";
 
 			childXml += "\t<options>\r\n";
 			
 			foreach(QueryBuilderControlCondition option in this.ConditionCollection)
 			{
-				childXml += "\t\t<option type=\"" + option.Type + "\">\r\n";
+				childXml += "\t\t<option type=\"" + XmlEscape(option.Type) + "\">\r\n";
 
-				childXml += "\t\t\t<menuText>" + option.MenuText + "</menuText>\r\n";
-				childXml += "\t\t\t<ruleLabelText>" + option.RuleLabelText + "</ruleLabelText>\r\n";
+				childXml += "\t\t\t<menuText>" + XmlEscape(option.MenuText) + "</menuText>\r\n";
+				childXml += "\t\t\t<ruleLabelText>" + XmlEscape(option.RuleLabelText) + "</ruleLabelText>\r\n";
 				childXml += "\t\t\t<numberOfSearchSelectControls>" + option.NumberOfSearchSelectControls.ToString() + "</numberOfSearchSelectControls>\r\n";
 
 				childXml += "\t\t\t<allowedChildTypes>\r\n";
@@ -1011,7 +1011,7 @@ namespace Brareza.WebControls
 				for(int nCounter = 0; nCounter < option.AllowedChildTypes.Count; nCounter++)
 				{
 					childXml += "\t\t\t\t<childType>";
-					childXml += option.AllowedChildTypes[nCounter].ToString();
+					childXml += XmlEscape(option.AllowedChildTypes[nCounter].ToString());
 					childXml += "</childType>\r\n";
 				}
 				
@@ -1029,12 +1029,12 @@ namespace Brareza.WebControls
 			foreach(QueryBuilderControlRuleNode ruleNode in this.RuleNodes)
 			{
 				//start rule node input holder
-				childXml += "<ruleNodeControlCollection nodeId=\"" + ruleNode.ID.ToString() + "\">\r\n";
+				childXml += "<ruleNodeControlCollection nodeId=\"" + XmlEscape(ruleNode.ID.ToString()) + "\">\r\n";
 
 				foreach(SearchSelectControl control in ruleNode.SearchSelectControls)
 				{
 					//start search select control input holder
-					childXml += "<searchSelectControl id=\"" + control.ID + "\" ";
+					childXml += "<searchSelectControl id=\"" + XmlEscape(control.ID) + "\" ";
 					childXml += "width=\"" + control.Width.ToString() + "\" ";
 					
 					if(control.DefaultText == null)
@@ -1043,7 +1043,7 @@ namespace Brareza.WebControls
 					}
 					else
 					{
-						childXml += "defaultText=\"" + control.DefaultText.ToString() + "\" ";
+						childXml += "defaultText=\"" + XmlEscape(control.DefaultText.ToString()) + "\" ";
 					}
 
 					childXml += "showBrowseButton=\"" + control.ShowBrowseButton.ToString() + "\" ";
@@ -1052,7 +1052,7 @@ namespace Brareza.WebControls
 					childXml += "maxItemCount=\"" + control.MaxItemCount.ToString() + "\" ";
 					childXml += "maxLength=\"" + control.MaxLength.ToString() + "\" ";
 					childXml += "showDropDownArrow=\"" + control.ShowDropDownArrow.ToString() + "\" ";
-					childXml += "clientSideOnBrowseButtonClick=\"" + control.ClientSideOnBrowseButtonClick.ToString() + "\" ";
+					childXml += "clientSideOnBrowseButtonClick=\"" + XmlEscape(control.ClientSideOnBrowseButtonClick.ToString()) + "\" ";
 					childXml += "mustMatch=\"" + control.MustMatch.ToString() + "\" ";
 
 					if(control.ClientSideOnSelectionChange == null)
@@ -1061,7 +1061,7 @@ namespace Brareza.WebControls
 					}
 					else
 					{
-						childXml += "clientSideOnSelectionChange=\"" + control.ClientSideOnSelectionChange.ToString() + "\" ";
+						childXml += "clientSideOnSelectionChange=\"" + XmlEscape(control.ClientSideOnSelectionChange.ToString()) + "\" ";
 					}
 					
 					childXml += "searchTimeout=\"" + control.SearchTimeout.ToString() + "\">\r\n";
@@ -1083,6 +1083,11 @@ namespace Brareza.WebControls
 			childXml += "</queryBuilderControl>\r\n";
 
 			return childXml;
+		}
+
+		private static string XmlEscape(string value)
+		{
+			return System.Security.SecurityElement.Escape(value);
 		}
 		#endregion
 		
