@@ -46,9 +46,9 @@ namespace Brareza.WebControls
                 {
                     switch (value)
                     {
-                        case ResourceTargetBuilderMode.All: SelectorUrl = "/brareza/ns/admin/dialogs/ResourceSelectorControlStandAlone.aspx"; break;
-                        case ResourceTargetBuilderMode.Computers: SelectorUrl = "/brareza/ns/admin/dialogs/ComputerSelectorControlStandAlone.aspx"; break;
-                        case ResourceTargetBuilderMode.Users: SelectorUrl = "/brareza/ns/admin/dialogs/UserSelectorControlStandAlone.aspx"; break;
+                        case ResourceTargetBuilderMode.All: _SelectorUrl = "/brareza/ns/admin/dialogs/ResourceSelectorControlStandAlone.aspx"; break;
+                        case ResourceTargetBuilderMode.Computers: _SelectorUrl = "/brareza/ns/admin/dialogs/ComputerSelectorControlStandAlone.aspx"; break;
+                        case ResourceTargetBuilderMode.Users: _SelectorUrl = "/brareza/ns/admin/dialogs/UserSelectorControlStandAlone.aspx"; break;
                     }
                 }
                 _Mode = value;
@@ -94,8 +94,8 @@ namespace Brareza.WebControls
             this.MinHeight = 555;
 
             // The soft height after load is not enabled for user agents that report "msie 6.0". If
-            // UserAgent is null, this line throws.
-            if (this.Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1)
+            // UserAgent is null, it is enabled.
+            if (this.Page.Request.UserAgent == null || this.Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1)
             {
                 this.selectorWindow.EnableSoftHeightAfterLoad = true;
             }
