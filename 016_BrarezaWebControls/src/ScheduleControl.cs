@@ -571,8 +571,8 @@ namespace Brareza.WebControls
 				{
 					// A Type 10 trigger maps to "At date/time", which is scheduleOptions index 1.
 					// That index holds only if "At next maintenance window" is listed; otherwise
-					// index 1 is "Shared schedule".
-					if (scheduleNode.SelectSingleNode("//Trigger[@Type='10']") != null)
+					// index 1 is "Shared schedule", so the trigger is matched only when it is listed.
+					if (_ShowAtNextMaintenanceWindowOption && scheduleNode.SelectSingleNode("//Trigger[@Type='10']") != null)
 					{
 						//At DateTime is selected
 						scheduleOptions.SelectedIndex = 1;
