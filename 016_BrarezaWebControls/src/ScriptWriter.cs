@@ -100,7 +100,8 @@ namespace Brareza.WebControls
                 cssLink.Attributes["type"] = "text/css";
                 cssLink.Attributes["media"] = "screen";
 
-                // Without a server-side head, nothing is added and true is still returned.
+                // Without a server-side head, nothing is added and false is returned.
+                _return = page.Header != null;
                 if (page.Header != null)
                 {
                     try
@@ -242,6 +243,7 @@ namespace Brareza.WebControls
                     outerScript.AppendLine("");
                     outerScript.AppendLine("<script type=\"text/javascript\" src='" + ResourceDealer.GetResourceLink(filename, directoryName) + "'></script>");
                    
+                    _return = page.Header != null;
                     if (page.Header != null)
                     {
 
