@@ -179,7 +179,7 @@ namespace Brareza.WebControls
         /// Gets and sets whether the list of items should be filtered to match
         /// anywhere in the string or only the beginning
         /// </summary>
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         [Category("Brareza")]
         [Bindable(true)]
         [Localizable(false)]
@@ -218,7 +218,7 @@ namespace Brareza.WebControls
         [Category("Brareza")]
         [Description("Gets and sets whether the item filtering should be case sensitive")]
 		[Bindable(true)]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         [Localizable(false)]
 		public bool EnableCaseSensitivity
 		{
@@ -628,10 +628,10 @@ namespace Brareza.WebControls
 
         private void findItemCallback_Callback(object sender, CallBackEventArgs e)
         {
-            // The matched item is used without a null check. Its text is escaped so that angle
+            // A missing provider or match writes empty text. The text is escaped so that angle
             // brackets reach the client as literal characters.
-            ISearchSelectItem item = this.DataProvider.GetMatchByValue(e.Parameter);
-            e.Output.Write(item.Text.Replace("<", "&lt;").Replace(">", "&gt;"));
+            ISearchSelectItem item = this.DataProvider == null ? null : this.DataProvider.GetMatchByValue(e.Parameter);
+            e.Output.Write(item == null ? string.Empty : item.Text.Replace("<", "&lt;").Replace(">", "&gt;"));
         }
 
         public ClientSearchSelectControls ClientControls = new ClientSearchSelectControls();
@@ -711,13 +711,13 @@ namespace Brareza.WebControls
            
 
             // These margin and padding tweaks apply only when the user agent names Internet
-            // Explorer. They assume Request.UserAgent is not null.
-            if (this.Page.Request.UserAgent.IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) != -1)
+            // Explorer. A missing Request.UserAgent counts as not Internet Explorer.
+            if ((this.Page.Request.UserAgent ?? string.Empty).IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) != -1)
             {
                 textBox.Style.Add(HtmlTextWriterStyle.Margin, "-1px");
             }
 
-            if (this.Page.Request.UserAgent.ToLower().IndexOf("msie 8.0") != -1)
+            if ((this.Page.Request.UserAgent ?? string.Empty).ToLower().IndexOf("msie 8.0") != -1)
             {
                 fixIEBorderDiv.Style.Add("padding-left", "1px");
             }
@@ -867,8 +867,9 @@ namespace Brareza.WebControls
                             throw new Exception("SearchSelectControl: You must assign a data provider to the SearchSelectControl's CallbackControl.");
                         }
 
-                        // The match returned here is used without a null check.
-                        string callbackText = ((ISearchSelectProvider)CallbackControl.DataProvider).GetMatchByValue(SelectedValue).Text;
+                        // A missing match leaves the text empty.
+                        ISearchSelectItem callbackMatch = ((ISearchSelectProvider)CallbackControl.DataProvider).GetMatchByValue(SelectedValue);
+                        string callbackText = callbackMatch == null ? null : callbackMatch.Text;
                         textBox.Text = callbackText == null ? string.Empty : callbackText;
                     }
                     else if (DataProvider != null)
