@@ -39,11 +39,12 @@ namespace Brareza.WebControls.Secure
 		{
 			get
 			{
-				return _Text;
+				object text = ViewState["SecureText"];
+				return text == null ? _Text : (string)text;
 			}
 			set
 			{
-				_Text = value;
+				ViewState["SecureText"] = value;
 			}
 		}
 		private string _Text = "";
@@ -52,7 +53,7 @@ namespace Brareza.WebControls.Secure
 
         protected override void OnPreRender( EventArgs e )
 		{
-			base.Text = Escaping.Escape(_Text, EscapeFor.Html);
+			base.Text = Escaping.Escape(Text, EscapeFor.Html);
 			base.OnPreRender( e );
 		}
 	}
