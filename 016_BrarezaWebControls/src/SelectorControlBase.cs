@@ -553,7 +553,7 @@ namespace Brareza.WebControls
                 // browser: 500 for any user agent containing "msie", 493 for others.
                 if (selectorWindow.MinHeight > 0) return selectorWindow.MinHeight;
                 // Needs a live Page and Request. Reading this outside a request throws.
-                bool agtIE6 = Page.Request.UserAgent.ToLower().IndexOf("msie") == -1 ? false : true;
+                bool agtIE6 = (Page.Request.UserAgent ?? string.Empty).ToLower().IndexOf("msie") == -1 ? false : true;
                 if (agtIE6)
                 {
                     return 500;
@@ -1124,7 +1124,7 @@ namespace Brareza.WebControls
                 table.Style.Add(HtmlTextWriterStyle.Width, "100%");
                 // This checks only for "msie 6.0". Those browsers do not get height 100% on the
                 // table, while all other browsers do.
-                bool agtIE6 = Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1 ? false : true;
+                bool agtIE6 = (Page.Request.UserAgent ?? string.Empty).ToLower().IndexOf("msie 6.0") == -1 ? false : true;
                 if (!agtIE6)
                 {
                     table.Style.Add(HtmlTextWriterStyle.Height, "100%");
@@ -1525,7 +1525,7 @@ namespace Brareza.WebControls
 
                     // This check matches any "msie" user agent, not just version 5. Those browsers
                     // get a 4px vertical offset on the count labels.
-                    bool agtIE5 = Page.Request.UserAgent.ToLower().IndexOf("msie") == -1 ? false : true;
+                    bool agtIE5 = (Page.Request.UserAgent ?? string.Empty).ToLower().IndexOf("msie") == -1 ? false : true;
                     if (agtIE5)
                     {
                         selectedNumber.Style.Add(HtmlTextWriterStyle.VerticalAlign, "4px");
@@ -2047,13 +2047,13 @@ namespace Brareza.WebControls
                 }
                 // Without a picklist, the selection is replaced with the posted items. A guid
                 // posted twice would violate the primary key and throw.
-                SelectedItems.Clear();
+                _SelectedItems.Clear();
                 for (int i = 0; i < itemGuids.Length; i++)
                 {
-                    DataRow dr = SelectedItems.NewRow();
+                    DataRow dr = _SelectedItems.NewRow();
                     dr["ItemGuid"] = itemGuids[i];
                     dr["Name"] = itemNames[i];
-                    SelectedItems.Rows.Add(dr);
+                    _SelectedItems.Rows.Add(dr);
                 }
                 OkClicked(this, args);
             }
