@@ -33,8 +33,12 @@ namespace Brareza.WebControls
 			//Write <html> element
 			using (new SimpleGridElementWriter(xwr, "html"))
 			{
-				// XmlTextWriter rejects CDATA text that contains "]]>".
-				xwr.WriteCData(swHtml.ToString());
+				// XmlTextWriter rejects CDATA text that contains "]]>", so such text is written escaped.
+				string html = swHtml.ToString();
+				if (html.IndexOf("]]>") >= 0)
+					xwr.WriteString(html);
+				else
+					xwr.WriteCData(html);
 			}
 
 			//Write <script> element
