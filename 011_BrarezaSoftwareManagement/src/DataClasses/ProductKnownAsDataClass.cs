@@ -55,13 +55,13 @@ namespace Brareza.SoftwareManagement.DataClasses
 		}
 
 		/// <summary>
-		/// Deserialization constructor; InitClass adds the columns after the base state is
-		/// restored.
+		/// Deserialization constructor; InitVars binds the column fields after the base has restored
+		/// the columns.
 		/// </summary>
 		protected ProductKnownAsDataTable(SerializationInfo info, StreamingContext context) :
 			base(info, context)
 		{
-			this.InitClass();
+			this.InitVars();
 		}
 
 		#endregion
@@ -141,9 +141,7 @@ namespace Brareza.SoftwareManagement.DataClasses
 		public ProductKnownAsRow AddKnownAsEntry(string Name)
 		{
 			ProductKnownAsRow rowKnownAsEntry = ((ProductKnownAsRow)(this.NewRow()));
-			// DBNull leaves _id to the auto-increment; this column allows DBNull, unlike the other
-			// tables.
-			rowKnownAsEntry["_id"] = System.DBNull.Value;
+			// _id keeps the auto-increment value assigned by NewRow.
 			// Guid.Empty is a placeholder until the owning resource is set; the column rejects
 			// DBNull.
 			rowKnownAsEntry["_ResourceGuid"] = System.Guid.Empty;
@@ -267,13 +265,14 @@ namespace Brareza.SoftwareManagement.DataClasses
 		private ProductKnownAsDataTable tableProductKnownAs;
 
 		/// <summary>
-		/// Guid.Empty fills the non-null _ResourceGuid as soon as the row is created.
+		/// Guid.Empty fills the non-null _ResourceGuid of a new row as soon as it is created.
 		/// </summary>
 		internal ProductKnownAsRow(DataRowBuilder rb) :
 			base(rb)
 		{
 			this.tableProductKnownAs = ((ProductKnownAsDataTable)(this.Table));
-			this[this.tableProductKnownAs._ResourceGuidColumn.ColumnName] = Guid.Empty;
+			if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableProductKnownAs._ResourceGuidColumn))
+				this[this.tableProductKnownAs._ResourceGuidColumn.ColumnName] = Guid.Empty;
 		}
 
 		#region Properties
