@@ -30,12 +30,12 @@ namespace Brareza.SoftwareManagement.DataClasses
 	    }
     
 	    /// <summary>
-	    /// Deserialization path; columns are added again here, so the base must not have restored
-	    /// them under the same names.
+	    /// Deserialization path; the base restores the columns, and the column fields are bound to
+	    /// them here.
 	    /// </summary>
 	    protected SVSLayerDetailsDataTable(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : 
 			    base(info, context) {
-		    this.InitClass();
+		    this.InitVars();
 	    }
     
 	    
@@ -195,12 +195,14 @@ namespace Brareza.SoftwareManagement.DataClasses
 	    private SVSLayerDetailsDataTable tableSVSLayerDetails;
     
 	    /// <summary>
-	    /// Sets _ResourceGuid to Guid.Empty because that column disallows DBNull.
+	    /// Sets _ResourceGuid to Guid.Empty when it is unset because that column disallows DBNull.
 	    /// </summary>
 	    internal SVSLayerDetailsRow(DataRowBuilder rb) : 
 			    base(rb) {
 		    this.tableSVSLayerDetails = ((SVSLayerDetailsDataTable)(this.Table));
-		    this[tableSVSLayerDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+		    if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableSVSLayerDetails._ResourceGuidColumn)) {
+			    this[tableSVSLayerDetails._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+		    }
 	    }
     
 	    [System.CLSCompliantAttribute(false)]
