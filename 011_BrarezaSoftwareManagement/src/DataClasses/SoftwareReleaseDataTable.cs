@@ -48,12 +48,12 @@ namespace Brareza.SoftwareManagement.DataClasses
 	    }
     
 	    /// <summary>
-	    /// Deserialization path; the columns are added again here, so the base must not have
-	    /// already restored them under the same names or Columns.Add will throw on the duplicate.
+	    /// Deserialization path; the base restores the columns, and the column fields are bound to
+	    /// them here.
 	    /// </summary>
 	    protected SoftwareReleaseDataTable(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : 
 			    base(info, context) {
-		    this.InitClass();
+		    this.InitVars();
 	    }
     
 	    
@@ -312,13 +312,15 @@ namespace Brareza.SoftwareManagement.DataClasses
 	    private SoftwareReleaseDataTable tableSoftwareRelease;
     
 	    /// <summary>
-	    /// Fills _ResourceGuid with Guid.Empty at creation because that column rejects DBNull;
+	    /// Fills an unset _ResourceGuid with Guid.Empty at creation because that column rejects DBNull;
 	    /// without it a row added before the resource is set would fail the null check.
 	    /// </summary>
 	    internal SoftwareReleaseRow(DataRowBuilder rb) : 
 			    base(rb) {
 		    this.tableSoftwareRelease = ((SoftwareReleaseDataTable)(this.Table));
-		    this[tableSoftwareRelease._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+		    if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(tableSoftwareRelease._ResourceGuidColumn)) {
+			    this[tableSoftwareRelease._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+		    }
 	    }
     
 	    /// <summary>
