@@ -62,7 +62,7 @@ namespace Brareza.SoftwareManagement.DataClasses {
 
         protected WindowsOperatingSystemDataTable(SerializationInfo info, StreamingContext context) : 
                 base(info, context) {
-            this.InitClass();
+            this.InitVars();
         }
 
         /// <summary>
@@ -320,7 +320,9 @@ namespace Brareza.SoftwareManagement.DataClasses {
             this.tableWindowsOperatingSystem = ((WindowsOperatingSystemDataTable)(this.Table));
             // Fills the non-null _ResourceGuid column so a new row is valid before its owner is
             // set.
-            this[this.tableWindowsOperatingSystem._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            if (this.HasVersion(DataRowVersion.Proposed) && this.IsNull(this.tableWindowsOperatingSystem._ResourceGuidColumn)) {
+                this[this.tableWindowsOperatingSystem._ResourceGuidColumn.ColumnName] = System.Guid.Empty;
+            }
         }
         
         [CLSCompliant(false)]
