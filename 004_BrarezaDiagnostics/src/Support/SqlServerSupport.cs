@@ -497,7 +497,7 @@ namespace Brareza.Diagnostics.Support {
                             builder.Append("'");
                             // The format keeps three fractional digits, so milliseconds are
                             // preserved.
-                            AppendEscapedString(builder, value.ToString(@"yyyy-MM-dd HH:mm:ss.fff"));
+                            AppendEscapedString(builder, value.ToString(@"yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                             builder.Append("'");
                         } catch (Exception ex) {
                             throw new Exception("Failed to format command text.", ex);
