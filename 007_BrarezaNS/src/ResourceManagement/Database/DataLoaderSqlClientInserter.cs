@@ -167,7 +167,7 @@ namespace Brareza.NS.ResourceManagement.Database
 		{
 			// The fixed format keeps millisecond precision and does not depend on the current
 			// culture.
-			SetColumn(name, value.ToString(@"yyyy-MM-dd HH\:mm\:ss.fff"));
+			SetColumn(name, value.ToString(@"yyyy-MM-dd HH\:mm\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
