@@ -118,7 +118,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                 // Every row in one call gets the same timestamp, e.g. "2024-01-05 13:07:42.118";
                 // the colons are escaped so the format does not replace them with the culture's
                 // time separator.
-                var nowStr = DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff");
+                var nowStr = DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
                 DataClassRowCollection rows = null;
 
                 int empty = 0;
@@ -289,7 +289,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
                 ResourceDataClass dc = Item.GetItem<ResourceDataClass>(Guids.ClientTaskResourcesDc, ItemLoadFlags.SuppressAutoDownload);
 
                 string taskServerGuidAsStr = clientTaskServerGuid.ToString("B");
-                string now = DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff");
+                string now = DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
                 string isActiveStr = isActive.ToString();
 
                 String query = null;
@@ -520,7 +520,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
 
             dataClassRowCollection.SetColumn("ClientTaskServerGuid", taskServerGuid.ToString());
             dataClassRowCollection.SetColumn("IsActive", "1");
-            dataClassRowCollection.SetColumn("LastRegistered", DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff"));
+            dataClassRowCollection.SetColumn("LastRegistered", DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
             dataClassRowCollection.SetColumn("Secret", secretToken.ToString());
             dataClassRowCollection.SetColumn("Version", version);
             // The build number is written with the invariant culture so its text does not depend
