@@ -48,8 +48,8 @@ namespace Brareza.TaskManagement.Maintenance
                     rowsByTask.SetColumn("c3", row["Name"].ToString());
                     // The time separators are escaped with backslashes so that they are output as
                     // literal colons rather than as the culture's time separator.
-                    rowsByTask.SetColumn("c4", ((DateTime)row["StartTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff"));	//hack to escape the second ':' symbol
-                    rowsByTask.SetColumn("c5", ((DateTime)row["EndTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff"));		//hack to escape the second ':' symbol
+                    rowsByTask.SetColumn("c4", ((DateTime)row["StartTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));	//hack to escape the second ':' symbol
+                    rowsByTask.SetColumn("c5", ((DateTime)row["EndTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));		//hack to escape the second ':' symbol
                     rowsByTask.SetColumn("c6", row["ExecutedBy"].ToString());
                     rowsByTask.SetColumn("c7", row["InstanceStatus"].ToString());
                     // A null child count is written as "0" so the column never receives an empty
@@ -92,8 +92,8 @@ namespace Brareza.TaskManagement.Maintenance
                     rowsByResource.SetColumn("c2", row["TaskItemGuid"].ToString());
                     // Convert.ToDateTime accepts values that are not DateTime; the by-task method
                     // casts them directly instead.
-                    rowsByResource.SetColumn("c4", Convert.ToDateTime(row["StartTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff"));
-                    rowsByResource.SetColumn("c5", Convert.ToDateTime(row["EndTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff"));
+                    rowsByResource.SetColumn("c4", Convert.ToDateTime(row["StartTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
+                    rowsByResource.SetColumn("c5", Convert.ToDateTime(row["EndTime"]).ToString("yyyy-MM-dd HH\\:mm\\:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                     rowsByResource.SetColumn("c7", row["InstanceStatus"].ToString());
                     rowsByResource.AddRow();
                 }
