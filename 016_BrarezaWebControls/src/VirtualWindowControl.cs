@@ -557,7 +557,7 @@ namespace Brareza.WebControls
                 CssClass = "shadow";
                 // IE 6 does not support fixed positioning, so that browser always gets absolute.
                 // Other browsers get fixed unless EnableAbsolutePositioning is set.
-                if (this.Page.Request.UserAgent.ToLower().IndexOf("msie 6.0") == -1 && !EnableAbsolutePositioning)
+                if ((this.Page.Request.UserAgent ?? string.Empty).ToLower().IndexOf("msie 6.0") == -1 && !EnableAbsolutePositioning)
                 {
                     this.Style.Add(HtmlTextWriterStyle.Position, "fixed");
                 }
@@ -724,7 +724,7 @@ namespace Brareza.WebControls
                         seResizeDiv.Style.Add(HtmlTextWriterStyle.BackgroundImage, "url(" + ResourceDealer.GetResourceLink("seResizer.gif", "VirtualWindowControl") + ")");
                         seResizeDiv.Style.Add("background-repeat", "no-repeat");
                         seResizeDiv.Style.Add("background-position", "bottom right");
-                        if (this.Page.Request.UserAgent.IndexOf("msie 6", StringComparison.CurrentCultureIgnoreCase) != -1)
+                        if ((this.Page.Request.UserAgent ?? string.Empty).IndexOf("msie 6", StringComparison.CurrentCultureIgnoreCase) != -1)
                         {
                             nResizeDiv.Style.Add("background-color", "#b4b6cd");
                             sResizeDiv.Style.Add("background-color", "#b4b6cd");
@@ -855,7 +855,7 @@ namespace Brareza.WebControls
                     }
                     // The icon is nudged down by a different amount in Internet Explorer than in
                     // other browsers, so it lines up with the title text.
-                    if (this.Page.Request.UserAgent.IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) == -1)
+                    if ((this.Page.Request.UserAgent ?? string.Empty).IndexOf("msie", StringComparison.CurrentCultureIgnoreCase) == -1)
                     {
                         titleImage.Style.Add(HtmlTextWriterStyle.VerticalAlign, "-4px");
                     }
