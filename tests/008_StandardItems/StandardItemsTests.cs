@@ -178,5 +178,60 @@ namespace Brareza.Tests
 
             Assert.Throws<DatabaseNotReadyException>(() => action.Check(Guid.NewGuid()));
         }
+
+        // A collection filter whose membership lookup fails passes the failure on instead of
+        // resolving the target to no resources.
+        [Fact]
+        public void CollectionFilterPassesOnAFailedMembershipLookup()
+        {
+            Registry.SetValue(DbConfiguration.RegistryKey, DbConfiguration.DsnValueName, "Server=127.0.0.1,1;Database=Brareza;Connect Timeout=1");
+            var filter = new ResourceCollectionTargetFilter(ResourceTargetOperation.Union, Guid.NewGuid(), Guid.NewGuid());
+            Assert.Throws<DatabaseNotReadyException>(() => filter.Evaluate());
+        }
+
+        // A validation parameter is read back under the attribute name it is written with.
+        [Fact]
+        public void ValidationQueryReadsTheSettingNameItWrites()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<query name='q'><parameters><parameter name='@id' coreSettingName='MaxAge' dbType='Int32'/></parameters><command>select 1</command></query>");
+            Assert.Equal("MaxAge", ValidationQuery.FromXml(doc.DocumentElement).Parameters[0].CoreSettingName);
+        }
+
+        private class StoppableTask : Brareza.NS.StandardItems.Tasks.BaseItemTask
+        {
+            public bool Stopped;
+            protected override void OnStop() { Stopped = true; }
+        }
+
+        // Stopping a task runs its own stop hook.
+        [Fact]
+        public void StoppingATaskRunsItsStopHook()
+        {
+            var task = new StoppableTask();
+            task.Stop();
+            Assert.True(task.Stopped);
+        }
+
+        private class SnapshotReport : Report
+        {
+            public SnapshotReport(DataSet results) { Queries.Add(new DummyQuery(new DataTable("R"))); m_dataTableIndex = 1; m_lastSet = results; }
+            public string Save() { return (string)typeof(Report).GetMethod("CreateSavedXml", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, null); }
+            public void Load(string xml) { typeof(Report).GetMethod("LoadFromSavedXml", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { xml }); }
+        }
+
+        // A snapshot taken with the second result table selected shows that table again when loaded.
+        [Fact]
+        public void SnapshotOfTheSecondResultTableLoadsBack()
+        {
+            var results = new DataSet();
+            results.Tables.Add(new DataTable("Summary"));
+            results.Tables.Add(new DataTable("Detail"));
+            results.Tables[1].Columns.Add("Name");
+            results.Tables[1].Rows.Add("pc1");
+            var loaded = new SnapshotReport(null);
+            loaded.Load(new SnapshotReport(results).Save());
+            Assert.Equal("pc1", loaded.LastResults.Rows[0]["Name"]);
+        }
     }
 }

@@ -83,5 +83,19 @@ namespace Brareza.Tests
                 CodeProfiler.ProfilingEnabled = false;
             }
         }
+
+        // An operation that succeeded, with no error condition, is written and read back.
+        [Fact]
+        public void EndOperationWithoutAnErrorIsWrittenAndReadBack()
+        {
+            var stream = new System.IO.MemoryStream();
+            var ended = new Brareza.Profiling.SQLProfiling.EndOperationEvent(Guid.NewGuid(), 12.5, null);
+            Brareza.Profiling.SQLProfiling.EndOperationEvent.Write(ended, new System.IO.BinaryWriter(stream));
+            Assert.False(ended.ContainsSubstring("timeout"));
+            stream.Position = 0;
+            var read = Brareza.Profiling.SQLProfiling.EndOperationEvent.Read(new System.IO.BinaryReader(stream));
+            Assert.Equal(ended.OperationID, read.OperationID);
+            Assert.Equal(12.5, read.Duration);
+        }
     }
 }

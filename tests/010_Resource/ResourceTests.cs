@@ -146,5 +146,25 @@ namespace Brareza.Tests
             }
             Assert.Equal(1, invalidated);
         }
+
+        // Deleting keys, one of them added and not yet saved, marks the saved one for a DELETE
+        // and leaves nothing to export.
+        [Fact]
+        public void ResourceKeysDeleteTakesUnsavedRowsAndExportsNone()
+        {
+            ResourceKeysTable keys = new ResourceKeysTable();
+            typeof(ResourceKeysTable).GetField("m_resourceGuid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(keys, Guid.NewGuid());
+            keys.Columns.Add("KeyName");
+            keys.Columns.Add("KeyValue");
+            keys.Rows.Add("mac", "AA");
+            keys.AcceptChanges();
+            keys.Rows.Add("name", "PC1");
+            keys.Delete();
+            Assert.Equal(DataRowState.Deleted, keys.GetChanges().Rows[0].RowState);
+
+            StringWriter text = new StringWriter();
+            keys.Export(new XmlTextWriter(text));
+            Assert.Equal("<resourceKeys />", text.ToString());
+        }
     }
 }

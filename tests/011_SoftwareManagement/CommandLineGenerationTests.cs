@@ -28,7 +28,6 @@ namespace Brareza.Tests
 		[Fact]
 		public void SvsLinesRoundTripThroughParseAndGenerate()
 		{
-			// No group of this GUID starts with A or F, which the parser would read as options.
 			Guid layer = new Guid("12345678-1234-4234-9234-123456789012");
 			SvsCommandLineGeneration svs = new SvsCommandLineGeneration { LayerGuid = layer, ForceCmdOption = true };
 			SvsCommandLineGeneration.ParseCmdLine("svscmd.exe " + layer + " reset deactivate -f", ref svs);
@@ -38,6 +37,30 @@ namespace Brareza.Tests
 			svs.InstallationMode = SVSInstallMode.Deactivate;
 			svs.NoDesktopRefreshOption = true;
 			Assert.Equal("SVSCMD.EXE " + layer + " DEACTIVATE -F -NDR", svs.GetCmdLine(svs));
+		}
+
+		[Fact]
+		public void MsiModeComesFromTheMainSwitchAfterUiSwitchesAndRestartWordsStay()
+		{
+			MSICmdLineParserGenerator msi = MSICmdLineParserGenerator.ParseString("msiexec.exe /qn /i a.msi");
+			Assert.Equal(InstallMode.Install, msi.Mode);
+			Assert.Equal("a.msi", msi.MsiFilePath);
+			Assert.Equal(InstallMode.Advertise, MSICmdLineParserGenerator.ParseString("msiexec.exe /jm a.msi").Mode);
+			Assert.EndsWith("/passive /promptrestart", MSICmdLineParserGenerator.ParseString("msiexec.exe /i a.msi /passive /promptrestart").GetCommandLine());
+		}
+
+		[Fact]
+		public void SvsOptionsAreReadOnlyFromTheirOwnTokens()
+		{
+			Guid layer = new Guid("a2345678-f234-4234-9234-123456789012");
+			SvsCommandLineGeneration svs = new SvsCommandLineGeneration();
+			SvsCommandLineGeneration.ParseCmdLine("svscmd.exe " + layer + " reset", ref svs);
+			Assert.Equal(SVSInstallMode.Reset, svs.InstallationMode);
+			Assert.False(svs.ForceCmdOption);
+			SvsCommandLineGeneration.ParseCmdLine("svscmd.exe " + layer + " r d -f", ref svs);
+			Assert.Equal(SVSInstallMode.ResetAndDeactivate, svs.InstallationMode);
+			SvsCommandLineGeneration.ParseCmdLine("svscmd.exe ", ref svs);
+			Assert.Equal(Guid.Empty, svs.LayerGuid);
 		}
 	}
 }

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Xml;
+using Brareza.SoftwareManagement;
 using Brareza.NS.Configuration;
 using Brareza.SoftwareManagement.Resources;
+using Brareza.SoftwareManagement.SoftwareDelivery;
 using Brareza.SoftwareManagement.Tasks;
 using Xunit;
 
@@ -38,6 +41,29 @@ namespace Brareza.Tests
 				Core.Settings["InstallPath"] = oldInstallPath;
 				Directory.Delete(root, true);
 			}
+		}
+
+		[Fact]
+		public void LocalDownloadReadsBackAsItWasSet()
+		{
+			SoftwareDeliveryItem item = new SoftwareDeliveryItem { LocalDownload = true };
+			Assert.True(item.LocalDownload);
+			item.LocalDownload = false;
+			Assert.False(item.LocalDownload);
+		}
+
+		[Fact]
+		public void InstallationOptionsLoadedFromTheSameXmlAreEqual()
+		{
+			string xml = "<options><option guid='5a5b3f2e-7c1d-4e8a-9f00-1234567890ab' value='/qn' /></options>";
+			SoftwareInstallationOptions[] read = { new SoftwareInstallationOptions(), new SoftwareInstallationOptions() };
+			foreach (SoftwareInstallationOptions options in read)
+			{
+				XmlDocument doc = new XmlDocument();
+				doc.LoadXml(xml);
+				options.FromXml(doc.DocumentElement);
+			}
+			Assert.True(read[0].Equals(read[1]));
 		}
 	}
 }

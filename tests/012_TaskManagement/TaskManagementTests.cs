@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.UI;
 using System.Xml;
 using Brareza.DotNetLib.Collections;
 using Brareza.NS.Serialization;
@@ -14,6 +17,10 @@ using Brareza.TaskManagement.Common.Jobs;
 using Brareza.TaskManagement.Jobs;
 using Brareza.TaskManagement.Jobs.Conditions;
 using Brareza.TaskManagement.Tokens;
+using Brareza.TaskManagement.UI.Controls;
+using Brareza.TaskManagement.UI.Controls.Grid;
+using Brareza.TaskManagement.UI.Exceptions;
+using Brareza.TaskManagement.UI.ParamControls;
 using Xunit;
 
 namespace Brareza.Tests
@@ -140,6 +147,99 @@ namespace Brareza.Tests
 			}
 
 			public IEnumerable<string> Queued => StatusList.Select(e => e.StatusXml);
+		}
+
+		// A task server's request section: its own maxRequests holds when the request sets no overall max,
+		// and a serialized ArrayOfGuid element is read back as the guid list.
+		[Fact]
+		public void TaskRequestSectionLimitAndGuidListAreRead()
+		{
+			var request = new TaskRequests("<tasks><rcs><maxRequests>10</maxRequests></rcs></tasks>");
+			int max = 0;
+			request.WithMaxRequests(request.Nodes[0], m => { max = m; return null; });
+			Assert.Equal(10, max);
+
+			Guid guid = Guid.NewGuid();
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<allowedEps><ArrayOfGuid><guid>" + guid + "</guid></ArrayOfGuid></allowedEps>");
+			Assert.Equal(new[] { guid }, Brareza.TaskManagement.DAL.GetTaskRequestsData.DeserializeGuidList(doc.DocumentElement));
+		}
+
+		private sealed class TaskRequests : Brareza.TaskManagement.DAL.GetTaskRequestsData
+		{
+			public TaskRequests(string requestXml) : base(Guid.Empty, requestXml, "test") { }
+		}
+
+		// A quote in a token's value stays inside the statement's string literal; a blank
+		// localized-string field leaves the task input token without one.
+		[Fact]
+		public void TokenValuesWithQuotesOrBlankFieldsParse()
+		{
+			FormatToken user = new FormatToken { BaseTokenName = "USER{0}", SqlStatement = "select '{0}'" };
+			Assert.Equal("select 'O''Brien'", user.Parse("USERO'Brien"));
+			Assert.Equal(Guid.Empty, TaskInputToken.Parse("NAME,1,10, ").LocalizedStringGuid);
+		}
+
+		// A run whose children are all still running shows the running icon, not the success one.
+		[Fact]
+		public void RunWithOnlyRunningChildrenShowsTheRunningIcon()
+		{
+			var status = new Brareza.TaskManagement.Data.TaskExecutionInstanceExtensions.TaskExecutionInstanceChildrenStatusInfo(4, 0, 0, 0, 4, 0, 0);
+			Assert.Equal(Brareza.TaskManagement.Data.TaskExecutionInstanceExtensions.TaskExecutionInstanceChildrenStatusInfo.PathIconTaskRunning, status.StatusIconPath);
+		}
+
+		// Issue 35, task web controls: a plain title, filter, postback or choice must not break the page.
+		[Fact]
+		public void DialogHeaderShowsATitleWithAnApostropheAsText()
+		{
+			var text = new StringWriter();
+			new DialogHeader { Text = "Bob's <b>job</b>", DescriptionText = "it's" }.RenderControl(new HtmlTextWriter(text));
+			Assert.Contains("value='Bob&#39;s &lt;b&gt;job&lt;/b&gt;'", text.ToString());
+			Assert.Contains("value='it&#39;s'", text.ToString());
+		}
+
+		[Fact]
+		public void GridFilterMatchesTheTextOfItsEscapedCells()
+		{
+			var options = new BrarezaGridControlOptions { Filter = "R&D" };
+			options.AddColumn("Name", "Name", string.Empty, 100, true, false, false);
+			var data = new DataTable();
+			data.Columns.Add("Name");
+			data.Rows.Add(HttpUtility.HtmlEncode("R&D lab"));
+			data.Rows.Add("amp");
+			Assert.Equal(new object[] { "R&amp;D lab" }, new GridHandler().Filter(options, data).Select(r => r[0]));
+		}
+
+		[Fact]
+		public void GridOptionsAreAssignedAgainOnAPostback()
+		{
+			var options = new BrarezaGridControlOptions();
+			options.AddColumn("Name", "Name", string.Empty, 100, true, false, true);
+			var control = new BrarezaGridOptionsControl { Options = options };
+			Assert.Null(Record.Exception(() => control.Options = options));
+		}
+
+		[Fact]
+		public void PreviousOutputWithOnlyThePlaceholderIsAValidationError()
+		{
+			Assert.Throws<ParameterValidationException>(() => new OutputParam().GetParameterValue(true));
+		}
+
+		private sealed class GridHandler : BrarezaGridCallbackHandler
+		{
+			public List<DataRow> Filter(BrarezaGridControlOptions options, DataTable data) => FilterData(options, data);
+		}
+
+		/// <summary>Previous-output mode chosen while the job has no earlier outputs.</summary>
+		private sealed class OutputParam : JobBasedParamPresentationControl
+		{
+			protected override void CreateChildControls()
+			{
+				m_dropSpecifyType.Items.Add("value");
+				m_dropSpecifyType.Items.Add("output");
+				m_dropSpecifyType.SelectedIndex = 1;
+				UpdateTaskOutputDropDown(new TaskOutputDisplayCollection());
+			}
 		}
 	}
 }

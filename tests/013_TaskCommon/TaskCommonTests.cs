@@ -4,6 +4,10 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using Brareza.TaskManagement.Common;
+using Brareza.TaskManagement.Common.ClientTask.Configuration;
+using Brareza.TaskManagement.Common.ClientTask.Data;
+using Brareza.TaskManagement.Common.ClientTask.Platforms;
+using Brareza.TaskManagement.Common.ClientTask.SiteServer;
 using Brareza.TaskManagement.Common.ClientTask.Tickle;
 using Brareza.TaskManagement.Common.Constants;
 using Brareza.TaskManagement.Common.XmlHttp;
@@ -79,6 +83,68 @@ namespace Brareza.Tests
 			var doc = new XmlDocument();
 			doc.LoadXml(Encoding.UTF8.GetString(worker.Body.ToArray()).TrimStart('\uFEFF'));
 			return doc.DocumentElement;
+		}
+
+		private static XmlTextReader RoundTrip(Action<XmlTextWriter> write)
+		{
+			var sw = new StringWriter();
+			write(new XmlTextWriter(sw));
+			return new XmlTextReader(new StringReader(sw.ToString()));
+		}
+
+		[Fact]
+		public void CommandDefinitionsAreReadBackAsWritten()
+		{
+#pragma warning disable 618
+			var sql = new SqlCommandDefinition("select 1 where 1 < 2", System.Data.CommandType.Text);
+			Assert.Equal(sql.Command, new SqlCommandDefinition(RoundTrip(w => sql.ToXml(w, "sql")), "sql").Command);
+#pragma warning restore 618
+			var proc = new StoredProcedureDefinition { Command = "[dbo].[a&b]" };
+			var read = new StoredProcedureDefinition(RoundTrip(w => proc.ToXml(w, "storedProc")), "storedProc");
+			Assert.Equal("[dbo].[a&b]", read.Command);
+			Assert.Empty(read.ParamTypeValue);
+		}
+
+		[Fact]
+		public void PlatformProvidersAreReadBackAsWritten()
+		{
+			var set = new ProviderBaseInformationCollection(PlatformType.Windows);
+			set.Add(new ProviderBaseInformation(Guid.NewGuid(), "A.B, A"));
+			var sent = new ProviderInformationByTypeCollection();
+			sent.Add(PlatformType.Windows, set);
+			sent.Add(PlatformType.Any, new ProviderBaseInformationCollection(PlatformType.Any));
+
+			var read = new ProviderInformationByTypeCollection();
+			read.FromXml(RoundTrip(w => sent.ToXml(w, "platformManager")), "platformManager");
+			Assert.Empty(read[PlatformType.Any]);
+			Assert.Equal("A.B, A", Assert.Single(read[PlatformType.Windows]).m_typeAndAssembly);
+		}
+
+		[Fact]
+		public void TaskUpdateIntervalKeepsItsDefaultAndFloor()
+		{
+			var doc = new XmlDocument();
+			doc.LoadXml("<r><c><events/><tickle clientToServerTicklePort='1' serverToNSTicklePort='2' minIntervalBetweenTickleMSec='3'/><taskDownload/></c></r>");
+			var options = TaskServiceConfiguration.ExportOptions.Base;
+			Assert.Equal(180000, TaskServiceConfiguration.FromXml(doc.DocumentElement, "c", options).TaskUpdateIntervalMSec);
+			((XmlElement)doc.SelectSingleNode("//taskDownload")).SetAttribute("taskUpdateIntervalMSec", "50");
+			Assert.Equal(10000, TaskServiceConfiguration.FromXml(doc.DocumentElement, "c", options).TaskUpdateIntervalMSec);
+		}
+
+		[Fact]
+		public void ReloadedServerConfigurationStillNotifiesItsListeners()
+		{
+			const string xml = "<configuration><clientTaskServer maxComputers='{0}'/><tickle serverName='s' serverTcpPort='1' clientTcpPort='2' intervalMSec='3'/>"
+				+ "<dataSource type='t' assembly='a' configPath='c'/><nsConnection type='t' assembly='a'/><remoteClientTaskManager maxTaskInstancesPerMachine='1'/>"
+				+ "<platformInfo maxRetriesToSetPlatform='1'><platformManager/></platformInfo></configuration>";
+#pragma warning disable 618
+			var config = new ServerConfiguration();
+#pragma warning restore 618
+			var changed = ClientTaskServerConfiguration.ChangedSettingsType.None;
+			config.ClientTaskServerConfiguration.OnLoadSettingsChanged += (sender, type) => changed = type;
+			config.FromXml(string.Format(xml, 10));
+			config.FromXml(string.Format(xml, 20));
+			Assert.Equal(ClientTaskServerConfiguration.ChangedSettingsType.MaxComputers, changed);
 		}
 
 		[Fact]

@@ -133,5 +133,63 @@ namespace Brareza.Tests
                 HttpContext.Current = null;
             }
         }
+
+        [Fact]
+        public void ControlsRenderForARequestWithoutUserAgent()
+        {
+            foreach (Control control in new Control[] { new PolicyScheduleControl(), new SearchSelectControl() })
+            {
+                StringWriter output = TestWebContext.Start("http://127.0.0.1/", "");
+                try
+                {
+                    control.ID = "c1";
+                    Assert.Contains("c1", RenderInPage(control, output));
+                }
+                finally
+                {
+                    HttpContext.Current = null;
+                }
+            }
+        }
+
+        [Fact]
+        public void BreadCrumbRendersItsRightSideControls()
+        {
+            StringWriter output = TestWebContext.Start("http://127.0.0.1/", "");
+            try
+            {
+                BreadCrumbControl crumbs = new BreadCrumbControl();
+                crumbs.RightControlCollection.Add(new LiteralControl("right side"));
+                Assert.Contains("right side", RenderInPage(crumbs, output));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void ButtonClickRunsEveryHandler()
+        {
+            ButtonState button = new ButtonState();
+            int runs = 0;
+            button.Click += delegate { runs++; };
+            button.Click += delegate { runs += 10; };
+            button.RaiseClick();
+            Assert.Equal(11, runs);
+        }
+
+        [Fact]
+        public void GridServerTemplatesEnumerateAndClearTheGridsTemplates()
+        {
+            GridControl grid = new GridControl();
+            grid.GridControlServerTemplates.Add(new GridControlServerTemplate());
+            int seen = 0;
+            foreach (GridControlServerTemplate template in grid.GridControlServerTemplates)
+                seen++;
+            Assert.Equal(1, seen);
+            grid.GridControlServerTemplates.Clear();
+            Assert.Empty(grid.ServerTemplates);
+        }
     }
 }
