@@ -202,7 +202,7 @@ namespace Brareza.NS.StandardItems.Messaging
                             // Example: 15:17:43 plus 7 ms gives "…15:17:43.7", because
                             // milliseconds are not zero-padded. Any failure is ignored, and the
                             // row loads without _eventTime.
-                            row.AddColumn(new DataClassColumn("_eventTime", string.Format("{0}.{1}", message.ActualCreatedDate.ToString("yyyy-MM-dd HH\\:mm\\:ss"), message.ActualCreatedDate.Millisecond)));
+                            row.AddColumn(new DataClassColumn("_eventTime", string.Format("{0}.{1}", message.ActualCreatedDate.ToString("yyyy-MM-dd HH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture), message.ActualCreatedDate.Millisecond)));
                         }
                         catch { }
 
