@@ -91,7 +91,7 @@ namespace Brareza.NS.StandardItems
 
             DataClassRow row = new DataClassRow();
             // Local time is used, with no zone or offset in the value.
-            row.AddColumn(new DataClassColumn("DateTime", DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss")));
+            row.AddColumn(new DataClassColumn("DateTime", DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture)));
 
             foreach (string processName in processes)
                 LogProcessStatistics(row, processName);
