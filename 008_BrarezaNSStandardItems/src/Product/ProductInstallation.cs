@@ -236,7 +236,7 @@ namespace Brareza.NS.StandardItems.Product
 			dataClassRow.AddColumn(new DataClassColumn("Action",		(register == true) ? "Install" : "Uninstall"));
 			// Local time with literal colons, for example 2012-05-05 13:04:22, independent of
 			// culture separators.
-			dataClassRow.AddColumn(new DataClassColumn("ActionDate",	DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss")));
+			dataClassRow.AddColumn(new DataClassColumn("ActionDate",	DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture)));
 			dataClassRow.AddColumn(new DataClassColumn("User",			SecurityContextManager.GetAuthenticationNameFromContext()));
 
 			EventLog.ReportEvent(Configuration.Core.NSProductInstallationDataClassGuid, dataClassRow);
