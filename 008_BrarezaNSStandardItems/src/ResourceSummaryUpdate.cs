@@ -61,8 +61,8 @@ namespace Brareza.NS.StandardItems
 								row.AddColumn(new DataClassColumn("TotalRows", rdr.GetInt32(rdr.GetOrdinal("TotalRows")).ToString()));
 								// The pattern renders as an ISO-style timestamp without offset,
 								// for example 2024-03-05T14:07:09.
-								row.AddColumn(new DataClassColumn("FirstCreated", rdr.GetDateTime(rdr.GetOrdinal("FirstCreated")).ToString("yyyy-MM-ddTHH\\:mm\\:ss")));
-								row.AddColumn(new DataClassColumn("LastUpdated", rdr.GetDateTime(rdr.GetOrdinal("LastUpdated")).ToString("yyyy-MM-ddTHH\\:mm\\:ss")));
+								row.AddColumn(new DataClassColumn("FirstCreated", rdr.GetDateTime(rdr.GetOrdinal("FirstCreated")).ToString("yyyy-MM-ddTHH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture)));
+								row.AddColumn(new DataClassColumn("LastUpdated", rdr.GetDateTime(rdr.GetOrdinal("LastUpdated")).ToString("yyyy-MM-ddTHH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture)));
 								row.AddColumn(new DataClassColumn("LocalServerGuid", rdr.GetGuid(rdr.GetOrdinal("LocalServerGuid")).ToString()));
 								row.AddColumn(new DataClassColumn("ServerGuid", rdr.GetGuid(rdr.GetOrdinal("ServerGuid")).ToString()));
 								row.AddColumn(new DataClassColumn("ResourceTypeGuid", rdr.GetGuid(rdr.GetOrdinal("ResourceTypeGuid")).ToString()));
