@@ -81,7 +81,7 @@ namespace Brareza.NS.StandardItems.Targeting
                                 DataAccessLayer<TargetingDataAccessLayer>.Instance.spResourceTargetDeltaUpdate(g, dailyUpdate, out numAdded, out numRemoved, out fullUpdateUsed);
                                 int tickCountAfterUpdate = Environment.TickCount;
                                 DataClassRow row = new DataClassRow();
-                                row.AddColumn(new DataClassColumn("StartTime", start.ToString("yyyy-MM-dd HH\\:mm\\:ss")));
+                                row.AddColumn(new DataClassColumn("StartTime", start.ToString("yyyy-MM-dd HH\\:mm\\:ss", System.Globalization.CultureInfo.InvariantCulture)));
                                 row.AddColumn(new DataClassColumn("ResourceTargetGuid", g.ToString("B")));
                                 // The absolute difference keeps the duration non-negative; after a
                                 // wrap it is not the real elapsed time. Example: 1000 before, 1250
