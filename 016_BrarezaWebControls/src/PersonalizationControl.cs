@@ -231,8 +231,8 @@ namespace Brareza.WebControls
 							method += "()";
 
 						// The key and the method are placed inside single-quoted JavaScript
-						// strings, with backslashes and single quotes escaped.
-						personalizableItems += string.Format("\n\t\t\t\t\t personaDict.Add('{0}', '{1}');", EscapeJsString(item.Key.ToString()), EscapeJsString(method));
+						// strings, escaped for JavaScript.
+						personalizableItems += string.Format("\n\t\t\t\t\t personaDict.Add('{0}', '{1}');", HttpUtility.JavaScriptStringEncode(item.Key.ToString()), HttpUtility.JavaScriptStringEncode(method));
 					}
 				}
 			}
@@ -251,11 +251,6 @@ namespace Brareza.WebControls
 
 			writer.Write(script);
 		}
-		private static string EscapeJsString(string value)
-		{
-			return value.Replace("\\", "\\\\").Replace("'", "\\'");
-		}
-
 		/// <summary>
 		/// Return a combination of control id and naming contrainmer
 		/// </summary>
