@@ -149,16 +149,10 @@ namespace Brareza.TaskManagement.Common.ClientTask.Configuration
 		{
 			// The existing section objects are reused, so listeners subscribed to their change
 			// notifications stay attached across reloads.
-			if (m_clientTaskServerConfiguration == null)
-				m_clientTaskServerConfiguration = new ClientTaskServerConfiguration();
 			m_clientTaskServerConfiguration.FromXml(node);
 
-			if (m_taskExecutionEngineConfiguration == null)
-				m_taskExecutionEngineConfiguration = new TaskExecutionEngineConfiguration();
 			m_taskExecutionEngineConfiguration.FromXml(node);
 
-			if (m_remoteClientTaskManagerConfiguration == null)
-				m_remoteClientTaskManagerConfiguration = new RemoteClientTaskManagerConfiguration();
 			m_remoteClientTaskManagerConfiguration.FromXml(node);
 
 			// The platformInfo element and its maxRetriesToSetPlatform attribute are read on every
