@@ -90,9 +90,11 @@ namespace Brareza.WebControls
 				catch( Exception ex )
 				{
 					// The attribute can only be written while the root start tag is still open. If
-					// WriteResponseRaw has already written content, this call throws.
+					// WriteResponseRaw has already written content, the exception is passed on.
+					if ( xmlWriter.WriteState != WriteState.Element )
+						throw;
 					xmlWriter.WriteAttributeString("result", "failure");
-					xmlWriter.WriteCData( ex.ToString() );
+					xmlWriter.WriteCData( ex.Message );
 				}
 				finally
 				{
