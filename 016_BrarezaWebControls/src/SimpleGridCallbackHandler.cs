@@ -191,9 +191,13 @@ namespace Brareza.WebControls
 
             string dataKeyField = _Provider.DataProvider.GetDataKeyField();
             string dataKeyFieldValue = nextRow[dataKeyField].ToString();
-            m_javascriptToRender.AppendFormat("group_{0}.rows[{1}].dkf = '{2}';\n", groupIndex, row, dataKeyFieldValue);
-            m_javascriptToRender.AppendFormat("group_{0}.dkfs.push('{1}');\n", groupIndex, dataKeyFieldValue);
+            m_javascriptToRender.AppendFormat("group_{0}.rows[{1}].dkf = '{2}';\n", groupIndex, row, HttpUtility.JavaScriptStringEncode(dataKeyFieldValue));
+            m_javascriptToRender.AppendFormat("group_{0}.dkfs.push('{1}');\n", groupIndex, HttpUtility.JavaScriptStringEncode(dataKeyFieldValue));
             m_javascriptToRender.AppendFormat("group_{0}.rows[{1}].contentElement = group_{0}.contentElement.childNodes[{1}];\n", groupIndex, row);         
+
+            object[] items = nextRow.ItemArray;
+            for (int k = 0; k < items.Length; k++)
+                if (items[k] is string) items[k] = HttpUtility.HtmlEncode((string)items[k]);
 
             int nextWidth = HeaderGroupByIconSize + HeaderCellHorizontalSpace + HeaderSeparatorHorizontalSpace;
             for (int i = 0; i < options.Columns.Count; i++)
@@ -203,7 +207,7 @@ namespace Brareza.WebControls
                 {
                     string display = column.Visible ? "block" : "none";
                     wr.Write("<div class=\"AGridCell\" style=\"left: {0}px; width: {1}px; display: {2}\">", nextWidth, column.Width - DataCellHorizontalSpace, display);
-                    wr.Write(columnTemplates[i], nextRow.ItemArray);
+                    wr.Write(columnTemplates[i], items);
                     wr.Write("</div>");
 
                     if (column.Visible)
@@ -264,7 +268,7 @@ namespace Brareza.WebControls
                 m_javascriptToRender.AppendFormat("{0}.groupData[{1}].rows = new Array();\n", m_controlID, index);
                 m_javascriptToRender.AppendFormat("{0}.groupData[{1}].headerRowElement = document.getElementById('{0}Group{1}_Header');\n", m_controlID, index);
 
-                string headerString = string.Format(groupHeader, pair.First, rows.Count);
+                string headerString = string.Format(groupHeader, HttpUtility.HtmlEncode(Convert.ToString(pair.First)), rows.Count);
                 bool expand = expandFirst && 0 == index;
 
                 string iconSource = expand ? "awc.axd?Directory=SimpleGridControl&Resource=dashminus.gif" : "awc.axd?Directory=SimpleGridControl&Resource=dashplus.gif";
@@ -357,7 +361,7 @@ namespace Brareza.WebControls
             while (i < rows.Count)
             {
                 List<DataRow> pageRows = new List<DataRow>();
-                for (int n = 0; n < maxRows && i < rows.Count; n++)
+                for (int n = 0; (maxRows <= 0 || n < maxRows) && i < rows.Count; n++)
                     pageRows.Add(rows[i++]);
                 
                 string first, last;
@@ -398,7 +402,7 @@ namespace Brareza.WebControls
             while (i < rows.Count)
             {
                 List<DataRow> pageRows = new List<DataRow>();
-                for (int n = 0; n < maxRows && i < rows.Count; n++)
+                for (int n = 0; (maxRows <= 0 || n < maxRows) && i < rows.Count; n++)
                     pageRows.Add(rows[i++]);
 
                 rowGroups.Add(pageRows);
@@ -461,7 +465,7 @@ namespace Brareza.WebControls
                 for (int j = itemRangeStart; j <= itemRangeEnd; j++)
                 {
                     DataRow row = rows2[j];
-                    string dataKeyFieldValue = (string)row[dataKeyField];
+                    string dataKeyFieldValue = row[dataKeyField].ToString();
                     itemsToJoin.Add(String.Format("{0}~|~{1}", j, dataKeyFieldValue));
                 }
                 stringBuilder.Append(String.Join("~+~", itemsToJoin.ToArray()));
@@ -525,7 +529,7 @@ namespace Brareza.WebControls
                     for (int k = 0; k < groupRows.Count; k++)
                     {
                         DataRow row = groupRows[k];
-                        if (m_selectedItemDataKeyFieldValues.Contains((string)row[dataKeyFieldIndex]))
+                        if (m_selectedItemDataKeyFieldValues.Contains(row[dataKeyFieldIndex].ToString()))
                         {
                             rowNumbers.Add(k.ToString());
                         }
