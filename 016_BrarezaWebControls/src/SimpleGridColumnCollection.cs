@@ -24,9 +24,14 @@ namespace Brareza.WebControls
 				
 				return null;
 			}
-			// Replaces or adds an entry in the dictionary only. A new name added here is not put
-			// in the order list, so the int indexer cannot reach it.
-			set { _Columns[columnName] = value; }
+			// Replaces or adds an entry in the dictionary. A new name added here is also appended
+			// to the order list, so the int indexer can reach it.
+			set
+			{
+				if (!_Columns.ContainsKey(columnName))
+					_ColumnOrder.Add(columnName);
+				_Columns[columnName] = value;
+			}
 		}
 
 		public SimpleGridColumn this[int index]
