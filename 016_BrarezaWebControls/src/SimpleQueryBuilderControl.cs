@@ -51,6 +51,7 @@ namespace Brareza.WebControls
         private List<SimpleQueryBuilderRule> _Rules = new List<SimpleQueryBuilderRule>();
         private MenuButtonControl MenuButtonAddRule = new MenuButtonControl();
         private Brareza.WebControls.Secure.LabelControl Rule1WhereText = new Brareza.WebControls.Secure.LabelControl();
+        private Image Rule1IconImage;
 
         #region Public Properties
         /// <summary>
@@ -364,7 +365,7 @@ namespace Brareza.WebControls
             Rule1IconCell.CssClass = "SimpleQueryBuilderCell";
             Rule1IconCell.ID = "Rule1IconCell";
 
-            Image Rule1IconImage = new Image();
+            this.Rule1IconImage = new Image();
             Rule1IconImage.BorderWidth = 0;
             Rule1IconImage.ImageAlign = ImageAlign.AbsMiddle;
             Rule1IconImage.ImageUrl = this._IconUrl;
@@ -476,6 +477,9 @@ namespace Brareza.WebControls
             // A null or whitespace-only RuleText falls back to the localized "Where"; otherwise
             // the text is trimmed. For example, "  If " becomes "If".
             Rule1WhereText.Text = ((this.RuleText == null || this.RuleText.Trim().Length == 0) ? this.rm.GetString("Where") : this.RuleText.Trim());
+
+            this.Rule1IconImage.ImageUrl = this._IconUrl;
+            this.Rule1IconImage.Visible = this.ShowIcon;
 
             // The hidden field is rewritten from _Rules on every render, so the next postback's
             // OnInit reads back exactly this set of rules.
