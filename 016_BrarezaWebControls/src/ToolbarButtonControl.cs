@@ -151,8 +151,8 @@ namespace Brareza.WebControls
                 }
                 else
                 {
-                    // Value is read when this setter runs, so setting Value afterwards does not
-                    // change the command; Value is also not escaped inside the quotes.
+                    // Value is read when this setter runs, and the Value setter rebuilds the
+                    // command later; Value is also not escaped inside the quotes.
                     CAMenuItem.ClientSideCommand = _ClientSideOnClick + "(\"" + Value + "\")";
                 }
             }
@@ -350,6 +350,11 @@ namespace Brareza.WebControls
             set
             {
                 EnsureChildControls();
+                if (_ClientSideOnClick != null &&
+                    CAMenuItem.ClientSideCommand == _ClientSideOnClick + "(\"" + CAMenuItem.Value + "\")")
+                {
+                    CAMenuItem.ClientSideCommand = _ClientSideOnClick + "(\"" + value + "\")";
+                }
                 CAMenuItem.Value = value;
             }
         }
