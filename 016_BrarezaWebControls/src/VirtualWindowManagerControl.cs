@@ -139,7 +139,7 @@ namespace Brareza.WebControls
             // defined titleString.
             if (string.IsNullOrEmpty(Title) == false)
             {
-                ScriptManager.ClientObjects.ModifyClientObject("titleString", "\"" + Title + "\"");
+                ScriptManager.ClientObjects.ModifyClientObject("titleString", "\"" + System.Web.HttpUtility.JavaScriptStringEncode(Title) + "\"");
             }
             else
             {
@@ -150,7 +150,7 @@ namespace Brareza.WebControls
             // so the client never gets a blank icon URL.
             if (string.IsNullOrEmpty(TitleIconUrl) == false)
             {
-                ScriptManager.ClientObjects.ModifyClientObject("titleIconString", "\"" + TitleIconUrl + "\"");
+                ScriptManager.ClientObjects.ModifyClientObject("titleIconString", "\"" + System.Web.HttpUtility.JavaScriptStringEncode(TitleIconUrl) + "\"");
             }
             else
             {
