@@ -172,7 +172,10 @@ namespace Brareza.WebControls.DataProviders {
                 //For page, page.Name with be "ASP.page_xxx", so we name the cookie accordingly
                 cookie = this.context.Request.Cookies[ctrl.ToString()];
             }
-            // A missing cookie gives a NullReferenceException here.
+            // A missing cookie gives null.
+            if (cookie == null) {
+                return null;
+            }
             string value = cookie.Value;
             if (_DecodePersonalizedItems) {
                 // URL decoding is applied first, then HTML decoding.
