@@ -224,8 +224,8 @@ using System.Security.Cryptography.X509Certificates;
             // The store is closed only on the success path; an exception thrown by Add leaves it
             // open until collected.
             store.Open(OpenFlags.ReadWrite);
-            // Makes repeated runs harmless: an identical certificate is not added a second time.
-            if (!store.Certificates.Contains(certificate))
+            // Makes repeated runs harmless: an identical certificate without a private key is not added a second time.
+            if (certificate.HasPrivateKey || !store.Certificates.Contains(certificate))
             {
                 store.Add(certificate);
             }
