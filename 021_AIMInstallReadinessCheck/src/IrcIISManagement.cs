@@ -423,6 +423,7 @@ namespace AIM_InstallReadinessCheck
                 StoreName.TrustedPublisher
             };
             string thumbprint;
+            string namedStore = null;
             using (var serverManager = new ServerManager())
             {
                 if (serverManager.Sites[siteName] == null) return null; // should never
@@ -440,8 +441,13 @@ namespace AIM_InstallReadinessCheck
                         storeNames.Clear();
                         storeNames.Add(storeName);
                     }
-                    catch (Exception) { /* just ignore i.e. fallback -> all stores default */ }
+                    catch (Exception) { namedStore = httpsBinding.CertificateStoreName; /* named store first, then all stores default */ }
                 }
+            }
+            if (namedStore != null)
+            {
+                var named = LoadCertificateFromNamedStore(namedStore, thumbprint);
+                if (named != null) return includePrivateKey ? named : new X509Certificate2(named.RawData);
             }
             foreach (var storeName in storeNames)
             {
@@ -481,6 +487,22 @@ namespace AIM_InstallReadinessCheck
                 store?.Close();
             }
             return cert;
+        }
+
+        private static X509Certificate2 LoadCertificateFromNamedStore(string storeName, string certificateThumbprint)
+        {
+            var store = new X509Store(storeName, StoreLocation.LocalMachine);
+            try
+            {
+                store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+                var certCol = store.Certificates.Find(X509FindType.FindByThumbprint, certificateThumbprint, false);
+                return certCol.Count > 0 ? certCol[0] : null;
+            }
+            catch (Exception) { return null; }
+            finally
+            {
+                store.Close();
+            }
         }
 
         private static bool JoinedToDomain()
