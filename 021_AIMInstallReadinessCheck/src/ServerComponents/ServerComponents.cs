@@ -329,10 +329,11 @@ namespace AIM_InstallReadinessCheck.ServerComponents
             psi.Arguments = arguments.ToString();
             psi.UseShellExecute = false;
             psi.CreateNoWindow = true;
-            // Output is redirected but never read, so a very large output could fill the pipe
-            // while WaitForExit waits.
+            // Output is redirected and read to the end before WaitForExit, so the pipe cannot fill
+            // while waiting.
             psi.RedirectStandardOutput = true;
             p.Start();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             var exitCode = p.ExitCode;
 
