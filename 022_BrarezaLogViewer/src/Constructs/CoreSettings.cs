@@ -142,6 +142,7 @@ namespace Brareza.LogViewer.Constructs
 						}
 					catch
 						{
+						_changed = true;
 						}
 
 					ProfilingPerformance.Sleep(attempts * 100, true);
