@@ -83,7 +83,7 @@ namespace Brareza.LogViewer.Constructs {
             } else {
               lock (_queue) {
                 // A timed-out wait ends the worker; a pulse from Enqueue loops back to dequeue.
-                if (!Monitor.Wait(_queue, 500))
+                if (_queue.Count == 0 && !Monitor.Wait(_queue, 500))
                   break;
               }
             }
