@@ -94,7 +94,7 @@ namespace Brareza.LogViewer.Constructs
 
 		public int Compare(object x, object y)
 			{
-			// A negative column or one beyond this item's subitems makes the pair compare equal
+			// A negative column or one beyond either item's subitems makes the pair compare equal
 			// instead of throwing.
 			if (_columnToSort < 0)
 				{
@@ -110,6 +110,11 @@ namespace Brareza.LogViewer.Constructs
 				}
 
 			var listviewY = (ListViewItem) y;
+
+			if (_columnToSort >= listviewY.SubItems.Count)
+				{
+				return 0;
+				}
 
 			return Compare(listviewX, listviewY, _columnToSort, _orderOfSort);
 			}
