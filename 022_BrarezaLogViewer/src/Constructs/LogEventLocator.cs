@@ -269,6 +269,8 @@ namespace Brareza.LogViewer.Constructs
 							stream.Position = codeEnd;
 							return Guid.Empty;
 							}
+
+						next = NextEventPosition;
 						}
 
 					// Strips "<![CDATA[" (9 chars) and "]]>" (3 chars), e.g. "<![CDATA[x]]>"
