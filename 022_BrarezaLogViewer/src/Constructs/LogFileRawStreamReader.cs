@@ -36,7 +36,7 @@ namespace Brareza.LogViewer.Constructs {
           var data = false;
 
           if (_is("<![CDATA[", 0, false, true)) {
-            if (!_runtil("]]>", ref val, inclusive: false))
+            if (!_runtil("]]>", ref val, inclusive: true))
               break;
             data = true;
           } else if (!_runtil('<', ref val, inclusive: true)) break;
