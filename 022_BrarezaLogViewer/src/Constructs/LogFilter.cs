@@ -277,8 +277,8 @@ namespace Brareza.LogViewer.Constructs {
     /// <summary>
     /// With a group mode: AND fails on the first miss; OR succeeds on the first hit; NOT returns
     /// false on the first hit and true only when every child misses. Without one: any Exclude hit
-    /// rejects, and otherwise at least one Include must hit. An empty list passes, but a list
-    /// holding only Exclude filters that all miss returns false.
+    /// rejects, and otherwise at least one Include must hit. An empty list passes, and so does a
+    /// list holding only Exclude filters that all miss.
     /// </summary>
     public static bool IsApplicable(LogData data, IList<LogFilter> fi, EFilterField groupMode = EFilterField.None) {
       if (fi == null || fi.Count <= 0)
@@ -309,7 +309,7 @@ namespace Brareza.LogViewer.Constructs {
         }
       }
 
-      return r.HasValue ? r.Value : false;
+      return r.HasValue ? r.Value : true;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
