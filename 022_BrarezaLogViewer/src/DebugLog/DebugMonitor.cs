@@ -159,6 +159,13 @@ namespace Brareza.LogViewer.DebugLog
 				return;
 			}
 
+			// A previous capture thread finishes its cleanup before a new one is started.
+			Thread previous = _stoppingThread;
+			if ( previous != null && previous != Thread.CurrentThread )
+			{
+				previous.Join();
+			}
+
 			// A double check: the quick test runs outside the lock and is repeated inside it to
 			// avoid starting two capture threads.
 			if ( _thread != null && _thread.IsAlive )
@@ -180,6 +187,7 @@ namespace Brareza.LogViewer.DebugLog
 				// records whether this process created it.
 				_mutex = new Mutex( false, "DBWinMutex", out WeOwnDebug );
 
+				StopEvent.Reset();
 				_thread = new Thread( CaptureThreadProc ) { Name = "DbgWin", IsBackground = true };
 				_thread.Start();
 			}
@@ -317,6 +325,7 @@ namespace Brareza.LogViewer.DebugLog
 
 				// Clearing _thread ends the capture loop on its next check, while StopEvent wakes
 				// it if it is waiting.
+				_stoppingThread = _thread;
 				_thread = null;
 				StopEvent.Set();
 			}
@@ -366,6 +375,7 @@ namespace Brareza.LogViewer.DebugLog
 		public static volatile bool CaptureOwnDebug;
 
 		private static Thread _thread;
+		private static Thread _stoppingThread;
 
 		private static void InitializeSecurityDescriptor()
 		{
