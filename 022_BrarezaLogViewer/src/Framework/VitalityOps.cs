@@ -105,7 +105,7 @@ namespace Brareza.LogViewer.Framework
 			{
 				get
 				{
-					return MemoryUsage / 1024;
+					return (long) MemoryUsage * 1024;
 				}
 			}
 			/// <summary>
