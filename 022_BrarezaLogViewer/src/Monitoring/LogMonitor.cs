@@ -1387,6 +1387,8 @@ namespace Brareza.LogViewer.Monitoring
 			public int Compare(FileInfo ax, FileInfo bx)
 			{
 				int result = ax.LastWriteTimeUtc.CompareTo(bx.LastWriteTimeUtc);
+				if (result == 0)
+					result = string.Compare(ax.FullName, bx.FullName, StringComparison.Ordinal);
 				return result;
 			}
 			public static readonly New2OldFileTimeComparer Instance = new New2OldFileTimeComparer();
@@ -1733,7 +1735,7 @@ namespace Brareza.LogViewer.Monitoring
 			if (!string.IsNullOrEmpty(text))
 				try
 				{
-					bool yearedLog = text[2] == '/';
+					bool yearedLog = text[2] == '/' || text[2] == '.';
 
 					if (LogGridViewData.LogSourceTime == EViewTimeMode.SourceMachine)
 					{
