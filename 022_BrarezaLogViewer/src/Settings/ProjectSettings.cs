@@ -27,7 +27,7 @@ namespace Brareza.LogViewer.Settings
         [DebuggerNonUserCode]
         public static Boolean IsClickOnce
         {
-            get { return (ApplicationDeployment.CurrentDeployment != null && ApplicationDeployment.IsNetworkDeployed); }
+            get { return (ApplicationDeployment.IsNetworkDeployed && ApplicationDeployment.CurrentDeployment != null); }
         }
 
         static private String _startupPath;
