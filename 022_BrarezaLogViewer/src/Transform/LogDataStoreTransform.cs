@@ -114,6 +114,12 @@ namespace Brareza.LogViewer.Transform
 		}
 		public void Start()
 		{
+			if (_filteringThread != null && _filteringThread.IsAlive)
+			{
+				if (!_stopEvent)
+					return;
+				_filteringThread.Join();
+			}
 			_stopEvent = false;
 			CreateFilteringThread();
 		}
@@ -325,6 +331,7 @@ namespace Brareza.LogViewer.Transform
                             if (IsFilteringSourceEmpty())
                             {
                                 _cursor.IsResort = false;
+                                InSort = false;
                                 continue;
                             }
 				if (IsFilteringResort())
@@ -404,8 +411,11 @@ namespace Brareza.LogViewer.Transform
 				value.Transform = this;
 				if (SortedEntries != null)
 				{
-					SortedEntries.Comparer = value;
-					SortedEntries.Resort();
+					using (Lock())
+					{
+						SortedEntries.Comparer = value;
+						SortedEntries.Resort();
+					}
 				}
 			}
 		}
@@ -641,6 +651,7 @@ namespace Brareza.LogViewer.Transform
 			{
 				if (_sortType == value)
 					return;
+				_sortType = value;
 				ResetMappings(true);
 				NotifyFilterChanged();
 			}
@@ -714,8 +725,6 @@ namespace Brareza.LogViewer.Transform
 
 		protected virtual int FilterRange(int offset, int length)
 		{
-			// Capacity is grown before taking the lock, so the loop does not reallocate per row.
-			SortedEntries.Capacity = SortedEntries.AdviceCapacity(SortedEntries.Count + length, CAPACITY_GROW_FACTOR);
 		    int i = 0;
             try
             {
@@ -726,6 +735,8 @@ namespace Brareza.LogViewer.Transform
                 { 
                     if (locked == null)
                         return 0;
+                    // Capacity is grown once before the loop, so the loop does not reallocate per row.
+                    SortedEntries.Capacity = SortedEntries.AdviceCapacity(SortedEntries.Count + length, CAPACITY_GROW_FACTOR);
                     for (i = 0; i < length; i++)
                     {
                         var data = DataStore.Retrieve(offset + i);
@@ -754,7 +765,6 @@ namespace Brareza.LogViewer.Transform
 
         protected virtual int FilterRangeNoSort(int offset, int length)
         {
-			SortedEntries.Capacity = SortedEntries.AdviceCapacity(SortedEntries.Count + length, CAPACITY_GROW_FACTOR);
             int i = 0;
             try
             {
@@ -764,6 +774,7 @@ namespace Brareza.LogViewer.Transform
                 { 
                     if (locked == null)
                         return 0;
+                    SortedEntries.Capacity = SortedEntries.AdviceCapacity(SortedEntries.Count + length, CAPACITY_GROW_FACTOR);
                     for (i = 0; i < length; i++)
                     {
 					var data = DataStore.Retrieve(offset + i);
