@@ -33,7 +33,7 @@ namespace Brareza.LogViewer.UI.Controls
                 if (_isChanged != value)
                 {
                     _isChanged = value;
-                    Update();
+                    Invalidate();
                 }
             }
         }
