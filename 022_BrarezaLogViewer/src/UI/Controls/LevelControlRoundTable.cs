@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Brareza.LogViewer.UI.Controls
@@ -8,6 +9,9 @@ namespace Brareza.LogViewer.UI.Controls
     public class LevelControlRoundTable : TableLayoutPanel
     {
         private int _borderRadius = 4;
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         [Category("Appearance")]
         public int BorderRadius { get { return _borderRadius; } set { _borderRadius = value; } } 
@@ -19,7 +23,9 @@ namespace Brareza.LogViewer.UI.Controls
             // diameter. The clip region is rebuilt on every resize.
             try
             {
-                Region = Region.FromHrgn(VerboseLevelControl.CreateRoundRectRgn(0, 0, Width, Height, _borderRadius, _borderRadius));
+                IntPtr hrgn = VerboseLevelControl.CreateRoundRectRgn(0, 0, Width, Height, _borderRadius, _borderRadius);
+                Region = Region.FromHrgn(hrgn);
+                DeleteObject(hrgn);
             }
             catch (DllNotFoundException)
             {
