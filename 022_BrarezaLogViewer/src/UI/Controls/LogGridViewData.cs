@@ -633,7 +633,7 @@ namespace Brareza.LogViewer.UI.Controls
 
                 // wait1 sets the wait for the first lock, wait2 the wait when relocking in
                 // Dispose.
-                using (_wait > 0 ? LogDataStoreTransform.LockView(_locked, LockMode.Read, true, _wait) : null)
+                using (_wait > 0 ? LogDataStoreTransform.LockView(_locked, LockMode.Read, true, _wait) : _locked)
                 {
                     var index = AbsoluteRow != Int32.MinValue ? _panel.View.Normalize(AbsoluteRow) : _panel.View.Transform.DataHashToIndex(SelectedGuid);
 
