@@ -241,6 +241,7 @@ namespace Brareza.LogViewer.UI.Controls
                 Get(SystemColors.ControlText);
                 Get(ControlPaint.LightLight(SystemColors.ControlText));
                 Get(SystemColors.ControlLight);
+                Get(Color.Green);
 
                 foreach (ColorizeEntry col in view.Colorization)
                 {
