@@ -284,7 +284,7 @@ namespace Brareza.LogViewer.UI.Controls
                 HorizontalScroll.Value = 0;
                 View.HScroll = 0;
             }
-            Int32 pR = View.RenderHeight - (deltaHor > 0 ? HorizontalScroll.Height : 0);
+            Int32 pR = View.RenderHeight;
             // Rounding to the nearest row counts a row that is at least half visible as a page
             // row. Example: 105 px at 20 px per row gives (105+10)/20 = 5.
             pR += View.RowHeight / 2;
