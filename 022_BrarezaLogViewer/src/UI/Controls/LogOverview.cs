@@ -139,6 +139,7 @@ namespace Brareza.LogViewer.UI.Controls
             if (_entries == null || !ReferenceEquals(_entries, entries))
             {
                 _entries = entries;
+                _changed = true;
                 forcePreview = true;
             }
 
@@ -153,6 +154,7 @@ namespace Brareza.LogViewer.UI.Controls
         private DataBag UpdateImpl(SortedLogDataContainer entries, DataBag data, out bool succeeded)
         {
             succeeded = false;
+            _changed = false;
             data.Clear();
             var version = _version;
             data.Total = entries != null ? entries.Count : 0;
@@ -225,7 +227,6 @@ namespace Brareza.LogViewer.UI.Controls
             // so it is computed again.
             if (version == _version)
             {
-                _changed = false;
                 succeeded = true;
                 // The Updated event is raised on a pool thread; handlers have to marshal to the UI
                 // thread themselves.
