@@ -102,6 +102,7 @@ namespace Brareza.LogViewer.UI.Controls
                 _selectedGuids.Clear();
                 _cursorLocation = null;
                 _selectedTextEmpty = true;
+                _guids.Clear();
                 base.Text = value;
             }
         }
@@ -264,15 +265,18 @@ namespace Brareza.LogViewer.UI.Controls
             String text = Text.Substring(offset, len);
 
             // can the hash be matched?
-            Match match = GuidOps.GuidRegex.Match(text);
-            if (!match.Success) { return null; }
-            
-            return new GuidLocation
+            foreach (Match match in GuidOps.GuidRegex.Matches(text))
             {
-                Guid = GuidOps.Str2Guid(match.Value),
-                Offset = offset + match.Index,
-                Length = match.Length,
-            };
+                if (offset + match.Index > cidx || offset + match.Index + match.Length <= cidx) { continue; }
+
+                return new GuidLocation
+                {
+                    Guid = GuidOps.Str2Guid(match.Value),
+                    Offset = offset + match.Index,
+                    Length = match.Length,
+                };
+            }
+            return null;
         }
 
         /// <summary>
