@@ -66,15 +66,15 @@ namespace Brareza.LogViewer.UI.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             // Draws the bar before base painting so the label text appears on top; width scales
-            // with percent, e.g. 40 on a 150-pixel clip fills 60 pixels.
+            // with percent, e.g. 40 on a 150-pixel label fills 60 pixels.
             if (_color != Color.Empty && _value > 0)
             {
                 using (SolidBrush fillBrush = new SolidBrush(_color))
                 {
                     float progress = Value / 100.0f;
-                    // Based on the clip rectangle, so a partial repaint scales the bar against the
-                    // clipped width rather than the whole label.
-                    Rectangle fillRectangle = e.ClipRectangle;
+                    // Based on the whole label, so a partial repaint scales the bar against the
+                    // full width rather than the clipped area.
+                    Rectangle fillRectangle = new Rectangle(Point.Empty, Size);
                     fillRectangle.Height -= 1; // take 1 from the height to make sure it fits nicely inside and doesn't overlap the border
 
                     // calculate the size of the visible part of the progress bar (in other words; the part of the progress bar
