@@ -203,10 +203,10 @@ namespace Brareza.LogViewer.UI.Controls
         public void Write()
         {
             // Nothing is written in the designer or when no setting name is assigned. The value is
-            // stored unclamped, with the Binary value kind.
+            // stored unclamped, with the DWord value kind.
             if (!DesignMode && !String.IsNullOrEmpty(_setting))
             {
-                RegistryOps.SetValue(RegistryPath, tracker.Value, RegistryValueKind.Binary);
+                RegistryOps.SetValue(RegistryPath, tracker.Value, RegistryValueKind.DWord);
                 IsChanged = false;
             }
         }
