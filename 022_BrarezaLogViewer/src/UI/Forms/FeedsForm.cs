@@ -498,7 +498,7 @@ namespace Brareza.LogViewer.UI.Forms
 							// The mode comes from the caption that DiscoverRunnables set.
 							if (btnRun.Text == "&Start")
 							{
-								if (!feed.IsConnected)
+								if (!feed.IsConnected || !feed.IsProcessing)
 								{
 									count++;
 									feed.Close();
