@@ -347,7 +347,7 @@ namespace Brareza.LogViewer.UI.Forms
 		}
 		private void  NotifyFound(ListViewItem item, int found, string file)
 		{ if(item == null || ProfilingPerformance.IsShuttingDown) return; // Application is shutting down
-			lock(_pendingNotifies)
+			lock(_notifiesLock)
 			{ _pendingNotifies.Add(new NotifyPair { Item = item, Count = found });
 			}
 			// A segment with no hits never reaches the progress report in SearchPrecise, so its
@@ -364,6 +364,7 @@ namespace Brareza.LogViewer.UI.Forms
 			SendNotifies();
 		}
 		private List<NotifyPair>   _pendingNotifies = new List<NotifyPair>(32);
+		private readonly object    _notifiesLock    = new object();
 		/// <summary>
 		/// This unlocked check only skips the lock cheaply. The same check is repeated under the
 		/// lock before the list is swapped.
@@ -371,7 +372,7 @@ namespace Brareza.LogViewer.UI.Forms
 		private void  SendNotifies()
 		{ if(_pendingNotifies.Count <= 0 || ProfilingPerformance.IsShuttingDown || this.IsDisposed) return; // Application is shutting down
 			List<NotifyPair> np;
-			lock(_pendingNotifies)
+			lock(_notifiesLock)
 			{ if(_pendingNotifies.Count <= 0 || ProfilingPerformance.IsShuttingDown || this.IsDisposed) return; // Application is shutting down
 			  // The full list is handed off and replaced, so the UI thread owns np without locking
 			  // while pool threads keep adding to the new list.
