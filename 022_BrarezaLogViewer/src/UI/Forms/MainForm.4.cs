@@ -522,7 +522,7 @@ namespace Brareza.LogViewer.UI.Forms
 
             ProjectSettings.Settings.SaveSettings();
 
-            if (EntryPoint.Clone(true))
+            if (EntryPoint.Clone(admin))
             {
                 ProjectSettings.Settings.Unsaveable = true;
 
