@@ -353,7 +353,7 @@ where vi.Guid in (" + liGlued + ')'
 							{
 								try
 								{
-									Resolve( li, true );
+									Resolve( new List< Guid >( li ), true );
 								}
 								catch
 								{
