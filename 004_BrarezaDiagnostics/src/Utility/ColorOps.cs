@@ -43,13 +43,13 @@ namespace Brareza.Diagnostics.Utility
 		public static Color PctColor( int v, int max )
 		{
 			// When max <= 0 the divisor is v itself, which gives 100 for any nonzero v.
-			int pct = v * 100 / ( max > 0 ? max : v );
+			int pct = v * 100 / ( max > 0 ? max : ( v != 0 ? v : 1 ) );
 			return PctColor( pct );
 		}
 
 		public static Color PctLightColor( int v, int max )
 		{
-			int pct = v * 100 / ( max > 0 ? max : v );
+			int pct = v * 100 / ( max > 0 ? max : ( v != 0 ? v : 1 ) );
 			return PctLightColor( pct );
 		}
 
