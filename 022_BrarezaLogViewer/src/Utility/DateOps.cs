@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Brareza.Diagnostics.Utility;
 
 namespace Brareza.LogViewer.Utility
@@ -118,9 +119,9 @@ namespace Brareza.LogViewer.Utility
 
 		public static string ToSql( this DateTime date )
 		{
-			// No fraction and no offset. The ':' in a custom format is the current culture's time
+			// No fraction and no offset. The invariant culture keeps ':' as the time
 			// separator.
-			return date.ToString( "yyyy-MM-ddTHH:mm:ss" );
+			return date.ToString( "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture );
 		}
 
 		public static DateTime FirstSecondOf( this DateTime date )
