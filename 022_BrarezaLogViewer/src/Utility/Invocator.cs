@@ -69,9 +69,9 @@ namespace Brareza.LogViewer.Utility {
                     if (arParams[i] == null) 
 						continue; // null - SUCCESS
 					var tParam = arParams[i].GetType();
-                    // Interface parameters never match, since IsSubclassOf ignores interfaces; a
-                    // boxed value only matches its exact type.
-                    if ((pis[i].ParameterType != tParam) && !tParam.IsSubclassOf(pis[i].ParameterType))
+                    // The parameter type must accept the argument type, including interfaces it
+                    // implements.
+                    if (!pis[i].ParameterType.IsAssignableFrom(tParam))
                         bNotMatch = true;
                 }
                 if (bNotMatch) continue;
