@@ -55,7 +55,7 @@ namespace Brareza.NS.UI.AgentSettings
 					// Tabs that no longer resolve to a hierarchy-editable item are skipped
 					// silently.
 					var item = Item.GetItem(tabGuid) as IItemHierarchyEditable;
-					if (item != null)
+					if (item != null && !_heps.ContainsKey(tabGuid))
 						_heps.Add(tabGuid, item.HierarchyEditableProperties);
 				}
 				_hepsColl.AddRange(_heps.Values.SelectMany(h => h));
