@@ -29,9 +29,9 @@ namespace Brareza.NS.UI
 				System.Collections.IEnumerator i2 = Items[itemIndex].Attributes.Keys.GetEnumerator();
 				while(i2.MoveNext())
 				{
-					// Attribute values are written without HTML encoding, unlike the value
+					// Attribute values are written with HTML encoding, like the value
 					// attribute above.
-					writer.WriteAttribute(i2.Current.ToString(), Items[itemIndex].Attributes[i2.Current.ToString()]);
+					writer.WriteAttribute(i2.Current.ToString(), Items[itemIndex].Attributes[i2.Current.ToString()], true);
 				} 
 				writer.Write('>');
 				writer.WriteEncodedText(item.Text);
