@@ -102,7 +102,7 @@ namespace Brareza.NS.UI
 					{
 						// No row, or a row filtered away by the security wrapper, falls through to
 						// Guid.Empty, which callers treat as "no first item".
-						if (reader.Read())
+						if (reader.Read() && !reader.IsDBNull(reader.GetOrdinal("DefaultItemGuid")))
 							return reader.GetGuid(reader.GetOrdinal("DefaultItemGuid"));
 					}
 				}
@@ -241,7 +241,7 @@ namespace Brareza.NS.UI
 			// "TreeGuid" key in the query string.
 			foreach (string key in queryString.Keys)
 			{
-				queryStringHashtable[key] = queryString[key];
+				if (key != null) queryStringHashtable[key] = queryString[key];
 			}
 
 
