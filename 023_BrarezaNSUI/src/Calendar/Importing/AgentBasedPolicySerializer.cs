@@ -321,7 +321,7 @@ namespace Brareza.NS.UI.Calendar.Importing
             // Only the Schedule element's own open and close tags are renamed; the trailing space
             // in "<Schedule " leaves a self-closing "<Schedule/>" unchanged. Child element names
             // keep their case.
-            xml = xml.Replace("<Schedule ", "<schedule ").Replace("</Schedule>", "</schedule>");
+            xml = xml.Replace("<Schedule ", "<schedule ").Replace("<Schedule>", "<schedule>").Replace("</Schedule>", "</schedule>");
 
             // Create an XML doc to hold it
             XmlDocument schedDoc = new XmlDocument();
