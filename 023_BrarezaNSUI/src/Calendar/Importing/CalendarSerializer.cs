@@ -52,6 +52,11 @@ namespace Brareza.NS.UI.Calendar.Importing
         /// <param name="sourceItem"></param>
         public void UpdateSingleItem(Item sourceItem)
         {
+            UpdateSingleItem(sourceItem, new OccurrenceGenerationSettings());
+        }
+
+        private void UpdateSingleItem(Item sourceItem, OccurrenceGenerationSettings settings)
+        {
             if (sourceItem == null)
                 throw new ArgumentNullException("sourceItem");
 
@@ -97,7 +102,7 @@ namespace Brareza.NS.UI.Calendar.Importing
                         // insert or update the "parent" item for this source item
                         try
                         {
-                            calendarStore.InsertOrUpdateScheduledItem(scheduleInfo, new OccurrenceGenerationSettings());
+                            calendarStore.InsertOrUpdateScheduledItem(scheduleInfo, settings);
                         }
                         catch (Exception x)
                         {
@@ -226,7 +231,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 				{
 					try
 					{
-						UpdateSingleItem(itm);
+						UpdateSingleItem(itm, settings);
 					}
 					catch( Exception x )
 					{
