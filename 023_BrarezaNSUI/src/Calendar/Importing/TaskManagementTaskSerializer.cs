@@ -207,9 +207,10 @@ namespace Brareza.NS.UI.Calendar.Importing
 			// The task that this schedule runs must be a server task.
 			const string serverTaskTypeName = "Brareza.TaskManagement.ServerTasks.BaseServerTask";
 
-			// A null result, returned when TaskToRunGuid is empty, makes the GetType call on the
-			// next line throw NullReferenceException.
+			// A null result, returned when TaskToRunGuid is empty, means the schedule is
+			// skipped.
 			IItem taskToRun = GetTaskToRunItemForTaskSchedule( sourceItem );
+			if ( taskToRun == null ) return null;
 			Type taskToRunType = taskToRun.GetType();
 
 			try
