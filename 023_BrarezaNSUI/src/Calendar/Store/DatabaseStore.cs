@@ -797,8 +797,8 @@ namespace Brareza.NS.UI.Calendar.Store
 							break;
 						case CalendarFilterByType.Resource:
 							// A Resource match needs either a query resource that lies in a stored
-							// target, or stored resources that contain every query resource.
-							if (AreResourcesInResourceTargets(queryResources, storedResourceTargets) || storedResources.ContainsAll(queryResources))
+							// target, or a stored resource that is also a query resource.
+							if (DoesResourceListIntersectResourceTargetList(queryResources, storedResourceTargets) || !storedResources.ContainsNone(queryResources))
 							{
 								returnItem = singleResultItem;
 								break;
