@@ -43,9 +43,9 @@ namespace Brareza.NS.UI.Components
 
         public override object Deserialize(IDesignerSerializationManager mgr, object codeObject)
         {
-            // Deserialization is handed to the serializer for this serializer's own base type; a
+            // Deserialization is handed to the serializer for the ItemHolder control's base type; a
             // result that is not an ItemHolder makes the cast throw.
-            CodeDomSerializer serializer = (CodeDomSerializer)mgr.GetSerializer(GetType().BaseType, typeof(CodeDomSerializer));
+            CodeDomSerializer serializer = (CodeDomSerializer)mgr.GetSerializer(typeof(ItemHolder).BaseType, typeof(CodeDomSerializer));
 
             object oDeserializedObject = serializer.Deserialize(mgr, codeObject);
 
