@@ -227,6 +227,12 @@ namespace Brareza.NS.UI.Controls
 				// Add the client side script to the page.
 				RenderScript(ResMgr, objType.FullName);
 				
+				// On postback the client-side moves live only in the selected tree, so read them back first.
+				if (this.Page.IsPostBack)
+				{
+					m_collSelectedItems = GetSelectedItems();
+				}
+
 				// populate the trees.
 				PopulateTrees();
 			}
@@ -368,8 +374,8 @@ namespace Brareza.NS.UI.Controls
 				return m_singleSelectOnly;
 			}
 
-			// Only the available tree ever receives the single-select flag. On the selected tree
-			// the user marks nodes for removal, so it keeps allowing several.
+			// Only the available tree or list ever receives the single-select flag. On the selected
+			// side the user marks nodes for removal, so it keeps allowing several.
 			set
 			{
 				// If we've already created the child controls, 
@@ -382,6 +388,10 @@ namespace Brareza.NS.UI.Controls
 				if (this.ChildControlsCreated && AvailableTreeEx != null)
 				{
 					AvailableTreeEx.SingleSelect = value;
+				}
+				if (this.ChildControlsCreated && AvailableListBox != null)
+				{
+					AvailableListBox.SelectionMode = value ? ListSelectionMode.Single : ListSelectionMode.Multiple;
 				}
 				m_singleSelectOnly = value;
 			}
