@@ -115,6 +115,12 @@ namespace Brareza.NS.UI.Controls
 				//render the client side script if we are in tree mode.
 				RenderScript(ResMgr, typ.FullName);
 
+				//On postback the client-side moves live only in the selected tree, so read them back first.
+				if(Page.IsPostBack)
+				{
+					m_collSelectedItems = GetSelectedItems();
+				}
+
 				//Ok we are going to build both trees from the base up.
 				PopulateTrees();
 			}
