@@ -351,7 +351,7 @@ namespace Brareza.NS.UI.Controls
                 {
                     if (nbrItems < 3)
                     {
-                        lnkResPicker.Text += m_selectedItems[g];
+                        lnkResPicker.Text += Escaping.Escape(m_selectedItems[g], EscapeFor.Html);
                         lnkResPicker.Text += ", ";
                     }
                     nbrItems++;
