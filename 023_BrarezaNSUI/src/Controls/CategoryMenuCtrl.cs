@@ -81,10 +81,10 @@ namespace Brareza.NS.UI.Controls
 					{	
 						// Create the menu
 						HyperLink t = new HyperLink();
-                        // Values are concatenated into a javascript: URL without escaping. An
-                        // apostrophe in the name or data would end the string literal.
-                        t.NavigateUrl = "javascript:CategoryMenuOnClick( '" + cmb.Guid.ToString("B") + "', '" + cmb.Data + "', '" + ((int)cmb.Target).ToString() + "', '" + cmb.LocalisedName + "', '" + cmb.TargetName + "' )";
-						t.Text = cmb.LocalisedName;
+                        // Values are concatenated into a javascript: URL; text values are
+                        // written as script escape sequences so they stay inside the string literal.
+                        t.NavigateUrl = "javascript:CategoryMenuOnClick( '" + cmb.Guid.ToString("B") + "', '" + Escaping.Escape(cmb.Data, EscapeFor.JavaScriptStringWithIndividualCharacters) + "', '" + ((int)cmb.Target).ToString() + "', '" + Escaping.Escape(cmb.LocalisedName, EscapeFor.JavaScriptStringWithIndividualCharacters) + "', '" + Escaping.Escape(cmb.TargetName, EscapeFor.JavaScriptStringWithIndividualCharacters) + "' )";
+						t.Text = System.Web.HttpUtility.HtmlEncode(cmb.LocalisedName);
                         t.CssClass = "bc";
                         Controls.Add(t);
 
