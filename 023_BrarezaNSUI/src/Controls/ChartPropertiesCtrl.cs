@@ -312,7 +312,10 @@ namespace Brareza.NS.UI.Controls
 		private void ButtonPress()
 		{
 			//get the chart properties first so we can assign them at all the different steps
-			string Properties = DataSource.RetrieveChartProperties();
+			ChartViewCtrl Provider = DataSource;
+			if( Provider == null )
+				return;
+			string Properties = Provider.RetrieveChartProperties();
 
 			string StartScript = "";
 			string AfterScript = "";
