@@ -41,7 +41,7 @@ namespace Brareza.NS.UI.Controls
 				columnLocalized = m_baseStringSet[ColumnLocalizationPrefix + columnName];
 			}
 			// take the second from the fallback
-			if (columnLocalized == null)
+			if (columnLocalized == null || columnLocalized.StartsWith(ColumnLocalizationPrefix))
 			{
 				if (m_fallBackStringSet == null)
 				{
