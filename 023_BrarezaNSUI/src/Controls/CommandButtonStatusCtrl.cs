@@ -402,6 +402,7 @@ namespace Brareza.NS.UI.Controls
             writer.WriteAttribute("name", "CommandButtonStatusCtrl_ConfigXml", false);
             writer.WriteAttribute("type", "hidden", false);
             writer.WriteAttribute("value", controlXml, false);
+            writer.Write(HtmlTextWriter.TagRightChar);
             writer.WriteEndTag("input");
         }
 
