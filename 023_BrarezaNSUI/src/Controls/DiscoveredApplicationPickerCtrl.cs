@@ -114,6 +114,8 @@ namespace Brareza.NS.UI.Controls
 
 		private ArrayList m_selectedAppsList;
 
+		private bool m_selectionCleared;
+
 		/// <summary>
 		/// Format template: {0} is the hidden field id and {1} the postback call; doubled braces
 		/// are literal braces in the script.
@@ -178,14 +180,13 @@ namespace Brareza.NS.UI.Controls
 		/// </summary>
 		public void clearSelectedApplications()
 		{
-			// Dropping the cached list makes the next SelectedApplications read go back to the
-			// request.
+			// Dropping the cached list; later SelectedApplications reads in this request give null.
 			m_selectedAppsList = null;
 
-			// Note: This is kind of hackish, but do this to prevent a refresh of the
-			// page from loading up the cleared applications in a new list.  All of
+			// Note: This is kind of hackish, but do this to prevent a later read in this
+			// request from loading up the cleared applications in a new list.  All of
 			// our cached selected app information depends on data from this request.
-			Page.Request.QueryString[ID + "_hidden"] = null;
+			m_selectionCleared = true;
 		}
 
 		/// <summary>
@@ -198,6 +199,9 @@ namespace Brareza.NS.UI.Controls
 				// Parsed once per request; later reads return the same list until it is cleared.
 				if ( m_selectedAppsList != null )
 					return m_selectedAppsList;
+
+				if ( m_selectionCleared )
+					return null;
 
 				// Check to see if the hidden value has a list in it.
 				string stringList = Page.Request.Form[ID + "_hidden"];
