@@ -280,7 +280,7 @@ namespace Brareza.NS.UI.Controls
 		/// <returns>XmlDocument containing the blockout XML.</returns>		
 		public XmlDocument ToXml()
 		{
-			if(InputXml != null)
+			if(InputXml.DocumentElement != null)
 			{
 				return InputXml;
 			}
@@ -323,7 +323,7 @@ namespace Brareza.NS.UI.Controls
 				}
 				//CALCULATION FOR DURATION ENDS - - - - - - - -
 
-				trigger.Duration = TimeSpan.Parse((DurationMinutes / 60).ToString() + ":" + (DurationMinutes % 60).ToString() + ":00");
+				trigger.Duration = TimeSpan.FromMinutes(DurationMinutes);
 
 				schedule.AddTrigger(trigger);
 
