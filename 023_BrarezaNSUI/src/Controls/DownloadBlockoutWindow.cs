@@ -186,7 +186,7 @@ namespace Brareza.NS.UI.Controls
                 else
                 {
                     if (UnitHidden.Value != "")
-                        return (BlockoutUnits)Enum.Parse(typeof(BlockoutUnits), UnitHidden.Value);
+                        return (BlockoutUnits)Enum.Parse(typeof(BlockoutUnits), UnitHidden.Value, true);
                     else
                         return BlockoutUnits.Download;
                 }
