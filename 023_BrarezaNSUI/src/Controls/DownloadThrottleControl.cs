@@ -192,7 +192,7 @@ namespace Brareza.NS.UI.Controls {
     }
 
 	public XmlDocument ToXml() {
-        if (InputXml != null) {
+        if (_InputXml != null && _InputXml.DocumentElement != null) {
             return this.InputXml;
         }
         
@@ -228,10 +228,7 @@ namespace Brareza.NS.UI.Controls {
 				durationTotal = 1440 /*24hrs*/ - ( startTotalMinutes - endTotalMinutes );
 			} 
 
-			// Duration is split back into hours and minutes, so 240 minutes becomes "4:0:00". A
-			// full 1440 minutes becomes "24:0:00", and TimeSpan.Parse rejects an hours field of
-			// 24, so that window throws here.
-			triggerOnce.Duration = TimeSpan.Parse( ( durationTotal / 60 ) + ":" + ( durationTotal %60 ) + ":00" );
+			triggerOnce.Duration = TimeSpan.FromMinutes( durationTotal );
 						
             schedule.AddTrigger( triggerOnce );
         	
