@@ -95,6 +95,7 @@ function SetDrilldownLevel(hint, url)
 	
 		protected override void OnLoad (EventArgs e)
 		{
+			base.OnLoad (e);
 			NameValueCollection drilldowns = (NameValueCollection) ViewState["DrillDowns"];
 			if (drilldowns == null)
 				ViewState["DrillDowns"] = new NameValueCollection();
@@ -126,13 +127,13 @@ function SetDrilldownLevel(hint, url)
 				output.AddAttribute("class", "bc");
 				output.AddAttribute("href", Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()));
 				output.RenderBeginTag("a");
-				output.Write(drilldowns[i]);
+				output.Write(HttpUtility.HtmlEncode(drilldowns[i]));
 				output.RenderEndTag();
 				output.Write(" &gt; ");
 			}
 			if (i < drilldowns.Count)
 			{
-				output.Write(drilldowns[i]);
+				output.Write(HttpUtility.HtmlEncode(drilldowns[i]));
 			}
 			output.RenderEndTag();
 		}
@@ -175,7 +176,7 @@ function SetDrilldownLevel(hint, url)
 				return true;
 			}
 
-			if (postDataKey.Equals(UniqueID))
+			if (postDataKey.Equals(UniqueID) && UniqueID.Equals(postCollection["__EVENTTARGET"]))
 			{
 				NameValueCollection drilldowns = (NameValueCollection) ViewState["DrillDowns"];
 
