@@ -32,6 +32,9 @@ namespace ComponentArt.Web.UI
         public delegate void ItemCheckChangedEventHandler(object sender, GridItemCheckChangedEventArgs e);
         public delegate void ItemContentCreatedEventHandler(object sender, GridItemContentCreatedEventArgs e);
         public delegate void ColumnReorderEventHandler(object sender, GridColumnReorderEventArgs e);
+        public delegate void ItemCommandEventHandler(object sender, GridItemCommandEventArgs e);
+        public delegate void ItemDataBoundEventHandler(object sender, GridItemDataBoundEventArgs e);
+        public delegate void NeedChildDataSourceEventHandler(object sender, GridNeedChildDataSourceEventArgs e);
 
         /// <summary>Form field naming a grid command sent with a callback: "Sort", "Page", "Scroll", "Filter", "Group".</summary>
         internal const string CommandField = "ca_gc";
@@ -63,6 +66,9 @@ namespace ComponentArt.Web.UI
         public event ItemCheckChangedEventHandler ItemCheckChanged;
         public event ItemContentCreatedEventHandler ItemContentCreated;
         public event ColumnReorderEventHandler ColumnReorder;
+        public event ItemCommandEventHandler ItemCommand;
+        public event ItemDataBoundEventHandler ItemDataBound;
+        public event NeedChildDataSourceEventHandler NeedChildDataSource;
 
         public Grid() { RunningMode = GridRunningMode.Callback; AllowPaging = true; Filter = string.Empty; Sort = string.Empty; }
 
@@ -132,6 +138,7 @@ namespace ComponentArt.Web.UI
         public bool AutoFocusSearchBox { get; set; }
         public bool AutoPostBackOnSelect { get; set; }
         public bool PreloadLevels { get; set; }
+        public bool PreExpandOnGroup { get; set; }
         public bool SelfReferencing { get; set; }
         public int CellSpacing { get; set; }
         public int GroupBySortImageWidth { get; set; }
@@ -308,6 +315,7 @@ namespace ComponentArt.Web.UI
                 }
                 if (!ManualPaging) RecordCount = items.Count;
             }
+            if (ItemDataBound != null) foreach (GridItem item in items) ItemDataBound(this, new GridItemDataBoundEventArgs(item, item.DataItem));
             CreateTemplateContents();
         }
 

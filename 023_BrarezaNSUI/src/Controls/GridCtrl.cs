@@ -139,14 +139,11 @@ namespace Brareza.NS.UI.Controls
 		{
 			get 
 			{
-				// A value missing from ViewState means false, which matches the DefaultValue
-				// attribute.
-				object val = ViewState["PreExpandOnGroup"];
-				return val != null && (bool)val;
+				return m_reportingGrid.PreExpandOnGroup;
 			}
 			set 
 			{
-				ViewState["PreExpandOnGroup"] = value;
+				m_reportingGrid.PreExpandOnGroup = value;
 			}
 		}	
 	
@@ -983,9 +980,7 @@ namespace Brareza.NS.UI.Controls
 		}
 
 		/// <summary>
-		/// Forwards the grid's events to this control's own events. ItemCheckChanged, ItemCommand,
-		/// ItemDataBound and NeedChildDataSource are not subscribed here, so their forwarding
-		/// handlers are never reached from the grid.
+		/// Forwards the grid's events to this control's own events.
 		/// </summary>
 		private void WireGridEvents() 
 		{
@@ -998,6 +993,10 @@ namespace Brareza.NS.UI.Controls
 			m_reportingGrid.ItemContentCreated += new ComponentArt.Web.UI.Grid.ItemContentCreatedEventHandler(OnItemContentCreated);
 			m_reportingGrid.Scroll += new ComponentArt.Web.UI.Grid.ScrollEventHandler(OnScroll);
 			m_reportingGrid.ColumnReorder += new ComponentArt.Web.UI.Grid.ColumnReorderEventHandler(OnColumnReorder);
+			m_reportingGrid.ItemCheckChanged += delegate(object s, ComponentArt.Web.UI.GridItemCheckChangedEventArgs a) { OnItemCheckChanged(a); };
+			m_reportingGrid.ItemCommand += delegate(object s, ComponentArt.Web.UI.GridItemCommandEventArgs a) { OnItemCommand(a); };
+			m_reportingGrid.ItemDataBound += delegate(object s, ComponentArt.Web.UI.GridItemDataBoundEventArgs a) { OnItemDataBound(a); };
+			m_reportingGrid.NeedChildDataSource += delegate(object s, ComponentArt.Web.UI.GridNeedChildDataSourceEventArgs a) { OnNeedChildDataSource(a); };
 		}
 
 		/// <summary>
@@ -1173,14 +1172,15 @@ namespace Brareza.NS.UI.Controls
 		public delegate void ScrollEventHandler(object sender, ComponentArt.Web.UI.GridScrollEventArgs args);
 
 		/// <summary>
-		/// A Scroll subscriber is never invoked. A non-null subscription only causes the offset to
-		/// be copied into RecordOffset through Grid_Scroll.
+		/// Stores the offset through Grid_Scroll, then re-raises the event with this control as the
+		/// sender.
 		/// </summary>
 		private void OnScroll(object sender, ComponentArt.Web.UI.GridScrollEventArgs args)
 		{
 			if (Scroll != null)
 			{
 				Grid_Scroll(this, new GridScrollEventArgs(args.RecordOffset));
+				Scroll(this, new GridScrollEventArgs(args.RecordOffset));
 			}
 		}
 
