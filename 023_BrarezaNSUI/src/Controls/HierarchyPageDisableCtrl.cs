@@ -111,13 +111,15 @@ namespace Brareza.NS.UI.Controls
 						System.Web.UI.WebControls.ImageButton imageBtnCtrl = control as System.Web.UI.WebControls.ImageButton;
 						imageBtnCtrl.Enabled = false;
 
-						string physicalFileName = this.Page.Server.MapPath(imageBtnCtrl.ImageUrl);
-						FileInfo info = new FileInfo(physicalFileName);
+						string physicalFileName = null;
+						try { physicalFileName = this.Page.Server.MapPath(imageBtnCtrl.ImageUrl); }
+						catch (System.Web.HttpException) { }
+						FileInfo info = physicalFileName == null ? null : new FileInfo(physicalFileName);
 						// For example, "c:\site\img\save.gif" becomes
 						// "c:\site\img\save-disabled.gif". The swap happens only if that file
 						// exists, and Replace changes every match of the extension text in the
 						// path.
-						string disabledPhysicalFileName = info.FullName.Replace(info.Extension, "-disabled" + info.Extension);
+						string disabledPhysicalFileName = (info == null || info.Extension.Length == 0) ? null : info.FullName.Replace(info.Extension, "-disabled" + info.Extension);
 
 						if ( File.Exists( disabledPhysicalFileName ) )
 						{
@@ -129,9 +131,11 @@ namespace Brareza.NS.UI.Controls
 						System.Web.UI.WebControls.Image imageCtrl = control as System.Web.UI.WebControls.Image;
 						imageCtrl.Enabled = false;
 
-						string physicalFileName = this.Page.Server.MapPath(imageCtrl.ImageUrl);
-						FileInfo info = new FileInfo(physicalFileName);
-						string disabledPhysicalFileName = info.FullName.Replace(info.Extension, "-disabled" + info.Extension);
+						string physicalFileName = null;
+						try { physicalFileName = this.Page.Server.MapPath(imageCtrl.ImageUrl); }
+						catch (System.Web.HttpException) { }
+						FileInfo info = physicalFileName == null ? null : new FileInfo(physicalFileName);
+						string disabledPhysicalFileName = (info == null || info.Extension.Length == 0) ? null : info.FullName.Replace(info.Extension, "-disabled" + info.Extension);
 
 						if ( File.Exists( disabledPhysicalFileName ) )
 						{
