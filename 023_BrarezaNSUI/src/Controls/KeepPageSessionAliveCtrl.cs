@@ -107,7 +107,7 @@ namespace Brareza.NS.UI.Controls
 				throw new InvalidOperationException("Script resource not found");
 			}
 
-			string webServiceURL = (Brareza.Common.UIUtilities.UseLocalWebServices() ? page.Request.ApplicationPath + "/" : "/Brareza/NS/");
+			string webServiceURL = (Brareza.Common.UIUtilities.UseLocalWebServices() ? page.Request.ApplicationPath.TrimEnd('/') + "/" : "/Brareza/NS/");
 
 			scriptLiteral = String.Format(scriptLiteral,
 				ReActivatePageStateSessionCallTime(page),
