@@ -136,8 +136,8 @@ namespace Brareza.NS.UI.Controls
 
             javascript.Append(@"<script type=""text/javascript"" language=""javascript"">
 <!-- //");
-            // The url is placed inside a double-quoted script string without escaping, so a quote
-            // or backslash in the url changes the script. The doubled braces are literal braces in
+            // The url is escaped for a double-quoted script string, so a quote
+            // or backslash in the url stays text. The doubled braces are literal braces in
             // the format string.
             javascript.AppendFormat(@"
 function RedirectHelpProvider_{0}() {{
@@ -145,7 +145,7 @@ function RedirectHelpProvider_{0}() {{
     if (window.helpObject && window.helpObject.helpUrl) {{
         window.helpObject.helpUrl = ""{1}"";
     }}    
-}}", ClientID, url);
+}}", ClientID, System.Web.HttpUtility.JavaScriptStringEncode(url));
             javascript.Append(@"
 // --></script>");
 
