@@ -198,7 +198,7 @@ function {0}_CancelClick(){{
 			if (m_bAutoValidate)
 				Page.Validate();
 
-			if (Page.IsValid)
+			if (!m_bAutoValidate || Page.IsValid)
 			{
 				EventHandler clickApplyHandler = (EventHandler) Events[ClickApplyEvent];
 				if (clickApplyHandler != null) clickApplyHandler(this, e);
