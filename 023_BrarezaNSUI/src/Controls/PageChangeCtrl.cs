@@ -72,7 +72,7 @@ namespace Brareza.NS.UI.Controls
 			{
 				// A posted "1" sets Dirty to true; a non-numeric value throws. A missing field
 				// leaves the value set on the server.
-				this.Dirty = Convert.ToBoolean(Convert.ToInt32(Page.Request.Form[dirtyHiddenFieldName]));
+				this.Dirty |= Convert.ToBoolean(Convert.ToInt32(Page.Request.Form[dirtyHiddenFieldName]));
 			}
 
 			// Once we know the "dirtyness" of the page, we can generate client side code
