@@ -80,7 +80,7 @@ namespace Brareza.NS.UI.Controls
 						HtmlForm hForm = null;
 						HtmlForm firstForm = null;
 
-						// Only top-level controls of the page are searched; the first form that
+						// Top-level controls of the page are searched first; the first form that
 						// already carries the attribute wins.
 						foreach (Control c in InternalPage.Controls)
 						{
@@ -96,6 +96,14 @@ namespace Brareza.NS.UI.Controls
 									g = new Guid(hForm.Attributes[PageGuidCtrl.BrarezaPageGuid]);
 									break;
 								}
+							}
+						}
+						if (firstForm == null && InternalPage.Form != null)
+						{
+							firstForm = InternalPage.Form;
+							if (firstForm.Attributes[PageGuidCtrl.BrarezaPageGuid] != null)
+							{
+								g = new Guid(firstForm.Attributes[PageGuidCtrl.BrarezaPageGuid]);
 							}
 						}
 						// On first use a new Guid is stored on the first form, so later reads
