@@ -72,8 +72,8 @@ namespace Brareza.NS.UI.Controls.ParamControls
 					// Parameters that are not DateTimeParameter fall back to the culture's long
 					// time and date patterns.
 					dateTimeCtrl.CustomFormat = CultureDateTimeFormat;
-					// The check is on DefaultValue but the parse is on Value.
-					if (m_DataSource.DefaultValue == null || m_DataSource.DefaultValue == string.Empty)
+					// The check and the parse are both on Value.
+					if (m_DataSource.Value == null || m_DataSource.Value == string.Empty)
 						dateTimeCtrl.Value = DateTime.Now; // Default
 					else
 						dateTimeCtrl.Value = DateTime.Parse(m_DataSource.Value);
