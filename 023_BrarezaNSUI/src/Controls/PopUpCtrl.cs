@@ -38,7 +38,7 @@ namespace Brareza.NS.UI.Controls
     {
       get
       {
-        return this.Items.GetKey(this.SelectedIndex);
+        return this.SelectedIndex < 0 ? null : this.Items.GetKey(this.SelectedIndex);
       }
     }
    
@@ -49,7 +49,8 @@ namespace Brareza.NS.UI.Controls
     {
       get
       {
-        return (int)ViewState["SelectedIndex"];
+        object selectedIndex = ViewState["SelectedIndex"];
+        return (selectedIndex == null) ? -1 : (int)selectedIndex;
       }
       
       set
@@ -62,7 +63,7 @@ namespace Brareza.NS.UI.Controls
     {
       get
       {
-        return this.Items.GetByIndex(this.SelectedIndex);
+        return this.SelectedIndex < 0 ? null : this.Items.GetByIndex(this.SelectedIndex);
       }
     }
     [DefaultValue(""),Bindable(true)]
