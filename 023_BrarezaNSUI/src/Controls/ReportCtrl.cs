@@ -203,7 +203,7 @@ namespace Brareza.NS.UI.Controls
 		{
 			set
 			{
-				// The value passed is ignored: every grid view present is set to single select.
+				// Every grid view present is set to the value passed.
 				if (viewPanel != null)
 				{
 					foreach (Control control in viewPanel.Controls)
@@ -211,7 +211,7 @@ namespace Brareza.NS.UI.Controls
 						GridViewCtrl gridView = control as GridViewCtrl;
 						if (gridView != null)
 						{
-							gridView.SingleSelect = true;
+							gridView.SingleSelect = value;
 						}
 					}
 				}
