@@ -972,7 +972,7 @@ namespace Brareza.NS.UI.Controls
                 // If the key itself is absent, OpenSubKey returns null.
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regKey))
                 {
-                    if (key.GetValue(regValue) != null)
+                    if (key != null && key.GetValue(regValue) != null)
                         return false;
                 }
 
@@ -1117,7 +1117,7 @@ namespace Brareza.NS.UI.Controls
             // Turns the page-relative selection into a row index in the whole view. For example,
             // SelectedIndex 3 on page 2 with PageSize 10 gives 23. A negative CurrentPage counts
             // as page 0.
-            int realSelected = SelectedIndex + (flexGrid.CurrentPage < 0 ? 0 : flexGrid.CurrentPage) * flexGrid.PageSize;
+            int realSelected = SelectedIndex + (CurrentPageIndex < 0 ? 0 : CurrentPageIndex) * PageSize;
             // The search starts on the row after the selection. If nothing is selected, or the
             // selection is the last row, it starts at row 0.
             if (SelectedIndex > -1 && realSelected < view.Count - 1)
