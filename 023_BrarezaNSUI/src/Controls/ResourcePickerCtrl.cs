@@ -28,11 +28,6 @@ namespace Brareza.NS.UI.Controls
 			//Overrides the databind method to ensure that the reports collection is set.
 			//Calls the base class functionality.
 
-			if (null == (object)ReportCollection || 0 == ReportCollection.Count || string.Empty == this.ReportCollectionLabel)
-			{
-				base.DataBind();
-			}
-
 			// If no reports are set, this fills the dialog's report list from every resource
 			// report. Each row must have a non-null Guid column, or the cast throws.
 			if (null == (object)ReportCollection || 0 == ReportCollection.Count)
@@ -53,6 +48,8 @@ namespace Brareza.NS.UI.Controls
 			{
 				ReportCollectionLabel = this.ResMgr.GetString("ReportCollectionLabel");
 			}
+
+			base.DataBind();
 		}
 
 		private BrarezaResourceManager ResMgr
