@@ -139,9 +139,10 @@ namespace Brareza.NS.UI.Controls
         /// <param name="savedState">Object</param>
         protected override void LoadViewState(object savedState)
 		{
-			// Base state is loaded twice, once with the whole array and once with its first
-			// element.
-			base.LoadViewState(savedState);
+			// Base state is loaded from the first element of the array; with no saved state
+			// the base is given null.
+			if (savedState == null)
+				base.LoadViewState(savedState);
             if (savedState != null)
 			{
 				object[] values = (object[])savedState;
