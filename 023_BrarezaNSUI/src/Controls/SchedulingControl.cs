@@ -493,11 +493,11 @@ namespace Brareza.NS.UI.Controls {
 		/// </summary>
 		public string ValidStateJavaScriptFunc
 		{
-			// Passes the server ID. The client function treats an ID containing "ddSchedules" as a
+			// Passes the client ID. The client function treats an ID containing "ddSchedules" as a
 			// child ID and strips its suffix.
 			get
 			{
-				return string.Format( "getValidState( '{0}' )", this.ID );
+				return string.Format( "getValidState( '{0}' )", this.ClientID );
 			}
 		}
 		#endregion
@@ -537,11 +537,12 @@ namespace Brareza.NS.UI.Controls {
 			else
 			{
 				// Outside design mode the list is cleared and rebuilt from the shared schedules
-				// for the current UI culture. This also removes the "SelectSchedule" entry added
-				// above.
+				// for the current UI culture. The "SelectSchedule" entry added above is kept
+				// first.
 				List<ScheduleItem> scheduleItems = SchedulingControlDAL.Instance.spGetSharedSchedules(System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
 
 				ddSchedules.Items.Clear();
+				ddSchedules.Items.Add(tempListItem);
 				foreach (ScheduleItem schedule in scheduleItems)
 				{
 					// Shared schedule entries use the braced "B" GUID format. ScheduleGuid,
@@ -882,7 +883,7 @@ namespace Brareza.NS.UI.Controls {
 			+"\r\n"
 			+"    if(document.getElementById( cid + '_ddSchedules').options[document.getElementById(cid +'_ddSchedules').selectedIndex].value=='none')\r\n"
 			+"    {\r\n"
-			+"        document.getElementById(cid +'_lnkDescription').innerText='" + m_resMgr.GetString("NotScheduled") + "';\r\n"
+			+"        document.getElementById(cid +'_lnkDescription').innerText='" + EscapeForJavaScript(m_resMgr.GetString("NotScheduled")) + "';\r\n"
 			+"        document.getElementById( cid +'_lnkDescription').disabled=true;\r\n"
 			+"    }\r\n"
 			+"    else if(getScheduleGuid(cid)!='{00000000-0000-0000-0000-000000000000}')\r\n"
@@ -1342,7 +1343,7 @@ namespace Brareza.NS.UI.Controls {
 				if (s == null) return null;
 				if (s == "") return "";
 			
-				return Regex.Replace(s, @"([^'])(')([^'])", @"$1\'$3", RegexOptions.IgnoreCase);
+				return Regex.Replace(s, @"(?<=[^'])'(?=[^'])", @"\'", RegexOptions.IgnoreCase);
 			}
 			catch
 			{
