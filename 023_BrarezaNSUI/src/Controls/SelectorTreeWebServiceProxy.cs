@@ -44,7 +44,7 @@ namespace Brareza.NS.UI.Controls {
             return ((string)(results[0]));
         }
 
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.brareza.com/XmlWebServices/GetSelectorTreeXml", RequestNamespace="http://www.brareza.com/XmlWebServices", ResponseNamespace="http://www.brareza.com/XmlWebServices", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.brareza.com/XmlWebServices/GetLocalisedItemNames", RequestNamespace="http://www.brareza.com/XmlWebServices", ResponseNamespace="http://www.brareza.com/XmlWebServices", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetLocalisedItemNames(string itemGuidsString)
         {
             // The name passed to Invoke must match this method's own name, because the proxy finds
