@@ -303,9 +303,9 @@ namespace Brareza.NS.UI.Controls
 					newValue = postCollection[postDataKey + ":tbNumber"];
 				}
 
-				// A missing key leaves newValue null. That differs from the old text, so int.Parse
-				// throws and the catch below runs.
-				if (strOldValue != newValue)
+				// A missing key leaves newValue null. The stored value is then kept and no change
+				// is reported.
+				if (newValue != null && strOldValue != newValue)
 				{
 					this.Value = int.Parse(newValue);
 					return true; //We changed the value..
@@ -316,7 +316,7 @@ namespace Brareza.NS.UI.Controls
 			catch (Exception ex)
 			{
 				Brareza.NS.Logging.EventLog.ReportException("LoadPostData", ex);
-				// Non-numeric, overflowing or missing input is logged and replaced with 0. The
+				// Non-numeric or overflowing input is logged and replaced with 0. The
 				// method still reports a change, so ValueChanged fires.
 				this.Value = 0;
 				return true; //We changed the value..
