@@ -30,9 +30,9 @@ namespace Brareza.NS.UI.Controls
 			get
 			{
 				object o = ViewState["myIsToggled"];
-				// With no saved state the button counts as toggled in, even though the IsToggled
-				// attribute gives a default of false.
-				if (null == o) { return true; }
+				// With no saved state the button counts as toggled out, matching the IsToggled
+				// attribute default of false.
+				if (null == o) { return false; }
 				else { return (bool)o; }
 			}
 			set { ViewState["myIsToggled"] = value; }
@@ -117,7 +117,7 @@ namespace Brareza.NS.UI.Controls
 				string origCssClass = this.CssClass;
 
 				// set the toggled state
-				if (ToggledClientScript != string.Empty)
+				if (null != ToggledClientScript && ToggledClientScript != string.Empty)
 				{
 					ClientScript = ToggledClientScript;
 				}
