@@ -421,11 +421,15 @@ namespace Brareza.NS.UI.Controls
                 {
                         Tab tab = (Tab)obj;
                         
-                        // Only clearing the selection is handled. Removing a tab before the
-                        // selected one leaves the stored index pointing one place past it.
+                        // Removing the selected tab clears the selection. Removing a tab before
+                        // the selected one moves the stored index back by one place.
                         if (index == this.SelectedTabIndex)
                         {
                                 this.SelectedTabIndex = -1;
+                        }
+                        else if (index < this.selectedTabIndex)
+                        {
+                                this.selectedTabIndex--;
                         }
                 }
 
