@@ -238,8 +238,9 @@ namespace Brareza.NS.UI.Controls
 			{
 				ToolBarButtonCollection buttons = new ToolBarButtonCollection();
 
-				// No EnsureChildControls here, so this throws if called before the child controls
+				// EnsureChildControls here, so this works even before the child controls
 				// exist.
+				EnsureChildControls();
 				for( int i = 0 ; i < myRow.Cells.Count; i++)
 				{
 					TableCell buttonCell = myRow.Cells[i];
