@@ -370,9 +370,9 @@ namespace Brareza.NS.UI.Controls
 				// these keys must stay in step.
 				Page.ClientScript.RegisterHiddenField(this.XmlId, Xml);
 				Page.ClientScript.RegisterHiddenField(this.SelectedItemKey, this.SelectedXPath);
-				// The startup script key is fixed rather than tied to ID, so on a page with
-				// several trees only the first load script registered is emitted.
-				Page.ClientScript.RegisterStartupScript(typeof(TreeViewCtrl), "_loadXmlScript", loadXmlScript);
+				// The startup script key is tied to ID, so on a page with several trees each
+				// tree's load script is emitted.
+				Page.ClientScript.RegisterStartupScript(typeof(TreeViewCtrl), ID + "_loadXmlScript", loadXmlScript);
 			}
 		}
 
