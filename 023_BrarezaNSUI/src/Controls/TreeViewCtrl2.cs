@@ -124,6 +124,7 @@ namespace Brareza.NS.UI.Controls
 				xmlDoc.XmlResolver = null;
 				xmlDoc.LoadXml(Xml);
 				XslTransform xslt = new XslTransform();
+				xslt.Load(xslDoc);
 				StringBuilder sbRet = new StringBuilder();
 				StringWriter sw = new StringWriter(sbRet);
 				XsltArgumentList xslArg = new XsltArgumentList();
@@ -133,6 +134,7 @@ namespace Brareza.NS.UI.Controls
 				xslArg.AddParam("target", "", Target);
 				xslArg.AddParam("defaultPage", "", DefaultPage);
 
+				xslt.Transform(xmlDoc, xslArg, sw);
 				sw.Flush();
 				src = new StringReader(sbRet.ToString());
 				xmlReader = new XmlTextReader(src);
