@@ -272,7 +272,7 @@ namespace Brareza.NS.UI.Controls
       }
       if (userSID == null || userSID.Length == 0)
       {
-        userSID = UserNameToSID( user );
+        userSID = user == "-1" ? "-1" : UserNameToSID( user );
       }
       try
       {
