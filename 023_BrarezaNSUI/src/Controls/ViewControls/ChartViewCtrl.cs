@@ -230,7 +230,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
         protected override void OnPreRender(EventArgs e)
         {
             // if there's no data, hide the chart
-            Chart1.Visible = m_DataSource.HaveResults;
+            Chart1.Visible = m_DataSource != null && m_DataSource.HaveResults;
 
             // We seem to have a catch-22 with the ordering of the events here. The Database Source Control looks for
             // postbacks in a page preload. The problem is that the View only loads in a page prerender. So our
