@@ -325,8 +325,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
 		}
 
         /// <summary>
-        /// The grid takes the current height before base.Height is changed, so the grid receives
-        /// the old value and not the value being set.
+        /// The grid receives the value being set, before base.Height is changed.
         /// </summary>
         public override Unit Height
         {
@@ -338,7 +337,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
             {
                 if (BrowserSupport.GetLevel(Context.Request.Browser) == BrowserSupportLevel.Full)
                 {
-                    Grid.Height = this.Height;
+                    Grid.Height = value;
                 }
                 base.Height = value;
             }
@@ -702,7 +701,7 @@ namespace Brareza.NS.UI.Controls.ViewControls
             }
 
 			// Render Grid's copy script block
-			string applicationPath = UIUtilities.UseLocalWebServices() ? this.Page.Request.ApplicationPath + "/" : "/Brareza/NS/";
+			string applicationPath = UIUtilities.UseLocalWebServices() ? this.Page.Request.ApplicationPath.TrimEnd('/') + "/" : "/Brareza/NS/";
 			string grid_Copy_ScriptBlock = rm.GetString("ScriptGridCopy_nonlocalized");
 			string clipboardLoadingData = rm.GetString("ClipboardLoadingData");
 			string clipboardCopyCompleted = rm.GetString("ClipboardCopyCompleted");
