@@ -91,7 +91,10 @@ function WebServiceControl_ServiceAvailable(objEvent)
 	objWS.webService = eval('document.all(""' + objWS.documentId + '"").' + objEvent.userName);
 	objWS.serviceAvailable = objEvent.serviceAvailable;
 	
-	eval(objWS.onServiceAvailable);
+	if (objWS.serviceAvailable)
+		eval(objWS.onServiceAvailable);
+	else
+		eval(objWS.onServiceUnavailable);
 
 }
 </SCRIPT>
