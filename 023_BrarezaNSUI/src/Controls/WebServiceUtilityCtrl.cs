@@ -133,7 +133,7 @@ namespace Brareza.NS.UI.Controls
             // Argument 0 is the method, 1 is the service address, 2 is the readiness function
             // name. With local services the address is the application path, e.g.
             // "/App/Console.asmx?WSDL".
-            scriptBlock = string.Format(scriptBlock, WebServiceMethod, ((Common.UIUtilities.UseLocalWebServices())?Page.Request.ApplicationPath: "/Brareza/NS") + "/" + WebServicePath, ClientSideTestFunc);
+            scriptBlock = string.Format(scriptBlock, WebServiceMethod, ((Common.UIUtilities.UseLocalWebServices())?Page.Request.ApplicationPath.TrimEnd('/'): "/Brareza/NS") + "/" + WebServicePath, ClientSideTestFunc);
 
             // Registration checks only this exact key, so it must stay the same wherever the block
             // is checked.
