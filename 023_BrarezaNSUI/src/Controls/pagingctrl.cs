@@ -529,7 +529,7 @@ namespace Brareza.NS.UI.Controls
 				// index is the row on that page.
 				newSelectedIndex = firstRow;
 
-				dataGrid.PageSize = dataGrid.RowCount;
+				dataGrid.PageSize = Math.Max( 1, dataGrid.RowCount );
 				dataGrid.ChangePage( 0 );
 				this.UpdatePageCount();
 			}
