@@ -171,9 +171,9 @@ namespace Brareza.NS.UI.DataProviders
 					List<TreeNodeId> pathToParent = new List<TreeNodeId>(path);
 					pathToParent.Add(childNode.Id);
                               
-					// The selected parent node is passed here, not the child. The child is only
-					// reachable through the last entry of pathToParent.
-					OnPopulateBreadCrumbNode(crumb, tb, selectedTreeNode, pathToParent);
+					// The child node is passed here. It is also the last entry of
+					// pathToParent.
+					OnPopulateBreadCrumbNode(crumb, tb, childNode, pathToParent);
                               
 					retList.Add(crumb);
 				}
