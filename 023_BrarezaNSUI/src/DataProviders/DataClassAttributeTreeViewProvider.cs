@@ -112,9 +112,13 @@ public class DataClassAttributeTreeViewProvider: ITreeViewProvider
 
 
         resourceAttributes.ChildNodes.Add(resourceItem);
-        // If the folder row is not in the result, this adds a null child.
-        resourceAttributes.ChildNodes.Add(BuildDataClassesBranch(resourceAttributesTreeTable));
-        resourceAttributes.ChildNodes.Add(BuildResourceAssociationsBranch(resourceAttributesTreeTable));
+        // If the folder row is not in the result, that branch is left out.
+        TreeViewNodeClass dataClassesBranch = BuildDataClassesBranch(resourceAttributesTreeTable);
+        if (dataClassesBranch != null)
+            resourceAttributes.ChildNodes.Add(dataClassesBranch);
+        TreeViewNodeClass associationsBranch = BuildResourceAssociationsBranch(resourceAttributesTreeTable);
+        if (associationsBranch != null)
+            resourceAttributes.ChildNodes.Add(associationsBranch);
 
         return resourceAttributes;
 
