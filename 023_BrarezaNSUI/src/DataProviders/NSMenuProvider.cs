@@ -281,7 +281,7 @@ namespace Brareza.NS.UI.DataProviders
 							((int)cmenuItem.Target).ToString(),
 							Escaping.Escape(cmenuItem.TargetName == string.Empty ? "rightPane" : cmenuItem.TargetName, EscapeFor.JavaScriptStringWithIndividualCharacters),
 							"managementTree",
-							cmenuItem.PostData);
+							Escaping.Escape(cmenuItem.PostData ?? string.Empty, EscapeFor.JavaScriptStringWithIndividualCharacters));
 				}
 				else if (menu.Items[i] is ContextMenu)
 				{
@@ -496,7 +496,7 @@ namespace Brareza.NS.UI.DataProviders
 		string FormatScriptBlock(string scriptBlock)
 		{
 			useBrarezaMenu = UseBrarezaMenu;
-			serviceAddress = (UIUtilities.UseLocalWebServices() ? (System.Web.HttpContext.Current.Request.ApplicationPath + "/") : (@"/Brareza/NS/"));
+			serviceAddress = (UIUtilities.UseLocalWebServices() ? (System.Web.HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/") : (@"/Brareza/NS/"));
 			scriptBlock = string.Format(scriptBlock,
 					"",
 					"",
