@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
+using Brareza.Common;
 using Brareza.NS.Exceptions;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
@@ -64,7 +65,7 @@ namespace Brareza.NS.UI.DataProviders
 				tvn.Expanded = bool.Parse( xe.Attributes["expanded"].Value);
 				tvn.Id = xe.Attributes["guid"].Value;
 				tvn.ImageUrl = xe.Attributes["img"].Value;
-				tvn.Text = xe.Attributes["name"].Value;
+				tvn.Text = Escaping.Escape( xe.Attributes["name"].Value, EscapeMode );
 
 				// Every child element of the root is added below the root tree node.
 				foreach (XmlElement kid in xe.ChildNodes)
