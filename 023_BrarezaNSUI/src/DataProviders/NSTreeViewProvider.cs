@@ -196,8 +196,12 @@ namespace Brareza.NS.UI.DataProviders
 			if( Item.ItemInstalled( guid ) )
 			{
 				item = Item.GetItem( guid ) as Item;
-				if( !item.CanModify() )
+				if( item == null || !item.CanModify() )
 					item = null;
+			}
+			if( item == null )
+			{
+				throw new InvalidOperationException( "Cannot Move" );
 			}
 			item.MoveToFolder( parent );
 		}
@@ -218,8 +222,12 @@ namespace Brareza.NS.UI.DataProviders
 			if( Item.ItemInstalled( guid ) )
 			{
 				item = Item.GetItem( guid ) as Item;
-				if( !item.CanModify() )
+				if( item == null || !item.CanModify() )
 					item = null;
+			}
+			if( item == null )
+			{
+				throw new InvalidOperationException( "Cannot Rename" );
 			}
 			// When the name is unchanged, Save is skipped.
 			if( item.Name.CompareTo( newName ) != 0 )
@@ -310,9 +318,8 @@ namespace Brareza.NS.UI.DataProviders
 				node.Expanded = bool.Parse( nodeElement.Attributes["expanded"].Value );
 				node.Id = nodeElement.Attributes["guid"].Value;
 				node.ImageUrl = nodeElement.Attributes["img"].Value;
-				// The root name is used as written in the XML. Only child names pass through
-				// Escaping.
-				node.Text = nodeElement.Attributes["name"].Value;
+				// The root name passes through Escaping like the child names.
+				node.Text = Escaping.Escape( nodeElement.Attributes["name"].Value, EscapeMode );
 
 				foreach( XmlElement child in nodeElement.ChildNodes )
 				{
