@@ -277,7 +277,7 @@ namespace Brareza.NS.UI.DataProviders
 					XmlAttribute attribute;
 
 					//get the GUID attribiute and load the resourcetarget for modification, or..
-					attribute = root.Attributes["value"];
+					attribute = root.Attributes["value"] ?? root.Attributes["id"];
 					// Missing, empty, undefined or new value means a fresh target is created in
 					// the all-scope collection.
 					if (attribute == null || string.IsNullOrEmpty(attribute.Value) || attribute.Value == "undefined" || attribute.Value == "new")
