@@ -496,6 +496,10 @@ namespace Brareza.NS.UI.DataProviders
                                 resultSet = new Set<Guid>(resourceAfterTrust.Keys);
                                 resultCount = resultSet.Count;
                             }
+                            else
+                            {
+                                resultSet = new Set<Guid>();
+                            }
                         }
                         else
                         {
