@@ -227,7 +227,8 @@ namespace Brareza.NS.UI.DataProviders
 			// added instead, and the subtree is not read.
 			if (node.ChildNodes.Count >= MaxChildNodes)
 			{
-				CreateMaxNode(node);
+				if (node.ChildNodes.Count == MaxChildNodes)
+					CreateMaxNode(node);
 				return;
 			}
 			bool expanded = false;
@@ -388,6 +389,7 @@ namespace Brareza.NS.UI.DataProviders
 										};
 						ITreeViewNode rn = GetNode(guids, 1);
 
+						if (rn != null)
 						foreach (ITreeViewNode t in rn.ChildNodes)
 						{
 							oExpanded.ChildNodes.Add(t);
@@ -410,7 +412,7 @@ namespace Brareza.NS.UI.DataProviders
 											Expanded = expanded,
 											Id = XmlHelper.GetAttr(xmlNode, "guid"),
 											ImageUrl = XmlHelper.GetAttr(xmlNode, "img"),
-											Text = XmlHelper.GetAttr(xmlNode, "name")
+											Text = Escaping.Escape(XmlHelper.GetAttr(xmlNode, "name"), EscapeMode)
 									 	};
 			bool bIsFolder = XmlHelper.GetAttrBool(xmlNode, "isFolder");
 
