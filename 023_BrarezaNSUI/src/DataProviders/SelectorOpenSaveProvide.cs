@@ -90,6 +90,11 @@ namespace Brareza.NS.UI.DataProviders
 				}
 				
 			}
+			if(item == null)
+			{
+				item = (NS.ItemManagement.Item.CreateInstance(typeof(T).GUID) as BaseOpenSaveItem);
+				newItem = true;
+			}
 			XmlAttribute nameAttr = dataDocument.DocumentElement.Attributes["name"];
 			if(nameAttr != null && item != null)
 			{
