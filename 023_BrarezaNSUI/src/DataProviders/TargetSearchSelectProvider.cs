@@ -80,6 +80,11 @@ namespace Brareza.NS.UI.DataProviders
 		    {
 			    Guid itemGuid = new Guid(value);
 
+			    if(!SecurityCache.Demand(itemGuid, SecurityPermissionConstant.Read))
+			    {
+				    return null;
+			    }
+
 			    Brareza.Common.Collections.Generic.ISet<Guid> guids = ItemHelper.GetItemInterfaceGuids(itemGuid);
 
 			    if(guids == null || guids.Count == 0)
