@@ -155,10 +155,11 @@ namespace Brareza.NS.UI
                                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(localCacheImp["culture"].ToString());
                         }
                         // Order of precedence: the culture parameter on this request, then the
-                        // browser's first language, then en-US. This overrides any session value
-                        // set above.
+                        // session culture, then the browser's first language, then en-US.
                         if (Request.Params["culture"] != null && Request.Params["culture"].Length > 0)
                             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Request.Params["culture"].ToString());
+                        else if (localCacheImp != null && localCacheImp.Contains("culture") && localCacheImp["culture"] != null && localCacheImp["culture"].ToString().Length > 0)
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(localCacheImp["culture"].ToString());
                         else if (Request.UserLanguages != null && Request.UserLanguages.Length > 0)
                             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Request.UserLanguages[0]);
                         else//fallback for no requested culture
