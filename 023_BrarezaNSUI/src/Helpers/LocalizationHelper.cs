@@ -929,9 +929,12 @@ namespace Brareza.NS.UI.Helpers
                 oResMgr.GetString(sPrefix + "_EmptyGridText"),
                 oResMgr.GetString("EmptyGridText")
             );
-            // This is assigned even when no resource is found, so any markup value is overwritten
-            // with an empty string.
-            oCtl.EmptyGridText = EmptyGridText;
+            // This is assigned only when a resource is found, so any markup value is kept
+            // otherwise.
+            if (!string.IsNullOrEmpty(EmptyGridText))
+            {
+                oCtl.EmptyGridText = EmptyGridText;
+            }
         }
 
         /// <summary>
