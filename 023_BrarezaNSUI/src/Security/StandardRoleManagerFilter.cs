@@ -459,10 +459,7 @@ namespace Brareza.NS.UI.Security
             // OnToXml.
             if ( (n != null) && (n.Value != null) )
             {
-                if (n.Value.ToLower() == "true")
-                {
-                    this.treeCreated = true;
-                }
+                this.treeCreated = n.Value.ToLower() == "true";
             }
            
 
