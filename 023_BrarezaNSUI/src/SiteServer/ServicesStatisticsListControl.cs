@@ -85,7 +85,7 @@ namespace Brareza.NS.UI.SiteServer
           // The URL and the label are escaped for HTML before they go into the raw markup.
           // basicStatsText further down is added as given.
           Control settingsLink = new LiteralControl("<div style=\"margin:5px; padding:0\">\r\n" +
-                                                "                                    <a href=\"" + Escaping.Escape(url, EscapeFor.Url) + "\">" + linkText + "</a>\r\n" +
+                                                "                                    <a href=\"" + Escaping.Escape(url, EscapeFor.HtmlAttribute) + "\">" + linkText + "</a>\r\n" +
                                                 "                                  </div>");
 
           ExpandableStatusControl serviceSectionCtl = new ExpandableStatusControl();
