@@ -93,10 +93,11 @@ namespace Brareza.NS.UI
 							string cacheString = string.Format( "{0}.{1}.{2}", m_typeGuid.ToString("B"), Thread.CurrentThread.CurrentUICulture.Name, strFieldName );
 							lock( StaticStringCache.StringCache.SyncRoot )
 							{
-								// A duplicate cache key makes Add throw, which ends loading. The
-								// constructor catches it, and fields written before that keep
-								// their defaults.
-								StaticStringCache.StringCache.Add( cacheString,  strFieldValue);
+								// A key that is already cached keeps its first value.
+								if ( StaticStringCache.StringCache[ cacheString ] == null )
+								{
+									StaticStringCache.StringCache.Add( cacheString,  strFieldValue);
+								}
 							}
 						}
 						// We might actually get more than one localized result for the same string, in that case we'll use the first one
