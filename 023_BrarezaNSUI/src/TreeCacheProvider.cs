@@ -507,6 +507,10 @@ namespace Brareza.NS.UI
 				foreach ( string key in keys )
 				{
 					TreeCacheEntry entry = (TreeCacheEntry)CachedTree.m_cachedTreeData[key];
+					if ( entry == null )
+					{
+						continue;
+					}
 
 					// TimeCached is set when the placeholder is created, so an entry that never
 					// receives XML also expires after KeepTreeCacheMinutes.
