@@ -99,6 +99,8 @@ namespace Brareza.NS.UI
       if (itemNodes != null)
       {
         _innerItems.Clear();
+        _hepsColl = null;
+        _heps = null;
         foreach (XmlNode itemNode in itemNodes)
         {
           //verify that the node is a valid guid.
@@ -155,6 +157,8 @@ namespace Brareza.NS.UI
       if (updateTypeElement.Name.Equals("Items", StringComparison.InvariantCultureIgnoreCase))
       {
         Guid itemGuid;
+        _hepsColl = null;
+        _heps = null;
         foreach (XmlNode node in updateTypeElement.ChildNodes)
         {
           XmlElement itemElement = node as XmlElement;
