@@ -68,8 +68,8 @@ namespace Brareza.NS.UI
 				}
 				else if( node.Name.ToLower() == "nodestyle" )
 				{
-					// A nodestyle ancestor adds the fixed step "nodeType" rather than a guid step.
-					lastPath = "nodeType" + ( lastPath.Length == 0 ? "" : "/" + lastPath );
+					// A nodestyle ancestor adds a step with its own element name rather than a guid step.
+					lastPath = node.Name + ( lastPath.Length == 0 ? "" : "/" + lastPath );
 				}
 				else
 				{
