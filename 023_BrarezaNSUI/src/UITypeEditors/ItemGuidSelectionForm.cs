@@ -235,6 +235,7 @@ namespace Brareza.NS.UI.UITypeEditors
 				// The row counter stands in for the index, since foreach gives none; it matches
 				// the grid row because the grid is bound straight to this table.
 				int rowNum = -1;
+				if(itemDataTable != null)
 				foreach(DataRow itemDataRow in itemDataTable.Rows)
 				{
 					rowNum++;
@@ -258,7 +259,7 @@ namespace Brareza.NS.UI.UITypeEditors
 			if(this._itemDataGrid.CurrentRowIndex != -1)
 			{
 				DataTable itemDataTable = (DataTable)this._itemDataGrid.DataSource;
-				this._itemGuid = (Guid)itemDataTable.Rows[this._itemDataGrid.CurrentRowIndex]["Guid"];
+				this._itemGuid = (Guid)itemDataTable.DefaultView[this._itemDataGrid.CurrentRowIndex]["Guid"];
 			}
 			else
 			{
