@@ -173,6 +173,12 @@ namespace Brareza.NS.UI
 						string relativePath = context.Request["PagePath"];
 						string path = context.Server.MapPath(relativePath);
 
+						System.Security.Principal.IPrincipal user = context.User ?? new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(string.Empty), new string[0]);
+						if (!System.Web.Security.UrlAuthorizationModule.CheckUrlAccessForPrincipal(VirtualPathUtility.Combine(context.Request.FilePath, relativePath), user, context.Request.HttpMethod))
+						{
+							throw new Exception(string.Format("Access to page '{0}' is not permitted.", relativePath));
+						}
+
 						Page requestedPage = (Page)PageParser.GetCompiledPageInstance(relativePath,	path, context);
 						if (requestedPage != null)
 						{
@@ -321,6 +327,7 @@ namespace Brareza.NS.UI
 			if(transferCurrentQuery && request != null) {
 				// Copy all entries:
 				foreach(string key in request.QueryString.Keys) {
+					if(key == null) continue;
 					string value = (string.IsNullOrEmpty(request.QueryString[key]) ? string.Empty : request.QueryString[key]);
 					if(queries.ContainsKey(key)) queries[key] = value;
 					else queries.Add(key, value);
