@@ -90,9 +90,10 @@ namespace Brareza.NS.UI.Controls.Utilities
 			XmlNode nodeArray = xmlDoc.CreateElement("ArrayOfItems");
 			object value;
 			string[] strName;
-			foreach (string key in this.Keys)
+			for (int i = 0; i < this.Count; i++)
 			{
-				value = this[key];
+				string key = this.GetKey(i);
+				value = this[i];
 				if (value == null)
 				{
 					// The message expects keys shaped like "kind:name"; a key without a colon
@@ -124,11 +125,11 @@ namespace Brareza.NS.UI.Controls.Utilities
 		/// </summary>
 		public string FindKey(object Value)
 		{
-			foreach (string strKey in this.Keys)
+			for (int i = 0; i < this.Count; i++)
 			{
-				if (object.Equals(this[strKey], Value))
+				if (object.Equals(this[i], Value))
 				{
-					return strKey;
+					return this.GetKey(i);
 				}
 			}
 			return null;
