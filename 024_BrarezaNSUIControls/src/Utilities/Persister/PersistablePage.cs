@@ -65,7 +65,7 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 		public PersistablePage(string FriendlyName)
 		{
 			// Set the friendly name of the page
-			this.FriendlyName = FriendlyName;
+			m_strFriendlyName = FriendlyName;
 
 			// Set up the events
 			InitEventHandlersAndMembers();
