@@ -71,6 +71,14 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 			m_txtHidden.Value = m_xmlClient.OuterXml;
 			this.Page.Session.Add(XML_STORE_NAME, m_xmlClient);
 		}
+
+		protected override void OnPreRender(EventArgs e)
+		{
+			base.OnPreRender(e);
+			m_persister.SaveObject(m_strURL, Page);
+			m_txtHidden.Value = m_xmlClient.OuterXml;
+			this.Page.Session.Add(XML_STORE_NAME, m_xmlClient);
+		}
 		
 		protected override void Render(HtmlTextWriter output)
 		{
