@@ -109,9 +109,8 @@ namespace Brareza.NS.UI.Controls.Utilities
 			// Convert the string to an array of bytes
 			char[] arrChars = strXML.ToCharArray();
 			UTF8Encoding enc = new UTF8Encoding(false);
-			// The buffer is sized for two bytes per char and written whole, so zero bytes remain
-			// after the encoded text when UTF-8 needs fewer.
-			byte[] arrBytes = new byte[arrChars.Length * 2];
+			// The buffer is sized to the exact UTF-8 length of the text and written whole.
+			byte[] arrBytes = new byte[enc.GetByteCount(arrChars)];
 			System.Text.Encoder encoder = enc.GetEncoder();
 			encoder.GetBytes(arrChars, 0, arrChars.Length, arrBytes, 0, true);
 			XmlStream stream = new XmlStream();
