@@ -37,16 +37,16 @@ namespace Brareza.NS.UI.Controls.Utilities
 		long m_lPosition = 0;
 		/// <summary>
 		/// Reads ignore the base position and use m_lPosition, so one call from position 0 copies
-		/// count bytes. Throws NullReferenceException if nothing was written.
+		/// at most count bytes. Throws NullReferenceException if nothing was written.
 		/// </summary>
 		public override int Read(byte[] buffer, int offset, int count)
 		{
 			int nValue = 0;
-			if(m_lPosition < m_arrBuffer.Length-1)
+			if(m_lPosition < m_arrBuffer.Length)
 			{
-				nValue = (int)(count - m_lPosition);
+				nValue = (int)Math.Min(count, m_arrBuffer.Length - m_lPosition);
 				Array.Copy(m_arrBuffer, (int)m_lPosition, buffer, offset, nValue);
-				m_lPosition += count-1;
+				m_lPosition += nValue;
 			}
 			return nValue;
 		}
