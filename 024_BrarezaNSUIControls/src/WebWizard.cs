@@ -166,6 +166,7 @@ namespace Brareza.NS.UI.Controls
 			set 
 			{ 
 				m_sWizardTitle = value; 
+				m_lblWizTitle.Text = HttpUtility.HtmlEncode(value);
 			}
 		}
 
@@ -184,6 +185,7 @@ namespace Brareza.NS.UI.Controls
 			set 
 			{ 
 				m_sWizardSubTitle = value;
+				m_lblWizSubTitle.Text = HttpUtility.HtmlEncode(value);
 			} 
 		}
 		
