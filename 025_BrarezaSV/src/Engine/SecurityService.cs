@@ -41,14 +41,11 @@ namespace Brareza.SV.Engine
 		/// </summary>
 		const int LG_INCLUDE_INDIRECT = 1;
 
-		/// <summary>
-		/// The buffer pointer is passed as an int, which only fits a pointer in a 32-bit process.
-		/// </summary>
 		[DllImport("netapi32.dll", CharSet=CharSet.Auto)]
-		public static extern int NetUserGetLocalGroups(string lpServer, string UserName, int Level, int Flags, ref int lpBuffer, int MaxLen, ref int lpEntriesRead, ref int lpTotalEntries);
+		public static extern int NetUserGetLocalGroups(string lpServer, string UserName, int Level, int Flags, ref IntPtr lpBuffer, int MaxLen, ref int lpEntriesRead, ref int lpTotalEntries);
 		
 		[DllImport("netapi32.dll", CharSet=CharSet.Auto)]
-		public static extern int NetApiBufferFree(int lpBuffer);
+		public static extern int NetApiBufferFree(IntPtr lpBuffer);
 
 		#endregion
 
@@ -203,7 +200,7 @@ namespace Brareza.SV.Engine
 			StringCollection strCollGrps = new StringCollection();
 
 			int entrieRead = 0, totalEntries = 0;
-			int bufPtr = 0;
+			IntPtr bufPtr = IntPtr.Zero;
 
 			int retVal = NetUserGetLocalGroups(null, UserName, 0, LG_INCLUDE_INDIRECT, ref bufPtr, MAX_PREFERRED_LENGTH, ref entrieRead, ref totalEntries);
 
@@ -217,13 +214,13 @@ namespace Brareza.SV.Engine
 				{
 					// The buffer at level 0 is an array of structs, each holding a single string
 					// pointer, so entry n is at offset n times the pointer size.
-					IntPtr readPtr = Marshal.ReadIntPtr(new IntPtr(bufPtr+(ctr * IntPtr.Size)));
+					IntPtr readPtr = Marshal.ReadIntPtr(bufPtr, ctr * IntPtr.Size);
 					strCollGrps.Add(Marshal.PtrToStringAuto(readPtr));
 				}
 			}
 
 			// The buffer is freed even when the call failed, provided a pointer was returned.
-			if(bufPtr != 0)
+			if(bufPtr != IntPtr.Zero)
 			{
 				retVal = NetApiBufferFree(bufPtr);
 
