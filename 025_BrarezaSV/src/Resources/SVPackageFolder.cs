@@ -64,6 +64,7 @@ namespace Brareza.SV.Resources
 						if (!userPrivileges.Contains(Guids.guidCreatePackagePrivilege)) parentMenu.Items.Remove(Guids.resouceTypeItemSVPackage);
 						foreach (Guid resourceTypeGuid in m_collCreatableResourceTypes) 
 						{
+							if (resourceTypeGuid == Guids.resouceTypeItemSVPackage && !userPrivileges.Contains(Guids.guidCreatePackagePrivilege)) continue;
 							if (parentMenu != null) 
 							{
 								ContextMenu tempParentMenu = parentMenu;
