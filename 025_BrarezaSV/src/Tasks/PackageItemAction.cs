@@ -73,7 +73,7 @@ namespace Brareza.SV.Tasks
 						IDbCommand cmd = context.CreateCommand(strSQL);
 						object valueScalar = cmd.ExecuteScalar();
 
-						if (valueScalar != null && (int)valueScalar != 1)
+						if (valueScalar == null)
 						{
 							result = false;
 						}
@@ -88,9 +88,9 @@ namespace Brareza.SV.Tasks
 					result = false;
 				}
 
-			// This base call overwrites the result of the query check above, so the returned value
-			// is the base class's answer.
-			result = base.DoesItemActionApply(itemGuids);
+			// The base class's answer is combined with the result of the query check above, so both
+			// must hold.
+			result = result && base.DoesItemActionApply(itemGuids);
 			return result;
 		}
 
