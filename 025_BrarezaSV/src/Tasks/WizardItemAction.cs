@@ -86,9 +86,9 @@ namespace Brareza.SV.Tasks
                 ret = false;
             }
             
-            // The base class result is assigned to ret here, after the query result has been
-            // stored in it.
-            ret = base.DoesItemActionApply( itemGuids );
+            // The base class result is combined here with the query result already
+            // stored in ret.
+            ret = ret && base.DoesItemActionApply( itemGuids );
 
             return ret;
         }
