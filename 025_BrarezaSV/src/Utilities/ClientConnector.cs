@@ -114,10 +114,9 @@ namespace Brareza.SV.Utilities
 						string strClientScheduleTrigger = GenerateClientScheduleXml();
 						scheduleRootNode.InnerXml = strClientScheduleTrigger + strScheduleInnerXml;
 
-						// The result of this call is discarded, so in this branch the stored
-						// schedule is not shifted ten minutes earlier.
-						ItemUtilities.EditItemSchedule(scheduleRootNode.OuterXml, 0, 0, 0, 0, 10, 0, ItemUtilities.DateActionToBePerformed.Subtract);
-						wolItem.ScheduleXml = scheduleRootNode.OuterXml;
+						// The stored schedule is shifted ten minutes earlier in this branch as
+						// well.
+						wolItem.ScheduleXml = ItemUtilities.EditItemSchedule(scheduleRootNode.OuterXml, 0, 0, 0, 0, 10, 0, ItemUtilities.DateActionToBePerformed.Subtract);
 					}
 					else
 					{
@@ -197,8 +196,7 @@ namespace Brareza.SV.Utilities
 						string strClientScheduleTrigger = GenerateClientScheduleXml();
 						scheduleRootNode.InnerXml = strClientScheduleTrigger + strScheduleInnerXml;
 
-						ItemUtilities.EditItemSchedule(scheduleRootNode.OuterXml, 0, 0, 0, 0, 10, 0, ItemUtilities.DateActionToBePerformed.Subtract);
-						wolItem.ScheduleXml = scheduleRootNode.OuterXml;
+						wolItem.ScheduleXml = ItemUtilities.EditItemSchedule(scheduleRootNode.OuterXml, 0, 0, 0, 0, 10, 0, ItemUtilities.DateActionToBePerformed.Subtract);
 					}
 					else
 					{
