@@ -387,6 +387,17 @@ namespace Brareza.SV.Utilities
 			}												
 		}
 
+		private static int BitIndex(int nValue)
+		{
+			int nIndex = 0;
+			while (nValue > 1)
+			{
+				nValue >>= 1;
+				nIndex++;
+			}
+			return nIndex;
+		}
+
 		/// <summary>
 		/// GetLastExecutionTime(DateTime dateExtent)
 		/// Returns the latest possible datetime that this trigger could have fired at, unless there weren't any.
@@ -430,10 +441,12 @@ namespace Brareza.SV.Utilities
 						ret = dateExtent;
 					break;
 				case SWDScheduleTypes.Daily:
-					// Fires at BeginDate's time of day. If that time is still ahead today, it
-					// steps back one interval, e.g. 10:00 start, extent 08:00, interval 2 gives
-					// 10:00 two days earlier.
+					// Fires at BeginDate's time of day every DaysInterval days from BeginDate. On a
+					// firing day whose time is still ahead, it steps back one interval, e.g. 10:00
+					// start, extent 08:00, interval 2 gives 10:00 two days earlier.
 					ret = new DateTime(dateExtent.Year, dateExtent.Month, dateExtent.Day, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
+					if (DaysInterval > 1)
+						ret = ret.AddDays(-((ret.Date - BeginDate.Date).Days % DaysInterval));
 					if (ret > dateExtent)
 						ret=ret.AddDays(-DaysInterval);
 					break;
@@ -471,15 +484,15 @@ namespace Brareza.SV.Utilities
 							{
 								if (m_monthlyScheduleType == MonthlyScheduleTypes.MonthDayBasis)
 								{
-									ret = new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), this.DayOfMonth, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
+									if (this.DayOfMonth <= DateTime.DaysInMonth(dateExtent.Year, ConvertSWDToSystem(monthOfYear)))
+										ret = new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), this.DayOfMonth, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
 								}
 								else if (m_monthlyScheduleType == MonthlyScheduleTypes.WeekDayBasis)
 								{
-									// Week n begins on day (n-1)*7+1. The log of the weekday mask
-									// adds an offset, e.g. week 2 with a mask of 4 gives day 8+2 =
-									// 10.
+									// Week n begins on day (n-1)*7+1. The offset from the month's
+									// first weekday to the weekday in the mask is added.
 									nDayOfMonth = ((int)this.WeekOfMonth - 1) * 7 + 1;
-									nDayOfMonth += (int)(Math.Log((int)this.DaysOfWeek, 2.0));
+									nDayOfMonth += (BitIndex((int)this.DaysOfWeek) - (int)new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), 1).DayOfWeek + 7) % 7;
 									ret = new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), nDayOfMonth, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
 								}
 							
@@ -488,9 +501,12 @@ namespace Brareza.SV.Utilities
 							{
 								if (m_monthlyScheduleType == MonthlyScheduleTypes.MonthDayBasis)
 								{
-									dateCurrent = new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), this.DayOfMonth, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
-									if (dateCurrent < dateExtent)
-										ret = dateCurrent;
+									if (this.DayOfMonth <= DateTime.DaysInMonth(dateExtent.Year, ConvertSWDToSystem(monthOfYear)))
+									{
+										dateCurrent = new DateTime(dateExtent.Year, ConvertSWDToSystem(monthOfYear), this.DayOfMonth, BeginDate.Hour, BeginDate.Minute, BeginDate.Second, BeginDate.Millisecond);
+										if (dateCurrent < dateExtent)
+											ret = dateCurrent;
+									}
 								}
 								else if (m_monthlyScheduleType == MonthlyScheduleTypes.WeekDayBasis)
 								{
@@ -505,9 +521,9 @@ namespace Brareza.SV.Utilities
 											{
 												if ((int)dayOfWeek == ((int)this.DaysOfWeek & (int)dayOfWeek))
 												{
-													// The difference between the two bit values is used
+													// The difference between the two bit positions is used
 													// as the day offset from the first of the month.
-													dateCurrent = dateTest.AddDays((int)dayOfWeek - (int)(firstDayOfWeek));
+													dateCurrent = dateTest.AddDays(BitIndex((int)dayOfWeek) - BitIndex((int)firstDayOfWeek));
 													if (dateCurrent < dateExtent)
 														ret = dateCurrent;													
 												}
@@ -522,7 +538,7 @@ namespace Brareza.SV.Utilities
 											{
 												if ((int)dayOfWeek == ((int)this.DaysOfWeek & (int)dayOfWeek))
 												{
-                                                    dateCurrent = dateTest.AddDays(7*((int)this.WeekOfMonth - 1) + (int)dayOfWeek - (int)(firstDayOfWeek));												
+                                                    dateCurrent = dateTest.AddDays(7*((int)this.WeekOfMonth - 1) + (BitIndex((int)dayOfWeek) - BitIndex((int)firstDayOfWeek) + 7) % 7);
 													if (dateCurrent < dateExtent)
 														ret = dateCurrent;
 												}
@@ -539,7 +555,7 @@ namespace Brareza.SV.Utilities
 			// Repeat the execution interval recurrently for duration (if duration is specified)
 			DateTime	nextRecurrentDate;
 
-			if (this.Recurring)
+			if (this.Recurring && ret != DateTime.MaxValue)
 			{
 				// Duration and Interval are in minutes. Past the end of the recurrence window, the
 				// window's end is taken as the last run. Otherwise it moves forward one interval
@@ -550,7 +566,7 @@ namespace Brareza.SV.Utilities
 				else
 				{
 					// The next duration may have been missed
-					for (nIndex = this.RecurInterval; nIndex < this.RecurDuration; nIndex += this.RecurInterval)
+					for (nIndex = this.RecurInterval; this.RecurInterval > 0 && nIndex < this.RecurDuration; nIndex += this.RecurInterval)
 					{
 						nextRecurrentDate = ret.AddMinutes(this.RecurInterval);
 						if (nextRecurrentDate < dateExtent)
