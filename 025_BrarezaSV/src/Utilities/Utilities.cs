@@ -24,21 +24,11 @@ namespace Brareza.SV.Utilities
 				// of the placeholders.
 				string strSQL = "SELECT COUNT(*) FROM ItemReference Where ChildItemGuid = @Guid and UPPER(Hint) = UPPER(@Hint)";
 
-				// With OleDb, parameter names are ignored, so the repeated name has no effect on
-				// binding.
 				using(Brareza.NS.ContextManagement.DatabaseContext dbc = Brareza.NS.ContextManagement.DatabaseContext.GetContext(false))
 				{
 					IDbCommand Command = dbc.CreateCommand(strSQL);
-					System.Data.OleDb.OleDbParameter pa;
-					pa = new System.Data.OleDb.OleDbParameter("paramGuid", System.Data.DbType.Guid );
-					pa.Value = ProgramGuid;
-
-					Command.Parameters.Add(pa);
-
-					pa = new System.Data.OleDb.OleDbParameter("paramGuid", System.Data.DbType.Guid);
-					pa.Value = AdvertisementItem.ProgramReferenceHint;
-
-					Command.Parameters.Add(pa);
+					SVDbUtils.AddParameter(Command, "@Guid", System.Data.DbType.Guid, ProgramGuid);
+					SVDbUtils.AddParameter(Command, "@Hint", System.Data.DbType.String, AdvertisementItem.ProgramReferenceHint);
 
 					object objResult = Command.ExecuteScalar();
 					if(objResult != null)
@@ -49,9 +39,10 @@ namespace Brareza.SV.Utilities
 			}
 			catch(Exception e)
 			{
-				// Errors are swallowed and the method returns 0, which cannot be told apart from
+				// Errors are passed on to the caller so that they cannot be mistaken for
 				// no tasks.
 				string strMessage = e.Message;
+				throw;
 			}
 
 			return intResult;			
