@@ -512,9 +512,9 @@ namespace Brareza.SV.Web.Controls
 						startDate = System.DateTime.Today;
 					// The default end is one year after the start, or after today if the start is
 					// in the past, at 23:59; for example a start of 10 March gives 10 March the
-					// next year at 23:59. A start on 29 February makes this constructor throw,
-					// because the following year has no such day.
-					ctrlTaskRemovalAvailability.dtEndDate.Value = new DateTime( startDate.Year+1, startDate.Month, startDate.Day, 23, 59, 0 );
+					// next year at 23:59. A start on 29 February gives 28 February of the
+					// following year.
+					ctrlTaskRemovalAvailability.dtEndDate.Value = startDate.Date.AddYears( 1 ).AddHours( 23 ).AddMinutes( 59 );
 				}
 				ctrlTaskRemovalAvailability.UTC = m_advItem.ValidDatesAreUTC;
 
