@@ -529,10 +529,9 @@ namespace Brareza.SV.Web.Controls
             {
                 cbSelected = (CheckBox)item.Cells[0].Controls[1];
 
-                // A box is checked if it is either posted or stored on the package. Both sources
-                // are combined, so a stored server that was unchecked on the client shows as
-                // checked again after rebinding.
-                if (m_collPkgServer.Contains(new Guid(item.Cells[3].Text)) || PackageItem.PackageServerGuids.Contains(new Guid(item.Cells[3].Text)))
+                // A box is checked if it is in the collection, which holds the posted picks on a
+                // postback and the servers stored on the package on the first request.
+                if (m_collPkgServer.Contains(new Guid(item.Cells[3].Text)))
                     cbSelected.Checked = true;
             }
         }
