@@ -55,7 +55,7 @@ namespace Brareza.SV.Web.Controls
 		private void Page_Load(object sender, EventArgs e)
 		{
 			// Setup runs only on the first request. Later postbacks rely on view state to keep the
-			// visibility, labels and attributes set here.
+			// visibility, labels and attributes set here; the script block is registered again.
 			if( !IsPostBack )
 			{
 				div_cmdline.Visible = false;
@@ -65,6 +65,11 @@ namespace Brareza.SV.Web.Controls
 				// SetLocalisedStrings derives the access keys from the label text.
 				SetLocalisedStrings();
 				RegisterClientScript();
+			}
+			else if( PackageUIMode.Equals( Constants.UIMode.AdvancedJob )
+				|| ( WizardType.Equals( WizardMode.Simple ) && !wizPage.Equals( "Pkg" ) ) )
+			{
+				ClientScript();
 			}
 		}
 
