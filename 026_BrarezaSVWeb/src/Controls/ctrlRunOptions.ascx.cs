@@ -492,11 +492,15 @@ namespace Brareza.SV.Web.Controls {
 			if (conn == null)
 				throw new Exception(m_resMgr.GetString("ErrOpenDBConn"));
 
+			SqlCommand cmd = null;
+			SqlDataReader reader = null;
+			try
+			{
 			// Execute query
-			SqlCommand cmd = new SqlCommand(sqlText.ToString(), conn);
+			cmd = new SqlCommand(sqlText.ToString(), conn);
 			cmd.Parameters.Add("@guid", SqlDbType.UniqueIdentifier).Value = Guids.RecoveryProductGuid;
 
-			SqlDataReader reader = cmd.ExecuteReader();
+			reader = cmd.ExecuteReader();
 			//If record is found in the Item table, 
 			//then the Recovery Solution Product is installed.
 			//So enable the snapshot options.
@@ -509,6 +513,15 @@ namespace Brareza.SV.Web.Controls {
 			{
 				lblpnlScheduleSubTitle4.Visible = false;
 				cbSnapshot.Visible = false;
+			}
+			}
+			finally
+			{
+				if (reader != null)
+					reader.Close();
+				if (cmd != null)
+					cmd.Dispose();
+				conn.Close();
 			}
 		}
 		private void Page_Load(object sender, System.EventArgs e)
@@ -898,7 +911,7 @@ namespace Brareza.SV.Web.Controls {
 					throw new BrireRenException(error);
 				}
 
-				if (cbSchedule.Checked && lnkSchedule.InnerText == string.Empty)
+				if (cbSchedule.Checked && ScheduleDescription == string.Empty)
 				{
 					throw new BrireRenException(m_resMgr.GetString("errNoSchedule"));
 				}
