@@ -275,8 +275,11 @@ namespace Brareza.SV.Web.Controls
 				{
 					sbCmd.Append(m_packageItem.SVFileName.Trim());
 			
-					int index = pkgCmd.ToUpper().LastIndexOf(".VSA") + 4;
-					sbCmd.Append(pkgCmd.Substring(index));
+					int index = pkgCmd.ToUpper().LastIndexOf(".VSA");
+					if(index != -1)
+						sbCmd.Append(pkgCmd.Substring(index + 4));
+					else
+						sbCmd.Append("\"");
 					//set Commandline
 					((ctrlProgramExecutionProperty)this.ctrlProgramExecutionProperty).CommandLine = sbCmd.ToString();
 				}
@@ -420,6 +423,7 @@ namespace Brareza.SV.Web.Controls
 				ddPrograms.Items[i].Text = sName[i];
 				ddPrograms.Items[i].Value = sValue[i];
 			}
+			ddPrograms.SelectedIndex = ddPrograms.Items.IndexOf(ddPrograms.Items.FindByValue(strSelIndex));
 		}
 
 		private void CheckMandatory()
