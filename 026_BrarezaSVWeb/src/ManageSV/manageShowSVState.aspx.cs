@@ -447,9 +447,8 @@ namespace Brareza.SV.Web.ManageSV
                     t.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.RelatedChild);
                     t.ProgramGuid = pi.Guid;
                     t.Enabled = true;
-                    // The begin date is the server's local time in 12-hour format with no AM/PM
-                    // marker, so afternoon times are written as morning times.
-                    t.ClientScheduleXml = "<schedule  name=\"ASAP\"><Trigger Type=\"-1\" Duration=\"0\" Interval=\"0\" KillAtEnd=\"0\" Disabled=\"0\" Description=\"As soon as possible\"><BeginDate>" + System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "</BeginDate></Trigger></schedule>";
+                    // The begin date is the server's local time in 24-hour format.
+                    t.ClientScheduleXml = "<schedule  name=\"ASAP\"><Trigger Type=\"-1\" Duration=\"0\" Interval=\"0\" KillAtEnd=\"0\" Disabled=\"0\" Description=\"As soon as possible\"><BeginDate>" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "</BeginDate></Trigger></schedule>";
                     t.Save();
                 }
             }
