@@ -493,8 +493,19 @@ namespace Brareza.SV.Web
 					System.Array.Reverse(pkgDirectory);
 					string strFileName = new string(pkgDirectory);
 
-					m_pkgItem.PackageDirectory = m_pkgItem.PackageDirectory.Trim().Replace(strFileName.Trim(),"");
-					m_pkgItem.Location = m_pkgItem.Location.Trim().Replace(strFileName.Trim(),"");
+					string strName = strFileName.Trim();
+					string strDir = m_pkgItem.PackageDirectory.Trim();
+					string strLoc = m_pkgItem.Location.Trim();
+					if (strName.Length > 0 && strDir.EndsWith(strName))
+					{
+						strDir = strDir.Substring(0, strDir.Length - strName.Length);
+					}
+					if (strName.Length > 0 && strLoc.EndsWith(strName))
+					{
+						strLoc = strLoc.Substring(0, strLoc.Length - strName.Length);
+					}
+					m_pkgItem.PackageDirectory = strDir;
+					m_pkgItem.Location = strLoc;
 				}
 				else
 				{
