@@ -169,7 +169,8 @@ namespace Brareza.SV.Web
           throw new BrireRenException(ResMgr.GetString("errItemManager"));
         }
 
-        if (Request.Params["setEnabled"] != null)
+        if (Request.Params["setEnabled"] != null
+          && ItemPermission.GetEffectivePermissions(m_advItem.Guid).Contains(new ItemPermissionAccess(new Guid(SecurityPermissionConstant.WriteGuid), String.Empty)))
         {
           m_advItem.Enabled = Brareza.NS.Utilities.StringUtils.IsTrueText(Request.Params["setEnabled"]);
           m_advItem.Save();
