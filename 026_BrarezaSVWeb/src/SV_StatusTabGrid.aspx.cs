@@ -112,8 +112,8 @@ namespace Brareza.SV.Web
 					dtFilterTable.Rows.Add(dr.Row.ItemArray);
 				}
 				DummyReport myReport = new DummyReport(dtFilterTable);
-				// AttemptTimeEx exists only so the date filters have a column to compare against,
-				// and it is not shown in the grid.
+				// AttemptTimeEx exists so the date filters and count limits have a typed column to
+				// compare and sort by, and it is not shown in the grid.
 				myReport.HiddenColumns.Add("AttemptTimeEx");
 				
 				if(myReport.HaveResults && dtFilterTable.Rows.Count > 0)
@@ -324,7 +324,7 @@ namespace Brareza.SV.Web
 					else
 						drItemInfo[2] = dataReader.GetValue(2);
 					if(dataReader.IsDBNull(3))
-						drItemInfo[3] = "-----";
+						drItemInfo[3] = DBNull.Value;
 					else
 						drItemInfo[3] = dataReader.GetValue(3);
 					dsSVItemInfo.Tables["Item Info"].Rows.Add( drItemInfo );
@@ -363,7 +363,7 @@ namespace Brareza.SV.Web
 			if(!dsItemInfo.Tables[0].Columns.Contains(m_sAttemptTime))
 				dsItemInfo.Tables[0].Columns.Add(m_sAttemptTime);            
 			if(!dsItemInfo.Tables[0].Columns.Contains("AttemptTimeEx"))
-				dsItemInfo.Tables[0].Columns.Add("AttemptTimeEx");			            			
+				dsItemInfo.Tables[0].Columns.Add("AttemptTimeEx", typeof(DateTime));
 		}
 		#endregion
 		#region Gets Filter expression based on Filter combobox selected value
@@ -393,23 +393,23 @@ namespace Brareza.SV.Web
 			else if( strFilterItemValue == "Past Week")
 			{
 				// Past Week covers the previous Monday to Sunday week. On a Wednesday (day 3), it
-				// keeps times after today-10 and up to today-3, the Sunday just gone.
+				// keeps times from today-9 up to, but not including, today-2, so the Sunday just gone is whole.
 				iDayOfWeek = MyDayOfWeek(DateTime.Today.DayOfWeek);
-				sb.Append("[AttemptTimeEx] > # ");							
-				sb.Append(DateTime.Today.AddDays(-iDayOfWeek-7).ToString(Cinfo));
-				sb.Append("# AND [AttemptTimeEx] <= # ");							
-				sb.Append(DateTime.Today.AddDays(-iDayOfWeek).ToString(Cinfo));
+				sb.Append("[AttemptTimeEx] >= # ");
+				sb.Append(DateTime.Today.AddDays(-iDayOfWeek-6).ToString(Cinfo));
+				sb.Append("# AND [AttemptTimeEx] < # ");
+				sb.Append(DateTime.Today.AddDays(-iDayOfWeek+1).ToString(Cinfo));
 				sb.Append("#");
 			}
 			else if( strFilterItemValue == "Past Month")
 			{
 				int iDayOfMonth = DateTime.Today.Day;
-				sb.Append("[AttemptTimeEx] > # ");							
-				// This covers the whole previous calendar month. On 15 March it keeps times after
-				// the last day of January and up to the last day of February.
-				sb.Append(DateTime.Today.AddMonths(-1).AddDays(-DateTime.Today.AddMonths(-1).Day).ToString(Cinfo));
-				sb.Append("# AND [AttemptTimeEx] <= # ");							
-				sb.Append(DateTime.Today.AddDays(-iDayOfMonth).ToString(Cinfo));
+				sb.Append("[AttemptTimeEx] >= # ");
+				// This covers the whole previous calendar month. On 15 March it keeps times from
+				// 1 February up to, but not including, 1 March.
+				sb.Append(DateTime.Today.AddDays(1-iDayOfMonth).AddMonths(-1).ToString(Cinfo));
+				sb.Append("# AND [AttemptTimeEx] < # ");
+				sb.Append(DateTime.Today.AddDays(1-iDayOfMonth).ToString(Cinfo));
 				sb.Append("#");
 			}
 			else if( strFilterItemValue == "Last 10")
@@ -476,7 +476,7 @@ namespace Brareza.SV.Web
 			{
 				// A count limit keeps the top rows, so the rows are sorted newest first before
 				// trimming.
-				g_strSortOrder = String.Format("[{0}] Desc",m_sAttemptTime);
+				g_strSortOrder = String.Format("[{0}] Desc","AttemptTimeEx");
 				this.ViewState["strSortOrder"] = g_strSortOrder;
 			}			
 			// The filter and sort go into ViewState so later postbacks can reapply them.
