@@ -229,7 +229,7 @@ namespace Brareza.SV.Web.Wizard
 
 					dtItemInfo		=	this.GetData();
 
-                    if(dtItemInfo.Rows.Count > 0)
+                    if(dtItemInfo != null)
                     {
                         myReport = new DummyReport(dtItemInfo);
                     }
@@ -562,24 +562,24 @@ namespace Brareza.SV.Web.Wizard
 			
 				strFilterExpr.Append ("[");
 				strFilterExpr.Append (strCreatedOn);
-				strFilterExpr.Append("] > # ");	
-				strFilterExpr.Append(System.DateTime.Today.AddDays(-nDaysFromCurrentDay - 7).ToString(strCult));
+				strFilterExpr.Append("] >= # ");	
+				strFilterExpr.Append(System.DateTime.Today.AddDays(-nDaysFromCurrentDay - 6).ToString(strCult));
 				strFilterExpr.Append("# AND [");
 				strFilterExpr.Append (strCreatedOn);
-				strFilterExpr.Append("] <= # ");	
-				strFilterExpr.Append (System.DateTime.Today.AddDays(-nDaysFromCurrentDay).ToString(strCult));
+				strFilterExpr.Append("] < # ");	
+				strFilterExpr.Append (System.DateTime.Today.AddDays(-nDaysFromCurrentDay + 1).ToString(strCult));
 				strFilterExpr.Append("#");
 			}
 			else if (strFilterItemValue == "Past Month")
 			{
 				strFilterExpr.Append ("[");
 				strFilterExpr.Append (strCreatedOn);
-				strFilterExpr.Append("] > # ");	
-				strFilterExpr.Append(System.DateTime.Today.AddMonths(-1).AddDays(-System.DateTime.Today.AddMonths(-1).Day).ToString(strCult));
+				strFilterExpr.Append("] >= # ");	
+				strFilterExpr.Append(System.DateTime.Today.AddMonths(-1).AddDays(-System.DateTime.Today.AddMonths(-1).Day).AddDays(1).ToString(strCult));
 				strFilterExpr.Append("# AND [");
 				strFilterExpr.Append (strCreatedOn);
-				strFilterExpr.Append("] <= # ");	
-				strFilterExpr.Append(System.DateTime.Today.AddDays(-System.DateTime.Today.Day).ToString(strCult));
+				strFilterExpr.Append("] < # ");	
+				strFilterExpr.Append(System.DateTime.Today.AddDays(-System.DateTime.Today.Day).AddDays(1).ToString(strCult));
 				strFilterExpr.Append("#");
 			}
 			else if (strFilterItemValue == "Last 10")
