@@ -285,12 +285,14 @@ namespace Brareza.SV.Web.Wizard
 								script.Append(tbGridID.Value);
 								script.Append("\" event=\"Click\" language=\"javascript\">OnGridSelectItem();</script>");
 								this.Page.RegisterStartupScript("scriptForGrid", script.ToString());
+								script = new StringBuilder();
 
 
 								script.Append("<script for=\"");
 								script.Append(tbGridID.Value);
 								script.Append("\" event=\"DblClick\" language=\"javascript\">NavigateToSVTask();</script>");
 								this.Page.RegisterStartupScript("scriptForGridDoubleClick", script.ToString());								
+								script = new StringBuilder();
 
 								//Register the script for firing the onresize event of datagrid
 								script.Append("<script for=\"");
@@ -330,6 +332,7 @@ namespace Brareza.SV.Web.Wizard
 				ViewState["strFilterExpr"]=g_strFilterExpr;
 				
 				//populate the Taskstatus grid
+				dsSVItemInfo = new DataSet("SVTaskItemInfo");
 				CreateSchemaAndPopulateDataSet();
 			}
 		}
@@ -414,12 +417,14 @@ namespace Brareza.SV.Web.Wizard
 								script.Append(tbGridID.Value);
 								script.Append("\" event=\"Click\" language=\"javascript\">OnGridSelectItem();</script>");
 								this.Page.RegisterStartupScript("scriptForGrid", script.ToString());
+								script = new StringBuilder();
 
 
 								script.Append("<script for=\"");
 								script.Append(tbGridID.Value);
 								script.Append("\" event=\"DblClick\" language=\"javascript\">NavigateToSVTask();</script>");
 								this.Page.RegisterStartupScript("scriptForGridDoubleClick", script.ToString());								
+								script = new StringBuilder();
 
 								//Register the script for firing the onresize event of datagrid
 								script.Append("<script for=\"");
@@ -847,6 +852,8 @@ namespace Brareza.SV.Web.Wizard
 			//Set Filter Expressions
 			//Dont use special filter for DateVal as this comes from Drop down and there is no [DateVal] column ...						
 			//Check if filter Expression is a drop down value
+			if (strFilterExpr == null)
+				strFilterExpr = String.Empty;
 			if(!strFilterExpr.Equals(String.Empty))
 			{
 				// A numeric filter here can only come from the "Last 10" or "Last 25" choices,
@@ -989,31 +996,31 @@ namespace Brareza.SV.Web.Wizard
 			else if(strFilterItemValue =="Past Week")
 			{
 				// MyDayOfWeek counts Monday as 1 through Sunday as 7. On a Wednesday the offset is
-				// 3, so the range is after Today-10 and up to Today-3.
+				// 3, so the range is from Today-9 up to, but not including, Today-2.
 				dayoffset =MyDayOfWeek(System.DateTime.Today.DayOfWeek);
 				strBuilder.Append("[");
 				strBuilder.Append(strCreatedOn);
-				strBuilder.Append("] > # ");
-				strBuilder.Append(System.DateTime.Today.AddDays(-(dayoffset+7)).ToString(culture));
+				strBuilder.Append("] >= # ");
+				strBuilder.Append(System.DateTime.Today.AddDays(-(dayoffset+6)).ToString(culture));
 				strBuilder.Append("# AND [");
 				strBuilder.Append(strCreatedOn);
-				strBuilder.Append("] <= # ");
-				strBuilder.Append(System.DateTime.Today.AddDays(-(dayoffset)).ToString(culture));
+				strBuilder.Append("] < # ");
+				strBuilder.Append(System.DateTime.Today.AddDays(-(dayoffset-1)).ToString(culture));
 				strBuilder.Append("#");
 			}
 			else if(strFilterItemValue =="Past Month")
 			{
 				strBuilder.Append("[");
 				strBuilder.Append(strCreatedOn);
-				strBuilder.Append("] > # ");
-				// The range runs from the last day before the previous month to the last day of
-				// the previous month. For example, on 15 March this is after 31 January and up to
-				// 28 or 29 February.
-				strBuilder.Append(System.DateTime.Today.AddMonths(-1).AddDays(-(System.DateTime.Today.AddMonths(-1).Day)).ToString(culture));
+				strBuilder.Append("] >= # ");
+				// The range runs from the first day of the previous month up to, but not
+				// including, the first day of this month. For example, on 15 March this is from
+				// 1 February up to 1 March.
+				strBuilder.Append(System.DateTime.Today.AddMonths(-1).AddDays(-(System.DateTime.Today.AddMonths(-1).Day)).AddDays(1).ToString(culture));
 				strBuilder.Append("# AND [");
 				strBuilder.Append(strCreatedOn);
-				strBuilder.Append("] <= # ");
-				strBuilder.Append(System.DateTime.Today.AddDays(-(System.DateTime.Today.Day)).ToString(culture));
+				strBuilder.Append("] < # ");
+				strBuilder.Append(System.DateTime.Today.AddDays(-(System.DateTime.Today.Day)).AddDays(1).ToString(culture));
 				strBuilder.Append("#");
 			}
 			else if(strFilterItemValue == "Last 10")
