@@ -463,6 +463,11 @@ namespace Brareza.SV.Web.Wizard
 			{
 				CreateNewSVSItem();
 			}
+			if (IsAnyMessageReported())
+			{
+				ShowMessages();
+				return false;
+			}
 			m_bCloseWizard = true;
 			// Persists m_bCloseWizard so the wizard can close after the redirect.
 			SavePage(PageURL, this);
@@ -715,7 +720,7 @@ namespace Brareza.SV.Web.Wizard
 		}
 		
 		/// <summary>
-		/// Errors are logged and swallowed, and Guid.Empty is returned. The caller ignores the
+		/// Errors are logged and reported as messages, and Guid.Empty is returned. The caller ignores the
 		/// result.
 		/// </summary>
 		private Guid CreateSVSItemFromExisting()
@@ -727,6 +732,7 @@ namespace Brareza.SV.Web.Wizard
 			}
 			catch (Exception ex)
 			{
+				AddMessage(ex.Message, MessageType.CriticalError);
 				string strErrorMessage = "Failed in creating new SVS Item" + ex.Message;
 				EventLog.ReportError(strErrorMessage, "SWManagement");
 				return Guid.Empty;
@@ -753,6 +759,7 @@ namespace Brareza.SV.Web.Wizard
 			}
 			catch (Exception ex)
 			{
+				AddMessage(ex.Message, MessageType.CriticalError);
 				string strErrorMessage = "Failed in creating new SVS Item" + ex.Message;
 				EventLog.ReportError(strErrorMessage, "SWManagement");			
 				return Guid.Empty;
@@ -2009,8 +2016,10 @@ namespace Brareza.SV.Web.Wizard
 					}
 
 					// Check to see if any of the old ACEs apply to the new tstee and is not null if so remove it.
-					foreach( Brareza.NS.Security.AllowAccessControlEntry ae in SoftwarePortalPage.m_ACEs)
+					for (int k = SoftwarePortalPage.m_ACEs.Count - 1; k >= 0; k--)
 					{
+						Brareza.NS.Security.AllowAccessControlEntry ae
+							= (Brareza.NS.Security.AllowAccessControlEntry)SoftwarePortalPage.m_ACEs[k];
 						if ( newACE.Trustee.Identity == ae.Trustee.Identity && ae.InheritsFrom == Guid.Empty)
 						{
 							SoftwarePortalPage.m_ACEs.Remove(ae);
@@ -2142,8 +2151,10 @@ namespace Brareza.SV.Web.Wizard
 					}
 
 					// Check to see if any of the old ACEs apply to the new tstee and is not null if so remove it.
-					foreach( Brareza.NS.Security.AllowAccessControlEntry ae in SoftwarePortalPage.m_ACEs)
+					for (int k = SoftwarePortalPage.m_ACEs.Count - 1; k >= 0; k--)
 					{
+						Brareza.NS.Security.AllowAccessControlEntry ae
+							= (Brareza.NS.Security.AllowAccessControlEntry)SoftwarePortalPage.m_ACEs[k];
 						if ( newACE.Trustee.Identity == ae.Trustee.Identity && ae.InheritsFrom == Guid.Empty)
 						{
 							SoftwarePortalPage.m_ACEs.Remove(ae);
