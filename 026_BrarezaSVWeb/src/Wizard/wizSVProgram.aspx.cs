@@ -293,16 +293,15 @@ namespace Brareza.SV.Web.Wizard
 				}
 				if(strTemp != null)
 				{
-					// Non-numeric input is reduced to zero only when the choice is not a forced
-					// restart. With a forced restart the value goes to int.Parse unchecked, so
-					// text that is not a number throws a FormatException here.
+					// Non-numeric input is reduced to zero, whether or not the choice is a forced
+					// restart.
 					if((ctrlAfterRunOptions.AfterRunningValue != ((int)AfterRunClass.PromptUserToRestart).ToString())  && !NS.Utilities.StringUtils.IsNumeric(strTemp))
 					{
 						m_intMaxRestartDeferral = 0;
 					}
 					else
 					{
-						m_intMaxRestartDeferral = int.Parse(strTemp);
+						m_intMaxRestartDeferral = NS.Utilities.StringUtils.IsNumeric(strTemp) ? int.Parse(strTemp) : 0;
 					}
 				}
 				if(ctrlAfterRunOptions.ForceQuit)
