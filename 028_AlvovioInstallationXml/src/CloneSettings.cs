@@ -85,7 +85,10 @@ namespace Alvovio.Installation.Xml
                 if (prod.VersionValue >= data.NewVersion)
                     return false; //No need to produce any info - because the products is already greater or equal to the new version!
                 if (prod.ProductInstallGuid == data.InstallGuid)
+                {
                     newVer = data.NewVersion;
+                    maxMatch = int.MaxValue;
+                }
                 else
                 {
                     // Longest prefix wins: with entries "Foo" (v2) and "FooBar" (v3), product
