@@ -152,8 +152,8 @@ namespace Alvovio.Installation.Xml
 
         /// <summary>
         /// Expects a line like "//&lt;dependencyhint&gt;a;b&lt;/dependencyhint&gt;" in Source; for
-        /// "a;B" the set becomes {"a","b"}. The tag must not be at index 0, since a result of 0 is
-        /// treated as absent.
+        /// "a;B" the set becomes {"a","b"}. The tag may appear anywhere in Source, including at
+        /// index 0.
         /// </summary>
         private void SetDependencies()
         {
@@ -162,7 +162,7 @@ namespace Alvovio.Installation.Xml
             try
             {
                 int indexOfDependencyHintTag = Source.IndexOf("//<dependencyhint>", StringComparison.Ordinal);
-                if (indexOfDependencyHintTag <= 0) return;
+                if (indexOfDependencyHintTag < 0) return;
                 int start = indexOfDependencyHintTag + "//<dependencyhint>".Length;
                 // A missing closing tag gives a negative length, Substring throws, and the error
                 // is logged with the set left empty.
