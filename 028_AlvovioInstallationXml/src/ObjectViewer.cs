@@ -119,7 +119,7 @@ namespace Alvovio.Installation.Xml
 			if (obj != null && !this._objectrefs.ContainsKey(obj))
 			{
 				this._objectrefs.Add(obj, null);
-				this.LoadObjectNode(node);
+				if (node.Nodes.Count == 0) this.LoadObjectNode(node);
 		        foreach (TreeNode childnode in node.Nodes)
 		        {
 		        	// Nodes that already have children are not reloaded, because LoadObjectNode
@@ -252,6 +252,10 @@ namespace Alvovio.Installation.Xml
 
 		void buttonSearch_Click(object sender, EventArgs e)
 		{
+			if (this.treeView1.Nodes.Count == 0)
+			{
+				return;
+			}
 			this.Enabled = false;
 			if (this.treeView1.SelectedNode == null)
 			{
