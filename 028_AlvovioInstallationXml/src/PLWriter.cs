@@ -490,8 +490,8 @@ namespace Alvovio.Installation.Xml
             writer.WriteStartElement("dependencies");
 
             // The explanatory XML comment and all dependency elements are emitted only when
-            // Dependencies has at least one entry.
-            if (product.Dependencies.Count > 0)
+            // Dependencies or any dependency group has at least one entry.
+            if (product.Dependencies.Count > 0 || product.DependenciesGroups.Any(dg => dg.Value.Any()))
             {
                 writer.WriteComment(
                     "Multiple dependencies with the same dependencyGroupID represent an 'or' relationship meaning only one of them has to be satisfied");
