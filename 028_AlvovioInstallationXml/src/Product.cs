@@ -26,6 +26,7 @@ namespace Alvovio.Installation.Xml
             : base(pl)
         {
             _productInstallGuid = productInstallGuid;
+            _productGuid = productGuid;
             _eula = new ProductEula(pl);
             
             if (pl != null)
