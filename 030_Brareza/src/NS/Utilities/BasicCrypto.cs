@@ -168,6 +168,8 @@ namespace Brareza.NS.Utilities
                     {
                         var hmacBytes = encryptedData.Skip(32).Take(encryptedData.Length - 32).ToArray();
                         var hmacHolder = hmac.ComputeHash(hmacBytes);
+                        if (!TagsEqual(hmacHolder, encryptedData.Take(32).ToArray()))
+                            return string.Empty;
                     }
 
                     return DecryptStream(algo, encryptedData.Skip(32).ToArray(), false);
@@ -177,6 +179,16 @@ namespace Brareza.NS.Utilities
             {
                 return string.Empty;
             }
+        }
+
+        private static bool TagsEqual(byte[] a, byte[] b)
+        {
+            if (a.Length != b.Length)
+                return false;
+            int diff = 0;
+            for (int i = 0; i < a.Length; i++)
+                diff |= a[i] ^ b[i];
+            return diff == 0;
         }
 
         static string DecryptStream(SymmetricAlgorithm algo, byte[] encryptedData, bool bExpectedHMACHolder = false)
