@@ -149,6 +149,47 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void AVerbosityLevelIsStoredAsTheDWordTheServerReads()
+        {
+            string root = @"HKEY_CURRENT_USER\SOFTWARE\Brareza\Tests\" + Guid.NewGuid().ToString("N");
+            using (var level = new VerboseLevelControl { RegistryRoot = root, Setting = "Tests.Level" })
+            {
+                level.Value = 3;
+                level.Write();
+            }
+            // 005's LogHelper takes only values that convert to int.
+            Assert.Equal(3, Microsoft.Win32.Registry.GetValue(root, "Tests.Level", null));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(root.Substring(@"HKEY_CURRENT_USER\".Length));
+        }
+
+        [Fact]
+        public void ADottedDateKeepsItsYear()
+        {
+            byte[] data = Encoding.UTF8.GetBytes("<event date=\"06.15.2019 12:00:00.0000000\" severity=\"4\">\n<![CDATA[dotted]]>\n</event>\n");
+            using (var stream = new LogMemoryStream(data, 0))
+            using (var reader = new LogFileEventReader(stream))
+            {
+                Assert.True(reader.Load());
+                Assert.Equal(new DateTime(2019, 6, 15, 12, 0, 0), reader.Spawn("dotted.log").Date);
+            }
+        }
+
+        [Fact]
+        public void AMessageQuotingEntriesIsReadAsOneEntry()
+        {
+            string quoted = "<event date=\"Mar 05 14:07:08 +00:00\" severity=\"4\">first</event> <event date=\"Mar 05 14:07:08 +00:00\" severity=\"4\">second</event>";
+            EventLog.ReportError("copied: " + quoted, "Tests.Quote");
+            EventLog.ReportInfo("after", "Tests.Quote");
+
+            var read = new List<string>();
+            using (var file = File.OpenRead(Path.Combine(_folder, "a.log")))
+            using (var locator = new LogEventLocator(file, DateTime.UtcNow.Year))
+                while (locator.ReadEvent())
+                    read.Add(locator.Data.Description);
+            Assert.Equal(new[] { "copied: " + quoted, "after" }, read);
+        }
+
+        [Fact]
         public void ExportedEntriesAreZippedPerSourceFile()
         {
             EventLog.ReportError("exported <entry> & more", "Tests.Export");
