@@ -9,6 +9,7 @@ using Brareza.Diagnostics.AutoUpdate;
 using Brareza.Diagnostics.IO;
 using Brareza.Diagnostics.Logging;
 using Brareza.Diagnostics.Support;
+using Brareza.Diagnostics.Utility;
 using Xunit;
 
 namespace Brareza.Tests
@@ -145,6 +146,13 @@ namespace Brareza.Tests
             string nl = Environment.NewLine;
             Assert.Equal("DECLARE @a__auto AS int;" + nl + "SET @a__auto=5;" + nl + "DECLARE @rv AS int;" + nl
                 + "EXECUTE @rv=Proc @a=@a__auto OUTPUT", SqlServerSupport.GetCommandText(command));
+        }
+
+        [Fact]
+        public void ColorOfZeroOfNoItemsIsTheZeroPercentColor()
+        {
+            Assert.Equal(ColorOps.PctColor(0), ColorOps.PctColor(0, 0));
+            Assert.Equal(ColorOps.PctLightColor(0), ColorOps.PctLightColor(0, 0));
         }
     }
 }

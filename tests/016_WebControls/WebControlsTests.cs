@@ -83,11 +83,12 @@ namespace Brareza.Tests
         {
             public ISimpleGridDataProvider DataProvider { get { return this; } }
             public void OnBeforeGetData(SimpleGridControlOptions options, SimpleGridCallbackEventArgs args) { }
+            public Type KeyType = typeof(string);
             public string GetDataKeyField() { return "Guid"; }
             public DataTable GetData(SimpleGridControlOptions options)
             {
                 DataTable table = new DataTable();
-                table.Columns.Add("Guid");
+                table.Columns.Add("Guid", KeyType);
                 table.Columns.Add("Name");
                 table.Rows.Add("1", "Beta");
                 table.Rows.Add("2", "Alpha");
@@ -99,7 +100,8 @@ namespace Brareza.Tests
         private class PostRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;
-            public PostRequest(string xml, TextWriter output) : base("/", AppDomain.CurrentDomain.BaseDirectory, "SimpleGridCallbackHandler.axd", "", output) { body = Encoding.UTF8.GetBytes(xml); }
+            public PostRequest(string xml, TextWriter output) : this(xml, "", output) { }
+            public PostRequest(string xml, string query, TextWriter output) : base("/", AppDomain.CurrentDomain.BaseDirectory, "SimpleGridCallbackHandler.axd", query, output) { body = Encoding.UTF8.GetBytes(xml); }
             public override string GetHttpVerbName() { return "POST"; }
             public override byte[] GetPreloadedEntityBody() { return body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
@@ -132,6 +134,48 @@ namespace Brareza.Tests
             {
                 HttpContext.Current = null;
             }
+        }
+
+        /// <summary>Posts the grid's options (sorted by Name, no grouping) to the handler and answers its reply.</summary>
+        private static string RunGridCallback(string maxRows, string query, ItemsProvider provider)
+        {
+            TestWebContext.Start("http://127.0.0.1/", "");
+            StringWriter output = new StringWriter();
+            HttpContext context = new HttpContext(new PostRequest("<gridOptions><options maxRows=\"" + maxRows + "\" sortColumn=\"Name\" sortAscending=\"Ascending\" filter=\"\" groupBy=\"-1\" sessionId=\"s1\">"
+                + "<columns><column name=\"Name\" dataColumn=\"Name\" template=\"\" width=\"100\" visible=\"True\" render=\"True\" allowGroup=\"False\" /></columns>"
+                + "<columnOrder><column name=\"Name\" /></columnOrder></options><control id=\"grid1\" /><selectedItems /></gridOptions>", query, output));
+            SessionStateUtility.AddHttpSessionStateToContext(context, SessionStateUtility.GetHttpSessionStateFromContext(HttpContext.Current));
+            HttpContext.Current = context;
+            try
+            {
+                context.Session["s1.Provider"] = provider;
+                new SimpleGridCallbackHandler().ProcessRequest(context);
+                context.Response.Flush();
+                return output.ToString();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void SimpleGridCallbackWithoutPagingAnswersAllRowsInOnePage()
+        {
+            System.Threading.Tasks.Task<string> run = System.Threading.Tasks.Task.Run(() => RunGridCallback("0", "", new ItemsProvider()));
+            Assert.True(run.Wait(5000), "the callback did not end");
+            Assert.Contains("result=\"success\"", run.Result);
+            Assert.Contains("Alpha", run.Result);
+            Assert.Contains("Beta", run.Result);
+        }
+
+        [Fact]
+        public void SimpleGridRangeSelectionAnswersIntegerKeys()
+        {
+            ItemsProvider provider = new ItemsProvider();
+            provider.KeyType = typeof(int);
+            string answer = RunGridCallback("50", "GetDataKeyFieldValuesForRange=1&StartGroup=0&StartItem=0&EndGroup=0&EndItem=1", provider);
+            Assert.Contains("<g id=\"0\">0~|~2~+~1~|~1</g>", answer);
         }
 
         [Fact]
