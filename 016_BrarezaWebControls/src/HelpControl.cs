@@ -332,9 +332,9 @@ namespace Brareza.WebControls
                 ScriptManager.ClientObjects.ExecuteScript("window.helpObject = #thisObj");
             }
 
-            // The url is emitted as a double-quoted script string, so it must not contain an
-            // unescaped double quote or a line break.
-            ScriptManager.ClientObjects.ModifyClientObject("helpUrl", "\"" + url +"\"");
+            // The url is escaped for a double-quoted script string, so a quote or line break in
+            // it stays text.
+            ScriptManager.ClientObjects.ModifyClientObject("helpUrl", "\"" + HttpUtility.JavaScriptStringEncode(url) +"\"");
             ScriptManager.ClientObjects.ModifyClientObject("noHelpFunction", "\"" + rm.GetString("noOnHelp") + "\"");
             string func = string.Empty;
             using (CodeProfiler p = CodeProfiler.StartProfiling(this.GetType().FullName, "HelpFunctionName"))
