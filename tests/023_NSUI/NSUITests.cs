@@ -145,5 +145,65 @@ namespace Brareza.Tests
 			Assert.Equal(DateTime.Today.AddHours(22), runs[0].StartTime);
 			Assert.Equal(DateTime.Today.AddDays(1).AddHours(1), runs[0].EndTime);
 		}
+
+		// Helper D (mends of 023 controls, second third).
+		private class NestedFormPage : Page
+		{
+			public readonly Brareza.NS.UI.Controls.PageGuidCtrl GuidCtrl = new Brareza.NS.UI.Controls.PageGuidCtrl();
+			protected override void OnInit(EventArgs e) { base.OnInit(e); System.Web.UI.WebControls.Panel panel = new System.Web.UI.WebControls.Panel(); Controls.Add(panel); HtmlForm form = new HtmlForm(); panel.Controls.Add(form); form.Controls.Add(GuidCtrl); }
+		}
+
+		[Fact]
+		public void PageGuidIsMadeWhenTheFormIsNotATopLevelControl()
+		{
+			StringWriter output = NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			NestedFormPage page = new NestedFormPage();
+			page.ProcessRequest(HttpContext.Current);
+			HttpContext.Current.Response.Flush();
+
+			Assert.NotEqual(Guid.Empty, page.GuidCtrl.PageGuid);
+			Assert.Contains("value=\"" + page.GuidCtrl.PageGuid + "\"", output.ToString());
+		}
+
+		[Fact]
+		public void ApplyIsRaisedWithoutValidationWhenAutoValidateIsOff()
+		{
+			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			Brareza.NS.UI.Controls.OKCancelStatus buttons = new Brareza.NS.UI.Controls.OKCancelStatus();
+			new Page().Controls.Add(buttons);
+			buttons.AutoValidate = false;
+			bool applied = false;
+			buttons.ClickApply += delegate { applied = true; };
+			((IPostBackEventHandler)buttons).RaisePostBackEvent("ApplyClick");
+			Assert.True(applied);
+		}
+
+		[Fact]
+		public void SpinnerKeepsItsValueWhenItsTextBoxIsNotPosted()
+		{
+			Brareza.NS.UI.Controls.SpinnerControl spinner = new Brareza.NS.UI.Controls.SpinnerControl();
+			spinner.Value = 5;
+			Assert.False(spinner.LoadPostData("spinner", new System.Collections.Specialized.NameValueCollection()));
+			Assert.Equal(5, spinner.Value);
+		}
+
+		[Fact]
+		public void RemovingATabBeforeTheSelectedOneKeepsThatTabSelected()
+		{
+			Brareza.NS.UI.Controls.TabStripCtrl strip = new Brareza.NS.UI.Controls.TabStripCtrl();
+			strip.Tabs.Add(new Brareza.NS.UI.Controls.Tab("a"));
+			strip.Tabs.Add(new Brareza.NS.UI.Controls.Tab("b"));
+			strip.Tabs.Add(new Brareza.NS.UI.Controls.Tab("c"));
+			strip.SelectedTabIndex = 2;
+			strip.Tabs.RemoveAt(0);
+			Assert.Equal("c", ((Brareza.NS.UI.Controls.Tab)strip.Tabs[strip.SelectedTabIndex]).ID);
+		}
+
+		[Fact]
+		public void ScheduleScriptEscapesApostrophesOneLetterApart()
+		{
+			Assert.Equal("a\\'b\\'c", new Brareza.NS.UI.Controls.SchedulingControl().EscapeForJavaScript("a'b'c"));
+		}
+		// End of helper D.
 	}
 }
