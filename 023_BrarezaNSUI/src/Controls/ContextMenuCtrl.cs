@@ -186,7 +186,7 @@ namespace Brareza.NS.UI.Controls
 			string strCodeBaseAfter = "BrarezaNSConsole.cab#version=6,0,2,0";
 			bool bUseBrarezaMenu = this.UseBrarezaMenu;	// And therefore use Guid 'GuidConsole' to create the console object
 			// With local web services the path is the application root plus '/', e.g. "/App/".
-			string strPathToWebServices = (Brareza.Common.UIUtilities.UseLocalWebServices()) ? this.Page.Request.ApplicationPath + "/" : "/Brareza/NS/";
+			string strPathToWebServices = (Brareza.Common.UIUtilities.UseLocalWebServices()) ? this.Page.Request.ApplicationPath.TrimEnd('/') + "/" : "/Brareza/NS/";
 			string strScriptBlock = rm.GetString("ScriptBlock_nonLocalized");	
 			if (strScriptBlock == null || strScriptBlock.Length == 0)
 				throw new InvalidOperationException("Script resource not found");
