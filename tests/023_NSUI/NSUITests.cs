@@ -14,6 +14,7 @@ using System.Xml;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.Scheduling;
 using Brareza.NS.UI.Calendar.Importing;
+using Brareza.NS.UI.Controls;
 using Brareza.NS.UI;
 using Brareza.NS.UI.SiteServer;
 using Brareza.NS.UI.WebHandlers;
@@ -146,7 +147,6 @@ namespace Brareza.Tests
 			Assert.Equal(DateTime.Today.AddDays(1).AddHours(1), runs[0].EndTime);
 		}
 
-		// Helper D (mends of 023 controls, second third).
 		private class NestedFormPage : Page
 		{
 			public readonly Brareza.NS.UI.Controls.PageGuidCtrl GuidCtrl = new Brareza.NS.UI.Controls.PageGuidCtrl();
@@ -204,6 +204,42 @@ namespace Brareza.Tests
 		{
 			Assert.Equal("a\\'b\\'c", new Brareza.NS.UI.Controls.SchedulingControl().EscapeForJavaScript("a'b'c"));
 		}
-		// End of helper D.
+
+		[Fact]
+		public void CommandButtonStatusHiddenInputTagIsClosed()
+		{
+			StringWriter output = NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			new TestPage(new CommandButtonStatusCtrl()).ProcessRequest(HttpContext.Current);
+			HttpContext.Current.Response.Flush();
+			Assert.Matches("name=\"CommandButtonStatusCtrl_ConfigXml\" type=\"hidden\" value=\"[^\"]*\"></input>", output.ToString());
+		}
+
+		[Fact]
+		public void BlockoutWindowAddedInCodeWithEqualStartAndEndIsSerializedAsAFullDay()
+		{
+			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			DownloadBlockoutControl control = new DownloadBlockoutControl();
+			control.DownloadBlockoutWindows.Add(new DownloadBlockoutWindow { StartHour = 22, EndHour = 22, EndMinute = 0 });
+			XmlNodeList triggers = control.ToXml().GetElementsByTagName("trigger");
+			Assert.Equal(1, triggers.Count);
+			Assert.Equal(TimeSpan.FromDays(1), TimeSpan.Parse(((XmlElement)triggers[0]).GetAttribute("duration")));
+		}
+
+		[Fact]
+		public void GridCtrlForwardsItemDataBoundToItsSubscribers()
+		{
+			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			GridCtrl grid = new GridCtrl();
+			new TestPage(grid).ProcessRequest(HttpContext.Current);
+			int bound = 0;
+			grid.ItemDataBound += delegate { bound++; };
+			System.Data.DataTable table = new System.Data.DataTable();
+			table.Columns.Add("Name");
+			table.Rows.Add("a");
+			table.Rows.Add("b");
+			grid.DataSource = table;
+			grid.DataBind();
+			Assert.Equal(2, bound);
+		}
 	}
 }
