@@ -522,9 +522,8 @@ namespace Brareza.SV.Web.ManageSV
                     Task.AppliesToCollections.Add(guidCollection, ClientConfigPolicy.PolicyAppliesToCollectionHint, ItemReferenceType.RelatedChild);
 				    Task.ProgramGuid = Program.Guid;
                     Task.Enabled = true;
-                    // The "hh" pattern gives a 12-hour clock with no AM/PM marker, so 14:30 is
-                    // written as 02:30; the begin date is the server's local time.
-                    Task.ClientScheduleXml = "<schedule  name=\"ASAP\"><Trigger Type=\"-1\" Duration=\"0\" Interval=\"0\" KillAtEnd=\"0\" Disabled=\"0\" Description=\"As soon as possible\"><BeginDate>"+System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")+"</BeginDate></Trigger></schedule>";
+                    // The begin date is the server's local time in 24-hour format.
+                    Task.ClientScheduleXml = "<schedule  name=\"ASAP\"><Trigger Type=\"-1\" Duration=\"0\" Interval=\"0\" KillAtEnd=\"0\" Disabled=\"0\" Description=\"As soon as possible\"><BeginDate>"+System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")+"</BeginDate></Trigger></schedule>";
 				    Task.Save();
 			    }
 			    
