@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Alvovio.Installation.Xml;
@@ -96,6 +97,21 @@ namespace Brareza.Tests
 
             Product product = saved.Products[new Guid("{20000000-0000-0000-0000-000000000001}")];
             Assert.False(product.Incompatibilities.Single().AllVersions);
+        }
+
+        [Fact]
+        public void CloneSettingsKeepTheInstallGuidEntryOverALaterNamePrefix()
+        {
+            Product product = PLManager.Load(WriteListing(Listing), ProcessorType.x86).Products.Values.Single();
+            CloneSettings settings = new CloneSettings(new List<CloneSettings.ProductData>
+            {
+                new CloneSettings.ProductData { InstallGuid = product.ProductInstallGuid, DefinitionName = "Other", NewVersion = new Version(2, 0, 0) },
+                new CloneSettings.ProductData { DefinitionName = "Sample", NewVersion = new Version(3, 0, 0) }
+            });
+
+            Version newVer;
+            Assert.True(settings.ShouldClone(product, out newVer));
+            Assert.Equal(new Version(2, 0, 0), newVer);
         }
     }
 }
