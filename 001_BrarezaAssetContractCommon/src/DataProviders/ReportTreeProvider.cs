@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Xml;
+using Brareza.Common;
 using Brareza.WebControls;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.UI.DataProviders;
@@ -39,7 +40,7 @@ namespace Brareza.AssetContractCommon.DataProviders
                 }
                 temp.Id = child.Attributes["guid"].Value;
                 temp.ImageUrl = child.Attributes["img"].Value;
-                temp.Text = child.Attributes["name"].Value;
+                temp.Text = Escaping.Escape(child.Attributes["name"].Value, EscapeMode);
                 // Children are filtered before the empty-folder test, so a folder holding only
                 // excluded items is hidden.
                 foreach (XmlElement c in child.ChildNodes)
