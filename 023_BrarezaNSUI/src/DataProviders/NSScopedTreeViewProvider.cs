@@ -6,6 +6,7 @@ using System.Xml;
 using Brareza.NS.Tree;
 using Brareza.WebControls;
 using Brareza.NS.ItemManagement;
+using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement.DelayLoad;
 using Brareza.NS.ItemManagement.DataAccessLayer;
@@ -107,7 +108,7 @@ namespace Brareza.NS.UI.DataProviders
 			node.Expanded = bool.Parse(element.Attributes["expanded"].Value);
 			node.Id = element.Attributes["guid"].Value;
 			node.ImageUrl = element.Attributes["img"].Value;
-			node.Text = element.Attributes["name"].Value;
+			node.Text = Escaping.Escape(element.Attributes["name"].Value, EscapeMode);
 			if (_selectedNode != Guid.Empty)
 			{
 				try
@@ -216,7 +217,7 @@ namespace Brareza.NS.UI.DataProviders
 			}
 			childNode.Id = child.Attributes["guid"].Value;
 			childNode.ImageUrl = child.Attributes["img"].Value;
-			childNode.Text = child.Attributes["name"].Value;
+			childNode.Text = Escaping.Escape(child.Attributes["name"].Value, EscapeMode);
 			if (_selectedNode != Guid.Empty)
 			{
 				try
