@@ -181,9 +181,8 @@ namespace Brareza.NS.UI.DataProviders
 				List<Guid> childPath = new List<Guid>(path);
 				childPath.Add(child.Id.EntityId);
 
-				// The node passed here is the parent entry, not the child, while childPath ends at
-				// the child.
-				OnPopulateBreadCrumbNode(crumb, TreeBuilder, node, childPath);
+				// The child node is passed here. It is also the last entry of childPath.
+				OnPopulateBreadCrumbNode(crumb, TreeBuilder, child, childPath);
 
 				nodes.Add(crumb);
 			}
