@@ -92,6 +92,10 @@ namespace Brareza.NS.UI.DataProviders
 			{
 				// read the item
 				Guid guid = new Guid( value );
+				if ( !SecurityCache.Demand( guid, Brareza.NS.Security.SecurityPermissionConstant.Read ) )
+				{
+					return null;
+				}
 				// A null type means the guid names no known item type; its name is still returned
 				// so a stored value keeps displaying.
 				Type type = ItemHelper.GetItemType( guid );
