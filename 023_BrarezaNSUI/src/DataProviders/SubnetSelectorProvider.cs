@@ -177,8 +177,8 @@ namespace Brareza.NS.UI.DataProviders
             if (dataDocument.DocumentElement.Name != "items")
                 throw new InvalidOperationException("The specified dataDocument is not compatible with this data provider");
 
-            // The root "value" attribute must be "new" (any case) to create an item or a guid to
-            // load one; without it item stays null and the Clear call below fails.
+            // The root "value" attribute is "new" (any case) to create an item or a guid to load
+            // one; without it, or for a guid with no item, a new item is created.
             XmlAttribute idAtt = dataDocument.DocumentElement.Attributes["value"];
             BaseOpenSaveItem item = null;
             bool isnew = false;
@@ -195,6 +195,11 @@ namespace Brareza.NS.UI.DataProviders
                     item = Item.GetItem<SubnetOpenSaveItem>(itemID, ItemLoadFlags.Writeable);
                     isnew = false;
                 }
+            }
+            if (item == null)
+            {
+                item = Item.CreateInstance<SubnetOpenSaveItem>();
+                isnew = true;
             }
             XmlAttribute nameAtt = dataDocument.DocumentElement.Attributes["name"];
             if (nameAtt != null && item != null)
