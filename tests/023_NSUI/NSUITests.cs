@@ -106,6 +106,17 @@ namespace Brareza.Tests
 				Attach(app);
 				app.PreRequestHandlerExecute();
 				Assert.Equal("en-US", Thread.CurrentThread.CurrentCulture.Name);
+
+				// A later request of the same session without a culture keeps the one it chose.
+				System.Web.SessionState.HttpSessionStateContainer session = new System.Web.SessionState.HttpSessionStateContainer(Guid.NewGuid().ToString("N"), new System.Web.SessionState.SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, System.Web.SessionState.SessionStateMode.InProc, false);
+				foreach (string query in new[] { "culture=fr-FR", "" })
+				{
+					NewContext("http://127.0.0.1/Brareza/NS/access_denied.aspx", query, anonymous);
+					System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, session);
+					Attach(app);
+					app.PreRequestHandlerExecute();
+				}
+				Assert.Equal("fr-FR", Thread.CurrentThread.CurrentCulture.Name);
 			}
 			finally
 			{
@@ -240,6 +251,33 @@ namespace Brareza.Tests
 			grid.DataSource = table;
 			grid.DataBind();
 			Assert.Equal(2, bound);
+		}
+
+		[Fact]
+		public void SelectingANodeBeneathANodeStyleSelectsIt()
+		{
+#pragma warning disable 618
+			TreeViewCtrlProxy proxy = new TreeViewCtrlProxy();
+#pragma warning restore 618
+			proxy.Xml = "<tree><node guid=\"a\"><nodestyle><node guid=\"b\"/></nodestyle></node></tree>";
+			proxy.SelectedNode = "b";
+			Assert.Equal("b", proxy.SelectedNode);
+		}
+
+		[Fact]
+		public void RoleManagerFilterReloadedWithATreeItDidNotCreateNoLongerOwnsATree()
+		{
+			Brareza.NS.UI.Security.StandardRoleManagerFilter filter = new Brareza.NS.UI.Security.StandardRoleManagerFilter();
+			MethodInfo fromXml = typeof(Brareza.NS.UI.Security.StandardRoleManagerFilter).GetMethod("OnFromXml", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(XmlNode) }, null);
+			FieldInfo treeCreated = typeof(Brareza.NS.UI.Security.StandardRoleManagerFilter).GetField("treeCreated", BindingFlags.NonPublic | BindingFlags.Instance);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<item><treeGuid Created=\"True\">" + Guid.NewGuid() + "</treeGuid><rootFolders/></item>");
+			fromXml.Invoke(filter, new object[] { doc.DocumentElement });
+			Assert.True((bool)treeCreated.GetValue(filter));
+
+			doc.LoadXml("<item><treeGuid Created=\"False\">" + Guid.NewGuid() + "</treeGuid><rootFolders/></item>");
+			fromXml.Invoke(filter, new object[] { doc.DocumentElement });
+			Assert.False((bool)treeCreated.GetValue(filter));
 		}
 	}
 }
