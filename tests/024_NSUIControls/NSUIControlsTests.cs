@@ -43,6 +43,22 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void CollectionSavedToXmlLoadsEveryValueBack()
+        {
+            NameObjectCollection values = new NameObjectCollection();
+            values.Add("first");
+            values.Add("second");
+            values.Add("Title", new string('\u30a6', 2000));
+
+            NameObjectCollection loaded = new NameObjectCollection();
+            loaded.LoadFromXml(values.SaveToXml(new System.Xml.XmlDocument()));
+
+            Assert.Equal(3, loaded.Count);
+            Assert.Equal("second", loaded[1]);
+            Assert.Equal(new string('\u30a6', 2000), loaded["Title"]);
+        }
+
+        [Fact]
         public void WebWizardRestoredFromSessionMovesToAnotherPage()
         {
             HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/wiz/Host.aspx", ""), new HttpResponse(new StringWriter()));

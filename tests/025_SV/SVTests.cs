@@ -40,6 +40,45 @@ namespace Brareza.Tests
             Assert.Equal(new DateTime(2024, 1, 16, 10, 0, 0), schedule.GetLastExecutionTime(new DateTime(2024, 1, 17, 8, 0, 0)));
         }
 
+        private static SWDTrigger Trigger(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return new SWDTrigger(doc.DocumentElement);
+        }
+
+        [Fact]
+        public void TriggerLastRunKeepsTheDayIntervalAndTheWeekdayOfTheMonth()
+        {
+            // Every second day from Monday 1 January 2024: the 1st, 3rd, 5th...
+            Assert.Equal(new DateTime(2024, 1, 3, 10, 0, 0), Trigger("<Trigger Type=\"1\"><BeginDate>2024-01-01 10:00:00</BeginDate><DaysInterval>2</DaysInterval></Trigger>")
+                .GetLastExecutionTime(new DateTime(2024, 1, 4, 12, 0, 0)));
+            // The second Tuesday: 9 January in a past month, 13 February in the current one.
+            string secondTuesday = "<Trigger Type=\"3\"><BeginDate>2024-01-01 10:00:00</BeginDate><Week>2</Week><DaysOfWeek>4</DaysOfWeek><MonthsOfYear>{0}</MonthsOfYear></Trigger>";
+            Assert.Equal(new DateTime(2024, 1, 9, 10, 0, 0), Trigger(string.Format(secondTuesday, 1)).GetLastExecutionTime(new DateTime(2024, 2, 20)));
+            Assert.Equal(new DateTime(2024, 2, 13, 10, 0, 0), Trigger(string.Format(secondTuesday, 2)).GetLastExecutionTime(new DateTime(2024, 2, 20)));
+        }
+
+        [Fact]
+        public void TriggerLastRunSkipsMonthsWithoutTheDayAndRecurringTriggersThatNeverRan()
+        {
+            // The 31st of January to March, evaluated in March: February has no 31st.
+            Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0), Trigger("<Trigger Type=\"3\"><BeginDate>2024-01-01 10:00:00</BeginDate><Week>0</Week><DaysOfMonth>1073741824</DaysOfMonth><MonthsOfYear>7</MonthsOfYear></Trigger>")
+                .GetLastExecutionTime(new DateTime(2024, 3, 5)));
+            // Saturdays, repeated every 10 minutes for an hour, evaluated before the first Saturday.
+            Assert.Equal(DateTime.MaxValue, Trigger("<Trigger Type=\"2\" Duration=\"60\" Interval=\"10\"><BeginDate>2024-01-01 10:00:00</BeginDate><WeeksInterval>1</WeeksInterval><DaysOfWeek>64</DaysOfWeek></Trigger>")
+                .GetLastExecutionTime(new DateTime(2024, 1, 3)));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TriggerLastRunEndsForARecurringTriggerWithoutInterval()
+        {
+            SWDTrigger trigger = Trigger("<Trigger Type=\"1\" Duration=\"60\"><BeginDate>2024-01-01 10:00:00</BeginDate><DaysInterval>1</DaysInterval></Trigger>");
+            System.Threading.Tasks.Task<DateTime> run = System.Threading.Tasks.Task.Run(() => trigger.GetLastExecutionTime(new DateTime(2024, 1, 17, 10, 30, 0)));
+            Assert.Same(run, await System.Threading.Tasks.Task.WhenAny(run, System.Threading.Tasks.Task.Delay(10000)));
+            Assert.Equal(new DateTime(2024, 1, 17, 10, 0, 0), await run);
+        }
+
         [Fact]
         public void LayerReadsTheLayerAndPeerNamesAndGuidsFromTheArchive()
         {
