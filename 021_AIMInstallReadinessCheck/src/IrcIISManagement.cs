@@ -446,7 +446,10 @@ namespace AIM_InstallReadinessCheck
             }
             if (namedStore != null)
             {
-                var named = LoadCertificateFromNamedStore(namedStore, thumbprint);
+                X509Certificate2 named = null;
+                // A store that does not exist or cannot be read leaves the search to the default stores.
+                try { named = LoadCertificateFromStore(new X509Store(namedStore, StoreLocation.LocalMachine), OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly, thumbprint, false); }
+                catch (Exception) { }
                 if (named != null) return includePrivateKey ? named : new X509Certificate2(named.RawData);
             }
             foreach (var storeName in storeNames)
@@ -465,12 +468,15 @@ namespace AIM_InstallReadinessCheck
         /// </summary>
         internal static X509Certificate2 LoadCertificateFromStore(StoreName storeName, StoreLocation storeLocation, string certificateThumbprint, bool bValidOnly)
         {
+            return LoadCertificateFromStore(new X509Store(storeName, storeLocation), OpenFlags.ReadOnly, certificateThumbprint, bValidOnly);
+        }
+
+        private static X509Certificate2 LoadCertificateFromStore(X509Store store, OpenFlags openFlags, string certificateThumbprint, bool bValidOnly)
+        {
             X509Certificate2 cert = null;
-            X509Store store = null;
             try
             {
-                store = new X509Store(storeName, storeLocation);
-                store.Open(OpenFlags.ReadOnly);
+                store.Open(openFlags);
                 // Find the certificate by its thumbprint.
                 var certCol = store.Certificates.Find(X509FindType.FindByThumbprint, certificateThumbprint, bValidOnly);
 
@@ -487,22 +493,6 @@ namespace AIM_InstallReadinessCheck
                 store?.Close();
             }
             return cert;
-        }
-
-        private static X509Certificate2 LoadCertificateFromNamedStore(string storeName, string certificateThumbprint)
-        {
-            var store = new X509Store(storeName, StoreLocation.LocalMachine);
-            try
-            {
-                store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
-                var certCol = store.Certificates.Find(X509FindType.FindByThumbprint, certificateThumbprint, false);
-                return certCol.Count > 0 ? certCol[0] : null;
-            }
-            catch (Exception) { return null; }
-            finally
-            {
-                store.Close();
-            }
         }
 
         private static bool JoinedToDomain()
