@@ -67,14 +67,18 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			m_persister.SaveObject(m_strURL, Page);
-			m_txtHidden.Value = m_xmlClient.OuterXml;
-			this.Page.Session.Add(XML_STORE_NAME, m_xmlClient);
+			SavePage();
 		}
 
+		// Saved again once the postback events have run, as a handler may change a persisted member.
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
+			SavePage();
+		}
+
+		private void SavePage()
+		{
 			m_persister.SaveObject(m_strURL, Page);
 			m_txtHidden.Value = m_xmlClient.OuterXml;
 			this.Page.Session.Add(XML_STORE_NAME, m_xmlClient);
