@@ -737,7 +737,7 @@ namespace Brareza.NS.StandardItems.Collection
 
 			// The edit item is enabled only when the item can be modified and its hierarchy does
 			// not manage it.
-			bool foo = CanModify() && !ItemHelper.IsHierarchyManaged (Guid);
+			bool editEnabled = CanModify() && !ItemHelper.IsHierarchyManaged (Guid);
 
 			Guid editCxtMenu = new Guid("{DA98471B-919C-4d48-9E6D-0889F60860D1}");
 			IContextMenuBase contextMenuItem1 = ContextMenuItem.CreateSeparator(editCxtMenu,true);
@@ -758,7 +758,7 @@ namespace Brareza.NS.StandardItems.Collection
 				string.Format(OnGetBaseUrl(editArgs), Escaping.Escape(Guid.ToString()))
 				, args)
 				, ContextMenuItemTarget.Link
-				, foo )
+				, editEnabled )
 				, true
 				);
 		}

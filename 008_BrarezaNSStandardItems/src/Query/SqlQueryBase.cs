@@ -60,12 +60,12 @@ namespace Brareza.NS.StandardItems.Query
 
                 if (this.Parameters.IsFilled && this.Parameters.IsValid)
                 {
-                    string foo = (SelectString + ((HasWhere) ? " where " + WhereString : ""));
+                    string resolvedQuery = (SelectString + ((HasWhere) ? " where " + WhereString : ""));
                     // Values are put straight into the text for display, while RunQuery binds them
                     // as command parameters instead.
-                    foo = myParameters.SubstituteValue(foo);
-                    foo = myFilters.SubstituteValue(foo);
-                    return foo;
+                    resolvedQuery = myParameters.SubstituteValue(resolvedQuery);
+                    resolvedQuery = myFilters.SubstituteValue(resolvedQuery);
+                    return resolvedQuery;
                 }
                 else
                 {

@@ -1432,13 +1432,13 @@ namespace Brareza.NS.StandardItems.Collection.Scoping
 			}
 
 			// remove the managed schema specific folder contributions
-			ContextMenu dummy = null;
-			IContextMenuBase menuBase = contextMenu.Find( PresentationFolder.PresentationFolderShortCutContextMenuGuid, ref dummy );
+			ContextMenu parentMenu = null;
+			IContextMenuBase menuBase = contextMenu.Find( PresentationFolder.PresentationFolderShortCutContextMenuGuid, ref parentMenu );
 			if( menuBase != null )
 			{
-				// Find returns the owning menu through dummy; it is set whenever the item is
+				// Find returns the owning menu through parentMenu; it is set whenever the item is
 				// found.
-				dummy.Items.Remove( menuBase );
+				parentMenu.Items.Remove( menuBase );
 			}
 
 			// add out new Organizational group specific items
