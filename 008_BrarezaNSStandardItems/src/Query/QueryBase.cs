@@ -134,8 +134,7 @@ namespace Brareza.NS.StandardItems.Query
 
 		public DelayedQuery RunDelayedQuery (DataSet ds, Report.ReportRunStats reportStats )
 		{
-			DelayedQuery dq = new DelayedQuery(this,ds, reportStats);
-			return dq;
+			return new DelayedQuery(this,ds, reportStats);
 		}
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace Brareza.NS.StandardItems.SiteServer
 			// Returns the subset of the given services that the database reports as active for
 			// this controller. A service that is not found is absent from the set, not an error.
 			IList<Guid> list = DataAccessLayer<SiteServerDAL>.Instance.spCheckSiteServicesActive(new List<Guid>(services), Guid);
-			Set<Guid> set = new Set<Guid>(list);
-			return set;
+			return new Set<Guid>(list);
 		}
 
 		protected override string OnGetTreeNodeImage(TreeNodeImage treeNodeImage)
