@@ -17,8 +17,7 @@ namespace Brareza.SoftwareManagement.Resources
             // The class GUID of T selects which related resource type the procedure returns, so T
             // must carry the GUID the database uses for that type. Each call is a separate
             // database round trip.
-            var sql = DataAccessLayer<ProductResourceDAL>.Instance.spGetSoftwareResources(me.Guid, typeof(T).GUID);
-            return sql;
+            return DataAccessLayer<ProductResourceDAL>.Instance.spGetSoftwareResources(me.Guid, typeof(T).GUID);
         }
 
         /// <summary>

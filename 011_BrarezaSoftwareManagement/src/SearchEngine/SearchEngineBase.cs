@@ -61,8 +61,7 @@ namespace Brareza.SoftwareManagement.SearchEngine
 			ISearchable tmpSearchable = Brareza.NS.ResourceManagement.Resource.CreateInstance(guidResourceType, Guid.Empty) as ISearchable;
 			if(tmpSearchable!=null)
 			{
-				SearchEngineBase tmpSearchEngine= ClassActivator.CreateInstance(tmpSearchable.SearchEngineClassGuid) as SearchEngineBase;
-				return tmpSearchEngine;
+				return ClassActivator.CreateInstance(tmpSearchable.SearchEngineClassGuid) as SearchEngineBase;
 			}
 			return null;
 		}
@@ -714,26 +713,26 @@ namespace Brareza.SoftwareManagement.SearchEngine
 			// without one are appended after all joins as comma-separated sources.
 			for (int i = 0; i < m_lstFromTables.Count; i++)
 			{
-				DBTable tmp = m_lstFromTables[i];
-				if (!string.IsNullOrEmpty(tmp.JoinCondition) && !string.IsNullOrEmpty(tmp.JoinCondition.Trim()))
+				DBTable fromTable = m_lstFromTables[i];
+				if (!string.IsNullOrEmpty(fromTable.JoinCondition) && !string.IsNullOrEmpty(fromTable.JoinCondition.Trim()))
 				{
-					sb.AppendFormat(" {0} {1}", tmp.JoinType, tmp.DatabaseTableName);
-					if(!string.IsNullOrEmpty(tmp.AliasName) && !string.IsNullOrEmpty(tmp.AliasName.Trim()))
+					sb.AppendFormat(" {0} {1}", fromTable.JoinType, fromTable.DatabaseTableName);
+					if(!string.IsNullOrEmpty(fromTable.AliasName) && !string.IsNullOrEmpty(fromTable.AliasName.Trim()))
 					{
-						sb.AppendFormat(" AS \"{0}\" ", tmp.AliasName);
+						sb.AppendFormat(" AS \"{0}\" ", fromTable.AliasName);
 					}	
-					sb.AppendFormat(" ON {0} ", tmp.JoinCondition);
+					sb.AppendFormat(" ON {0} ", fromTable.JoinCondition);
 				}
 			}
 			for (int i = 0; i < m_lstFromTables.Count; i++)
 			{
-				DBTable tmp = m_lstFromTables[i];
-				if (string.IsNullOrEmpty(tmp.JoinCondition) || string.IsNullOrEmpty(tmp.JoinCondition.Trim()))
+				DBTable fromTable = m_lstFromTables[i];
+				if (string.IsNullOrEmpty(fromTable.JoinCondition) || string.IsNullOrEmpty(fromTable.JoinCondition.Trim()))
 				{
-					sb.AppendFormat(" , {0} ", tmp.DatabaseTableName);
-					if(!string.IsNullOrEmpty(tmp.AliasName) && !string.IsNullOrEmpty(tmp.AliasName.Trim()))
+					sb.AppendFormat(" , {0} ", fromTable.DatabaseTableName);
+					if(!string.IsNullOrEmpty(fromTable.AliasName) && !string.IsNullOrEmpty(fromTable.AliasName.Trim()))
 					{
-						sb.AppendFormat(" AS \"{0}\" ", tmp.AliasName);
+						sb.AppendFormat(" AS \"{0}\" ", fromTable.AliasName);
 					}
 				}
 			}
@@ -865,9 +864,9 @@ namespace Brareza.SoftwareManagement.SearchEngine
 				{
 					for(int i=0;i<m_lstFromTables.Count;i++)
 					{
-						DBTable tmp = m_lstFromTables[i];
-						if(tmp.DatabaseTableName.ToLower() == tableName.ToLower() ||
-						   (tmp.AliasName != null && tmp.AliasName.ToLower() == tableName.ToLower()) )
+						DBTable fromTable = m_lstFromTables[i];
+						if(fromTable.DatabaseTableName.ToLower() == tableName.ToLower() ||
+						   (fromTable.AliasName != null && fromTable.AliasName.ToLower() == tableName.ToLower()) )
 						{
 							isTableNameCorrect = true;
 							break;

@@ -237,8 +237,7 @@ namespace Brareza.SoftwareManagement.Tasks
                 // Windows and Unix agents use the same handler class.
                 tempClientAgentHandlerCollection["Win32"] = "SMFAgent.InventoryRuleTaskHandler";
                 tempClientAgentHandlerCollection["Unix"] = "SMFAgent.InventoryRuleTaskHandler";
-                ClientAgentHandlerCollection retVal = tempClientAgentHandlerCollection;
-                return retVal;
+                return tempClientAgentHandlerCollection;
             }
         }
 

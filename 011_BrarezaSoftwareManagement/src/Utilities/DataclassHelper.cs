@@ -108,8 +108,7 @@ namespace Brareza.SoftwareManagement.Utilities
             {
                 return null;
             }
-            string strColumn = row[columnName].ToString( );
-            return strColumn;
+            return row[columnName].ToString( );
         }
     }
 }
