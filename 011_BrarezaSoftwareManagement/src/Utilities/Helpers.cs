@@ -118,7 +118,7 @@ namespace Brareza.SoftwareManagement.Utilities
 					item.Create(productGuid);
 					return;
 				}
-				catch (SqlException e) when (e.Number == 1205 && attempt < CreateRetries)
+				catch (SqlException e) when (e.Number == Brareza.NS.ErrorCode.SQL_DEADLOCKVICTIM && attempt < CreateRetries)
 				{
 					EventLog.ReportWarning("Deadlock creating " + item.GetType().Name + ", retrying", "SoftwareManagement");
 				}
