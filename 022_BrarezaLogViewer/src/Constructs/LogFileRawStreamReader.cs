@@ -46,8 +46,7 @@ namespace Brareza.LogViewer.Constructs {
 
           // The event is rebuilt from the captured attributes and body rather than copied, so
           // whitespace around the body is not preserved.
-          var e = "<event " + attr + (data ? "><![CDATA[" : ">") + val + (data ? "]]>" : null) + "</event>";
-          return e;
+          return "<event " + attr + (data ? "><![CDATA[" : ">") + val + (data ? "]]>" : null) + "</event>";
         }
       } catch (ThreadAbortException) {
         throw;

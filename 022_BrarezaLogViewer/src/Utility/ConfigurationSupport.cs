@@ -13,8 +13,7 @@ namespace Brareza.LogViewer.Utility
 			get
 			{
 				// Only builds the path. The folder is not created.
-				string sim = Path.Combine( Path.GetTempPath(), "SIM Logs" );
-				return sim;
+				return Path.Combine( Path.GetTempPath(), "SIM Logs" );
 			}
 		}
 
