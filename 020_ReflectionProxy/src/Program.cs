@@ -115,10 +115,10 @@ namespace ReflectionProxy
                         var dbUtilType = brarezaNS.GetType("Brareza.NS.Utilities.DbUtils");
                         if (Convert.ToBoolean(dbUtilType.GetMethod("IsNSDatabaseReady", BindingFlags.Static | BindingFlags.Public).Invoke(null, null)))
                         {
-                            var calendarSerlForm = brarezaNS.GetType("Brareza.NS.Scheduling.CalendarSerializerFactory");
-                            if (calendarSerlForm != null)
+                            var calendarSerializerFactoryType = brarezaNS.GetType("Brareza.NS.Scheduling.CalendarSerializerFactory");
+                            if (calendarSerializerFactoryType != null)
                             {
-                                prop = calendarSerlForm.GetProperty("Serializers");
+                                prop = calendarSerializerFactoryType.GetProperty("Serializers");
                                 if (prop != null)
                                 {
                                     prop.GetValue(null, null);

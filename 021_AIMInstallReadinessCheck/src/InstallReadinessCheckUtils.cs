@@ -85,10 +85,10 @@ using System.Windows.Forms;
             try
             {
                 // The local registry, in the default registry view of the running process.
-                using (var remoteKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+                using (var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
                 {
                     // A missing key returns false rather than throwing.
-                    using (var subKey = remoteKey.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree))
+                    using (var subKey = baseKey.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree))
                     {
                         if (subKey == null)
                         {
