@@ -407,7 +407,7 @@ namespace Brareza.LogViewer.Monitoring
 							files.Add(new FileInfo(file));
 						}
 
-						files.Sort(Old2NewFileTimeComparer.Instance);
+						files.Sort(NewestFirstFileTimeComparer.Instance);
 						foreach (var info in files)
 						{
 							lock (_fileDetails)
@@ -1372,17 +1372,17 @@ namespace Brareza.LogViewer.Monitoring
 			}
 		}
 
-		private class Old2NewFileTimeComparer : IComparer<FileInfo>
+		private class NewestFirstFileTimeComparer : IComparer<FileInfo>
 		{
 			public int Compare(FileInfo ax, FileInfo bx)
 			{
 				int result = bx.LastWriteTimeUtc.CompareTo(ax.LastWriteTimeUtc);
 				return result;
 			}
-			public static readonly Old2NewFileTimeComparer Instance = new Old2NewFileTimeComparer();
+			public static readonly NewestFirstFileTimeComparer Instance = new NewestFirstFileTimeComparer();
 		}
 
-		private class New2OldFileTimeComparer : IComparer<FileInfo>
+		private class OldestFirstFileTimeComparer : IComparer<FileInfo>
 		{
 			public int Compare(FileInfo ax, FileInfo bx)
 			{
@@ -1391,7 +1391,7 @@ namespace Brareza.LogViewer.Monitoring
 					result = string.Compare(ax.FullName, bx.FullName, StringComparison.Ordinal);
 				return result;
 			}
-			public static readonly New2OldFileTimeComparer Instance = new New2OldFileTimeComparer();
+			public static readonly OldestFirstFileTimeComparer Instance = new OldestFirstFileTimeComparer();
 		}
 
 		private static class RecentFileData
@@ -1419,7 +1419,7 @@ namespace Brareza.LogViewer.Monitoring
 
 			private static DateTime _now = DateTime.UtcNow;
 			private static readonly IList<String> Folders = new List<string>(8);
-			public static readonly SortedList<FileInfo, String> Recent = new SortedList<FileInfo, string>(16, New2OldFileTimeComparer.Instance);
+			public static readonly SortedList<FileInfo, String> Recent = new SortedList<FileInfo, string>(16, OldestFirstFileTimeComparer.Instance);
 
 			internal class RecentCalculator
 			{
@@ -1890,7 +1890,7 @@ namespace Brareza.LogViewer.Monitoring
 		public static long GetSortedFiles(List<FileInfo> files)
 		{
 			var totalSize = GetFiles(files);
-			files.Sort(Old2NewFileTimeComparer.Instance);
+			files.Sort(NewestFirstFileTimeComparer.Instance);
 			return totalSize;
 		}
 
