@@ -175,8 +175,8 @@ namespace Brareza.NS.UI.Controls
 							Item.ItemExists(guid))
 						{
 							// Get the item and add its name..
-							IItem temp = Brareza.NS.ItemManagement.Item.GetItem( guid );
-							reportNames.Add(temp.Name);
+							IItem report = Brareza.NS.ItemManagement.Item.GetItem( guid );
+							reportNames.Add(report.Name);
 						}
 					}
 					catch ( Exception ex )

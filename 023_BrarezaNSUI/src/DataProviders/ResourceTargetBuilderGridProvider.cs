@@ -124,20 +124,20 @@ namespace Brareza.NS.UI.DataProviders
 					foreach (DelayLoadIItem<Resource> res in delayLoadResources)
 					{
 						string name = res.Name;
-						DataRow temp = null;
-						temp = table.NewRow();
-						temp["ItemGuid"] = res.Guid.ToString();	
+						DataRow row = null;
+						row = table.NewRow();
+						row["ItemGuid"] = res.Guid.ToString();	
 						// Only an exactly empty name gets the localized "unnamed" text; a null
 						// name is not equal to string.Empty and is stored as is.
 						if (name != string.Empty)
 						{
-							temp["Col1"] = name;	
+							row["Col1"] = name;	
 						}
 						else
 						{
-							temp["Col1"] = rm.GetString("unnamed");
+							row["Col1"] = rm.GetString("unnamed");
 						}
-						table.Rows.Add(temp);
+						table.Rows.Add(row);
 						
 					}
 

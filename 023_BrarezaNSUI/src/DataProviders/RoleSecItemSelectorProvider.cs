@@ -422,11 +422,11 @@ namespace Brareza.NS.UI.DataProviders {
 					// and we have items and a role to demand for
 					if (guids != null && guids.Count >= 0 && role != Guid.Empty) {
 						// The role is passed as an upper-case braced string.
-						var temp = new Set<string> { role.ToString("B").ToUpperInvariant() };
+						var trustees = new Set<string> { role.ToString("B").ToUpperInvariant() };
 						ISet<Guid> _guids = SecurityCache.Demand(
 							guids,
 							SecurityConstantSets.Read,
-							temp
+							trustees
 						);
 						if (null != cp) {
 							CodeProfiler.AttachCountOf<Guid>(cp, "readable", _guids);

@@ -311,7 +311,7 @@ namespace Brareza.NS.UI.DataProviders
 			rguidAncestors.Reverse();
 
 			//now as said earlier we already have loaded the nodes at level 0
-			var temp = lstExistingNodes;
+			var nodesToSearch = lstExistingNodes;
 
 			foreach (var rguidNode in rguidAncestors)
 			{
@@ -322,7 +322,7 @@ namespace Brareza.NS.UI.DataProviders
 				string strGuidTocheck =
 					rguidNode.ToString();
 
-				foreach (var oTreeViewNode in temp)
+				foreach (var oTreeViewNode in nodesToSearch)
 				{
 					if (oTreeViewNode.Id == strGuidTocheck)
 					{
@@ -355,7 +355,7 @@ namespace Brareza.NS.UI.DataProviders
 						{
 							// Inserted before the last entry, where the marker node normally sits,
 							// so the marker stays at the end.
-							temp.Insert(temp.Count - 1, resolvedNode);
+							nodesToSearch.Insert(nodesToSearch.Count - 1, resolvedNode);
 
 							//also try setting it as selected node
 
@@ -399,7 +399,7 @@ namespace Brareza.NS.UI.DataProviders
 
 					// The next ancestor is searched among this node's children; if none matched,
 					// the same list is searched again.
-					temp = oExpanded.ChildNodes;
+					nodesToSearch = oExpanded.ChildNodes;
 				}
 			}
 		}

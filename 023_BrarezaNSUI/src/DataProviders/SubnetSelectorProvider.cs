@@ -81,17 +81,17 @@ namespace Brareza.NS.UI.DataProviders
                 }
             }
 
-            DataRow tempRow;
+            DataRow row;
 
             // Rows keep the order of the full subnet list; the candidate set only filters them.
             foreach (SubnetResource subnetItem in retrivedItems)
             {
                 if (CandidateList.Contains(subnetItem.Guid))
                 {
-                    tempRow = finalTable.NewRow();
-                    tempRow[0] = subnetItem.Guid;
-                    tempRow[1] = subnetItem.Name;
-                    finalTable.Rows.Add(tempRow);
+                    row = finalTable.NewRow();
+                    row[0] = subnetItem.Guid;
+                    row[1] = subnetItem.Name;
+                    finalTable.Rows.Add(row);
                 }
             }
 

@@ -578,7 +578,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 
 			string[] split = intCsv.Split(',');
 
-			List<int> tmpList = new List<int>();
+			List<int> values = new List<int>();
 			foreach (string s in split)
 			{
 				int value = 0;
@@ -591,11 +591,11 @@ namespace Brareza.NS.UI.Calendar.Importing
 					throw new ArgumentException(string.Format("Could not parse: {0} as an int.", s), "intCsv");
 				}
 
-				tmpList.Add(value);
+				values.Add(value);
 			}
 
 
-			return tmpList.ToArray();
+			return values.ToArray();
 		}
 	}
 }
