@@ -92,8 +92,7 @@ namespace Brareza.NS.UI
 				}
 			}
 			
-			object baseState = base.SaveViewState();		
-			return baseState;
+			return base.SaveViewState();
 		}
 
 

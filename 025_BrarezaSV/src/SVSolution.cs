@@ -32,8 +32,7 @@ namespace Brareza.SV
 		/// <returns></returns>
 		protected override string OnGetTreeNodeImage(TreeNodeImage treeNodeImage)
 		{
-			string url = "/Brareza/images/icn20Tasks.gif";
-			return url;
+			return "/Brareza/images/icn20Tasks.gif";
 		}
 
 		protected override string OnGetBaseUrl(Hashtable args)

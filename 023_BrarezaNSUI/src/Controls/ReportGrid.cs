@@ -562,8 +562,7 @@ namespace Brareza.NS.UI.Controls
 
             // The flag is recomputed from DataSource, so LoadViewState reloads only when this
             // request had data.
-            object[] viewState = new object[] {baseViewState, DataSource != null, sessionID};
-            return viewState;
+            return new object[] {baseViewState, DataSource != null, sessionID};
         }
 
         #region Private Member Functions

@@ -419,8 +419,7 @@ namespace Brareza.NS.UI.DataProviders
 		{
 			// nodesList and depth are ignored, and the whole tree is rebuilt from the query on
 			// every call.
-			TreeViewNodeClass node = BuildNodesFromQuery(this.TreeSqlQuery);
-			return node;
+			return BuildNodesFromQuery(this.TreeSqlQuery);
 		}
 
 		#region Build Nodes Helper Methods

@@ -29,8 +29,7 @@ namespace Brareza.NS.UI.DataProviders
 			{
 				// The first level of nodes counts toward the requested depth, so children are
 				// expanded one level less; zero or negative depth expands none.
-				var retval = GetNodes(RootNodes, depth > 0 ? depth - 1 : 0);
-				return retval;
+				return GetNodes(RootNodes, depth > 0 ? depth - 1 : 0);
 			}
 		}
 	}

@@ -100,8 +100,7 @@ namespace Brareza.NS.UI.Controls.Utilities
 
 		public static string SerializeObjectToXMLRecursive(object obj)
 		{
-			string strReturn = SerializeObjectToXML(obj);
-			return strReturn;
+			return SerializeObjectToXML(obj);
 		}
 
 		public static object DeserializeObjectFromXml(string strXML, Type typObject)

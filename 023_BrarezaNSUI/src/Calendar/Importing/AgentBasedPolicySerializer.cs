@@ -240,8 +240,7 @@ namespace Brareza.NS.UI.Calendar.Importing
             }           
 
             // Generate item instance
-            ScheduleInfoInput result = new ScheduleInfoInput(sourceItemCast, this.GetType(), calSched, timeContext, ScheduledItemType.Event, new ReadOnlyGuidCollection(additionalGuids));
-            return result;               
+            return new ScheduleInfoInput(sourceItemCast, this.GetType(), calSched, timeContext, ScheduledItemType.Event, new ReadOnlyGuidCollection(additionalGuids));
         }
 
         /// <summary>

@@ -18,8 +18,7 @@ namespace Brareza.NS.UI.Controls.Utilities.Persister
 			PersistenceControl pc = (PersistenceControl) Component;
 			pc.EnsureSingleInstance();
 			
-			string sHtml = String.Format(m_strDesignTimeHtml, pc.Width, pc.Height);
-			return sHtml;
+			return String.Format(m_strDesignTimeHtml, pc.Width, pc.Height);
 		}
 	}
 }
