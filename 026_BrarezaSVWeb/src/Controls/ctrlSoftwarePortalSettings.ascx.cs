@@ -1180,7 +1180,7 @@ namespace Brareza.SV.Web.Controls
 			m_applicationDACL.AccessControlEntries = ACEs;
 			m_appSecurityDescriptor.DiscretionaryAccessControlList = m_applicationDACL;
 			SecurityDescriptorFlag rewritesecurity = SecurityDescriptorFlag.DiscretionaryAccessControlListCompleteRewrite;
-			SecurityHierarchyFlag setflags = (SecurityHierarchyFlag) new SecurityHierarchyFlag ();
+			SecurityHierarchyFlag setflags = new SecurityHierarchyFlag ();
 
 			SecurityHierarchyManager.SetEntitySecurityDescriptor(Guid , m_appSecurityDescriptor , rewritesecurity, setflags);		
 			return m_returnValue;
@@ -1552,8 +1552,7 @@ namespace Brareza.SV.Web.Controls
 			strDomain =     m_value[0].Trim();
 			strUser   =     m_value[1].Trim();
 
-			string m_sid = SecurityTrusteeProvider.LookupSidFromName(strDomain, strUser);
-			return m_sid;
+			return SecurityTrusteeProvider.LookupSidFromName(strDomain, strUser);
 		}
 
 		/// <summary>
@@ -1563,8 +1562,7 @@ namespace Brareza.SV.Web.Controls
 		/// <returns></returns>
 		private string GetTrusteeSidValue (string strTrusteeName)
 		{
-			string m_sid = GetTrusteeRemoveSid(strTrusteeName);
-			return m_sid;
+			return GetTrusteeRemoveSid(strTrusteeName);
 		}
 		#endregion
 

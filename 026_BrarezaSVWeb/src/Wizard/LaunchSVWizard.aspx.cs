@@ -491,11 +491,11 @@ namespace Brareza.SV.Web.Wizard
 						string strRemoveAfterRun =  string.Format("{0}",rowStatus["RemoveAfterRun"]); 
 						if( strRemoveAfterRun == "true" ) 
 						{
-							dRow["HiddenGuid"] = (string)string.Format("{0}:{1}:True",strGuid,m_bReRun);  
+							dRow["HiddenGuid"] = string.Format("{0}:{1}:True",strGuid,m_bReRun);  
 						}
 						else
 						{
-							dRow["HiddenGuid"] = (string)string.Format("{0}:{1}:False",strGuid,m_bReRun);  
+							dRow["HiddenGuid"] = string.Format("{0}:{1}:False",strGuid,m_bReRun);  
 						}
 
 						dRow[strScheduleOn] = GetScheduleDescFromScheduleXML(strClientScheduleXml);
