@@ -45,11 +45,11 @@ namespace Brareza.Database.DataAccessLayer.Batching
 		{
 			// A false result is final for AND, so marking the combiner completed lets later
 			// batches be skipped without changing the answer.
-			bool firstCall = base.Combine(o1, o2);
-			if (!firstCall)
+			bool result = base.Combine(o1, o2);
+			if (!result)
 				SetCompleted(true);
 
-			return firstCall;
+			return result;
 		}
 
 		#endregion
