@@ -272,8 +272,7 @@ namespace Brareza.AssetContractCommon.EditFilters
 		/// <returns>an xml representation of the list of user filters, saved.</returns>
 		private string SaveUserFilters_GetString()
 		{
-			string userFilters = "<userFilters>"  + EditFilter.ListToXmlString(GetUserFilters()) + "</userFilters>";
-			return userFilters;
+			return "<userFilters>"  + EditFilter.ListToXmlString(GetUserFilters()) + "</userFilters>";
 		}
 
 		/// <summary>Saves all the global filters.</summary>

@@ -213,9 +213,7 @@ namespace Brareza.AssetContractCommon.Tasks
             // are rows but the zero-row check passes.
             bool retVal = AssetOwnersSync(SourceData);
 
-            ExecutionResult result = ExecutionResult.Completed(0, retVal, OutParm);
-
-            return result;
+            return ExecutionResult.Completed(0, retVal, OutParm);
         }
 
         protected override void OnGetInputParameters(TaskManagement.TaskPropertyInfoCollection inputParams)

@@ -788,8 +788,7 @@ namespace Brareza.AssetContractCommon.Utilities
         /// <returns></returns>
         public static List<Guid> GetItemReferenceParentGuids(Guid ChildItemGuid)
         {
-            List<Guid> retVal = UtilitiesDAL.Instance.spCMDB_GetItemReferenceParentGuids(ChildItemGuid);
-            return retVal;
+            return UtilitiesDAL.Instance.spCMDB_GetItemReferenceParentGuids(ChildItemGuid);
         }
 
 

@@ -27,8 +27,7 @@ namespace Brareza.AssetContractCommon.Utilities
 			GlobalCacheImp cache = new GlobalCacheImp(itemTaskGuid);
 			// The cast returns null when nothing is stored under the key, and it throws if the
 			// stored value is not a CultureInfo.
-			CultureInfo uiCultureInfo = (CultureInfo) cache[key];	
-			return uiCultureInfo;
+			return (CultureInfo) cache[key];
 		}
 
 		/// <summary>

@@ -257,8 +257,7 @@ namespace Brareza.AssetContractCommon.Utilities
     public static DataTable GetOwnership(ResourceItem rItem, OwnershipTypes oTypes)
     {
       Guid dataClassGuid = PercentageOwnershipHelpers.GetDCDependingOnRTandOT(rItem, oTypes);
-      ResourceDataTable rDataTable = rItem.Data.Tables[dataClassGuid];
-      return rDataTable;
+      return rItem.Data.Tables[dataClassGuid];
     }
 
     public static bool HasOwners(ResourceItem rItem, OwnershipTypes oTypes)

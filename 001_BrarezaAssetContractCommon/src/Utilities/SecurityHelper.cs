@@ -238,9 +238,7 @@ namespace Brareza.AssetContractCommon.Utilities
 		{
 			Set<Guid> userRoles = new Set<Guid>( itemGuids );
 
-			GuidCollection c = new GuidCollection( SecurityCache.Demand( userRoles, permissions ) );
-
-			return c;
+			return new GuidCollection( SecurityCache.Demand( userRoles, permissions ) );
 		}
 
 		/// <summary>

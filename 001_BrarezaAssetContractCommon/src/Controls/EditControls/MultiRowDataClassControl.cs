@@ -865,8 +865,7 @@ namespace Brareza.AssetContractCommon.Controls.EditControls
         {
             // The default hook opens the picker's modal by calling a client function named after
             // the picker's client ID. Subclasses with other pickers override this.
-            string HookPickerOnClickFunction = pickerControlId + "_ModalSend_OpenModal()";
-            return HookPickerOnClickFunction;
+            return pickerControlId + "_ModalSend_OpenModal()";
         }
 
 		protected virtual void doDataClassPresentationExtensions()

@@ -111,9 +111,7 @@ namespace Brareza.AssetContractCommon.Operation.DisplayType
                 throw new ArgumentException(String.Format("Cannot convert from type \"{0}\" to type \"{1}\"", from.GetType().FullName, FrameworkType.FullName));
             }
 
-            GuidCollection result = new GuidCollection(resultSet);
-
-            return result;
+            return new GuidCollection(resultSet);
         }
 
 		/// <summary>

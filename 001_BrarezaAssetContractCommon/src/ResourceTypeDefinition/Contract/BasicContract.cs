@@ -431,8 +431,7 @@ namespace Brareza.AssetContractCommon.ResourceTypeDefinition.Contract
 		public int GetNumberOfPayments()
 		{
 			// The guid is inserted into the condition text as a quoted literal.
-			int n = AssetContractCommon.DataAccessLayer.CommonDAL.Instance.spCMDB_CountNWithCondition("Inv_Cost_Items", string.Format("_ResourceGuid = '{0}'",Guid));
-			return n;
+			return AssetContractCommon.DataAccessLayer.CommonDAL.Instance.spCMDB_CountNWithCondition("Inv_Cost_Items", string.Format("_ResourceGuid = '{0}'",Guid));
 		}
 		#endregion
 		

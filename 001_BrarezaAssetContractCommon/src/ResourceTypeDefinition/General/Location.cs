@@ -157,8 +157,7 @@ namespace  Brareza.AssetContractCommon.ResourceTypeDefinition.General
         /// </summary>
         private GuidCollection _GetLocationFamily(bool Parent)
         {
-            GuidCollection family = new GuidCollection();
-            return family;
+            return new GuidCollection();
         }
 
         #endregion 
