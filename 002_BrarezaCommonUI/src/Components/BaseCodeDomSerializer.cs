@@ -203,8 +203,7 @@ namespace Brareza.Common.UI.Components
 				return null;
 
 			// The type is looked up in the value's assembly, not in the serializer's.
-			Type retval = t.Assembly.GetType(name, false);
-			return retval;
+			return t.Assembly.GetType(name, false);
 		}
 	}
 }

@@ -139,8 +139,7 @@ namespace Brareza.Common.UI.Components {
         }
 
         protected Type SafeLookupType(Type type) {
-            Type foundType = Type.GetType(type.AssemblyQualifiedName, /* throwOnError */ true);
-            return foundType;
+            return Type.GetType(type.AssemblyQualifiedName, /* throwOnError */ true);
         }
 
         private StringDictionary ResourceSetToStringDictionary(ResourceSet resourceSet) {

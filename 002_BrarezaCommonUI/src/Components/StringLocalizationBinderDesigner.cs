@@ -404,8 +404,7 @@ namespace Brareza.Common.UI.Components
         #region Private helpers
         private StringLocalizationBinder GetComponent()
         {
-            StringLocalizationBinder sloc = (Component as StringLocalizationBinder);
-            return sloc;
+            return (Component as StringLocalizationBinder);
         }
 
         /// <summary>

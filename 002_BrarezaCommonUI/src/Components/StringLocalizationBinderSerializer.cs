@@ -89,8 +89,7 @@ namespace Brareza.Common.UI.Components
 				// Deserialization is fully handed to the base type's serializer. The appended Add
 				// and SetRootComponent calls are plain method calls in the code it reads.
 				CodeDomSerializer serializer = (CodeDomSerializer)mgr.GetSerializer(typeof(StringLocalizationBinder).BaseType, typeof(CodeDomSerializer));
-				object objectInstance = serializer.Deserialize(mgr, codeObject);
-				return objectInstance;
+				return serializer.Deserialize(mgr, codeObject);
 			}
 			catch (Exception ex) 
 			{

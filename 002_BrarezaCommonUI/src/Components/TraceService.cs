@@ -55,8 +55,7 @@ namespace Brareza.Common.UI.Components
 			// Skip 2 frames, this method and the Trace* method, to reach the method that called
 			// the tracer.
 			StackFrame sf = new StackFrame(2);
-			MethodBase callingMethod = (sf != null) ? sf.GetMethod() : null;
-			return callingMethod;
+			return (sf != null) ? sf.GetMethod() : null;
 		}
 		
 		/// <summary>

@@ -178,8 +178,7 @@ namespace Brareza.Common.UI.Controls
             object baseState = base.SaveViewState();
             // ToArray yields an empty array for no messages, so slot 2 is never null when written
             // here.
-            object[] allStates = new object[] { baseState, _text, _messages.ToArray(), _panelType };
-            return allStates;
+            return new object[] { baseState, _text, _messages.ToArray(), _panelType };
         }
 
         /// <summary>

@@ -162,8 +162,7 @@ namespace Brareza.Common.UI.Controls
 		protected override object SaveViewState()
 		{
 			object baseState = base.SaveViewState();
-			Pair state = new Pair(_selectedTabName, baseState);
-			return state;
+			return new Pair(_selectedTabName, baseState);
 		}
 
 		/// <summary>
