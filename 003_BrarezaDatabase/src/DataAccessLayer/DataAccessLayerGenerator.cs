@@ -64,9 +64,7 @@ namespace Brareza.Database.DataAccessLayer
 			/// </summary>
 			public ProcInfo Clone()
 			{
-				ProcInfo rval = this.MemberwiseClone() as ProcInfo;
-				
-				return rval;
+				return this.MemberwiseClone() as ProcInfo;
 			}
 			
 			/// <summary>
@@ -587,9 +585,7 @@ namespace Brareza.Database.DataAccessLayer
 
 			mutexSecurity.SetAccessRule(mar);
 
-			Mutex rval = new Mutex(false, DalMutexName, out createdNew, mutexSecurity);
-			
-			return rval;
+			return new Mutex(false, DalMutexName, out createdNew, mutexSecurity);
 		}
 
 		//------------------------------------------------------------		
