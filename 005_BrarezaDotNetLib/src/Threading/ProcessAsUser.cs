@@ -881,9 +881,8 @@ namespace Brareza.DotNetLib.Threading {
             add {
                 while (true) {
                     var oldValue = _outputDataReceived;
-                    var oldValue2 = oldValue;
-                    var value2 = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Combine(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _outputDataReceived, value2, oldValue2);
+                    var newValue = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Combine(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _outputDataReceived, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
@@ -893,9 +892,8 @@ namespace Brareza.DotNetLib.Threading {
             remove {
                 while (true) {
                     var oldValue = _outputDataReceived;
-                    var oldValue2 = oldValue;
-                    var value2 = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Remove(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _outputDataReceived, value2, oldValue2);
+                    var newValue = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Remove(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _outputDataReceived, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
@@ -949,9 +947,8 @@ namespace Brareza.DotNetLib.Threading {
             add {
                 while (true) {
                     var oldValue = _errorDataReceived;
-                    var oldValue2 = oldValue;
-                    var value2 = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Combine(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _errorDataReceived, value2, oldValue2);
+                    var newValue = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Combine(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _errorDataReceived, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
@@ -961,9 +958,8 @@ namespace Brareza.DotNetLib.Threading {
             remove {
                 while (true) {
                     var oldValue = _errorDataReceived;
-                    var oldValue2 = oldValue;
-                    var value2 = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Remove(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _errorDataReceived, value2, oldValue2);
+                    var newValue = (ProcessAsUserOutputDataReceivedEventHandler) Delegate.Remove(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _errorDataReceived, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
@@ -1016,9 +1012,8 @@ namespace Brareza.DotNetLib.Threading {
             add {
                 while (true) {
                     var oldValue = _exitedHandler;
-                    var oldValue2 = oldValue;
-                    var value2 = (EventHandler) Delegate.Combine(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _exitedHandler, value2, oldValue2);
+                    var newValue = (EventHandler) Delegate.Combine(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _exitedHandler, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
@@ -1028,9 +1023,8 @@ namespace Brareza.DotNetLib.Threading {
             remove {
                 while (true) {
                     var oldValue = _exitedHandler;
-                    var oldValue2 = oldValue;
-                    var value2 = (EventHandler) Delegate.Remove(oldValue2, value);
-                    var comparand = Interlocked.CompareExchange(ref _exitedHandler, value2, oldValue2);
+                    var newValue = (EventHandler) Delegate.Remove(oldValue, value);
+                    var comparand = Interlocked.CompareExchange(ref _exitedHandler, newValue, oldValue);
 
                     if (ReferenceEquals(comparand, oldValue)) {
                         break;
