@@ -616,13 +616,13 @@ namespace Brareza.DotNetLib
                         // folder; older versions use the common documents folder.
                         if (OSVersion.Major >= 6)
                         {
-                            if (SHGetFolderPath(IntPtr.Zero, (int)35/*CSIDL_COMMON_APPDATA*/, IntPtr.Zero, 0, programDataPath) == 0)
+                            if (SHGetFolderPath(IntPtr.Zero, 35/*CSIDL_COMMON_APPDATA*/, IntPtr.Zero, 0, programDataPath) == 0)
                             {
                                 // We are running on Vista or Win7
                                 folderName = Path.Combine(programDataPath.ToString(), @"Alvovio\Alvovio Agent\CrashDumps");
                             }
                         }
-                        else if (SHGetFolderPath(IntPtr.Zero, (int)46/*CSIDL_COMMON_DOCUMENTS*/, IntPtr.Zero, 0, programDataPath) == 0)
+                        else if (SHGetFolderPath(IntPtr.Zero, 46/*CSIDL_COMMON_DOCUMENTS*/, IntPtr.Zero, 0, programDataPath) == 0)
                         {
                             // We are running on XP or Win2k3
                             folderName = Path.Combine(programDataPath.ToString(), @"Brareza\Brareza Agent\CrashDumps");
@@ -639,14 +639,13 @@ namespace Brareza.DotNetLib
                 {
                     if (Directory.Exists(DumpFileFolder))
                     {
-                        DirectoryInfo databaseFolder = new DirectoryInfo(DumpFileFolder);
-                        FileInfo[] files = databaseFolder.GetFiles();
+                        DirectoryInfo dumpFolder = new DirectoryInfo(DumpFileFolder);
+                        FileInfo[] files = dumpFolder.GetFiles();
                         if (files.Length > 0)
                         {
                             // Picks the newest file by last write time, whatever its name or
                             // extension.
-                            string strLastFileName = files.OrderByDescending(f => f.LastWriteTime).First().FullName;
-                            return strLastFileName;
+                            return files.OrderByDescending(f => f.LastWriteTime).First().FullName;
                         }
                     }
 

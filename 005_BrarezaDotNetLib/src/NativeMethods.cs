@@ -304,8 +304,7 @@ namespace Brareza.DotNetLib
                         "Unable to get OS version from registry key \"SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\"." );
                 }
 
-                var ret = new System.Version( currentVersion );
-                return ret;
+                return new System.Version( currentVersion );
             }
             
             [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]

@@ -45,8 +45,7 @@ namespace Brareza.DotNetLib.Collections
 			}
 			else
 			{
-				TValue retVal = default(TValue);
-				return retVal;
+				return default(TValue);
 
 			}
 		}

@@ -37,8 +37,7 @@ namespace Brareza.DotNetLib.Sockets
 		{
 			// The accepted socket is wrapped through the owning constructor, so disposing the
 			// returned wrapper closes it.
-			SellarixSystemSocket newAcceptedSocket = new SellarixSystemSocket( m_Socket.EndAccept( asyncResult ) );
-			return newAcceptedSocket;
+			return new SellarixSystemSocket( m_Socket.EndAccept( asyncResult ) );
 		}
 
 		public void Bind( EndPoint localEP)
