@@ -724,7 +724,7 @@ namespace Brareza.Resource
 		{
 			string url = @"Summary/DataClassItemForeignKeySummary.aspx";
 
-			return (((string) "/Brareza/Resource/") + url);
+			return "/Brareza/Resource/" + url;
 		}
 
 		protected override string OnGetTreeNodeImage( TreeNodeImage treeNodeImage )
