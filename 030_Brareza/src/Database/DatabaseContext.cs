@@ -1131,16 +1131,16 @@ namespace Brareza.Database
         {
             // Arguments go through string.Format, so any literal braces in the SQL must be doubled
             // whenever arguments are passed.
-            var sql2 = args.Length != 0 ? Format(sql, args) : sql;
-            using (var cmd = CreateCommand(sql2))
+            var commandText = args.Length != 0 ? Format(sql, args) : sql;
+            using (var cmd = CreateCommand(commandText))
             {
                 return (TR)cmd.ExecuteScalar();
             }
         }
         void ExecuteNonQuery(string sql, params object[] args)
         {
-            var sql2 = args.Length != 0 ? Format(sql, args) : sql;
-            using (var cmd = CreateCommand(sql2))
+            var commandText = args.Length != 0 ? Format(sql, args) : sql;
+            using (var cmd = CreateCommand(commandText))
             {
                 cmd.ExecuteNonQuery();
             }
