@@ -334,7 +334,7 @@ namespace Brareza.DotNetLib.Threading
             // The exit-context flag is set only for waits longer than 10 ms or infinite ones. The
             // shutdown event is not in the array, so only a shutdown flagged before the call
             // returns early.
-            return WaitHandle.WaitAny(waiters, ms, ms > 10 || ms == -1) != WaitHandle.WaitTimeout;
+            return WaitHandle.WaitAny(waiters, ms, ms > 10 || ms == Timeout.Infinite) != WaitHandle.WaitTimeout;
         }
 
         public static int WaitAny(this WaitHandle[] waiters, int ms, int shutdownIndex)
@@ -343,7 +343,7 @@ namespace Brareza.DotNetLib.Threading
             // their own handles.
             if (IsShuttingDown)
                 return shutdownIndex;
-            return WaitHandle.WaitAny(waiters, ms, ms > 10 || ms == -1);
+            return WaitHandle.WaitAny(waiters, ms, ms > 10 || ms == Timeout.Infinite);
         }
 
         public static string ShutdownSuffix

@@ -32,14 +32,14 @@ namespace Brareza.NS.ItemManagement.DataAccessLayer
 
         public abstract List<Guid> spLoadItemAppliesTo(Guid ItemGuid);
 
-        [Brareza.Database.DataAccessLayer.Attributes.CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [Brareza.Database.DataAccessLayer.Attributes.CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract void spSaveItemAppliesTo(Guid ItemGuid, List<Guid> ResourceGuids);
 
         public abstract void spDeleteItemAppliesTo(Guid ItemGuid);
 
         public abstract List<Guid> spLoadItemFilter(Guid ItemGuid);
 
-        [Brareza.Database.DataAccessLayer.Attributes.CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [Brareza.Database.DataAccessLayer.Attributes.CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract void spSaveItemFilter(Guid ItemGuid, List<Guid> FilterGuids);
 
         [Brareza.Database.DataAccessLayer.Attributes.ProcedureName("spSaveItemFilter")]
