@@ -1,86 +1,214 @@
 using System;
-using System.Web;
+using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.Web.UI.HtmlControls;
-using ComponentArt.Web.UI;
-using System.ComponentModel;
-using System.Drawing.Design;
-using System.Drawing.Imaging;
+using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace Brareza.WebControls
 {
-    internal class SimpleGridWrapperControlDesigner : System.Web.UI.Design.ControlDesigner
-    {
-        public override string GetDesignTimeHtml()
-        {
-            string html = "";
-            try
-            {
-                // Only the image is swapped for a temp file here; no stylesheet link is emitted,
-                // so the SimpleGridWrapperControlWithBorder class gets no styles from this markup.
-                html = GenerateControlDesignHTML();
+	[Guid("345261E6-1146-41ce-92B3-4FFAC2F9966C")]
+	[ToolboxData("<{0}:SimpleGridWrapperControl runat=server></{0}:SimpleGridWrapperControl>")]
+	[ToolboxBitmap(typeof(SimpleGridWrapperControl), "SimpleGridWrapperControl.SimpleGridWrapperControl.bmp")]
+	[Designer(typeof(SimpleGridWrapperControlDesigner))]
+	[RenderCssAndJSFiles(false, false)]
+	public class SimpleGridWrapperControl : BrarezaCompositeControl, INamingContainer
+	{
+		private ToolbarControl _Toolbar = new ToolbarControl();
+		private ExpandableSectionControl _ExpandableSection = new ExpandableSectionControl();
+		private MenuControl _ContextMenu = new MenuControl();
+		private SimpleGridControl _Grid = new SimpleGridControl(); 
+		private HiddenField _ExpandableSectionStateHiddenField = new HiddenField();
+		private bool _IncludeToolbar;
+		private bool _IncludeExpandableSection;
+		private bool _IncludeContextMenu;
+		private bool _ShowExpandableSection;
 
-                //Create a temp file of the icon we need.
-                TempFile tempFile = new TempFile(ViewControl, "SimpleGridWrapperControlDesign.jpg");
+		public SimpleGridWrapperControl()
+		{
+			EnableScriptManager = true;
+			EnableClientSideObject = true;
+		}
 
-                //Do a replace of the file.
-                html = html.Replace(ResourceDealer.GetResourceLink("SimpleGridWrapperControlDesign.jpg", "SimpleGridWrapperControl"), tempFile.FileName);
-            }
-            catch (Exception ex)
-            {
-                // Exceptions become error HTML so the designer keeps working.
-                html = GetErrorDesignTimeHtml(ex);
-            }
-            // An empty result falls back to the empty design-time HTML.
-            if (html.Length == 0)
-            {
-                html = GetEmptyDesignTimeHtml();
-            }
-            return html;
-        }
+		[Browsable(true)]
+		[Category("Brareza")]
+		[DefaultValue(false)]
+		[Description("Determines whether or not the ExpandableSection will be shown. ")]
+		public bool ShowExpandableSection
+		{
+			get{return _ShowExpandableSection;}
+			// Showing the section also turns on IncludeExpandableSection; hiding it does not turn
+			// that off. The hidden field is kept in step so the state survives postbacks.
+			set
+			{
+				_ShowExpandableSection = value;
+				if (_ShowExpandableSection)
+				{
+					IncludeExpandableSection = true;
+				}
+				_ExpandableSectionStateHiddenField.Value = (value)? "shown" : "hidden";
+			}
+		}
+		[Browsable(true)]
+		[Category("Brareza")]
+		[DefaultValue(false)]
+		[Description("Determines whether the SimpleGridWrapperControl should include a ToolbarControl.")]
+		public bool IncludeToolbar
+		{
+			get{return _IncludeToolbar;}
+			set{_IncludeToolbar = value;}
+		}
 
-        private string GenerateControlDesignHTML()
-        {
-            string html = "";
+		[Browsable(true)]
+		[Category("Brareza")]
+		[DefaultValue(false)]
+		[Description("Determines whether the SimpleGridWrapperControl should include an ExpandableSectionControl.")]
+		public bool IncludeExpandableSection
+		{
+			get{return _IncludeExpandableSection;}
+			set{_IncludeExpandableSection = value;}
+		}
 
-            //Get a reference to the control.
-            SimpleGridWrapperControl sgwc = (SimpleGridWrapperControl)Component;
+		[Browsable(true)]
+		[Category("Brareza")]
+		[DefaultValue(false)]
+		[Description("Determines whether the SimpleGridWrapperControl should include a MenuControl for use as a context menu.")]
+		public bool IncludeContextMenu
+		{
+			get{return _IncludeContextMenu;}
+			set{_IncludeContextMenu = value;}
+		}
 
-            //Add the inline-block span.
-            html += "<span style=\"display:inline-block;\">\r\n";
 
-            //Add the border and resize div.
-            html += "<div class=\"SimpleGridWrapperControlWithBorder\" style=\"height:";
-            // The control's Height and Width size the preview box; the 778x326 image is clipped to
-            // it by overflow:hidden.
-            html += sgwc.Height.ToString();
-            html += ";width:";
-            html += sgwc.Width.ToString();
-            html += ";overflow:hidden;\">\r\n";
+		[Browsable(false)]
+		[Category("Brareza")]
+		[Description("This property gives a reference to the ToolbarControl contained in the SimpleGridWrapperControl.")]
+		public ToolbarControl Toolbar
+		{
+			get{return _Toolbar;}
+		}
 
-            //Add the image
-            html += "<img src=\"" + ResourceDealer.GetResourceLink("SimpleGridWrapperControlDesign.jpg", "SimpleGridWrapperControl") + "\" width=\"778\" height=\"326\" />\r\n";
+		[Browsable(false)]
+		[Category("Brareza")]
+		[Description("This property gives a reference to the MenuControl contained in the SimpleGridWrapperControl.")]
+		public MenuControl ContextMenu
+		{
+			get{return _ContextMenu;}
+		}
 
-            //End the div.
-            html += "</div>\r\n";
+		[Browsable(false)]
+		[Category("Brareza")]
+		[Description("This property gives a reference to the ExpandableSectionControl contained in the SimpleGridWrapperControl.")]
+		public ExpandableSectionControl ExpandableSection
+		{
+			get{return _ExpandableSection;}
+		}
 
-            //End the span.
-            html += "</span>\r\n";
+		[Browsable(false)]
+		[Category("Brareza")]
+		[Description("This property gives access to the SimpleGridControl contained in the SimpleGridWrapperControl.")]
+		public SimpleGridControl Grid
+		{
+			get{return _Grid;}
+		}
 
-            //Return the HTML.
-            return html;
-        }
-    }
+		protected override void CreateChildControls()
+		{
+			base.CreateChildControls();
 
-    public class SimpleGridSessionTimeoutException : ApplicationException
-    {
-        /// <summary>
-        /// Initializes a new instance of the class.
-        /// </summary>
-        public SimpleGridSessionTimeoutException() : base()
-        {
-        }
-    }
+			// The menu is configured here but added to Controls only in OnPreRender, and only when
+			// IncludeContextMenu is set.
+			_ContextMenu.MenuType = MenuControlType.OpenWithScript;
+			_ContextMenu.Orientation = MenuOrientation.Vertical;
+			_ContextMenu.ID = "ContextMenu";
+			
+			_Toolbar.ID = "Toolbar";
+			this.Controls.Add(_Toolbar);
+			
+			_ExpandableSection.ID = "ExpandableSection";
+			this.Controls.Add(_ExpandableSection);
+			
+			_ExpandableSectionStateHiddenField.ID = "ExpandableSectionStateHiddenField";
+			this.Controls.Add(_ExpandableSectionStateHiddenField);
+			
+			_Grid.ID = "SimpleGrid";
+			this.Controls.Add(_Grid);
+		}
+		
+
+		public override void RenderBeginTag(HtmlTextWriter writer)
+		{
+			ScriptWriter.WriteJS(typeof(SimpleGridControl), writer, "SimpleGridWrapperControl.js", this.Page);
+			base.RenderBeginTag(writer);
+		}
+
+
+		protected override void OnPreRender(EventArgs e)
+		{
+			base.OnPreRender (e);
+			// On postback the hidden field, which the client can change, decides the shown state
+			// and overrides any value set earlier in the page lifecycle.
+			if (Page.IsPostBack)
+			{
+				if (_ExpandableSectionStateHiddenField.Value == "shown")
+				{
+					ShowExpandableSection = true;
+				}
+				else
+				{
+					ShowExpandableSection = false;
+				}
+			}
+
+			if (IncludeContextMenu)
+			{
+				this.Controls.Add(_ContextMenu);
+				// The grid's row context-menu callback is resolved on the client object registered
+				// under this control's ClientID.
+				Grid.ClientSideOnRowContextMenu = this.ClientID + ".ShowContextMenu";
+				this.ScriptManager.ClientObjects.AddControl("contextMenu",_ContextMenu,ScriptManager.ClientObject.ServerControlType.ClientObject);
+				this.ScriptManager.ClientObjects.AddControl("grid", _Grid, ScriptManager.ClientObject.ServerControlType.ClientObject);
+			}
+			
+			this.ScriptManager.ClientObjects.ModifyClientObject("IncludeExpandableSection",this.IncludeExpandableSection.ToString().ToLower());
+			
+			if (IncludeExpandableSection == false)
+			{
+				// All child controls are created in CreateChildControls; sections that are not
+				// included are removed here, before rendering.
+				this.Controls.Remove(_ExpandableSection);
+			}
+			else
+			{
+				if (ShowExpandableSection)
+				{
+					_ExpandableSection.Style.Add("display", "block");			
+				}
+				else
+				{
+					_ExpandableSection.Style.Add("display", "none");
+				}
+				// Client IDs are wrapped in quotes because ModifyClientObject values are inserted
+				// as script literals, e.g. the boolean above is passed as the bare word true or
+				// false.
+				this.ScriptManager.ClientObjects.ModifyClientObject("ExpandableSectionStateHiddenFieldId","'" + _ExpandableSectionStateHiddenField.ClientID + "'");
+				this.ScriptManager.ClientObjects.AddControl("expandableSection",_ExpandableSection,ScriptManager.ClientObject.ServerControlType.ClientObject);
+				this.ScriptManager.ClientObjects.ModifyClientObject("expandableSectionDivId","'" + _ExpandableSection.ClientID + "_dom'");
+			}
+			
+			if (this.IncludeToolbar == false)
+			{
+				this.Controls.Remove(_Toolbar);
+			}
+			
+		}
+
+		protected override HtmlTextWriterTag TagKey
+		{
+			get
+			{
+				return HtmlTextWriterTag.Div;
+			}
+		}
+	}
 }
