@@ -317,7 +317,7 @@ namespace Brareza.WebControls
 				// DataSource is a DataSet with at least one table by the time OnLoad runs.
 				picklistDataTable = ((DataSet)picklist.DataSource).Tables[0];
 
-				DialogTitleControl dtc = (DialogTitleControl) new DialogTitleControl();
+				DialogTitleControl dtc = new DialogTitleControl();
 				dtc.ID = "dtc";
 
 				// The title control is registered as a client object before its text is set and it

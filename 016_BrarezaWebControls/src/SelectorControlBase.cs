@@ -772,25 +772,25 @@ namespace Brareza.WebControls
                 foreach (GridItem ri in grid.SelectedItems)
                 {
                     //check and see what type the data item is.  If its an array object then its from custom data provider
-                    if (((GridItem)ri).DataItem.GetType() == typeof(object[]))
+                    if (ri.DataItem.GetType() == typeof(object[]))
                     {
                         // The primary key check keeps each guid only once across repeated reads.
-                        if (!_SelectedItems.Rows.Contains(((object[])((GridItem)ri).DataItem)[0]))
+                        if (!_SelectedItems.Rows.Contains(((object[])ri.DataItem)[0]))
                         {
                             DataRow dr = _SelectedItems.NewRow();
-                            dr["ItemGuid"] = ((object[])((GridItem)ri).DataItem)[0];
-                            dr["Name"] = ((object[])((GridItem)ri).DataItem)[1];
+                            dr["ItemGuid"] = ((object[])ri.DataItem)[0];
+                            dr["Name"] = ((object[])ri.DataItem)[1];
                             _SelectedItems.Rows.Add(dr);
                         }
                     }
-                    else if (((GridItem)ri).DataItem.GetType() == typeof(DataRow))
+                    else if (ri.DataItem.GetType() == typeof(DataRow))
                     {
                         //if not its from a sqldataprovider
-                        if (!_SelectedItems.Rows.Contains(((DataRow)((GridItem)ri).DataItem)[0]))
+                        if (!_SelectedItems.Rows.Contains(((DataRow)ri.DataItem)[0]))
                         {
                             DataRow dr = _SelectedItems.NewRow();
-                            dr["ItemGuid"] = ((DataRow)((GridItem)ri).DataItem)[0];
-                            dr["Name"] = ((DataRow)((GridItem)ri).DataItem)[1];
+                            dr["ItemGuid"] = ((DataRow)ri.DataItem)[0];
+                            dr["Name"] = ((DataRow)ri.DataItem)[1];
                             _SelectedItems.Rows.Add(dr);
                         }
                     }

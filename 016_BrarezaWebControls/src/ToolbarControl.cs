@@ -539,11 +539,11 @@ namespace Brareza.WebControls
 						button.Look.LeftIconWidth = Unit.Pixel(20);
 						button.Look.LeftIconHeight = Unit.Pixel(20);
 
-						((ToolbarButtonControl)button).CAMenuItem.ID = ((ToolbarButtonControl)button).ID;
-						parentItem.Items.Add(((ToolbarButtonControl)button).CAMenuItem);
-						if (((ToolbarButtonControl)button).ToolbarButtons.Count > 0)
+						button.CAMenuItem.ID = button.ID;
+						parentItem.Items.Add(button.CAMenuItem);
+						if (button.ToolbarButtons.Count > 0)
 						{
-							ToolbarControl.AddMenuItems(((ToolbarButtonControl)button).ToolbarButtons, ((ToolbarButtonControl)button).CAMenuItem);
+							ToolbarControl.AddMenuItems(button.ToolbarButtons, button.CAMenuItem);
 						}
 					}
 				}

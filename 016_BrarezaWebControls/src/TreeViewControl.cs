@@ -913,8 +913,7 @@ namespace Brareza.WebControls
             get
             {
                 EnsureChildControls();
-                IList<ITreeViewNode> returnValue = generateNodesList(this._TreeView.Nodes);
-                return returnValue;
+                return generateNodesList(this._TreeView.Nodes);
             }
         }
 

@@ -63,8 +63,7 @@ namespace Brareza.WebControls.DataProviders {
 				return this.GetMenu(selectedId);
 			}
 			else {
-				MenuItemControlCollection mic = new MenuItemControlCollection();
-				return mic;
+				return new MenuItemControlCollection();
 			}
 		}
 
