@@ -207,8 +207,7 @@ namespace Brareza.NS.StatusMessage
             get
             {
                 // 10,000,000 ticks make one second. Integer division rounds down.
-                var state = (DateTime.UtcNow.Ticks - ModifiedTicks) / 10000000;
-                return state;
+                return (DateTime.UtcNow.Ticks - ModifiedTicks) / TimeSpan.TicksPerSecond;
             }
         }
 
@@ -236,8 +235,7 @@ namespace Brareza.NS.StatusMessage
 
             // Other updates go through at most once per second after ModifiedTicks.
             const int throttleSeconds = 1;
-            var ret = SecondsAgo >= throttleSeconds;
-            return ret;
+            return SecondsAgo >= throttleSeconds;
         }
 
         public bool ShouldUpdate(OperationProgress now, bool throttle)
@@ -254,8 +252,7 @@ namespace Brareza.NS.StatusMessage
                 return true;
 
             const int throttleSeconds = 1;
-            var ret = SecondsAgo >= throttleSeconds;
-            return ret;
+            return SecondsAgo >= throttleSeconds;
         }
 
         public bool ShouldUpdate(OperationProgress now)
@@ -268,7 +265,7 @@ namespace Brareza.NS.StatusMessage
             get
             {
                 var n = DateTime.UtcNow;
-                return (n.Ticks - CreateTime.Ticks) / 10000000;
+                return (n.Ticks - CreateTime.Ticks) / TimeSpan.TicksPerSecond;
             }
         }
 
@@ -285,7 +282,7 @@ namespace Brareza.NS.StatusMessage
                         // Seconds left equal remaining units divided by units per second. 900 left
                         // at 300/s gives 3 s. The fraction is cut off.
                         var eta = (Max - Current) / Speed;
-                        return new TimeSpan((long)eta * 10000000);
+                        return new TimeSpan((long)eta * TimeSpan.TicksPerSecond);
                     }
                 }
                 return TimeSpan.Zero;
