@@ -325,15 +325,13 @@ namespace Brareza.NS.ResourceManagement {
 			if(IsTempTableName(tableName)) return GetColumnTypesRetried(tableName);
 
 			// set table case
-			var columnTypes = EnsureTableEntry(UnifyTableName(tableName), GetEntryColumnTypes);
-			return columnTypes;
+			return EnsureTableEntry(UnifyTableName(tableName), GetEntryColumnTypes);
 		}
 
 		private static List<ColumnType> GetColumnTypesRetried(string tableName) {
 			// The column-type query is retried on deadlock. Temp tables and cache misses both come
 			// through here.
-			var columnTypes = AdminDatabaseContext.PerformWithDeadlockRetry(ctx => DataAccessLayer<DatabaseHelper>.Instance.spColumnTypesGet(tableName), "Get table column types", "ResourceManagementCache");
-			return columnTypes;
+			return AdminDatabaseContext.PerformWithDeadlockRetry(ctx => DataAccessLayer<DatabaseHelper>.Instance.spColumnTypesGet(tableName), "Get table column types", "ResourceManagementCache");
 		}
 
 		/// <summary>
@@ -375,8 +373,7 @@ namespace Brareza.NS.ResourceManagement {
 			// nothing is stored.
 			if (IsTempTableName(tableName) || !CacheDefaultColumnValues) return DataAccessLayer<DatabaseHelper>.Instance.spGetDefaultColumnValuesForTable(tableName);
 
-			var defaultColumns = EnsureTableEntry(UnifyTableName(tableName), GetEntryDefaults);
-			return defaultColumns;
+			return EnsureTableEntry(UnifyTableName(tableName), GetEntryDefaults);
 		}
 
 		internal static void Clear() {

@@ -829,9 +829,7 @@ namespace Brareza.NS.Security
 
             // Entries are joined with ',' and each entry is "name[account[SID]". Names that
             // contain ',' or '[' are not escaped.
-            string result = StringOps.Glue(set, ',');
-
-            return result;
+            return StringOps.Glue(set, ',');
         }
 
         /// <summary>

@@ -18,8 +18,7 @@ namespace Brareza.NS.Security
 			{
 				// The age uses local time, matching the DateTime.Now stamp set by the default
 				// constructor.
-				TimeSpan diff = DateTime.Now - m_time;
-				return diff;
+				return DateTime.Now - m_time;
 			}
 		}
 

@@ -99,8 +99,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 
 			System.DirectoryServices.DirectoryEntry	newEntry		= searchResult.GetDirectoryEntry();
 
-			SecurityGroup securityGroup = new SecurityGroup( newEntry );
-			return securityGroup;
+			return new SecurityGroup( newEntry );
 		}
 
 		//--------------------------------------------
@@ -145,8 +144,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 			newEntry.InvokeSet( "sAMAccountName", strGroupName );
 			newEntry.CommitChanges();
 
-			SecurityGroup securityGroup = new SecurityGroup( newEntry );
-			return securityGroup;
+			return new SecurityGroup( newEntry );
 		}
 
 		//--------------------------------------------
@@ -158,8 +156,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 			newEntry.InvokeSet( "sAMAccountName", strGroupName );
 			newEntry.CommitChanges();
 
-			SecurityGroup securityGroup = new SecurityGroup( newEntry );
-			return securityGroup;
+			return new SecurityGroup( newEntry );
 		}
 
 		//----------------------------

@@ -86,8 +86,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 
 			System.DirectoryServices.DirectoryEntry	deUser		= searchResult.GetDirectoryEntry();
 
-			SecurityUser securityUser = new SecurityUser( deUser );
-			return securityUser;
+			return new SecurityUser( deUser );
 		}
 
 		//-------------------------------------
@@ -170,8 +169,7 @@ namespace Brareza.NS.Security.UserGroupManagement
 			// in place.
 			EnableAccount( newUser );
 
-			SecurityUser securityUser = new SecurityUser( newUser );
-			return securityUser;
+			return new SecurityUser( newUser );
 		}
 
 		//-------------------------------------
