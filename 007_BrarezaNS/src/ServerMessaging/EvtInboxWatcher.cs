@@ -67,7 +67,7 @@ namespace Brareza.NS.ServerMessaging
             Path = path;
             if (!Directory.Exists(path))
             {
-                EventLog.ReportInfo(string.Format("Event inbox watcher requested for directory that doesn't exist yet. If directory is created later receiver service will need to be restarted. Directory:{0}", (object)path));
+                EventLog.ReportInfo(string.Format("Event inbox watcher requested for directory that doesn't exist yet. If directory is created later receiver service will need to be restarted. Directory:{0}", path));
             }
             else
             {
@@ -105,7 +105,7 @@ namespace Brareza.NS.ServerMessaging
         public void Dispose()
         {
             SafeOps.SafeDispose(ref _watcher);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -367,8 +367,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
                 sb.AppendLine("values (@guid,@iname,@name,@domain,@ip,@edomain,@error,@show,@cdate,@mdate,@type)");
             }
             //exit
-            var ret = StringBuilderOps.Exit(ref sb);
-            return ret;
+            return StringBuilderOps.Exit(ref sb);
         }
 
         private static void BuildDeleteQuery(System.Text.StringBuilder sb, AgentPushDataWindowsRow e)
@@ -425,7 +424,7 @@ namespace Brareza.NS.AgentManagement.ClientPushInstall
             {
                 using (var measure = Core.CoreVerboseLevel > 1 && EventLog.IsProfile ? EventLog.MeasureOperationTime(EventLog.SEVERITY_PROFILE, "Loading push data: type='" + systemType + "'", LogCategory, 0) : null)
                 {
-                    var pushData = (PushDataHashtable<EnteredMachineData>)AgentPushDataWindowsDal.Instance.spAgentPushDataGetLegacy(systemType);
+                    var pushData = AgentPushDataWindowsDal.Instance.spAgentPushDataGetLegacy(systemType);
                     if (profiler != null)
                     {
                         profiler.AttachCount("loaded", pushData);
