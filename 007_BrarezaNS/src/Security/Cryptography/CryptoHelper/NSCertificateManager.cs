@@ -241,7 +241,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                         var entryOffset = (uint)(i * Marshal.SizeOf(typeof(CAPI.CRL_ENTRY)));
                         var ptr = entryOffset + crlInfo.rgCRLEntry.ToInt64();
 
-                        IntPtr pEntry = new IntPtr((long) ptr);
+                        IntPtr pEntry = new IntPtr(ptr);
                         CAPI.CRL_ENTRY crlEntry = (CAPI.CRL_ENTRY)Marshal.PtrToStructure(pEntry, typeof(CAPI.CRL_ENTRY));
                         var serialBuffer = new byte[crlEntry.SerialNumber.DataLength];
              
@@ -1032,24 +1032,24 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
 
             if(!bOldVersion)
             {
-                var struct2 =
+                var authKeyId2Info =
                     (CAPI.CERT_AUTHORITY_KEY_ID2_INFO)
                     Marshal.PtrToStructure(authKeyID, typeof (CAPI.CERT_AUTHORITY_KEY_ID2_INFO));
 
-                if (struct2.AuthorityCertSerialNumber.pData != IntPtr.Zero)
+                if (authKeyId2Info.AuthorityCertSerialNumber.pData != IntPtr.Zero)
                 {
-                    sIssuerSerial = PtrToHexString(struct2.AuthorityCertSerialNumber.pData, struct2.AuthorityCertSerialNumber.DataLength, true);
+                    sIssuerSerial = PtrToHexString(authKeyId2Info.AuthorityCertSerialNumber.pData, authKeyId2Info.AuthorityCertSerialNumber.DataLength, true);
                 }
             }
             else
             {
-                var struct1 =
+                var authKeyIdInfo =
                     (CAPI.CERT_AUTHORITY_KEY_ID_INFO)
                     Marshal.PtrToStructure(authKeyID, typeof (CAPI.CERT_AUTHORITY_KEY_ID_INFO));
 
-                if (struct1.CertSerialNumber.pData != IntPtr.Zero)
+                if (authKeyIdInfo.CertSerialNumber.pData != IntPtr.Zero)
                 {
-                    sIssuerSerial = PtrToHexString(struct1.CertSerialNumber.pData, struct1.CertSerialNumber.DataLength, true);
+                    sIssuerSerial = PtrToHexString(authKeyIdInfo.CertSerialNumber.pData, authKeyIdInfo.CertSerialNumber.DataLength, true);
                 }
             }
         }
@@ -1993,7 +1993,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
             {
                 var entryOffset = (uint)(i * Marshal.SizeOf(typeof(CAPI.CertExtension)));
                 var ptr = entryOffset + pExtensions.ToInt64();
-                IntPtr entryPtr = new IntPtr((long)ptr);
+                IntPtr entryPtr = new IntPtr(ptr);
                 Marshal.DestroyStructure(entryPtr, typeof(CAPI.CertExtension));
             }
         }
@@ -2062,7 +2062,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
             {
                 var entryOffset = (uint)(i * Marshal.SizeOf(typeof(CAPI.CRL_ENTRY)));
                 var ptr = entryOffset + pEntries.ToInt64();
-                IntPtr entryPtr = new IntPtr((long)ptr);
+                IntPtr entryPtr = new IntPtr(ptr);
 
                 var entry =
                     (CAPI.CRL_ENTRY)
@@ -2171,7 +2171,7 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                     throw GenerateWin32Exception("Failed to load certificate cryptographic keys.");
                 }
 
-                issuerKeyType = (uint) keyProviderInformation.KeySpec;
+                issuerKeyType = keyProviderInformation.KeySpec;
 
                 var certContext = (CAPI.CERT_CONTEXT) Marshal.PtrToStructure(pCertContext, typeof(CAPI.CERT_CONTEXT));
                 var certInfo = (CAPI.CERT_INFO) Marshal.PtrToStructure(certContext.pCertInfo, typeof(CAPI.CERT_INFO));
@@ -2524,13 +2524,13 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
 
                     if (pAuthorityKeyId != IntPtr.Zero)
 					{
-                        var struct2 =
+                        var authKeyId2Info =
                             (CAPI.CERT_AUTHORITY_KEY_ID2_INFO)
                             Marshal.PtrToStructure(pAuthorityKeyId, typeof(CAPI.CERT_AUTHORITY_KEY_ID2_INFO));
 
-                        if (struct2.KeyId.pData != IntPtr.Zero)
+                        if (authKeyId2Info.KeyId.pData != IntPtr.Zero)
                         {
-                            _authorityKeyIdentifier = PtrToHexString(struct2.KeyId.pData, struct2.KeyId.DataLength);	
+                            _authorityKeyIdentifier = PtrToHexString(authKeyId2Info.KeyId.pData, authKeyId2Info.KeyId.DataLength);	
                         }
 
                         string sIssuerSerial;
