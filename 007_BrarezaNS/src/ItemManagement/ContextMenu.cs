@@ -99,9 +99,9 @@ namespace Brareza.NS.ItemManagement
         [TargetedPatchingOptOut("Performance critical")]
         public ContextMenu FindMenu(Guid guid)
         {
-            ContextMenu tmp = null;
+            ContextMenu parent = null;
 
-            return Find(guid, ref tmp) as ContextMenu;
+            return Find(guid, ref parent) as ContextMenu;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -57,8 +57,8 @@ namespace Brareza.NS.ItemManagement
         /// </summary>
         public string GetPresentationDebugUrl(string defaultUrl)
         {
-            string temp = StringOps.Choose(_debugUrl, _url);
-            return StringOps.Choose(temp, defaultUrl);
+            string url = StringOps.Choose(_debugUrl, _url);
+            return StringOps.Choose(url, defaultUrl);
         }
 
         public string GetTreeNodeImage(TreeNodeImage treeNodeImage)
@@ -75,8 +75,8 @@ namespace Brareza.NS.ItemManagement
 
         public string GetTreeNodeImage(TreeNodeImage treeNodeImage, string defaultImage)
         {
-            string temp = GetTreeNodeImage(treeNodeImage);
-            return StringOps.Choose(temp, defaultImage);
+            string image = GetTreeNodeImage(treeNodeImage);
+            return StringOps.Choose(image, defaultImage);
         }
 
         public void OnFromXml(XmlNode itemNode)

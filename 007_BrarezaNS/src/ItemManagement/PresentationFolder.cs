@@ -158,9 +158,9 @@ namespace Brareza.NS.ItemManagement
                     // "New Task 2"; if all are taken, the bare name comes back unchanged.
                     for (int i = 1; i < 1000; i++)
                     {
-                        string temp = string.Format("{0} {1}", result, i);
-                        if (!nameList.Contains(temp))
-                            return temp;
+                        string numberedName = string.Format("{0} {1}", result, i);
+                        if (!nameList.Contains(numberedName))
+                            return numberedName;
                     }
                 }
             }
