@@ -188,7 +188,7 @@ namespace Brareza.Tests
 			Assert.Equal(Brareza.TaskManagement.Data.TaskExecutionInstanceExtensions.TaskExecutionInstanceChildrenStatusInfo.PathIconTaskRunning, status.StatusIconPath);
 		}
 
-		// Issue 35, task web controls: a plain title, filter, postback or choice must not break the page.
+		// Task web controls: a plain title, filter, postback or choice must not break the page.
 		[Fact]
 		public void DialogHeaderShowsATitleWithAnApostropheAsText()
 		{
