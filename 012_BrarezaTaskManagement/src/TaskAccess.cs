@@ -83,7 +83,7 @@ namespace Brareza.TaskManagement
 
 						while (reader.Read()) 
 						{
-							int curlevel = (int) reader.GetInt32(3);
+							int curlevel = reader.GetInt32(3);
 
 							for (; prevlevel >= curlevel && prevlevel > 0; prevlevel--)
 							{

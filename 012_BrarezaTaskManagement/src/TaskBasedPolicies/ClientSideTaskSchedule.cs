@@ -676,7 +676,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
         {
             set
             {
-                m_taskVersionGuid = ( TaskVersionGuid )value;
+                m_taskVersionGuid = value;
             }
 
             get
@@ -758,7 +758,7 @@ namespace Brareza.TaskManagement.TaskBasedPolicies
                     //Ensure that the Task Version Guid that is getting stored is exactly the same as the task that exists
                     //at the time that the information is being stored. It does this by querying the database for the latest
                     //task.
-                    TaskVersionGuid taskGuid = ( TaskVersionGuid )m_taskVersionGuid;
+                    TaskVersionGuid taskGuid = m_taskVersionGuid;
                     // The stored guid is resolved against the task as it currently exists in the
                     // database. Depending on writeTaskVersion, that is the specific version or the
                     // task's own guid.

@@ -74,7 +74,7 @@ namespace Brareza.TaskManagement.Jobs.Conditions
             
             string previousName = ((IItem)previousTask).Name;
 
-            TaskPropertyInfo prop = (TaskPropertyInfo) previousTask.OutputProperties[outputPropName];
+            TaskPropertyInfo prop = previousTask.OutputProperties[outputPropName];
             PresentationAttribute presentationAttr = prop.FindAttribute(typeof(PresentationAttribute)) as PresentationAttribute;
             // Uses the display name from PresentationAttribute when present, otherwise the raw
             // output property name.

@@ -488,7 +488,7 @@ namespace Brareza.TaskManagement.UI.Controls
 			// and InstanceTypeManager_BaseInstance(which represents 
 			// the instance of control) is spawned and thrown away for 
 			// each iteration of Children, resulting in lose of important state information
-			Control ctrl = curcontrol.FindControl( "SharedSchedule" ) as Control;
+			Control ctrl = curcontrol.FindControl( "SharedSchedule" );
 			return ctrl as DropDownList;
 
 		}

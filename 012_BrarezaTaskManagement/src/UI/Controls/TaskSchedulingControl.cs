@@ -354,7 +354,7 @@ namespace Brareza.TaskManagement.UI.Controls
                 TaskSchedule ret = null;
                 if(null != CachedTaskSchedule)
                 {
-                    ret = (TaskSchedule)CachedTaskSchedule;
+                    ret = CachedTaskSchedule;
                 }
                 return ret;
             }

@@ -187,7 +187,7 @@ namespace Brareza.TaskManagement.UI.XmlCallback
 
         private void WriteResponse( bool? creatingNew, XmlWriter wr, ECallbackStatus status, string message = null)
         {
-            wr.WriteStartElement((int)status == 0 ? "queryResult" : "error");
+            wr.WriteStartElement(status == ECallbackStatus.Succeeded ? "queryResult" : "error");
             if ( status != ECallbackStatus.Succeeded )
                 wr.WriteAttributeString("code", ((int)status).ToString());
 
