@@ -270,8 +270,7 @@ namespace Brareza.TaskManagement.Data
 		[Obsolete("This method is not used. Use GetTaskVersion(TaskVersionGuid taskVersionGuid, bool strict)")]
 		public ClientTaskData GetTaskVersion(TaskVersionGuid taskVersionGuid)
 		{
-			ClientTaskData retVal = Brareza.TaskManagement.ClientTask.Data.BrarezaSQLDataEngine.GetTaskItemData(taskVersionGuid, true);
-			return retVal;
+			return Brareza.TaskManagement.ClientTask.Data.BrarezaSQLDataEngine.GetTaskItemData(taskVersionGuid, true);
 		}
 
 		/// <summary>
@@ -284,8 +283,7 @@ namespace Brareza.TaskManagement.Data
 		[System.Runtime.TargetedPatchingOptOut("Performance critical")]
 		public ClientTaskData GetTaskVersion(TaskVersionGuid taskVersionGuid, bool strict)
 		{
-			ClientTaskData retVal = Brareza.TaskManagement.ClientTask.Data.BrarezaSQLDataEngine.GetTaskItemData(taskVersionGuid, strict);
-			return retVal;
+			return Brareza.TaskManagement.ClientTask.Data.BrarezaSQLDataEngine.GetTaskItemData(taskVersionGuid, strict);
 		}
 
 		#region Reporting Task Execution Status
@@ -335,8 +333,7 @@ namespace Brareza.TaskManagement.Data
 		[System.Runtime.TargetedPatchingOptOut("Performance critical")]
 		public DataTable LoadTaskInstance(Guid taskInstanceGuid)
 		{
-			var retVal = DataAccessLayer<TaskServer>.Instance.SelectTaskInstanceBaseData(taskInstanceGuid);
-			return retVal;
+			return DataAccessLayer<TaskServer>.Instance.SelectTaskInstanceBaseData(taskInstanceGuid);
 		}
 
 		/// <summary>
@@ -689,8 +686,7 @@ namespace Brareza.TaskManagement.Data
 
 		private static SerializedParameterCollection GetNotFilteredTaskInputProperties(Guid taskInstanceGuid)
 		{
-			SerializedParameterCollection retVal = SerializedParameterListToCollection(DataAccessLayer<TaskServer>.Instance.SelectTaskInputProperties(taskInstanceGuid));
-			return retVal;
+			return SerializedParameterListToCollection(DataAccessLayer<TaskServer>.Instance.SelectTaskInputProperties(taskInstanceGuid));
 		}
 
 		private static SerializedParameterCollection SerializedParameterListToCollection(IList<SerializedParameterDal> paramList)
@@ -849,8 +845,7 @@ namespace Brareza.TaskManagement.Data
 				return String.Empty;
 			}
 
-			string vv = tokenValueObject.ToString();
-			return vv;
+			return tokenValueObject.ToString();
 		}
 
 		private static string SubstituteParameters(string sql, SerializedParameterCollection tokenParams, SqlCommand cmd)

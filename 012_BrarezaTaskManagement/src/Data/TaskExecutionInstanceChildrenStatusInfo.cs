@@ -235,8 +235,7 @@ namespace Brareza.TaskManagement.Data
 			[TargetedPatchingOptOut("Performance critical")]
 			internal string GetChildInstancesCountsStatusText(bool includeTotalCount = false, bool isLowerCase = false)
 			{
-				string result = GetChildInstancesCountsStatusText(CountTotal, CountSucceeded, CountFailed, CountInProgress, CountReplicated, includeTotalCount, isLowerCase);
-				return result;
+				return GetChildInstancesCountsStatusText(CountTotal, CountSucceeded, CountFailed, CountInProgress, CountReplicated, includeTotalCount, isLowerCase);
 			}
 
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -294,8 +293,7 @@ namespace Brareza.TaskManagement.Data
 			internal string GetChildInstancesStatusInPercentsText(bool isShort = true, bool useNameOther = false, bool onlyCompleted = false, bool includeResourcesCount = false, bool isLowerCase = false)
 			{
 				var rp = Resources.GetString("percentReplicated");
-				var r = GetChildInstancesStatusInPercentsText(rp, isShort, useNameOther, onlyCompleted, includeResourcesCount, isLowerCase);
-				return r;
+				return GetChildInstancesStatusInPercentsText(rp, isShort, useNameOther, onlyCompleted, includeResourcesCount, isLowerCase);
 			}
 
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]

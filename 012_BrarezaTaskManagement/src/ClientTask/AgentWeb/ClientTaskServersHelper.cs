@@ -48,8 +48,7 @@ namespace Brareza.TaskManagement.ClientTask.AgentWeb
         [TargetedPatchingOptOut("Performance critical")]
         public static Dictionary<Guid, String> GetTaskServers()
         {
-            var result = DataAccessLayer<TaskServer>.Instance.GetAllRegisteredTaskServersMap(Core.NSResourceGuid);
-            return result;
+            return DataAccessLayer<TaskServer>.Instance.GetAllRegisteredTaskServersMap(Core.NSResourceGuid);
         }
 
         /// <summary>

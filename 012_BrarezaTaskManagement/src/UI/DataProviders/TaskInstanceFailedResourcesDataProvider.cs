@@ -18,8 +18,7 @@ namespace Brareza.TaskManagement.UI.DataProviders
         /// <returns>the failed devices for the task instance</returns>
         public GuidCollection GetResourceData(GuidCollection taskInstanceGuids)
         {
-            GuidCollection retval = new GuidCollection( DataAccessLayer<TaskInstance>.Instance.SelectTaskInstanceFailedResources( taskInstanceGuids ) );
-            return retval;
+            return new GuidCollection( DataAccessLayer<TaskInstance>.Instance.SelectTaskInstanceFailedResources( taskInstanceGuids ) );
         }
     }
 

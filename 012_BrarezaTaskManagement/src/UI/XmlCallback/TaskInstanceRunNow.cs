@@ -167,8 +167,7 @@ namespace Brareza.TaskManagement.UI.XmlCallback
 
 			var guids = GuidOps.AllGuids(new Set<Guid>(postData.Length / 32 + 1), postData);
 
-			var res = guids.Where(guid => guid != Guid.Empty).Select(guid => new TaskInstanceGuid(guid)).ToList();
-			return res;
+			return guids.Where(guid => guid != Guid.Empty).Select(guid => new TaskInstanceGuid(guid)).ToList();
 		}
 
 		private Set<Guid> ReadTaskInstanceGuidCollection()
