@@ -252,8 +252,7 @@ namespace Brareza.WebControls
                 foreach (string tmpObj in aIList)
                 {
                     DataRow tmpRow = tmpTable.NewRow();
-                    string tmpString = ((string)tmpObj);
-                    tmpRow[0] = tmpString;
+                    tmpRow[0] = tmpObj;
                     tmpTable.Rows.Add(tmpRow);
                 }
             }
