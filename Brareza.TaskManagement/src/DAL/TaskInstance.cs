@@ -25,7 +25,7 @@ namespace Brareza.TaskManagement.DAL
         /// list parameter and each row maps to a ReplicatedTaskInstanceRow.
         /// </summary>
         [ProcedureName( "tmGetReplicatedTaskInstances" )]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract List<ReplicatedTaskInstanceRow> GetReplicatedTaskInstances(ICollection<Guid> parentTaskInstanceGuids);
 
         [ProcedureName("tmCompleteServerTaskInstance")]
@@ -67,7 +67,7 @@ namespace Brareza.TaskManagement.DAL
         /// instance.
         /// </summary>
         [ProcedureName("tmSelectTaskInstanceFailedResources")]
-        [CallingConventionByDelimitedList(2147483647)]
+        [CallingConventionByDelimitedList(int.MaxValue)]
         public abstract List<Guid> SelectTaskInstanceFailedResources(IEnumerable<Guid> taskInstanceGuids);
 
         [ProcedureName("tmSelectTaskInstanceChildCounts")]
@@ -151,7 +151,7 @@ namespace Brareza.TaskManagement.DAL
         /// overload calls.
         /// </summary>
         [ProcedureName( "CtsGetUnmanagedComputersNoTS" )]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract List<UnmanagedComputerRow> GetUnmanagedComputersNoTS(ICollection<Guid> resources);
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Brareza.TaskManagement.DAL
         public abstract void UpdateMergedTaskScheduleResources(Guid FromResourceGuid, Guid ToResourceGuid);
 
         [ProcedureName("tmInsertTaskScheduleAssignedResources")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract void InsertTaskScheduleAssignedResources(Guid TaskScheduleGuid, ICollection<Guid> ResourceGuids);
 
         [ProcedureName("tmInsertTaskScheduleAssignedResource")]
@@ -61,7 +61,7 @@ namespace Brareza.TaskManagement.DAL
         /// The resource targets that hold any of the resources.
         /// </summary>
         [ProcedureName("tmGetResourceTargetsGuids")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract List<Guid> GetResourceTargetsGuids(IEnumerable<Guid> ResourceGuids);
 
         [ProcedureName("tmCanDeleteTask")]
@@ -81,7 +81,7 @@ namespace Brareza.TaskManagement.DAL
         public abstract void RestartTaskServerRequests(Guid TaskServerGuid);
 
         [ProcedureName("tmDeleteTaskInstanceRequests")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract void DeleteTaskInstanceRequests(ICollection<Guid> TaskInstanceGuids);
 
         [ProcedureName("tmLoadSchedulesForTask")]

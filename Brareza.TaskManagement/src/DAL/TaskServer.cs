@@ -99,12 +99,12 @@ namespace Brareza.TaskManagement.DAL
 
 #pragma warning disable 618
         [ProcedureName("tmGetClientInformation")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract List<ClientInfoDal> GetClientInformation(ICollection<Guid> ResourceGuids);
 #pragma warning restore 618
 
         [ProcedureName("tmGetClientNames")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         [DataProcessor(StaticProcessor = typeof(SimpleGuidDictionaryProcessor), FullRead = true)]
         public abstract Dictionary<Guid, string> GetClientNames(ICollection<Guid> ResourceGuids);
 
@@ -112,7 +112,7 @@ namespace Brareza.TaskManagement.DAL
         public abstract DataTable GetLatestTaskVersions();
 
         [ProcedureName("tmDeleteTaskInstanceRequests")]
-        [CallingConventionByDelimitedList(2147483647, Delimiter = ",")]
+        [CallingConventionByDelimitedList(int.MaxValue, Delimiter = ",")]
         public abstract void DeleteTaskInstanceRequests(ICollection<Guid> TaskInstanceGuids);
     }
 }

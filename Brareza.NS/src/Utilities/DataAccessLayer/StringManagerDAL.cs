@@ -35,7 +35,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// sql function to do this.
 		/// </returns>
 		[Attributes.RetryOnDeadlock]
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio = 1.0)]
 		public abstract List<BrarezaString> spGetLocalisedStrings(ICollection<DalStringLookup> Strings);
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// Cultures fields of each lookup through the BrarezaString processor.
 		/// </summary>
 		[Attributes.RetryOnDeadlock]
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0, IsForcedReplace = true)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio = 1.0, IsForcedReplace = true)]
 		[Attributes.ProcedureName(nameof(spGetLocalisedStrings))]
 		public abstract List<BrarezaString> spLookupLocalisedStrings([Batching.DataProcessor(
 			 StaticProcessor = typeof(BrarezaString), 
@@ -66,12 +66,12 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// Retries on primary-key violation as well as deadlock, so concurrent inserts of the same
 		/// key are repeated rather than failing.
 		/// </summary>
-		[Attributes.CallingConventionByDelimitedList(2147483647)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue)]
 		[Attributes.RetryOnPKViolation]
 		[Attributes.RetryOnDeadlock]
 		public abstract void spSetStringBulk(Guid itemGuid, ICollection<DalString> strings);
 
-		[Attributes.CallingConventionByDelimitedList(2147483647)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue)]
 		[Attributes.RetryOnDeadlock]
 		public abstract void spSetStrings(ICollection<DalStringSet> Strings);
 
@@ -79,7 +79,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// Gives the ability for clearer method overload call resolution.
 		/// Allowing specialization of the method call used by templates for common types.
 		/// </summary>
-		[Attributes.CallingConventionByDelimitedList(2147483647)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue)]
 		[Attributes.RetryOnDeadlock]
 		[Attributes.ProcedureName(nameof(spSetStrings))]
 		public abstract void spSetStringsGeneric(ICollection<DalStringSet> Strings);
@@ -88,7 +88,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// If you use this method your input <paramref name="Strings"/> <b>MUST BE UNIQUE</b>
 		/// </summary>
 		[Attributes.RetryOnDeadlock]
-		[Attributes.CallingConventionByDelimitedList(2147483647)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue)]
 		[Attributes.ProcedureName(nameof(spSetStrings))]
 		public abstract void spSetStringsUnique([Batching.DataProcessor(StaticProcessor = typeof(UniqueDalStringSetList),
 			EnclosedFieldNames = nameof(DalStringSet.BaseGuids) + "," + nameof(DalStringSet.StringRefs) + "," + nameof(DalStringSet.Cultures) + "," + nameof(DalStringSet.Strings), 
@@ -133,18 +133,18 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		public abstract void spCloneItemStrings(Guid oldItemGuid, Guid newItemGuid);
 
 		[Attributes.RetryOnDeadlock]
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio=1.0)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio=1.0)]
 		public abstract List<StringRow> spGetLocalisedItemStrings(IList<Guid> BaseGuids, string StringRef, string Culture);
 
 		//ICO = Implicit Cross Overload.
 		//Currently we cannot use IList overrides that serialize as the same as a ICollection override.
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio = 1.0)]
 		[Attributes.RetryOnDeadlock]
 		[Attributes.ProcedureName("spGetLocalisedItemStrings")]
 		public abstract List<StringRow> spGetLocalisedItemStringsICO(ICollection<Guid> BaseGuids, string StringRef, string Culture);
 		
 		[Attributes.RetryOnDeadlock]
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio = 1.0)]
 		public abstract List<BrarezaString> spGetLocalisedItemStrings2(IList<Guid> BaseGuids, string StringRef, string Culture);
 
 		/// <summary>
@@ -152,7 +152,7 @@ namespace Brareza.NS.Utilities.DataAccessLayer
 		/// </summary>
 		[Attributes.RetryOnDeadlock]
 		[Attributes.ProcedureName(nameof(spGetLocalisedItemStrings2))]
-		[Attributes.CallingConventionByDelimitedList(2147483647, ResultCountRatio = 1.0)]
+		[Attributes.CallingConventionByDelimitedList(int.MaxValue, ResultCountRatio = 1.0)]
 		public abstract LocalizedItemStringMap<SimpleBrarezaString> spGetLocalisedItemStrings2AsSimpleMap(ICollection<Guid> BaseGuids, string StringRef, string Culture);
 
 		/// <summary>
