@@ -45,7 +45,7 @@ namespace Brareza.Common
             for (; ex != null; ex = ex.InnerException)
             {
                 SqlException sqlException = ex as SqlException;
-                if (sqlException != null && sqlException.Number == 1205)
+                if (sqlException != null && sqlException.Number == Brareza.NS.ErrorCode.SQL_DEADLOCKVICTIM)
                     return true;
             }
             return false;
