@@ -62,7 +62,7 @@ namespace Brareza.Diagnostics.UI.Controls
                 this.parent = parent;
                 // The timer is created disabled (due time -1) and only armed by ScheduleResync
                 // when ResyncDelay is positive.
-                this.timer = new System.Threading.Timer(new TimerCallback(this.ResyncCallback), null, -1, -1);
+                this.timer = new System.Threading.Timer(new TimerCallback(this.ResyncCallback), null, Timeout.Infinite, Timeout.Infinite);
                 parent.Disposed += new EventHandler(this.ParentDisposed);
 
                 this.invalidateRowSetDelegate = new InvalidateRowSetDelegate(this.InvalidateRowSet);
@@ -337,7 +337,7 @@ namespace Brareza.Diagnostics.UI.Controls
                     else if (this.parent.resyncDelay == 0)
                         this.ResyncCallback(null);
                     else if (!this.stopped)
-                        this.timer.Change(parent.resyncDelay, -1);
+                        this.timer.Change(parent.resyncDelay, Timeout.Infinite);
                 }
             }
 
