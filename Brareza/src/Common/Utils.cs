@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Security.Cryptography;
 using System.Text;
@@ -42,13 +41,7 @@ namespace Brareza.Common
         /// </summary>
         public static bool IsSqlDeadlockException(Exception ex)
         {
-            for (; ex != null; ex = ex.InnerException)
-            {
-                SqlException sqlException = ex as SqlException;
-                if (sqlException != null && sqlException.Number == Brareza.NS.ErrorCode.SQL_DEADLOCKVICTIM)
-                    return true;
-            }
-            return false;
+            return Brareza.DotNetLib.Data.DbHelper.IsDeadlockException(ex);
         }
 
         /// <summary>
