@@ -167,6 +167,17 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void AssetStatusSubscriberChangesOnlyAssetsTheUserMayModify()
+		{
+			var canChange = typeof(Brareza.AssetContractCommon.NPSubscribers.AssetStatusSubscriber).GetMethod("CanChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			var subscriber = new Brareza.AssetContractCommon.NPSubscribers.AssetStatusSubscriber();
+			var asset = new Brareza.Resource.StandardResources.FixedAssetResource { ItemAttributes = Brareza.NS.ItemManagement.ItemAttributes.CanRead | Brareza.NS.ItemManagement.ItemAttributes.CanModify };
+			Assert.True((bool)canChange.Invoke(subscriber, new object[] { asset }));
+			asset.ItemAttributes = Brareza.NS.ItemManagement.ItemAttributes.CanRead;
+			Assert.False((bool)canChange.Invoke(subscriber, new object[] { asset }));
+		}
+
+		[Fact]
 		public void AccessKeyButtonRendersACaptionHoldingAnAmpersand()
 		{
 			var button = new AccessKeyButton { ID = "save", Text = "Sa_v_e & Close" };

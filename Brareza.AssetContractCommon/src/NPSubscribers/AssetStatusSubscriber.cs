@@ -152,9 +152,9 @@ namespace Brareza.AssetContractCommon.NPSubscribers
             if ((int)(item.ItemAttributes & ItemAttribute.UserIsOwner) == (int)ItemAttribute.UserIsOwner ||
                 (int)(item.ItemAttributes & (ItemAttribute.CanRead | ItemAttribute.CanModify)) == (int)(ItemAttribute.CanRead | ItemAttribute.CanModify) ||
                 (int)(item.ItemAttributes & ItemAttribute.CanModify) == (int)ItemAttribute.CanModify)
-                return false;
+                return true;
 
-            return true;
+            return false;
         }
 
         #endregion
