@@ -220,8 +220,9 @@ namespace Brareza.AssetContractCommon.EditFilters
 			//get it from store
 			GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.Default);
 			if (globals == null) return new List<EditFilter>();
-			globals.GlobalFilters.RemoveAll(f => f.AppliedResourceTypeGuid != Guid.Empty && !SecurityAssistant.CurrentUserHasReadAccess(f.AppliedResourceTypeGuid));
-			return globals.GlobalFilters;
+			List<EditFilter> filters = new List<EditFilter>(globals.GlobalFilters);
+			filters.RemoveAll(f => f.AppliedResourceTypeGuid != Guid.Empty && !SecurityAssistant.CurrentUserHasReadAccess(f.AppliedResourceTypeGuid));
+			return filters;
 		}
 		
 		/// <summary>Extracts all filters, both user and global, from the saved settings.</summary>
@@ -251,11 +252,14 @@ namespace Brareza.AssetContractCommon.EditFilters
 		/// <param name="isFilterModified">is the filter new or existing?</param>
 		public void Save(FilterDefinition f, bool isFilterModified)
 		{
+			//the global filters change only with the privilege the bulk save checks
+			bool canSaveGlobal = (f.IsGlobal || isFilterModified) && UserContext.GetContext().EffectivePrivileges.Contains(GeneralConstants.CreateGlobalViewsPrivilege);
+			if (f.IsGlobal && !canSaveGlobal) return;
 			//delete single filter with current name if asked
 			if (isFilterModified)
 			{
 				if (f.IsGlobal)	DeleteUserFilter(f.Filter.Name);
-				else DeleteGlobalFilter(f.Filter.Name);
+				else if (canSaveGlobal) DeleteGlobalFilter(f.Filter.Name);
 			}
 
 			if (f.IsGlobal)
