@@ -124,7 +124,6 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                 PrivilegeCollection Privilege = PrivilegePermission.GetEffectivePrivileges();
                 if (Privilege.Contains(SecurityPrivilegeConstant.CreateFilters))
                 {
-                    // An empty filter GUID only adds a message, yet the method still returns true.
                     if (FilterGuid != Guid.Empty)
                     {
                         Guid EditGuid = FilterGuid;
@@ -162,11 +161,13 @@ namespace Brareza.AssetContractCommon.Operation.ItemActions
                     else
                     {
                         Msgs.Add(new StatusMsg(StatusType.Error, resMgr.SELECT_COLLECTION_MSG));
+                        return false;
                     }
                 }
                 else
                 {
                     Msgs.Add(new StatusMsg(StatusType.Error, resMgr.NOCREATECOLLECTIONPRIVILEGE));
+                    return false;
                 }
                 return true;
             }
