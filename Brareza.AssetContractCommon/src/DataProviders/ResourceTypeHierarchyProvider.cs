@@ -77,7 +77,7 @@ namespace Brareza.AssetContractCommon.DataProviders
         /// <param name="strSql"></param>
         public ResourceTypeHierarchyProvider(string strSql)
         {
-            // A query given here is stored, but tree building does not read it.
+            // A query given here builds the tree in place of the default procedure.
             m_treeSqlQuery = strSql;
         }
   
@@ -96,6 +96,8 @@ namespace Brareza.AssetContractCommon.DataProviders
 
             try
 			{
+				if (!String.IsNullOrEmpty(m_treeSqlQuery))
+					return BuildNodesFromQuery(m_treeSqlQuery);
 				string rootText = String.Empty;
 				// An unknown resource type leaves the root title empty, and the tree is still
 				// built.
