@@ -40,16 +40,14 @@ namespace Brareza.AssetContractCommon.Reports
         protected bool m_PopulateChecked = false;
 
         /// <summary>
-        /// The list is built at most once per instance; the flag is set before the run, so a failed
-        /// run is not retried.
+        /// The list is built at most once per instance; the flag is set once the list is built and
+        /// sorted, so a failed run is tried again on the next check.
         /// </summary>
         protected void EnsureListPopulated()
         {
             //Only do this once
             if (m_PopulateChecked)
                 return;
-
-            m_PopulateChecked = true;
 
             if (m_DatasourceGuid != Guid.Empty)
             {
@@ -105,6 +103,7 @@ namespace Brareza.AssetContractCommon.Reports
             // The sort must happen after all values are added, because IsValid uses a binary
             // search that needs a sorted list.
             m_disallowedValues.Sort();
+            m_PopulateChecked = true;
         }
 
         /// <summary>
