@@ -518,7 +518,11 @@ namespace Brareza.Profiling.IO
 		{
 			get
 			{
-				return Marshal.ReadInt32( viewPointer );
+				// The header is shared with the peer: an offset outside this view would drive the copies past it.
+				int value = Marshal.ReadInt32( viewPointer );
+				if ( value < SharedHeaderSize || value >= mappingSize )
+					throw new IOException( "The shared offset lies outside the memory mapping." );
+				return value;
 			}
 			set
 			{
@@ -537,7 +541,10 @@ namespace Brareza.Profiling.IO
 		{
 			get
 			{
-				return Marshal.ReadInt32( viewPointer, 4 );
+				int value = Marshal.ReadInt32( viewPointer, 4 );
+				if ( value < 0 || value > mappingSize - SharedHeaderSize )
+					throw new IOException( "The shared length exceeds the memory mapping." );
+				return value;
 			}
 			set
 			{
