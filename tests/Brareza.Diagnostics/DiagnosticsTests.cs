@@ -10,6 +10,7 @@ using Brareza.Diagnostics.IO;
 using Brareza.Diagnostics.Logging;
 using Brareza.Diagnostics.Support;
 using Brareza.Diagnostics.Utility;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Brareza.Tests
@@ -131,6 +132,37 @@ namespace Brareza.Tests
                     if (Directory.Exists(folder))
                         Directory.Delete(folder, true);
                 }
+            }
+        }
+
+        [Fact]
+        public void RegistrySettingReadsBackWhatSetSettingWrote()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "CoreSettingsTest" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Config"));
+            File.WriteAllText(Path.Combine(folder, "Config", "CoreSettings.config"), "<coreSettings><customSettings>"
+                + "<customSetting key=\"TestsSetting\" type=\"registry\" regKey=\"Notification Server\" regValue=\"TestsSetting\"/>"
+                + "</customSettings></coreSettings>");
+            const string server = @"HKEY_LOCAL_MACHINE\Software\Brareza\eXpress\Notification Server";
+            object savedPath = Registry.GetValue(server, "InstallPath", null);
+            Registry.SetValue(server, "InstallPath", folder);
+            try
+            {
+                Assert.NotNull(ConfigurationSupport.GetCoreSettingsData(false));
+                ConfigurationSupport.SetSetting("TestsSetting", "on");
+                Assert.Equal("on", ConfigurationSupport.GetSetting("TestsSetting"));
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(server.Substring(@"HKEY_LOCAL_MACHINE\".Length), true))
+                {
+                    key.DeleteValue("TestsSetting", false);
+                    if (savedPath != null)
+                        key.SetValue("InstallPath", savedPath);
+                    else
+                        key.DeleteValue("InstallPath", false);
+                }
+                Directory.Delete(folder, true);
             }
         }
 

@@ -322,7 +322,7 @@ namespace Brareza.Diagnostics.Support
                     }
                     string regKey = regKeyAttr.Value;
                     string regValue = regValueAttr.Value;
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regKey))
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Brareza\\eXpress\\" + regKey))
                     {
                         if (key == null)
                         {
