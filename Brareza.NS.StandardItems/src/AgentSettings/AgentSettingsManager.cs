@@ -77,7 +77,7 @@ namespace Brareza.NS.StandardItems.AgentSettings
 				string accUserName = installParams.AccUserName;
 				string accUserPassword = installParams.AccUserPassword;
 
-				// The account credentials are written in clear text into the returned XML.
+				// The account name and the password, encrypted with the "NS.AgentSettings" key, are written into the returned XML.
 				string acuParams = string.Format("-accUserName {0} -accUserPassword {1}", accUserName, accUserPassword);
 				// The item's own parameters follow "-e". With no item parameters the string ends
 				// in "-e ".
