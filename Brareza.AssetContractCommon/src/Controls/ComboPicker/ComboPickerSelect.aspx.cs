@@ -111,6 +111,23 @@ namespace   Brareza.AssetContractCommon.Controls.ComboPicker
 
 		#endregion
 
+		#region synchronized access
+
+		/// <summary>
+		/// The worker thread enqueues while a reader dequeues, so both take the queue's SyncRoot.
+		/// </summary>
+		public override void Enqueue(Object obj)
+		{
+			lock (SyncRoot) { base.Enqueue(obj); }
+		}
+
+		public override Object Dequeue()
+		{
+			lock (SyncRoot) { return base.Dequeue(); }
+		}
+
+		#endregion
+
 		#region query worker
 
 		/// <summary>
