@@ -129,7 +129,7 @@ namespace Brareza.AssetContractCommon.Controls
                     // linked again below.
                     foreach (DataRow row in dataTable.Rows)
                     { 
-                        ResourceItem so = (Item.GetItem(new Guid(row[m_childAssociationGuidColumnName].ToString())) as ResourceItem); 
+                        ResourceItem so = (Item.GetItem(new Guid(row[m_childAssociationGuidColumnName, row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default].ToString())) as ResourceItem); 
                         if (so != null)
                         {
                             // Assumes the item's type is a key in the map; any other type makes
