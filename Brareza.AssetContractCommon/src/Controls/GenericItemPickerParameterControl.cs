@@ -195,6 +195,7 @@ namespace Brareza.AssetContractCommon.Controls
 					value.Equals( new Guid("B9EE0AB2-AE0E-4867-BF4C-41D4A382163B") ))
 				{
 					m_resourceType = value;
+					m_pickerCtrl.ClassGuid = value.ToString();
 				}
 				else 
 				{
@@ -486,7 +487,7 @@ namespace Brareza.AssetContractCommon.Controls
 		public override void DataBind()
 		{
 			// A Guid is a value type and never equals null, so this check never throws; an unset
-			// filter still reaches the picker as Guid.Empty.
+			// filter leaves the picker's class as it is.
 			if (m_resourceType.Equals( null ))
 			{
 				throw new Brareza.Resource.Exceptions.InvalidResourceTypeGuidException();
