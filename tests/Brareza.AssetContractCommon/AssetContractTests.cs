@@ -185,5 +185,46 @@ namespace Brareza.Tests
 			button.RenderControl(new HtmlTextWriter(text));
 			Assert.Contains("Sa<u>v</u>e &amp; Close</button>", text.ToString());
 		}
+
+		[Fact]
+		public void QueuingQueryKeepsEveryBatchAReaderDequeuesWhileTheWorkerEnqueues()
+		{
+			var queue = new Brareza.AssetContractCommon.Controls.ComboPicker.QueuingQuery("select 1", null);
+			const int batches = 200000;
+			Exception failure = null;
+			var worker = new Thread(() => { try { for (int i = 0; i < batches; i++) queue.Enqueue(i); } catch (Exception e) { failure = e; } });
+			worker.Start();
+			int read = 0;
+			while (worker.IsAlive || queue.Count > 0)
+			{
+				if (queue.Count > 0 && queue.Dequeue() != null)
+					read++;
+			}
+			Assert.Null(failure);
+			Assert.Equal(batches, read);
+		}
+
+		[Fact]
+		public void ItemPickerParameterHandsItsResourceTypeFilterToThePicker()
+		{
+			var control = new GenericItemPickerParameterControl { ResourceTypeFilter = Brareza.AssetContractCommon.GeneralConstants.constCostCenterTypeGuid };
+			control.DataBind();
+			Assert.Equal(Brareza.AssetContractCommon.GeneralConstants.constCostCenterTypeGuid.ToString(), control.ClassGuid);
+		}
+
+		[Fact]
+		public void ResourcePickerOpenerRaisesChange2OnlyWhenTheSelectionChanges()
+		{
+			var picker = new ResourcePickerOpenerControl();
+			int changes = 0;
+			picker.Change2 += (sender, e) => changes++;
+			var returned = (System.Web.UI.HtmlControls.HtmlInputHidden)picker.FindControl("ReturnValue2");
+			string selection = "<Items><Item guid='" + Guid.NewGuid() + "'/></Items>";
+			returned.Value = selection;
+			picker.RaisePostBackEvent("");
+			returned.Value = selection;
+			picker.RaisePostBackEvent("");
+			Assert.Equal(1, changes);
+		}
 	}
 }

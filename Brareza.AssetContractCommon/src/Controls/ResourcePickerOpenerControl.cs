@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -163,7 +164,7 @@ namespace Brareza.AssetContractCommon.Controls
 					}
 					// The comparison runs before SelectedItems is reassigned, so Change2 fires
 					// only for a real change.
-					if(!m_selected.Equals(guidCol))
+					if(!SelectedItems.SequenceEqual(guidCol))
 					{
 						bChanged = true;
 					}
