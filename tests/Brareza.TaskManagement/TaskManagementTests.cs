@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Web;
 using System.Web.UI;
 using System.Xml;
@@ -16,6 +17,7 @@ using Brareza.TaskManagement.Common.ClientTask.Events;
 using Brareza.TaskManagement.Common.Jobs;
 using Brareza.TaskManagement.Jobs;
 using Brareza.TaskManagement.Jobs.Conditions;
+using Brareza.TaskManagement.Policies;
 using Brareza.TaskManagement.Tokens;
 using Brareza.TaskManagement.UI.Controls;
 using Brareza.TaskManagement.UI.Controls.Grid;
@@ -223,6 +225,28 @@ namespace Brareza.Tests
 		public void PreviousOutputWithOnlyThePlaceholderIsAValidationError()
 		{
 			Assert.Throws<ParameterValidationException>(() => new OutputParam().GetParameterValue(true));
+		}
+
+		// The global policy's values come back from its exported XML; a value of a type the policy
+		// does not store is refused when the XML is read.
+		[Fact]
+		public void GlobalPolicyReadsBackItsValuesAndRefusesOtherTypes()
+		{
+			var policy = new GlobalPolicy();
+			policy.Create(Guid.Empty);
+			policy.Values["retries"] = 3;
+			policy.Values["name"] = "nightly";
+			var copy = new GlobalPolicy();
+			copy.Import(policy.Export());
+			Assert.Equal(policy.Values, copy.Values);
+
+			policy.Values["version"] = new Version(1, 0);
+			Assert.Throws<SerializationException>(() => new GlobalPolicy().Import(policy.Export()));
+		}
+
+		private sealed class GlobalPolicy : TaskManagementGlobalPolicy
+		{
+			public Dictionary<string, object> Values => PolicyValues;
 		}
 
 		private sealed class GridHandler : BrarezaGridCallbackHandler

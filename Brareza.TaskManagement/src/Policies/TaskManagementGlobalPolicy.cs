@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Xml;
 using Brareza.DotNetLib.Runtime.Serialization;
 using Brareza.NS.ItemManagement;
@@ -33,7 +36,27 @@ namespace Brareza.TaskManagement.Policies
             XmlNode policyValuesNode = itemNode.SelectSingleNode("policyValues");
             if (policyValuesNode != null)
                 m_policyValues =
-                    (Dictionary<string, object>) BinaryFormatterHelper.Deserialize(policyValuesNode.InnerText);
+                    (Dictionary<string, object>) BinaryFormatterHelper.Deserialize(policyValuesNode.InnerText, new PolicyValuesBinder());
+        }
+
+        /// <summary>
+        /// Admits only the types of the stored policy values dictionary; strings and primitive values
+        /// are read without a binder.
+        /// </summary>
+        private sealed class PolicyValuesBinder : SerializationBinder
+        {
+            private static readonly Type[] StoredTypes =
+            {
+                typeof(Dictionary<string, object>), EqualityComparer<string>.Default.GetType(), typeof(KeyValuePair<string, object>)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = StoredTypes.FirstOrDefault(t => t.FullName == typeName);
+                if (type == null)
+                    throw new SerializationException("Type '" + typeName + "' is not a policy value type.");
+                return type;
+            }
         }
     }
 }

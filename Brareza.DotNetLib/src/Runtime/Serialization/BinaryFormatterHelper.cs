@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Brareza.DotNetLib.Runtime.Serialization
@@ -18,11 +19,11 @@ namespace Brareza.DotNetLib.Runtime.Serialization
             }
         }
 
-        public static object Deserialize(string base64)
+        public static object Deserialize(string base64, SerializationBinder binder = null)
         {
             using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(base64)))
             {
-                return new BinaryFormatter().Deserialize(stream);
+                return new BinaryFormatter { Binder = binder }.Deserialize(stream);
             }
         }
     }
