@@ -57,9 +57,9 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
                     throw new FaultException<OperationFaultDetails>(
                         new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer, LogLevel = OperationFaultLogLevel.Warning },
                         "Called by not allowed Task Server '" + clientTaskServerGuid + "'.");
-                // Trusted servers are also refused: unknown endpoints get one fault, managed
+                // Untrusted servers are refused: unknown endpoints get one fault, managed
                 // computers get the legacy-server fault.
-                case AgentDataProtection.AgentTrustState.Trusted:
+                case AgentDataProtection.AgentTrustState.Untrusted:
                     if(!ComputerResource.IsManagedComputerResource(clientTaskServerGuid))
                     {
                         throw new FaultException<OperationFaultDetails>(
@@ -69,7 +69,7 @@ namespace Brareza.TaskManagement.ClientTask.BaseWeb
                     throw new FaultException<OperationFaultDetails>(
                         new OperationFaultDetails { Code = OperationFaultCode.FailedNotAllowedServer },
                         "Called by legacy Task Server '" + clientTaskServerGuid + "'. Please upgrage Task Server.");
-                // Only trust states other than Iffy and Trusted reach this point and are accepted.
+                // Only trust states other than Iffy and Untrusted reach this point and are accepted.
                 default:
                     break;
                 }
