@@ -15,7 +15,7 @@ namespace Brareza.TaskManagement
     {
 
         private const string LogCategory = "CsrfToken";
-        private static readonly Guid Salt = new Guid(@"CCC4E6D1-1890-4BD2-8BB5-02B52BE379C0");
+        private static readonly Guid Salt = Guid.NewGuid();
 
         private static readonly BoolConfigurationSetting PreferUser =
             new BoolConfigurationSetting("PreferCsrfUserToken", false);
