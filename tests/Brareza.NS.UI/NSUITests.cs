@@ -190,6 +190,19 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void HtmlViewShowsAParameterValueAsText()
+		{
+			Brareza.NS.StandardItems.Query.Report report = new Brareza.NS.StandardItems.Query.Report();
+			report.Queries.CommonParameters.Add(new Brareza.NS.StandardItems.Query.TextParameter("Name", "", "<b>x</b>"));
+			Brareza.NS.UI.Controls.ViewControls.HtmlViewCtrl view = new Brareza.NS.UI.Controls.ViewControls.HtmlViewCtrl();
+			view.DataSource = report;
+			view.View = new Brareza.NS.StandardItems.Query.HtmlView { Document = "<p>%Name%</p>" };
+			StringWriter sw = new StringWriter();
+			view.RenderControl(new HtmlTextWriter(sw));
+			Assert.Contains("&lt;b&gt;x&lt;/b&gt;", sw.ToString());
+		}
+
+		[Fact]
 		public void SpinnerKeepsItsValueWhenItsTextBoxIsNotPosted()
 		{
 			Brareza.NS.UI.Controls.SpinnerControl spinner = new Brareza.NS.UI.Controls.SpinnerControl();

@@ -132,8 +132,19 @@ namespace Brareza.NS.UI.Controls.ViewControls
 		/// <param name="writer">The HtmlWriter object to use to write out the HTML.</param>
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			// Do the parameter markups (from the Query Tree)
-			String RawString = m_DataSource.Queries.ActiveParameters.SubstituteValue( m_View.Document );
+			// Do the parameter markups (from the Query Tree). A value is text, not markup: it is encoded
+			// twice, as the decoding below takes one encoding off.
+			String RawString = m_View.Document.Replace( "\\%", "{PERCENT_DELIMITER}" );
+			foreach ( Brareza.NS.StandardItems.Query.Parameter p in m_DataSource.Queries.ActiveParameters )
+			{
+				if ( !p.Enabled )
+					continue;
+				string value = System.Web.HttpUtility.HtmlEncode( System.Web.HttpUtility.HtmlEncode( p.SubstituteValue( p.SubstituteName ) ) );
+				if ( p.ValueType != SqlDbType.Variant )
+					RawString = RawString.Replace( "'" + p.SubstituteName + "'", value );
+				RawString = RawString.Replace( p.SubstituteName, value );
+			}
+			RawString = RawString.Replace( "{PERCENT_DELIMITER}", "\\%" );
 
 			String localiseContent = this.LocaliseContent( RawString );
 
