@@ -116,6 +116,19 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void SectionHeadingShowsPostedTextAsText()
+        {
+            SectionHeadingCtrl heading = new SectionHeadingCtrl { ID = "heading" };
+            new Page().Controls.Add(heading);
+            NameValueCollection post = new NameValueCollection();
+            post["heading_xml"] = "Text=" + Uri.EscapeDataString("<b>x</b>");
+            heading.LoadPostData(heading.UniqueID, post);
+            StringWriter sw = new StringWriter();
+            heading.RenderControl(new HtmlTextWriter(sw));
+            Assert.Contains("&lt;b&gt;x&lt;/b&gt;", sw.ToString());
+        }
+
+        [Fact]
         public void TabStripInsideNamingContainerSelectsTheClickedTab()
         {
             Page page = new Page();

@@ -232,7 +232,7 @@ namespace Brareza.Common.UI.Controls
 			// Create the label control
 			Label myLabel = new Label();
 			myLabel.ID = "Text";
-			myLabel.Text = this.Text;
+			myLabel.Text = HttpUtility.HtmlEncode(this.Text);
 			myLabel.ForeColor = this.ForeColor;
 			myLabel.BackColor = this.BackColor;
 			if (!DisableCssClass)
