@@ -146,7 +146,7 @@ namespace Brareza.SV.Web.Controls
 							Fill_InstallOnApproval();
 						}
 					}
-					else
+					else if ( m_systemPrivilegeCollection.Contains( Guids.guidSWRDefinition ) )
 					{				
 						GrantPermission();
 					}
