@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Data.SqlClient;
+using Brareza.Database.DataAccessLayer;
+using Brareza.Database.DataAccessLayer.Batching;
 using Brareza.NS.DataAccessLayer;
 using Brareza.NS.Exceptions;
 using Brareza.NS.Installation;
@@ -24,6 +26,22 @@ namespace Brareza.Tests
             var ex = Assert.Throws<DatabaseNotReadyException>(() => ItemHelper.GetLocalisedItemNames(ref items));
             Assert.IsType<SqlException>(ex.InnerException);
             Assert.NotNull(DataAccessLayer<TaskManagementDal>.Instance);
+        }
+
+        [Fact]
+        public void CsvCombinerFoldedFromItsInitialValueHasNoLeadingComma()
+        {
+            var combiner = new CsvStringBatchCombiner();
+            object csv = combiner.GetInitialValue();
+            foreach (string batch in new[] { "a", "b" }) csv = combiner.Combine(csv, batch);
+            Assert.Equal("a,b", csv);
+        }
+
+        [Fact]
+        public void GeneratedProcDeclaresStringParametersWithALength()
+        {
+            string proc = ProcGenerator.Generate("select @name", "p", ProcGenerator.GetParams("select @name"));
+            Assert.Contains("@name nvarchar(max)", proc);
         }
     }
 }

@@ -14,8 +14,9 @@ namespace Brareza.Database.DataAccessLayer.Batching
 		public override string Combine(string o1, string o2)
 		{
 			// No escaping or trimming is done, so values that contain commas can't be split apart
-			// again. Null inputs become empty text, so "a" and null give "a,".
-			return o1 + "," + o2;
+			// again. Null inputs become empty text, so "a" and null give "a,". An empty running
+			// value, such as the initial one, gives o2 alone, so the result has no leading comma.
+			return string.IsNullOrEmpty(o1) ? o2 : o1 + "," + o2;
 		}
 
 		#endregion
