@@ -6,10 +6,12 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
 using Brareza.DotNetLib.Data;
+using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
 using Xunit;
 
@@ -91,6 +93,14 @@ namespace Brareza.Tests
 				reader.WaitUtilEOF();
 			}
 			Assert.Equal(new[] { new string('a', 127), "b" }, lines);
+		}
+
+		[Fact]
+		public void InfinityFormatsAsEmptyTextInsteadOfLoopingForever()
+		{
+			var run = Task.Run(() => FormatOps.FormatLargeNumber(double.PositiveInfinity, 0) + FormatOps.FormatMemorySize(double.NegativeInfinity));
+			Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+			Assert.Equal("", run.Result);
 		}
 
 		[Fact]

@@ -14,11 +14,12 @@ namespace Brareza.DotNetLib.Logging
 
 		/// <summary>
 		/// Divides by 1000 until the value is below 1000 and adds the matching suffix. For example,
-		/// 1536000 at level 0 gives "1.5 M". The sign is dropped. NaN gives an empty string.
+		/// 1536000 at level 0 gives "1.5 M". The sign is dropped. NaN and infinity give an empty
+		/// string.
 		/// </summary>
 		public static string FormatLargeNumber( double nValue, int nLevel )
 		{
-			if ( Double.IsNaN( nValue ) )
+			if ( Double.IsNaN( nValue ) || Double.IsInfinity( nValue ) )
 			{
 				return string.Empty;
 			}
@@ -41,11 +42,11 @@ namespace Brareza.DotNetLib.Logging
 
 		/// <summary>
 		/// Divides by 1024 per level. For example, 1536 at level 0 gives "1.50 KB", and 500 gives
-		/// "500 B". The sign is dropped.
+		/// "500 B". The sign is dropped. NaN and infinity give an empty string.
 		/// </summary>
 		public static string FormatMemorySize( double nValue, int nLevel = 0 )
 		{
-			if ( Double.IsNaN( nValue ) )
+			if ( Double.IsNaN( nValue ) || Double.IsInfinity( nValue ) )
 			{
 				return string.Empty;
 			}
