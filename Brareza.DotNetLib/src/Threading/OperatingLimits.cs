@@ -143,10 +143,11 @@ namespace Brareza.DotNetLib.Threading
             get
             {
                 // Fast path without the lock; the value is only re-read every sixty seconds, when
-                // the timer clears it.
-                if(null != _statusProcessingMemoryLimit)
+                // the timer clears it. The timer may clear it at any time, so it is read once.
+                long? limit = _statusProcessingMemoryLimit;
+                if(null != limit)
                 {
-                    return _statusProcessingMemoryLimit.Value;
+                    return limit.Value;
                 }
 
                 lock (SyncRoot)
@@ -173,17 +174,19 @@ namespace Brareza.DotNetLib.Threading
                         // A read failure is treated as no limit rather than failing the caller.
                         _statusProcessingMemoryLimit = -1;
                     }
+
+                    limit = _statusProcessingMemoryLimit;
                 }
 
                 // Logged on every read with a positive limit when tracing is on, not only when it
                 // is loaded.
-                if (0 < _statusProcessingMemoryLimit.Value && 0 < LogHelper.Caching && SellarixLog.IsTrace)
+                if (0 < limit.Value && 0 < LogHelper.Caching && SellarixLog.IsTrace)
                 {
                     SellarixLog.ReportProfile("Operating limit loaded: [statusProcessingMemoryLimit]="
-                               + FormatOps.FormatMemorySize(_statusProcessingMemoryLimit.Value, 0), new object[0]);
+                               + FormatOps.FormatMemorySize(limit.Value, 0), new object[0]);
                 }
 
-                return _statusProcessingMemoryLimit.Value;
+                return limit.Value;
             }
         }
 
