@@ -76,7 +76,7 @@ namespace Brareza.DotNetLib
         /// </summary>
         [DllImport( "advapi32.dll", SetLastError = true )]
         internal static extern bool DuplicateTokenEx(
-            SafeTokenHandle existingToken,
+            SafeHandle existingToken,
             uint dwDesiredAccess,
             ref SecurityAttributes lpTokenAttributes,
             SecurityImpersonationLevel impersonationLevel,
@@ -84,14 +84,15 @@ namespace Brareza.DotNetLib
             out SafeTokenHandle phNewToken );
 
         /// <summary>
-        /// The information is passed by value as a 32-bit number, so these overloads only suit
-        /// classes whose data is a single UInt32, such as TokenSessionId. Pass 4 as the length.
+        /// The information is a single 32-bit number, so these overloads only suit classes whose
+        /// data is a single UInt32, such as TokenSessionId. Pass 4 as the length. The API takes a
+        /// pointer to the data, so the first overload passes it by reference.
         /// </summary>
         [DllImport( "advapi32.dll", SetLastError = true )]
         internal static extern bool SetTokenInformation(
             SafeTokenHandle tokenHandle,
             TokenInformationClass tokenInformationClass,
-            UInt32 tokenInformation,
+            ref UInt32 tokenInformation,
             UInt32 tokenInformationLength );
 
         [DllImport( "advapi32.dll", SetLastError = true )]

@@ -41,7 +41,7 @@ namespace Brareza.DotNetLib.Threading {
         /// </summary>
         /// <param name="token">Token.</param>
         /// <returns>Pramary token.</returns>
-        static SafeTokenHandle DuplicateUserToken(SafeTokenHandle token) {
+        static SafeTokenHandle DuplicateUserToken(SafeHandle token) {
             if (token == null) {
                 throw new ArgumentNullException(nameof(token));
             }
@@ -563,7 +563,7 @@ namespace Brareza.DotNetLib.Threading {
                             if (token != null) {
                                 // The result is not checked. If this fails, the token keeps its
                                 // original session and creation goes on.
-                                NativeMethods.SetTokenInformation(token, NativeMethods.TokenInformationClass.TokenSessionId, sessionId, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sessionId));
+                                NativeMethods.SetTokenInformation(token, NativeMethods.TokenInformationClass.TokenSessionId, ref sessionId, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sessionId));
                                 if (!NativeMethods.CreateProcessAsUser(
                                     token,
                                     null,
@@ -581,16 +581,19 @@ namespace Brareza.DotNetLib.Threading {
                                 }
                             }
                             else {
-                                // With no user name, the caller's own token is used in the same
-                                // way.
+                                // With no user name, a primary duplicate of the caller's own token
+                                // (an impersonation token while the thread impersonates) is used
+                                // in the same way, so the caller's token keeps its session.
                                 WindowsIdentity current = WindowsIdentity.GetCurrent();
+                                SafeTokenHandle primaryToken = null;
                                 try {
                                     if (current == null) {
                                         throw new Exception("Failed to obtain current user token.");
                                     }
-                                    NativeMethods.SetTokenInformation(current.Token, NativeMethods.TokenInformationClass.TokenSessionId, sessionId, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sessionId));
+                                    primaryToken = DuplicateUserToken(current.AccessToken);
+                                    NativeMethods.SetTokenInformation(primaryToken, NativeMethods.TokenInformationClass.TokenSessionId, ref sessionId, (uint)System.Runtime.InteropServices.Marshal.SizeOf(sessionId));
                                     if (!NativeMethods.CreateProcessAsUser(
-                                        current.Token,
+                                        primaryToken,
                                         null,
                                         commandLine,
                                         ref processAttributes,
@@ -608,6 +611,7 @@ namespace Brareza.DotNetLib.Threading {
                                 finally {
                                     if (current != null)
                                         ((IDisposable)current).Dispose();
+                                    SafeOps.SafeDispose(ref primaryToken);
                                 }
                             }
 
