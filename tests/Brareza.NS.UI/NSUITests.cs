@@ -145,6 +145,25 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void PackageServerStatisticsKeepsItsTableMarkupOnPostBack()
+		{
+			// Both requests post back, as a first request's counts need the database; the first sets the markup as OnLoad does.
+			string viewState = "", html = null;
+			for (int request = 0; request < 2; request++)
+			{
+				StringWriter output = NewContext("http://127.0.0.1/", "__VIEWSTATE=" + HttpUtility.UrlEncode(viewState), new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+				Brareza.NS.UI.SiteServer.PackageServer.PsAggregateStatisticsControl control = new Brareza.NS.UI.SiteServer.PackageServer.PsAggregateStatisticsControl { ServersWithService = new List<Guid>(), AllServers = new List<Guid>() };
+				object part = control.GetType().GetField("_tablePart1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+				if (request == 0) control.Load += delegate { part.GetType().GetProperty("Text").SetValue(part, "<table id=\"stats\">", null); };
+				new TestPage(control).ProcessRequest(HttpContext.Current);
+				HttpContext.Current.Response.Flush();
+				html = output.ToString();
+				viewState = System.Text.RegularExpressions.Regex.Match(html, "__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+			}
+			Assert.Contains("<table id=\"stats\">", html);
+		}
+
+		[Fact]
 		public void BlockoutRunsDailyFromItsStartForItsDurationPastMidnight()
 		{
 			XmlDocument doc = new XmlDocument();

@@ -26,9 +26,9 @@ namespace Brareza.NS.UI.SiteServer.PackageServer
 	{
 		private DefaultAggregateStatisticsControl _defaultChart;
 		private Dundas.Charting.WebControl.Chart _chart;
-		private LiteralControl _tablePart1;
-		private LiteralControl _tablePart2;
-		private LiteralControl _tablePart3;
+		private Literal _tablePart1;
+		private Literal _tablePart2;
+		private Literal _tablePart3;
 
 		public PsAggregateStatisticsControl(): base(HtmlTextWriterTag.Div) {}
 
@@ -99,9 +99,9 @@ namespace Brareza.NS.UI.SiteServer.PackageServer
 		
 		protected override void CreateChildControls()
 		{
-			_tablePart1 = new LiteralControl();
-			_tablePart2 = new LiteralControl();
-			_tablePart3 = new LiteralControl();
+			_tablePart1 = new Literal();
+			_tablePart2 = new Literal();
+			_tablePart3 = new Literal();
 			_defaultChart = new DefaultAggregateStatisticsControl();
 			_chart = new Chart();
 		 
