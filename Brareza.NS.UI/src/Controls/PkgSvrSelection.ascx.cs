@@ -866,13 +866,13 @@ namespace Brareza.NS.UI.Controls
 
                 PkgSvrSelectionFilter result = PkgSvrSelectionFilter.ShowAll;
 
-                // The comparison is case-sensitive, while the item values are "ShowAll",
-                // "Assigned" and "Unassigned", so an unmatched value falls back to ShowAll.
-                if( 0 == String.Compare( "ALL", ddFilter.SelectedValue ) )
+                // The item values are "ShowAll", "Assigned" and "Unassigned", compared ignoring
+                // case; an unmatched value falls back to ShowAll.
+                if( 0 == String.Compare( "SHOWALL", ddFilter.SelectedValue, true ) )
                     result = PkgSvrSelectionFilter.ShowAll;
-                else if( 0 == String.Compare( "ASSIGNED", ddFilter.SelectedValue ) )
+                else if( 0 == String.Compare( "ASSIGNED", ddFilter.SelectedValue, true ) )
                     result = PkgSvrSelectionFilter.Assigned;
-                else if( 0 == String.Compare( "UNASSIGNED", ddFilter.SelectedValue ) )
+                else if( 0 == String.Compare( "UNASSIGNED", ddFilter.SelectedValue, true ) )
                     result = PkgSvrSelectionFilter.Unassigned;
 
                 return result;
@@ -1113,9 +1113,8 @@ namespace Brareza.NS.UI.Controls
 
                     tmpTblCmd.CommandType   = CommandType.StoredProcedure;
                     tmpTblCmd.Parameters.Clear();
-                    // Any method other than PackageServer or Site leaves the insert text in place;
-                    // BindGrid only passes Individual or Site, so only Site ever selects a
-                    // procedure here.
+                    // Any method other than Individual or Site leaves the insert text in place;
+                    // BindGrid only passes Individual or Site.
                     tmpTblCmd.Parameters.AddWithValue( "@PackageGuid", m_packageGuid );
                     {
                         SqlDataAdapter adpTbl = (SqlDataAdapter)dbContext.CreateDataAdapter( tmpTblCmd );
