@@ -180,8 +180,9 @@ namespace Brareza.NS.UI.Controls.ViewControls
             toolBar.Add(FindAgainButton);
             toolBar.Add(RightClickButton);
 
-            // Every button starts hidden and disabled; OnPreRender shows and enables them once the
-            // data and handlers are known.
+            // Every button starts hidden and disabled; a subclass enables the buttons its view
+            // supports. OnPreRender shows them, enables Refresh once it has a handler and keeps
+            // Copy and the find buttons enabled only while there is data.
             SetEnabled(RefreshButton, false);
             SetEnabled(FindButton, false);
             SetEnabled(RightClickButton, false);
