@@ -80,6 +80,14 @@ namespace Brareza.Tests
             Assert.Equal(7, watcher.Value);
         }
 
+        // A tree filter with no item classes filters nothing out.
+        [Fact]
+        public void ItemClassFilterWithoutClassesFiltersNothingOut()
+        {
+            var nodes = new Brareza.Common.Collections.Generic.Set<Brareza.NS.Tree.TreeNodeId> { new Brareza.NS.Tree.TreeNodeId(Guid.NewGuid(), Guid.NewGuid()) };
+            Assert.Empty(new Brareza.NS.Tree.Filters.ItemClassesTreeFilter().Filter(nodes, new Brareza.NS.Tree.TreeFragment()));
+        }
+
         [Fact]
         public void EnglishRegionLocalizationChainEndsInTheInvariantCulture()
         {

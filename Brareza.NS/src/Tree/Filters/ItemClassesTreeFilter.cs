@@ -42,7 +42,7 @@ namespace Brareza.NS.Tree.Filters
         {
             if(nodes == null || _itemClasses == null || _itemClasses.Count == 0)
             {
-                return new Set<TreeNodeId>(nodes);
+                return new Set<TreeNodeId>();
             }
             
             Set<Guid> matches = DataAccessLayer<ItemHelperDal>.Instance.spFilterNonResourceItemGuidsByClassGuidsIEnumerable(nodes.Where(n => ! tree.NodeLookup[n].IsFolder).Select(n => n.EntityId), _itemClasses, _includeInheritedClasses);
