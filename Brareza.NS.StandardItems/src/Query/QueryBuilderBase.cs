@@ -881,6 +881,7 @@ namespace Brareza.NS.StandardItems.Query
 			public QueryBuilderBase( XmlNode datasource )
 			{
 				// If this passed in as NULL, we have a problem.
+				this.m_datasource = new QueryTemplate();
 				this.m_datasource.FromXml( datasource.OuterXml );
 
 				Init();
