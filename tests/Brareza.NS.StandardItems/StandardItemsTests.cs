@@ -4,10 +4,14 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Brareza.Common;
 using Brareza.NS.Discovery;
 using Brareza.NS.Exceptions;
+using Brareza.NS.Configuration;
 using Brareza.NS.Installation;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems;
@@ -41,6 +45,44 @@ namespace Brareza.Tests
             Assert.False(legacy.SendEmail);
             Assert.Equal("a@b.test", legacy.EmailAddress);
             Assert.Equal("Old", legacy.EmailSubject);
+        }
+
+        private class SendingEmailAction : NPEmailMsgSubscriber
+        {
+            public void Send() { OnNPMessage(new Brareza.NS.StandardItems.Policies.NotificationPolicy(), new Brareza.NS.StandardItems.NSMessaging.NPMessage { ResultsData = new DataSet() }); }
+        }
+
+        // An email action with a Cc address sends the message to it as well.
+        [Fact]
+        public void EmailActionSendsToTheCcAddress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Core.Settings["SMTPServer"] = "127.0.0.1";
+            Core.Settings["SMTPPort"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var commands = new System.Collections.Generic.List<string>();
+            Task server = Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                {
+                    writer.WriteLine("220 test");
+                    bool data = false;
+                    for (string line; (line = reader.ReadLine()) != null && line != "QUIT";)
+                    {
+                        if (data && line != ".") continue;
+                        commands.Add(line);
+                        data = line == "DATA";
+                        writer.WriteLine(data ? "354 go" : "250 ok");
+                    }
+                    writer.WriteLine("221 bye");
+                }
+            });
+            new SendingEmailAction { ToAddress = "to@example.test", FromAddress = "from@example.test", CcAddress = "cc@example.test", SubjectLine = "s", MessageBody = "b" }.Send();
+            server.Wait(10000);
+            listener.Stop();
+            Assert.Contains(commands, c => c.StartsWith("RCPT TO:") && c.Contains("cc@example.test"));
         }
 
         [Fact]
@@ -211,6 +253,20 @@ namespace Brareza.Tests
             var task = new StoppableTask();
             task.Stop();
             Assert.True(task.Stopped);
+        }
+
+        private class XmlQueryBuilder : QueryBuilderBase
+        {
+            public XmlQueryBuilder(System.Xml.XmlNode datasource) : base(datasource) { }
+        }
+
+        // A query builder made from a query template's XML reads that template.
+        [Fact]
+        public void QueryBuilderReadsItsTemplateFromXml()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(new QueryTemplate { SourceString = "select 1" }.ToXml());
+            Assert.Equal("select 1", new XmlQueryBuilder(doc.DocumentElement).Datasource.SourceString);
         }
 
         private class SnapshotReport : Report

@@ -12,10 +12,10 @@ namespace Brareza.NS.Utilities
 	public class MailStdScripting
 	{
 		/// <summary>
-		/// Sends the HTML body to the recipients (separated by ',' or ';'); priority is a
-		/// MailPriority value (0 normal, 1 low, 2 high).
+		/// Sends the HTML body to the recipients and the cc recipients (separated by ',' or ';');
+		/// priority is a MailPriority value (0 normal, 1 low, 2 high).
 		/// </summary>
-		public void SendSMTP(string from, string to, string subject, string body, int priority)
+		public void SendSMTP(string from, string to, string subject, string body, int priority, string cc = null)
 		{
 			SMTPSettings settings = new SMTPSettings();
 			using (MailMessage message = new MailMessage())
@@ -23,6 +23,8 @@ namespace Brareza.NS.Utilities
 				message.From = string.IsNullOrEmpty(settings.SMTPFromName) ? new MailAddress(from) : new MailAddress(from, settings.SMTPFromName);
 				foreach (string address in to.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
 					message.To.Add(address.Trim());
+				foreach (string address in (cc ?? string.Empty).Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+					message.CC.Add(address.Trim());
 				message.Subject = subject;
 				message.Body = body;
 				message.IsBodyHtml = true;

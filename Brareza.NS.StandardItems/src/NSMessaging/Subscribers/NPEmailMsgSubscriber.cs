@@ -355,12 +355,12 @@ namespace Brareza.NS.StandardItems.NSMessaging.Subscribers
                         replacedFromAddress = smtpSettings.SMTPFromAddress;
 					}
                     replacedMsgBody = "<html><body>" + replacedMsgBody + "</body></html>";
-                    // The Cc address is macro-replaced above but is not passed to SendSMTP here.
                     emailMan.SendSMTP(replacedFromAddress
 											, replacedToAddress
 											, replacedSubject
 											, replacedMsgBody
-                                            , 0);
+                                            , 0
+                                            , replacedCcAddress);
 				}
 			}
             catch(Exception ex)
