@@ -130,15 +130,14 @@ namespace Brareza.NS.StandardItems.SiteManagement
 					subnetCheckAdapter.Fill(subnetCheckTable);
 					
 					// The creation loop runs at lowered priority. Priority is restored after the
-					// inner try/catch, but not if the outer try catches.
+					// loop, but not if the outer try catches.
 					System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.BelowNormal;
 
 					string currentSubnet = String.Empty, currentMask = String.Empty;
-					// A failure on any row ends the loop, so the remaining rows are not processed
-					// in this call.
-					try
+					// A failure on one row is logged and the loop goes on with the next row.
+					foreach(DataRow row in subnetCheckTable.Rows)
 					{
-						foreach(DataRow row in subnetCheckTable.Rows)
+						try
 						{
 							currentSubnet = (!Convert.IsDBNull(row["Subnet"])) ? (string)row["Subnet"] : String.Empty;
 							currentMask = (!Convert.IsDBNull(row["Subnet Mask"])) ? (string)row["Subnet Mask"] : String.Empty;
@@ -164,16 +163,16 @@ namespace Brareza.NS.StandardItems.SiteManagement
 								}
 							}
 						}
-					}
-					catch(Exception ex)
-					{
-						// Primary-key violations are not logged; they mean the subnet already
-						// exists, for example when it was created concurrently.
-						if( (!(ex.InnerException is PrimaryKeyViolationException)) && (!(ex is PrimaryKeyViolationException)) )
+						catch(Exception ex)
 						{
-							EventLog.ReportError(
-								String.Format("Unable to create a subnet resource (Subnet: {0}, Mask: {1}, Exception: {2})", currentSubnet, currentMask, ex.Message),
-								"AddressSubnetUpdate::UpdateSubnetResources");
+							// Primary-key violations are not logged; they mean the subnet already
+							// exists, for example when it was created concurrently.
+							if( (!(ex.InnerException is PrimaryKeyViolationException)) && (!(ex is PrimaryKeyViolationException)) )
+							{
+								EventLog.ReportError(
+									String.Format("Unable to create a subnet resource (Subnet: {0}, Mask: {1}, Exception: {2})", currentSubnet, currentMask, ex.Message),
+									"AddressSubnetUpdate::UpdateSubnetResources");
+							}
 						}
 					}
 
