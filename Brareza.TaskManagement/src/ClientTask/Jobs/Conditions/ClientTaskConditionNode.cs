@@ -41,7 +41,7 @@ namespace Brareza.TaskManagement.ClientTask.Jobs.Conditions
             get
             {
                 // This type name selects the client execution handler for condition nodes.
-                return "Brareza.ClientTask.Server.Jobs.ClientJobExecConditionTaskNode, Brareza.ClientTask.Server, Version=7.0.0.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223";
+                return "Brareza.ClientTask.Server.Jobs.ClientJobExecConditionTaskNode, Brareza.ClientTask.Server, Version=8.0.0.0, Culture=neutral, PublicKeyToken=99b1e4cc0d03f223";
             }
         }
 
