@@ -83,6 +83,21 @@ namespace Brareza.Tests
 			Assert.Equal(thenBranch, executed[ifNode.JobNodeGuid]);
 		}
 
+		// A client job's condition node names the client task server assembly as its root node does.
+		[Fact]
+		public void ClientConditionNodeNamesTheServerAssemblyOfTheClientJobRoot()
+		{
+			string root = new Brareza.TaskManagement.ClientTask.Jobs.ClientJobNode().ExecHandlerNodeType;
+			Assert.EndsWith(root.Substring(root.IndexOf(',')), new Brareza.TaskManagement.ClientTask.Jobs.Conditions.ClientTaskConditionNode().ExecHandlerNodeType);
+		}
+
+		// Messages are told apart by their type guid, so a timed-out task is not taken for a killed one.
+		[Fact]
+		public void TimeoutAndKilledMessagesHaveTheirOwnTypeGuids()
+		{
+			Assert.NotEqual(typeof(Brareza.TaskManagement.Message.TaskKilledMessage).GUID, typeof(Brareza.TaskManagement.Message.TaskTimeoutMessage).GUID);
+		}
+
 		[Fact]
 		public void UrgentReplicationRootInstanceReachesTheExportThroughTheOpenSerializationContext()
 		{

@@ -5,7 +5,7 @@ using Brareza.TaskManagement.Common;
 
 namespace Brareza.TaskManagement.Message
 {
-	[Guid( "69324d56-ffba-48fa-81c0-2e582437121b" )]
+	[Guid( "9f0ac667-12a6-43b1-9f40-024ab1693d2a" )]
 	public class TaskTimeoutMessage : TaskMessage
 	{
 		#region public static methods
