@@ -1216,9 +1216,9 @@ namespace Brareza.SoftwareManagement.Resources
         {
             GuidCollection guids = base.GetDependentItems();
 
-            // ProgramGuid reads m_program.Guid. The program is added as a dependent only when that
-            // Guid is not empty.
-            if (!ProgramGuid.Equals(Guid.Empty))
+            // ProgramGuid reads m_program.Guid. The program is added as a dependent only when there
+            // is one and its Guid is not empty.
+            if (m_program != null && !ProgramGuid.Equals(Guid.Empty))
             {
                 EventLog.ReportVerbose(
                     String.Format("Adding Dependent Program Item {0} for Command Line {1}", ProgramGuid, Name),
@@ -1245,9 +1245,9 @@ namespace Brareza.SoftwareManagement.Resources
 
         public override void Delete()
         {
-            // An unmodifiable or missing program is reloaded with SkipCacheAfter so it can be
-            // changed.
-            if (m_program == null ||
+            // An unmodifiable program is reloaded with NoCache so it can be changed; a missing
+            // one is skipped.
+            if (m_program != null &&
               !m_program.CanModify())
             {
                 m_program = Item.GetItem(ProgramGuid, ItemLoadFlags.NoCache) as ProgramItem;
