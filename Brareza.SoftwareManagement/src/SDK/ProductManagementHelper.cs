@@ -94,7 +94,7 @@ namespace Brareza.SoftwareManagement.SDK
                         var association = new ResourceAssociationData(
                             Constants.ResourceAssociations.SoftwareProductToSoftwareComponentGuid,
                             grp.Key,
-                            ResourceAssociationOperationType.Replace);
+                            ResourceAssociationOperationType.Delete);
                         association.ChildResourceGuids.AddRange(grp.Select(component => component.ComponentGuid));
                         return association;
                     }
