@@ -7,6 +7,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.ContextManagement;
 using Brareza.NS.StandardItems.SoftwareDelivery;
 using Brareza.SV.Constants;
+using Brareza.SV.Utilities;
 using Brareza.NS.Logging;
 using System.Runtime.InteropServices;
 
@@ -51,13 +52,8 @@ namespace Brareza.SV.Resources
 				using (DatabaseContext context = DatabaseContext.GetContext())
 				{
 					IDbCommand cmdAppGuids = context.CreateCommand(strSQL);
-					// OLE DB binds parameters by position, not name, so they are added in the
-					// order the placeholders appear: Guid first in the SQL, but Hint is added
-					// first here.
-					OleDbParameter hintParameter = new OleDbParameter("paramHint", DbType.String); hintParameter.Value = strHint;
-					OleDbParameter programGuidParameter = new OleDbParameter("paramProgramGuid", DbType.Guid); programGuidParameter.Value = guidPrevProgram;
-					cmdAppGuids.Parameters.Add(hintParameter);
-					cmdAppGuids.Parameters.Add(programGuidParameter);
+					SVDbUtils.AddParameter(cmdAppGuids, "@Guid", DbType.Guid, guidPrevProgram);
+					SVDbUtils.AddParameter(cmdAppGuids, "@Hint", DbType.String, strHint);
 
 					// The read is finished and the context closed before any inserts begin, so the
 					// inserts run on separate contexts.
@@ -71,12 +67,6 @@ namespace Brareza.SV.Resources
 
 				DatabaseContext cntxt;
 				IDbCommand cmd;
-				OleDbParameter app;
-				OleDbParameter programGuid;
-				OleDbParameter hint;
-				OleDbParameter referenceType;
-				OleDbParameter createdDate;
-				OleDbParameter modifiedDate;
 
 				foreach (Guid g in appGuids)
 				{
@@ -90,18 +80,12 @@ namespace Brareza.SV.Resources
 					try
 					{
 						cmd = cntxt.CreateCommand(strSQL);
-						app = new OleDbParameter("paramParentItemGuid", DbType.Guid); app.Value = g;
-						cmd.Parameters.Add(app);
-						programGuid = new OleDbParameter("paramChildItemGuid", DbType.Guid); programGuid.Value = guidNewProgram;
-						cmd.Parameters.Add(programGuid);
-						hint = new OleDbParameter("paramHint", DbType.String); hint.Value = strHint;
-						cmd.Parameters.Add(hint);
-						referenceType = new OleDbParameter("paramReferenceType", DbType.Int16); referenceType.Value = 0;
-						cmd.Parameters.Add(referenceType);
-						createdDate = new OleDbParameter("paramCreatedDate", DbType.DateTime); createdDate.Value = DateTime.Now;
-						cmd.Parameters.Add(createdDate);
-						modifiedDate = new OleDbParameter("paramModifiedDate", DbType.DateTime); modifiedDate.Value = DateTime.Now;
-						cmd.Parameters.Add(modifiedDate);
+						SVDbUtils.AddParameter(cmd, "@ParentItemGuid", DbType.Guid, g);
+						SVDbUtils.AddParameter(cmd, "@ChildItemGuid", DbType.Guid, guidNewProgram);
+						SVDbUtils.AddParameter(cmd, "@Hint", DbType.String, strHint);
+						SVDbUtils.AddParameter(cmd, "@ReferenceType", DbType.Int16, 0);
+						SVDbUtils.AddParameter(cmd, "@CreatedDate", DbType.DateTime, DateTime.Now);
+						SVDbUtils.AddParameter(cmd, "@ModifiedDate", DbType.DateTime, DateTime.Now);
 
 						cmd.ExecuteNonQuery();
 					}
