@@ -1139,12 +1139,12 @@ namespace Brareza.WebControls
             // A null or empty value is returned unchanged.
             if (!string.IsNullOrEmpty(value))
             {
-                returnString = returnString.Replace("<", "&lt;").Replace(">", "&gt;");
+                returnString = returnString.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                 // Quotes become a placeholder token rather than an entity; the client script is
                 // expected to turn the token back into a quote. Both literal quotes and existing
                 // &quot; entities map to the same token.
                 returnString = returnString.Replace("\"", "awc_DBLQUOTE_sp");
-                returnString = returnString.Replace("&quot;", "awc_DBLQUOTE_sp");
+                returnString = returnString.Replace("&amp;quot;", "awc_DBLQUOTE_sp");
             }
 
             return returnString;
