@@ -449,12 +449,11 @@ namespace Brareza.WebControls
 			writer.Write("<div id=\"{0}Outer\" class=\"{1}\" style=\"height: {2};\" onselectstart=\"return false;\">", ClientID, CssClass, Height);
 			writer.Write("<div id=\"{0}Dom\" style=\"display: block; position: relative; height: {1};\">", ClientID, Height);
 			writer.Write("<div id=\"{0}HeaderRow\" class=\"AGridHeader\"></div>", ClientID);
-			// The Dom div closes here so the loading mask and other children render after it but
-			// still inside Outer.
-			writer.Write("</div>");
 
+			// The loading mask and other children render inside the positioned Dom div.
 			RenderChildren(writer);
 
+			writer.Write("</div>");
 			writer.Write("</div>");
 		}
 

@@ -179,6 +179,36 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void SimpleGridLoadingMaskRendersInsideTheDomContainer()
+        {
+            StringWriter output = TestWebContext.Start("http://127.0.0.1/", "");
+            try
+            {
+                SimpleGridControl grid = new SimpleGridControl();
+                grid.ID = "g1";
+                grid.Provider = new ItemsProvider();
+                string html = RenderInPage(grid, output);
+                // The loading div, the mask, Dom and Outer close in turn after the mask's text.
+                Assert.Contains("<span>loading</span></div></div></div></div>", html);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void SearchSelectItemsWithAnAmpersandGiveWellFormedXml()
+        {
+            SearchSelectControl control = new SearchSelectControl();
+            control.Add("Tom & Jerry", "a&b");
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            xml.LoadXml(control.GetItemXmlString(string.Empty));
+            Assert.Equal("Tom & Jerry", xml.DocumentElement.FirstChild.Attributes["text"].Value);
+            Assert.Equal("a&b", xml.DocumentElement.FirstChild.Attributes["value"].Value);
+        }
+
+        [Fact]
         public void ControlsRenderForARequestWithoutUserAgent()
         {
             foreach (Control control in new Control[] { new PolicyScheduleControl(), new SearchSelectControl() })
