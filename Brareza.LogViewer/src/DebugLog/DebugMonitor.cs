@@ -376,6 +376,7 @@ namespace Brareza.LogViewer.DebugLog
 
 		private static Thread _thread;
 		private static Thread _stoppingThread;
+		private static SecurityDescriptor _securityDescriptor;
 
 		private static void InitializeSecurityDescriptor()
 		{
@@ -391,6 +392,7 @@ namespace Brareza.LogViewer.DebugLog
 			{
 				throw new Win32Exception( Marshal.GetLastWin32Error() );
 			}
+			_securityDescriptor = sd;
 		}
 
 		sealed class DbgMonEntry : IDisposable
@@ -481,6 +483,14 @@ namespace Brareza.LogViewer.DebugLog
 					if ( EventsCreated )
 					{
 						_file = MemoryMappedFile.CreateNew( namePrefix + "DBWIN_BUFFER", ViewSize );
+						// The wide-open descriptor goes on both events and the buffer; 4 is
+						// DACL_SECURITY_INFORMATION.
+						if ( !Win32Dbg.SetKernelObjectSecurity( _bufferReady.Event.SafeWaitHandle, 4, ref _securityDescriptor )
+							|| !Win32Dbg.SetKernelObjectSecurity( _dataReady.Event.SafeWaitHandle, 4, ref _securityDescriptor )
+							|| !Win32Dbg.SetKernelObjectSecurity( _file.SafeMemoryMappedFileHandle, 4, ref _securityDescriptor ) )
+						{
+							throw new Win32Exception( Marshal.GetLastWin32Error() );
+						}
 						_view = _file.CreateViewStream();
 						_reader = new BinaryReader( _view, Encoding.Default );
 					}

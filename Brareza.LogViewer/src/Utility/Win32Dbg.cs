@@ -12,5 +12,8 @@ namespace Brareza.LogViewer.Utility
 
 		[DllImport("advapi32.dll", SetLastError = true)]
 		public static extern bool SetSecurityDescriptorDacl(ref SecurityDescriptor sd, bool daclPresent, IntPtr dacl, bool daclDefaulted);
+
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern bool SetKernelObjectSecurity(SafeHandle handle, uint securityInformation, ref SecurityDescriptor sd);
 	}
 }
