@@ -175,6 +175,13 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void JoinLargePutsDelimitersOnlyBetweenItems()
+        {
+            Assert.Equal("a,,b", ArrayOps.JoinLarge(new[] { "a", "", "b" }, ",", false));
+            Assert.Equal("a,b", ArrayOps.JoinLarge(new[] { "a", "", "b" }, ",", true));
+        }
+
+        [Fact]
         public void AMessageQuotingEntriesIsReadAsOneEntry()
         {
             string quoted = "<event date=\"Mar 05 14:07:08 +00:00\" severity=\"4\">first</event> <event date=\"Mar 05 14:07:08 +00:00\" severity=\"4\">second</event>";

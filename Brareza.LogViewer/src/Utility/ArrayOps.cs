@@ -151,15 +151,18 @@ namespace Brareza.LogViewer.Utility
         {
             // more effective growing, faster
             System.Text.StringBuilder sb = new System.Text.StringBuilder(100 * col.Count); // ICollection permits count determination in ctor
-            // Every kept item is followed by the delimiter, the last one included. Example: "a",
-            // "b" with "," give "a,b,". A null collection throws at col.Count above.
+            // The delimiter goes only between kept items. Example: "a", "b" with "," give "a,b".
+            // A null collection throws at col.Count above.
+            bool bFirst = true;
             foreach( object o in col ) 
             {
                 string sv = StringOps.ToString( o );
                 if( !string.IsNullOrEmpty( sv ) || !bSkipEmpty )
                 {
+                    if( !bFirst )
+                        sb.Append( sDelimiter );
                     sb.Append( sv );
-                    sb.Append( sDelimiter );
+                    bFirst = false;
                 }
             }
 
