@@ -187,7 +187,8 @@ namespace Brareza.Database.DataAccessLayer
             m_dbTypeToSqldbTypeWithValue = new Dictionary<DbType, SqlDbTypeWithValue>();
             // The sample values fill parameters built by ToSqlParameter. The Guid and DateTime
             // samples are fixed once, when the type is first used.
-            AddTypeMapping(typeof(String), DbType.String, "nvarchar", SqlDbType.NVarChar, "");
+            // Without a length T-SQL declares a string parameter as nvarchar(1).
+            AddTypeMapping(typeof(String), DbType.String, "nvarchar(max)", SqlDbType.NVarChar, "");
             AddTypeMapping(typeof(Guid), DbType.Guid, "uniqueidentifier", SqlDbType.UniqueIdentifier, Guid.NewGuid());
             AddTypeMapping(typeof(int), DbType.Int32, "int", SqlDbType.Int, 1);
             AddTypeMapping(typeof(long), DbType.Int64, "bigint", SqlDbType.BigInt, 1);

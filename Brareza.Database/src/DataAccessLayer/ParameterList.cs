@@ -24,11 +24,6 @@ namespace Brareza.Database.DataAccessLayer
 				sb.Append(p.Name);
 				sb.Append(" ");
 				sb.Append(p.TsqlParamType);
-				// Without a length T-SQL declares a string parameter as nvarchar(1).
-				if (p.Type == typeof(string))
-				{
-					sb.Append("(max)");
-				}
 				// The separator goes only between entries, so the last parameter has no trailing
 				// comma. An empty list gives an empty string.
 				if (index != Count)
