@@ -287,7 +287,10 @@ namespace Brareza.AssetContractCommon.EditFilters
 				GlobalEditFilterItem globals = GlobalEditFilterItem.GetSingletonItem(ItemLoadFlags.NoCache);
 				if (globals != null)
 				{
-					globals.GlobalFilters = GetGlobalFilters();
+					//the stored filters hidden from this user at load stay as they are
+					List<EditFilter> filters = GetGlobalFilters();
+					filters.AddRange(globals.GlobalFilters.FindAll(f => f.AppliedResourceTypeGuid != Guid.Empty && !SecurityAssistant.CurrentUserHasReadAccess(f.AppliedResourceTypeGuid)));
+					globals.GlobalFilters = filters;
 					globals.Save();
 				}
 			}	
