@@ -125,8 +125,8 @@ namespace Brareza.AssetContractCommon.Controls
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
                     // Every row's association is removed first, deleted rows included, so an owner
-                    // dropped from the grid loses its link; only Added and Unchanged rows are
-                    // linked again below.
+                    // dropped from the grid loses its link; every row not deleted is linked again
+                    // below.
                     foreach (DataRow row in dataTable.Rows)
                     { 
                         ResourceItem so = (Item.GetItem(new Guid(row[m_childAssociationGuidColumnName, row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default].ToString())) as ResourceItem); 
@@ -146,9 +146,7 @@ namespace Brareza.AssetContractCommon.Controls
                 {
                     foreach (DataRow row in dataTable.Rows)
                     {
-                        // Modified rows are not linked again, so an owner whose row was edited
-                        // ends up unassociated after save.
-                        if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Unchanged)
+                        if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Unchanged || row.RowState == DataRowState.Modified)
                         {
                             //Find out the associated Item.
                             ResourceItem so = (Item.GetItem(new Guid(row[m_childAssociationGuidColumnName].ToString())) as ResourceItem);
