@@ -152,72 +152,70 @@ namespace Brareza.AssetContractCommon.DataProviders
 				
 				foreach(AssetTreeNode row in treeTable)
 				{
-                    // Rows the user cannot read are skipped, and prevLevel and prevNode are left
-                    // unchanged. A readable row under a skipped one is then attached by the last
-                    // readable node's level.
-                    if (SecurityAssistant.CurrentUserHasReadAccess(row.Guid))
+                    // A row the user cannot read gets no node, but its level is still followed and
+                    // its parent stands in for it, so readable rows under it attach to their nearest
+                    // readable ancestor.
+                    bool canRead = SecurityAssistant.CurrentUserHasReadAccess(row.Guid);
+                    int level = row.Level;
+                    object image = row.Image;
+                    string picName = (image == null) ? constDefaultImage : image.ToString();
+                    // Icons are always served as .gif, so any .png name from the data is
+                    // rewritten. The default image is already a .gif and is unaffected.
+                    picName = picName.Replace(".png", ".gif");
+                    TreeViewNode node = new TreeViewNode();
+                    node.Id = row.Guid.ToString();
+                    node.Text = row.Name;
+                    node.ImageUrl = picName;
+                    
+                    
+                    node.Selectable = true;
+                    
+                    if (level > prevLevel)
                     {
-                        int level = row.Level;
-                        object image = row.Image;
-                        string picName = (image == null) ? constDefaultImage : image.ToString();
-                        // Icons are always served as .gif, so any .png name from the data is
-                        // rewritten. The default image is already a .gif and is unaffected.
-                        picName = picName.Replace(".png", ".gif");
-                        TreeViewNode node = new TreeViewNode();
-                        node.Id = row.Guid.ToString();
-                        node.Text = row.Name;
-                        node.ImageUrl = picName;
-                        
-                        
-                        node.Selectable = true;
-                        
-                        if (level > prevLevel)
+                        nodeStack.Push(prevNode);
+                        prevParentNode = prevNode;
+                    }
+                    else if (level < prevLevel)
+                    {
+                        if (nodeStack.Count > 0)
                         {
-                            nodeStack.Push(prevNode);
-                            prevParentNode = prevNode;
-                        }
-                        else if (level < prevLevel)
-                        {
+
+                            // Pops until the stack holds fewer entries than the new level, so
+                            // for a row at level 2 at most one entry survives and it becomes
+                            // the parent. The stack can empty out, which is why the root is
+                            // restored below.
+                            while (nodeStack.Count >= level)
+                            {
+                                nodeStack.Pop();
+                            }
+
                             if (nodeStack.Count > 0)
                             {
-
-                                // Pops until the stack holds fewer entries than the new level, so
-                                // for a row at level 2 at most one entry survives and it becomes
-                                // the parent. The stack can empty out, which is why the root is
-                                // restored below.
-                                while (nodeStack.Count >= level)
-                                {
-                                    nodeStack.Pop();
-                                }
-
-                                if (nodeStack.Count > 0)
-                                {
-                                    prevParentNode = nodeStack.Peek();
-                                }
-                                else
-                                {
-                                    prevParentNode = rootNode;
-                                }
+                                prevParentNode = nodeStack.Peek();
                             }
-                            // special case when a node at the same level is the child
-                            // of the root node
-                            if (prevParentNode != null)
+                            else
                             {
-                                // A parent whose Id is the empty Guid string is swapped for
-                                // rootNode itself. Note rootNode.Id uses the "B" format, so the
-                                // root does not match this comparison.
-                                prevParentNode = (prevParentNode.Id == Guid.Empty.ToString()) ? rootNode : prevParentNode;
+                                prevParentNode = rootNode;
                             }
                         }
-                        // Each node here is freshly created and never pushed before this check, so
-                        // the check never blocks the add.
-                        if (!nodeStack.Contains(node))
+                        // special case when a node at the same level is the child
+                        // of the root node
+                        if (prevParentNode != null)
                         {
-                            prevParentNode.ChildNodes.Add(node);
+                            // A parent whose Id is the empty Guid string is swapped for
+                            // rootNode itself. Note rootNode.Id uses the "B" format, so the
+                            // root does not match this comparison.
+                            prevParentNode = (prevParentNode.Id == Guid.Empty.ToString()) ? rootNode : prevParentNode;
                         }
-                        prevLevel = level;
-                        prevNode = node;
                     }
+                    // Each node here is freshly created and never pushed before this check, so
+                    // the check never blocks the add of a readable row.
+                    if (canRead && !nodeStack.Contains(node))
+                    {
+                        prevParentNode.ChildNodes.Add(node);
+                    }
+                    prevLevel = level;
+                    prevNode = canRead ? node : prevParentNode;
 				}
 
 			}
