@@ -99,6 +99,18 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void CsvReadKeepsEmptyFieldsAndRows()
+        {
+            using (CsvReader reader = new CsvReader(new StringReader("a,,b\r\nc,\r\nd,")))
+            {
+                Assert.Equal(new[] { "a", "", "b" }, reader.ReadRow());
+                Assert.Equal(new[] { "c", "" }, reader.ReadRow());
+                Assert.Equal(new[] { "d", "" }, reader.ReadRow());
+                Assert.Null(reader.ReadRow());
+            }
+        }
+
+        [Fact]
         public void AutoUpdateRejectsAnUpdateWhoseSignatureDoesNotVerify()
         {
             int port = 18000 + new Random().Next(2000);

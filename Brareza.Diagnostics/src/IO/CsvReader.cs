@@ -60,6 +60,12 @@ namespace Brareza.Diagnostics.IO
 	                        // field is quoted
 	                        state = 1;
 	                    }
+	                    else if (c == ',' || (c == '\n' && row.Count > 0))
+	                    {
+	                        // empty field; after a trailing comma the newline ends the row
+	                        row.Add("");
+	                        finished = (c == '\n');
+	                    }
 	                    else if (!char.IsWhiteSpace(c))
 	                    {
                             // normal
@@ -153,7 +159,7 @@ namespace Brareza.Diagnostics.IO
 	            }
 	        }
 
-	        if (temp.Length > 0)
+	        if (temp.Length > 0 || (!finished && state == 0 && row.Count > 0))
 	        {
                 // add the last field, if needed
                 row.Add(temp.ToString().Trim());
