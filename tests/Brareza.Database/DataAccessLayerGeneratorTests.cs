@@ -43,5 +43,12 @@ namespace Brareza.Tests
             string proc = ProcGenerator.Generate("select @name", "p", ProcGenerator.GetParams("select @name"));
             Assert.Contains("@name nvarchar(max)", proc);
         }
+
+        [Fact]
+        public void GeneratedProcDeclaresDoubleParametersAsFloat()
+        {
+            string proc = ProcGenerator.Generate("select @ratio", "p", new ParameterList { new Parameter("ratio", typeof(double)) });
+            Assert.Contains("@ratio float", proc);
+        }
     }
 }

@@ -195,10 +195,7 @@ namespace Brareza.Database.DataAccessLayer
             AddTypeMapping(typeof(DateTime), DbType.DateTime, "datetime", SqlDbType.DateTime, DateTime.Now);
             AddTypeMapping(typeof(bool), DbType.Boolean, "bit", SqlDbType.Bit, true);
             AddTypeMapping(typeof(short), DbType.Int16, "smallint", SqlDbType.SmallInt, 1);
-            // double maps to "real" and float maps to "float"; the names are swapped compared with
-            // the usual SQL Server pairing, so change them only together with the code that
-            // consumes them.
-            AddTypeMapping(typeof(double), DbType.Double, "real", SqlDbType.Real, 1.1);
+            AddTypeMapping(typeof(double), DbType.Double, "float", SqlDbType.Float, 1.1);
             AddTypeMapping(typeof(float), DbType.Single, "float", SqlDbType.Float, 1.1);
             AddTypeMapping(typeof(byte), DbType.Byte, "tinyint", SqlDbType.TinyInt, 1);
             AddTypeMapping(typeof(byte[]), DbType.Binary, "varbinary", SqlDbType.VarBinary, new byte[] { });
