@@ -1,6 +1,8 @@
 using System;
+using System.CodeDom;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.ComponentModel.Design.Serialization;
 using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -152,6 +154,28 @@ namespace Brareza.Tests
             page.Controls.Add(first);
             page.Controls.Add(second);
             Assert.NotEqual(first.GetOnClickString(), second.GetOnClickString());
+        }
+
+        private class RootSerializer : BaseCodeDomSerializer
+        {
+            public CodeStatementCollection SetRoot(IDesignerSerializationManager mgr, IComponent component, object codeObject)
+            {
+                return AddSetRootComponentStatements(mgr, component, codeObject);
+            }
+        }
+
+        [Fact]
+        public void SetRootComponentStatementReachesTheCallerOfASingleExpression()
+        {
+            Container components = new Container();
+            StringLocalizationBinder binder = new StringLocalizationBinder(components);
+            DesignerSerializationManager mgr = new DesignerSerializationManager();
+            using (mgr.CreateSession())
+            {
+                CodeStatementCollection statements = new RootSerializer().SetRoot(mgr, binder, new CodePrimitiveExpression(1));
+                Assert.Equal(2, statements.Count);
+                Assert.Equal("SetRootComponent", ((CodeMethodInvokeExpression)((CodeExpressionStatement)statements[1]).Expression).Method.MethodName);
+            }
         }
     }
 }

@@ -83,13 +83,15 @@ namespace Brareza.Common.UI.Components
 
 		// Add a statement to the caller's statement list that will pass the root
 		// component to the component's SetRootComponent method.
-		protected void AddSetRootComponentStatements(IDesignerSerializationManager mgr, IComponent component, object codeObject) 
+		protected CodeStatementCollection AddSetRootComponentStatements(IDesignerSerializationManager mgr, IComponent component, object codeObject) 
 		{
 			CodeStatementCollection statements = this.EnsureCodeStatements(codeObject);
 			CodeExpression nameExp = (CodeExpression)this.SerializeToReferenceExpression(mgr, component);
 
 			CodeExpression expRoot = new CodeThisReferenceExpression();
 			statements.Add(new CodeMethodInvokeExpression(nameExp, "SetRootComponent", new CodeExpression[] { expRoot }));
+			
+			return statements;
 		}
 
 		// Add a statement to the caller's statement list that will attach the event at 
