@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using Brareza.DotNetLib;
 using Brareza.DotNetLib.Collections;
+using Brareza.DotNetLib.Configuration;
 using Brareza.DotNetLib.Data;
 using Brareza.DotNetLib.Logging;
 using Brareza.DotNetLib.Threading;
@@ -101,6 +102,28 @@ namespace Brareza.Tests
 			var run = Task.Run(() => FormatOps.FormatLargeNumber(double.PositiveInfinity, 0) + FormatOps.FormatMemorySize(double.NegativeInfinity));
 			Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
 			Assert.Equal("", run.Result);
+		}
+
+		private class WatchedSettings : BaseXmlConfigurationObject
+		{
+			public WatchedSettings(string path) : base(path, true) { }
+			public override string DefaultConfigFilePath { get { return null; } }
+			protected override void OnLoadXml(XmlNode node) { }
+			protected override void OnSaveXml(XmlTextWriter wr) { wr.WriteElementString("value", "1"); }
+		}
+
+		[Fact]
+		public void SavedSettingsNotifyTheirChangedListeners()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+			using (var settings = new WatchedSettings(path))
+			using (var heard = new ManualResetEventSlim())
+			{
+				settings.Changed += (sender, e) => heard.Set();
+				settings.Save();
+				Assert.True(heard.Wait(TimeSpan.FromSeconds(10)));
+			}
+			File.Delete(path);
 		}
 
 		[Fact]

@@ -309,7 +309,7 @@ namespace Brareza.DotNetLib.Configuration
                     {
                         try
                         {
-                            invList[j].DynamicInvoke(new object[] { });
+                            invList[j].DynamicInvoke(new object[] { this, EventArgs.Empty });
                             ++notifyCount;
                         }
                         catch (ThreadAbortException)
