@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.XPath;
 using Brareza.NS.Configuration;
@@ -86,6 +87,14 @@ namespace Brareza.Tests
         {
             var nodes = new Brareza.Common.Collections.Generic.Set<Brareza.NS.Tree.TreeNodeId> { new Brareza.NS.Tree.TreeNodeId(Guid.NewGuid(), Guid.NewGuid()) };
             Assert.Empty(new Brareza.NS.Tree.Filters.ItemClassesTreeFilter().Filter(nodes, new Brareza.NS.Tree.TreeFragment()));
+        }
+
+        [Fact]
+        public void InfiniteProgressSizeFormatsAsEmptyTextInsteadOfLoopingForever()
+        {
+            var run = Task.Run(() => Brareza.NS.StatusMessage.OperationProgress.FormatMemorySize(double.PositiveInfinity));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("", run.Result);
         }
 
         [Fact]

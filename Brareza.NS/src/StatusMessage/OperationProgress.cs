@@ -376,13 +376,13 @@ namespace Brareza.NS.StatusMessage
 
         /// <summary>
         /// Divides by 1024 until below 1024. 1536 gives "1.50 KB". The sign is dropped, and NaN
-        /// returns an empty string.
+        /// and infinity return an empty string.
         /// </summary>
         public static string FormatMemorySize(double value, int level =0)
         {
             while(true)
             {
-                if (double.IsNaN(value))
+                if (double.IsNaN(value) || double.IsInfinity(value))
                     return string.Empty;
 
                 value = Math.Abs(value);
