@@ -52,16 +52,16 @@ namespace Brareza.NS.UI.Calendar.Importing
         /// <param name="sourceItem"></param>
         public void UpdateSingleItem(Item sourceItem)
         {
-            UpdateSingleItem(sourceItem, new OccurrenceGenerationSettings());
+            UpdateSingleItem(sourceItem, new OccurrenceGenerationSettings(), false);
         }
 
-        private void UpdateSingleItem(Item sourceItem, OccurrenceGenerationSettings settings)
+        private void UpdateSingleItem(Item sourceItem, OccurrenceGenerationSettings settings, bool failOnError)
         {
             if (sourceItem == null)
                 throw new ArgumentNullException("sourceItem");
 
-            // Every failure past the null check is logged by the outer catch and never reaches the
-            // caller, so UpdateAll's failOnError cannot see errors raised here.
+            // Every failure past the null check is logged by the outer catch; with failOnError it
+            // is passed on to the caller instead.
             try
             {
                 EventLog.ReportVerbose(
@@ -81,11 +81,13 @@ namespace Brareza.NS.UI.Calendar.Importing
                 try
                 {
                     // If schedule extraction fails, the store is left unchanged for this item and
-                    // the error is only logged.
+                    // the error is only logged, or passed on with failOnError.
                     scheduleInfo = GenerateScheduleInfoForSourceItem(sourceItem);
                 }
                 catch (Exception x)
                 {
+                    if (failOnError)
+                        throw;
                     EventLog.ReportException(
                         string.Format(ResMgr.GetString("CalendarSerializer_ErrorMsg_FailedToExtractScheduleInfo"),
                         ScheduledItemTypeName, sourceItem.Guid), x);
@@ -164,6 +166,8 @@ namespace Brareza.NS.UI.Calendar.Importing
             }
             catch (Exception x)
             {
+                if (failOnError)
+                    throw;
                 EventLog.ReportException("Unable to save schedule information for Item: " + sourceItem.Guid +
                     " to the Calendar.", x);
             }
@@ -231,7 +235,7 @@ namespace Brareza.NS.UI.Calendar.Importing
 				{
 					try
 					{
-						UpdateSingleItem(itm, settings);
+						UpdateSingleItem(itm, settings, failOnError);
 					}
 					catch( Exception x )
 					{
