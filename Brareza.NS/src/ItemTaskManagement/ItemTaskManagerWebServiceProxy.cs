@@ -50,19 +50,19 @@ namespace Brareza.NS.ItemTaskManagement {
             return ((int)(results[0]));
         }
         
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.vendor.example/XmlWebServices/GetTaskState", RequestNamespace="http://www.vendor.example/XmlWebServices", ResponseNamespace="http://www.vendor.example/XmlWebServices", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
-        public string GetTaskState(string taskId) {
-            object[] results = this.Invoke("GetTaskState", new object[] {
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.vendor.example/XmlWebServices/GetItemTaskState", RequestNamespace="http://www.vendor.example/XmlWebServices", ResponseNamespace="http://www.vendor.example/XmlWebServices", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public string GetItemTaskState(string taskId) {
+            object[] results = this.Invoke("GetItemTaskState", new object[] {
                         taskId});
             return ((string)(results[0]));
         }
         
-        public System.IAsyncResult BeginGetTaskState(string taskId, System.AsyncCallback callback, object asyncState) {
-            return this.BeginInvoke("GetTaskState", new object[] {
+        public System.IAsyncResult BeginGetItemTaskState(string taskId, System.AsyncCallback callback, object asyncState) {
+            return this.BeginInvoke("GetItemTaskState", new object[] {
                         taskId}, callback, asyncState);
         }
         
-        public string EndGetTaskState(System.IAsyncResult asyncResult) {
+        public string EndGetItemTaskState(System.IAsyncResult asyncResult) {
             object[] results = this.EndInvoke(asyncResult);
             return ((string)(results[0]));
         }
