@@ -83,5 +83,17 @@ namespace Brareza.Tests
             Assert.Equal(1, restored.WizardPages.GetPageIndexByFriendlyName("options"));
             Assert.False(restored.SetNextActivePageByIndex(3));
         }
+
+        [Fact]
+        public void RelativeUrlTakesThePlaceOfTheReferencePagesLastSegmentOnly()
+        {
+            System.Web.UI.Page page = new System.Web.UI.Page();
+            page.ProcessRequest(new HttpContext(new HttpRequest("", "http://localhost/app/Pages/Pages", ""), new HttpResponse(new StringWriter())));
+            Assert.Equal("http://localhost/app/Pages/B.aspx", StringUtilities.GetFullyQualifiedURL("B.aspx", page));
+
+            page = new System.Web.UI.Page();
+            page.ProcessRequest(new HttpContext(new HttpRequest("", "http://localhost/app/folder/", ""), new HttpResponse(new StringWriter())));
+            Assert.Equal("http://localhost/app/folder/B.aspx", StringUtilities.GetFullyQualifiedURL("B.aspx", page));
+        }
     }
 }

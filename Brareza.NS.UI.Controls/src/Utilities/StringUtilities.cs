@@ -38,12 +38,10 @@ namespace Brareza.NS.UI.Controls.Utilities
 			//get relative absolute URI from referenced page
 			string urlString = ReferencePage.Request.Url.AbsolutePath;
 
-			string[] referencePhysicalSegments = ReferencePage.Request.Url.Segments;
-
 			// Replaces the last segment of the current page's path with the relative URL, so
-			// "Pages/B.aspx" from "/app/A.aspx" gives "/app/Pages/B.aspx". String.Replace changes
-			// every occurrence of that segment text, not only the final one.
-			urlString = urlString.Replace(referencePhysicalSegments[referencePhysicalSegments.Length-1], strRelativeURL);
+			// "Pages/B.aspx" from "/app/A.aspx" gives "/app/Pages/B.aspx"; a folder path ending in
+			// a slash keeps that folder.
+			urlString = urlString.Substring(0, urlString.LastIndexOf('/') + 1) + strRelativeURL;
 		
 			//insert host
 			//returns just scheme and host name of referenced URL
