@@ -212,11 +212,9 @@ namespace Brareza.SoftwareManagement.SDK
                 catch (Exception ex)
                 {
                     EventLog.ReportException("Failed to get list of components", ex);
+                    throw;
                 }
             }
-            // Reached only when the query throws. The failure is logged and an empty sequence is
-            // returned.
-            return Enumerable.Empty<ComponentAssociation>();
         }
 
 
