@@ -253,9 +253,9 @@ namespace Brareza.SV.Web.Controls
 				
 					// to delete the row with filter		
 					DataView m_dvRow = ISViewState.Tables[0].DefaultView;
-					m_dvRow.RowFilter = "[Install Software] ='" + (strRemoveSid == null ? null : strRemoveSid.Replace("'", "''")) + "'";
+					m_dvRow.RowFilter = "[Install Software] ='" + cb.Value.Replace("'", "''") + "'";
 
-					DataRow m_dtRow = m_dvRow.Table.Rows[0];				
+					DataRow m_dtRow = m_dvRow[0].Row;				
 
 					ISViewState.Tables[0].Rows.Remove(m_dtRow);				
 				}
@@ -316,9 +316,9 @@ namespace Brareza.SV.Web.Controls
 					
 					// to delete the row with filter		
 					DataView m_dvRow = IOAViewState.Tables[0].DefaultView;
-					m_dvRow.RowFilter = "[Install On Approval] ='" + (strRemoveSid == null ? null : strRemoveSid.Replace("'", "''")) + "'";
+					m_dvRow.RowFilter = "[Install On Approval] ='" + cb.Value.Replace("'", "''") + "'";
 
-					DataRow m_dtRow = m_dvRow.Table.Rows[0];				
+					DataRow m_dtRow = m_dvRow[0].Row;				
 
 					IOAViewState.Tables[0].Rows.Remove(m_dtRow);
 				}
