@@ -1,12 +1,16 @@
 using System;
+using System.Data;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Web;
+using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Brareza.NS.UI.Controls;
 using Brareza.SV.Web.Controls;
+using Brareza.SV.Web.ManageSV;
 using Brareza.SV.Web.Wizard;
 using Xunit;
 
@@ -126,6 +130,93 @@ namespace Brareza.Tests
             Assert.Equal(later.m_editedPrograms[new Guid(later.m_ProgramGuids[14])].Guid, new Guid(step.ShownProgram));
             Assert.Contains(layerGuid + " IMPORT -PATH \"$Brareza_Agent_Cache_Path$\\" + later.m_PackageItem.Guid.ToString("B") + "\\Cache\\" + Path.GetFileName(archive) + "\"", step.CommandLine.Text);
             Assert.True(step.CommandLine.Enabled);
+        }
+
+        // The markup's grid columns are absent here: each row's first cell holds a literal and a check box
+        // valued with the trustee's name, as the control reads it.
+        private class TrusteeColumn : ITemplate
+        {
+            public void InstantiateIn(Control container)
+            {
+                HtmlInputCheckBox cb = new HtmlInputCheckBox();
+                cb.DataBinding += (s, e) => cb.Value = (string)((DataRowView)((DataGridItem)cb.NamingContainer).DataItem)[0];
+                container.Controls.Add(new LiteralControl());
+                container.Controls.Add(cb);
+            }
+        }
+
+        private class PortalSettings : ctrlSoftwarePortalSettings
+        {
+            public PortalSettings()
+            {
+                dgInstallSoftware = new DataGrid { AutoGenerateColumns = false };
+                dgInstallSoftware.Columns.Add(new TemplateColumn { ItemTemplate = new TrusteeColumn() });
+                hdnACETrusteesIS = new HtmlInputHidden();
+                lblISNoData = new Label();
+            }
+
+            public DataGrid Grid { get { return dgInstallSoftware; } }
+        }
+
+        [Fact]
+        public void RemoveTakesTheCheckedTrusteeOutOfTheInstallSoftwareGrid()
+        {
+            PortalSettings settings = new PortalSettings();
+            DataSet trustees = new DataSet();
+            trustees.Tables.Add("InstallSoftware").Columns.Add("Install Software");
+            foreach (string name in new[] { "BUILTIN\\Administrators", "BUILTIN\\Users", "NT AUTHORITY\\SYSTEM" })
+                trustees.Tables[0].Rows.Add(name);
+            settings.ISViewState = trustees;
+            settings.Grid.DataSource = trustees;
+            settings.Grid.DataBind();
+            ((HtmlInputCheckBox)settings.Grid.Items[1].Cells[0].Controls[1]).Checked = true;
+
+            typeof(ctrlSoftwarePortalSettings).GetMethod("imgBtnRemoveInstallSoftware_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(settings, new object[] { null, null });
+
+            Assert.Equal(new[] { "BUILTIN\\Administrators", "NT AUTHORITY\\SYSTEM" }, settings.ISViewState.Tables[0].Rows.Cast<DataRow>().Select(row => (string)row[0]));
+            Assert.Equal(2, settings.Grid.Items.Count);
+        }
+
+        // Init (which wires the handlers) is skipped; Load applies one posted layer row as a click on Apply does.
+        private class ShowStatePage : manageShowSVState
+        {
+            public ShowStatePage()
+            {
+                txtTaskName = new HtmlInputHidden { Value = "Office@" };
+                txtSVState = new HtmlInputHidden { Value = "Activate@" };
+                txtSVStateOriginal = new HtmlInputHidden { Value = "Inactive@" };
+                txtSVGuid = new HtmlInputHidden { Value = Guid.NewGuid() + "@" };
+                errorControl = new ErrorCtrl();
+            }
+
+            public ErrorCtrl Errors { get { return errorControl; } }
+
+            protected override void OnInit(EventArgs e) { }
+
+            protected override void OnLoad(EventArgs e)
+            {
+                typeof(manageShowSVState).GetMethod("btnOk_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, new object[] { this, e });
+            }
+        }
+
+        [Fact]
+        public void ApplyThatFailsShowsTheErrorInsteadOfClosingTheWindow()
+        {
+            ShowStatePage page = new ShowStatePage();
+            TestWebContext.Start("http://127.0.0.1/Brareza/SV/ManageSV/manageShowSVState.aspx", "itemGuid=" + Guid.NewGuid());
+            HttpContext context = HttpContext.Current;
+            try
+            {
+                // The item is read from the database, which no server answers here.
+                page.ProcessRequest(context);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+
+            Assert.Null(context.Response.RedirectLocation);
+            Assert.Single(page.Errors.ErrorsMessages);
         }
 
         private static void WriteEntry(ZipArchive zip, string name, string text)

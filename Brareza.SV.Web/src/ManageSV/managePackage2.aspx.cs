@@ -531,14 +531,12 @@ namespace Brareza.SV.Web.ManageSV
 			catch(Exception dbex)
 			{
 				EventLog.ReportException(dbex.Message, dbex);
+				errorControl.ErrorsMessages.Add(dbex.Message);
+				return;
 			}
-			finally
-			{
-				// The redirect runs in finally, so the window is sent to close even when creating
-				// items failed partway; items saved before the failure are kept, and errors reach
-				// only the event log.
-				Response.Redirect("manageShowSVState.aspx?CloseMe=True");
-			}
+			// The window is sent to close only when every item was created; on a failure the
+			// page stays open with the error, and items saved before it are kept.
+			Response.Redirect("manageShowSVState.aspx?CloseMe=True");
         }
 		
 		private System.Guid GetCollectionForResource(System.Guid guidResource,string ItemName)

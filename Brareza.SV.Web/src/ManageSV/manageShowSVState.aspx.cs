@@ -81,8 +81,8 @@ namespace Brareza.SV.Web.ManageSV
             if (m_CloseME == "True")
             {
                 // On the redirected request the page does no grid work and only marks txtClearAll
-                // with "Close"; btnOk_Click always redirects here with CloseMe=True after
-                // applying.
+                // with "Close"; btnOk_Click redirects here with CloseMe=True once applying
+                // succeeded.
                 txtClearAll.Value = "Close";
             }
             else
@@ -455,12 +455,11 @@ namespace Brareza.SV.Web.ManageSV
             catch (Exception eT)
             {
                 Brareza.NS.Logging.EventLog.ReportException(eT.Message, eT);
+                errorControl.ErrorsMessages.Add(eT.Message);
+                return;
             }
-            finally
-            {
-                //-- Refresh page.
-                Response.Redirect("manageShowSVState.aspx?CloseMe=True");
-            }
+            //-- Refresh page.
+            Response.Redirect("manageShowSVState.aspx?CloseMe=True");
 
 		}
 
