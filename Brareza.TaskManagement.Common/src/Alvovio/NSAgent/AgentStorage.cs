@@ -826,9 +826,8 @@ namespace Alvovio.NSAgent
 		/// <returns></returns>
 		public double ReadItemDouble(string pwszItemPath, UInt32 flags)
 		{
-			// Reads back an integer value, so any fraction dropped on write is not recovered; 2.75
-			// written reads as 2.0.
-			return ReadItemNum(pwszItemPath, flags);
+			// The 8 stored bytes are the double's bits, as written by WriteItemNum.
+			return BitConverter.Int64BitsToDouble((Int64)ReadItemNum(pwszItemPath, flags));
 		}
 
 		/// <summary>
@@ -939,8 +938,8 @@ namespace Alvovio.NSAgent
 		/// <param name="flags">Flags</param>
 		public void WriteItemNum(string pwszItemPath, double data, UInt32 flags)
 		{
-			// The fraction is dropped before storing; 2.75 is stored as 2.
-			WriteItemNum(pwszItemPath, (UInt64)data, flags);
+			// The double's bits are stored, so fraction and sign read back through ReadItemDouble.
+			WriteItemNum(pwszItemPath, (UInt64)BitConverter.DoubleToInt64Bits(data), flags);
 		}
 
 		/// <summary>
