@@ -300,22 +300,14 @@ namespace Brareza.Resource
                     // this an item dataclass type query, so query the item table
                     if( matchDerivedTypes )
                     {
-                        // "0x0" starts the IN list so it is never empty when no resource types are
-                        // set; the type guids are then added as quoted literals.
-                        string inResources = "0x0";
-                        foreach( Guid childResourceTypeGuid in m_resourceTypeGuids )
-                        {
-                            inResources += ",'" + childResourceTypeGuid.ToString() + "'";
-                        }
-
-                        // The derived-type queries filter on this key's resource types and ignore
-                        // the resourceType argument.
+                        // The derived-type queries match resources of resourceType or of a type
+                        // derived from it.
                         cmdText = string.Format( @"
 							SELECT DISTINCT vResourceHierarchy.Guid
 							FROM vResourceHierarchy 
 							JOIN vItem t ON t.Guid = vResourceHierarchy.Guid
-							WHERE vResourceHierarchy.BaseResourceTypeGuid IN ({0})
-							{1}", inResources, columnsClause );
+							WHERE vResourceHierarchy.BaseResourceTypeGuid = @resourceType
+							{0}", columnsClause );
                     }
                     else
                     {
@@ -340,18 +332,12 @@ namespace Brareza.Resource
                     {
                         if( matchDerivedTypes )
                         {
-                            string inResources = "0x0";
-                            foreach( Guid childResourceTypeGuid in m_resourceTypeGuids )
-                            {
-                                inResources += ",'" + childResourceTypeGuid.ToString() + "'";
-                            }
-                        
                             cmdText = string.Format( @"
 								SELECT DISTINCT vResourceHierarchy.Guid 
 								FROM vResourceHierarchy
 								JOIN [{0}] t ON t._ResourceGuid = vResourceHierarchy.Guid 
-								WHERE vResourceHierarchy.BaseResourceTypeGuid IN ({1})   
-								{2}", dataClass.DataTableName, inResources, columnsClause );
+								WHERE vResourceHierarchy.BaseResourceTypeGuid = @resourceType   
+								{1}", dataClass.DataTableName, columnsClause );
                         }
                         else
                         {
@@ -366,7 +352,7 @@ namespace Brareza.Resource
                 }
 			
 			    command.CommandText = cmdText;
-                // Added for every query; those without @resourceType leave it unused.
+                // Every query filters on @resourceType.
                 command.Parameters.AddWithValue( "@resourceType", resourceType );
 
 			    using( SqlDataReader keyReader = command.ExecuteReader() )
