@@ -916,14 +916,14 @@ namespace Brareza.WebControls
 						if(e.Parameters.Length > 1)
 						{
 							// Parameters[1] looks like "g1,g2#~#Alice,Bob": ids, then "#~#", then
-							// names, with each list split on commas. Names are matched to ids by
-							// position, so a name containing a comma shifts every later pairing.
+							// names, with each list joined by commas. Names are matched to ids by
+							// position. The names are split into no more pieces than there are ids,
+							// so the last name keeps any comma it holds, and an empty names part
+							// gives one empty name.
 							// If there are fewer names than ids, names[i] throws.
-							// RemoveEmptyEntries means an empty list on either side leaves
-							// parms[1] missing.
-							parms = e.Parameters[1].Split(new String[] {"#~#"}, StringSplitOptions.RemoveEmptyEntries);
+							parms = e.Parameters[1].Split(new String[] {"#~#"}, StringSplitOptions.None);
 							guids = parms[0].Split(',');
-							names = parms[1].Split(',');
+							names = parms[1].Split(new char[] {','}, guids.Length);
 						}
 
 						if(guids != null)

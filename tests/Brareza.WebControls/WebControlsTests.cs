@@ -254,6 +254,17 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void CustomSelectorAddKeepsAnEmptyNameAndANameWithAComma()
+        {
+            CustomSelectorControl selector = new CustomSelectorControl();
+            System.Reflection.MethodInfo callback = typeof(CustomSelectorControl).GetMethod("picklist_GridBeforeCallback", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            callback.Invoke(selector, new object[] { new GridControlCallbackEventArgs("addItems" + ComponentArt.Web.UI.CallBackEventArgs.ParameterSeparator + "g1#~#") });
+            callback.Invoke(selector, new object[] { new GridControlCallbackEventArgs("addItems" + ComponentArt.Web.UI.CallBackEventArgs.ParameterSeparator + "g2#~#Smith, John") });
+            Assert.Equal("", selector.SelectedItems.Rows.Find("g1")["Name"]);
+            Assert.Equal("Smith, John", selector.SelectedItems.Rows.Find("g2")["Name"]);
+        }
+
+        [Fact]
         public void GridServerTemplatesEnumerateAndClearTheGridsTemplates()
         {
             GridControl grid = new GridControl();
