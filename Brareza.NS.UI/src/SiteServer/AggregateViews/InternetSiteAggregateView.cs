@@ -37,9 +37,9 @@ namespace Brareza.NS.UI.SiteServer.AggregateViews
         ///This method returns the guids of the site servers that belong to this aggregate view.
         ///</summary>
         ///<returns>
-        ///<c>ICollection&lt;Guids&gt;</c>
+        ///<c>IList&lt;Guid&gt;</c>
         ///</returns>
-        public ICollection<Guid> GetSiteServers()
+        public IList<Guid> GetSiteServers()
         {
             // The site servers are those that the shared helper reports for the site guid given to
             // the constructor.
@@ -50,9 +50,9 @@ namespace Brareza.NS.UI.SiteServer.AggregateViews
         ///This method returns the guids of the subnets that belong to this aggregate view.
         ///</summary>
         ///<returns>
-        ///<c>ICollection&lt;Guids&gt;</c>
+        ///<c>IList&lt;Guid&gt;</c>
         ///</returns>
-        public ICollection<Guid> GetSubnets()
+        public IList<Guid> GetSubnets()
         {
             // This view has no subnets and returns null rather than an empty collection.
             return null;
