@@ -659,37 +659,34 @@ namespace Brareza.SV.Web.Controls
 				dsInstallOnApproval.Tables.Add("InstallOnApproval");
 				dsInstallOnApproval.Tables[0].Columns.Add("Install On Approval");
 
-				if (!IsPostBack)
+				TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecutePermission, out owner);
+				TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecuteOnApprovalPermission, out owner);
+
+				foreach(Trustee trustee in m_coll)
 				{
-					TrusteeCollection m_coll = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecutePermission, out owner);
-					TrusteeCollection m_collIOA = SecurityService.GetEntityTrustees(o_program.Guid, Guids.ExecuteOnApprovalPermission, out owner);
-
-					foreach(Trustee trustee in m_coll)
+					if (m_collIOA.Contains(trustee)) 
 					{
-						if (m_collIOA.Contains(trustee)) 
-						{
-							m_collIOA.Remove(trustee); //no duplicates with execute and execute on approval
-						}
+						m_collIOA.Remove(trustee); //no duplicates with execute and execute on approval
 					}
+				}
 
-					// to add to the dataset
-					foreach(Trustee trustee in m_collIOA)
+				// to add to the dataset
+				foreach(Trustee trustee in m_collIOA)
+				{
+					DataRow m_dtrow_trustee = dsInstallOnApproval.Tables["InstallOnApproval"].NewRow();
+
+					string m_strTrustee = SecurityTrusteeManager.GetName(trustee);
+
+					if(trustee.Equals(owner))
 					{
-						DataRow m_dtrow_trustee = dsInstallOnApproval.Tables["InstallOnApproval"].NewRow();
-
-						string m_strTrustee = SecurityTrusteeManager.GetName(trustee);
-
-						if(trustee.Equals(owner))
-						{
-							// ADD text to the Owner
-							m_dtrow_trustee["Install On Approval"] = string.Format ("{0}{1}", m_strTrustee, m_resMgr.GetString( "Owner" ));
-						}
-						else{
-							m_dtrow_trustee["Install On Approval"] = m_strTrustee;
-						}
-						dsInstallOnApproval.Tables["InstallOnApproval"].Rows.Add(m_dtrow_trustee);
-					}//foreach
-				}//if !post back
+						// ADD text to the Owner
+						m_dtrow_trustee["Install On Approval"] = string.Format ("{0}{1}", m_strTrustee, m_resMgr.GetString( "Owner" ));
+					}
+					else{
+						m_dtrow_trustee["Install On Approval"] = m_strTrustee;
+					}
+					dsInstallOnApproval.Tables["InstallOnApproval"].Rows.Add(m_dtrow_trustee);
+				}//foreach
 
 				if ( (!(hdnRoleSid.Value == string.Empty) || !(hdnResults.Value.Equals(string.Empty))) && hidFlag.Value.Equals("IOA") )
 				{
