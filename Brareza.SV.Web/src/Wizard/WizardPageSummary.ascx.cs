@@ -923,10 +923,10 @@ namespace Brareza.SV.Web.Wizard
 						otmpPrgItem.Name = otmpPrgItemFromPackage.Name;
 					}
 
-					// Settings from the program page apply only to the program whose name matches
-					// the stored program name. Other programs keep their own after-run action.
+					// Settings from the program page apply only to the selected program's copy,
+					// whatever name it was given. Other programs keep their own after-run action.
 					// Values outside 0 to 2 leave the new item's default.
-					if (this.PackagePage.m_ProgramName!=null && this.PackagePage.m_ProgramName.Equals(otmpPrgItem.Name))
+					if (PackagePage.m_gProgramGuid == otmpPrgItem.Guid)
 					{
 						//set programitem properties accordingly as user may have changed properties.
 						switch(this.ProgramPage.m_intAfterRunning)
