@@ -219,6 +219,39 @@ namespace Brareza.Tests
             Assert.Single(page.Errors.ErrorsMessages);
         }
 
+        // Init is skipped; Load reads the selected packages' layer states as the first request does.
+        private class PackagesPage : managePackage2
+        {
+            public PackagesPage() { errorControl = new ErrorCtrl(); }
+
+            public ErrorCtrl Errors { get { return errorControl; } }
+
+            protected override void OnInit(EventArgs e) { }
+
+            protected override void OnLoad(EventArgs e)
+            {
+                typeof(managePackage2).GetMethod("PopulateSVStatusInfoDataSet", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
+            }
+        }
+
+        [Fact]
+        public void ReadingTheSelectedPackagesThatFailsShowsTheError()
+        {
+            PackagesPage page = new PackagesPage();
+            TestWebContext.Start("http://127.0.0.1/Brareza/SV/ManageSV/managePackage2.aspx", "itemGuid=" + Guid.NewGuid() + "," + Guid.NewGuid());
+            try
+            {
+                // No database server answers here, so reading the selection fails.
+                page.ProcessRequest(HttpContext.Current);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+
+            Assert.Single(page.Errors.ErrorsMessages);
+        }
+
         private static void WriteEntry(ZipArchive zip, string name, string text)
         {
             using (StreamWriter writer = new StreamWriter(zip.CreateEntry(name).Open()))

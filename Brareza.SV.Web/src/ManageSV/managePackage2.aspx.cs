@@ -104,8 +104,8 @@ namespace Brareza.SV.Web.ManageSV
 				    btnOk.Text = m_resMgr.GetString("Apply");
 				    btnCancel.Text = m_resMgr.GetString("Cancel");
 					// itemGuid can hold several comma-separated GUIDs; only the label takes the
-					// first one, and a value of more than one GUID fails to parse here.
-					Item PackageItem = (Item)Brareza.NS.ItemManagement.Item.GetItem(new Guid(Request.Params["itemGuid"]));
+					// first one.
+					Item PackageItem = (Item)Brareza.NS.ItemManagement.Item.GetItem(new Guid(Request.Params["itemGuid"].Split(',')[0]));
 					Label1.Text = PackageItem.Name; 
 					CreateSchemaAndPopulateDataSet();
 				}
@@ -173,6 +173,7 @@ namespace Brareza.SV.Web.ManageSV
                 string strLayerGuidString="";
                 string sFilePath = "";
                 string strItemName="";
+                System.Collections.Hashtable htPackageNames = new System.Collections.Hashtable();
                 for(int i=0; i < arrItemGuid.Length; i++)
                 {
                     SVPackage ResourceItem = null;
@@ -204,7 +205,7 @@ namespace Brareza.SV.Web.ManageSV
                             }
                         }
 						// Length throws FileNotFoundException when the file is missing; the outer
-						// catch then logs it and the grid stays empty.
+						// catch then logs and shows it and the grid stays empty.
 						fleInfo = new FileInfo(sFile);
                         // When the package has no location or file name, the layer GUID is taken
                         // from the first token of the program command line that parses as a Guid.
@@ -226,6 +227,7 @@ namespace Brareza.SV.Web.ManageSV
                                 fslExeVB=null;
                             }
                             tempItemGuid += new Guid(strLayerGuidString.Trim()).ToString()+",";
+                            htPackageNames[new Guid(strLayerGuidString.Trim())] = strItemName;
                         }
                         else
                         {
@@ -255,6 +257,7 @@ namespace Brareza.SV.Web.ManageSV
                                 }
                             }
                             tempItemGuid += new Guid(strTempLayer.Trim()).ToString() + ",";
+                            htPackageNames[new Guid(strTempLayer.Trim())] = strItemName;
                         }
                     }
                 }
@@ -291,9 +294,8 @@ namespace Brareza.SV.Web.ManageSV
                     drItemInfo[m_SVGuid] = reader["VSPGuid"].ToString();
                     drItemInfo[m_ResourceGuid] = reader["ResourceGuid"].ToString();
                     drItemInfo[m_SVName] = reader["VSPName"].ToString();
-                    // Every row gets the name of the last package read in the loop above, even
-                    // when several packages were selected.
-                    drItemInfo[m_PackageName] = strItemName.ToString().Trim();
+                    // Each row gets the name of the package whose layer it reports.
+                    drItemInfo[m_PackageName] = Convert.ToString(htPackageNames[new Guid(reader["VSPGuid"].ToString())]).Trim();
                     // The Type column tells the client whether the state can be changed: data
                     // layers are marked "Not".
                     if( reader["Type"].ToString().ToLower().Trim() == "data")
@@ -310,6 +312,7 @@ namespace Brareza.SV.Web.ManageSV
             catch(Exception e)
             {
                 EventLog.ReportError(string.Format("{0} {1}", m_resMgr.GetString("errPopulateDataset") , e.Message) , m_resMgr.GetString("DisplaySWDItemStatusInfo"));
+                errorControl.ErrorsMessages.Add(e.Message);
             }
             finally
             {

@@ -216,10 +216,11 @@ namespace Brareza.SV.Web.ManageSV
             //Exception Handling Code
             catch (Exception e)
             {
-                // Errors are only logged; the grid is then built from whatever rows were read
+                // Errors are logged and shown; the grid is then built from whatever rows were read
                 // before the failure.
                 EventLog.ReportError(string.Format("{0} {1}", m_resMgr.GetString("errPopulateDataset"), e.Message),
                     m_resMgr.GetString("DisplaySWDItemStatusInfo"));
+                errorControl.ErrorsMessages.Add(e.Message);
             }
             finally
             {
