@@ -52,8 +52,8 @@ namespace Brareza.NS.UI.Calendar.Store
 			{
 				TypedRecordset<OccurrenceDataExtentsDataSetRow> dataExtents = DataAccessLayer<StoreDal>.Instance.spCalendarGetOccurrenceTimeExtents();
 				// Only row 0 is checked, so the recordset must always return exactly one row, even
-				// when the table holds no occurrences.
-				if (Convert.IsDBNull(dataExtents[0]))
+				// when the table holds no occurrences; its null extents then read as DateTime.MinValue.
+				if (dataExtents[0].EarliestOccurrence == DateTime.MinValue)
 				{
 					throw new BrireRenException("Calendar occurrence data has not yet been loaded into the store.");
 				}

@@ -10,9 +10,9 @@ namespace Brareza.NS.UI.Calendar.Store.DataAccessLayer
     /// </summary>
     public class OccurrenceDataExtentsDataSetRow
     {
-        [ ColumnNumber( 0 ) ]
+        [ ColumnNumber( 0 ), ColumnNull( "DateTime.MinValue" ) ]
         public DateTime EarliestOccurrence;
-        [ ColumnNumber( 1 ) ]
+        [ ColumnNumber( 1 ), ColumnNull( "DateTime.MinValue" ) ]
         public DateTime LatestOccurrence;
     }
 }
