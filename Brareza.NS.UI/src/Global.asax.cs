@@ -245,9 +245,9 @@ namespace Brareza.NS.UI
             {
                 using ( CodeProfiler.StartProfiling( "BrarezaWebApplication", "Impersonate" ) )
                 {
-                    // An authenticated user is cast to WindowsIdentity; any other identity type
-                    // makes this cast throw.
-                    WindowsIdentity user = (WindowsIdentity)User.Identity;
+                    // A user authenticated other than by Windows (a Forms user without the session
+                    // cookie) has no Windows identity; the thread's identity stands for it.
+                    WindowsIdentity user = User.Identity as WindowsIdentity ?? WindowsIdentity.GetCurrent();
                     if ( testEnabled && !Request.Path.ToLowerInvariant().EndsWith( "access_denied.aspx" ) )
                     {
                         try
