@@ -31,26 +31,29 @@ namespace Brareza.NS.UI.Controls
 		private string m_baseImagePath = string.Empty;
 		private StringCollection m_hiddenColumns = new StringCollection();
 
+		/// <summary>
+		/// Child controls are created here, so InitializeGrid's defaults are in place before page
+		/// markup or code sets any property.
+		/// </summary>
 		[
 		 Description("Default Constructor")
 		]
 		public	GridCtrl()
 		{
+			EnsureChildControls();
 		}
 
 		/// <summary>
 		/// The collection is kept by reference. Changes the caller makes before DataBind affect
 		/// which columns are hidden, and passing null makes SetHiddenColumns throw.
 		/// </summary>
-		public GridCtrl(StringCollection hiddenColumns)
+		public GridCtrl(StringCollection hiddenColumns) : this()
 		{
 			m_hiddenColumns = hiddenColumns;
 		}
 
 		/// <summary>
-		/// InitializeGrid adds the grid to Controls and applies all defaults. Page markup is
-		/// applied before this runs, so those defaults overwrite property values set in markup.
-		/// Callers set properties afterwards, or in code.
+		/// InitializeGrid adds the grid to Controls and applies all defaults.
 		/// </summary>
 		protected override void CreateChildControls()
 		{
