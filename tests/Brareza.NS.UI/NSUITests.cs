@@ -127,6 +127,20 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void FormsUserWithoutTheSessionCookieGetsTheThreadsSecurityContext()
+		{
+			NewContext("http://127.0.0.1/Brareza/NS/default.aspx", "", new GenericPrincipal(new GenericIdentity("tester", "Forms"), new string[0]));
+			TestApplication app = new TestApplication();
+			Attach(app);
+			try
+			{
+				typeof(BrarezaWebApplication).GetMethod("SetSecurityContextData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, new object[] { false });
+				Assert.NotNull(Brareza.NS.Security.SecurityContextManager.GetRawContextData());
+			}
+			finally { Brareza.NS.Security.SecurityContextManager.FreeContextData(); }
+		}
+
+		[Fact]
 		public void AggregateStatisticsChartCountsServersWithoutTheDatabase()
 		{
 			StringWriter output = NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
@@ -258,6 +272,16 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void CommandButtonClientScriptSurvivesTheHiddenFieldRoundTrip()
+		{
+			CommandButtonStatusCtrl sent = new CommandButtonStatusCtrl { CommandButtonsList = new System.Collections.ArrayList { new CommandButton { Name = "Run", clientScriptFunction = "confirmRun()" } } };
+			string xml = (string)typeof(CommandButtonStatusCtrl).GetMethod("toCommandButtonsListXml", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sent, null);
+			CommandButtonStatusCtrl posted = new CommandButtonStatusCtrl();
+			typeof(CommandButtonStatusCtrl).GetMethod("fromCommandButtonsListXml", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(posted, new object[] { xml });
+			Assert.Equal("confirmRun()", ((CommandButton)posted.CommandButtonsList[0]).clientScriptFunction);
+		}
+
+		[Fact]
 		public void BlockoutWindowAddedInCodeWithEqualStartAndEndIsSerializedAsAFullDay()
 		{
 			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
@@ -283,6 +307,15 @@ namespace Brareza.Tests
 			grid.DataSource = table;
 			grid.DataBind();
 			Assert.Equal(2, bound);
+		}
+
+		[Fact]
+		public void GridPropertySetBeforeInitAsMarkupDoesIsKept()
+		{
+			NewContext("http://127.0.0.1/", "", new GenericPrincipal(new GenericIdentity("tester"), new string[0]));
+			GridCtrl grid = new GridCtrl { ShowFooter = true };
+			new TestPage(grid).ProcessRequest(HttpContext.Current);
+			Assert.True(grid.ShowFooter);
 		}
 
 		[Fact]

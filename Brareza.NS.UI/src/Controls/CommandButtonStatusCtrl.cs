@@ -161,6 +161,10 @@ namespace Brareza.NS.UI.Controls
                 if (xmlAttrib != null)
                     cmdButton.width = xmlAttrib.Value;
 
+                xmlAttrib = node.Attributes["clientScriptFunction"];
+                if (xmlAttrib != null)
+                    cmdButton.clientScriptFunction = xmlAttrib.Value;
+
                 m_commandButtons.Add( cmdButton );
             }            
         }
@@ -183,6 +187,8 @@ namespace Brareza.NS.UI.Controls
                     xmlWr.WriteAttributeString("enabled", cmdButton.bEnabled.ToString());
                     xmlWr.WriteAttributeString("visible", cmdButton.bVisible.ToString());
                     xmlWr.WriteAttributeString("width", cmdButton.width);
+                    if (cmdButton.clientScriptFunction != null)
+                        xmlWr.WriteAttributeString("clientScriptFunction", cmdButton.clientScriptFunction);
 
                     xmlWr.WriteEndElement();
                 }
