@@ -50,6 +50,12 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void MsiRestartSwitchIsKeptAfterAQSwitch()
+		{
+			Assert.Equal("msiexec.exe /i a.msi /qn /norestart", MSICmdLineParserGenerator.ParseString("msiexec.exe /i a.msi /qn /norestart").GetCommandLine());
+		}
+
+		[Fact]
 		public void SvsOptionsAreReadOnlyFromTheirOwnTokens()
 		{
 			Guid layer = new Guid("a2345678-f234-4234-9234-123456789012");

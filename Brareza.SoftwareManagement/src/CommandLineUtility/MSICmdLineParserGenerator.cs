@@ -508,12 +508,12 @@ namespace Brareza.SoftwareManagement.CommandLineUtility
 
             internal override string GetCommandLine()
             {
-                // Mode keeps its default Q unless PASSIVE or QUIET was read. Only passive and
-                // quiet write their restart child.
+                // Mode keeps its default Q unless PASSIVE or QUIET was read. Each mode writes its
+                // restart child.
                 switch (Mode)
                 {
                     case QMode.Q:
-                        return "/" + Helpers.GetStringValue(Qchars).ToLower() + (IsCancleButtonHide ? "!" : "");
+                        return "/" + Helpers.GetStringValue(Qchars).ToLower() + (IsCancleButtonHide ? "!" : "") + (Child != null ? " " + Child.GetCommandLine() : "");
                     case QMode.Passive:
                         return "/" + SW_PASSIVE.ToLower() + (Child != null ? " " + Child.GetCommandLine() : "");
                     case QMode.Quiet:
