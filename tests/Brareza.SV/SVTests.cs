@@ -71,6 +71,17 @@ namespace Brareza.Tests
         }
 
         [Fact]
+        public void TriggerWithoutItsIntervalRunsEveryDayOrWeekAndFindsTheRunOfTheCurrentWeek()
+        {
+            // Wednesdays from Monday 1 January 2024, evaluated on Friday the 12th: the 10th.
+            Assert.Equal(new DateTime(2024, 1, 10, 10, 0, 0), Trigger("<Trigger Type=\"2\"><BeginDate>2024-01-01 10:00:00</BeginDate><DaysOfWeek>8</DaysOfWeek></Trigger>")
+                .GetLastExecutionTime(new DateTime(2024, 1, 12)));
+            // Daily at 10:00, evaluated at 08:00 on the 17th: the 16th.
+            Assert.Equal(new DateTime(2024, 1, 16, 10, 0, 0), Trigger("<Trigger Type=\"1\"><BeginDate>2024-01-01 10:00:00</BeginDate></Trigger>")
+                .GetLastExecutionTime(new DateTime(2024, 1, 17, 8, 0, 0)));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task TriggerLastRunEndsForARecurringTriggerWithoutInterval()
         {
             SWDTrigger trigger = Trigger("<Trigger Type=\"1\" Duration=\"60\"><BeginDate>2024-01-01 10:00:00</BeginDate><DaysInterval>1</DaysInterval></Trigger>");

@@ -216,10 +216,10 @@ namespace Brareza.SV.Utilities
 			switch (Type)
 			{
 				case SWDScheduleTypes.Daily:
-					m_nDaysInterval = GetXmlNodeInt(nodeTrigger, "DaysInterval", m_nDaysInterval);
+					m_nDaysInterval = GetXmlNodeInt(nodeTrigger, "DaysInterval", 1);
 					break;
 				case SWDScheduleTypes.Weekly:
-					m_nWeeksInterval	= GetXmlNodeInt	(nodeTrigger, "WeeksInterval", m_nWeeksInterval);
+					m_nWeeksInterval	= GetXmlNodeInt	(nodeTrigger, "WeeksInterval", 1);
 					m_daysOfWeek		= (DaysOfWeek)GetXmlNodeInt(nodeTrigger, "DaysOfWeek", (int)m_daysOfWeek);
 					break;
 				case SWDScheduleTypes.Monthly:
@@ -453,20 +453,21 @@ namespace Brareza.SV.Utilities
 				case SWDScheduleTypes.Weekly:
 					nDistance				= (dateExtent - BeginDate).Days;
 					// Whole interval periods since the start. Scanning begins one period before
-					// the last one, which keeps the seven-day scan at or before the extent.
+					// the last one and takes the first seven days of both periods, so a run in
+					// the last period that is still ahead of the extent falls back to the one before.
 					nWeeks					= nDistance / (7 * WeeksInterval);
 
 					dateCurrent				= BeginDate;
 					if (nWeeks > 0)
 						dateCurrent = BeginDate.AddDays((nWeeks - 1)  * 7 * WeeksInterval);
 
-					for (nDistance = 0; nDistance < 7; nDistance ++)
+					for (nDistance = 0; nDistance < 7 * WeeksInterval + 7; nDistance ++)
 					{
 						dateTest = dateCurrent.AddDays(nDistance);
 						dayOfWeek = ConvertSystemToSWD(dateTest.DayOfWeek);
-						// Keeps the last matching day in the seven-day scan that is strictly
+						// Keeps the last matching day of the scanned weeks that is strictly
 						// before the extent.
-						if ((int)dayOfWeek == ((int)this.DaysOfWeek & (int)dayOfWeek) && dateTest < dateExtent)
+						if (nDistance % (7 * WeeksInterval) < 7 && (int)dayOfWeek == ((int)this.DaysOfWeek & (int)dayOfWeek) && dateTest < dateExtent)
 							ret = dateTest;				
 					}
 					break;
