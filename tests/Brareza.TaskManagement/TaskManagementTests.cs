@@ -237,6 +237,18 @@ namespace Brareza.Tests
 		}
 
 		[Fact]
+		public void GridOptionsShowTheCurrentGrouping()
+		{
+			var options = new BrarezaGridControlOptions { GroupBy = 2 };
+			options.AddColumn(string.Empty, "Icon", string.Empty, 20, true, false, false);
+			options.AddColumn("Name", "Name", string.Empty, 100, true, false, true);
+			options.AddColumn("Status", "Status", string.Empty, 100, true, false, true);
+			var control = new GroupedOptions { Options = options };
+			new Page().Controls.Add(control);
+			Assert.Equal("Status", control.Render().SelectedItem.Text);
+		}
+
+		[Fact]
 		public void PreviousOutputWithOnlyThePlaceholderIsAValidationError()
 		{
 			Assert.Throws<ParameterValidationException>(() => new OutputParam().GetParameterValue(true));
@@ -262,6 +274,11 @@ namespace Brareza.Tests
 		private sealed class GlobalPolicy : TaskManagementGlobalPolicy
 		{
 			public Dictionary<string, object> Values => PolicyValues;
+		}
+
+		private sealed class GroupedOptions : BrarezaGridOptionsControl
+		{
+			public System.Web.UI.WebControls.DropDownList Render() { OnPreRender(EventArgs.Empty); return m_dropGroup; }
 		}
 
 		private sealed class GridHandler : BrarezaGridCallbackHandler

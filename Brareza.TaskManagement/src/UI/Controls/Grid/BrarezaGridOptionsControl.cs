@@ -221,7 +221,7 @@ namespace Brareza.TaskManagement.UI.Controls.Grid
 
 					if( column.AllowGroupBy )
 					{
-						m_dropGroup.Items.Add( new ListItem( column.Name, column.DataColumn ) );
+						m_dropGroup.Items.Add( new ListItem( column.Name, m_options.Columns.IndexOf( column ).ToString() ) );
 					}
 
 					// next column
