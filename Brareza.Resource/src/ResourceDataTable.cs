@@ -95,7 +95,7 @@ namespace Brareza.Resource
 			if (changes == null)
 				return;
 
-			using (DatabaseContext dbContext = DatabaseContext.GetContext())
+			using (DatabaseContext dbContext = DatabaseContext.GetContext(true))
 			{
 				foreach (DataRow row in changes.Rows)
 				{
@@ -153,6 +153,7 @@ namespace Brareza.Resource
 					}
 					cmd.ExecuteNonQuery();
 				}
+				dbContext.Commit();
 			}
 			AcceptChanges();
 		}

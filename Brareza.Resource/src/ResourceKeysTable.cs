@@ -88,10 +88,11 @@ namespace Brareza.Resource
             {
                 try
                 {
-                    using( DatabaseContext dbContext = DatabaseContext.GetContext() )
+                    using( DatabaseContext dbContext = DatabaseContext.GetContext( true ) )
                     {
-                        // Rows are written one statement at a time; the first failing row is
-                        // logged and rethrown, and rows already written stay in the database.
+                        // Rows are written one statement at a time in one transaction; the first
+                        // failing row is logged and rethrown, and the rows already written are
+                        // rolled back with it.
                         foreach( DataRow row in changes.Rows )
                         {
                             try
@@ -147,6 +148,7 @@ namespace Brareza.Resource
                                 throw;
                             }
                         }
+                        dbContext.Commit();
                     }
                     // AcceptChanges runs only when every row was written; after a failure the
                     // pending changes are kept for another try.
