@@ -1709,6 +1709,12 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
 
                 if (pIssuerCertContext != IntPtr.Zero)
                 {
+                    // LoadMasterCertificate imported the master key into a new machine key
+                    // container, which is deleted once the signing is done.
+                    if (MasterCertificate != null)
+                    {
+                        DeleteKeyContainer(pIssuerCertContext);
+                    }
                     CAPI.CertFreeCertificateContext(pIssuerCertContext);
                 }
 
@@ -2296,7 +2302,8 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                         DataLength = masterCertBuffer.Length
                     };
 
-                // The import creates the key container in the machine key set.
+                // The import creates a key container in the machine key set, which
+                // GenerateCertificate deletes when done.
                 hMasterCertStore = CAPI.PFXImportCertStore(ref pfxBlob, IntPtr.Zero, CAPI.CRYPT_MACHINE_KEYSET);
                 if(hMasterCertStore == IntPtr.Zero)
                 {
@@ -2352,6 +2359,37 @@ namespace Brareza.NS.Security.Cryptography.CryptoHelper
                 {
                     gcMasterCertThumprint.Free();
                 }
+            }
+        }
+
+        static void DeleteKeyContainer(IntPtr pCertContext)
+        {
+            // Deletes the key container named in the certificate's key provider property, as
+            // X509Certificate2 does for a key it imported without PersistKeySet.
+            // ReSharper disable once InconsistentNaming
+            uint nCKPSize = 0;
+            if (!CAPI.CertGetCertificateContextProperty(pCertContext, CAPI.CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref nCKPSize))
+            {
+                return;
+            }
+
+            // ReSharper disable once InconsistentNaming
+            var pCKP = Marshal.AllocHGlobal((int)nCKPSize);
+            try
+            {
+                if (CAPI.CertGetCertificateContextProperty(pCertContext, CAPI.CERT_KEY_PROV_INFO_PROP_ID, pCKP, ref nCKPSize))
+                {
+                    var keyProviderInformation =
+                        (CAPI.CryptKeyProviderInformation)
+                        Marshal.PtrToStructure(pCKP, typeof(CAPI.CryptKeyProviderInformation));
+
+                    CAPI.CryptAcquireContextW(out _, keyProviderInformation.ContainerName, keyProviderInformation.ProviderName,
+                                              keyProviderInformation.ProviderType, CAPI.CRYPT_DELETEKEYSET | CAPI.CRYPT_MACHINE_KEYSET);
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pCKP);
             }
         }
 
